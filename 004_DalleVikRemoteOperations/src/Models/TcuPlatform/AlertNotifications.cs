@@ -1,0 +1,23 @@
+namespace DalleVik.RemoteOperations.Models.TcuPlatform
+{
+    /// <summary>
+    /// Undefined is 0, so an unset field reads as Undefined.
+    /// </summary>
+    public enum AlertNotificationTypes
+    {
+        Undefined = 0,
+        EvLowBattery = 1,
+        EvVeryLowBattery = 2,
+        EvCriticalLowBattery = 3,
+    }
+
+    /// <summary>
+    /// Undefined at 0 keeps the default distinct from Created and Deleted.
+    /// </summary>
+    public enum AlertNotificationStatuses
+    {
+        Undefined = 0,
+        Created = 1,
+        Deleted = 2,
+    }
+}

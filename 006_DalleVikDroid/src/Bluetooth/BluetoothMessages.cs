@@ -1,0 +1,15 @@
+namespace DalleVik.Droid.Bluetooth
+{
+    /// <summary>
+    /// Kinds of message reported by the Bluetooth code, one for each read, write, name, status or
+    /// failure event.
+    /// </summary>
+    public enum BluetoothMessages
+    {
+        Read,
+        Write,
+        DeviceName,
+        StatusChanged,
+        Failure
+    }
+}

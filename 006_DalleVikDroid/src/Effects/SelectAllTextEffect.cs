@@ -1,0 +1,22 @@
+using Android.Text;
+using Android.Widget;
+using Xamarin.Forms.Platform.Android;
+
+namespace DalleVik.Droid.Effects
+{
+    public class SelectAllTextEffect : PlatformEffect
+    {
+        private EditText EditText => (EditText)Control;
+
+        protected override void OnAttached()
+        {
+            // Focusing the field selects all of its text. Detach turns this off again.
+            EditText?.SetSelectAllOnFocus(true);
+        }
+
+        protected override void OnDetached()
+        {
+            EditText?.SetSelectAllOnFocus(false);
+        }
+    }
+}

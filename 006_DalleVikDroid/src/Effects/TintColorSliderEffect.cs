@@ -1,0 +1,17 @@
+using Android.Graphics;
+using Android.Widget;
+using DalleVik.Droid.Effects;
+using Xamarin.Forms.Platform.Android;
+
+namespace DalleVik.Droid.Effects
+{
+    public partial class TintColorSliderEffect : PlatformEffect
+    {
+        /// <summary>
+        /// On detach the control is left exactly as it is.
+        /// </summary>
+        protected override void OnDetached()
+        {
+        }
+    }
+}

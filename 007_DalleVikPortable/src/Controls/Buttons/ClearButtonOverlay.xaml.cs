@@ -1,0 +1,16 @@
+using Xamarin.Forms.Xaml;
+namespace DalleVik.Portable.Controls.Buttons
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [Xamarin.Forms.Xaml.XamlFilePath("Controls/Buttons/ClearButtonOverlay.xaml")]
+    public partial class ClearButtonOverlay : ButtonSecondary
+    {
+        /// <summary>
+        /// Transparent, borderless variant with Elevation 0 that keeps the secondary text color.
+        /// </summary>
+        public ClearButtonOverlay()
+        {
+            InitializeComponent();
+        }
+    }
+}

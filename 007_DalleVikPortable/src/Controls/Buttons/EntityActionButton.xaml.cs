@@ -1,0 +1,19 @@
+using Xamarin.Forms.Xaml;
+namespace DalleVik.Portable.Controls.Buttons
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	[Xamarin.Forms.Xaml.XamlFilePath("Controls/Buttons/EntityActionButton.xaml")]
+    public partial class EntityActionButton : ButtonSecondary
+    {
+		/// <summary>
+		/// Its XAML applies these as a fixed size, and HorizontalOptions Start keeps it from
+		/// stretching.
+		/// </summary>
+		public const double DefaultHeight = 30;
+		public const double DefaultWidth = 60;
+        public EntityActionButton()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,43 @@
+using Xamarin.CommunityToolkit.Markup;
+using Xamarin.Forms;
+using XamarinExtensions;
+
+namespace DalleVik.Portable.Controls
+{
+    /// <summary>
+    /// Binds by name to the properties of EngineLockoutTimeCellModel, so renaming them breaks the
+    /// bindings silently.
+    /// </summary>
+    public class EngineLockoutTimeCell : ViewCell
+    {
+        public EngineLockoutTimeCell()
+        {
+            StackLayout cellContent = new StackLayout { Orientation = StackOrientation.Horizontal, Padding = new Thickness(20, 5) };
+
+            // The spacing and the upward shift change together with the label's shift below, so
+            // adjust them as a set.
+            StackLayout textStack = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center, Spacing = Device.RuntimePlatform == "iOS" ? 4 : 2, TranslationY = -3 };
+
+            Label textLabel = new Label { FontSize = FontHelper.Medium, TranslationY = Device.RuntimePlatform == "iOS" ? 4 : 2 };
+            textLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutTimeCellModel.TimeString));
+
+            Label subTextLabel = new Label { FontSize = FontHelper.Small, TextColor = ColorPalette.SemiTransparentBlack50 };
+            subTextLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutTimeCellModel.SubtextString));
+            // Hides the subtext when it is null or empty, leaving only the time label.
+            subTextLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutTimeCellModel.SubtextString), converter: new SourceToTargetTypeConverter<string, bool>(s => !string.IsNullOrEmpty(s)));
+
+            textStack.Children.Add(textLabel);
+            textStack.Children.Add(subTextLabel);
+
+            cellContent.Children.Add(textStack);
+
+            var checkImage = new ColorableImage { ColorableImageSource = new Models.ColorableImageSource("IconCheckmark.png"), TintColor = ColorPalette.SemiTransparentBlack50, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 24 };
+            // The checkmark shows only while IsSelected is true.
+            checkImage.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutTimeCellModel.IsSelected));
+
+            cellContent.Children.Add(checkImage);
+
+            View = cellContent;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DalleVik.Portable
+{
+    /// <summary>
+    /// Has no payload; receiving this type is the whole signal.
+    /// </summary>
+    public class DisableMultiSelectMessage
+    {
+        public DisableMultiSelectMessage()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalleVik.Portable
+{
+    /// <summary>
+    /// Has no payload; the message type alone carries its meaning.
+    /// </summary>
+    public class DismissActionsMessage
+    {
+        public DismissActionsMessage()
+        {
+        }
+    }
+}

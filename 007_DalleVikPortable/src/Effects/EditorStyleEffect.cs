@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace DalleVik.Portable.Effects
+{
+    /// <summary>
+    /// Resolved by ID, so the platform export name must match this string.
+    /// </summary>
+    public class EditorStyleEffect : RoutingEffect
+    {
+        public EditorStyleEffect() : base("RideCommand.EditorStyleEffect")
+        {
+        }
+    }
+}

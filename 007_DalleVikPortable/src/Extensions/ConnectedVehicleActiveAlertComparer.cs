@@ -1,0 +1,27 @@
+using DalleVik.Portable.Models;
+using System;
+using System.Collections.Generic;
+
+namespace DalleVik.Portable.Extensions
+{
+    public class ConnectedVehicleActiveAlertComparer : IEqualityComparer<ConnectedVehicleActiveAlert>
+    {
+        public bool Equals(ConnectedVehicleActiveAlert x, ConnectedVehicleActiveAlert y)
+        {
+            bool retVal = false;
+
+            if (x.Vin.Equals(y.Vin, StringComparison.InvariantCultureIgnoreCase) &&
+                x.NotificationType.Equals(y.NotificationType, StringComparison.InvariantCultureIgnoreCase))
+            {
+                retVal = true;
+            }
+
+            return retVal;
+        }
+
+        public int GetHashCode(ConnectedVehicleActiveAlert obj)
+        {
+            return obj.GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace DalleVik.Portable
+{
+    public class FollowingChangedMessage
+    {
+        /// <summary>
+        /// Null unless the sender assigns it after construction.
+        /// </summary>
+        public GroupRideLeaderStatus Following { get; set; }
+
+        public FollowingChangedMessage()
+        {
+        }
+    }
+}

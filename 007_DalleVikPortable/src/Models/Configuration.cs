@@ -1,0 +1,249 @@
+using Newtonsoft.Json;
+using Splat;
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+
+namespace DalleVik.Portable.Models
+{
+	/// <summary>
+    /// Configuration
+	/// allows us to persist our configuration object to json text file
+	/// </summary>
+    public class Configuration : ModelBase, IEnableLogger, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Set default center for map collectors, vehicles, events...
+        /// This is a point that we know is within the Continental US border
+        /// </summary>
+        private const double UsCenterLongitude = -94.0;
+        private const double UsCenterLatitude = 39.8356413;
+        /// <summary>
+        /// Low zoom, so the starting view shows most of the continent around the center point.
+        /// </summary>
+        private const float UsZoom = 2.9f;
+
+        static string _logFileSpec;
+
+		/// <summary>
+        /// Historical note:
+        /// Preferential change of units should be igloo-side setting. 
+        /// Probably shouldn't to let WinMo mobile settings control measurement units in a home secure perimeter wireless environment
+        /// But for simplicity of single source management, allow WinMO global regional use metric
+        /// </summary>
+		static bool _staticUseMetricUnits; 
+
+
+        /// <summary>
+        /// This is static so IGuiSettingsService SPanel can know about this, and can respond to categorized log events
+        /// </summary>
+        [JsonIgnore]
+        public static string LogFileSpec { get { return _logFileSpec; } set { _logFileSpec = value; } }
+
+        /// <summary>
+        /// Kept apart from the instance UseMetricUnits. Setting one does not change the other.
+        /// </summary>
+        public static bool StaticUseMetricUnits { get { return _staticUseMetricUnits; } set { _staticUseMetricUnits = value; } }
+
+        /// <summary>
+        /// Fixed at Warn; there is no setter.
+        /// </summary>
+        public static LogLevel LogLevel { get { return LogLevel.Warn; } }
+
+
+        public Configuration() {
+            BaseLayers = new ObservableCollection<BaseLayer>();
+            ServerEnvironment = new ServerEnvironmentInfo();
+            // The defaults are assigned through the property setters, so a freshly built instance
+            // already has IsChanged set. No handler can be attached yet, so no events are raised.
+            Initialize();
+        }
+
+
+		#region persisted members
+        bool _offlineMapDownloadOverWiFiOnly;
+        GeoCoordinate _lastMapCenterCoordinate;
+        float _lastMapZoomLevel;
+        bool _lastFollowMode;
+        bool _lastCourseUpMode;
+        bool _buddyTrackingOn;
+        bool _buddyTrackShowMeToNonBuddies;
+
+        [JsonIgnore]
+        public string AppDisplayName { get { return AppConfig.AppDisplayName; } }
+
+
+        /// <summary>
+        /// Collection of selectable environemnts
+        /// </summary>
+        ObservableCollection<ServerEnvironmentInfo> _serverEnvironmentInfos;
+        public ObservableCollection<ServerEnvironmentInfo> ServerEnvironmentInfos { get { return _serverEnvironmentInfos; } set { if (this._serverEnvironmentInfos != value) { _serverEnvironmentInfos = value; IsChanged = true; OnPropertyChanged("ServerEnvironmentInfos"); }}}
+
+        /// <summary>
+        /// Currently selected environment from among the collection of set of ServerEnvironmentInfos
+        /// </summary>
+        ServerEnvironmentInfo _serverEnvironment;
+        public ServerEnvironmentInfo ServerEnvironment { get { return _serverEnvironment; } set { if (this._serverEnvironment != value) { _serverEnvironment = value; IsChanged = true; OnPropertyChanged("ServerEnvironment"); }}}
+
+
+        ObservableCollection<BaseLayer> _baseLayers;
+        /// <summary>
+        /// Only replacing the whole collection flags a change. Adding or removing layers inside it
+        /// does not pass through this setter.
+        /// </summary>
+        public ObservableCollection<BaseLayer> BaseLayers { get { return _baseLayers; } set { if (this._baseLayers != value) { _baseLayers = value; IsChanged = true; OnPropertyChanged("BaseLayers"); }}}
+
+
+		/// <summary>
+        /// Historical note:
+        /// Preferential change of units should be igloo-side setting. 
+        /// Probably shouldn't to let WinMo mobile settings control measurement units in a home secure perimeter wireless environment
+        /// But for simplicity of single source management, allow WinMO global regional use metric
+		/// </summary>
+		bool _useMetricUnits;
+        public bool UseMetricUnits
+        {
+            get { return _useMetricUnits; }
+            set { if (this._useMetricUnits != value) { _useMetricUnits = value; IsChanged = true; OnPropertyChanged("UseMetricUnits"); }}
+        }
+
+
+		/// <summary>
+        /// Current selected vehicle Guid
+        /// </summary>
+        Guid? _selectedVehicleGuid;
+        public Guid? SelectedVehicleGuid
+        {
+            get { return _selectedVehicleGuid; }
+            // Lifted comparison: null equals null, so clearing an already empty selection raises
+            // nothing.
+            set { if (this._selectedVehicleGuid != value) { _selectedVehicleGuid = value; IsChanged = true; OnPropertyChanged("SelectedVehicleGuid"); } }
+        }
+
+
+        /// <summary>
+        /// Each device generates and stores its own unique Guid
+        /// </summary>
+        Guid _deviceGuid;
+        public Guid DeviceGuid
+        {
+            get { return _deviceGuid; }
+            // Stays Guid.Empty until assigned, because Initialize never sets it.
+            set { if (this._deviceGuid != value) { _deviceGuid = value; IsChanged = true; OnPropertyChanged("DeviceGuid"); } }
+        }
+        public bool OfflineMapDownloadOverWiFiOnly { get { return _offlineMapDownloadOverWiFiOnly; } set { if (this._offlineMapDownloadOverWiFiOnly != value) { _offlineMapDownloadOverWiFiOnly = value; IsChanged = true; OnPropertyChanged("OfflineMapDownloadOverWiFiOnly"); } } }
+
+        /// <summary>
+        /// Unlike the other setters, this one has no equality check. Every assignment, even of the
+        /// same coordinate, sets IsChanged and raises the event.
+        /// </summary>
+        public GeoCoordinate LastMapCenterCoordinate { get { return _lastMapCenterCoordinate; } set { _lastMapCenterCoordinate = value; IsChanged = true; OnPropertyChanged("LastMapCenterCoordinate"); } }
+
+        public float LastMapZoomLevel { get { return _lastMapZoomLevel; } set { if (this._lastMapZoomLevel != value) { _lastMapZoomLevel = value; IsChanged = true; OnPropertyChanged("LastMapZoomLevel"); } } }
+
+        public bool LastFollowMode { get { return _lastFollowMode; } set { if (this._lastFollowMode != value) { _lastFollowMode = value; IsChanged = true; OnPropertyChanged("LastFollowMode"); } } }
+
+        public bool LastCourseUpMode { get { return _lastCourseUpMode; } set { if (this._lastCourseUpMode != value) { _lastCourseUpMode = value; IsChanged = true; OnPropertyChanged("LastCourseUpMode"); } } }
+
+        public bool BuddyTrackingOn { get { return _buddyTrackingOn; } set { if (this._buddyTrackingOn != value) { _buddyTrackingOn = value; IsChanged = true; OnPropertyChanged("BuddyTrackingOn"); } } }
+
+        public bool BuddyTrackShowMeToNonBuddies { get { return _buddyTrackShowMeToNonBuddies; } set { if (this._buddyTrackShowMeToNonBuddies != value) { _buddyTrackShowMeToNonBuddies = value; IsChanged = true; OnPropertyChanged("BuddyTrackShowMeToNonBuddies"); } } }
+
+
+        DateTime? _trailSystemsLastUpdated;
+        public DateTime? TrailSystemsLastUpdated
+        {
+            get { return _trailSystemsLastUpdated; }
+            set { if (this._trailSystemsLastUpdated != value) { _trailSystemsLastUpdated = value; IsChanged = true; OnPropertyChanged("TrailSystemsLastUpdated"); } }
+        }
+
+
+        /// <summary>
+        /// What token we use to explicitly tell Auth0 the URI to use in its redirect back after its done
+        /// and how we terminate any lingering Auth0 browser SSO cookies
+        /// </summary>
+        public Uri Auth0Logout
+        {
+            get {
+                // A new Uri is built on each read. The query ends at "returnTo=", so the caller
+                // appends the return address.
+                return new Uri("https://" + AppConfig.Auth0DomainName + "/logout?returnTo=");
+            }
+        }
+
+
+        /// <summary>
+        /// Resets only the map, mode, vehicle and buddy settings. DeviceGuid, UseMetricUnits,
+        /// TrailSystemsLastUpdated, the server environments and BaseLayers keep their values.
+        /// </summary>
+        public void Initialize()
+        {
+			LastMapCenterCoordinate = new GeoCoordinate(UsCenterLatitude, UsCenterLongitude);
+            LastMapZoomLevel = UsZoom;
+            LastFollowMode = true;
+            LastCourseUpMode = false;
+            OfflineMapDownloadOverWiFiOnly = true;
+            SelectedVehicleGuid = null;
+            BuddyTrackingOn = false;
+            BuddyTrackShowMeToNonBuddies = true;
+        }
+		#endregion persisted members
+
+
+        #region NotifyPropertyChanged boilerplate
+
+        /// <summary>
+        /// Keeps subscribers out of binary serialization, so listeners are not saved along with the
+        /// settings.
+        /// </summary>
+        [NonSerialized]
+        PropertyChangedEventHandler propertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add
+            {
+                var headHandler = this.propertyChanged;
+                PropertyChangedEventHandler newHandler;
+                PropertyChangedEventHandler currHandler;
+                do
+                {
+                    currHandler = headHandler;
+                    newHandler = (PropertyChangedEventHandler)Delegate.Combine(currHandler, value);
+                    // If another thread swapped the handler list between the read and the
+                    // exchange, CompareExchange returns that newer list, so the loop retries on
+                    // it. This way no subscription is lost and no lock is needed.
+                    headHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, newHandler, currHandler);
+                } while (headHandler != currHandler);
+            }
+            remove
+            {
+                var headHandler = this.propertyChanged;
+                PropertyChangedEventHandler newHandler;
+                PropertyChangedEventHandler currHandler;
+                do
+                {
+                    currHandler = headHandler;
+                    // Removing a handler that was never added leaves the list as it was, and
+                    // removing the last one leaves null.
+                    newHandler = (PropertyChangedEventHandler)Delegate.Remove(currHandler, value);
+                    headHandler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, newHandler, currHandler);
+                } while (headHandler != currHandler);
+            }
+        }
+
+        public virtual void OnPropertyChanged(string propertyName)
+        {
+            // Copying to a local first means a handler removed on another thread after the null
+            // check cannot make the call below hit null.
+            var eh = this.propertyChanged;
+            if (eh != null)
+            {
+                eh(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion NotifyPropertyChanged boilerplate
+
+
+	}
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using DalleVik.Portable.Models.Summary;
+
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Bearing and Time add to Position. Time decides newest-first order.
+    /// </summary>
+    public class ConnectedVehicleLocation : Position, IConnectedLocation, ILatLon
+    {
+        public int Bearing { get; set; }
+        public System.DateTime Time { get; set; }
+    }
+}

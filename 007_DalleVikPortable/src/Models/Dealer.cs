@@ -1,0 +1,196 @@
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Every setter below follows one rule: a value equal to the current one is ignored. Otherwise
+    /// the value is stored, IsChanged is set and that property's change is raised. Strings compare
+    /// ordinally; other types use ==.
+    /// </summary>
+    public class Dealer : ModelBase, INotifyPropertyChanged
+    {
+        Address address;
+        string email;
+        WeekHours hours;
+        string id;
+        string name;
+        string phone;
+        Position position;
+        ObservableCollection<string> productLines;
+        string website;
+
+        public Dealer()
+        {
+        }
+
+        public Address Address
+        {
+            get
+            {
+                return this.address;
+            }
+            set
+            {
+                if (this.address == value)
+                    return;
+                this.address = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Address);
+            }
+        }
+
+        public string Email
+        {
+            get
+            {
+                return this.email;
+            }
+            set
+            {
+                // Ordinal comparison is case-sensitive, so "Bob" replacing "bob" counts as a
+                // change, as does "" replacing null.
+                if (string.Equals(this.email, value, StringComparison.Ordinal))
+                    return;
+                this.email = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Email);
+            }
+        }
+
+        public WeekHours Hours
+        {
+            get
+            {
+                return this.hours;
+            }
+            set
+            {
+                if (this.hours == value)
+                    return;
+                this.hours = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Hours);
+            }
+        }
+
+        public string Id
+        {
+            get
+            {
+                return this.id;
+            }
+            set
+            {
+                if (string.Equals(this.id, value, StringComparison.Ordinal))
+                    return;
+                this.id = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Id);
+            }
+        }
+
+        public string Name
+        {
+            get
+            {
+                return this.name;
+            }
+            set
+            {
+                if (string.Equals(this.name, value, StringComparison.Ordinal))
+                    return;
+                this.name = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Name);
+            }
+        }
+
+        public string Phone
+        {
+            get
+            {
+                return this.phone;
+            }
+            set
+            {
+                if (string.Equals(this.phone, value, StringComparison.Ordinal))
+                    return;
+                this.phone = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Phone);
+            }
+        }
+
+        public Position Position
+        {
+            get
+            {
+                return this.position;
+            }
+            set
+            {
+                if (this.position == value)
+                    return;
+                this.position = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Position);
+            }
+        }
+
+        public ObservableCollection<string> ProductLines
+        {
+            get
+            {
+                return this.productLines;
+            }
+            set
+            {
+                if (this.productLines == value)
+                    return;
+                this.productLines = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => ProductLines);
+            }
+        }
+
+        public string Website
+        {
+            get
+            {
+                return this.website;
+            }
+            set
+            {
+                if (string.Equals(this.website, value, StringComparison.Ordinal))
+                    return;
+                this.website = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => Website);
+            }
+        }
+
+        #region INotifyPropertyChanged implementation
+
+        /// <summary>
+        /// Targets the event's backing field so subscribed handlers are not serialized with the
+        /// dealer.
+        /// </summary>
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The handler is copied to a local first, so an unsubscribe between the null check and the
+        /// call cannot cause a NullReferenceException.
+        /// </summary>
+        public virtual void OnPropertyChanged(string propertyName)
+        {
+            var handler = this.PropertyChanged;
+            if (handler != null) {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Carries no data. The message type alone is the request.
+    /// </summary>
+    public  class DeleteCacheFilesMessage
+    {
+        public DeleteCacheFilesMessage()
+        {
+        }
+    }
+}

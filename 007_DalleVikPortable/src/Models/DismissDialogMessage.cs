@@ -1,0 +1,13 @@
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Carries no data. The message type alone is the signal.
+    /// </summary>
+    public class DismissDialogMessage
+    {
+        public DismissDialogMessage()
+        {
+
+        }
+    }
+}

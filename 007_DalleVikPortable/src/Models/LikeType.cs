@@ -1,0 +1,13 @@
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Unknown is 0, meaning no reaction is set.
+    /// </summary>
+    public enum LikeType
+    {
+        Unknown,
+        Like,
+        Dislike,
+        Love
+    }
+}

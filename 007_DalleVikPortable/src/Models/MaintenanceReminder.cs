@@ -1,0 +1,40 @@
+using System;
+
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Setters compare ordinally. An equal value, including null to null, neither sets IsChanged
+    /// nor raises a notification.
+    /// </summary>
+    public class MaintenanceReminder : ModelBase
+    {
+        /// <summary>
+        /// Identifiers are strings here, unlike the Guid ids of the JSON maintenance types.
+        /// </summary>
+        public string Id
+        {
+            get { return id; }
+            set { var md = this; if (string.Equals(id, value, StringComparison.Ordinal)) return; id = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Id); }
+        }
+        public string VehicleId
+        {
+            get { return vehicleId; }
+            set { var md = this; if (string.Equals(vehicleId, value, StringComparison.Ordinal)) return; vehicleId = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.VehicleId); }
+        }
+        public string Title
+        {
+            get { return title; }
+            set { var md = this; if (string.Equals(title, value, StringComparison.Ordinal)) return; title = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Title); }
+        }
+        public string Description
+        {
+            get { return description; }
+            set { var md = this; if (string.Equals(description, value, StringComparison.Ordinal)) return; description = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Description); }
+        }
+
+        string id;
+        string vehicleId;
+        string title;
+        string description;
+    }
+}

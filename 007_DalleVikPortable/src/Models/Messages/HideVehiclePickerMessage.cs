@@ -1,0 +1,12 @@
+namespace DalleVik.Portable.Models.Messages
+{
+    /// <summary>
+    /// Carries no data. The message type alone is the signal.
+    /// </summary>
+    public class HideVehiclePickerMessage
+    {
+        public HideVehiclePickerMessage()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using DalleVik.Portable.Models.V2;
+
+namespace DalleVik.Portable.Models.Messages
+{
+    public class ShowInProgressPlannedRideMessage
+    {
+        public PlannedRide PlannedRide { get; private set; }
+
+        /// <summary>
+        /// This is the V2 PlannedRide type, set once at construction.
+        /// </summary>
+        public ShowInProgressPlannedRideMessage(PlannedRide plannedRide)
+        {
+            PlannedRide = plannedRide;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DalleVik.Portable.Models
+{
+  /// <summary>
+  /// Annotation derives from this to place its marker at GeoCoordinate.
+  /// </summary>
+  public class ModelWithLocation : ModelBase
+  {
+    public GeoCoordinate GeoCoordinate { get; set; }
+  }
+}

@@ -1,0 +1,13 @@
+namespace DalleVik.Portable.Models
+{
+    /// <summary>
+    /// Which summary layout ride planning opens with.
+    /// </summary>
+    public enum RidePlanningSummaryViewType
+    {
+        Default,
+        AdHoc,
+        ControlPoint,
+        RideArea,
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalleVik.Portable
+{
+    public class NavigatedToRidingConditionsPopupMessage
+    {
+        /// <summary>
+        /// Has no payload; the message type alone carries the meaning.
+        /// </summary>
+        public NavigatedToRidingConditionsPopupMessage()
+        {
+        }
+    }
+}

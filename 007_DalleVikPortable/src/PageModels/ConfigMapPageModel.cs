@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+using DalleVik.Portable.Interfaces;
+
+namespace DalleVik.Portable.PageModels
+{
+	/// <summary>
+	/// Has no members yet; it only derives from PageModelBase.
+	/// </summary>
+	public class ConfigMapPageModel : PageModelBase
+	{
+		public ConfigMapPageModel ()
+		{
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace DalleVik.Portable.PageModels
+{
+    /// <summary>
+    /// Member names give the navigation targets.
+    /// </summary>
+    public enum NavAction
+    {
+        Garage,
+        TrackRide,
+        NearbyDealers,
+        GroupRide,
+        CheckinContacts
+    }
+}

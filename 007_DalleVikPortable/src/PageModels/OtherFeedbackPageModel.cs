@@ -1,0 +1,21 @@
+using CommonMark;
+using CommonMark.Syntax;
+using Newtonsoft.Json;
+using Rensaren.ConnectedVehicle.Contracts;
+using DalleVik.Portable.Enums;
+using DalleVik.Portable.Features;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Storage;
+
+namespace DalleVik.Portable.PageModels
+{
+    /// <summary>
+    /// Holds no state or commands beyond what PageModelBase provides.
+    /// </summary>
+    public class OtherFeedbackPageModel : PageModelBase
+    {
+        public OtherFeedbackPageModel()
+        {
+        }
+    }
+}

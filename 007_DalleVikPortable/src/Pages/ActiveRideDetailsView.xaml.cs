@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlFilePath("Pages/MapTab/TopDrawerView/ActiveRideDetailsView.xaml")]
+    public partial class ActiveRideDetailsView : Grid
+    {
+        public ActiveRideDetailsView()
+        {
+            // Loads the XAML layout; named child fields stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

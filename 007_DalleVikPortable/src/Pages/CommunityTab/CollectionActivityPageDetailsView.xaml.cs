@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages.CommunityTab
+{
+    [XamlFilePath("Pages/CommunityTab/CollectionActivityPageDetailsView.xaml")]
+    public partial class CollectionActivityPageDetailsView : ActivityPageDetailsCollectionViewBase
+    {
+        public CollectionActivityPageDetailsView()
+        {
+            // Builds the XAML layout, whose bindings read this view's own properties, not
+            // BindingContext.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalleVik.Portable.Pages.CommunityTab
+{
+    public partial class RatingFilterPage : ContentPage
+    {
+        public RatingFilterPage()
+        {
+        }
+    }
+}

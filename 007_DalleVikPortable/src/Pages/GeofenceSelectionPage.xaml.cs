@@ -1,0 +1,38 @@
+using DalleVik.Portable.Controls;
+using DalleVik.Portable.Controls.Notifications;
+using DalleVik.Portable.Map.Mapbox;
+using DalleVik.Portable.Models.Mapbox.RenderSettings;
+using DalleVik.Portable.PageModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class GeofenceSelectionPage
+    {
+        private readonly GeofenceSelectionPageModel viewModel;
+
+        public GeofenceSelectionPage(GeofenceSelectionPageModel pageModel, IFeatureService featureService)
+        {
+            InitializeComponent();
+
+            BindingContext = viewModel = pageModel;
+            // The map gets its own binding context, so bindings set on mapBox resolve their paths
+            // against MapViewModel, not the page model.
+            mapBox.BindingContext = viewModel.MapViewModel;
+
+            clearButton.SetBinding(Button.CommandProperty, nameof(viewModel.ClearCommand));
+            saveButton.SetBinding(Button.CommandProperty, nameof(viewModel.SaveCommand));
+            // TwoWay lets the map write its top margin back to the source.
+            mapBox.SetBinding(MapView.TopMarginProperty, nameof(viewModel.CompassY), BindingMode.TwoWay);
+
+            var backItem = new BackToolbarItem(Device.RuntimePlatform == Device.iOS);
+            backItem.SetBinding(MenuItem.CommandProperty, nameof(viewModel.BackCommand));
+            ToolbarItems.Add(backItem);
+
+            // The title follows the area feature flag.
+            Title = featureService.IsAreaFeatureEnabled() ? StringResources.DrawAreaText.ToTitleCase() : StringResources.AddGeofenceText.ToTitleCase();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderJoinedDataTemplate.xaml")]
+    public partial class GroupSectionHeaderJoinedDataTemplate : DataTemplate
+    {
+        /// <summary>
+        /// Loads the XAML; the header row and its border hide when Count is zero.
+        /// </summary>
+        public GroupSectionHeaderJoinedDataTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

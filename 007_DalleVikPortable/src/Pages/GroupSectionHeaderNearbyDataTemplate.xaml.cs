@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderNearbyDataTemplate.xaml")]
+    public partial class GroupSectionHeaderNearbyDataTemplate : DataTemplate
+    {
+        /// <summary>
+        /// The header shows only while the ancestor GroupRidePageModel reports IsLoggedIn.
+        /// </summary>
+        public GroupSectionHeaderNearbyDataTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

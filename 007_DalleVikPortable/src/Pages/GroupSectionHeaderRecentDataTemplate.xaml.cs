@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderRecentDataTemplate.xaml")]
+    public partial class GroupSectionHeaderRecentDataTemplate : DataTemplate
+    {
+        /// <summary>
+        /// A name-only header with no Count or sign-in checks.
+        /// </summary>
+        public GroupSectionHeaderRecentDataTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlFilePath("Pages/Popups/IgnitionSecurity/IgnitionSecurityInfoPopupPage.xaml")]
+    public partial class IgnitionSecurityInfoPopupPage : PopupPage, INavigablePage
+    {
+        public event EventHandler PageAppearing;
+
+        public IgnitionSecurityInfoPopupPage()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Forwards handlers to the page's own Disappearing event, so subscribers fire when the
+        /// popup disappears.
+        /// </summary>
+        event EventHandler INavigablePage.Disappearing
+        {
+            add { this.Disappearing += value; }
+            remove { this.Disappearing -= value; }
+        }
+
+        /// <summary>
+        /// Passes through to the page's BindingContext, so the XAML bindings see it.
+        /// </summary>
+        object INavigablePage.BindingContext
+        {
+            get { return this.BindingContext; }
+            set { this.BindingContext = value; }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DalleVik.Portable.Pages
+{
+    /// <summary>
+    /// Page that only sets its title, cased the same way as the settings title.
+    /// </summary>
+    public class OtherFeedbackPage : PageBase
+    {
+        public OtherFeedbackPage()
+        {
+            Title = Extensions.StringExtensions.SkuCasing(Helpers.StringResources.OtherFeedbackPageTitle);
+        }
+    }
+}

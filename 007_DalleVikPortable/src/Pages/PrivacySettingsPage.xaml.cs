@@ -1,0 +1,15 @@
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+	[XamlFilePath("Pages/OwnerControls/Privacy/PrivacySettingsPage.xaml")]
+	public partial class PrivacySettingsPage : PageBase
+	{
+		public PrivacySettingsPage()
+		{
+			// Builds the XAML view; its bindings expect a PrivacySettingsPageModel BindingContext.
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using DalleVik.Portable.Controls.Buttons;
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RemoteLocationServicesTogglePopupPage : RGPopupPageBase
+    {
+        /// <summary>
+        /// No BindingContext is set here; the caller supplies one exposing ConfirmCommand and
+        /// CancelCommand.
+        /// </summary>
+        public RemoteLocationServicesTogglePopupPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Rensaren.Mobile.Hybrids.Interfaces;
+
+namespace DalleVik.Portable.Pages
+{
+    /// <summary>
+    /// States of the riding conditions popup while the rider rates, sends, or sees a failure.
+    /// </summary>
+    public enum RidingConditionsPopupState
+    {
+        Rating,
+        Submitting,
+        Error
+    }
+}

@@ -1,0 +1,20 @@
+#nullable enable
+
+using Xamarin.Forms;
+using Chassis.Controls.ViewModels;
+using Rensaren.Mobile.Hybrids.Controls;
+using DalleVik.Portable.Models.Units;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.PageModels.Base;
+using DalleVik.Portable.Logging;
+using MvvmHelpers;
+using System.Collections.Concurrent;
+using RoleService.Contracts;
+using DalleVik.Portable.PageModels.Maintenance;
+using Splat;
+
+namespace DalleVik.Portable.Pages
+{
+}

@@ -1,0 +1,19 @@
+#nullable disable
+
+using DalleVik.Portable.ViewModels.DebugTab;
+using Xamarin.Forms.Xaml;
+
+namespace DalleVik.Portable.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ValidateAppDataPage : PageBase
+    {
+        public ValidateAppDataPage()
+        {
+            InitializeComponent();
+            // Every XAML binding and each GetDetailsCommand parameter string resolves against this
+            // view model.
+            BindingContext = new ValidateAppDataViewModel();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using DalleVik.Portable.Map;
+using DalleVik.Portable.Map.Mapbox;
+using DalleVik.Portable.Models;
+using TrailSystem;
+
+namespace DalleVik.Portable.Services
+{
+    public interface ITrailSystemService
+    {
+        event EventHandler<TrailSystemEventArgs> OnTrailSystemRequested;
+        /// <summary>
+        /// Reads the trail system for a coordinate from map data bundled with the app.
+        /// </summary>
+        TrailSystem.TrailSystem GetTrailSystemFromBakedMapDataByCoordinate(ILatLon coordinate);
+        /// <summary>
+        /// Builds a trail system from a map point feature.
+        /// </summary>
+        TrailSystem.TrailSystem ToTrailSystem(PointFeature trailSystemMapFeature);
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using AppCommon;
+
+namespace DalleVik.Portable
+{
+    public static class StringExtensions
+    {
+        public static string SkuCasing(this string oldString)
+        {
+            var localString = oldString;
+
+            // Only the GEM edition keeps the original casing.
+            if(AppConfig.AppSku != AppSku.GEM)
+            {
+                localString = oldString.ToUpper();
+            }
+
+            return localString;
+        }
+
+        public static string EnsureLogExtension(this string path)
+        {
+            var file = path;
+
+            // Case-insensitive check, so "run.LOG" is left as is rather than becoming
+            // "run.LOG.log".
+            if (!file.ToLower().EndsWith(".log", StringComparison.Ordinal))
+            {
+                file += ".log";
+            }
+
+            return file;
+        }
+    }
+}

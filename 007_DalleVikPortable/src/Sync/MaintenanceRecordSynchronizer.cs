@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DalleVik.Portable.Http;
+using DalleVik.Portable.Sync;
+using DalleVik.Portable.ViewModels;
+using DalleVik.Portable.Storage;
+using Splat;
+using Newtonsoft.Json;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Services;
+
+namespace DalleVik.Portable.Sync
+{
+	/// <summary>
+	/// Runs the base sync once per vehicle of the signed-in user, with vehicleToSync telling the
+	/// overrides which vehicle's records to compare.
+	/// </summary>
+	public class MaintenanceRecordSynchronizer : SynchronizerBase <MaintenanceRecord>, IEnableLogger
+	{
+		private UserRepository userRepository;
+		private IMaintenanceRecordServiceClient maintenanceRecordServiceClient;
+		private Vehicle vehicleToSync;
+
+		public MaintenanceRecordSynchronizer (
+			UserRepository userRepository,
+			IMaintenanceRecordServiceClient maintenanceRecordServiceClient
+		)
+		{
+			this.userRepository = userRepository;
+			this.maintenanceRecordServiceClient = maintenanceRecordServiceClient;
+		}
+
+		public override async Task Synchronize()
+		{
+			var user = await this.userRepository.Get();
+
+			foreach (var vehicle in user.Vehicles)
+			{
+				// Must be set before base.Synchronize, since every override reads this field;
+				// vehicles are awaited one at a time, so the field never changes during a pass.
+				this.vehicleToSync = vehicle;
+				await base.Synchronize();
+			}
+		}
+
+		protected override Task<IEnumerable<MaintenanceRecord>> GetLocalModels()
+		{
+			var tcs = new TaskCompletionSource<IEnumerable<MaintenanceRecord>>();
+
+			// Hands back the live list rather than a copy, so the diff is computed against the
+			// same list that UpdateLocalModels edits.
+			tcs.SetResult(this.vehicleToSync.MaintenanceRecords);
+			return tcs.Task;
+		}
+
+		protected override async Task<IEnumerable<MaintenanceRecord>> GetRemoteModels()
+		{
+			return await this.maintenanceRecordServiceClient.GetByVehicleId(this.vehicleToSync.Guid);
+		} 
+
+		protected override async Task UpdateLocalModels()
+		{
+			foreach (var updated in SyncDiff.Updated)
+			{
+				// Removes the old record by Guid and then adds the new one, so an updated record
+				// moves to the end of the list.
+				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.Find(m => m.Guid.Equals(updated.Guid)));
+				this.vehicleToSync.MaintenanceRecords.Add((MaintenanceRecord)updated);
+			}
+
+			foreach (var deleted in SyncDiff.Deleted)
+			{
+				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.Find(m => m.Guid.Equals(deleted.Guid)));
+			}
+
+			foreach (var inserted in SyncDiff.Inserted)
+			{
+				this.vehicleToSync.MaintenanceRecords.Add((MaintenanceRecord)inserted);
+			}
+				
+			// Saves the whole user once, after all local edits for this vehicle are made.
+			await this.userRepository.Update();
+		}
+
+		protected override async Task UpdateRemoteModels()
+		{
+			// Delete
+			foreach (var deleted in SyncDiff.Deleted)
+			{
+				await this.maintenanceRecordServiceClient.Delete(deleted.Guid).ConfigureAwait(false);
+			}
+
+			// Insert
+			foreach (var inserted in SyncDiff.Inserted)
+			{
+				await this.maintenanceRecordServiceClient.Insert((MaintenanceRecord)inserted).ConfigureAwait(false);
+			}
+
+			// Update
+			foreach (var updated in SyncDiff.Updated)
+			{
+				await this.maintenanceRecordServiceClient.Update((MaintenanceRecord)updated).ConfigureAwait(false);
+			}
+		}
+	}
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Threading.Tasks;
+using Splat;
+
+namespace DalleVik.Portable
+{
+    public static class TaskExtensions
+    {
+        /// <summary>
+        /// Used to suppress awaiting on methods to remove compiler warnings about awaiting in Android builds
+        /// </summary>
+        public static void Forget(this Task task)
+        {
+        }
+
+        public static void LogFaulted(this Task task, string message, IEnableLogger logger)
+        {
+            // Only faulted tasks are logged. Success and cancellation pass without a log entry.
+            task.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    if (t.Exception != null)
+                        logger.Log().WarnException(message, t.Exception.GetBaseException());
+                    else
+                        logger.Log().Warn(message);
+                }
+            }).Forget();
+        }
+
+        /// <summary>
+        /// The await rethrows the unwrapped exception and also catches cancellation, so unlike
+        /// LogFaulted a canceled task is logged.
+        /// </summary>
+        public static async Task AwaitAndLogFaulted(this Task task, string message, IEnableLogger logger)
+        {
+            try 
+            {
+                await task;
+            }
+            catch (Exception ex)
+            {
+                logger.Log().WarnException(message, ex);
+            }
+        }
+    }
+}

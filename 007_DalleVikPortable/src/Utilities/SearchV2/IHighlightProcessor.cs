@@ -1,0 +1,9 @@
+using System;
+
+namespace DalleVik.Portable.Utilities.SearchV2
+{
+  public interface IHighlightProcessor
+  {
+    String[] GetFulltextItems ( String fulltext );
+  }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Storage;
+using Splat;
+using DalleVik.Portable.Sync;
+using Akavache;
+
+namespace DalleVik.Portable
+{
+	public class WaypointSynchronizer : SynchronizerBase<Waypoint>, IEnableLogger
+	{
+		private WaypointRepository waypointRepository;
+		private IWaypointServiceClient waypointServiceClient;
+
+		public WaypointSynchronizer (WaypointRepository waypointRepository, IWaypointServiceClient waypointServiceClient)
+		{
+			this.waypointRepository = waypointRepository;
+			this.waypointServiceClient = waypointServiceClient;
+		}
+
+		protected override async Task<IEnumerable<Waypoint>> GetLocalModels ()
+		{
+			var models = await waypointRepository.GetAll(true);
+			return models;
+		}
+
+		protected override async Task<IEnumerable<Waypoint>> GetRemoteModels ()
+		{
+			var models = await waypointServiceClient.Get().ConfigureAwait(false);
+			return models;
+		}
+
+		/// <summary>
+		/// Inserts are written first, then updates, then deletes. A waypoint found in both the
+		/// added and the deleted lists therefore ends up deleted.
+		/// </summary>
+		protected override async Task UpdateLocalModels ()
+		{
+			foreach (var newLocalWaypoint in LocalAdded) {
+				await waypointRepository.InsertOrUpdate(newLocalWaypoint);
+			}
+			foreach (var updatedWaypoint in LocalUpdated) {
+				await waypointRepository.InsertOrUpdate(updatedWaypoint);
+			}
+			foreach (var deletedWaypoint in LocalDeleted) {
+				// Deletion goes by Id alone, so only the Id of each deleted waypoint matters here.
+				await waypointRepository.DeleteById(deletedWaypoint.Id);
+			}
+		}
+
+		/// <summary>
+		/// Each service call is awaited before the next starts, so a failure stops the remaining
+		/// calls, while the earlier ones stay applied.
+		/// </summary>
+		protected override async Task UpdateRemoteModels ()
+		{
+			foreach (var newLocalWaypoint in LocalAdded) {
+				await waypointServiceClient.Add(newLocalWaypoint).ConfigureAwait(false);
+			}
+			foreach (var updatedWaypoint in LocalUpdated) {
+				await waypointServiceClient.Update(updatedWaypoint).ConfigureAwait(false);
+			}
+			foreach (var deletedWaypoint in LocalDeleted) {
+				await waypointServiceClient.Delete(deletedWaypoint).ConfigureAwait(false);
+			}
+		}
+	}
+}

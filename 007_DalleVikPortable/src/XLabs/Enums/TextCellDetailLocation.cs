@@ -1,0 +1,10 @@
+using Xamarin.Forms;
+
+namespace XLabs.Enums
+{
+  public enum TextCellDetailLocation
+  {
+    Below=0,
+    Right=1
+  }
+}
