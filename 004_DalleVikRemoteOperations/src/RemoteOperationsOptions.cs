@@ -13,6 +13,10 @@ public class RemoteOperationsOptions
     public string Name { get; set; } = string.Empty;
     public string Version { get; set; } = string.Empty;
     /// <summary>
+    /// A plain MQTT broker to use in place of the signed AWS websocket, e.g. "tcp://127.0.0.1:1883".
+    /// </summary>
+    public string BrokerUri { get; set; }
+    /// <summary>
     /// Starts empty so callers can enumerate it even when the section lists no connections.
     /// </summary>
     public List<IRemoteOpsConnectionOptions> Connections { get; set; } = new();

@@ -1,4 +1,4 @@
-using MQTTnet.Client;
+using MQTTnet;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

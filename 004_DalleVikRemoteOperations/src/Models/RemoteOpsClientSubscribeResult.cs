@@ -1,5 +1,5 @@
 using System;
-using MQTTnet.Client;
+using MQTTnet;
 
 namespace DalleVik.RemoteOperations.Models;
 

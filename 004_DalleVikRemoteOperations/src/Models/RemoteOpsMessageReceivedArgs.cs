@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Packets;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
