@@ -249,7 +249,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     // command-update step, so it is empty when passed to the eligibility query.
                     var eligibleCommandCodeList = new List<VehicleCommandCodes>();
 
-                    var commandUpdateMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.CommandUpdates);
+                    var commandUpdateMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility);
 
                     if (commandUpdateMessageHandler != null)
                     {
@@ -259,11 +259,11 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             .GetEligibilityOfOperations(new TcuCommandCodeArgs(vehicle.Vin, eligibleCommandCodeList));
 
                         // Current states are fed to the handler before subscribing, giving it a
-                        // baseline before live messages arrive. Only results tagged CommandUpdates
+                        // baseline before live messages arrive. Only results tagged RemoteCommandEligibility
                         // are processed.
                         foreach (var commandUpdate in eligibilityTcuArgs)
                         {
-                            if (commandUpdate is ITcuCommandUpdate tcuCommandUpdate && tcuCommandUpdate.TcuOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.CommandUpdates)
+                            if (commandUpdate is ITcuCommandUpdate tcuCommandUpdate && tcuCommandUpdate.TcuOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility)
                             {
                                 await commandUpdateMessageHandler.ProcessCommandUpdate(tcuCommandUpdate);
                             }
@@ -275,7 +275,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         var commandUpdateArgs = new TcuSubscriptionArgs()
                         {
                             Vins = new List<string> { vehicle.Vin },
-                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.CommandUpdates,
+                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility,
                             OperationMessageHandler = commandUpdateMessageHandler,
                         };
 
@@ -295,7 +295,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     // eligible command code exists.
                     if (eligibleCommandCodeList.Any())
                     {
-                        var commandStatusMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.CommandStatus);
+                        var commandStatusMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates);
                         if (commandStatusMessageHandler != null)
                         {
                             if (showDebugInfo) { };
@@ -304,10 +304,10 @@ namespace DalleVik.Portable.Services.RemoteOperations
                                 .GetStatusOfOperations(new TcuCommandCodeArgs(vehicle.Vin, eligibleCommandCodeList));
 
                             // Same order as above: current statuses are processed first, then the
-                            // live subscription is opened. Only CommandStatus results are used.
+                            // live subscription is opened. Only RemoteCommandUpdates results are used.
                             foreach (var commandUpdate in eligibilityTcuArgs)
                             {
-                                if (commandUpdate is ITcuCommandUpdate tcuCommandUpdate && tcuCommandUpdate.TcuOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.CommandStatus)
+                                if (commandUpdate is ITcuCommandUpdate tcuCommandUpdate && tcuCommandUpdate.TcuOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates)
                                 {
                                     await commandStatusMessageHandler.ProcessCommandUpdate(tcuCommandUpdate);
                                 }
@@ -318,7 +318,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             var commandStatusArgs = new TcuSubscriptionArgs()
                             {
                                 Vins = new List<string> { vehicle.Vin },
-                                SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.CommandStatus,
+                                SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates,
                                 OperationMessageHandler = commandStatusMessageHandler,
                             };
 
@@ -326,7 +326,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         }
                     }
 
-                    var alertUpdatesMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.AlertUpdates);
+                    var alertUpdatesMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts);
                     // Alerts need the view_active_alerts permission. Comparing with true makes
                     // missing connected data mean no subscription.
                     if (alertUpdatesMessageHandler != null && vehicle.ConnectedVehicleData?.DoesRiderHavePermission(riderId, "view_active_alerts") == true)
@@ -336,7 +336,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         var commandStatusArgs = new TcuSubscriptionArgs()
                         {
                             Vins = new List<string> { vehicle.Vin },
-                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.AlertUpdates,
+                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts,
                             OperationMessageHandler = alertUpdatesMessageHandler,
                         };
 
@@ -374,7 +374,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     // All three operations are unsubscribed whenever a handler exists, whether or
                     // not this vehicle was subscribed to them. The order is status, updates, then
                     // alerts.
-                    var commandStatusMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.CommandStatus);
+                    var commandStatusMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates);
                     if (commandStatusMessageHandler != null)
                     {
                         if (showDebugInfo) { };
@@ -382,14 +382,14 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         var args = new TcuSubscriptionArgs()
                         {
                             Vins = new List<string> { vehicle.Vin },
-                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.CommandStatus,
+                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates,
                             OperationMessageHandler = commandStatusMessageHandler,
                         };
 
                         remoteOperationsService.UnsubscribeFromOperations(args);
                     }
 
-                    var commandUpdateMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.CommandUpdates);
+                    var commandUpdateMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility);
                     if (commandUpdateMessageHandler != null)
                     {
                         if (showDebugInfo) { };
@@ -397,14 +397,14 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         var args = new TcuSubscriptionArgs()
                         {
                             Vins = new List<string> { vehicle.Vin },
-                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.CommandUpdates,
+                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility,
                             OperationMessageHandler = commandUpdateMessageHandler,
                         };
 
                         remoteOperationsService.UnsubscribeFromOperations(args);
                     }
 
-                    var alertUpdatesMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.AlertUpdates);
+                    var alertUpdatesMessageHandler = GetMessageHandler(TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts);
                     if (alertUpdatesMessageHandler != null)
                     {
                         if (showDebugInfo) { };
@@ -412,7 +412,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                         var args = new TcuSubscriptionArgs()
                         {
                             Vins = new List<string> { vehicle.Vin },
-                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.AlertUpdates,
+                            SubscriptionOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts,
                             OperationMessageHandler = alertUpdatesMessageHandler,
                         };
 
