@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
 using MQTTnet;
+using MQTTnet.Adapter;
 using DalleVik.RemoteOperations.Models;
 using DalleVik.RemoteOperations.MQTT;
 using DalleVik.RemoteOperations.Threading;
@@ -68,8 +69,11 @@ namespace DalleVik.RemoteOperations.AWS
                             { { "x-amz-customauthorizer-name", ConnectionOptions.AuthorizerName } }))
                     .WithTlsOptions(o => o.UseTls());
 
-            // A refused connection throws, which tells the caller the connection failed.
-            await mqttClient.ConnectAsync(builder.Build());
+            // MQTTnet 5 answers a refusal with a result code; the callers learn of a failed
+            // connection by an exception.
+            var result = await mqttClient.ConnectAsync(builder.Build());
+            if (result.ResultCode != MqttClientConnectResultCode.Success)
+                throw new MqttConnectingFailedException($"The broker refused the connection: {result.ResultCode} {result.ReasonString}", null);
         });
 
         public Task Disconnect() => connectionMutex.Lock(async () =>
