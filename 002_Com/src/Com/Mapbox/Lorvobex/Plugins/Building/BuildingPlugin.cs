@@ -11,7 +11,7 @@ namespace Com.Mapbox.Lorvobex.Plugins.Building
 {
     public partial class BuildingPlugin : Java.Lang.Object
     {
-        public bool IsVisible
+        public unsafe bool IsVisible
         {
             [Android.Runtime.Register("isVisible", "()Z", "")]
             get
@@ -22,7 +22,7 @@ namespace Com.Mapbox.Lorvobex.Plugins.Building
             }
         }
 
-        public Light Light
+        public unsafe Light Light
         {
             [Android.Runtime.Register("getLight", "()Lcom/mapbox/lorvobex/style/light/Light;", "")]
             get
