@@ -1,0 +1,47 @@
+// Stands in for AndroidX AppCompat (AppCompatActivity, Toolbar, AppCompat widgets): plain subclasses of the Mono.Android stand-in views.
+using System;
+using Android.Content;
+using Android.Runtime;
+
+namespace AndroidX.AppCompat.App
+{
+    [Register("androidx/appcompat/app/AppCompatActivity", DoNotGenerateAcw = true)]
+    public class AppCompatActivity : Android.App.Activity
+    {
+        public AppCompatActivity() { }
+        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public Widget.Toolbar Toolbar { get; private set; }
+        public void SetSupportActionBar(Widget.Toolbar toolbar) => Toolbar = toolbar;
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    [Register("androidx/appcompat/widget/Toolbar", DoNotGenerateAcw = true)]
+    public class Toolbar : Android.Views.ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+        protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+        public Android.Graphics.Drawables.Drawable NavigationIcon { get; set; }
+        public Android.Graphics.Drawables.Drawable Logo { get; set; }
+        public void SetTitleTextColor(int color) { }
+    }
+
+    [Register("androidx/appcompat/widget/AppCompatTextView", DoNotGenerateAcw = true)]
+    public class AppCompatTextView : Android.Widget.TextView
+    {
+        public AppCompatTextView(Context context) : base(context) { }
+        protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    [Register("androidx/appcompat/widget/AppCompatButton", DoNotGenerateAcw = true)]
+    public class AppCompatButton : Android.Widget.Button
+    {
+        public AppCompatButton(Context context) : base(context) { }
+        protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
+
+namespace AndroidX.AppCompat.View.Menu { }
