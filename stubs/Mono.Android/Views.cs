@@ -137,6 +137,8 @@ namespace Android.Views
         public virtual void Draw(Canvas canvas) { OnDraw(canvas); DispatchDraw(canvas); }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual void OnAttachedToWindow() { }
+        protected virtual void DrawableStateChanged() { }
+        protected virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
         protected virtual void OnDetachedFromWindow() { }
         public void Invalidate() { }
         public virtual void RequestLayout() { }
