@@ -1,0 +1,295 @@
+// Stand-in for the app's servers: the endpoints that compute their answer from what is stored.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Http;
+using static Backend.Program;
+
+namespace Backend;
+
+static class Compute
+{
+    const string Commands = "remoteoperations/api/v1/remote-operations";
+    static readonly string[] Pending = { "Pending", "PendingKeyOn", "SentToVehicle", "Processing", "ProcessedOnDevice" };
+    static readonly int[] KnownCodes = { 23, 4001, 4002, 4003 };
+
+    /// <summary>Method, path pattern, whether it may be called without sign-in, and the handler.</summary>
+    internal static readonly (string Method, string Pattern, bool Open, Func<Req, IResult> Run)[] Routes =
+    {
+        ("GET", "trail/vehicle/*/readings", false, r => Merge(Db.In(r.Full).Where(d => !d.Deleted)) is JsonObject o ? Ok(o) : Results.NoContent()),
+        ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Has(d.Body, r.Q("search")))
+            .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
+        ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
+            ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
+        ("GET", "trail/place", true, Places), ("GET", "trail/place/standard", true, Places), ("GET", "search/place", true, Places),
+        ("POST", "trail/v2/waypoints/public", true, r => Ok(Json.Array(Db.In("trail/v2/waypoints").Where(d => !d.Deleted).Select(d => d.Body)))),
+        ("POST", "trail/geofeatures/ride-condition/multiple", true,
+            r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
+        ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
+        ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
+        ("GET", "trail/group-ride/messages", false, r => Ok(Room(r.Q("groupId"), r.Q("messagesAfter")))),
+        ("GET", "trail/group-ride/messages-for-all-groups", false,
+            r => Ok(new JsonArray(MyGroups(r).Select(g => (JsonNode)Room(g.Id, r.Q("messagesAfter"))).ToArray()))),
+        ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search/retrieve", true, r => Ok(Found(r, Searchable(r).Where(x =>
+            (r.Body?["id"] as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
+        ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
+        ("POST", "routing/api/v1/routing/route", false, Route),
+        ("GET", "connectedvehicle/api/v1/Location", false, r => Ok(new JsonObject
+            { ["vin"] = r.Q("vin"), ["locations"] = Locations(r.Q("vin"), int.TryParse(r.Q("count"), out var c) ? c : 1) })),
+        ("GET", "connectedvehicle/api/v1/Location/location-history", false, History),
+        ("POST", "connectedvehicle/api/v1/Location/multiple-vehicles", false, r => Ok(new JsonObject
+        {
+            ["responses"] = new JsonArray(Each(r).Select(q => (JsonNode)new JsonObject
+                { ["vin"] = Json.Str(q, "vin"), ["locations"] = Locations(Json.Str(q, "vin"), (int)(Json.Num(q, "count") ?? 1)) }).ToArray())
+        })),
+        ("POST", "connectedvehicle/api/v1/vehicle-settings/ride/multiple-vehicles", false, r => Ok(Json.Array(Each(r).Select(q => Json.Str(q, "vin"))
+            .Select(v => Db.Find($"#connectedvehicle/api/v1/vehicle-settings/{v}/ride", "@")).Where(d => d != null).Select(d => d.Body)))),
+        ("POST", "connectedvehicle/api/v1/summaries/vehicle", false, r => Ok(new JsonArray(Each(r).Select(q => (JsonNode)Summary(Json.Str(q, "vin"))).ToArray()))),
+        ("POST", "remoteoperations/api/v2/remote-operations", false, PostCommands),
+        ("PATCH", Commands + "/*", false, UpdateCommand), ("PUT", Commands + "/*", false, UpdateCommand),
+        ("GET", Commands, false, r => Ok(Json.Array(Db.In(Commands).Where(d => !d.Deleted && Json.Str(d.Body, "vin") == r.Q("vin")
+                && (r.Q("code") == null || r.Q("code").Split(',').Contains(Json.Str(d.Body, "code")))
+                && (r.Q("status") == null || r.Q("status").Split(',').Contains(Json.Str(d.Body, "status"), StringComparer.OrdinalIgnoreCase)))
+            .Reverse().Take(int.TryParse(r.Q("top"), out var t) ? t : int.MaxValue).Select(d => d.Body)))),
+        ("GET", "remoteoperations/api/v1/eligibility/*", false, r => Ok(Eligibility(r.Segs[3]))),
+    };
+
+    static bool Has(JsonObject o, string text) => string.IsNullOrWhiteSpace(text)
+        || new[] { "name", "title", "description" }.Any(k => Json.Str(o, k)?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true);
+
+    static IEnumerable<JsonObject> Each(Req r) => (r.Body as JsonArray ?? new JsonArray()).Select(n => n as JsonObject ?? new JsonObject { ["vin"] = n?.ToString() });
+
+    /// <summary>The latest value of each field over the given readings, oldest first.</summary>
+    static JsonObject Merge(IEnumerable<Doc> docs)
+    {
+        JsonObject m = null;
+        foreach (var d in docs)
+        {
+            m ??= new JsonObject();
+            foreach (var p in d.Body.Where(p => p.Value != null))
+            {
+                m[p.Key] = p.Value.DeepClone();
+            }
+        }
+        return m;
+    }
+
+    static IEnumerable<Doc> Readings(string vin) => Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted
+        && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase) && Json.Num(d.Body, "lat") != null)
+        .OrderBy(d => Json.Date(Json.Str(d.Body, "time") ?? "") ?? d.Received);
+
+    static JsonObject Location(Doc d) => new()
+    {
+        ["latitude"] = Json.Num(d.Body, "lat"), ["longitude"] = Json.Num(d.Body, "lon"), ["bearing"] = (int)(Json.Num(d.Body, "bearing", "heading") ?? 0),
+        ["time"] = Json.Str(d.Body, "time") ?? d.Received.ToString("O"),
+    };
+
+    /// <summary>A vehicle's locations, newest first, from the readings posted for it.</summary>
+    static JsonArray Locations(string vin, int count) => new(Readings(vin).Reverse().Take(Math.Max(count, 1)).Select(d => (JsonNode)Location(d)).ToArray());
+
+    static IResult History(Req r)
+    {
+        var from = Json.Date(r.Q("start") ?? "") ?? DateTime.MinValue;
+        var to = Json.Date(r.Q("stop") ?? "") ?? DateTime.MaxValue;
+        var list = Readings(r.Q("vin")).Select(Location).Where(l => Json.Date(Json.Str(l, "time")) is DateTime t && t >= from && t <= to).ToList();
+        return Ok(new JsonObject { ["vin"] = r.Q("vin"), ["locations"] = new JsonArray(list.ToArray()), ["records"] = list.Count, ["size"] = list.Count, ["page"] = 1 });
+    }
+
+    static JsonObject Summary(string vin)
+    {
+        JsonNode Doc(string path) => Db.Find("#connectedvehicle/api/v1/" + path, "@") is Doc d && !d.Deleted ? d.Body.DeepClone() : null;
+        var s = new JsonObject
+        {
+            ["vin"] = vin, ["rideSettings"] = Doc($"vehicle-settings/{vin}/ride"), ["privacySettings"] = Doc($"vehicle-privacy-settings/{vin}"),
+            ["locationSecuritySettings"] = Doc($"vehicle-settings/{vin}/security"), ["ignitionSecurity"] = Doc($"vehicle-settings/{vin}/ignition-security"),
+            ["telemetry"] = Merge(Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted && Json.Str(d.Body, "vin") == vin)),
+            ["latestLocation"] = Locations(vin, 1).FirstOrDefault()?.DeepClone(),
+            ["activeAlert"] = Db.In("connectedvehicle/api/v1/active-alerts").LastOrDefault(d => !d.Deleted && Json.Str(d.Body, "vin") == vin)?.Body.DeepClone(),
+        };
+        foreach (var k in s.Where(p => p.Value == null).Select(p => p.Key).ToList())
+        {
+            s.Remove(k);
+        }
+        return s;
+    }
+
+    static IResult Places(Req r)
+    {
+        double? Q(string k) => double.TryParse(r.Q(k), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : null;
+        var (lat, lon, radius) = (Q("latitude"), Q("longitude"), Q("metersRadius") ?? double.MaxValue);
+        var found = Db.In("trail/place").Where(d => !d.Deleted && (lat == null || lon == null
+            || (Point(d.Body) is (double y, double x) && Meters(lat.Value, lon.Value, y, x) <= radius)));
+        return Ok(new JsonObject { ["type"] = "FeatureCollection", ["features"] = Json.Array(found.Select(d => d.Body)) });
+    }
+
+    /// <summary>A document's position: a GeoJSON point geometry, or latitude/longitude fields.</summary>
+    static (double, double)? Point(JsonObject o)
+    {
+        if (Json.Get(o, "geometry") is JsonObject g && Json.Get(g, "coordinates") is JsonArray c && c.Count >= 2 && c[0] is JsonValue)
+        {
+            return ((double)c[1], (double)c[0]);
+        }
+        var lat = Json.Num(o, "latitude", "lat");
+        var lon = Json.Num(o, "longitude", "lon", "lng");
+        return lat != null && lon != null ? (lat.Value, lon.Value) : null;
+    }
+
+    static double Meters(double lat1, double lon1, double lat2, double lon2)
+    {
+        double R(double d) => d * Math.PI / 180;
+        var h = Math.Pow(Math.Sin(R(lat2 - lat1) / 2), 2) + Math.Cos(R(lat1)) * Math.Cos(R(lat2)) * Math.Pow(Math.Sin(R(lon2 - lon1) / 2), 2);
+        return 2 * 6371000 * Math.Asin(Math.Sqrt(h));
+    }
+
+    /// <summary>The route through the given points: one straight off-trail segment per requested leg.</summary>
+    static IResult Route(Req r)
+    {
+        var legs = (r.Body?["segments"] as JsonArray ?? Json.Get(r.Body as JsonObject, "segments") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(s =>
+        {
+            double V(string k) => Json.Num(s, k) ?? 0;
+            var length = Meters(V("startLatitude"), V("startLongitude"), V("endLatitude"), V("endLongitude"));
+            return (JsonNode)new JsonObject
+            {
+                ["type"] = "Feature",
+                ["geometry"] = new JsonObject
+                {
+                    ["type"] = "LineString",
+                    ["coordinates"] = new JsonArray(new JsonArray(V("startLongitude"), V("startLatitude")), new JsonArray(V("endLongitude"), V("endLatitude"))),
+                },
+                ["properties"] = new JsonObject { ["segmentType"] = "OffTrail", ["distance"] = length },
+            };
+        });
+        return Ok(new JsonObject { ["results"] = new JsonArray(new JsonObject { ["type"] = "FeatureCollection", ["features"] = new JsonArray(legs.ToArray()) }) });
+    }
+
+    static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted
+        && (g.Owner == r.User || Db.Find($"#trail/group-ride/group/{g.Id}/member", r.User + "@") is Doc m && !m.Deleted));
+
+    static JsonObject Room(string groupId, string after)
+    {
+        var since = Json.Date(after ?? "") ?? DateTime.MinValue;
+        var messages = Db.In("trail/group-ride/messages").Where(d => !d.Deleted && d.Received > since
+            && string.Equals(Json.Str(d.Body, "groupId"), groupId, StringComparison.OrdinalIgnoreCase));
+        return new JsonObject { ["groupId"] = groupId, ["nextMessagesAfter"] = Json.Now(), ["messages"] = Json.Array(messages.Select(d => d.Body)) };
+    }
+
+    /// <summary>What search sees: the caller's own documents and the public ones, with the result type their collection stands for.</summary>
+    static IEnumerable<(Doc Doc, string Type)> Searchable(Req r)
+    {
+        var types = (Json.Get(r.Body as JsonObject, "types") as JsonArray)?.Select(t => t?.ToString()).ToList();
+        var type = Json.Str(r.Body as JsonObject, "type");
+        foreach (var d in Db.Under("trail").Where(d => !d.Deleted))
+        {
+            var kind = d.Coll switch
+            {
+                "trail/geofeatures/geofence" => "Area",
+                "trail/geofeatures/planned-ride" or "trail/v2/planned-rides" => "PlannedRide",
+                "trail/collections" => "Collection",
+                "trail/v2/waypoints" => "PublicWaypoint",
+                "trail/v1/trailsystems" => "TrailSystem",
+                "trail/place" => "Poi",
+                var c when c.Contains("dealer") => "Dealer",
+                var c when c.Contains("waypoint") => "Waypoint",
+                var c when c.EndsWith("rides") || c.Contains("recording") => "TrackedRide",
+                _ => null,
+            };
+            var open = kind is "PublicWaypoint" or "TrailSystem" or "Poi" or "Dealer";
+            if (kind != null && (open || d.Owner == r.User) && (types == null || types.Count == 0 || types.Contains(kind, StringComparer.OrdinalIgnoreCase))
+                && (type == null || string.Equals(type, kind, StringComparison.OrdinalIgnoreCase)))
+            {
+                yield return (d, kind);
+            }
+        }
+    }
+
+    static JsonObject Props(Doc d, string type)
+    {
+        var p = d.Body.DeepClone().AsObject();
+        p["resultType"] = type;
+        p["searchType"] = type;
+        return p;
+    }
+
+    static JsonObject Found(Req r, IEnumerable<(Doc Doc, string Type)> hits)
+    {
+        var limit = (int?)Json.Num(r.Body as JsonObject, "limit") is int n && n > 0 ? n : 5;
+        var features = hits.Take(limit).Select(x => (JsonNode)new JsonObject
+        {
+            ["type"] = "Feature",
+            ["geometry"] = Point(x.Doc.Body) is (double lat, double lon) ? new JsonObject { ["type"] = "Point", ["coordinates"] = new JsonArray(lon, lat) } : null,
+            ["properties"] = Props(x.Doc, x.Type),
+        });
+        return new JsonObject
+        {
+            ["sessionId"] = Json.Str(r.Body as JsonObject, "sessionId") ?? Guid.NewGuid().ToString(),
+            ["results"] = new JsonObject { ["type"] = "FeatureCollection", ["features"] = new JsonArray(features.ToArray()) },
+        };
+    }
+
+    /// <summary>Each posted command is stored as pending and its update published on the vehicle's topics.</summary>
+    static IResult PostCommands(Req r)
+    {
+        var made = Each(r).Select(q =>
+        {
+            var props = new JsonObject();
+            foreach (var p in q.Where(p => p.Key is not ("vin" or "code" or "startDate")))
+            {
+                props[p.Key] = p.Value is JsonValue v ? v.ToString() : p.Value?.ToJsonString();
+            }
+            var code = Json.Str(q, "code");
+            var cmd = new JsonObject
+            {
+                ["vin"] = Json.Str(q, "vin"), ["code"] = int.TryParse(code, out var c) ? c : 0, ["status"] = "Pending", ["enabled"] = true,
+                ["priority"] = "Normal", ["startDate"] = Json.Str(q, "startDate") ?? Json.Now(), ["modificationDate"] = Json.Now(),
+                ["issuedBy"] = r.User, ["properties"] = props,
+            };
+            return Create(r, Commands, cmd);
+        }).ToList();
+        made.ForEach(Publish);
+        return Ok(Json.Array(made.Select(d => d.Body)), 201);
+    }
+
+    static IResult UpdateCommand(Req r)
+    {
+        if (Db.Find(Commands, r.Segs[4]) is not Doc d || r.Body is not JsonObject body)
+        {
+            return Results.NotFound();
+        }
+        body["modificationDate"] = Json.Now();
+        Db.Put(Commands, d.Id, body, r.User, true);
+        Publish(d);
+        return Ok(d.Body);
+    }
+
+    static void Publish(Doc cmd)
+    {
+        var vin = Json.Str(cmd.Body, "vin");
+        Mqtt.Publish($"vin/{vin}/rc/upd", cmd.Body.ToJsonString());
+        Mqtt.Publish($"vin/{vin}/rc/elg", Eligibility(vin).ToJsonString());
+    }
+
+    /// <summary>A code is eligible unless a command of that code is still pending for the vehicle.</summary>
+    static JsonObject Eligibility(string vin)
+    {
+        var cmds = Db.In(Commands).Where(d => !d.Deleted && Json.Str(d.Body, "vin") == vin).ToList();
+        var codes = KnownCodes.Select(c => c.ToString()).Union(cmds.Select(d => Json.Str(d.Body, "code")));
+        return new JsonObject
+        {
+            ["vin"] = vin,
+            ["codeEligibilities"] = new JsonArray(codes.Select(code =>
+            {
+                var busy = cmds.LastOrDefault(d => Json.Str(d.Body, "code") == code && Pending.Contains(Json.Str(d.Body, "status"), StringComparer.OrdinalIgnoreCase));
+                var reasons = new JsonArray();
+                if (busy != null)
+                {
+                    reasons.Add(new JsonObject { ["key"] = "LastExecutionDate", ["thresholdDate"] = Json.Str(busy.Body, "creationDate") });
+                }
+                return (JsonNode)new JsonObject { ["code"] = code, ["isEligible"] = busy == null, ["ineligibleReasons"] = reasons };
+            }).ToArray()),
+        };
+    }
+}
