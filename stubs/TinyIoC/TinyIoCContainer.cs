@@ -1,0 +1,235 @@
+// Stand-in for the TinyIoC container (TinyIoC package): registrations, lifetimes and constructor injection.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace TinyIoC
+{
+    public sealed class NamedParameterOverloads : Dictionary<string, object>
+    {
+    }
+
+    public class TinyIoCResolutionException : Exception
+    {
+        public TinyIoCResolutionException(Type type, Exception innerException = null)
+            : base("Unable to resolve type: " + type.FullName, innerException)
+        {
+        }
+    }
+
+    public sealed class TinyIoCContainer
+    {
+        public static TinyIoCContainer Current { get; } = new TinyIoCContainer();
+
+        private readonly Dictionary<(Type, string), RegisterOptions> registrations = new Dictionary<(Type, string), RegisterOptions>();
+
+        public sealed class RegisterOptions
+        {
+            private readonly object gate = new object();
+            internal Func<TinyIoCContainer, NamedParameterOverloads, object> Create;
+            internal bool Singleton;
+            internal bool HasInstance;
+            internal object Instance;
+
+            public RegisterOptions AsSingleton()
+            {
+                Singleton = true;
+                return this;
+            }
+
+            public RegisterOptions AsMultiInstance()
+            {
+                Singleton = false;
+                return this;
+            }
+
+            internal object Get(TinyIoCContainer container, NamedParameterOverloads parameters)
+            {
+                if (HasInstance)
+                {
+                    return Instance;
+                }
+
+                if (!Singleton)
+                {
+                    return Create(container, parameters);
+                }
+
+                lock (gate)
+                {
+                    if (!HasInstance)
+                    {
+                        Instance = Create(container, parameters);
+                        HasInstance = true;
+                    }
+
+                    return Instance;
+                }
+            }
+        }
+
+        public sealed class MultiRegisterOptions
+        {
+            private readonly IEnumerable<RegisterOptions> options;
+
+            internal MultiRegisterOptions(IEnumerable<RegisterOptions> options)
+            {
+                this.options = options;
+            }
+
+            public MultiRegisterOptions AsSingleton()
+            {
+                foreach (var option in options)
+                {
+                    option.AsSingleton();
+                }
+
+                return this;
+            }
+        }
+
+        public RegisterOptions Register<TImplementation>() where TImplementation : class
+            => Add(typeof(TImplementation), null, typeof(TImplementation));
+
+        public RegisterOptions Register<TType, TImplementation>() where TType : class where TImplementation : class, TType
+            => Add(typeof(TType), null, typeof(TImplementation));
+
+        public RegisterOptions Register<TType, TImplementation>(string name) where TType : class where TImplementation : class, TType
+            => Add(typeof(TType), name, typeof(TImplementation));
+
+        public RegisterOptions Register<TType>(TType instance) where TType : class
+        {
+            var options = Add(typeof(TType), null, null);
+            options.Instance = instance;
+            options.HasInstance = true;
+            return options;
+        }
+
+        public RegisterOptions Register<TType>(Func<TinyIoCContainer, NamedParameterOverloads, TType> factory) where TType : class
+            => Register(factory, null);
+
+        public RegisterOptions Register<TType>(Func<TinyIoCContainer, NamedParameterOverloads, TType> factory, string name) where TType : class
+        {
+            var options = Add(typeof(TType), name, null);
+            options.Create = (c, p) => factory(c, p);
+            options.Singleton = false;
+            return options;
+        }
+
+        public MultiRegisterOptions RegisterMultiple<TType>(IEnumerable<Type> implementationTypes)
+            => new MultiRegisterOptions(implementationTypes.Select(t => Add(typeof(TType), t.FullName, t)).ToList());
+
+        public TType Resolve<TType>() where TType : class => (TType)Resolve(typeof(TType), null);
+
+        public object Resolve(Type resolveType) => Resolve(resolveType, null);
+
+        public object Resolve(Type resolveType, NamedParameterOverloads parameters)
+        {
+            var options = Find(resolveType, null);
+            try
+            {
+                if (options != null)
+                {
+                    return options.Get(this, parameters ?? new NamedParameterOverloads());
+                }
+
+                if (resolveType.IsGenericType && resolveType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                {
+                    var itemType = resolveType.GetGenericArguments()[0];
+                    var items = Registered(itemType).Select(o => o.Get(this, new NamedParameterOverloads())).ToList();
+                    var array = Array.CreateInstance(itemType, items.Count);
+                    for (int i = 0; i < items.Count; i++)
+                    {
+                        array.SetValue(items[i], i);
+                    }
+
+                    return array;
+                }
+
+                if (resolveType.IsInterface || resolveType.IsAbstract)
+                {
+                    throw new TinyIoCResolutionException(resolveType);
+                }
+
+                return Construct(resolveType, parameters ?? new NamedParameterOverloads());
+            }
+            catch (TinyIoCResolutionException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                throw new TinyIoCResolutionException(resolveType, e);
+            }
+        }
+
+        private RegisterOptions Add(Type registerType, string name, Type implementationType)
+        {
+            var options = new RegisterOptions
+            {
+                // An interface or abstract type is shared by default; a concrete type gets a new object on each resolve.
+                Singleton = registerType.IsInterface || registerType.IsAbstract,
+                Create = implementationType == null ? null : (c, p) => c.Construct(implementationType, p),
+            };
+            lock (registrations)
+            {
+                registrations[(registerType, name)] = options;
+            }
+
+            return options;
+        }
+
+        private RegisterOptions Find(Type type, string name)
+        {
+            lock (registrations)
+            {
+                registrations.TryGetValue((type, name), out var options);
+                return options;
+            }
+        }
+
+        private List<RegisterOptions> Registered(Type type)
+        {
+            lock (registrations)
+            {
+                return registrations.Where(r => r.Key.Item1 == type).Select(r => r.Value).ToList();
+            }
+        }
+
+        private bool CanResolve(Type type)
+        {
+            if (Find(type, null) != null)
+            {
+                return true;
+            }
+
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+            {
+                return true;
+            }
+
+            return type.IsClass && !type.IsAbstract && type != typeof(string)
+                && type.GetConstructors().Any(c => c.GetParameters().All(p => CanResolve(p.ParameterType)));
+        }
+
+        private object Construct(Type type, NamedParameterOverloads parameters)
+        {
+            // The constructor with the most parameters that can all be supplied is taken.
+            var constructor = type.GetConstructors()
+                .OrderByDescending(c => c.GetParameters().Length)
+                .FirstOrDefault(c => c.GetParameters().All(p =>
+                    (parameters.TryGetValue(p.Name, out var value) && (value == null || p.ParameterType.IsInstanceOfType(value)))
+                    || CanResolve(p.ParameterType)));
+            if (constructor == null)
+            {
+                throw new TinyIoCResolutionException(type);
+            }
+
+            var args = constructor.GetParameters()
+                .Select(p => parameters.TryGetValue(p.Name, out var value) ? value : Resolve(p.ParameterType, null))
+                .ToArray();
+            return constructor.Invoke(args);
+        }
+    }
+}
