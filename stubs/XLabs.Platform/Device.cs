@@ -1,4 +1,6 @@
-// Stand-in for XLabs.Platform's device and display services: a portrait phone screen (1080 x 2340 pixels at 440 dpi).
+// Stand-in for XLabs.Platform's device and display services: this machine, with a portrait phone screen (1080 x 2340 pixels at 440 dpi).
+using System;
+using System.Runtime.InteropServices;
 using XLabs.Enums;
 
 namespace XLabs.Enums
@@ -20,6 +22,9 @@ namespace XLabs.Platform.Device
     {
         IDisplay Display { get; }
         Orientation Orientation { get; }
+        string Manufacturer { get; }
+        string HardwareVersion { get; }
+        string FirmwareVersion { get; }
     }
 
     public static class DisplayExtensions
@@ -50,5 +55,8 @@ namespace XLabs.Platform.Device
 
         public IDisplay Display { get; } = new Display();
         public Orientation Orientation => Orientation.Portrait;
+        public string Manufacturer => Environment.MachineName;
+        public string HardwareVersion => RuntimeInformation.OSArchitecture.ToString();
+        public string FirmwareVersion => Environment.OSVersion.Version.ToString();
     }
 }
