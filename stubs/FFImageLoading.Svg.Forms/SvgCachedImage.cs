@@ -1,0 +1,9 @@
+// Stand-in for FFImageLoading.Svg.Forms.SvgCachedImage: a CachedImage for SVG sources.
+using FFImageLoading.Forms;
+
+namespace FFImageLoading.Svg.Forms
+{
+    public class SvgCachedImage : CachedImage
+    {
+    }
+}

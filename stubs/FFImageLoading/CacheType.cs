@@ -1,0 +1,9 @@
+// Stand-in for FFImageLoading.Cache.CacheType.
+namespace FFImageLoading.Cache
+{
+    public enum CacheType
+    {
+        Memory,
+        All = 3,
+    }
+}
