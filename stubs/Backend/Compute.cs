@@ -19,7 +19,7 @@ static class Compute
     internal static readonly (string Method, string Pattern, bool Open, Func<Req, IResult> Run)[] Routes =
     {
         ("GET", "trail/vehicle/*/readings", false, r => Merge(Db.In(r.Full).Where(d => !d.Deleted)) is JsonObject o ? Ok(o) : Results.NoContent()),
-        ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Has(d.Body, r.Q("search")))
+        ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Json.Has(d.Body, r.Q("search")))
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
@@ -32,11 +32,11 @@ static class Compute
         ("GET", "trail/group-ride/messages", false, r => Ok(Room(r.Q("groupId"), r.Q("messagesAfter")))),
         ("GET", "trail/group-ride/messages-for-all-groups", false,
             r => Ok(new JsonArray(MyGroups(r).Select(g => (JsonNode)Room(g.Id, r.Q("messagesAfter"))).ToArray()))),
-        ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
-        ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
         ("POST", "search/search/retrieve", true, r => Ok(Found(r, Searchable(r).Where(x =>
             (r.Body?["id"] as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
-        ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
+        ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Json.Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
         ("POST", "routing/api/v1/routing/route", false, Route),
         ("GET", "connectedvehicle/api/v1/Location", false, r => Ok(new JsonObject
             { ["vin"] = r.Q("vin"), ["locations"] = Locations(r.Q("vin"), int.TryParse(r.Q("count"), out var c) ? c : 1) })),
@@ -57,9 +57,6 @@ static class Compute
             .Reverse().Take(int.TryParse(r.Q("top"), out var t) ? t : int.MaxValue).Select(d => d.Body)))),
         ("GET", "remoteoperations/api/v1/eligibility/*", false, r => Ok(Eligibility(r.Segs[3]))),
     };
-
-    static bool Has(JsonObject o, string text) => string.IsNullOrWhiteSpace(text)
-        || new[] { "name", "title", "description" }.Any(k => Json.Str(o, k)?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true);
 
     static IEnumerable<JsonObject> Each(Req r) => (r.Body as JsonArray ?? new JsonArray()).Select(n => n as JsonObject ?? new JsonObject { ["vin"] = n?.ToString() });
 
@@ -208,7 +205,8 @@ static class Compute
 
     static JsonObject Props(Doc d, string type)
     {
-        var p = d.Body.DeepClone().AsObject();
+        var p = (Json.Str(d.Body, "type") == "Feature" && Json.Get(d.Body, "properties") is JsonObject inner ? inner : d.Body).DeepClone().AsObject();
+        p["id"] ??= d.Id;
         p["resultType"] = type;
         p["searchType"] = type;
         return p;
@@ -268,8 +266,8 @@ static class Compute
     static void Publish(Doc cmd)
     {
         var vin = Json.Str(cmd.Body, "vin");
-        Mqtt.Publish($"vin/{vin}/rc/upd", cmd.Body.ToJsonString());
-        Mqtt.Publish($"vin/{vin}/rc/elg", Eligibility(vin).ToJsonString());
+        Mqtt.Publish($"vin/{vin}/rc/upd", Json.Text(cmd.Body));
+        Mqtt.Publish($"vin/{vin}/rc/elg", Json.Text(Eligibility(vin)));
     }
 
     /// <summary>A code is eligible unless a command of that code is still pending for the vehicle.</summary>

@@ -49,7 +49,7 @@ static class Program
         new("trail/geofeatures/ride-condition", Kind.Coll, true), new("trail/v2/waypoints", Kind.Coll, true),
         new("trail/v1/trailsystems", Kind.Coll, true), new("trail/group-ride/group", Kind.Coll, true), new("trail/rider_group", Kind.Coll, true),
         new("trail/community-items", Kind.Coll, true, Alias: "trail/my-community-items"),
-        new("trail/community-items/*/*", Kind.Doc), new("trail/group-ride/group/*/member", Kind.Doc),
+        new("trail/community-items/*/*", Kind.Doc), new("trail/group-ride/group/*/member", Kind.Doc), new("trail/group-ride/group/device-sharing", Kind.Doc),
         new("trail/group-ride/devices", Kind.Wrap, true, "devices"), new("trail/group-ride/device-profiles", Kind.Wrap, Wrap: "profiles"),
         new("trail/group-ride/device-profile", Kind.One, Alias: "trail/group-ride/device-profiles"),
         new("trail/equipment/specifications", Kind.Coll, true), new("trail/shares/reshare", Kind.Coll, Alias: "trail/shares"),
@@ -77,7 +77,7 @@ static class Program
 
     static async Task Main(string[] args)
     {
-        var app = WebApplication.CreateBuilder(args).Build();
+        var app = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory }).Build();
         Mqtt = new Broker(app.Configuration.GetValue("Mqtt:Port", 1883));
         await Mqtt.StartAsync();
         Oidc.Map(app);
@@ -166,7 +166,7 @@ static class Program
 
     internal static bool Visible(Doc d, Req r, Shape s) => s.Public || d.Owner == r.User;
 
-    internal static IResult Ok(JsonNode n, int status = 200) => Results.Content(n?.ToJsonString() ?? "null", "application/json", null, status);
+    internal static IResult Ok(JsonNode n, int status = 200) => Results.Content(Json.Text(n), "application/json", null, status);
 
     static IResult Rest(Req r)
     {
@@ -238,6 +238,7 @@ static class Program
         var withDeleted = string.Equals(r.Q("includeDeleted"), "true", StringComparison.OrdinalIgnoreCase);
         var matches = r.Http.Request.Query.Where(q => !Steering.Contains(q.Key, StringComparer.OrdinalIgnoreCase)).ToList();
         var list = Db.In(coll).Where(d => Visible(d, r, shape) && (withDeleted || !d.Deleted) && (after == null || d.Received > after)
+            && Json.Has(d.Body, r.Q("search"))
             && matches.All(q => Json.Get(d.Body, q.Key) == null || string.Equals(Json.Str(d.Body, q.Key), q.Value.ToString(), StringComparison.OrdinalIgnoreCase)));
         return int.TryParse(r.Q("limit") ?? r.Q("top"), out var n) ? list.TakeLast(n) : list;
     }
@@ -254,7 +255,7 @@ static class Program
             case "DELETE":
                 return doc == null ? Results.NotFound() : Ok(Db.Delete(doc, r.Q("deletionDate")).Body);
             default:
-                var body = r.Body as JsonObject ?? new JsonObject();
+                var body = r.Body as JsonObject ?? new JsonObject { ["value"] = r.Body };
                 if (r.Method != "PATCH")
                 {
                     body.Remove("deletionDate");

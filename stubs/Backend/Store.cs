@@ -19,6 +19,10 @@ sealed class Doc
 
 static class Json
 {
+    public static readonly JsonSerializerOptions Options = new() { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
+    public static string Text(JsonNode n) => n?.ToJsonString(Options) ?? "null";
+
     public static string Now() => DateTime.UtcNow.ToString("O", CultureInfo.InvariantCulture);
 
     /// <summary>The property of that name in any casing (Newtonsoft on the app's side reads it so too).</summary>
@@ -32,6 +36,11 @@ static class Json
         names.Select(n => Get(o, n)).OfType<JsonValue>().Select(v => v.TryGetValue(out double d) ? d
             : double.TryParse(v.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? d : (double?)null)
             .FirstOrDefault(d => d != null);
+
+    /// <summary>Whether a text is found in the document's name, title or description (an empty text is found everywhere).</summary>
+    public static bool Has(JsonObject o, string text) => string.IsNullOrWhiteSpace(text)
+        || new[] { "name", "title", "description" }.Any(k => Str(o, k)?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true)
+        || Get(o, "properties") is JsonObject p && Has(p, text);
 
     public static DateTime? Date(string s) => DateTime.TryParse(s, CultureInfo.InvariantCulture,
         DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var d) ? d : null;
@@ -57,6 +66,10 @@ sealed class Store
     public Doc Put(string coll, string id, JsonObject body, string owner, bool merge = false)
     {
         var old = Find(coll, id);
+        if (Json.Get(body, "lastModifiedDate") == null)
+        {
+            body["lastModifiedDate"] = Json.Now();
+        }
         if (old != null && merge)
         {
             foreach (var p in body.ToList())
@@ -66,10 +79,6 @@ sealed class Store
                 old.Body[k] = p.Value;
             }
             body = old.Body;
-        }
-        else if (Json.Get(body, "lastModifiedDate") == null)
-        {
-            body["lastModifiedDate"] = Json.Now();
         }
         if (id != null && !coll.StartsWith('#') && Json.Get(body, "id") == null)
         {
