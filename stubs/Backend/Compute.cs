@@ -11,7 +11,7 @@ namespace Backend;
 
 static class Compute
 {
-    const string Commands = "remoteoperations/api/v1/remote-operations";
+    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes";
     static readonly string[] Pending = { "Pending", "PendingKeyOn", "SentToVehicle", "Processing", "ProcessedOnDevice" };
     static readonly int[] KnownCodes = { 23, 4001, 4002, 4003 };
 
@@ -56,7 +56,38 @@ static class Compute
                 && (r.Q("status") == null || r.Q("status").Split(',').Contains(Json.Str(d.Body, "status"), StringComparer.OrdinalIgnoreCase)))
             .Reverse().Take(int.TryParse(r.Q("top"), out var t) ? t : int.MaxValue).Select(d => d.Body)))),
         ("GET", "remoteoperations/api/v1/eligibility/*", false, r => Ok(Eligibility(r.Segs[3]))),
+        ("GET", Dtc, false, r => Ok(Json.Array(Db.In(Dtc).Where(d => !d.Deleted && Json.Str(d.Body, "vin") == r.Q("vin")
+                && (string.Equals(r.Q("viewDismissed"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "dismissedDate") == null)
+                && (string.Equals(r.Q("viewRead"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "readDate") == null))
+            .Select(d => d.Body)))),
+        ("PUT", Dtc, false, r => Mark(r, "readDate")), ("PUT", Dtc + "/dismiss", false, r => Mark(r, "dismissedDate")),
+        ("POST", "messaging/contacts", false, r => Contact(r, null)), ("PUT", "messaging/contacts/*", false, r => Contact(r, r.Segs[1])),
     };
+
+    /// <summary>Marks a vehicle's trouble codes (or the one named by id) read or dismissed now.</summary>
+    static IResult Mark(Req r, string field)
+    {
+        foreach (var d in Db.In(Dtc).Where(d => Json.Str(d.Body, "vin") == r.Q("vin") && (r.Q("id") == null || d.Id == r.Q("id"))).ToList())
+        {
+            Db.Put(Dtc, d.Id, new JsonObject { [field] = Json.Now() }, r.User, true);
+        }
+        return Results.NoContent();
+    }
+
+    /// <summary>A check-in contact is refused (409) when another of the user's contacts has the same email or phone.</summary>
+    static IResult Contact(Req r, string id)
+    {
+        const string coll = "messaging/contacts";
+        var body = r.Body as JsonObject ?? new JsonObject();
+        var others = Db.In(coll).Where(d => !d.Deleted && d.Owner == r.User && d.Id != (id ?? Json.Str(body, "id"))).ToList();
+        bool Used(string k) => Json.Get(body, k) is JsonNode v && others.Any(d => JsonNode.DeepEquals(v, Json.Get(d.Body, k)));
+        var (email, phone) = (Used("email"), Used("phone"));
+        if (email || phone)
+        {
+            return Ok(new JsonObject { ["isEmailUsed"] = email, ["isPhoneUsed"] = phone }, 409);
+        }
+        return id == null ? Ok(Create(r, coll, body).Body, 201) : Ok(Db.Put(coll, id, body, r.User).Body);
+    }
 
     static IEnumerable<JsonObject> Each(Req r) => (r.Body as JsonArray ?? new JsonArray()).Select(n => n as JsonObject ?? new JsonObject { ["vin"] = n?.ToString() });
 

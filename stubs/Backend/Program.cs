@@ -62,7 +62,8 @@ static class Program
         new("connectedvehicle/api/v1/DeviceManagement/ota/*/operationinventory", Kind.Doc, true),
         new("connectedvehicle/api/v1/DeviceManagement/connected-devices/status", Kind.One, true, Alias: "connectedvehicle/api/v1/DeviceManagement/connected-devices"),
         new("connectedvehicle/api/v1/DeviceManagement/connected-devices/list", Kind.Coll, true, Alias: "connectedvehicle/api/v1/DeviceManagement/connected-devices"),
-        new("roles/api/v1/vehicle-policies/vehicle-policy-settings", Kind.Doc),
+        new("roles/api/v1/vehicle-policies/vehicle-policy-settings", Kind.Doc), new("roles/api/v1/vehicle-policies", Kind.Coll),
+        new("roles/api/v1/owner-grants", Kind.Coll), new("connectedvehicle/api/v1/active-alerts", Kind.Coll),
         new("fcs/api/v1/model-platforms", Kind.One, true),
         new("maint/api/v4/maintenance-schedules/*", Kind.Doc, true), new("maint/api/v4/maintenance-schedules/*/intervals/*", Kind.Doc, true),
         new("rcpsubscription/v1/subscriptions", Kind.Wrap, Wrap: "items"),
@@ -112,11 +113,18 @@ static class Program
             var o = new JsonObject();
             foreach (var f in form)
             {
-                o[f.Key] = Parse(f.Value.ToString()) ?? JsonValue.Create(f.Value.ToString());
+                if (Parse(f.Value.ToString()) is JsonObject part)
+                {
+                    part.ToList().ForEach(p => { part.Remove(p.Key); o[p.Key] = p.Value; });
+                }
+                else
+                {
+                    o[f.Key] = f.Value.ToString();
+                }
             }
             foreach (var file in form.Files)
             {
-                o[file.Name] ??= file.FileName;
+                o["fileName"] ??= file.FileName;
             }
             return o;
         }
@@ -211,7 +219,7 @@ static class Program
                 var hits = List(r, shape, coll).Where(d => Owns(d, r)).ToList();
                 if (hits.Count == 0)
                 {
-                    return body == null ? Results.NotFound() : Ok(Create(r, coll, body).Body, 201);
+                    return body == null ? Results.NoContent() : Ok(Create(r, coll, body).Body, 201);
                 }
                 hits.ForEach(d => Db.Put(coll, d.Id, body?.DeepClone().AsObject() ?? new JsonObject(), r.User, true));
                 return Ok(hits[0].Body);
@@ -221,7 +229,7 @@ static class Program
             case "DELETE":
                 var dels = List(r, shape, coll).Where(d => Owns(d, r)).ToList();
                 dels.ForEach(d => Db.Delete(d, r.Q("deletionDate")));
-                return dels.Count == 0 ? Results.NotFound() : Ok(dels[0].Body);
+                return dels.Count == 0 ? Results.NoContent() : Ok(dels[0].Body);
         }
         return Results.StatusCode(405);
     }
