@@ -28,6 +28,7 @@ static class Compute
         ("POST", "trail/geofeatures/ride-condition/multiple", true,
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
+        ("POST", "trail/group-ride/status-item", false, Status),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
         ("GET", "trail/group-ride/messages", false, r => Ok(Room(r.Q("groupId"), r.Q("messagesAfter")))),
         ("GET", "trail/group-ride/messages-for-all-groups", false,
@@ -192,6 +193,16 @@ static class Compute
             };
         });
         return Ok(new JsonObject { ["results"] = new JsonArray(new JsonObject { ["type"] = "FeatureCollection", ["features"] = new JsonArray(legs.ToArray()) }) });
+    }
+
+    /// <summary>A device's group-ride status is kept (one per device) and the others' statuses since receivedAfter come back.</summary>
+    static IResult Status(Req r)
+    {
+        const string coll = "trail/group-ride/status-item";
+        var since = Json.Date(r.Q("receivedAfter") ?? "") ?? DateTime.MinValue;
+        var body = r.Body as JsonObject ?? new JsonObject();
+        var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
+        return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
     }
 
     static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted

@@ -252,7 +252,7 @@ static class Program
         var withDeleted = string.Equals(r.Q("includeDeleted"), "true", StringComparison.OrdinalIgnoreCase);
         var matches = r.Http.Request.Query.Where(q => !Steering.Contains(q.Key, StringComparer.OrdinalIgnoreCase)).ToList();
         var list = Db.In(coll).Where(d => Visible(d, r, shape) && (withDeleted || !d.Deleted) && (after == null || d.Received > after)
-            && Json.Has(d.Body, r.Q("search"))
+            && Json.Has(d.Body, r.Q("search") ?? r.Q("query"))
             && matches.All(q => Json.Get(d.Body, q.Key) == null || string.Equals(Json.Str(d.Body, q.Key), q.Value.ToString(), StringComparison.OrdinalIgnoreCase)));
         return int.TryParse(r.Q("limit") ?? r.Q("top"), out var n) ? list.TakeLast(n) : list;
     }
