@@ -29,6 +29,8 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
+        ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
         ("GET", "trail/group-ride/messages", false, r => Ok(Room(r.Q("groupId"), r.Q("messagesAfter")))),
         ("GET", "trail/group-ride/messages-for-all-groups", false,
@@ -203,6 +205,31 @@ static class Compute
         var body = r.Body as JsonObject ?? new JsonObject();
         var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
+    }
+
+    /// <summary>Keeps the user's like or rating of a community item and answers the item's community content counted over all users.</summary>
+    static IResult Vote(Req r, string kind, string value)
+    {
+        var id = r.Segs[1];
+        var votes = $"trail/community-items/{id}/votes";
+        var mine = Db.Put(votes, r.User, new JsonObject { [kind] = value }, r.User, true).Body;
+        var all = Db.In(votes).Select(d => d.Body).ToList();
+        var stars = all.Select(v => (int?)Json.Num(v, "rating")).Where(v => v is >= 1 and <= 5).Select(v => v.Value).ToList();
+        var ratings = new JsonObject { ["tot"] = stars.Count, ["avg"] = stars.Count == 0 ? 0 : stars.Average() };
+        for (var i = 1; i <= 5; i++)
+        {
+            ratings["ct" + i] = stars.Count(s => s == i);
+        }
+        var likes = all.Select(v => Json.Str(v, "like")).Where(l => l != null).GroupBy(l => l)
+            .Select(g => (JsonNode)new JsonObject { ["type"] = g.Key, ["count"] = g.Count() });
+        var content = new JsonObject { ["ratings"] = ratings, ["likeCounts"] = new JsonArray(likes.ToArray()) };
+        if (Db.Find("trail/my-community-items", id) is Doc item)
+        {
+            Db.Put(item.Coll, id, new JsonObject { ["communityContent"] = content.DeepClone() }, item.Owner, true);
+        }
+        ratings["myRating"] = (int?)Json.Num(mine, "rating") ?? 0;
+        content["myLikeType"] = Json.Str(mine, "like");
+        return Ok(content);
     }
 
     static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted
