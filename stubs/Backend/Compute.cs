@@ -38,7 +38,7 @@ static class Compute
         ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
         ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
         ("POST", "search/search/retrieve", true, r => Ok(Found(r, Searchable(r).Where(x =>
-            (r.Body?["id"] as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
+            (Json.Get(r.Body as JsonObject, "id") as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
         ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Json.Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
         ("POST", "routing/api/v1/routing/route", false, Route),
         ("GET", "connectedvehicle/api/v1/Location", false, r => Ok(new JsonObject
@@ -109,8 +109,10 @@ static class Compute
         return m;
     }
 
+    static IEnumerable<Doc> Located(string vin) => Readings(vin).Where(d => Json.Num(d.Body, "lat") != null);
+
     static IEnumerable<Doc> Readings(string vin) => Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted
-        && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase) && Json.Num(d.Body, "lat") != null)
+        && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase))
         .OrderBy(d => Json.Date(Json.Str(d.Body, "time") ?? "") ?? d.Received);
 
     static JsonObject Location(Doc d) => new()
@@ -120,13 +122,13 @@ static class Compute
     };
 
     /// <summary>A vehicle's locations, newest first, from the readings posted for it.</summary>
-    static JsonArray Locations(string vin, int count) => new(Readings(vin).Reverse().Take(Math.Max(count, 1)).Select(d => (JsonNode)Location(d)).ToArray());
+    static JsonArray Locations(string vin, int count) => new(Located(vin).Reverse().Take(Math.Max(count, 1)).Select(d => (JsonNode)Location(d)).ToArray());
 
     static IResult History(Req r)
     {
         var from = Json.Date(r.Q("start") ?? "") ?? DateTime.MinValue;
         var to = Json.Date(r.Q("stop") ?? "") ?? DateTime.MaxValue;
-        var list = Readings(r.Q("vin")).Select(Location).Where(l => Json.Date(Json.Str(l, "time")) is DateTime t && t >= from && t <= to).ToList();
+        var list = Located(r.Q("vin")).Select(Location).Where(l => Json.Date(Json.Str(l, "time")) is DateTime t && t >= from && t <= to).ToList();
         return Ok(new JsonObject { ["vin"] = r.Q("vin"), ["locations"] = new JsonArray(list.ToArray()), ["records"] = list.Count, ["size"] = list.Count, ["page"] = 1 });
     }
 
@@ -137,7 +139,7 @@ static class Compute
         {
             ["vin"] = vin, ["rideSettings"] = Doc($"vehicle-settings/{vin}/ride"), ["privacySettings"] = Doc($"vehicle-privacy-settings/{vin}"),
             ["locationSecuritySettings"] = Doc($"vehicle-settings/{vin}/security"), ["ignitionSecurity"] = Doc($"vehicle-settings/{vin}/ignition-security"),
-            ["telemetry"] = Merge(Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted && Json.Str(d.Body, "vin") == vin)),
+            ["telemetry"] = Merge(Readings(vin)),
             ["latestLocation"] = Locations(vin, 1).FirstOrDefault()?.DeepClone(),
             ["activeAlert"] = Db.In("connectedvehicle/api/v1/active-alerts").LastOrDefault(d => !d.Deleted && Json.Str(d.Body, "vin") == vin)?.Body.DeepClone(),
         };
@@ -179,7 +181,7 @@ static class Compute
     /// <summary>The route through the given points: one straight off-trail segment per requested leg.</summary>
     static IResult Route(Req r)
     {
-        var legs = (r.Body?["segments"] as JsonArray ?? Json.Get(r.Body as JsonObject, "segments") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(s =>
+        var legs = (Json.Get(r.Body as JsonObject, "segments") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(s =>
         {
             double V(string k) => Json.Num(s, k) ?? 0;
             var length = Meters(V("startLatitude"), V("startLongitude"), V("endLatitude"), V("endLongitude"));
