@@ -1,0 +1,15 @@
+// Stand-in for Xamarin.CommunityToolkit.Markup's fluent Bind extension.
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.Markup
+{
+    public static class BindableObjectExtensions
+    {
+        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty, string path = ".", BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null) where TBindable : BindableObject
+        {
+            bindable.SetBinding(targetProperty, new Binding(path, mode, converter));
+            return bindable;
+        }
+    }
+}
