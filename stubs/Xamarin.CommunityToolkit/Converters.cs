@@ -36,7 +36,7 @@ namespace Xamarin.CommunityToolkit.Converters
     // True when the value is one of TrueValues, or, with no TrueValues, when it equals the converter parameter.
     public class EnumToBoolConverter : IValueConverter
     {
-        public IList<Enum> TrueValues { get; } = new List<Enum>();
+        public IList<object> TrueValues { get; } = new List<object>();
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
