@@ -1,4 +1,4 @@
-// Stand-in for the TinyIoC container (TinyIoC package): registrations, lifetimes and constructor injection.
+// Stand-in for the TinyIoC container (TinyIoC package): registrations, lifetimes, constructor injection and Func<> factories.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -124,14 +124,24 @@ namespace TinyIoC
 
         public object Resolve(Type resolveType) => Resolve(resolveType, null);
 
-        public object Resolve(Type resolveType, NamedParameterOverloads parameters)
+        public object Resolve(Type resolveType, NamedParameterOverloads parameters) => Resolve(resolveType, null, parameters);
+
+        // A name that is not registered falls back to the unnamed registration, then to building the type itself.
+        private object Resolve(Type resolveType, string name, NamedParameterOverloads parameters)
         {
-            var options = Find(resolveType, null);
+            parameters = parameters ?? new NamedParameterOverloads();
+            var options = (name == null ? null : Find(resolveType, name)) ?? Find(resolveType, null);
             try
             {
                 if (options != null)
                 {
-                    return options.Get(this, parameters ?? new NamedParameterOverloads());
+                    return options.Get(this, parameters);
+                }
+
+                var factory = Factory(resolveType);
+                if (factory != null)
+                {
+                    return factory;
                 }
 
                 if (resolveType.IsGenericType && resolveType.GetGenericTypeDefinition() == typeof(IEnumerable<>))
@@ -152,7 +162,7 @@ namespace TinyIoC
                     throw new TinyIoCResolutionException(resolveType);
                 }
 
-                return Construct(resolveType, parameters ?? new NamedParameterOverloads());
+                return Construct(resolveType, parameters);
             }
             catch (TinyIoCResolutionException)
             {
@@ -163,6 +173,39 @@ namespace TinyIoC
                 throw new TinyIoCResolutionException(resolveType, e);
             }
         }
+
+        // Func<T>, Func<string, T> and Func<string, IDictionary<string, object>, T> are made on demand: they resolve T (by name, with parameters).
+        private Delegate Factory(Type type)
+        {
+            if (!type.IsGenericType)
+            {
+                return null;
+            }
+
+            var definition = type.GetGenericTypeDefinition();
+            var arguments = type.GetGenericArguments();
+            var build = definition == typeof(Func<>) ? nameof(Factory0)
+                : definition == typeof(Func<,>) && arguments[0] == typeof(string) ? nameof(Factory1)
+                : definition == typeof(Func<,,>) && arguments[0] == typeof(string) && arguments[1] == typeof(IDictionary<string, object>) ? nameof(Factory2)
+                : null;
+            return build == null ? null : (Delegate)typeof(TinyIoCContainer).GetMethod(build, BindingFlags.NonPublic | BindingFlags.Instance)
+                .MakeGenericMethod(arguments.Last()).Invoke(this, null);
+        }
+
+        private Func<T> Factory0<T>() => () => (T)Resolve(typeof(T), null, null);
+
+        private Func<string, T> Factory1<T>() => name => (T)Resolve(typeof(T), name, null);
+
+        private Func<string, IDictionary<string, object>, T> Factory2<T>() => (name, values) =>
+        {
+            var parameters = new NamedParameterOverloads();
+            foreach (var value in values ?? new Dictionary<string, object>())
+            {
+                parameters[value.Key] = value.Value;
+            }
+
+            return (T)Resolve(typeof(T), name, parameters);
+        };
 
         private RegisterOptions Add(Type registerType, string name, Type implementationType)
         {
@@ -204,7 +247,7 @@ namespace TinyIoC
                 return true;
             }
 
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(IEnumerable<>) || Factory(type) != null))
             {
                 return true;
             }
@@ -227,7 +270,7 @@ namespace TinyIoC
             }
 
             var args = constructor.GetParameters()
-                .Select(p => parameters.TryGetValue(p.Name, out var value) ? value : Resolve(p.ParameterType, null))
+                .Select(p => parameters.TryGetValue(p.Name, out var value) ? value : Resolve(p.ParameterType, null, null))
                 .ToArray();
             return constructor.Invoke(args);
         }
