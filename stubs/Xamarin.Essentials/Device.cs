@@ -46,10 +46,10 @@ namespace Xamarin.Essentials
 
     public static class DeviceInfo
     {
-        // The app runs as its Android head on this machine.
+        // The app runs as its Android head on this machine; the Android stand-in reports Android 13.
         public static DevicePlatform Platform => DevicePlatform.Android;
         public static DeviceIdiom Idiom => DeviceIdiom.Phone;
-        public static Version Version => Environment.OSVersion.Version;
+        public static Version Version { get; } = new Version(13, 0);
     }
 
     public enum DisplayOrientation { Unknown, Portrait, Landscape }
