@@ -40,6 +40,7 @@ namespace Android.App
         public string Name { get; set; }
         public bool Exported { get; set; }
         public bool Enabled { get; set; } = true;
+        public string Process { get; set; }
         public Android.Content.PM.ForegroundService ForegroundServiceType { get; set; }
     }
 
@@ -81,6 +82,8 @@ namespace Android.App
 
         public Intent Intent { get; set; } = new Intent(Intent.ActionMain);
         public Window Window { get; } = new Window();
+        public ActionBar ActionBar { get; } = new ActionBar();
+        public LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public bool IsFinishing { get; private set; }
         public virtual Application Application => Application.Context as Application;
         public WindowManagerLayoutParams WindowManagerLayoutParams => Window.Attributes;
@@ -184,7 +187,36 @@ namespace Android.App
             public Builder SetPriority(int pri) => this;
             public Builder SetOngoing(bool ongoing) => this;
             public Builder SetColor(int argb) => this;
+            public Builder SetGroup(string groupKey) => this;
             public Notification Build() => n;
+        }
+    }
+
+    [Register("android/app/ActionBar", DoNotGenerateAcw = true)]
+    public class ActionBar : Java.Lang.Object
+    {
+        readonly List<Tab> tabs = new List<Tab>();
+        public Java.Lang.ICharSequence TitleFormatted { get; set; }
+        public string Title { get => TitleFormatted?.ToString(); set => TitleFormatted = value == null ? null : new Java.Lang.String(value); }
+        public bool IsShowing { get; private set; } = true;
+        public int TabCount => tabs.Count;
+        public Tab GetTabAt(int index) => tabs[index];
+        public void Show() => IsShowing = true;
+        public void Hide() => IsShowing = false;
+        public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
+        public void SetDisplayShowTitleEnabled(bool showTitle) { }
+        public void SetDisplayUseLogoEnabled(bool useLogo) { }
+        public void SetDisplayShowCustomEnabled(bool showCustom) { }
+        public void SetDisplayShowHomeEnabled(bool showHome) { }
+
+        public class Tab : Java.Lang.Object
+        {
+            public string Text { get; private set; }
+            public Android.Graphics.Drawables.Drawable Icon { get; private set; }
+            public Tab SetText(string text) { Text = text; return this; }
+            public Tab SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+            public Tab SetContentDescription(string contentDesc) => this;
         }
     }
 

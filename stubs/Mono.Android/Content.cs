@@ -55,6 +55,8 @@ namespace Android.Content
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
         public virtual void UnbindService(IServiceConnection conn) { }
 
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
+
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             if (receiver != null)
@@ -89,7 +91,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NewTask = 0x10000000, ClearTop = 0x04000000, SingleTop = 0x20000000, ClearTask = 0x00008000, NoHistory = 0x40000000,
+        NewTask = 0x10000000, FromBackground = 4, ClearTop = 0x04000000, SingleTop = 0x20000000, ClearTask = 0x00008000, NoHistory = 0x40000000,
         ReorderToFront = 0x00020000, GrantReadUriPermission = 1, GrantWriteUriPermission = 2, BroughtToFront = 0x00400000, NoAnimation = 0x00010000
     }
 
@@ -157,6 +159,19 @@ namespace Android.Content
         public void AddCategory(string category) { }
         public int Priority { get; set; }
         internal bool Match(string action) => actions.Contains(action);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; } = true;
+        public bool Exported { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class ActivityNotFoundException : Java.Lang.RuntimeException
+    {
+        public ActivityNotFoundException(string message) : base(message) { }
     }
 
     [Register("android/content/BroadcastReceiver", DoNotGenerateAcw = true)]

@@ -75,6 +75,7 @@ namespace Java.Lang
 
     public sealed class Integer : Number
     {
+        public static Class Type { get; } = Class.FromType(typeof(int));
         readonly int value;
         public Integer(int value) { this.value = value; }
         public override double DoubleValue() => value;

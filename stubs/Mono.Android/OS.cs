@@ -7,6 +7,8 @@ using Android.Runtime;
 
 namespace Android.OS
 {
+    public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
+    public enum BatteryPlugged { Ac = 1, Usb = 2, Wireless = 4 }
     public enum BuildVersionCodes { Kitkat = 19, KitkatWatch = 20, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
 
     public static class Build
@@ -152,6 +154,7 @@ namespace Android.OS
     public class PowerManager : Java.Lang.Object
     {
         public bool IsInteractive => true;
+        public bool IsPowerSaveMode => false;
         public bool IsIgnoringBatteryOptimizations(string packageName) => true;
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 

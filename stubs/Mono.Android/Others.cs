@@ -28,11 +28,20 @@ namespace Java.Lang
         public Java.Lang.Reflect.Field GetDeclaredField(string name) =>
             new Java.Lang.Reflect.Field(type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) ?? throw new NoSuchFieldException(name));
         public static Class FromType(Type type) => new Class(type);
+
+        /// <summary>Finds the bound method for a Java method name (camelCase to PascalCase).</summary>
+        public Java.Lang.Reflect.Method GetMethod(string name, params Class[] parameterTypes) =>
+            new Java.Lang.Reflect.Method(type.GetMethod(char.ToUpperInvariant(name[0]) + name.Substring(1), Array.ConvertAll(parameterTypes ?? new Class[0], c => c.type)) ?? throw new NoSuchMethodException(name));
     }
 
     public partial class Object
     {
         public Class Class => new Class(GetType());
+    }
+
+    public class NoSuchMethodException : Exception
+    {
+        public NoSuchMethodException(string message) : base(message) { }
     }
 
     public class NoSuchFieldException : Exception
@@ -48,6 +57,13 @@ namespace Java.Lang
 
 namespace Java.Lang.Reflect
 {
+    public sealed class Method : Java.Lang.Object
+    {
+        readonly System.Reflection.MethodInfo method;
+        internal Method(System.Reflection.MethodInfo method) { this.method = method; }
+        public Java.Lang.Object Invoke(Java.Lang.Object receiver, params object[] args) => method.Invoke(receiver, args) as Java.Lang.Object;
+    }
+
     public sealed class Field : Java.Lang.Object
     {
         readonly System.Reflection.FieldInfo field;
@@ -218,10 +234,10 @@ namespace Android.Text
     public class TextPaint : Android.Graphics.Paint { }
 }
 
-namespace Android.Text.Method { }
-namespace Android.Support.V4.Widget { }
-namespace Android.Hardware { }
-namespace Android.Hardware.Camera2 { }
+namespace Android.Text.Method { internal static class NamespaceMarker { } }
+namespace Android.Support.V4.Widget { internal static class NamespaceMarker { } }
+namespace Android.Hardware { internal static class NamespaceMarker { } }
+namespace Android.Hardware.Camera2 { internal static class NamespaceMarker { } }
 
 namespace Android.Database
 {
@@ -300,6 +316,11 @@ namespace Android.Database.Sqlite
 
 namespace Android.Media
 {
+    public static class ThumbnailUtils
+    {
+        public static Android.Graphics.Bitmap ExtractThumbnail(Android.Graphics.Bitmap source, int width, int height) => source == null ? null : Android.Graphics.Bitmap.CreateScaledBitmap(source, width, height, true);
+    }
+
     public class AudioAttributes : Java.Lang.Object { }
 
     public enum Orientation { Undefined = 0, Normal = 1, FlipHorizontal = 2, Rotate180 = 3, FlipVertical = 4, Transpose = 5, Rotate90 = 6, Transverse = 7, Rotate270 = 8 }
@@ -319,6 +340,8 @@ namespace Android.Media
 namespace Android.Bluetooth
 {
     public enum State { Off = 10, TurningOn = 11, On = 12, TurningOff = 13, Connected = 2, Disconnected = 0 }
+    public enum ProfileType { Headset = 1, A2dp = 2 }
+    public enum ProfileState { Disconnected = 0, Connecting = 1, Connected = 2, Disconnecting = 3 }
     public enum Bond { None = 10, Bonding = 11, Bonded = 12 }
 
     /// <summary>This machine has no Bluetooth radio: the adapter is off and finds nothing.</summary>
@@ -338,6 +361,8 @@ namespace Android.Bluetooth
         public bool StartDiscovery() => false;
         public bool CancelDiscovery() => true;
         public bool Enable() => false;
+        public bool Disable() => true;
+        public ProfileState GetProfileConnectionState(ProfileType profile) => ProfileState.Disconnected;
         public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address);
     }
 
@@ -352,6 +377,7 @@ namespace Android.Bluetooth
         public string Name => null;
         public Bond BondState => Bond.None;
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
+        public BluetoothSocket CreateRfcommSocket(int channel) => new BluetoothSocket(this);
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
     }
 
@@ -369,7 +395,7 @@ namespace Android.Bluetooth
     }
 }
 
-namespace Android.Bluetooth.LE { }
+namespace Android.Bluetooth.LE { internal static class NamespaceMarker { } }
 
 namespace Android.Telephony
 {
@@ -391,6 +417,8 @@ namespace Android.Telephony
     public sealed class CellInfoLte : CellInfo { public CellSignalStrengthLte CellSignalStrength => new CellSignalStrengthLte(); }
     public sealed class CellInfoWcdma : CellInfo { public CellSignalStrengthWcdma CellSignalStrength => new CellSignalStrengthWcdma(); }
 
+    public enum NetworkType { Unknown = 0, Gprs = 1, Edge = 2, Umts = 3, Hspa = 10, Lte = 13, Nr = 20 }
+
     /// <summary>No modem: no operator, no cells.</summary>
     [Register("android/telephony/TelephonyManager", DoNotGenerateAcw = true)]
     public class TelephonyManager : Java.Lang.Object
@@ -399,6 +427,7 @@ namespace Android.Telephony
         public string NetworkCountryIso => "";
         public string SimCountryIso => "";
         public IList<CellInfo> AllCellInfo => new List<CellInfo>();
+        public NetworkType DataNetworkType => NetworkType.Unknown;
     }
 }
 

@@ -99,9 +99,13 @@ namespace Android.Provider
         {
             public const string DeviceName = "device_name", AirplaneModeOn = "airplane_mode_on";
             public static string GetString(Android.Content.ContentResolver resolver, string name) => name == DeviceName ? Environment.MachineName : null;
+            public const string AnimatorDurationScale = "animator_duration_scale";
             public static int GetInt(Android.Content.ContentResolver resolver, string name, int def) => def;
+            public static float GetFloat(Android.Content.ContentResolver resolver, string name, float def) => name == AnimatorDurationScale ? 1f : def;
         }
     }
+
+    public enum ThumbnailKind { MiniKind = 1, FullScreenKind = 2, MicroKind = 3 }
 
     public static class MediaStore
     {
@@ -110,6 +114,13 @@ namespace Android.Provider
 
         public static class Images
         {
+            public static class Thumbnails
+            {
+                public static Android.Database.ICursor QueryMiniThumbnail(Android.Content.ContentResolver cr, long origId, ThumbnailKind kind, string[] projection) => null;
+                public static Android.Graphics.Bitmap GetThumbnail(Android.Content.ContentResolver cr, long origId, ThumbnailKind kind, Android.Graphics.BitmapFactory.Options options) => null;
+                public const string Data = "_data";
+            }
+
             public static class Media
             {
                 public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");

@@ -18,12 +18,6 @@ namespace Android.Views
     [Flags] public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, TranslucentStatus = 0x04000000, DrawsSystemBarBackgrounds = int.MinValue }
     [Flags] public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2 }
 
-    public static class MeasureSpec
-    {
-        public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
-        public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
-        public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xC0000000));
-    }
 
     [Register("android/view/MotionEvent", DoNotGenerateAcw = true)]
     public sealed class MotionEvent : Java.Lang.Object
@@ -45,6 +39,7 @@ namespace Android.Views
     public interface IMenuItem : IJavaObject, Java.Interop.IJavaPeerable
     {
         int ItemId { get; }
+        bool IsChecked { get; }
     }
 
     public interface IMenu : IJavaObject, Java.Interop.IJavaPeerable { }
@@ -52,6 +47,12 @@ namespace Android.Views
     [Register("android/view/View", DoNotGenerateAcw = true)]
     public class View : Java.Lang.Object
     {
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
+            public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
+            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xC0000000));
+        }
         public View(Context context) { Context = context; }
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -95,7 +96,14 @@ namespace Android.Views
         public int MeasuredHeight { get; private set; }
         public bool IsAttachedToWindow => Parent != null;
         public bool HasFocus { get; private set; }
+        public Android.OS.IBinder WindowToken => IsAttachedToWindow ? new Android.OS.Binder() : null;
         public View RootView => (Parent as View)?.RootView ?? this;
+        public T FindViewById<T>(int id) where T : View => Id == id ? this as T : null;
+        public View FindViewById(int id) => FindViewById<View>(id);
+        public void SetElevation(float elevation) => Elevation = elevation;
+        public void SetBackground(Drawable background) => Background = background;
+        public Java.Lang.Object StateListAnimator { get; set; }
+        protected virtual Android.OS.IParcelable OnSaveInstanceState() => null;
         public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.System;
 
         public event EventHandler Click;
@@ -268,7 +276,9 @@ namespace Android.Views
     [Register("android/view/ViewOutlineProvider", DoNotGenerateAcw = true)]
     public abstract class ViewOutlineProvider : Java.Lang.Object
     {
-        public static ViewOutlineProvider Background { get; } = null;
+        public static ViewOutlineProvider Background { get; } = new BoundsProvider();
+        public static ViewOutlineProvider Bounds { get; } = new BoundsProvider();
+        sealed class BoundsProvider : ViewOutlineProvider { public override void GetOutline(View view, Outline outline) => outline.SetRect(0, 0, view.Width, view.Height); }
         public abstract void GetOutline(View view, Outline outline);
     }
 
@@ -302,6 +312,7 @@ namespace Android.Views
     {
         public SurfaceOrientation Rotation => SurfaceOrientation.Rotation0;
         public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
+        public void GetRealMetrics(Android.Util.DisplayMetrics outMetrics) { }
     }
 
     public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
@@ -347,6 +358,25 @@ namespace Android.Views
             public virtual bool OnDoubleTap(MotionEvent e) => false;
             public virtual bool OnDoubleTapEvent(MotionEvent e) => false;
             public virtual bool OnSingleTapConfirmed(MotionEvent e) => false;
+        }
+    }
+}
+
+namespace Android.Views
+{
+    [Register("android/view/LayoutInflater", DoNotGenerateAcw = true)]
+    public class LayoutInflater : Java.Lang.Object
+    {
+        readonly Context context;
+        LayoutInflater(Context context) { this.context = context; }
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        /// <summary>No layout files here: inflating gives an empty frame.</summary>
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            var v = new Android.Widget.FrameLayout(context);
+            if (attachToRoot) root?.AddView(v);
+            return v;
         }
     }
 }

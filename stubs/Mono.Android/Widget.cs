@@ -111,6 +111,11 @@ namespace Android.Widget
         public void SetAutoSizeTextTypeWithDefaults(AutoSizeTextType type) { }
         public void SetAutoSizeTextTypeUniformWithConfiguration(int min, int max, int step, int unit) { }
         public void AddTextChangedListener(ITextWatcher watcher) { }
+        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
+        public int LineHeight => (int)(TextSize * 1.2f);
+        public Drawable[] GetCompoundDrawables() => new Drawable[4];
+        public Android.Content.Res.ColorStateList CompoundDrawableTintList { get; set; }
+        public PorterDuff.Mode CompoundDrawableTintMode { get; set; }
 
         public class TextChangedEventArgs : EventArgs
         {
@@ -146,6 +151,7 @@ namespace Android.Widget
         public int SelectionEnd { get; private set; }
         public void SetSelection(int index) { SelectionStart = SelectionEnd = index; }
         public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
+        public void SetSelectAllOnFocus(bool selectAllOnFocus) { }
         public void SelectAll() => SetSelection(0, Text?.Length ?? 0);
     }
 

@@ -27,6 +27,9 @@ namespace AndroidX.AppCompat.Widget
         public Android.Graphics.Drawables.Drawable NavigationIcon { get; set; }
         public Android.Graphics.Drawables.Drawable Logo { get; set; }
         public void SetTitleTextColor(int color) { }
+        public void SetNavigationIcon(int resId) { }
+        public void SetNavigationOnClickListener(IOnClickListener listener) => navigationClick = listener;
+        IOnClickListener navigationClick;
     }
 
     [Register("androidx/appcompat/widget/AppCompatTextView", DoNotGenerateAcw = true)]
@@ -44,4 +47,4 @@ namespace AndroidX.AppCompat.Widget
     }
 }
 
-namespace AndroidX.AppCompat.View.Menu { }
+namespace AndroidX.AppCompat.View.Menu { internal static class NamespaceMarker { } }

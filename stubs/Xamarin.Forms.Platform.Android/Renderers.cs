@@ -303,4 +303,4 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     }
 }
 
-namespace Xamarin.Forms.Platform.Android.FastRenderers { }
+namespace Xamarin.Forms.Platform.Android.FastRenderers { internal static class NamespaceMarker { } }

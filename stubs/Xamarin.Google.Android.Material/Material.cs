@@ -34,7 +34,7 @@ namespace Google.Android.Material.Navigation
     public abstract class NavigationBarView : global::Android.Widget.FrameLayout
     {
         protected NavigationBarView(Context context) : base(context) { }
-        public IMenu Menu { get; } = null;
+        public IMenu Menu { get; } = new NavigationBarMenu();
         public int SelectedItemId { get; set; }
         public int LabelVisibilityMode { get; set; }
         public global::Android.Content.Res.ColorStateList ItemIconTintList { get; set; }
@@ -45,6 +45,14 @@ namespace Google.Android.Material.Navigation
         {
             bool OnNavigationItemSelected(IMenuItem item);
         }
+    }
+}
+
+namespace Google.Android.Material.Navigation
+{
+    public sealed class NavigationBarMenu : Java.Lang.Object, IMenu
+    {
+        public int Size() => 0;
     }
 }
 
@@ -60,6 +68,7 @@ namespace Google.Android.Material.BottomNavigation
     public class BottomNavigationMenuView : global::Android.Views.ViewGroup
     {
         public BottomNavigationMenuView(Context context) : base(context) { }
+        public void UpdateMenuView() { }
     }
 
     [Register("com/google/android/material/bottomnavigation/BottomNavigationItemView", DoNotGenerateAcw = true)]
@@ -67,8 +76,9 @@ namespace Google.Android.Material.BottomNavigation
     {
         public BottomNavigationItemView(Context context) : base(context) { }
         public void SetShifting(bool shifting) { }
+        public IMenuItem ItemData { get; set; }
         public void SetChecked(bool @checked) { }
     }
 }
 
-namespace Google.Android.Material.Internal { }
+namespace Google.Android.Material.Internal { internal static class NamespaceMarker { } }
