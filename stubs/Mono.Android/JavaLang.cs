@@ -53,6 +53,19 @@ namespace Java.Lang
         public static implicit operator Object(double value) => new Double(value);
         public static implicit operator Object(bool value) => new Boolean(value);
         public static explicit operator string(Object value) => value?.ToString();
+        public static implicit operator Object(Object[] value) => value == null ? null : new ArrayObject(value);
+        public static explicit operator Object[](Object value) => (value as ArrayObject)?.Items;
+        public static explicit operator float(Object value) => (value as Number)?.FloatValue() ?? throw new InvalidCastException();
+        public static explicit operator int(Object value) => (value as Number)?.IntValue() ?? throw new InvalidCastException();
+        public static explicit operator double(Object value) => (value as Number)?.DoubleValue() ?? throw new InvalidCastException();
+        public static explicit operator bool(Object value) => (value as Boolean)?.BooleanValue() ?? throw new InvalidCastException();
+
+        /// <summary>A Java array of objects.</summary>
+        sealed class ArrayObject : Object
+        {
+            public ArrayObject(Object[] items) { Items = items; }
+            public Object[] Items { get; }
+        }
     }
 
     public interface ICharSequence : IJavaObject, IJavaPeerable { }
@@ -94,6 +107,7 @@ namespace Java.Lang
     {
         readonly float value;
         public Float(float value) { this.value = value; }
+        public Float(double value) { this.value = (float)value; }
         public override double DoubleValue() => value;
         public override string ToString() => value.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }

@@ -25,6 +25,8 @@ namespace Java.Lang
         readonly Type type;
         internal Class(Type type) { this.type = type; }
         public string Name => type.FullName;
+        public bool IsArray => type.IsArray;
+        public string SimpleName => type.Name;
         public Java.Lang.Reflect.Field GetDeclaredField(string name) =>
             new Java.Lang.Reflect.Field(type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) ?? throw new NoSuchFieldException(name));
         public static Class FromType(Type type) => new Class(type);
@@ -36,7 +38,7 @@ namespace Java.Lang
 
     public partial class Object
     {
-        public Class Class => new Class(GetType());
+        public Class Class => new Class((Object[])this is Object[] items ? (items.Length > 0 && items[0] != null ? items[0].GetType() : typeof(Object)).MakeArrayType() : GetType());
     }
 
     public class NoSuchMethodException : Exception
