@@ -5,6 +5,7 @@ using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using Splat;
 using Xamarin.Forms;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using Xamarin;
 using TinyIoC;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Splat;

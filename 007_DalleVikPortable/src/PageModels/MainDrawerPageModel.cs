@@ -1,4 +1,3 @@
-using Lotz.Xam.Messaging;
 using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;

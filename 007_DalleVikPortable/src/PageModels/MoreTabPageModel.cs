@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Net;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;

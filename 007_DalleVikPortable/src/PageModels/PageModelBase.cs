@@ -209,6 +209,11 @@ namespace DalleVik.Portable.PageModels
 
         #region Command and Code Navigation Methods
 
+        public static Page ResolveToPage<T>() where T : PageModelBase
+        {
+            return ResolveToPage<T>((object)null);
+        }
+
         public static Page ResolveToPage<T>(object parameter) where T : PageModelBase
         {
             var pageModel = ResolvePageModel<T>(parameter);
@@ -360,6 +365,18 @@ namespace DalleVik.Portable.PageModels
         {
             await Task.Delay(0);
         }
+
+        public virtual Task OnNavigatingTo(object parameter) => Task.CompletedTask;
+
+        public virtual Task OnNavigatingBackTo(object parameter) => Task.CompletedTask;
+
+        public virtual Task OnLoading(object parameter = null) => Task.CompletedTask;
+
+        public virtual Task OnAppearing() => Task.CompletedTask;
+
+        public virtual Task OnDisappearing() => Task.CompletedTask;
+
+        public virtual Task OnClosing() => Task.CompletedTask;
 
         #endregion
 

@@ -1,0 +1,16 @@
+namespace DalleVik.Portable.Extensions
+{
+    /// <summary>
+    /// The app's name for 004's one-holder lock.
+    /// </summary>
+    public class SafeMutex : DalleVik.RemoteOperations.Threading.SafeMutex
+    {
+        public SafeMutex()
+        {
+        }
+
+        public SafeMutex(int timeout) : base(timeout)
+        {
+        }
+    }
+}

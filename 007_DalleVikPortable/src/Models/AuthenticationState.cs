@@ -1,0 +1,9 @@
+namespace DalleVik.Portable.Models
+{
+    public enum AuthenticationState
+    {
+        None,
+        Anonymous,
+        Authenticated
+    }
+}
