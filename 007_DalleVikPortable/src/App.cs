@@ -59,6 +59,16 @@ namespace DalleVik.Portable
             this.MainPage = mainPage;
         }
 
+        /// <summary>
+        /// The container every registration of the app goes into.
+        /// </summary>
+        public static TinyIoCContainer IoCContainer => TinyIoCContainer.Current;
+
+        /// <summary>
+        /// The analytics client the platform registered.
+        /// </summary>
+        public static LocalyticsXamarin.Forms.ILocalyticsXamarinForms Localytics => IoCContainer.Resolve<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>();
+
         public static Queue<string> RecentAnalyticEvents
         {
             get
@@ -76,7 +86,7 @@ namespace DalleVik.Portable
             var data = new Dictionary<string, string>();
             data.Add("Class", sender.MessageSenderName);
             data.Add("Action", sender.AnalyticsAction);
-            data.Add("Environment", AppConfig.Environment);
+            data.Add("Environment", AppConfig.Environment.ToString());
 
             Insights.Track(title, data);
 
