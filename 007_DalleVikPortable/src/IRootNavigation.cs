@@ -16,4 +16,11 @@ namespace DalleVik.Portable.Pages
 
         void HandleOSBackNavigation();
     }
+
+    /// <summary>
+    /// A page that is pushed and popped without the transition animation.
+    /// </summary>
+    public interface INoAnimationOnTransition
+    {
+    }
 }

@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Storage;
+
+namespace DalleVik.Portable.Services
+{
+    public interface IVehicleServiceClient
+    {
+        Task<IEnumerable<Vehicle>> Get();
+        Task Create(Vehicle vehicle);
+        Task Update(Vehicle vehicle);
+        Task Delete(Vehicle vehicle);
+    }
+
+    public interface IMaintenanceRecordServiceClient
+    {
+        Task<IEnumerable<MaintenanceRecord>> GetByVehicleId(Guid vehicleId);
+        Task Insert(MaintenanceRecord record);
+        Task Update(MaintenanceRecord record);
+        Task Delete(Guid recordId);
+        Task DeleteForVehicle(Guid vehicleId);
+    }
+
+    public interface IWaypointServiceClient
+    {
+        Task<IEnumerable<Waypoint>> Get();
+        Task Add(Waypoint waypoint);
+        Task Update(Waypoint waypoint);
+        Task Delete(Waypoint waypoint);
+    }
+
+    public interface IRideServiceClient
+    {
+        Task<IEnumerable<RideRecordingWithPositionDetails>> Get();
+        Task Save(RideRecordingWithPositionDetails ride);
+        Task Delete(RideRecordingWithPositionDetails ride);
+    }
+
+    /// <summary>
+    /// The first clients' shape: a list under one route, and each item at route/{Guid}. A failed call throws.
+    /// </summary>
+    public abstract class ModelServiceClient : ServiceClientBase
+    {
+        protected ModelServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
+            : base(userRepository, configRepository, loginService)
+        {
+        }
+
+        protected async Task<IEnumerable<T>> GetList<T>(string route)
+        {
+            using (var response = await MakeGetRequest(route).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return HasContent(response) ? await response.DeserializeResponse<List<T>>().ConfigureAwait(false) ?? new List<T>() : new List<T>();
+            }
+        }
+
+        protected async Task Put(string route, object model)
+        {
+            using (var response = await MakePutRequest(route, model).ConfigureAwait(false))
+                response.EnsureSuccessStatusCode();
+        }
+
+        protected async Task Post(string route, object model)
+        {
+            using (var response = await MakePostRequest(route, model).ConfigureAwait(false))
+                response.EnsureSuccessStatusCode();
+        }
+
+        protected async Task Remove(string route)
+        {
+            using (var response = await MakeDeleteRequest(route).ConfigureAwait(false))
+                response.EnsureSuccessStatusCode();
+        }
+    }
+
+    public class VehicleServiceClient : ModelServiceClient, IVehicleServiceClient
+    {
+        const string Route = "v1/vehicles";
+
+        public VehicleServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
+            : base(userRepository, configRepository, loginService)
+        {
+        }
+
+        public Task<IEnumerable<Vehicle>> Get() => GetList<Vehicle>(Route);
+        public Task Create(Vehicle vehicle) => Post(Route, vehicle);
+        public Task Update(Vehicle vehicle) => Put($"{Route}/{vehicle.Guid}", vehicle);
+        public Task Delete(Vehicle vehicle) => Remove($"{Route}/{vehicle.Guid}");
+    }
+
+    /// <summary>
+    /// The records of a vehicle live under v1/vehicles/{vehicleId}/maintenance-records; one record also at v1/maintenance-records/{id}.
+    /// </summary>
+    public class MaintenanceRecordServiceClient : ModelServiceClient, IMaintenanceRecordServiceClient
+    {
+        const string Route = "v1/maintenance-records";
+
+        public MaintenanceRecordServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
+            : base(userRepository, configRepository, loginService)
+        {
+        }
+
+        public Task<IEnumerable<MaintenanceRecord>> GetByVehicleId(Guid vehicleId) => GetList<MaintenanceRecord>($"v1/vehicles/{vehicleId}/maintenance-records");
+        public Task Insert(MaintenanceRecord record) => Post(Route, record);
+        public Task Update(MaintenanceRecord record) => Put($"{Route}/{record.Guid}", record);
+        public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
+        public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
+    }
+
+    public class WaypointServiceClient : ModelServiceClient, IWaypointServiceClient
+    {
+        const string Route = "v1/waypoints";
+
+        public WaypointServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
+            : base(userRepository, configRepository, loginService)
+        {
+        }
+
+        public Task<IEnumerable<Waypoint>> Get() => GetList<Waypoint>(Route);
+        public Task Add(Waypoint waypoint) => Post(Route, waypoint);
+        public Task Update(Waypoint waypoint) => Put($"{Route}/{waypoint.Guid}", waypoint);
+        public Task Delete(Waypoint waypoint) => Remove($"{Route}/{waypoint.Guid}");
+    }
+
+    /// <summary>
+    /// A ride goes up with its recorded positions; a changed ride is deleted and saved again by the synchronizer.
+    /// </summary>
+    public class RideServiceClient : ModelServiceClient, IRideServiceClient
+    {
+        const string Route = "v1/rides";
+
+        public RideServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
+            : base(userRepository, configRepository, loginService)
+        {
+        }
+
+        public Task<IEnumerable<RideRecordingWithPositionDetails>> Get() => GetList<RideRecordingWithPositionDetails>(Route);
+        public Task Save(RideRecordingWithPositionDetails ride) => Post(Route, ride);
+        public Task Delete(RideRecordingWithPositionDetails ride) => Remove($"{Route}/{ride.RideRecording.Guid}");
+    }
+}
