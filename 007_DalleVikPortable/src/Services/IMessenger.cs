@@ -29,7 +29,7 @@ namespace DalleVik.Portable.Services
 
         public static void SubscribeOnMainThread<T>(this IMessenger subscriber, Action<T> action)
         {
-            MessagingCenter.Subscribe<object, T>(subscriber, Key<T>(), (s, m) => Device.BeginInvokeOnMainThread(() => action(m)));
+            MessagingCenter.Subscribe<object, T>(subscriber, Key<T>(), (s, m) => Xamarin.Forms.Device.BeginInvokeOnMainThread(() => action(m)));
         }
 
         public static void Unsubscribe<T>(this IMessenger subscriber)
