@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using DalleVik.Portable.BluetoothLink;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Models;
 using Splat;
 using System;

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using Splat;
 using ProtoBuf;
-using FuriousData;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
+using static DalleVik.Portable.Ivi.Dortabex.V2016.FuriousData;
 
 namespace DalleVik.Portable.BluetoothFurious
 {

@@ -22,7 +22,7 @@ using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using Prism.Navigation;
 using System.Collections;
 using System.Collections.ObjectModel;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -20,7 +20,7 @@ namespace DalleVik.Portable.PageModels
     using DalleVik.Portable.Services;
     using DalleVik.Portable.Services.Http;
     using DalleVik.Portable.Services.Managers;
-    using TrailSystem;
+    using static DalleVik.Portable.TrailSystem;
 
     /// <summary>
     /// Map-tools screen. It groups the map layers for the current ride type and planning state, and

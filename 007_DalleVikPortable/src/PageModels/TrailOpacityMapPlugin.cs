@@ -5,7 +5,7 @@ using DalleVik.Portable.Services;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 
 namespace DalleVik.Portable.PageModels
 {

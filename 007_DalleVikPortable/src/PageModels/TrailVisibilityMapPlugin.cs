@@ -1,5 +1,5 @@
 using System;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 using DalleVik.Portable.Common.Events;
 using System.Linq;
 using System.Collections.Generic;

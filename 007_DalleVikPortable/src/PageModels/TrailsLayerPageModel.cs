@@ -8,7 +8,7 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Messages;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Pages;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Map;

@@ -8,7 +8,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Models.V2.PlannedRides;
 using DalleVik.Portable.PageModels;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
 namespace DalleVik.Portable.Services

@@ -2,7 +2,7 @@ using System;
 using DalleVik.Portable.Map;
 using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 
 namespace DalleVik.Portable.Services
 {
@@ -12,10 +12,10 @@ namespace DalleVik.Portable.Services
         /// <summary>
         /// Reads the trail system for a coordinate from map data bundled with the app.
         /// </summary>
-        TrailSystem.TrailSystem GetTrailSystemFromBakedMapDataByCoordinate(ILatLon coordinate);
+        TrailSystem GetTrailSystemFromBakedMapDataByCoordinate(ILatLon coordinate);
         /// <summary>
         /// Builds a trail system from a map point feature.
         /// </summary>
-        TrailSystem.TrailSystem ToTrailSystem(PointFeature trailSystemMapFeature);
+        TrailSystem ToTrailSystem(PointFeature trailSystemMapFeature);
     }
 }

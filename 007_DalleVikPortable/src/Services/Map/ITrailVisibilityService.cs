@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 
 namespace DalleVik.Portable.Services.Map
 {
