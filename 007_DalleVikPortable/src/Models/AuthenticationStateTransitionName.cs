@@ -1,0 +1,13 @@
+namespace DalleVik.Portable.Models
+{
+    public enum AuthenticationStateTransitionName
+    {
+        Login,
+        Signup,
+        ContinueAsGuest,
+        Logout,
+        RefreshIdToken,
+        RevokeRefreshToken,
+        ResetPassword
+    }
+}

@@ -1,0 +1,8 @@
+namespace DalleVik.Portable.Models
+{
+    public enum GroupRideInviteAcceptanceStatus
+    {
+        NewlyJoined,
+        UnableToJoin
+    }
+}

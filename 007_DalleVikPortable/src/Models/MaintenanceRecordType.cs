@@ -1,0 +1,7 @@
+namespace DalleVik.Portable.Models
+{
+    public enum MaintenanceRecordType
+    {
+        Unspecified
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalleVik.Portable.Models
+{
+    public enum OfflineMapDownloadStatus
+    {
+        AvailableForDownload,
+        Selected,
+        Downloading
+    }
+}
