@@ -62,6 +62,9 @@ namespace DalleVik.Portable.Models
 			}
 		}
 
+        /// <summary>Height in meters; 0 when not known.</summary>
+        public double Elevation { get; set; }
+
         public double DistanceInMeters (GeoCoordinate coordinate)
         {
             // Both points are turned into Position so the distance uses that type's calculation.

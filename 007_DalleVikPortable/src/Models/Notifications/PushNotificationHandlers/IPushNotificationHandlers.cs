@@ -1,0 +1,23 @@
+using System.Threading.Tasks;
+using DalleVik.Portable.Models.Notifications.Abstractions;
+
+namespace DalleVik.Portable.Models.Notifications
+{
+    /// <summary>Handles a notification that no typed handler takes.</summary>
+    public interface IGenericPushNotificationHandler : IPushNotificationHandler<GenericNotification>
+    {
+        Task HandleAsync(NotificationBase notification);
+    }
+
+    public interface ILocationBumpAlertPushNotificationHandler : IPushNotificationHandler<BumpAlertNotification>, IPushNotificationHandler<GeofenceBreachNotification>
+    {
+    }
+
+    public interface ISOSAlertPushNotificationHandler : IPushNotificationHandler<SOSAlertNotification>
+    {
+    }
+
+    public interface IPostRideReportPushNotificationHandler : IPushNotificationHandler<PostRideReportNotification>
+    {
+    }
+}
