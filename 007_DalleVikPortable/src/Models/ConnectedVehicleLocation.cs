@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DalleVik.Portable.Models.Summary;
 
 namespace DalleVik.Portable.Models
 {

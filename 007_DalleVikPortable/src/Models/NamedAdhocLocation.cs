@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using DalleVik.Portable.Models.Sharing;
 using DalleVik.Portable.Models.V2;
 
 namespace DalleVik.Portable.Models

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DalleVik.Portable.Models.VehicleHealth;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Models

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Models.VehicleHealth;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Models

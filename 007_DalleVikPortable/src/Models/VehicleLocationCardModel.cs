@@ -9,7 +9,6 @@ using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Models.Bumps;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels;
@@ -19,7 +18,6 @@ using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.GroupRide;
 using RoleService.Contracts;
 using Splat;
-using WelsaRa.Xamarin.Forms.Core.Extensions;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Models

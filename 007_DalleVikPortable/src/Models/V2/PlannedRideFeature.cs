@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using DalleVik.Portable.Models.Json;
 using Newtonsoft.Json;
 
 namespace DalleVik.Portable.Models.V2

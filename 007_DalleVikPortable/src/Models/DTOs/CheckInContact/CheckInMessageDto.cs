@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Polaris.ConnectedVehicle.Contracts.V1;
 using DalleVik.Portable.ViewModels;
 
 namespace DalleVik.Portable.Models.DTOs.CheckInContact

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Models.Entity;
 
 namespace DalleVik.Portable.Models.Dto.V1
 {

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Models.Entity;
 
 namespace DalleVik.Portable.Models.Dto.V1
 {

@@ -2,8 +2,6 @@ using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.RideCommandPlus;
-using DalleVik.Portable.Models.ViewModels;
-using DalleVik.Portable.Models.ViewModels.HomePage.RideCommandPlus;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using Splat;
