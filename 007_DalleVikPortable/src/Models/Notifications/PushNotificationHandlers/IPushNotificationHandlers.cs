@@ -20,4 +20,40 @@ namespace DalleVik.Portable.Models.Notifications
     public interface IPostRideReportPushNotificationHandler : IPushNotificationHandler<PostRideReportNotification>
     {
     }
+
+    public interface IDiagnosticTroublePushNotificationHandler : IPushNotificationHandler<DiagnosticTroubleNotification>
+    {
+    }
+
+    public interface IIgnitionSecurityPushNotificationHandler : IPushNotificationHandler<IgnitionSecurityNotification>
+    {
+    }
+
+    public interface ILowBatteryPushNotificationHandler : IPushNotificationHandler<LowBatteryNotification>
+    {
+    }
+
+    public interface IMileageBasedMaintenanceNotificationHandler : IPushNotificationHandler<MileageBasedMaintenanceNotification>
+    {
+    }
+
+    public interface IPreHibernationAlertNotificationHandler : IPushNotificationHandler<PreHibernationAlertNotification>
+    {
+    }
+
+    public interface IStopMessagePushNotificationHandler : IPushNotificationHandler<StopMessageNotification>
+    {
+    }
+
+    public interface ITalvitraDeviceInstalledNotificationHandler : IPushNotificationHandler<TalvitraDeviceInstalledNotification>
+    {
+    }
+
+    public interface ITalvitraDeviceRemovedNotificationHandler : IPushNotificationHandler<TalvitraDeviceRemovedNotification>
+    {
+    }
+
+    public interface ITalvitraDeviceUpdatePushNotificationHandler : IPushNotificationHandler<TalvitraDeviceUpdatedNotification>
+    {
+    }
 }

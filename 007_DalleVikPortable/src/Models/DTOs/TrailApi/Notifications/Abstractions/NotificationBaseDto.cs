@@ -51,7 +51,7 @@ namespace DalleVik.Portable.Models.DTOs.TrailApi.Notifications.Abstractions
         [JsonIgnore]
         public NotificationPropertiesDto Properties => PropertiesBase;
 
-        protected abstract NotificationPropertiesDto PropertiesBase { get; }
+        protected virtual NotificationPropertiesDto PropertiesBase => null;
 
         public NotificationBase ToModel()
         {
