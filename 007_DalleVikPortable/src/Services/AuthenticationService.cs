@@ -572,7 +572,7 @@ namespace DalleVik.Portable.Services
 			var authState = await authService.Get();
 			
 			// Exceptions from the login UI are not caught here and reach the caller.
-			var auth = await loginService.DisplayLoginUi(false, authState?.Profile?.Email, useSSO: true, isReauth: true, cancellationToken: cancellationTokenSource.Token);
+			var auth = await loginService.DisplayLoginUi(false, authState?.Profile?.Email, forceLogin: true, isReauth: true, cancellationToken: cancellationTokenSource.Token);
 
 			cancellationTokenSource.Dispose();
 

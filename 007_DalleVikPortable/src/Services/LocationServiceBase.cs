@@ -36,6 +36,8 @@ namespace DalleVik.Portable.Services
 
         public abstract bool HasGpsModuleEnabled();
 
+        public abstract string GetCityName(GeoCoordinate coordinate);
+
         public bool HasValidCurrentLocation()
         {
             return this.BestPositionUpdate.HasPosition;

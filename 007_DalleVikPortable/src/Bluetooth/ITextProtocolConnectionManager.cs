@@ -1,0 +1,12 @@
+using System;
+using System.Threading.Tasks;
+
+namespace DalleVik.Portable.Bluetooth
+{
+    public interface ITextProtocolConnectionManager
+    {
+        event EventHandler<bool> IsConnectedChanged;
+        Task SeekForDeviceAndConnect();
+        bool IsConnected();
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalleVik.Portable
+{
+    public interface IImage
+    {
+        int Width { get; }
+        int Height { get; }
+        byte[] ToBytes();
+    }
+}

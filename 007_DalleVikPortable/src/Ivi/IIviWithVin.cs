@@ -1,0 +1,7 @@
+namespace DalleVik.Portable.Ivi
+{
+    public interface IIviWithVin
+    {
+        string DisplayVin { get; }
+    }
+}

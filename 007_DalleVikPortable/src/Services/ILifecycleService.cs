@@ -1,0 +1,7 @@
+namespace DalleVik.Portable.Services
+{
+    public interface ILifecycleService
+    {
+        void ExitApplication();
+    }
+}
