@@ -1,6 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using DalleVik.Portable.BluetoothLink;
+using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 using DalleVik.Portable.Models;
 using Splat;
 using System;
@@ -398,7 +400,7 @@ namespace DalleVik.Portable.BluetoothFurious
             {
                 this.PacketProcessed += wait;
 
-                var raw = request.GetRaw(this.decoder.EncodingRules);
+                var raw = FuriousDecoder.MakeRequest(request);
                 this.Write(raw);
 
                 // Waits with no timeout; if the device never answers, the semaphore stays taken

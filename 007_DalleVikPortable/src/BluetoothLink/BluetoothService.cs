@@ -1,3 +1,4 @@
+using DalleVik.Portable.Bluetooth;
 using System.Collections.Generic;
 
 namespace DalleVik.Portable.BluetoothLink

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using DalleVik.Portable.Bluetooth;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;

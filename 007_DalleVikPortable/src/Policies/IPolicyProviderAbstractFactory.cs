@@ -1,0 +1,10 @@
+using System;
+using Polly;
+
+namespace DalleVik.Portable.Policies
+{
+    public interface IPolicyProviderAbstractFactory
+    {
+        Func<IAsyncPolicy> GetDynamicAsyncPolicyProvider(string dynamicKey);
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels;
+
+namespace DalleVik.Portable.Services
+{
+    public interface IEntityTypeProcessorService
+    {
+        EntityType GetEntityTypeByModel(ModelBase model);
+        Type GetMapDrawerType(EntityType entityType);
+        Type GetMapDrawerType(ModelBase model);
+        string GetOverlayName(EntityType entityType);
+        ActivityListItem CreateChildActivityListItemFromModel(ActivityListItem parent, ModelBase childModel);
+    }
+}

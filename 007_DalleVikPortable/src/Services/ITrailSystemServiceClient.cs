@@ -1,0 +1,6 @@
+namespace DalleVik.Portable.Services
+{
+    public interface ITrailSystemServiceClient
+    {
+    }
+}
