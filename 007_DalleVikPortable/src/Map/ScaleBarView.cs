@@ -5,14 +5,6 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable.Map
 {
-    public enum ScaleBarUnits
-    {
-        Feet,
-        Miles,
-        Meters,
-        Kilometers
-    }
-
     /// <summary>
     /// One candidate scale bar length, such as 500 ft. Distance holds the same length so it can be
     /// compared in meters.

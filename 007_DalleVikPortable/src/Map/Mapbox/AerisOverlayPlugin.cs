@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Map;
 
+using DalleVik.Portable.PageModels;
+
 namespace DalleVik.Portable.Map.Mapbox
 {
     /// <summary>

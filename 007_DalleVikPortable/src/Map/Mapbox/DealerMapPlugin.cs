@@ -6,6 +6,8 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 
+using DalleVik.Portable.PageModels;
+
 namespace DalleVik.Portable.Map.Mapbox
 {
     /// <summary>

@@ -5,6 +5,8 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 
+using DalleVik.Portable.PageModels;
+
 namespace DalleVik.Portable.Map.Mapbox
 {
     /// <summary>

@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+
+namespace DalleVik.Portable.Map
+{
+    /// <summary>
+    /// Keeps something on the map in step with a model object while it is enabled.
+    /// </summary>
+    public interface IMirror
+    {
+        bool Enabled { get; }
+        void Disable();
+    }
+
+    /// <summary>
+    /// Setting Subject enables the mirror on it (a null Subject disables it); the old subject is let go first.
+    /// </summary>
+    public abstract class Mirror<T> : IMirror where T : class
+    {
+        private T subject;
+
+        public T Subject
+        {
+            get => subject;
+            set
+            {
+                if (ReferenceEquals(subject, value))
+                    return;
+                if (Enabled)
+                {
+                    OnDisablingMirror();
+                    Enabled = false;
+                }
+                subject = value;
+                if (subject != null)
+                {
+                    Enabled = true;
+                    OnEnablingMirror();
+                }
+            }
+        }
+
+        public bool Enabled { get; private set; }
+
+        public void Disable() => Subject = null;
+
+        protected virtual void OnEnablingMirror()
+        {
+        }
+
+        protected virtual void OnDisablingMirror()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Mirrors each item of an observable collection with its own item mirror, in the collection's order.
+    /// </summary>
+    public abstract class ObservableCollectionMirror<T> : Mirror<ObservableCollection<T>>
+    {
+        private List<KeyValuePair<T, IMirror>> mirrors = new List<KeyValuePair<T, IMirror>>();
+
+        protected IEnumerable<IMirror> ItemMirrors => mirrors.Select(m => m.Value).Where(m => m != null).ToList();
+
+        protected abstract IMirror CreateItemMirror(T item);
+
+        protected virtual void OnItemMirrorsChanged()
+        {
+        }
+
+        protected override void OnEnablingMirror()
+        {
+            Subject.CollectionChanged += OnCollectionChanged;
+            Update();
+        }
+
+        protected override void OnDisablingMirror()
+        {
+            Subject.CollectionChanged -= OnCollectionChanged;
+            foreach (var mirror in mirrors)
+                mirror.Value?.Disable();
+            mirrors.Clear();
+            OnItemMirrorsChanged();
+        }
+
+        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Update();
+
+        private void Update()
+        {
+            var old = mirrors;
+            var items = Subject.ToList();
+            foreach (var gone in old.Where(m => !items.Contains(m.Key)))
+                gone.Value?.Disable();
+            mirrors = items.Select(item =>
+            {
+                var index = old.FindIndex(m => Equals(m.Key, item));
+                if (index < 0)
+                    return new KeyValuePair<T, IMirror>(item, CreateItemMirror(item));
+                var kept = old[index];
+                old.RemoveAt(index);
+                return kept;
+            }).ToList();
+            OnItemMirrorsChanged();
+        }
+    }
+}
