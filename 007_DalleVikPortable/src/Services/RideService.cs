@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Rensaren.CloudRide.Contracts;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;

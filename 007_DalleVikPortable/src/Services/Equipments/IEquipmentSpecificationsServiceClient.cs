@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Rensaren.ConnectedVehicle.Contracts._0_1_x.ConnectedVehicleV2.Parameters.Responses;
 using DalleVik.Portable.Models;
 
 namespace DalleVik.Portable.Services.Equipments

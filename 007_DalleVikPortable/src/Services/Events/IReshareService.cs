@@ -1,5 +1,3 @@
-using Rensaren.ConnectedVehicle.Contracts._0_1_x.Event.Responses;
-using Rensaren.ConnectedVehicle.Contracts._0_1_x.Events.Responses;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.Telemetry;
 using DalleVik.Portable.Services.Equipments;

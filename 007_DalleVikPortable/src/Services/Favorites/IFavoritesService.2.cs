@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.ModelsNew;
 using DalleVik.Portable.PageModels;
 
 namespace DalleVik.Portable.Services.Favorites

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.ModelsNew;
 using DalleVik.Portable.Services.Collections;
 using DalleVik.Portable.Synchronizer2;
 using System.Threading;

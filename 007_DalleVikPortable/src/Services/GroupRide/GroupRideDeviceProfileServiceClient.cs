@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.DTOs.TrailApi.GroupRide;
 using DalleVik.Portable.Models.GroupRide;

@@ -3,7 +3,6 @@ using DalleVik.Portable.Synchronizer2;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using GroupRideResourceV2 = Rensaren.GroupRide.Device.Resources.V2;
 
 namespace DalleVik.Portable.Services.GroupRide
 {

@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace DalleVik.Portable.Services.Http
 {
 	public class DefaultSkuHeaderHandler : DelegatingHandler

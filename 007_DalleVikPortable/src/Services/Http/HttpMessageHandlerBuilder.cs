@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Net.Http;
+
 namespace DalleVik.Portable.Services.Http
 {
 	public class HttpMessageHandlerBuilder

@@ -1,3 +1,7 @@
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
 namespace DalleVik.Portable.Services.Http
 {
 	public class NetworkConnectivityHandler : DelegatingHandler

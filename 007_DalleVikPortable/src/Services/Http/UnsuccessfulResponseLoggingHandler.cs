@@ -1,3 +1,6 @@
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Splat;
 using System.Text;
 

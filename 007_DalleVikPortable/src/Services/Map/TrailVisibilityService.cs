@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
 
 namespace DalleVik.Portable.Services.Map

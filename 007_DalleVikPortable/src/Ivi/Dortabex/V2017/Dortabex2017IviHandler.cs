@@ -19,7 +19,6 @@ using ProtoBuf;
 using System.Xml.Linq;
 using System.Diagnostics;
 using System.Xml.Serialization;
-using System.Web.Services.Protocols;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {

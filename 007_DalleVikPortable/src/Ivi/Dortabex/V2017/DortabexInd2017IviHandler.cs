@@ -13,7 +13,6 @@ using DalleVik.Portable.Extensions;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using ProtoBuf;
 using System.Xml.Serialization;
-using System.Web.Services.Protocols;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {
