@@ -43,7 +43,7 @@ namespace DalleVik.Portable.Services
         {
             // Sends only the lowercased first letter of the runtime platform, for example
             // "Android" becomes "a".
-            string platform = Device.RuntimePlatform.Substring(0, 1)
+            string platform = Xamarin.Forms.Device.RuntimePlatform.Substring(0, 1)
                 .ToLower();
 
             // The version combines the version and build number, for example 2.3 and 45 give

@@ -1,0 +1,11 @@
+using DalleVik.Portable.Models;
+
+namespace DalleVik.Portable.Services.Conditions
+{
+    /// <summary>
+    /// The riding condition reports kept per map tile.
+    /// </summary>
+    public interface IRidingConditionsRepository : ITiledModelRepository<TiledRidingConditions>
+    {
+    }
+}
