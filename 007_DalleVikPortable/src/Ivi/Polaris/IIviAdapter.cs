@@ -17,10 +17,4 @@ namespace DalleVik.Portable.Ivi.Polaris
     public interface IPolarisIviAdapter : IIviAdapter
     {
     }
-
-    public interface IBackgroundService
-    {
-        bool Foreground { get; }
-        event System.EventHandler<bool> ForegroundChanged;
-    }
 }
