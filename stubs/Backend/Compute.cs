@@ -11,7 +11,7 @@ namespace Backend;
 
 static class Compute
 {
-    const string Commands = "remoteoperations/api/v1/remote-operations";
+    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes";
     static readonly string[] Pending = { "Pending", "PendingKeyOn", "SentToVehicle", "Processing", "ProcessedOnDevice" };
     static readonly int[] KnownCodes = { 23, 4001, 4002, 4003 };
 
@@ -19,7 +19,7 @@ static class Compute
     internal static readonly (string Method, string Pattern, bool Open, Func<Req, IResult> Run)[] Routes =
     {
         ("GET", "trail/vehicle/*/readings", false, r => Merge(Db.In(r.Full).Where(d => !d.Deleted)) is JsonObject o ? Ok(o) : Results.NoContent()),
-        ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Has(d.Body, r.Q("search")))
+        ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Json.Has(d.Body, r.Q("search")))
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
@@ -28,15 +28,18 @@ static class Compute
         ("POST", "trail/geofeatures/ride-condition/multiple", true,
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
+        ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
+        ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
         ("GET", "trail/group-ride/messages", false, r => Ok(Room(r.Q("groupId"), r.Q("messagesAfter")))),
         ("GET", "trail/group-ride/messages-for-all-groups", false,
             r => Ok(new JsonArray(MyGroups(r).Select(g => (JsonNode)Room(g.Id, r.Q("messagesAfter"))).ToArray()))),
-        ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
-        ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
+        ("POST", "search/search/suggest", true, r => Ok(Found(r, Searchable(r).Where(x => Json.Has(x.Doc.Body, Json.Str(r.Body as JsonObject, "searchText")))))),
         ("POST", "search/search/retrieve", true, r => Ok(Found(r, Searchable(r).Where(x =>
-            (r.Body?["id"] as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
-        ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
+            (Json.Get(r.Body as JsonObject, "id") as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
+        ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Json.Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
         ("POST", "routing/api/v1/routing/route", false, Route),
         ("GET", "connectedvehicle/api/v1/Location", false, r => Ok(new JsonObject
             { ["vin"] = r.Q("vin"), ["locations"] = Locations(r.Q("vin"), int.TryParse(r.Q("count"), out var c) ? c : 1) })),
@@ -56,10 +59,38 @@ static class Compute
                 && (r.Q("status") == null || r.Q("status").Split(',').Contains(Json.Str(d.Body, "status"), StringComparer.OrdinalIgnoreCase)))
             .Reverse().Take(int.TryParse(r.Q("top"), out var t) ? t : int.MaxValue).Select(d => d.Body)))),
         ("GET", "remoteoperations/api/v1/eligibility/*", false, r => Ok(Eligibility(r.Segs[3]))),
+        ("GET", Dtc, false, r => Ok(Json.Array(Db.In(Dtc).Where(d => !d.Deleted && Json.Str(d.Body, "vin") == r.Q("vin")
+                && (string.Equals(r.Q("viewDismissed"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "dismissedDate") == null)
+                && (string.Equals(r.Q("viewRead"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "readDate") == null))
+            .Select(d => d.Body)))),
+        ("PUT", Dtc, false, r => Mark(r, "readDate")), ("PUT", Dtc + "/dismiss", false, r => Mark(r, "dismissedDate")),
+        ("POST", "messaging/contacts", false, r => Contact(r, null)), ("PUT", "messaging/contacts/*", false, r => Contact(r, r.Segs[1])),
     };
 
-    static bool Has(JsonObject o, string text) => string.IsNullOrWhiteSpace(text)
-        || new[] { "name", "title", "description" }.Any(k => Json.Str(o, k)?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true);
+    /// <summary>Marks a vehicle's trouble codes (or the one named by id) read or dismissed now.</summary>
+    static IResult Mark(Req r, string field)
+    {
+        foreach (var d in Db.In(Dtc).Where(d => Json.Str(d.Body, "vin") == r.Q("vin") && (r.Q("id") == null || d.Id == r.Q("id"))).ToList())
+        {
+            Db.Put(Dtc, d.Id, new JsonObject { [field] = Json.Now() }, r.User, true);
+        }
+        return Results.NoContent();
+    }
+
+    /// <summary>A check-in contact is refused (409) when another of the user's contacts has the same email or phone.</summary>
+    static IResult Contact(Req r, string id)
+    {
+        const string coll = "messaging/contacts";
+        var body = r.Body as JsonObject ?? new JsonObject();
+        var others = Db.In(coll).Where(d => !d.Deleted && d.Owner == r.User && d.Id != (id ?? Json.Str(body, "id"))).ToList();
+        bool Used(string k) => Json.Get(body, k) is JsonNode v && others.Any(d => JsonNode.DeepEquals(v, Json.Get(d.Body, k)));
+        var (email, phone) = (Used("email"), Used("phone"));
+        if (email || phone)
+        {
+            return Ok(new JsonObject { ["isEmailUsed"] = email, ["isPhoneUsed"] = phone }, 409);
+        }
+        return id == null ? Ok(Create(r, coll, body).Body, 201) : Ok(Db.Put(coll, id, body, r.User).Body);
+    }
 
     static IEnumerable<JsonObject> Each(Req r) => (r.Body as JsonArray ?? new JsonArray()).Select(n => n as JsonObject ?? new JsonObject { ["vin"] = n?.ToString() });
 
@@ -78,8 +109,10 @@ static class Compute
         return m;
     }
 
+    static IEnumerable<Doc> Located(string vin) => Readings(vin).Where(d => Json.Num(d.Body, "lat") != null);
+
     static IEnumerable<Doc> Readings(string vin) => Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted
-        && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase) && Json.Num(d.Body, "lat") != null)
+        && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase))
         .OrderBy(d => Json.Date(Json.Str(d.Body, "time") ?? "") ?? d.Received);
 
     static JsonObject Location(Doc d) => new()
@@ -89,13 +122,13 @@ static class Compute
     };
 
     /// <summary>A vehicle's locations, newest first, from the readings posted for it.</summary>
-    static JsonArray Locations(string vin, int count) => new(Readings(vin).Reverse().Take(Math.Max(count, 1)).Select(d => (JsonNode)Location(d)).ToArray());
+    static JsonArray Locations(string vin, int count) => new(Located(vin).Reverse().Take(Math.Max(count, 1)).Select(d => (JsonNode)Location(d)).ToArray());
 
     static IResult History(Req r)
     {
         var from = Json.Date(r.Q("start") ?? "") ?? DateTime.MinValue;
         var to = Json.Date(r.Q("stop") ?? "") ?? DateTime.MaxValue;
-        var list = Readings(r.Q("vin")).Select(Location).Where(l => Json.Date(Json.Str(l, "time")) is DateTime t && t >= from && t <= to).ToList();
+        var list = Located(r.Q("vin")).Select(Location).Where(l => Json.Date(Json.Str(l, "time")) is DateTime t && t >= from && t <= to).ToList();
         return Ok(new JsonObject { ["vin"] = r.Q("vin"), ["locations"] = new JsonArray(list.ToArray()), ["records"] = list.Count, ["size"] = list.Count, ["page"] = 1 });
     }
 
@@ -106,7 +139,7 @@ static class Compute
         {
             ["vin"] = vin, ["rideSettings"] = Doc($"vehicle-settings/{vin}/ride"), ["privacySettings"] = Doc($"vehicle-privacy-settings/{vin}"),
             ["locationSecuritySettings"] = Doc($"vehicle-settings/{vin}/security"), ["ignitionSecurity"] = Doc($"vehicle-settings/{vin}/ignition-security"),
-            ["telemetry"] = Merge(Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted && Json.Str(d.Body, "vin") == vin)),
+            ["telemetry"] = Merge(Readings(vin)),
             ["latestLocation"] = Locations(vin, 1).FirstOrDefault()?.DeepClone(),
             ["activeAlert"] = Db.In("connectedvehicle/api/v1/active-alerts").LastOrDefault(d => !d.Deleted && Json.Str(d.Body, "vin") == vin)?.Body.DeepClone(),
         };
@@ -148,7 +181,7 @@ static class Compute
     /// <summary>The route through the given points: one straight off-trail segment per requested leg.</summary>
     static IResult Route(Req r)
     {
-        var legs = (r.Body?["segments"] as JsonArray ?? Json.Get(r.Body as JsonObject, "segments") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(s =>
+        var legs = (Json.Get(r.Body as JsonObject, "segments") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(s =>
         {
             double V(string k) => Json.Num(s, k) ?? 0;
             var length = Meters(V("startLatitude"), V("startLongitude"), V("endLatitude"), V("endLongitude"));
@@ -164,6 +197,41 @@ static class Compute
             };
         });
         return Ok(new JsonObject { ["results"] = new JsonArray(new JsonObject { ["type"] = "FeatureCollection", ["features"] = new JsonArray(legs.ToArray()) }) });
+    }
+
+    /// <summary>A device's group-ride status is kept (one per device) and the others' statuses since receivedAfter come back.</summary>
+    static IResult Status(Req r)
+    {
+        const string coll = "trail/group-ride/status-item";
+        var since = Json.Date(r.Q("receivedAfter") ?? "") ?? DateTime.MinValue;
+        var body = r.Body as JsonObject ?? new JsonObject();
+        var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
+        return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
+    }
+
+    /// <summary>Keeps the user's like or rating of a community item and answers the item's community content counted over all users.</summary>
+    static IResult Vote(Req r, string kind, string value)
+    {
+        var id = r.Segs[1];
+        var votes = $"trail/community-items/{id}/votes";
+        var mine = Db.Put(votes, r.User, new JsonObject { [kind] = value }, r.User, true).Body;
+        var all = Db.In(votes).Select(d => d.Body).ToList();
+        var stars = all.Select(v => (int?)Json.Num(v, "rating")).Where(v => v is >= 1 and <= 5).Select(v => v.Value).ToList();
+        var ratings = new JsonObject { ["tot"] = stars.Count, ["avg"] = stars.Count == 0 ? 0 : stars.Average() };
+        for (var i = 1; i <= 5; i++)
+        {
+            ratings["ct" + i] = stars.Count(s => s == i);
+        }
+        var likes = all.Select(v => Json.Str(v, "like")).Where(l => l != null).GroupBy(l => l)
+            .Select(g => (JsonNode)new JsonObject { ["type"] = g.Key, ["count"] = g.Count() });
+        var content = new JsonObject { ["ratings"] = ratings, ["likeCounts"] = new JsonArray(likes.ToArray()) };
+        if (Db.Find("trail/my-community-items", id) is Doc item)
+        {
+            Db.Put(item.Coll, id, new JsonObject { ["communityContent"] = content.DeepClone() }, item.Owner, true);
+        }
+        ratings["myRating"] = (int?)Json.Num(mine, "rating") ?? 0;
+        content["myLikeType"] = Json.Str(mine, "like");
+        return Ok(content);
     }
 
     static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted
@@ -208,7 +276,8 @@ static class Compute
 
     static JsonObject Props(Doc d, string type)
     {
-        var p = d.Body.DeepClone().AsObject();
+        var p = (Json.Str(d.Body, "type") == "Feature" && Json.Get(d.Body, "properties") is JsonObject inner ? inner : d.Body).DeepClone().AsObject();
+        p["id"] ??= d.Id;
         p["resultType"] = type;
         p["searchType"] = type;
         return p;
@@ -268,8 +337,8 @@ static class Compute
     static void Publish(Doc cmd)
     {
         var vin = Json.Str(cmd.Body, "vin");
-        Mqtt.Publish($"vin/{vin}/rc/upd", cmd.Body.ToJsonString());
-        Mqtt.Publish($"vin/{vin}/rc/elg", Eligibility(vin).ToJsonString());
+        Mqtt.Publish($"vin/{vin}/rc/upd", Json.Text(cmd.Body));
+        Mqtt.Publish($"vin/{vin}/rc/elg", Json.Text(Eligibility(vin)));
     }
 
     /// <summary>A code is eligible unless a command of that code is still pending for the vehicle.</summary>

@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 
@@ -44,12 +45,12 @@ static class Program
         new("trail/community-policies", Kind.One, true),
         new("trail/community-policies/current", Kind.One, true, Alias: "trail/community-policies"),
         new("trail/model-health-specifications", Kind.One, true), new("trail/v3/vehicle-telemetry", Kind.One, true),
-        new("trail/v1/vehicles/vin/*", Kind.Doc, true), new("trail/v1/vehicles/*/warranty", Kind.Doc, true),
+        new("trail/v1/vehicles/vin/*", Kind.Doc, true), new("trail/v1/servicebulletins/*", Kind.Doc, true), new("trail/v1/vehicles/*/warranty", Kind.Doc, true),
         new("trail/notification", Kind.Wrap, Wrap: "notifications"),
         new("trail/geofeatures/ride-condition", Kind.Coll, true), new("trail/v2/waypoints", Kind.Coll, true),
         new("trail/v1/trailsystems", Kind.Coll, true), new("trail/group-ride/group", Kind.Coll, true), new("trail/rider_group", Kind.Coll, true),
         new("trail/community-items", Kind.Coll, true, Alias: "trail/my-community-items"),
-        new("trail/community-items/*/*", Kind.Doc), new("trail/group-ride/group/*/member", Kind.Doc),
+        new("trail/community-items/*/*", Kind.Doc), new("trail/group-ride/group/*/member", Kind.Doc), new("trail/group-ride/group/device-sharing", Kind.Doc),
         new("trail/group-ride/devices", Kind.Wrap, true, "devices"), new("trail/group-ride/device-profiles", Kind.Wrap, Wrap: "profiles"),
         new("trail/group-ride/device-profile", Kind.One, Alias: "trail/group-ride/device-profiles"),
         new("trail/equipment/specifications", Kind.Coll, true), new("trail/shares/reshare", Kind.Coll, Alias: "trail/shares"),
@@ -62,7 +63,8 @@ static class Program
         new("connectedvehicle/api/v1/DeviceManagement/ota/*/operationinventory", Kind.Doc, true),
         new("connectedvehicle/api/v1/DeviceManagement/connected-devices/status", Kind.One, true, Alias: "connectedvehicle/api/v1/DeviceManagement/connected-devices"),
         new("connectedvehicle/api/v1/DeviceManagement/connected-devices/list", Kind.Coll, true, Alias: "connectedvehicle/api/v1/DeviceManagement/connected-devices"),
-        new("roles/api/v1/vehicle-policies/vehicle-policy-settings", Kind.Doc),
+        new("roles/api/v1/vehicle-policies/vehicle-policy-settings", Kind.Doc), new("roles/api/v1/vehicle-policies", Kind.Coll),
+        new("roles/api/v1/owner-grants", Kind.Coll), new("connectedvehicle/api/v1/active-alerts", Kind.Coll),
         new("fcs/api/v1/model-platforms", Kind.One, true),
         new("maint/api/v4/maintenance-schedules/*", Kind.Doc, true), new("maint/api/v4/maintenance-schedules/*/intervals/*", Kind.Doc, true),
         new("rcpsubscription/v1/subscriptions", Kind.Wrap, Wrap: "items"),
@@ -77,7 +79,12 @@ static class Program
 
     static async Task Main(string[] args)
     {
-        var app = WebApplication.CreateBuilder(args).Build();
+        var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+        if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+        {
+            builder.WebHost.UseUrls($"http://127.0.0.1:{builder.Configuration.GetValue("Port", 5080)}");
+        }
+        var app = builder.Build();
         Mqtt = new Broker(app.Configuration.GetValue("Mqtt:Port", 1883));
         await Mqtt.StartAsync();
         Oidc.Map(app);
@@ -112,11 +119,18 @@ static class Program
             var o = new JsonObject();
             foreach (var f in form)
             {
-                o[f.Key] = Parse(f.Value.ToString()) ?? JsonValue.Create(f.Value.ToString());
+                if (Parse(f.Value.ToString()) is JsonObject part)
+                {
+                    part.ToList().ForEach(p => { part.Remove(p.Key); o[p.Key] = p.Value; });
+                }
+                else
+                {
+                    o[f.Key] = f.Value.ToString();
+                }
             }
             foreach (var file in form.Files)
             {
-                o[file.Name] ??= file.FileName;
+                o["fileName"] ??= file.FileName;
             }
             return o;
         }
@@ -166,7 +180,7 @@ static class Program
 
     internal static bool Visible(Doc d, Req r, Shape s) => s.Public || d.Owner == r.User;
 
-    internal static IResult Ok(JsonNode n, int status = 200) => Results.Content(n?.ToJsonString() ?? "null", "application/json", null, status);
+    internal static IResult Ok(JsonNode n, int status = 200) => Results.Content(Json.Text(n), "application/json", null, status);
 
     static IResult Rest(Req r)
     {
@@ -211,7 +225,7 @@ static class Program
                 var hits = List(r, shape, coll).Where(d => Owns(d, r)).ToList();
                 if (hits.Count == 0)
                 {
-                    return body == null ? Results.NotFound() : Ok(Create(r, coll, body).Body, 201);
+                    return body == null ? Results.NoContent() : Ok(Create(r, coll, body).Body, 201);
                 }
                 hits.ForEach(d => Db.Put(coll, d.Id, body?.DeepClone().AsObject() ?? new JsonObject(), r.User, true));
                 return Ok(hits[0].Body);
@@ -221,7 +235,7 @@ static class Program
             case "DELETE":
                 var dels = List(r, shape, coll).Where(d => Owns(d, r)).ToList();
                 dels.ForEach(d => Db.Delete(d, r.Q("deletionDate")));
-                return dels.Count == 0 ? Results.NotFound() : Ok(dels[0].Body);
+                return dels.Count == 0 ? Results.NoContent() : Ok(dels[0].Body);
         }
         return Results.StatusCode(405);
     }
@@ -238,6 +252,7 @@ static class Program
         var withDeleted = string.Equals(r.Q("includeDeleted"), "true", StringComparison.OrdinalIgnoreCase);
         var matches = r.Http.Request.Query.Where(q => !Steering.Contains(q.Key, StringComparer.OrdinalIgnoreCase)).ToList();
         var list = Db.In(coll).Where(d => Visible(d, r, shape) && (withDeleted || !d.Deleted) && (after == null || d.Received > after)
+            && Json.Has(d.Body, r.Q("search") ?? r.Q("query"))
             && matches.All(q => Json.Get(d.Body, q.Key) == null || string.Equals(Json.Str(d.Body, q.Key), q.Value.ToString(), StringComparison.OrdinalIgnoreCase)));
         return int.TryParse(r.Q("limit") ?? r.Q("top"), out var n) ? list.TakeLast(n) : list;
     }
@@ -254,7 +269,7 @@ static class Program
             case "DELETE":
                 return doc == null ? Results.NotFound() : Ok(Db.Delete(doc, r.Q("deletionDate")).Body);
             default:
-                var body = r.Body as JsonObject ?? new JsonObject();
+                var body = r.Body as JsonObject ?? new JsonObject { ["value"] = r.Body };
                 if (r.Method != "PATCH")
                 {
                     body.Remove("deletionDate");
