@@ -11,6 +11,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services.Geocoding;
 using Splat;
+using Timer = System.Timers.Timer;
 
 namespace DalleVik.Portable.Services
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using Splat;
 
@@ -32,5 +33,11 @@ namespace DalleVik.Portable.Services
                 Debug.WriteLine(message);
             }
         }
+
+        public void Write(Exception exception, string message, LogLevel logLevel) => Write($"{message} {exception}", logLevel);
+
+        public void Write(string message, Type type, LogLevel logLevel) => Write($"{type?.Name}: {message}", logLevel);
+
+        public void Write(Exception exception, string message, Type type, LogLevel logLevel) => Write($"{type?.Name}: {message} {exception}", logLevel);
     }
 }

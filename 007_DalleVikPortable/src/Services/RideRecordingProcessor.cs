@@ -15,6 +15,13 @@ namespace DalleVik.Portable.Services
 
         private bool showDebugInfo;
 
+        public void ProcessInProgressRideRecording(RideRecording rideRecording)
+        {
+            if (rideRecording?.PositionDetails == null)
+                return;
+            ProcessElevations(rideRecording);
+        }
+
         private static void ProcessElevations(RideRecording rideRecording)
         {
             // Elevations of 1 or less are treated as no reading. If none remain, MinElevation and

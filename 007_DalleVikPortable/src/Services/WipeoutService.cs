@@ -11,6 +11,7 @@ namespace DalleVik.Portable.Services
     using DalleVik.Portable.Storage.V2;
     using RoleService.Contracts;
     using Splat;
+    using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
 
     /// <summary>
     /// Deletes locally stored user data from every repository and in-memory cache it is given.
@@ -53,7 +54,7 @@ namespace DalleVik.Portable.Services
             IInMemoryDataCache<MaintenanceReminder> maintenanceReminderCache,
             IInMemoryDataCache<MaintenanceServiceRecord> maintenenceServiceRecordCache,
             IInMemoryDataCache<NotificationBase> notificationCache,
-            IInMemoryDataCache<Share> shareCache,
+            IInMemoryDataCache<Models.Share> shareCache,
             IInMemoryDataCache<User> userCache,
             IInMemoryDataCache<GroupRideStatus> groupRideStatusCache,
             IInMemoryDataCache<Vehicle> vehicleCache,

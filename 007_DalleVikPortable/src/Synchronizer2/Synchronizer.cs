@@ -23,6 +23,8 @@ using DalleVik.Portable.Storage;
 using DalleVik.Portable.Storage.V2;
 using DalleVik.Portable.Synchronizer2.ExtendedDataResolvers;
 using Splat;
+using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
+using IPlannedRideServiceClient = DalleVik.Portable.Services.V2.IPlannedRideServiceClient;
 
 namespace DalleVik.Portable.Synchronizer2
 {

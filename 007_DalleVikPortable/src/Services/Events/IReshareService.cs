@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Services.Events
 {
 	public interface IReshareServiceClient
 	{
-		Task<Share> Reshare(ReshareRequest request, System.Threading.CancellationTokenSource tokenSource = null);
+		Task<Models.Share> Reshare(ReshareRequest request, System.Threading.CancellationTokenSource tokenSource = null);
 	}
 
     /// <summary>
@@ -15,6 +15,6 @@ namespace DalleVik.Portable.Services.Events
     /// </summary>
     public interface IReshareService<T> where T : IShareableModel
     {
-        Task<Share> Reshare(T entity);
+        Task<Models.Share> Reshare(T entity);
     }
 }

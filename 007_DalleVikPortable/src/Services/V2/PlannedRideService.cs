@@ -11,6 +11,7 @@ namespace DalleVik.Portable.Services.V2
     using System.Threading.Tasks;
 
     using PlannedRide = Models.V2.PlannedRide;
+    using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
 
     /// <summary>
     /// Local-first service: every write goes to the repository before the synchronizer pushes it to
