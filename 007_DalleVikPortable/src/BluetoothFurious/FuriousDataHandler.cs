@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using DalleVik.Portable.BluetoothLink;
-using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
-using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Models;
 using Splat;
 using System;
@@ -10,6 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 
 namespace DalleVik.Portable.BluetoothFurious
 {
