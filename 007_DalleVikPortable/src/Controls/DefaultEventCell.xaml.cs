@@ -3,11 +3,8 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.I18n;
 using System;
 using DalleVik.Portable.Converters;
-using DalleVik.Portable.ViewModels.Base;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using DalleVik.Remote.Data;
-using DalleVik.Portable.Constants;
 
 namespace DalleVik.Portable.Controls
 {

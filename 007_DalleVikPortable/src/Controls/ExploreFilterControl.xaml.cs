@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.I18n;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Models.Community.Filters;
-using DalleVik.Portable.Models.Community.Search;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

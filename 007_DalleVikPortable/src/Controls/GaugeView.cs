@@ -1,5 +1,4 @@
 using System;
-using DalleVik.Portable.Controls.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Gauge;
 using SkiaSharp;

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Gauge;
-using DalleVik.Portable.Controls.Helpers;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Effects;
 using FFImageLoading.Svg.Forms;

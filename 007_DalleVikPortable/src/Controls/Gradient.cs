@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using DalleVik.Portable.Annotations;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls

@@ -1,6 +1,5 @@
 using Prism.Mvvm;
 using Rg.Plugins.Popup.Models;
-using DalleVik.Portable.Models.BindingModels;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using FFImageLoading.Extensions;
 using Xamarin.Forms;
 
 using DalleVik.Portable.Converters;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.Controls

@@ -1,5 +1,4 @@
 using System;
-using DalleVik.Portable.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;

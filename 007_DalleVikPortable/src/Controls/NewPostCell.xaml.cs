@@ -1,4 +1,3 @@
-using DalleVik.Portable.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

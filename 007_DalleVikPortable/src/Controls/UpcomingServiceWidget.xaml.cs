@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using  DalleVik.Portable.PageModels.Maintenance;
 using DalleVik.Portable.Services.ConnectedVehicle;
-using DalleVik.Portable.CustomRenderers;
 using DalleVik.Portable.Pages;
 using Splat;
 

@@ -7,7 +7,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.I18n;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.ViewModels;
-using DalleVik.Portable.ViewModels.Popups;
 
 namespace DalleVik.Portable.Pages
 {

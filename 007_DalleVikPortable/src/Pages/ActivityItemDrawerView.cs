@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using DalleVik.Portable.Models.Activities;
 using System.Collections.Generic;
 using System.Linq;
 using DalleVik.Portable.Converters;

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using TP = Xamarin.Forms.PlatformConfiguration.AndroidSpecific.TabbedPage;

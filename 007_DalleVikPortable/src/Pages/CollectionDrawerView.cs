@@ -2,11 +2,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Controls.Maps;
 using System.Reactive.Linq;
 using DalleVik.Portable.Controls;
 using MapboxXamarinForms.Controls;
-using DalleVik.Portable.Constants;
 
 namespace DalleVik.Portable.Pages
 {

@@ -1,8 +1,5 @@
 using System.Threading.Tasks;
 using DalleVik.Portable.Behaviors;
-using DalleVik.Portable.Helpers;
-using DalleVik.Portable.Helpers.Extensions;
-using DalleVik.Portable.Helpers.StringResourceHelpers;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 

@@ -1,10 +1,6 @@
 using DalleVik.Portable.Behaviors;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
-using DalleVik.Portable.Helpers;
-using DalleVik.Portable.Helpers.Extensions;
-using DalleVik.Portable.Helpers.StringResourceHelpers;
-using DalleVik.Portable.Model.Events;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
 

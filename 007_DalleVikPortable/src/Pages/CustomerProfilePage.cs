@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 using DalleVik.Portable.Controls;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models.Customer;
 using DalleVik.Portable.PageModels;
 using System.Windows.Input;

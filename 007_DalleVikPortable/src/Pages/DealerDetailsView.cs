@@ -7,7 +7,6 @@ using DalleVik.Portable.Converters;
 using DalleVik.Portable.Controls;
 using Splat;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Constants;
 using System.Reactive.Threading.Tasks;
 
 namespace DalleVik.Portable.Pages

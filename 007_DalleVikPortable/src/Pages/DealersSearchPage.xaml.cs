@@ -1,16 +1,11 @@
 #region
 
 using Rg.Plugins.Popup.Extensions;
-using DalleVik.Portable.Controls.Extended;
-using DalleVik.Portable.Controls.Lists;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Popups;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Dealers;
 using Xamarin.Forms;
 
 #endregion

@@ -1,7 +1,6 @@
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,4 +1,3 @@
-using DalleVik.Portable.IOC;
 using DalleVik.Portable.ViewModels;
 using Splat;
 using Xamarin.Forms;

@@ -8,7 +8,6 @@ using DalleVik.Portable.Controls.Notifications;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Presenter;
 using DalleVik.Portable.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,5 +1,3 @@
-using DalleVik.Portable.Services.DrivingInsightsService;
-using DalleVik.Portable.Services.VehicleService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Pages

@@ -1,7 +1,6 @@
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Notifications;
 using DalleVik.Portable.Map.Mapbox;
-using DalleVik.Portable.Models.Mapbox.RenderSettings;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using System;
 using DalleVik.Portable;
-using DalleVik.Portable.Configuration;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Controls.Notifications;
@@ -8,7 +7,6 @@ using DalleVik.Portable.Effects;
 using DalleVik.Portable.I18n;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using DalleVik.Portable.Extensions;

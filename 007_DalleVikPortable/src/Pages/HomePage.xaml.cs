@@ -1,6 +1,4 @@
-using DalleVik.Portable.Common.Enums;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Models;
 using DalleVik.Portable.Extensions;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

@@ -1,11 +1,7 @@
 using System.Reactive.Linq;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Controls.Common;
-using DalleVik.Portable.Controls.Views;
 using DalleVik.Portable.I18n;
-using DalleVik.Portable.Pages.Base;
-using DalleVik.Portable.Pages.Signup;
-using DalleVik.Portable.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using System;
 using FFImageLoading.Svg.Forms;
-using DalleVik.Portable.Constants;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Extensions;

@@ -1,5 +1,4 @@
 #nullable enable
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.I18n;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Pages.Cells;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
 using Xamarin.Forms.Xaml;

@@ -1,5 +1,4 @@
 using FFImageLoading.Forms;
-using DalleVik.Portable.Constants;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Converters;

@@ -1,5 +1,4 @@
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Facades;
 using DalleVik.Portable.ViewModels;
 using DalleVik.RemoteOperations;
 using Xamarin.Forms;

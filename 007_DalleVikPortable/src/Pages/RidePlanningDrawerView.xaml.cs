@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using DalleVik.Portable.Api;
-using DalleVik.Portable.Communication;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Effects;

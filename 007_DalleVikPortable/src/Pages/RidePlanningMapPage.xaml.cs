@@ -12,10 +12,8 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Effects;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Entity;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Resources;
 using DalleVik.Portable.Services;
 
 using Splat;

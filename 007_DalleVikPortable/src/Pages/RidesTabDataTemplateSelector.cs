@@ -4,7 +4,6 @@ using DalleVik.Portable.Models.V2;
 using Xamarin.Forms;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Common.Extensions;
 
 namespace DalleVik.Portable.Pages
 {

@@ -1,7 +1,6 @@
 using System;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Xam;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Pages

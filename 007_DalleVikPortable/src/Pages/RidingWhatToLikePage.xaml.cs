@@ -1,15 +1,12 @@
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Analytics;
 using Rensaren.Mobile.Hybrids.Pages;
 using Rensaren.Mobile.Hybrids.Helpers.Extensions;
 using Xamarin.Forms;
 using System.Ex.Extensions;
-using DalleVik.Portable.Support;
 using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using DalleVik.Portable.PageModels;
 using Rensaren.Mobile.Git.Hybrids.Resx;
-using DalleVik.Portable.Pages.Community;
 
 namespace DalleVik.Portable.Pages
 {

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Common.Messages;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.PageModels;

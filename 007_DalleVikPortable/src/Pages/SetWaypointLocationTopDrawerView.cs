@@ -1,4 +1,3 @@
-using DalleVik.Portable.Xam;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Pages

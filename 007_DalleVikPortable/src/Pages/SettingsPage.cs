@@ -1,6 +1,5 @@
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Effects;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;

@@ -1,13 +1,10 @@
 using DalleVik.Portable.Effects;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Models.Presenters;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DalleVik.Portable.Helpers;
 using Plugin.Fingerprint;
 using Rensaren.ConnectedVehicle.Contracts;
-using DalleVik.RemoteOperations.Storage;
 using DalleVik.Portable.Services;
 using FFImageLoading.Forms;
 

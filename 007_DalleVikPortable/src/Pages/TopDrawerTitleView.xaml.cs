@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using DalleVik.Portable.Utilities.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -7,7 +7,6 @@ using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Effects;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.ModelBases;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;

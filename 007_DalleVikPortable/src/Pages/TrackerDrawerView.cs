@@ -2,7 +2,6 @@ using DalleVik.Portable.Controls.Buttons;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using DalleVik.Portable.Converters;
-using DalleVik.Portable.Contracts.SubSchedule.Enums;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;

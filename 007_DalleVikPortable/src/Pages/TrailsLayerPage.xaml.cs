@@ -1,9 +1,7 @@
 using System;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Pages.ViewModels;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

@@ -8,7 +8,6 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.PageModels.Base;
-using DalleVik.Portable.Logging;
 using MvvmHelpers;
 using System.Collections.Concurrent;
 using RoleService.Contracts;

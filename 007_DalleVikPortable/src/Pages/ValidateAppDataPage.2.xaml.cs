@@ -1,6 +1,5 @@
 #nullable disable
 
-using DalleVik.Portable.ViewModels.DebugTab;
 using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages

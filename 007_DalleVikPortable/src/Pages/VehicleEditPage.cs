@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using XLabs;
 using XLabs.Platform.Services;
 using XLabs.Platform.Device;
-using DalleVik.Portable.LabelMethods;
 using DalleVik.Portable.PageModels;
 using System.Linq.Expressions;
 

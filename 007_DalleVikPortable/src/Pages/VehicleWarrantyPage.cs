@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using DalleVik.Portable.Controls;
-using DalleVik.Portable.Interfaces;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;

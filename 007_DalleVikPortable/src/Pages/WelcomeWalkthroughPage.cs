@@ -2,9 +2,7 @@ using Acr.XamForms.Mobile;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.ValueConverters;
 using System.Collections.Generic;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.PageModels;
 
 namespace DalleVik.Portable.Pages

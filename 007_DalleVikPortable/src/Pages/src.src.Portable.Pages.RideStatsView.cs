@@ -1,8 +1,6 @@
 using System.Reactive.Disposables;
 using FFImageLoading.Svg.Forms;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Services.Interfaces;
-using DalleVik.Portable.Views;
 using DalleVik.Portable;
 using Xamarin.Forms;
 

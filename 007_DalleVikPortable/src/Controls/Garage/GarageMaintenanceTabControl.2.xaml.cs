@@ -1,8 +1,6 @@
 using Polaris.ConnectedVehicle.Contracts;
 using Prism.Navigation;
 using DalleVik.Portable.Common;
-using DalleVik.Portable.Constants;
-using DalleVik.Portable.EventAggregation;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
