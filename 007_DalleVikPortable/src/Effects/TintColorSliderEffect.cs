@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalleVik.Portable.Effects
+{
+    public class TintColorSliderEffect : RoutingEffect
+    {
+        public TintColorSliderEffect() : base("RideCommand.TintColorSliderEffect")
+        {
+        }
+    }
+}

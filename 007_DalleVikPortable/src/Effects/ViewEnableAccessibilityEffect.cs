@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DalleVik.Portable.Effects
+{
+    public class ViewEnableAccessibilityEffect : RoutingEffect
+    {
+        public ViewEnableAccessibilityEffect() : base("RideCommand.ViewEnableAccessibilityEffect")
+        {
+        }
+    }
+}
