@@ -15,6 +15,8 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(DalleVik.Droid.CustomNavRenderer))]
+
 namespace DalleVik.Droid
 {
 	/// <summary>

@@ -4,6 +4,8 @@ using Android.Widget;
 using System.Linq;
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.EntryCapitalizeEffect), "EntryCapitalizeEffect")]
+
 namespace DalleVik.Droid
 {
     public class EntryCapitalizeEffect : Xamarin.Forms.Platform.Android.PlatformEffect

@@ -6,6 +6,8 @@ using Xamarin.Forms.Platform.Android;
 using DalleVik.Portable;
 using DalleVik.Portable.Effects;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.LabelDropShadowEffect), "LabelDropShadowEffect")]
+
 namespace DalleVik.Droid
 {
     public class LabelDropShadowEffect : PlatformEffect

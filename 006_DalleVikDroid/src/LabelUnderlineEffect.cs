@@ -4,6 +4,8 @@ using Android.Graphics;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.LabelUnderlineEffect), "LabelUnderlineEffect")]
+
 namespace DalleVik.Droid
 {
     /// <summary>

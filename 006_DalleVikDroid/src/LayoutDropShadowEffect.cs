@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.FastRenderers;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.LayoutDropShadowEffect), "LayoutDropShadowEffect")]
+
 namespace DalleVik.Droid
 {
     public class LayoutDropShadowEffect : PlatformEffect

@@ -4,6 +4,8 @@ using Splat;
 using System;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(DalleVik.Droid.ListViewRenderer))]
+
 namespace DalleVik.Droid
 {
     public class ListViewRenderer : global::Xamarin.Forms.Platform.Android.ListViewRenderer, IEnableLogger

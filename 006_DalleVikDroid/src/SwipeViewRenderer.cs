@@ -4,6 +4,8 @@ using DalleVik.Droid;
 using DalleVik.Portable.Controls;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.Controls.SwipeView), typeof(DalleVik.Droid.SwipeViewRenderer))]
+
 namespace DalleVik.Droid
 {
 	public class SwipeViewRenderer : ViewRenderer<SwipeView, Android.Views.View>

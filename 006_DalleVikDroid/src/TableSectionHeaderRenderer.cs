@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportCell(typeof(Xamarin.Forms.TextCell), typeof(DalleVik.Droid.TableSectionHeaderRenderer))]
+
 namespace DalleVik.Droid
 {
 	public class TableSectionHeaderRenderer : TextCellRenderer

@@ -6,6 +6,8 @@ using DalleVik.Portable;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(DalleVik.Droid.CustomRenderers.CustomFontPickerRenderer))]
+
 namespace DalleVik.Droid.CustomRenderers
 {
     public class CustomFontPickerRenderer : PickerRenderer

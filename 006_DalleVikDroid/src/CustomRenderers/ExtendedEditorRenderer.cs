@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ExtendedEditor = DalleVik.Portable.ExtendedEditor;
 
+[assembly: ExportRenderer(typeof(DalleVik.Portable.ExtendedEditor), typeof(DalleVik.Droid.CustomRenderers.ExtendedEditorRenderer))]
+
 namespace DalleVik.Droid.CustomRenderers
 {
     public class ExtendedEditorRenderer : EditorRenderer

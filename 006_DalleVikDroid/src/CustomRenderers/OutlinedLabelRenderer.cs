@@ -4,6 +4,8 @@ using DalleVik.Droid.CustomControls;
 using DalleVik.Portable.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.OutlinedLabel), typeof(DalleVik.Droid.CustomRenderers.OutlinedLabelRenderer))]
+
 namespace DalleVik.Droid.CustomRenderers
 {
     public class OutlinedLabelRenderer : LabelRenderer

@@ -2,6 +2,8 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 
+[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.Buttons.SideImageToggleButtonSecondary), typeof(DalleVik.Droid.CustomRenderers.SideImageToggleButtonSecondaryRenderer))]
+
 namespace DalleVik.Droid.CustomRenderers
 {
     public class SideImageToggleButtonSecondaryRenderer : MaterialButtonRenderer

@@ -3,6 +3,8 @@ using Android.Views;
 using DalleVik.Droid.Effects;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.BorderlessPickerEffect), "BorderlessPickerEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

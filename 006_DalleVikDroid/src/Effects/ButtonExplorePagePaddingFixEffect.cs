@@ -11,6 +11,8 @@ using View = Android.Views.View;
 using Application = Android.App.Application;
 using Button = Xamarin.Forms.Button;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.ButtonExplorePagePaddingFixEffect), "ButtonExplorePagePaddingFixEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

@@ -7,6 +7,8 @@ using View = Android.Views.View;
 using Application = Android.App.Application;
 using Button = Android.Widget.Button;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.ButtonNavigateToUITweaksEffect), "ButtonNavigateToUITweaksEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

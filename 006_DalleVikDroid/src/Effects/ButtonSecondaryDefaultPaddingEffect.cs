@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.ButtonSecondaryDefaultPaddingEffect), "ButtonSecondaryDefaultPaddingEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class ButtonSecondaryDefaultPaddingEffect : PlatformEffect

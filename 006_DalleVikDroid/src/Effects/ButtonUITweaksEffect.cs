@@ -16,6 +16,8 @@ using View = Android.Views.View;
 using Application = Android.App.Application;
 using Button = Xamarin.Forms.Button;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.ButtonUITweaksEffect), "ButtonUITweaksEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

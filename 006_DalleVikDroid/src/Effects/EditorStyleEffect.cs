@@ -3,6 +3,8 @@ using DalleVik.Droid.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.EditorStyleEffect), "EditorStyleEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

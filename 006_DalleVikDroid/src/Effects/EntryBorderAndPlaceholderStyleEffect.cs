@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Material.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.EntryBorderAndPlaceholderStyleEffect), "EntryBorderAndPlaceholderStyleEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

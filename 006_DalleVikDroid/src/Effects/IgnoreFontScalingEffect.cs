@@ -4,6 +4,8 @@ using DalleVik.Droid.Effects;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.IgnoreFontScalingEffect), "IgnoreFontScalingEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class IgnoreFontScalingEffect : PlatformEffect

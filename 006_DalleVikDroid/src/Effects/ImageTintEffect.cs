@@ -6,6 +6,8 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.ImageTintEffect), "ImageTintEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class ImageTintEffect : PlatformEffect

@@ -8,7 +8,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly:ExportEffect (typeof(LongPressGestureEffect), nameof(DalleVik.Portable.Effects.LongPressGestureEffect))]
+[assembly:ExportEffect (typeof(DalleVik.Droid.Effects.LongPressGestureEffect), nameof(DalleVik.Portable.Effects.LongPressGestureEffect))]
 namespace DalleVik.Droid.Effects {
 	public class LongPressGestureEffect : PlatformEffect {
 		/// <summary>

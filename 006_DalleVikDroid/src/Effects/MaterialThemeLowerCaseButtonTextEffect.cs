@@ -3,6 +3,8 @@ using Xamarin.Forms.Platform.Android;
 using DalleVik.Droid.Effects;
 using Xamarin.Forms.Material.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.MaterialThemeLowerCaseButtonTextEffect), "MaterialThemeLowerCaseButtonTextEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class MaterialThemeLowerCaseButtonTextEffect : PlatformEffect

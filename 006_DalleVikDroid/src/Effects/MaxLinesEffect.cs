@@ -3,6 +3,8 @@ using Android.Widget;
 using DalleVik.Droid.Effects;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.MaxLinesEffect), "MaxLinesEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class MaxLinesEffect : PlatformEffect

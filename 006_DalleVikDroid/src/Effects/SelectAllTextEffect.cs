@@ -2,6 +2,8 @@ using Android.Text;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.SelectAllTextEffect), "SelectAllTextEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public class SelectAllTextEffect : PlatformEffect

@@ -3,6 +3,8 @@ using Android.Widget;
 using DalleVik.Droid.Effects;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.SelectableTextEffect), "SelectableTextEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

@@ -8,6 +8,8 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using AndroidX.Core.Widget;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.TextAutoFontSizeEffect), "TextAutoFontSizeEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     /// <summary>

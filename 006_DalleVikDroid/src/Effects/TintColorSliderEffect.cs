@@ -3,6 +3,8 @@ using Android.Widget;
 using DalleVik.Droid.Effects;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(DalleVik.Droid.Effects.TintColorSliderEffect), "TintColorSliderEffect")]
+
 namespace DalleVik.Droid.Effects
 {
     public partial class TintColorSliderEffect : PlatformEffect

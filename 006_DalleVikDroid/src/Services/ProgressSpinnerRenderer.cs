@@ -14,6 +14,8 @@ using Xamarin.Forms.Platform.Android;
 
 using AView = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.ProgressSpinner), typeof(DalleVik.Droid.Services.ProgressSpinnerRenderer))]
+
 namespace DalleVik.Droid.Services
 {
     using Android.Util;

@@ -5,6 +5,8 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(DalleVik.Droid.CustomRenderers.WebView.ExtendedWebViewRenderer))]
+
 namespace DalleVik.Droid.CustomRenderers.WebView
 {
     public class ExtendedWebViewRenderer : Xamarin.Forms.Platform.Android.WebViewRenderer

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.Map.Mapbox.MapboxView), typeof(DalleVik.Droid.Map.Mapbox.DroidMapViewRenderer))]
+
 namespace DalleVik.Droid.Map.Mapbox
 {
     using System;

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Droid.Services;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Notification;
+using TinyIoC;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+[assembly: ResolutionGroupName("RideCommand")]
+
+namespace DalleVik.Droid
+{
+	[Activity(MainLauncher = true)]
+	public partial class MainActivity : FormsAppCompatActivity
+	{
+		readonly Dictionary<int, Action<int, Result, Intent>> resultCallbacks = new Dictionary<int, Action<int, Result, Intent>>();
+
+		public static MainActivity Activity { get; private set; }
+
+		public void StartActivity(Intent intent, int requestCode, Action<int, Result, Intent> resultCallback)
+		{
+			resultCallbacks[requestCode] = resultCallback;
+			StartActivityForResult(intent, requestCode);
+		}
+
+		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+		{
+			base.OnActivityResult(requestCode, resultCode, data);
+			if (resultCallbacks.Remove(requestCode, out var callback))
+				callback(requestCode, resultCode, data);
+		}
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			Activity = this;
+			Xamarin.Essentials.Platform.Init(this, savedInstanceState);
+			Forms.Init(this, savedInstanceState);
+			RegisterPlatformServices();
+			LoadApp();
+		}
+
+		void RegisterPlatformServices()
+		{
+			var container = TinyIoCContainer.Current;
+			container.Register<INotificationPlatformService, DroidNotificationPlatformService>();
+			container.Register<IConcurrencyCollectionFactory, ConcurrencyCollectionFactory>();
+		}
+
+		partial void LoadApp();
+	}
+}

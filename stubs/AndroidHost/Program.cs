@@ -1,0 +1,130 @@
+// Stands in for the Android OS running the app: creates the [Application] and the launcher activity, starts the activities and services the app asks for, runs the main loop, and prints the page shown in place of a screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Telephony;
+using Android.Views.InputMethods;
+using Xamarin.Forms;
+using AApplication = Android.App.Application;
+using FApplication = Xamarin.Forms.Application;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        static readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        static Handler main;
+        static Activity foreground;
+        static string shown;
+        static int startId;
+
+        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given.</summary>
+        public static int Main(string[] args)
+        {
+            var i = Array.IndexOf(args, "--seconds");
+            var seconds = i >= 0 && i + 1 < args.Length ? double.Parse(args[i + 1]) : double.TryParse(Environment.GetEnvironmentVariable("ANDROIDHOST_SECONDS"), out var s) ? s : 0;
+            Looper.PrepareMainLooper();
+            main = new Handler(Looper.MainLooper);
+            Console.CancelKeyPress += (_, e) => { e.Cancel = true; Looper.MainLooper.Quit(); };
+            using var stop = seconds > 0 ? new Timer(_ => Looper.MainLooper.Quit(), null, TimeSpan.FromSeconds(seconds), Timeout.InfiniteTimeSpan) : null;
+            var exit = 0;
+            main.Post(() =>
+            {
+                try { Start(Assembly.Load("DalleVik.Droid")); }
+                catch (Exception e) { Console.Error.WriteLine("The app failed to start: " + e); exit = 1; Looper.MainLooper.Quit(); }
+            });
+            Looper.Loop();
+            if (exit == 0 && foreground != null) { foreground.PerformPause(); foreground.PerformStop(); }
+            return exit;
+        }
+
+        static void Start(Assembly app)
+        {
+            Context.SystemServiceFactory = name => name switch
+            {
+                Context.NotificationService => new NotificationManager(),
+                Context.PowerService => new PowerManager(),
+                Context.TelephonyService => new TelephonyManager(),
+                Context.InputMethodService => new InputMethodManager(),
+                _ => null,
+            };
+            Context.ActivityStarter = (_, intent) =>
+            {
+                if (intent.Component?.Type is Type t && typeof(Activity).IsAssignableFrom(t)) main.Post(() => Launch(t, intent));
+                else Console.WriteLine($"[activity] {intent.Action} {intent.Data}");
+            };
+            Context.ServiceStarter = (_, intent) =>
+            {
+                if (intent.Component?.Type is Type t && typeof(Service).IsAssignableFrom(t))
+                    main.Post(() =>
+                    {
+                        if (!services.TryGetValue(t, out var service)) { services[t] = service = (Service)Create(t); service.OnCreate(); }
+                        service.OnStartCommand(intent, 0, ++startId);
+                    });
+                return intent.Component;
+            };
+            Context.ServiceStopper = intent =>
+            {
+                if (intent.Component?.Type is not Type t || !services.Remove(t, out var service)) return false;
+                main.Post(service.OnDestroy);
+                return true;
+            };
+
+            var application = app.GetTypes().FirstOrDefault(t => typeof(AApplication).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
+            ((AApplication)(application != null ? Create(application) : new AApplication())).OnCreate();
+            var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("No activity with MainLauncher = true in " + app.GetName().Name);
+            Launch(launcher, new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            Watch();
+        }
+
+        static object Create(Type type) => type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+            ? Activator.CreateInstance(type, true)
+            : Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null);
+
+        static void Launch(Type type, Intent intent)
+        {
+            var previous = foreground;
+            previous?.PerformPause();
+            foreground = (Activity)Create(type);
+            foreground.Intent = intent;
+            foreground.PerformCreate(null);
+            foreground.PerformStart();
+            foreground.PerformResume();
+            previous?.PerformStop();
+        }
+
+        /// <summary>Prints the page shown each time it changes.</summary>
+        static void Watch()
+        {
+            var page = FApplication.Current?.MainPage;
+            var now = Describe(page);
+            var modal = page?.Navigation.ModalStack.LastOrDefault();
+            if (modal != null) now += " | modal: " + Describe(modal);
+            if (now != shown) Console.WriteLine("[screen] " + (shown = now));
+            main.PostDelayed(Watch, 250);
+        }
+
+        static string Describe(Page page)
+        {
+            if (page == null) return "(no page)";
+            var text = page.GetType().FullName + (string.IsNullOrEmpty(page.Title) ? "" : $" \"{page.Title}\"");
+            switch (page)
+            {
+                case TabbedPage tabs:
+                    return text + " tabs: [" + string.Join(", ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (string.IsNullOrEmpty(c.Title) ? c.GetType().Name : c.Title))) + "] > " + Describe(tabs.CurrentPage);
+                case NavigationPage navigation:
+                    return text + " > " + Describe(navigation.CurrentPage);
+                case FlyoutPage flyout:
+                    return text + " detail: " + Describe(flyout.Detail);
+                default:
+                    return text;
+            }
+        }
+    }
+}
