@@ -8,6 +8,7 @@ namespace Com.Mapbox.Android.Gestures
         public float LastDistanceX { get; set; }
         public float LastDistanceY { get; set; }
         public int PointersCount { get; set; } = 1;
+        public global::Android.Views.MotionEvent CurrentEvent { get; set; }
     }
 
     public class RotateGestureDetector : Java.Lang.Object

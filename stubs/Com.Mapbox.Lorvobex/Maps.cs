@@ -223,11 +223,21 @@ namespace Com.Mapbox.Lorvobex.Maps
         public class Builder : Java.Lang.Object
         {
             string json, uri;
+            readonly List<Source> sources = new List<Source>();
+            readonly List<Layer> layers = new List<Layer>();
             public Builder FromJson(string styleJson) { json = styleJson; return this; }
+            public Builder WithSources(params Source[] values) { sources.AddRange(values.Where(v => v != null)); return this; }
+            public Builder WithLayers(params Layer[] values) { layers.AddRange(values.Where(v => v != null)); return this; }
             public Builder FromUri(string styleUri) { uri = styleUri; return this; }
             public string Json => json;
             public string Uri => uri;
-            internal Style Build() => new Style(json, uri);
+            internal Style Build()
+            {
+                var style = new Style(json, uri);
+                sources.ForEach(style.AddSource);
+                layers.ForEach(style.AddLayer);
+                return style;
+            }
         }
     }
 }
@@ -238,6 +248,19 @@ namespace Com.Mapbox.Lorvobex.Style.Light
     public class Light : Java.Lang.Object
     {
         protected Light(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
+
+namespace Com.Mapbox.Lorvobex.Offline
+{
+    [Register("com/mapbox/lorvobex/offline/OfflineManager", DoNotGenerateAcw = true)]
+    public sealed class OfflineManager : Java.Lang.Object
+    {
+        static OfflineManager instance;
+        OfflineManager() { }
+        public long TileCountLimit { get; private set; } = 6000;
+        public static OfflineManager GetInstance(Context context) => instance ??= new OfflineManager();
+        public void SetOfflineMapboxTileCountLimit(long limit) => TileCountLimit = limit;
     }
 }
 

@@ -205,6 +205,7 @@ namespace Android.App
         public void Hide() => IsShowing = false;
         public void SetIcon(Android.Graphics.Drawables.Drawable icon) { }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
+        public void SetStackedBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { }
         public void SetDisplayShowTitleEnabled(bool showTitle) { }
         public void SetDisplayUseLogoEnabled(bool useLogo) { }
         public void SetDisplayShowCustomEnabled(bool showCustom) { }
@@ -216,6 +217,7 @@ namespace Android.App
             public Android.Graphics.Drawables.Drawable Icon { get; private set; }
             public Tab SetText(string text) { Text = text; return this; }
             public Tab SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+            public Tab SetIcon(int resId) => SetIcon(Android.Content.Res.Resources.System.GetDrawable(resId));
             public Tab SetContentDescription(string contentDesc) => this;
         }
     }

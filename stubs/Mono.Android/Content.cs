@@ -61,7 +61,7 @@ namespace Android.Content
         {
             if (receiver != null)
                 lock (receivers) receivers.Add((receiver, filter));
-            return null;
+            return filter != null && filter.Match(Intent.ActionBatteryChanged) ? Android.OS.BatteryManager.Sticky() : null;
         }
 
         public virtual void UnregisterReceiver(BroadcastReceiver receiver)
@@ -180,6 +180,11 @@ namespace Android.Content
         protected BroadcastReceiver() { }
         protected BroadcastReceiver(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public static class ContentUris
+    {
+        public static Android.Net.Uri WithAppendedId(Android.Net.Uri contentUri, long id) => Android.Net.Uri.Parse(contentUri.ToString().TrimEnd('/') + "/" + id);
     }
 
     [Register("android/content/ComponentName", DoNotGenerateAcw = true)]

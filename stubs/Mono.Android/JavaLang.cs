@@ -55,6 +55,14 @@ namespace Java.Lang
         public static explicit operator string(Object value) => value?.ToString();
         public static implicit operator Object(Object[] value) => value == null ? null : new ArrayObject(value);
         public static explicit operator Object[](Object value) => (value as ArrayObject)?.Items;
+        public static implicit operator Object(byte[] value) => value == null ? null : new ByteArrayObject(value);
+        public static explicit operator byte[](Object value) => (value as ByteArrayObject)?.Bytes;
+
+        sealed class ByteArrayObject : Object
+        {
+            public ByteArrayObject(byte[] bytes) { Bytes = bytes; }
+            public byte[] Bytes { get; }
+        }
         public static explicit operator float(Object value) => (value as Number)?.FloatValue() ?? throw new InvalidCastException();
         public static explicit operator int(Object value) => (value as Number)?.IntValue() ?? throw new InvalidCastException();
         public static explicit operator double(Object value) => (value as Number)?.DoubleValue() ?? throw new InvalidCastException();

@@ -7,6 +7,18 @@ using Android.Runtime;
 
 namespace Android.OS
 {
+    /// <summary>This machine runs on mains power: the battery reads full and plugged in.</summary>
+    public static class BatteryManager
+    {
+        public const string ExtraLevel = "level", ExtraScale = "scale", ExtraStatus = "status", ExtraPlugged = "plugged";
+        internal static Android.Content.Intent Sticky()
+        {
+            var i = new Android.Content.Intent(Android.Content.Intent.ActionBatteryChanged);
+            i.PutExtra(ExtraLevel, 100).PutExtra(ExtraScale, 100).PutExtra(ExtraStatus, (int)BatteryStatus.Full).PutExtra(ExtraPlugged, (int)BatteryPlugged.Ac);
+            return i;
+        }
+    }
+
     public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
     public enum BatteryPlugged { Ac = 1, Usb = 2, Wireless = 4 }
     public enum BuildVersionCodes { Kitkat = 19, KitkatWatch = 20, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }

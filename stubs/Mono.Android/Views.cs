@@ -149,6 +149,7 @@ namespace Android.Views
         protected virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
         protected virtual void OnDetachedFromWindow() { }
         public void Invalidate() { }
+        public void PostInvalidate() { }
         public virtual void RequestLayout() { }
         public bool Post(Action action) { Android.OS.Looper.MainLooper.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
@@ -218,6 +219,7 @@ namespace Android.Views
 
         public int ChildCount => children.Count;
         public bool ClipChildren { get; set; } = true;
+        public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
         public event EventHandler<ChildViewAddedEventArgs> ChildViewAdded;
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;

@@ -89,7 +89,7 @@ namespace Android.Widget
         public event EventHandler<EditorActionEventArgs> EditorAction;
 
         public void SetText(string text, BufferType type) => Text = text;
-        public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
+        public virtual void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb;
         public void SetTextColor(Android.Content.Res.ColorStateList colors) => CurrentTextColor = colors.DefaultColor;
         public void SetHintTextColor(Color color) { }
@@ -111,7 +111,11 @@ namespace Android.Widget
         public void SetAutoSizeTextTypeWithDefaults(AutoSizeTextType type) { }
         public void SetAutoSizeTextTypeUniformWithConfiguration(int min, int max, int step, int unit) { }
         public void AddTextChangedListener(ITextWatcher watcher) { }
-        public void SetShadowLayer(float radius, float dx, float dy, Color color) { }
+        public void SetShadowLayer(float radius, float dx, float dy, Color color) { ShadowRadius = radius; ShadowDx = dx; ShadowDy = dy; ShadowColor = color.ToArgb; }
+        public float ShadowRadius { get; private set; }
+        public float ShadowDx { get; private set; }
+        public float ShadowDy { get; private set; }
+        public int ShadowColor { get; private set; }
         public int LineHeight => (int)(TextSize * 1.2f);
         public Drawable[] GetCompoundDrawables() => new Drawable[4];
         public Android.Content.Res.ColorStateList CompoundDrawableTintList { get; set; }

@@ -47,4 +47,14 @@ namespace AndroidX.AppCompat.Widget
     }
 }
 
-namespace AndroidX.AppCompat.View.Menu { internal static class NamespaceMarker { } }
+namespace AndroidX.AppCompat.View.Menu
+{
+    [Register("androidx/appcompat/view/menu/MenuItemImpl", DoNotGenerateAcw = true)]
+    public sealed class MenuItemImpl : Java.Lang.Object, Android.Views.IMenuItem
+    {
+        public MenuItemImpl(int itemId, string title) { ItemId = itemId; Title = title; }
+        public int ItemId { get; }
+        public string Title { get; set; }
+        public bool IsChecked { get; set; }
+    }
+}

@@ -9,7 +9,7 @@ using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 
 
-namespace Xamarin.Forms.Platform.Android
+namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
@@ -23,7 +23,10 @@ namespace Xamarin.Forms.Platform.Android
     {
         public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
     }
+}
 
+namespace Xamarin.Forms.Platform.Android
+{
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
@@ -191,6 +194,8 @@ namespace Xamarin.Forms.Platform.Android
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>
     {
         public TabbedRenderer(Context context) : base(context) { }
+        [Obsolete("This constructor is obsolete as of version 2.5. Please use TabbedRenderer(Context) instead.")]
+        public TabbedRenderer() : base(Forms.Context) { }
     }
 
     public abstract class CellRenderer : IRegisterable

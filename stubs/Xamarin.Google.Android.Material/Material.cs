@@ -52,7 +52,8 @@ namespace Google.Android.Material.Navigation
 {
     public sealed class NavigationBarMenu : Java.Lang.Object, IMenu
     {
-        public int Size() => 0;
+        public System.Collections.Generic.IList<AndroidX.AppCompat.View.Menu.MenuItemImpl> VisibleItems { get; } = new System.Collections.Generic.List<AndroidX.AppCompat.View.Menu.MenuItemImpl>();
+        public int Size() => VisibleItems.Count;
     }
 }
 
