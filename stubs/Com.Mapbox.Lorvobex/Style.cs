@@ -481,6 +481,7 @@ namespace Com.Mapbox.Lorvobex.Style.Sources
     {
         public RasterSource(string id, TileSet tileSet, int tileSize) : base(id) { TileSet = tileSet; TileSize = tileSize; }
         public RasterSource(string id, string uri) : base(id) { Uri = uri; }
+        public RasterSource(string id, TileSet tileSet) : this(id, tileSet, 512) { }
         public TileSet TileSet { get; }
         public int TileSize { get; }
         public string Uri { get; }

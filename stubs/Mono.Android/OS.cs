@@ -119,7 +119,10 @@ namespace Android.OS
         }
         public bool SendMessage(Message msg) { msg.Target = this; return Post(() => DispatchMessage(msg)); }
         public bool SendEmptyMessage(int what) => SendMessage(new Message { What = what });
-        public Message ObtainMessage(int what, object obj = null) => new Message { What = what, Obj = obj as Java.Lang.Object, Target = this };
+        public Message ObtainMessage(int what) => Message.Obtain(this, what);
+        public Message ObtainMessage(int what, Java.Lang.Object obj) => Message.Obtain(this, what, obj);
+        public Message ObtainMessage(int what, int arg1, int arg2) => Message.Obtain(this, what, arg1, arg2);
+        public Message ObtainMessage(int what, int arg1, int arg2, Java.Lang.Object obj) => Message.Obtain(this, what, arg1, arg2, obj);
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
     }
 

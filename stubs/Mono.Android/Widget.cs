@@ -108,10 +108,13 @@ namespace Android.Widget
         public void SetIncludeFontPadding(bool includepad) { }
         public void SetCompoundDrawablesRelativeWithIntrinsicBounds(Drawable start, Drawable top, Drawable end, Drawable bottom) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
+        public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
+        public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom) { }
         public void SetAutoSizeTextTypeWithDefaults(AutoSizeTextType type) { }
         public void SetAutoSizeTextTypeUniformWithConfiguration(int min, int max, int step, int unit) { }
         public void AddTextChangedListener(ITextWatcher watcher) { }
         public void SetShadowLayer(float radius, float dx, float dy, Color color) { ShadowRadius = radius; ShadowDx = dx; ShadowDy = dy; ShadowColor = color.ToArgb; }
+        public void SetShadowLayer(float radius, float dx, float dy, int color) => SetShadowLayer(radius, dx, dy, new Color(color));
         public float ShadowRadius { get; private set; }
         public float ShadowDx { get; private set; }
         public float ShadowDy { get; private set; }

@@ -56,5 +56,8 @@ namespace AndroidX.AppCompat.View.Menu
         public int ItemId { get; }
         public string Title { get; set; }
         public bool IsChecked { get; set; }
+        public global::Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        public Android.Views.IMenuItem SetIcon(global::Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public Android.Views.IMenuItem SetIcon(int iconRes) => SetIcon(global::Android.Content.Res.Resources.System.GetDrawable(iconRes));
     }
 }

@@ -162,6 +162,11 @@ namespace Xamarin.Forms.Platform.Android
         public FormsEditText(Context context) : base(context) { }
     }
 
+    public class PickerEditText : global::Android.Widget.EditText
+    {
+        public PickerEditText(Context context) : base(context) { }
+    }
+
     public class EditorRenderer : ViewRenderer<Editor, FormsEditText>
     {
         public EditorRenderer(Context context) : base(context) { }
@@ -171,7 +176,7 @@ namespace Xamarin.Forms.Platform.Android
     public class PickerRenderer : ViewRenderer<Picker, global::Android.Widget.EditText>
     {
         public PickerRenderer(Context context) : base(context) { }
-        protected override global::Android.Widget.EditText CreateNativeControl() => new FormsEditText(Context);
+        protected override global::Android.Widget.EditText CreateNativeControl() => new PickerEditText(Context);
     }
 
     public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
