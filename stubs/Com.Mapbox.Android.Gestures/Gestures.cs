@@ -5,9 +5,6 @@ namespace Com.Mapbox.Android.Gestures
 {
     public class MoveGestureDetector : Java.Lang.Object
     {
-        public float LastDistanceX { get; set; }
-        public float LastDistanceY { get; set; }
-        public int PointersCount { get; set; } = 1;
         public global::Android.Views.MotionEvent CurrentEvent { get; set; }
     }
 

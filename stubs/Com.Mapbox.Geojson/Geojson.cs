@@ -70,11 +70,7 @@ namespace Com.Mapbox.Geojson
         public static Feature FromGeometry(IGeometry geometry, JsonObject properties, string id) => new Feature(geometry, properties, id);
         public JsonObject Properties() => properties;
         public void AddStringProperty(string key, string value) => properties[key] = value;
-        public void AddNumberProperty(string key, double value) => properties[key] = value;
-        public void AddBooleanProperty(string key, bool value) => properties[key] = value;
         public bool HasProperty(string key) => properties.ContainsKey(key);
-        public bool HasNonNullValueForProperty(string key) => properties.TryGetPropertyValue(key, out var v) && v != null;
-        public string GetStringProperty(string key) => properties.TryGetPropertyValue(key, out var v) ? v?.ToString() : null;
         public string ToJson() => new JsonObject
         {
             ["type"] = "Feature",

@@ -32,8 +32,6 @@ namespace Com.Mapbox.Lorvobex.Maps
             Post(() => callback.OnMapReady(map));
         }
 
-        public void AddOnCameraDidChangeListener(IOnCameraDidChangeListener listener) => cameraListeners.Add(listener);
-        public void RemoveOnCameraDidChangeListener(IOnCameraDidChangeListener listener) => cameraListeners.Remove(listener);
         internal void CameraDidChange(bool animated) { foreach (var l in cameraListeners.ToArray()) l.OnCameraDidChange(animated); }
 
         public interface IOnCameraDidChangeListener : IJavaObject, Java.Interop.IJavaPeerable
@@ -196,23 +194,18 @@ namespace Com.Mapbox.Lorvobex.Maps
 
         public string Json { get; }
         public string Uri { get; }
-        public bool IsFullyLoaded => true;
         public IList<Layer> Layers => layers.ToList();
         public IList<Source> Sources => sources.Values.ToList();
 
         public void AddSource(Source source) => sources[source.Id] = source;
         public Source GetSource(string id) => id != null && sources.TryGetValue(id, out var s) ? s : null;
-        public bool RemoveSource(string id) => sources.Remove(id);
         public void AddLayer(Layer layer) => layers.Add(layer);
         public void AddLayerAt(Layer layer, int index) => layers.Insert(Math.Clamp(index, 0, layers.Count), layer);
-        public void AddLayerBelow(Layer layer, string below) { var i = layers.FindIndex(l => l.Id == below); AddLayerAt(layer, i < 0 ? layers.Count : i); }
-        public void AddLayerAbove(Layer layer, string above) { var i = layers.FindIndex(l => l.Id == above); AddLayerAt(layer, i < 0 ? layers.Count : i + 1); }
         public Layer GetLayer(string id) => layers.FirstOrDefault(l => l.Id == id);
         public bool RemoveLayer(string id) => layers.RemoveAll(l => l.Id == id) > 0;
         public bool RemoveLayer(Layer layer) => layers.Remove(layer);
         public void AddImage(string name, Bitmap image) => images[name] = image;
         public Bitmap GetImage(string name) => images.TryGetValue(name, out var b) ? b : null;
-        public void RemoveImage(string name) => images.Remove(name);
 
         public interface IOnStyleLoaded : IJavaObject, Java.Interop.IJavaPeerable
         {
@@ -270,7 +263,6 @@ namespace Com.Mapbox.Lorvobex.Maps.Widgets
     public sealed class CompassView : global::Android.Widget.ImageView
     {
         public CompassView(Context context) : base(context) { }
-        public void SetCompassImage(global::Android.Graphics.Drawables.Drawable compass) => SetImageDrawable(compass);
     }
 }
 
@@ -315,9 +307,6 @@ namespace Com.Mapbox.Lorvobex.Camera
         }
 
         public static ICameraUpdate NewCameraPosition(CameraPosition cameraPosition) => new Update(_ => cameraPosition);
-        public static ICameraUpdate NewLatLng(LatLng latLng) => new Update(m => new CameraPosition.Builder(m.CameraPosition).Target(latLng).Build());
-        public static ICameraUpdate NewLatLngZoom(LatLng latLng, double zoom) => new Update(m => new CameraPosition.Builder(m.CameraPosition).Target(latLng).Zoom(zoom).Build());
-        public static ICameraUpdate ZoomTo(double zoom) => new Update(m => new CameraPosition.Builder(m.CameraPosition).Zoom(zoom).Build());
 
         /// <summary>Centres the bounds and picks the zoom at which they fit a 1080 x 1920 view less the padding.</summary>
         public static ICameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding) => NewLatLngBounds(bounds, padding, padding, padding, padding);
@@ -422,7 +411,6 @@ namespace Com.Mapbox.Lorvobex.Snapshotter
             public Options WithRegion(LatLngBounds region) { Region = region; return this; }
             public Options WithCameraPosition(CameraPosition cameraPosition) { CameraPosition = cameraPosition; return this; }
             public Options WithStyleBuilder(Maps.Style.Builder builder) { StyleBuilder = builder; return this; }
-            public Options WithPixelRatio(float pixelRatio) => this;
             public Options WithLogo(bool showLogo) => this;
         }
     }

@@ -15,8 +15,6 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Name { get; set; }
-        public bool Debuggable { get; set; }
-        public bool AllowBackup { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -31,7 +29,6 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
-        public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -50,8 +47,6 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
         public int Priority { get; set; }
     }
 
@@ -99,7 +94,6 @@ namespace Android.App
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
         public virtual void OnBackPressed() => Finish();
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
-        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
         /// <summary>Runs a lifecycle step from the host (create, start, resume, pause, stop, destroy).</summary>
         public void PerformCreate(Bundle state) => OnCreate(state);
@@ -134,13 +128,11 @@ namespace Android.App
         public abstract IBinder OnBind(Intent intent);
         public virtual bool OnUnbind(Intent intent) => false;
         public virtual void OnDestroy() { }
-        public virtual void OnTaskRemoved(Intent rootIntent) { }
         public void StartForeground(int id, Notification notification) { }
         public void StartForeground(int id, Notification notification, Android.Content.PM.ForegroundService foregroundServiceType) { }
         public void StopForeground(bool removeNotification) { }
         public void StopSelf() => StopService(new Intent(this, GetType()));
         public void StopSelf(int startId) => StopSelf();
-        public bool StopSelfResult(int startId) { StopSelf(); return true; }
     }
 
     [Register("android/app/Notification", DoNotGenerateAcw = true)]
@@ -159,9 +151,6 @@ namespace Android.App
         public class BigPictureStyle : Style
         {
             public BigPictureStyle BigPicture(Android.Graphics.Bitmap b) => this;
-            public BigPictureStyle BigLargeIcon(Android.Graphics.Bitmap b) => this;
-            public BigPictureStyle SetSummaryText(string cs) => this;
-            public BigPictureStyle SetBigContentTitle(string title) => this;
         }
 
         [Register("android/app/Notification$BigTextStyle", DoNotGenerateAcw = true)]
@@ -179,7 +168,6 @@ namespace Android.App
             public Builder SetContentTitle(string title) { n.Title = title; return this; }
             public Builder SetContentText(string text) { n.Text = text; return this; }
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetLargeIcon(Android.Graphics.Bitmap b) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
             public Builder SetStyle(Style style) => this;
@@ -232,11 +220,6 @@ namespace Android.App
         public string Name { get; set; }
         public NotificationImportance Importance { get; set; }
         public string Description { get; set; }
-        public void EnableVibration(bool vibration) { }
-        public void EnableLights(bool lights) { }
-        public void SetShowBadge(bool showBadge) { }
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) { }
-        public int LockscreenVisibility { get; set; }
     }
 
     /// <summary>Keeps the posted notifications, so the host can show what a status bar would.</summary>
@@ -246,11 +229,9 @@ namespace Android.App
         public static readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
         readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
         public void CreateNotificationChannel(NotificationChannel channel) => channels[channel.Id] = channel;
-        public NotificationChannel GetNotificationChannel(string id) => channels.TryGetValue(id, out var c) ? c : null;
         public void Notify(int id, Notification notification) { lock (Posted) Posted[id] = notification; }
         public void Notify(string tag, int id, Notification notification) => Notify(id, notification);
         public void Cancel(int id) { lock (Posted) Posted.Remove(id); }
-        public void CancelAll() { lock (Posted) Posted.Clear(); }
         public bool AreNotificationsEnabled() => true;
     }
 

@@ -29,7 +29,6 @@ namespace Android.Content
         public virtual string PackageName => "com.dallevik.app";
         public virtual PM.PackageManager PackageManager { get; } = new PM.PackageManager();
         public virtual Java.IO.File FilesDir => new Java.IO.File(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-        public virtual Java.IO.File CacheDir => new Java.IO.File(System.IO.Path.GetTempPath());
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -127,7 +126,6 @@ namespace Android.Content
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
-        public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
 
         public Intent PutExtra(string name, string value) { Extras.Put(name, value); return this; }
         public Intent PutExtra(string name, string[] value) { Extras.Put(name, value); return this; }
@@ -137,12 +135,10 @@ namespace Android.Content
         public Intent PutExtra(string name, double value) { Extras.Put(name, value); return this; }
         public Intent PutExtra(string name, IParcelable value) { Extras.Put(name, value); return this; }
         public Intent PutExtra(string name, Bundle value) { Extras.Put(name, value); return this; }
-        public Intent PutExtras(Bundle extras) { Extras.PutAll(extras); return this; }
 
         public bool HasExtra(string name) => Extras.ContainsKey(name);
         public string GetStringExtra(string name) => Extras.GetString(name);
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => Extras.GetLong(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.Get(name) as Java.Lang.Object;
 
@@ -236,7 +232,6 @@ namespace Android.Content.Res
         public virtual string GetString(int id) => StringLookup?.Invoke(id) ?? "";
         public static Func<int, string> StringLookup;
         public int GetColor(int id) => 0;
-        public int GetDimensionPixelSize(int id) => 0;
         public float GetDimension(int id) => 0;
         public int GetIdentifier(string name, string defType, string defPackage) => 0;
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
@@ -246,7 +241,6 @@ namespace Android.Content.Res
     public sealed class Configuration : Java.Lang.Object
     {
         public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
-        public float FontScale { get; set; } = 1;
         public Orientation Orientation { get; set; } = Orientation.Portrait;
         public UiMode UiMode { get; set; } = UiMode.NightNo;
     }
@@ -266,7 +260,6 @@ namespace Android.Content.Res
     {
         public ColorStateList(int[][] states, int[] colors) { DefaultColor = colors.Length > 0 ? colors[0] : 0; }
         public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(new[] { new int[0] }, new[] { color.ToArgb });
     }
 }
 
@@ -276,8 +269,6 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName };
-        public Intent GetLaunchIntentForPackage(string packageName) => null;
-        public bool HasSystemFeature(string name) => false;
 
         public class NameNotFoundException : Android.Util.AndroidException
         {
@@ -293,7 +284,6 @@ namespace Android.Content.PM
         public string PackageName { get; set; }
         public string VersionName { get; set; } = "1.0";
         public int VersionCode { get; set; } = 1;
-        public long LongVersionCode => VersionCode;
     }
 
     public enum Permission { Granted = 0, Denied = -1 }

@@ -44,7 +44,6 @@ namespace Java.Lang
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing) { if (Handle != IntPtr.Zero) peers.TryRemove(Handle, out _); }
 
-        public virtual string ToString2() => ToString();
         public virtual bool Equals(Object obj) => ReferenceEquals(this, obj);
         public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static implicit operator Object(int value) => new Integer(value);
@@ -147,11 +146,8 @@ namespace Java.Lang
         public IntPtr Handle { get; }
         public JniObjectReference PeerReference => new JniObjectReference(Handle);
         public virtual JniPeerMembers JniPeerMembers => _members;
-        public virtual string LocalizedMessage => Message;
         public Throwable Cause => InnerException as Throwable;
-        public void PrintStackTrace() => Console.Error.WriteLine(this);
         public void Dispose() { }
-        public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.Message);
     }
 
     public class Exception : Throwable

@@ -49,10 +49,7 @@ namespace Android.OS
         public bool ContainsKey(string key) => values.ContainsKey(key);
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
         public void PutString(string key, string value) => values[key] = value;
-        public void PutInt(string key, int value) => values[key] = value;
-        public void PutLong(string key, long value) => values[key] = value;
         public void PutBoolean(string key, bool value) => values[key] = value;
-        public void PutDouble(string key, double value) => values[key] = value;
         public string GetString(string key) => Get(key) as string;
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int v ? v : defaultValue;
@@ -118,12 +115,10 @@ namespace Android.OS
             return true;
         }
         public bool SendMessage(Message msg) { msg.Target = this; return Post(() => DispatchMessage(msg)); }
-        public bool SendEmptyMessage(int what) => SendMessage(new Message { What = what });
         public Message ObtainMessage(int what) => Message.Obtain(this, what);
         public Message ObtainMessage(int what, Java.Lang.Object obj) => Message.Obtain(this, what, obj);
         public Message ObtainMessage(int what, int arg1, int arg2) => Message.Obtain(this, what, arg1, arg2);
         public Message ObtainMessage(int what, int arg1, int arg2, Java.Lang.Object obj) => Message.Obtain(this, what, arg1, arg2, obj);
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
     }
 
     [Register("android/os/Message", DoNotGenerateAcw = true)]
@@ -168,9 +163,7 @@ namespace Android.OS
     [Register("android/os/PowerManager", DoNotGenerateAcw = true)]
     public class PowerManager : Java.Lang.Object
     {
-        public bool IsInteractive => true;
         public bool IsPowerSaveMode => false;
-        public bool IsIgnoringBatteryOptimizations(string packageName) => true;
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 
         [Register("android/os/PowerManager$WakeLock", DoNotGenerateAcw = true)]

@@ -90,7 +90,6 @@ namespace Java.Util
         public string Language => culture.TwoLetterISOLanguageName;
         public string Country => culture.Name.Contains('-') ? culture.Name.Substring(culture.Name.IndexOf('-') + 1) : "";
         public string DisplayName => culture.DisplayName;
-        public string ToLanguageTag() => culture.Name;
         public override string ToString() => culture.Name.Replace('-', '_');
     }
 
@@ -100,7 +99,6 @@ namespace Java.Util
         public static TimeZone Default => new TimeZone();
         public string ID => TimeZoneInfo.Local.Id;
         public string DisplayName => TimeZoneInfo.Local.DisplayName;
-        public int RawOffset => (int)TimeZoneInfo.Local.BaseUtcOffset.TotalMilliseconds;
     }
 
     [Register("java/util/UUID", DoNotGenerateAcw = true)]
@@ -109,7 +107,6 @@ namespace Java.Util
         readonly Guid guid;
         UUID(Guid guid) { this.guid = guid; }
         public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
         public override string ToString() => guid.ToString();
     }
 
@@ -209,7 +206,6 @@ namespace Android.Text
 
     public static class TextUtils
     {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
         public enum TruncateAt { Start, Middle, End, Marquee }
     }
 }
@@ -334,7 +330,6 @@ namespace Android.Media
         public ExifInterface(string filename) { }
         public ExifInterface(Stream inputStream) { }
         public int GetAttributeInt(string tag, int defaultValue) => defaultValue;
-        public string GetAttribute(string tag) => null;
         public bool GetLatLong(float[] output) => false;
     }
 }
@@ -356,11 +351,9 @@ namespace Android.Bluetooth
         BluetoothAdapter() { }
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
         public bool IsEnabled => false;
-        public bool IsDiscovering => false;
         public State State => State.Off;
         public string Name => Environment.MachineName;
         public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice>();
-        public bool StartDiscovery() => false;
         public bool CancelDiscovery() => true;
         public bool Enable() => false;
         public bool Disable() => true;
@@ -377,7 +370,6 @@ namespace Android.Bluetooth
         internal BluetoothDevice(string address) { Address = address; }
         public string Address { get; }
         public string Name => null;
-        public Bond BondState => Bond.None;
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
         public BluetoothSocket CreateRfcommSocket(int channel) => new BluetoothSocket(this);
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
@@ -426,8 +418,6 @@ namespace Android.Telephony
     public class TelephonyManager : Java.Lang.Object
     {
         public string NetworkOperatorName => "";
-        public string NetworkCountryIso => "";
-        public string SimCountryIso => "";
         public IList<CellInfo> AllCellInfo => new List<CellInfo>();
         public NetworkType DataNetworkType => NetworkType.Unknown;
     }
@@ -440,7 +430,6 @@ namespace Android.Webkit
     public class WebSettings : Java.Lang.Object
     {
         public bool JavaScriptEnabled { get; set; }
-        public bool DomStorageEnabled { get; set; }
     }
 
     [Register("android/webkit/WebView", DoNotGenerateAcw = true)]
@@ -455,7 +444,6 @@ namespace Android.Webkit
         public void AddJavascriptInterface(Java.Lang.Object obj, string name) => interfaces[name] = obj;
         public void RemoveJavascriptInterface(string name) => interfaces.Remove(name);
         public void LoadUrl(string url) { Url = url; WebViewClient?.OnPageFinished(this, url); }
-        public void EvaluateJavascript(string script, IValueCallback resultCallback) => resultCallback?.OnReceiveValue(null);
     }
 
     public interface IValueCallback : IJavaObject, Java.Interop.IJavaPeerable
@@ -466,8 +454,6 @@ namespace Android.Webkit
     public class WebViewClient : Java.Lang.Object
     {
         public virtual void OnPageFinished(WebView view, string url) { }
-        public virtual void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap favicon) { }
-        public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
     }
 }
 

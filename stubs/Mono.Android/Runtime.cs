@@ -13,7 +13,6 @@ namespace Android.Runtime
         public string Signature { get; set; }
         public string Connector { get; set; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -22,7 +21,6 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class PreserveAttribute : Attribute
     {
-        public bool AllMembers;
         public bool Conditional;
     }
 
@@ -55,7 +53,6 @@ namespace Android.Runtime
         public static IntPtr GetMethodID(IntPtr clazz, string name, string sig) => IntPtr.Zero;
         public static unsafe void CallVoidMethod(IntPtr obj, IntPtr method, JValue* args) { }
         public static unsafe bool CallBooleanMethod(IntPtr obj, IntPtr method, JValue* args) => false;
-        public static unsafe IntPtr CallObjectMethod(IntPtr obj, IntPtr method, JValue* args) => IntPtr.Zero;
         public static IntPtr NewString(string text) => text == null ? IntPtr.Zero : new Java.Lang.String(text).Handle;
     }
 

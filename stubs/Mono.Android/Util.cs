@@ -7,13 +7,11 @@ namespace Android.Util
     public static class Log
     {
         static int Write(string level, string tag, string msg) { Console.Error.WriteLine($"{level}/{tag}: {msg}"); return 0; }
-        public static int Verbose(string tag, string msg) => Write("V", tag, msg);
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
         public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
         public static int Error(string tag, Java.Lang.Throwable tr, string msg) => Write("E", tag, msg + " " + tr);
-        public static int Wtf(string tag, string msg) => Write("F", tag, msg);
     }
 
     [Register("android/util/DisplayMetrics", DoNotGenerateAcw = true)]
@@ -21,7 +19,6 @@ namespace Android.Util
     {
         public float Density { get; set; } = 2.625f;
         public float ScaledDensity { get; set; } = 2.625f;
-        public int DensityDpi { get; set; } = 420;
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 2340;
         public float Xdpi { get; set; } = 420;
@@ -67,16 +64,6 @@ namespace Android.Net
         public string Host => Sys?.Host;
         public string Path => Sys == null ? text : (Sys.IsFile ? Sys.LocalPath : Sys.AbsolutePath);
         public string Query => Sys?.Query.TrimStart('?');
-        public string LastPathSegment => Sys?.Segments[^1].Trim('/');
-        public string GetQueryParameter(string key)
-        {
-            foreach (var part in (Query ?? "").Split('&'))
-            {
-                var kv = part.Split('=', 2);
-                if (kv[0] == key) return kv.Length > 1 ? System.Uri.UnescapeDataString(kv[1]) : "";
-            }
-            return null;
-        }
         public override string ToString() => text;
     }
 }
@@ -124,7 +111,6 @@ namespace Android.Provider
             public static class Media
             {
                 public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");
-                public static Android.Net.Uri GetContentUri(string volumeName) => Android.Net.Uri.Parse("content://media/" + volumeName + "/images/media");
             }
         }
 
@@ -161,7 +147,6 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
         public bool Delete() { if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; } return false; }
         public override string ToString() => AbsolutePath;
     }

@@ -24,13 +24,9 @@ namespace Android.Views
     {
         public MotionEvent(MotionEventActions action, float x, float y) { Action = action; X = x; Y = y; }
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public float X { get; }
         public float Y { get; }
         public float RawX => X;
-        public float RawY => Y;
-        public int PointerCount => 1;
-        public long EventTime => Environment.TickCount64;
         public float GetX() => X;
         public float GetY() => Y;
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
@@ -51,7 +47,6 @@ namespace Android.Views
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3FFFFFFF) | (int)mode;
             public static int GetSize(int measureSpec) => measureSpec & 0x3FFFFFFF;
-            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xC0000000));
         }
         public View(Context context) { Context = context; }
         public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
@@ -65,22 +60,18 @@ namespace Android.Views
         public Drawable Background { get; set; }
         public float Alpha { get; set; } = 1;
         public bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
         public bool Focusable { get; set; }
         public bool Selected { get; set; }
         public float Elevation { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
         public float Rotation { get; set; }
         public string ContentDescription { get; set; }
         public ImportantForAccessibility ImportantForAccessibility { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public bool ClipToOutline { get; set; }
         public ViewOutlineProvider OutlineProvider { get; set; }
-        public SystemUiFlags SystemUiVisibility { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
@@ -112,12 +103,7 @@ namespace Android.Views
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
-        public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
-        public bool PerformLongClick() { var e = new LongClickEventArgs(true); LongClick?.Invoke(this, e); return e.Handled; }
-        public virtual bool DispatchTouchEvent(MotionEvent e) { var a = new TouchEventArgs(false, e); Touch?.Invoke(this, a); return a.Handled || OnTouchEvent(e); }
         public virtual bool OnTouchEvent(MotionEvent e) => false;
-        public bool RequestFocus() { HasFocus = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
-        public void ClearFocus() { if (HasFocus) { HasFocus = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) { }
@@ -125,7 +111,6 @@ namespace Android.Views
         public void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
         public void SetMinimumHeight(int minHeight) { }
         public void SetMinimumWidth(int minWidth) { }
-        public void SetOnClickListener(IOnClickListener l) => Click += (s, e) => l?.OnClick(this);
         public void SetOnTouchListener(IOnTouchListener l) => Touch += (s, e) => e.Handled = l != null && l.OnTouch(this, e.Event);
 
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -144,17 +129,14 @@ namespace Android.Views
         protected virtual void DispatchDraw(Canvas canvas) { }
         public virtual void Draw(Canvas canvas) { OnDraw(canvas); DispatchDraw(canvas); }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
-        protected virtual void OnAttachedToWindow() { }
         protected virtual void DrawableStateChanged() { }
         protected virtual void OnRestoreInstanceState(Android.OS.IParcelable state) { }
-        protected virtual void OnDetachedFromWindow() { }
         public void Invalidate() { }
         public void PostInvalidate() { }
         public virtual void RequestLayout() { }
         public bool Post(Action action) { Android.OS.Looper.MainLooper.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
         public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
-        public void GetLocationInWindow(int[] location) => GetLocationOnScreen(location);
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 
         public interface IOnClickListener : IJavaObject, Java.Interop.IJavaPeerable { void OnClick(View v); }
@@ -205,7 +187,6 @@ namespace Android.Views
         public ViewPropertyAnimator TranslationX(float value) { view.TranslationX = value; return this; }
         public ViewPropertyAnimator TranslationY(float value) { view.TranslationY = value; return this; }
         public ViewPropertyAnimator SetDuration(long duration) => this;
-        public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { view.Post(runnable.Run); return this; }
         public void Start() { }
     }
 
@@ -223,7 +204,6 @@ namespace Android.Views
         public event EventHandler<ChildViewAddedEventArgs> ChildViewAdded;
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public int IndexOfChild(View child) => children.IndexOf(child);
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -236,11 +216,9 @@ namespace Android.Views
         public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
         public virtual void RemoveView(View view) { if (children.Remove(view)) { view.Parent = null; OnViewRemoved(view); } }
         public void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
-        public virtual void RemoveAllViews() { foreach (var c in children.ToArray()) RemoveView(c); }
         public virtual void OnViewAdded(View child) { }
         public virtual void OnViewRemoved(View child) { }
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
-        public void BringChildToFront(View child) { if (children.Remove(child)) children.Add(child); }
 
         public class ChildViewAddedEventArgs : EventArgs
         {
@@ -291,17 +269,12 @@ namespace Android.Views
         public View DecorView { get; } = new Android.Widget.FrameLayout(null);
         public View CurrentFocus => null;
         public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
-        public void SetSoftInputMode(SoftInput mode) { }
-        public void SetStatusBarColor(Color color) { }
-        public void SetNavigationBarColor(Color color) { }
     }
 
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
     {
         public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
         public WindowManagerFlags Flags { get; set; }
-        public float ScreenBrightness { get; set; } = -1;
     }
 
     public interface IWindowManager : IJavaObject, Java.Interop.IJavaPeerable
@@ -313,7 +286,6 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public SurfaceOrientation Rotation => SurfaceOrientation.Rotation0;
-        public void GetMetrics(Android.Util.DisplayMetrics outMetrics) { }
         public void GetRealMetrics(Android.Util.DisplayMetrics outMetrics) { }
     }
 
@@ -389,8 +361,6 @@ namespace Android.Views.InputMethods
     public sealed class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
-        public void ShowSoftInput(View view, ShowFlags flags) { }
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
     }
 
     [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }

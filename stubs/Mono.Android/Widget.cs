@@ -34,7 +34,6 @@ namespace Android.Widget
         public LinearLayout(Context context) : base(context) { }
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Orientation Orientation { get; set; }
-        public void SetGravity(GravityFlags gravity) { }
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -69,13 +68,11 @@ namespace Android.Widget
 
         public string Text { get => TextFormatted?.ToString(); set => TextFormatted = value == null ? null : new Java.Lang.String(value); }
         public Java.Lang.ICharSequence TextFormatted { get; set; }
-        public string Hint { get; set; }
         public float TextSize { get; set; } = 14;
         public Typeface Typeface { get; set; }
         public GravityFlags Gravity { get; set; }
         public InputTypes InputType { get; set; }
         public PaintFlags PaintFlags { get; set; }
-        public TextUtils.TruncateAt Ellipsize { get; set; }
         public int CurrentTextColor { get; private set; }
         public int LineCount => 1;
         public float LetterSpacing { get; set; }
@@ -86,33 +83,27 @@ namespace Android.Widget
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
-        public event EventHandler<EditorActionEventArgs> EditorAction;
 
         public void SetText(string text, BufferType type) => Text = text;
         public virtual void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb;
         public void SetTextColor(Android.Content.Res.ColorStateList colors) => CurrentTextColor = colors.DefaultColor;
-        public void SetHintTextColor(Color color) { }
         public void SetTextSize(Android.Util.ComplexUnitType unit, float size) => TextSize = size;
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
-        public void SetLines(int lines) => MaxLines = lines;
         public void SetSingleLine(bool singleLine) { if (singleLine) MaxLines = 1; }
         public void SetLineSpacing(float add, float mult) { }
         public void SetAllCaps(bool allCaps) { }
         public void SetTextIsSelectable(bool selectable) { }
         public void SetWidth(int pixels) { }
-        public void SetHeight(int pixels) { }
         public void SetRawInputType(InputTypes type) => InputType = type;
         public void SetFilters(IInputFilter[] filters) => this.filters = filters;
-        public void SetIncludeFontPadding(bool includepad) { }
         public void SetCompoundDrawablesRelativeWithIntrinsicBounds(Drawable start, Drawable top, Drawable end, Drawable bottom) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(Drawable left, Drawable top, Drawable right, Drawable bottom) { }
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
         public void SetCompoundDrawablesRelativeWithIntrinsicBounds(int start, int top, int end, int bottom) { }
         public void SetAutoSizeTextTypeWithDefaults(AutoSizeTextType type) { }
         public void SetAutoSizeTextTypeUniformWithConfiguration(int min, int max, int step, int unit) { }
-        public void AddTextChangedListener(ITextWatcher watcher) { }
         public void SetShadowLayer(float radius, float dx, float dy, Color color) { ShadowRadius = radius; ShadowDx = dx; ShadowDy = dy; ShadowColor = color.ToArgb; }
         public void SetShadowLayer(float radius, float dx, float dy, int color) => SetShadowLayer(radius, dx, dy, new Color(color));
         public float ShadowRadius { get; private set; }
@@ -159,7 +150,6 @@ namespace Android.Widget
         public void SetSelection(int index) { SelectionStart = SelectionEnd = index; }
         public void SetSelection(int start, int stop) { SelectionStart = start; SelectionEnd = stop; }
         public void SetSelectAllOnFocus(bool selectAllOnFocus) { }
-        public void SelectAll() => SetSelection(0, Text?.Length ?? 0);
     }
 
     [Register("android/widget/Button", DoNotGenerateAcw = true)]
@@ -178,8 +168,6 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
         public Matrix ImageMatrix { get; set; } = new Matrix();
         public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
-        public void SetImageBitmap(Bitmap bm) => Drawable = new BitmapDrawable(bm);
-        public void SetImageResource(int resId) { }
         public void SetScaleType(ScaleType scaleType) { }
         public void SetColorFilter(Color color) { }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
@@ -193,8 +181,6 @@ namespace Android.Widget
         public ListView(Context context) : base(context) { }
         protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Drawable Divider { get; set; }
-        public int DividerHeight { get; set; }
-        public bool VerticalScrollBarEnabled { get; set; }
         public Drawable Selector { get; set; }
     }
 
@@ -203,7 +189,6 @@ namespace Android.Widget
     {
         readonly string text;
         Toast(string text) { this.text = text; }
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
         public void Show() => Console.WriteLine("[toast] " + text);
     }
 }

@@ -11,7 +11,6 @@ namespace AndroidX.AppCompat.App
         public AppCompatActivity() { }
         protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Widget.Toolbar Toolbar { get; private set; }
-        public void SetSupportActionBar(Widget.Toolbar toolbar) => Toolbar = toolbar;
     }
 }
 
@@ -26,7 +25,6 @@ namespace AndroidX.AppCompat.Widget
         public string Subtitle { get; set; }
         public Android.Graphics.Drawables.Drawable NavigationIcon { get; set; }
         public Android.Graphics.Drawables.Drawable Logo { get; set; }
-        public void SetTitleTextColor(int color) { }
         public void SetNavigationIcon(int resId) { }
         public void SetNavigationOnClickListener(IOnClickListener listener) => navigationClick = listener;
         IOnClickListener navigationClick;

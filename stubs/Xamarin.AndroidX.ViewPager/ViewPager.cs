@@ -20,7 +20,6 @@ namespace AndroidX.ViewPager.Widget
             set { currentItem = value; foreach (var l in listeners.ToArray()) l.OnPageSelected(value); }
         }
 
-        public void SetCurrentItem(int item, bool smoothScroll) => CurrentItem = item;
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
         public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
 

@@ -206,7 +206,6 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class CellRenderer : IRegisterable
     {
         protected virtual AView GetCellCore(Cell item, AView convertView, AViewGroup parent, Context context) => convertView ?? new global::Android.Widget.LinearLayout(context);
-        public AView GetCell(Cell item, AView convertView, AViewGroup parent, Context context) => GetCellCore(item, convertView, parent, context);
     }
 
     public class TextCellRenderer : CellRenderer
@@ -265,7 +264,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class ResourceManager
     {
-        public static int GetDrawableByName(string name) => 0;
         public static global::Android.Graphics.Drawables.Drawable GetDrawable(this Context context, string name) => new global::Android.Graphics.Drawables.Drawable();
         public static global::Android.Graphics.Drawables.Drawable GetDrawable(this global::Android.Content.Res.Resources resource, string name) => new global::Android.Graphics.Drawables.Drawable();
     }
@@ -275,13 +273,11 @@ namespace Xamarin.Forms.Platform.Android
         public static global::Android.Graphics.Color ToAndroid(this Color self) =>
             new global::Android.Graphics.Color((int)(255 * self.R), (int)(255 * self.G), (int)(255 * self.B), (int)(255 * self.A));
         public static global::Android.Graphics.Color ToAndroid(this Color self, Color defaultColor) => self == Color.Default ? defaultColor.ToAndroid() : self.ToAndroid();
-        public static Color ToColor(this global::Android.Graphics.Color color) => Color.FromRgba(color.R, color.G, color.B, color.A);
     }
 
     public static class ContextExtensions
     {
         public static double FromPixels(this Context self, double pixels) => pixels / self.Resources.DisplayMetrics.Density;
-        public static float ToPixels(this Context self, double dp) => (float)Math.Round(dp * self.Resources.DisplayMetrics.Density);
     }
 }
 
@@ -309,7 +305,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     {
         public NavigationPageRenderer(Context context) : base(context) { }
         protected virtual Task<bool> OnPushAsync(Page view, bool animated) => Task.FromResult(true);
-        protected virtual Task<bool> OnPopViewAsync(Page page, bool animated) => Task.FromResult(true);
     }
 }
 

@@ -15,16 +15,11 @@ namespace Google.Android.Material.Button
         public int StrokeWidth { get; set; }
         public int IconPadding { get; set; }
         public int IconSize { get; set; }
-        public int IconGravity { get; set; }
         public global::Android.Graphics.Drawables.Drawable Icon { get; set; }
         public global::Android.Content.Res.ColorStateList IconTint { get; set; }
         public global::Android.Content.Res.ColorStateList StrokeColor { get; set; }
         public global::Android.Content.Res.ColorStateList RippleColor { get; set; }
         public global::Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
-        public bool Checkable { get; set; }
-        public int InsetTop { get; set; }
-        public int InsetBottom { get; set; }
-        public void SetStateListAnimator(Java.Lang.Object animator) { }
     }
 }
 
@@ -36,10 +31,8 @@ namespace Google.Android.Material.Navigation
         protected NavigationBarView(Context context) : base(context) { }
         public IMenu Menu { get; } = new NavigationBarMenu();
         public int SelectedItemId { get; set; }
-        public int LabelVisibilityMode { get; set; }
         public global::Android.Content.Res.ColorStateList ItemIconTintList { get; set; }
         public global::Android.Content.Res.ColorStateList ItemTextColor { get; set; }
-        public void SetOnItemSelectedListener(IOnItemSelectedListener listener) { }
 
         public interface IOnItemSelectedListener : IJavaObject, Java.Interop.IJavaPeerable
         {

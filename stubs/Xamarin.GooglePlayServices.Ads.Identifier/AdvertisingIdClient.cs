@@ -10,7 +10,6 @@ namespace Google.Ads.Identifier
         public sealed class Info : Java.Lang.Object
         {
             public string Id { get; }
-            public bool IsLimitAdTrackingEnabled { get; }
         }
     }
 }
