@@ -98,7 +98,10 @@ namespace DalleVik.Portable
 
         public static string NumberAndUnits(object value, UserUnits units, string format = "F1")
         {
-            return value == null ? null : Join(Number(value, units, format), Units(units));
+            if (value == null)
+                return null;
+            var (number, unit) = Measure(value, units, ModelBase.StaticUseMetricUnits);
+            return Join(number.ToString(format, CultureInfo.CurrentCulture), unit);
         }
 
         /// <summary>
