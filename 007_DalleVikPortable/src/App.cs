@@ -44,7 +44,8 @@ namespace DalleVik.Portable
             // next lines apply Configuration.LogLevel.
             Page mainPage = PageModelBase.ResolveToPage<MainDrawerPageModel>();
             ILogger logger = ((IDependencyResolver)Locator.CurrentMutable).GetService(typeof(ILogger)) as ILogger;
-            logger.Level = Configuration.LogLevel;
+            // Splat's ILogger.Level has no setter any more: the level goes to loggers whose own Level has one.
+            logger?.GetType().GetProperty(nameof(ILogger.Level))?.SetMethod?.Invoke(logger, new object[] { Configuration.LogLevel });
 
             TinyIoCContainer.Current.Register<FuriousDataHandler>().AsSingleton();
             // Only GEM starts the link connection at launch, which matches the tab layout: it

@@ -39,7 +39,7 @@ namespace DalleVik.Portable.BluetoothFurious
         private event EventHandler<FuriousPacket> PacketProcessed = (a, b) => { };
         /// <summary>
         /// Starts at zero with a maximum of one, so every RequestMessage blocks until
-        /// OnStatusChanged reports Connected and releases it; after that only one request is in
+        /// StatusChangedHandler reports Connected and releases it; after that only one request is in
         /// flight at a time.
         /// </summary>
         private SemaphoreSlim signalRequest = new SemaphoreSlim(0, 1);
@@ -158,13 +158,13 @@ namespace DalleVik.Portable.BluetoothFurious
             this.service.Write(this.bluetoothDevice, data);
         }
 
-        public void OnStatusChanged(ConnectionState newState, ConnectionState oldState)
+        public void StatusChangedHandler(ConnectionState newState, ConnectionState oldState)
         {
             this.connectionState = newState;
 
             if (newState == ConnectionState.Connected)
             {
-                // Runs on a worker so OnStatusChanged returns and raises StateChanged right away;
+                // Runs on a worker so StatusChangedHandler returns and raises StateChanged right away;
                 // the steps inside are strictly ordered, and IsReady only becomes true if all of
                 // them finish without throwing.
                 Task.Run(async () =>

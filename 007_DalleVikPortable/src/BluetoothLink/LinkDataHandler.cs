@@ -7,7 +7,6 @@ using DalleVik.Portable.Bluetooth;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Viewmodels;
 using Splat;
 
 namespace DalleVik.Portable.BluetoothLink
@@ -107,7 +106,7 @@ namespace DalleVik.Portable.BluetoothLink
 			this.LinkStateChanged(this, new LinkStateChangedEventArgs(LinkEventType.ConnectFailure));
 		}
 
-		public void OnStatusChanged(ConnectionState newState, ConnectionState oldState)
+		public void StatusChangedHandler(ConnectionState newState, ConnectionState oldState)
 		{
 			this.connectionState = newState;
 			this.Publish (new LinkStateChangedMessage());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using DalleVik.Portable.Synchronizer2;
 using Newtonsoft.Json;
@@ -131,6 +132,11 @@ namespace DalleVik.Portable.Models
         public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void OnPropertyChanged<TProperty>(Expression<Func<TProperty>> property)
+        {
+            OnPropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs args)

@@ -5,6 +5,7 @@ namespace DalleVik.Portable.Models
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
     using System.Runtime.InteropServices;
+    using DalleVik.Portable.Models.Graphics;
 
     [StructLayout(LayoutKind.Sequential)]
     public partial struct PointD

@@ -9,7 +9,7 @@ namespace DalleVik.Portable.Services
     {
         Task<BuddyTrackRiderDto> Get(int radiusSearchMeters, CancellationTokenSource tokenSource = null);
 
-        Task<BuddyTrackRiderDto> Put(BuddyTrackRiderDto rider, CancellationTokenSource tokenSource = null);
+        Task<BuddyTrackRiderDto> Put(BuddyTrackRiderDto rider, int radiusSearchMeters = 0, CancellationTokenSource tokenSource = null);
 
         Task Delete(CancellationTokenSource tokenSource = null);
     }

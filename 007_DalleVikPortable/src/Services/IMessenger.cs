@@ -10,6 +10,21 @@ namespace DalleVik.Portable.Services
     {
     }
 
+    public class UseMetricChangedMessage
+    {
+        public UseMetricChangedMessage(bool useMetric)
+        {
+            UseMetric = useMetric;
+        }
+
+        public bool UseMetric { get; }
+    }
+}
+
+namespace DalleVik.Portable
+{
+    using DalleVik.Portable.Services;
+
     /// <summary>
     /// Messages travel through Xamarin.Forms' MessagingCenter, keyed by the message type; any sender reaches every subscriber of that type.
     /// </summary>
@@ -36,15 +51,5 @@ namespace DalleVik.Portable.Services
         {
             MessagingCenter.Unsubscribe<object, T>(subscriber, Key<T>());
         }
-    }
-
-    public class UseMetricChangedMessage
-    {
-        public UseMetricChangedMessage(bool useMetric)
-        {
-            UseMetric = useMetric;
-        }
-
-        public bool UseMetric { get; }
     }
 }

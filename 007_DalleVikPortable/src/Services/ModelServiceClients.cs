@@ -23,14 +23,6 @@ namespace DalleVik.Portable.Services
         Task DeleteForVehicle(Guid vehicleId);
     }
 
-    public interface IWaypointServiceClient
-    {
-        Task<IEnumerable<Waypoint>> Get();
-        Task Add(Waypoint waypoint);
-        Task Update(Waypoint waypoint);
-        Task Delete(Waypoint waypoint);
-    }
-
     public interface IRideServiceClient
     {
         Task<IEnumerable<RideRecordingWithPositionDetails>> Get();
@@ -108,21 +100,6 @@ namespace DalleVik.Portable.Services
         public Task Update(MaintenanceRecord record) => Put($"{Route}/{record.Guid}", record);
         public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
         public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
-    }
-
-    public class WaypointServiceClient : ModelServiceClient, IWaypointServiceClient
-    {
-        const string Route = "v1/waypoints";
-
-        public WaypointServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
-            : base(userRepository, configRepository, loginService)
-        {
-        }
-
-        public Task<IEnumerable<Waypoint>> Get() => GetList<Waypoint>(Route);
-        public Task Add(Waypoint waypoint) => Post(Route, waypoint);
-        public Task Update(Waypoint waypoint) => Put($"{Route}/{waypoint.Guid}", waypoint);
-        public Task Delete(Waypoint waypoint) => Remove($"{Route}/{waypoint.Guid}");
     }
 
     /// <summary>
