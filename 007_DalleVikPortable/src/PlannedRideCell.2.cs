@@ -6,6 +6,7 @@ using DalleVik.Portable.Converters;
 using DalleVik.Portable.Effects;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 

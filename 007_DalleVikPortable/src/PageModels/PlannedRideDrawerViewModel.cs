@@ -7,6 +7,7 @@ using DalleVik.Portable.Extensions;
 using Acr.UserDialogs;
 using DalleVik.Portable.Services.V2;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using Xamarin.Forms;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Controls;

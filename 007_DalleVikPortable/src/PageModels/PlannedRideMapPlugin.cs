@@ -12,6 +12,7 @@ using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Map.NonPersistent;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.PageModels.MapTab.MapPlugins;
 using DalleVik.Portable.Services;

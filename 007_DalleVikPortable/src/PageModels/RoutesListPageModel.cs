@@ -5,6 +5,7 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.V2;
 using DalleVik.Portable.Synchronizer2;

@@ -13,6 +13,7 @@ using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Map;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
 namespace DalleVik.Portable.PageModels
 {

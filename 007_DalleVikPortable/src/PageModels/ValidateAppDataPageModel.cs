@@ -11,6 +11,7 @@ using Prism.Navigation;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;

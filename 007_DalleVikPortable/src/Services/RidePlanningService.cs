@@ -5,6 +5,7 @@ using DalleVik.Portable.Map;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.V2.PlannedRides;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.V2;
