@@ -131,11 +131,11 @@ namespace DalleVik.Portable.Models
             return Math.Sqrt(X * X + Y * Y);
         }
 
-        public PointI ToPoint()
+        public Graphics.PointI ToPoint()
         {
             // Casting to int truncates toward zero, so adding or subtracting 0.5 first rounds
             // halves away from zero: 2.5 becomes 3, -2.5 becomes -3, 2.4 becomes 2.
-            var point = new PointI((int)(X > 0 ? X + 0.5 : X - 0.5), (int)(Y > 0 ? Y + 0.5 : Y - 0.5));
+            var point = new Graphics.PointI((int)(X > 0 ? X + 0.5 : X - 0.5), (int)(Y > 0 ? Y + 0.5 : Y - 0.5));
             return point;
         }
 

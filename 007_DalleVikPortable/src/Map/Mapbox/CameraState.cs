@@ -1,5 +1,6 @@
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Graphics;
+using PointD = DalleVik.Portable.Models.PointD;
 using DalleVik.Portable.Models.Units;
 using System;
 
