@@ -9,7 +9,7 @@ namespace DalleVik.Portable.Models
     {
         public Waypoint Waypoint { get; set; }
         public RideRecording TrackedRide { get; set; }
-        public PlannedRide PlannedRide { get; set; }
+        public V2.PlannedRide PlannedRide { get; set; }
         public Geofence Geofence { get; set; }
         public Collection Collection { get; set; }
         public Event Event { get; set; }

@@ -41,6 +41,11 @@ namespace DalleVik.Portable.Models
 
         public GeofenceContainerDto(Geofence geofence)
         {
+            if (geofence == null)
+            {
+                return;
+            }
+
             Guid = geofence.Guid;
             Type = FeatureCollectionContainerType.Geofence;
             OwnerEmail = geofence.OwnerEmail;

@@ -2,6 +2,7 @@ using DalleVik.Portable.Models.V2;
 
 namespace DalleVik.Portable.Models.Messages
 {
+    using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
     public class ShowInProgressPlannedRideMessage
     {
         public PlannedRide PlannedRide { get; private set; }

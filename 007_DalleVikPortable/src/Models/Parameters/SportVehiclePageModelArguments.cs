@@ -2,6 +2,7 @@ using DalleVik.Portable.Models.V2;
 
 namespace DalleVik.Portable.Models.Parameters
 {
+    using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
     public class SportVehiclePageModelArguments
     {
         /// <summary>

@@ -3,6 +3,7 @@ using DalleVik.Portable.Models.V2;
 
 namespace DalleVik.Portable.Models.Search
 {
+    using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 	/// <summary>
 	/// A planned ride returned as a search result. Setters mark IsChanged and notify only when the
 	/// value differs.

@@ -4,6 +4,7 @@ using DalleVik.Portable.Models.Search;
 
 namespace DalleVik.Portable.Models.DTOs.Search
 {
+    using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
     /// <summary>
     /// Planned ride search result. CreatePlannedRide returns a PlannedRideSearch, so ToPlannedRide
     /// can attach the search type and extra data.
