@@ -117,6 +117,20 @@ namespace DalleVik.Portable.Models
 		}
 
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		WaypointType[] waypointType;
+		public WaypointType[] WaypointType {
+			get { return this.waypointType; }
+			set {
+				if (this.waypointType == value)
+					return;
+
+				this.waypointType = value;
+				this.IsChanged = true;
+				this.OnPropertyChanged ("WaypointType");
+			}
+		}
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		Uri imageUrl;
 		public Uri ImageUrl {
 			get { return this.imageUrl; }
