@@ -20,7 +20,7 @@ namespace DalleVik.Portable.Models
         /// A literal, not nameof; it matches a Model whose class or string is exactly "Dealer".
         /// </summary>
         public const string DealerType = "Dealer";
-        public const string RideAreaType = nameof(Models.TrailSystem);
+        public const string RideAreaType = nameof(TrailSystem);
         public const string NamedAdhocType = nameof(DalleVik.Portable.Models.NamedAdhocLocation);
         public const string SponsorType = nameof(Models.Sponsor);
 

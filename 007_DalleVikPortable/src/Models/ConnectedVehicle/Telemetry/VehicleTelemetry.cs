@@ -194,6 +194,15 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
             return rT;
         }
 
+        /// <summary>
+        /// Keys are the telemetry property names upper-cased, as in GeneratorTelemetry; values are the
+        /// readings, null where unset.
+        /// </summary>
+        public IDictionary<string, object> TelemetryDictionary()
+        {
+            return GetType().GetProperties().Where(p => typeof(TelemetryBase).IsAssignableFrom(p.PropertyType)).ToDictionary(p => p.Name.ToUpper(), p => p.GetValue(this));
+        }
+
         public DateTime? MostRecentTelemetryTimestamp()
         {
             return null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using DalleVik.Portable.Models.V2;
-using static DalleVik.Portable.Models.V2.FeatureDtoExtensions;
 
 namespace DalleVik.Portable.Models.DTOs.Search
 {
