@@ -179,7 +179,7 @@ namespace DalleVik.Portable.Models {
     }
 
     [JsonIgnore]
-    public TimeSpan ActiveLengthTime {
+    public virtual TimeSpan ActiveLengthTime {
       get {
         var stopTime = default (DateTime);
         if (!this.StopTime.HasValue) {

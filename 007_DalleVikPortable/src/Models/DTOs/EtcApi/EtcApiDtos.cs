@@ -18,8 +18,8 @@ namespace DalleVik.Portable.Models.DTOs.EtcApi
             return new VehicleErrorCode
             {
                 Code = Code ?? string.Empty,
-                DescriptionLocaleDictionary = DescriptionLocaleDictionary,
-                CorrectiveActionLocaleDictionary = CorrectiveActionLocaleDictionary
+                DescriptionLocaleDictionary = DescriptionLocaleDictionary ?? new Dictionary<string, string>(),
+                CorrectiveActionLocaleDictionary = CorrectiveActionLocaleDictionary ?? new Dictionary<string, string>()
             };
         }
     }
