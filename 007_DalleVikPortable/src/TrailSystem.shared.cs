@@ -193,7 +193,11 @@ namespace DalleVik.Portable
 			OHM,
 			SNO,
 			ORM,
-			OHV
+			OHV,
+			Closed,
+			DesignatedPaved,
+			DesignatedUnpaved,
+			UnmaintainedORV
 		};
 
 		/// <summary>
