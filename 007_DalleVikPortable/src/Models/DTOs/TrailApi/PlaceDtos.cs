@@ -29,6 +29,19 @@ namespace DalleVik.Portable.Models.DTOs.TrailApi
         }
     }
 
+    public static class HoursOfOperationExtensions
+    {
+        /// <summary>Sets each day of the week from the place's hours.</summary>
+        public static void GetDayHoursForEachDay(this WeekHours weekHours, HoursOfOperation hours)
+        {
+            var byDay = new[] { hours.Monday, hours.Tuesday, hours.Wednesday, hours.Thursday, hours.Friday, hours.Saturday, hours.Sunday };
+            for (var i = 0; i < byDay.Length; i++)
+            {
+                weekHours.SetDayHours(weekHours.DayCodes[i], byDay[i]?.Open, byDay[i]?.Close);
+            }
+        }
+    }
+
     /// <summary>A place as a GeoJSON feature: a point and the place's properties.</summary>
     public class PlacesFeatureDto
     {
