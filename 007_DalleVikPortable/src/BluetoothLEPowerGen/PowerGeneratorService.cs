@@ -12,7 +12,6 @@ using Plugin.BluetoothLE;
 using DalleVik.Portable.BluetoothLE;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.Telemetry;
 using DalleVik.Portable.Services.Equipments;

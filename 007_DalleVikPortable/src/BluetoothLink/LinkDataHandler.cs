@@ -7,7 +7,6 @@ using DalleVik.Portable.Bluetooth;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Viewmodels;
 using Splat;
 
 namespace DalleVik.Portable.BluetoothLink

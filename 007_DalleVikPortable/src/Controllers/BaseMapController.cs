@@ -6,6 +6,7 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.PageModels.MapTab.MapPlugins;
 using Splat;
 

@@ -7,7 +7,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Managers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary;
-using DalleVik.Portable.Views;
 using DalleVik.RemoteOperations.Models.TcuPlatform;
 using RoleService.Contracts;
 using Splat;

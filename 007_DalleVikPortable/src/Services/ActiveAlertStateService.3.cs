@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Polly;
 using Splat;
-using DalleVik.Portable.ValueConverters;
 using Polaris.ConnectedVehicle.Contracts;
 using System.Threading;
 using Xamarin.Essentials;

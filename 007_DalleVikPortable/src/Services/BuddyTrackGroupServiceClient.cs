@@ -1,4 +1,3 @@
-using DalleVik.Dto;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

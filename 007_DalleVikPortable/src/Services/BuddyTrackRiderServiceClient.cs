@@ -1,4 +1,3 @@
-using DalleVik.Dto;
 using System;
 using System.Net.Http;
 using System.Threading;

@@ -4,11 +4,7 @@ using System.Threading.Tasks;
 using System.Net.Http.Headers;
 
 using FFImageLoading;
-using FFImageLoading.Work;
 
-using DalleVik.Portable.Common.Extensions;
-using DalleVik.Portable.Common.Helpers;
-using DalleVik.Portable.Constants;
 using System.Linq;
 using System.Net.Http;
 using DalleVik.Portable.Graphics;
@@ -21,7 +17,6 @@ using DalleVik.Portable.Extensions;
 using System.Threading.Tasks.Sources;
 using DalleVik.Portable.Models;
 
-using DalleVik.Portable.Common.Resources;
 using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.Services

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MongoDB.Bson;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Utils;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;

@@ -7,12 +7,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using DalleVik.Portable.ConnectedVehicle.Utilities;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle;
 using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.DeviceManagement;
-using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.VehicleLocation;
 
 namespace DalleVik.Portable.Services
 {

@@ -5,7 +5,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.DeepLink;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Enums;
 
 namespace DalleVik.Portable.Services
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DalleVik.Portable.Assists;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using Xamarin.Forms;

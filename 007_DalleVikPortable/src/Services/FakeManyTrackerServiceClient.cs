@@ -6,7 +6,6 @@ namespace DalleVik.Portable.Services
     using System.Linq;
     using DalleVik.Portable.Extensions;
     using DalleVik.Portable.Models;
-    using DalleVik.Portable.Models.Attributes;
     using DalleVik.Portable.Models.Units;
 
     /// <summary>

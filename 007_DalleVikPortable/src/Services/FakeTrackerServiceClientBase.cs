@@ -7,7 +7,6 @@ namespace DalleVik.Portable.Services
     using System.Threading.Tasks;
     using DalleVik.Portable.Extensions;
     using DalleVik.Portable.Models;
-    using DalleVik.Portable.Models.Attributes;
     using DalleVik.Portable.Models.Units;
     using Splat;
 

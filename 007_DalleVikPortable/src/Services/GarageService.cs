@@ -14,7 +14,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.ConnectedServices;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;

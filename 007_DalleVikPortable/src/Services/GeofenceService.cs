@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using DalleVik.Portable.Resources;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Utils;
 
 
 namespace DalleVik.Portable.Services

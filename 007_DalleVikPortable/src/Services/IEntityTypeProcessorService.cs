@@ -2,7 +2,7 @@ using System;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 
-namespace DalleVik.Portable.Services
+namespace DalleVik.Portable
 {
     public interface IEntityTypeProcessorService
     {

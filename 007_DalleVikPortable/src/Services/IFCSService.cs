@@ -1,10 +1,7 @@
 using System.Net.Http;
 using System.Threading.Tasks;
-using DalleVik.Portable.Constants;
 using DalleVik.Portable.Models;
 using System.Collections.Concurrent;
-using DalleVik.Portable.Helpers;
-using DalleVik.Portable.Models.Exceptions;
 
 namespace DalleVik.Portable.Services
 {

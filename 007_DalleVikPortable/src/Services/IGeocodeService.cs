@@ -1,5 +1,4 @@
 using DalleVik.Portable.Models.DTOs.Mapbox;
-using DalleVik.Portable.Utils;
 using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;

@@ -1,9 +1,7 @@
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.Utils;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DalleVik.Portable.Models.Content;
 
 namespace DalleVik.Portable.Services
 {

@@ -1,6 +1,5 @@
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading;

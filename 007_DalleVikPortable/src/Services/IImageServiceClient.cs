@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Content;
 using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.Services

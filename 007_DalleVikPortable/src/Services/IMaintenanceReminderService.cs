@@ -1,5 +1,4 @@
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Utils;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Content;
 using DalleVik.Portable.Models.Units;
 
 namespace DalleVik.Portable.Services

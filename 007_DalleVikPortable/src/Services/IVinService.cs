@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Utilities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Dto.V1;
-using DalleVik.Portable.PageModels.Vin;
 
 namespace DalleVik.Portable.Services
 {

@@ -7,13 +7,10 @@ using System.Threading.Tasks;
 using System.Security.Cryptography;
 using DalleVik.Portable.Graphics;
 using DalleVik.Portable.Storage;
-using FFImageLoading.Transformations;
-using FFImageLoading.Work;
 using DalleVik.Portable.Models;
 using FFImageLoading;
 using DalleVik.Portable.Synchronizer2;
 
-using DalleVik.Portable.Common.Extensions;
 using Xamarin.Essentials;
 using Splat;
 

@@ -6,11 +6,7 @@ using System.Threading.Tasks;
 using System.Net.Http.Headers;
 
 using FFImageLoading;
-using FFImageLoading.Work;
 
-using DalleVik.Portable.Common.Extensions;
-using DalleVik.Portable.Common.Helpers;
-using DalleVik.Portable.Constants;
 using System.Linq;
 using System.Net.Http;
 using DalleVik.Portable.Graphics;

@@ -1,7 +1,6 @@
 using System;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Enums;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Units;
 using Splat;

@@ -13,7 +13,6 @@ using Naxam.Mapbox.Sources;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using Splat;
-using Location = Naxam.Mapbox.Location;
 
 namespace DalleVik.Portable.Services
 {

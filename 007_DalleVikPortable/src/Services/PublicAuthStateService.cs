@@ -1,5 +1,4 @@
 using Prism.Events;
-using Prism.Navigation;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;

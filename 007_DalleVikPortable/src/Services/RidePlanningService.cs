@@ -10,7 +10,7 @@ using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.V2;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 using Splat;
 using System;
 using System.Collections;

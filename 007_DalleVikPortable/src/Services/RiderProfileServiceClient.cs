@@ -5,14 +5,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using System.Net.Http;
-using DalleVik.Portable.BackgroundTask;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Core.CloudMessaging;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
-using DalleVik.Portable.Common.Logging;
 using Splat;
 
 namespace DalleVik.Portable.Services

@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.DTOs.RoutingApi.Routing;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Models.V2.PlannedRides;
-using DalleVik.Portable.Services.Facades;
 using Splat;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Globalization;
 using Xamarin.Essentials;
 using System.Threading;
-using DalleVik.Portable.Services.Models;
 using DalleVik.Portable.Models.DTOs.Search;
 using DalleVik.Portable.Models.Search;
 using DalleVik.Portable.Models;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Facades;
 using Splat;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Converters;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.Permissions;
 using DalleVik.Portable.Storage;

@@ -7,7 +7,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Ivi;
 using DalleVik.Portable.Ivi.Polaris;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.ModelExtensions;
 using Splat;
 using StringBuilder = System.Text.StringBuilder;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.DTOs.EtcApi;
 using DalleVik.Portable.Models.VehicleSpecs;
 using Splat;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DalleVik.Portable.Http;
 using DalleVik.Portable.Sync;
-using DalleVik.Portable.ViewModels;
 using DalleVik.Portable.Storage;
 using Splat;
 using Newtonsoft.Json;

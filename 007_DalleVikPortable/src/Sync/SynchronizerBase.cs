@@ -8,7 +8,6 @@ using System.Linq;
 using Akavache;
 using DalleVik.Portable.PageModels;
 using Newtonsoft.Json;
-using DalleVik.Portable.Messages;
 
 namespace DalleVik.Portable.Sync
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Partials;
 using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.Services.Collections

@@ -8,7 +8,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;
 using DalleVik.RemoteOperations.Models;
 using Splat;
-using static DalleVik.RemoteOperations.Models.TcuPlatform;
+using DalleVik.RemoteOperations.Models.TcuPlatform;
 
 namespace DalleVik.Portable.Services.ConnectedVehicle
 {

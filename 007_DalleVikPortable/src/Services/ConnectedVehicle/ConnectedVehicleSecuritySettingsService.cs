@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Logging;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;

@@ -10,7 +10,6 @@ using DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Storage;
 using Splat;
-using TaskExtensions = DalleVik.Portable.Extensions.TaskExtensions;
 
 namespace DalleVik.Portable.Services.ConnectedVehicle
 {

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary;
-using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.VehicleSummary;
 using Splat;
 
 namespace DalleVik.Portable.Services.ConnectedVehicle

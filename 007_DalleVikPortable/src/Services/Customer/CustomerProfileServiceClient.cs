@@ -16,7 +16,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Auth0Api;
 using DalleVik.Portable.Models.Customer;
-using DalleVik.Portable.Models.DTOs.TrailApi.Customer;
 using DalleVik.Portable.Storage;
 using Xamarin.Essentials;
 

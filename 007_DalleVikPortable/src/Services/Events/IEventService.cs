@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DalleVik.Portable.Collections.Services;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Units;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
+using static DalleVik.Portable.TrailSystem;
 
 namespace DalleVik.Portable.Services.Map
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Logging;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.RideCommandPlus;
 using Splat;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Logging;
-using DalleVik.Portable.Models.DTOs.RideCommandPlus;
 using DalleVik.Portable.Models.RideCommandPlus;
 using Splat;
 

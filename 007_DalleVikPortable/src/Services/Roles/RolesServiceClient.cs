@@ -1,6 +1,5 @@
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Logging;
 using Splat;
 using RoleService.Contracts;
 using System;

@@ -1,9 +1,7 @@
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Logging;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.DTOs.TrailApi;
-using DalleVik.Portable.Models.DTOs.TrailApi.Share;
 using DalleVik.Portable.Models.Dto.V2;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Services.Events;

@@ -3,12 +3,10 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Common;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Interfaces;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using Splat;
-using ConnectedVehicleServiceStatus = DalleVik.Portable.Models.ConnectedVehicleServiceStatus;
 
 namespace DalleVik.Portable.Synchronizer2.ExtendedDataResolvers
 {

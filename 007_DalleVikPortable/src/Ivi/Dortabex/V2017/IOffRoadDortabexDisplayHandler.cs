@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Prism.Events;
 
-using DalleVik.Portable.Unity;
 using DalleVik.Portable.Models.Messages;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017

@@ -2,7 +2,6 @@ using System.Xml.Linq;
 
 using Prism.Events;
 
-using DalleVik.Portable.Unity;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {

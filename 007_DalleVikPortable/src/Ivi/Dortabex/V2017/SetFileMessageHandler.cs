@@ -1,5 +1,4 @@
 using DalleVik.Portable.Ivi.Dortabex.V2017;
-using DalleVik.Portable.Logging;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {

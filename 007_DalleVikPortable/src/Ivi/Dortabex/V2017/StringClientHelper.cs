@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DalleVik.Portable.Ivi.Dortabex.V2017;
-using DalleVik.Portable.Logging;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 
