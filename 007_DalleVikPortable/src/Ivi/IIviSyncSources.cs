@@ -6,7 +6,7 @@ namespace DalleVik.Portable.Ivi
     /// <summary>
     /// A display the phone can read models of type T from.
     /// </summary>
-    public interface IDownSyncSource<T> where T : IIviSynchronizable
+    public interface IDownSyncSource<T>
     {
         bool IsConnected { get; }
         string LogTag { get; }
@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Ivi
     /// <summary>
     /// A display the phone can write models of type T to.
     /// </summary>
-    public interface IUpSyncSource<T> where T : IIviSynchronizable
+    public interface IUpSyncSource<T>
     {
         bool IsConnected { get; }
         string LogTag { get; }

@@ -9,7 +9,6 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.DTOs.TrailApi;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.Services.Weather;
 using Splat;
 
 namespace DalleVik.Portable.Services.Collections

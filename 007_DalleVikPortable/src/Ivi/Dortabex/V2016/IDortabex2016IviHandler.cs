@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using DalleVik.Portable.Interfaces;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 
