@@ -20,7 +20,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
 namespace DalleVik.Portable.Services
 {
