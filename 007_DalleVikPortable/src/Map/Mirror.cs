@@ -11,15 +11,23 @@ namespace DalleVik.Portable.Map
     public interface IMirror
     {
         bool Enabled { get; }
+        void Enable();
         void Disable();
     }
 
     /// <summary>
-    /// Setting Subject enables the mirror on it (a null Subject disables it); the old subject is let go first.
+    /// Mirrors its Subject while enabled; changing the Subject of an enabled mirror moves it to the new one. A collection
+    /// mirror is enabled from the start, an item mirror once its collection mirror has made it.
     /// </summary>
     public abstract class Mirror<T> : IMirror where T : class
     {
         private T subject;
+        private bool active;
+
+        protected Mirror(bool enabledFromStart = false)
+        {
+            active = enabledFromStart;
+        }
 
         public T Subject
         {
@@ -28,23 +36,33 @@ namespace DalleVik.Portable.Map
             {
                 if (ReferenceEquals(subject, value))
                     return;
-                if (Enabled)
-                {
-                    OnDisablingMirror();
-                    Enabled = false;
-                }
+                var wasActive = active;
+                Disable();
                 subject = value;
-                if (subject != null)
-                {
-                    Enabled = true;
-                    OnEnablingMirror();
-                }
+                if (wasActive)
+                    Enable();
             }
         }
 
         public bool Enabled { get; private set; }
 
-        public void Disable() => Subject = null;
+        public void Enable()
+        {
+            active = true;
+            if (Enabled || subject == null)
+                return;
+            Enabled = true;
+            OnEnablingMirror();
+        }
+
+        public void Disable()
+        {
+            active = false;
+            if (!Enabled)
+                return;
+            OnDisablingMirror();
+            Enabled = false;
+        }
 
         protected virtual void OnEnablingMirror()
         {
@@ -61,6 +79,10 @@ namespace DalleVik.Portable.Map
     public abstract class ObservableCollectionMirror<T> : Mirror<ObservableCollection<T>>
     {
         private List<KeyValuePair<T, IMirror>> mirrors = new List<KeyValuePair<T, IMirror>>();
+
+        protected ObservableCollectionMirror() : base(true)
+        {
+        }
 
         protected IEnumerable<IMirror> ItemMirrors => mirrors.Select(m => m.Value).Where(m => m != null).ToList();
 
@@ -97,7 +119,11 @@ namespace DalleVik.Portable.Map
             {
                 var index = old.FindIndex(m => Equals(m.Key, item));
                 if (index < 0)
-                    return new KeyValuePair<T, IMirror>(item, CreateItemMirror(item));
+                {
+                    var mirror = CreateItemMirror(item);
+                    mirror?.Enable();
+                    return new KeyValuePair<T, IMirror>(item, mirror);
+                }
                 var kept = old[index];
                 old.RemoveAt(index);
                 return kept;
