@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Splat;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
@@ -199,6 +201,48 @@ namespace DalleVik.Portable.Pages
                 }
             });
         }
+
+        public IReadOnlyList<Page> ModalStack => Navigation.ModalStack;
+
+        public IReadOnlyList<Page> NavigationStack => CurrentPage.Navigation.NavigationStack;
+
+        public Page DisplayedPage => CurrentPage;
+
+        public Task PushPageAsync(Page page, PageModelBase model)
+        {
+            if (ModalPresent)
+                return ((NavigationPage)Navigation.ModalStack.Last()).PushAsync(page);
+            return ((NavigationPage)CurrentPage).PushAsync(page, !(page is INoAnimationOnTransition));
+        }
+
+        public Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation)
+        {
+            bool withAnimation = !(page is INoAnimationOnTransition);
+            if (!requireNavigation)
+                return CurrentPage.Navigation.PushModalAsync(page, withAnimation);
+            return CurrentPage.Navigation.PushModalAsync(new NavigationPage(page) { BarBackgroundColor = ColorPalette.NavBarBackground }, withAnimation);
+        }
+
+        public Task PopPageAsync()
+        {
+            if (CurrentPage.Navigation.NavigationStack.Count <= 1)
+                return Task.CompletedTask;
+            return ((NavigationPage)CurrentPage).PopAsync(!(CurrentPage.Navigation.NavigationStack.Last() is INoAnimationOnTransition));
+        }
+
+        public Task PopToRootAsync(bool animate) => CurrentPage.Navigation.PopToRootAsync(animate);
+
+        public async Task PopToPageAsync<TPage>(bool withTabSwitching)
+        {
+            // With tab switching, the first tab whose stack holds a TPage is shown and popped to it.
+            var tab = withTabSwitching ? Children.FirstOrDefault(c => c.Navigation.NavigationStack.OfType<TPage>().Any()) ?? CurrentPage : CurrentPage;
+            CurrentPage = tab;
+            while (tab.Navigation.NavigationStack.Count > 1 && !(tab.Navigation.NavigationStack.Last() is TPage)
+                   && tab.Navigation.NavigationStack.OfType<TPage>().Any())
+                await tab.Navigation.PopAsync(false);
+        }
+
+        public Task PopModalAsync(bool animate) => Navigation.PopModalAsync(animate);
         #endregion
 
         protected override void OnAppearing()
