@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using DalleVik.Portable.BluetoothLink;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Models;
 using Splat;
 using System;
@@ -8,6 +9,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 
 namespace DalleVik.Portable.BluetoothFurious
 {
@@ -398,7 +401,7 @@ namespace DalleVik.Portable.BluetoothFurious
             {
                 this.PacketProcessed += wait;
 
-                var raw = request.GetRaw(this.decoder.EncodingRules);
+                var raw = FuriousDecoder.MakeRequest(request);
                 this.Write(raw);
 
                 // Waits with no timeout; if the device never answers, the semaphore stays taken
