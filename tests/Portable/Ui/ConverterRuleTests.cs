@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Threading;
 using DalleVik.Portable.Converters;
 using Xamarin.Forms;
 using Xunit;
@@ -38,22 +37,13 @@ namespace DalleVik.Tests.Portable.Ui
         }
 
         [Fact]
-        public void DatesFollowTheCulturePatternsAndBlankWhenUnset()
+        public void DatesShowInTheGivenFormatAndFiltersBlankWhenUnset()
         {
-            var saved = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
-            try
-            {
-                var date = new DateTime(2024, 3, 5, 14, 30, 0);
-                Assert.Equal("March 5, 2024", Run(new DateTimeToMonthDayYearStringConverter(), date));
-                Assert.Equal("3/5/24", Run(new DateTimeToShortDateFormatWithTwoDigitYearConverter(), date));
-                Assert.Equal(string.Empty, Run(new DateTimeToMonthDayYearStringConverter(), DateTime.MinValue));
-                Assert.Equal(" ", Run(new NullableDateTimeToDateFilterFormatConverter(), null));
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = saved;
-            }
+            var date = new DateTime(2024, 3, 5, 14, 30, 0, DateTimeKind.Local);
+            Assert.Equal("3/5", Run(new DateTimeToLocalFormattedDateStringConverter(), date, "M/d"));
+            Assert.Equal(string.Empty, Run(new DateTimeToLocalFormattedDateStringConverter(), null, "M/d"));
+            Assert.Equal(" ", Run(new NullableDateTimeToDateFilterFormatConverter(), null));
+            Assert.Equal("MMM d, yyyy", Run(new NullableDateTimeToDateFilterFormatConverter(), date));
         }
 
         [Fact]
