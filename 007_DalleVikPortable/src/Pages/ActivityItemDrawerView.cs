@@ -26,16 +26,16 @@ namespace DalleVik.Portable.Pages
             {
                 Margin = new Thickness(0, 15, 0, 0)
             };
-            itemSummary.SetBinding(ActivityItemSummaryView.ItemProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ActivityListItem)));
-            itemSummary.SetBinding(ActivityItemSummaryView.MoreMenuVisibleProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ShowMoreMenu)));
-            itemSummary.SetBinding(ActivityItemSummaryView.MoreMenuTappedCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ShowMoreMenuCommand)));
+            itemSummary.SetBinding(ActivityItemSummaryView.ItemProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem)));
+            itemSummary.SetBinding(ActivityItemSummaryView.MoreMenuVisibleProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ShowMoreMenu)));
+            itemSummary.SetBinding(ActivityItemSummaryView.MoreMenuTappedCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ShowMoreMenuCommand)));
 
 
             var backButton = new ModelDrawerNavigationStack() { };
             // The negative right margin pulls the summary 5 units toward the back button.
             backButton.Margin = new Thickness(10, 15, -5, 0);
-            backButton.SetBinding(ModelDrawerNavigationStack.NavigateBackCommandProperty, nameof(ViewModels.ActivityItemViewModel.NavigateBackCommand));
-            backButton.SetBinding(IsVisibleProperty, nameof(ViewModels.ActivityItemViewModel.CanGoBack));
+            backButton.SetBinding(ModelDrawerNavigationStack.NavigateBackCommandProperty, nameof(PageModels.ActivityItemDrawerViewModel.NavigateBackCommand));
+            backButton.SetBinding(IsVisibleProperty, nameof(PageModels.ActivityItemDrawerViewModel.CanGoBack));
 
             var navAndTitle = new StackLayout
             {
@@ -70,15 +70,15 @@ namespace DalleVik.Portable.Pages
             {
                 IsInDrawer = true
             };
-            itemView.SetBinding(ActivityItemDetailsView.ItemProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ActivityListItem)));
-            itemView.SetBinding(ActivityItemDetailsView.ItemChildrenProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ChildItemViewModels)));
-            itemView.SetBinding(ActivityItemDetailsView.RatingChangedCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.RatingChangedCommand)));
-            itemView.SetBinding(ActivityItemDetailsView.LaunchExternalUrlCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.LaunchExternalUrlCommand)));
-            itemView.SetBinding(ActivityItemDetailsView.LaunchNavigationCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.LaunchNavigationCommand)));
-            itemView.SetBinding(ActivityItemDetailsView.ChildItemTappedCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ChildItemTappedCommand)));
-            itemView.SetBinding(ActivityItemDetailsView.RatingIsVisibleProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.RatingIsVisible)));
+            itemView.SetBinding(ActivityItemDetailsView.ItemProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem)));
+            itemView.SetBinding(ActivityItemDetailsView.ItemChildrenProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ChildItemViewModels)));
+            itemView.SetBinding(ActivityItemDetailsView.RatingChangedCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.RatingChangedCommand)));
+            itemView.SetBinding(ActivityItemDetailsView.LaunchExternalUrlCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.LaunchExternalUrlCommand)));
+            itemView.SetBinding(ActivityItemDetailsView.LaunchNavigationCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.LaunchNavigationCommand)));
+            itemView.SetBinding(ActivityItemDetailsView.ChildItemTappedCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ChildItemTappedCommand)));
+            itemView.SetBinding(ActivityItemDetailsView.RatingIsVisibleProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.RatingIsVisible)));
             itemView.SetBinding(ActivityItemDetailsView.CanRateProperty, 
-                new Binding(nameof(ViewModels.ActivityItemViewModel.IsAuthenticated), converter: new ReverseBooleanConverter()));
+                new Binding(nameof(PageModels.ActivityItemDrawerViewModel.IsAuthenticated), converter: new ReverseBooleanConverter()));
 
             return itemView;
         }
@@ -96,19 +96,19 @@ namespace DalleVik.Portable.Pages
             // Image and toggled state share the ActivityListItem.IsFavoritedByUser path, so the
             // icon and toggle stay in step. The path re-evaluates when either ActivityListItem or
             // IsFavoritedByUser raises a change.
-            favoriteButton.SetBinding(Button.ImageSourceProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ActivityListItem) + "." + nameof(Model.IsFavoritedByUser), converter: new FavoritedImageSourceConverter()));
-            favoriteButton.SetBinding(Button.CommandProperty, nameof(ViewModels.ActivityItemViewModel.ToggleFavoriteCommand));
-            favoriteButton.SetBinding(IsVisibleProperty, nameof(ViewModels.ActivityItemViewModel.IsFavoritable));
-            favoriteButton.SetBinding(ToggleButtonPrimary.IsToggledProperty, nameof(ViewModels.ActivityItemViewModel.ActivityListItem) + "." + nameof(Model.IsFavoritedByUser));
+            favoriteButton.SetBinding(Button.ImageSourceProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.IsFavoritedByUser), converter: new FavoritedImageSourceConverter()));
+            favoriteButton.SetBinding(Button.CommandProperty, nameof(PageModels.ActivityItemDrawerViewModel.ToggleFavoriteCommand));
+            favoriteButton.SetBinding(IsVisibleProperty, nameof(PageModels.ActivityItemDrawerViewModel.IsFavoritable));
+            favoriteButton.SetBinding(ToggleButtonPrimary.IsToggledProperty, nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.IsFavoritedByUser));
             drawerButtons.Insert(0, favoriteButton);
 
             var likeButton = new LikeButton();
-            likeButton.SetBinding(LikeButton.LikesProperty, nameof(ViewModels.ActivityItemViewModel.ActivityListItem) + "." + nameof(Model.Likes));
-            likeButton.SetBinding(LikeButton.IsLikedByUserProperty, nameof(ViewModels.ActivityItemViewModel.ActivityListItem) + "." + nameof(Model.IsLikedByUser));
-            likeButton.SetBinding(LikeButton.CommandProperty, nameof(ViewModels.ActivityItemViewModel.ToggleLikeCommand));
+            likeButton.SetBinding(LikeButton.LikesProperty, nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.Likes));
+            likeButton.SetBinding(LikeButton.IsLikedByUserProperty, nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.IsLikedByUser));
+            likeButton.SetBinding(LikeButton.CommandProperty, nameof(PageModels.ActivityItemDrawerViewModel.ToggleLikeCommand));
             // The command is passed the current item itself as its parameter.
-            likeButton.SetBinding(LikeButton.CommandParameterProperty, nameof(ViewModels.ActivityItemViewModel.ActivityListItem));
-            likeButton.SetBinding(IsVisibleProperty, nameof(ViewModels.ActivityItemViewModel.IsLikeable));
+            likeButton.SetBinding(LikeButton.CommandParameterProperty, nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem));
+            likeButton.SetBinding(IsVisibleProperty, nameof(PageModels.ActivityItemDrawerViewModel.IsLikeable));
 
             // Inserted at index 0 after the favorite button, so the final order is like, favorite,
             // then the base buttons.
@@ -128,14 +128,14 @@ namespace DalleVik.Portable.Pages
                 IsReadOnly = true
             };
 
-            scroll.SetBinding(ImageScrollView.ShowAyvriProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ShowFlyBy)));
-            scroll.SetBinding(ImageScrollView.ImagesSourceProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ImageList)));
-            scroll.SetBinding(ImageScrollView.TapImageCommandProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ExpandImage)));
-            scroll.SetBinding(IsVisibleProperty, nameof(ViewModels.ActivityItemViewModel.ShowImageSlider));
-            scroll.SetBinding(ImageScrollView.OpenAyvriLinkCommandProperty, nameof(ViewModels.ActivityItemViewModel.FlyByCommand));
+            scroll.SetBinding(ImageScrollView.ShowAyvriProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ShowFlyBy)));
+            scroll.SetBinding(ImageScrollView.ImagesSourceProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ImageList)));
+            scroll.SetBinding(ImageScrollView.TapImageCommandProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ExpandImage)));
+            scroll.SetBinding(IsVisibleProperty, nameof(PageModels.ActivityItemDrawerViewModel.ShowImageSlider));
+            scroll.SetBinding(ImageScrollView.OpenAyvriLinkCommandProperty, nameof(PageModels.ActivityItemDrawerViewModel.FlyByCommand));
             // FallbackValue null applies when the path cannot be resolved, such as while
             // ActivityListItem or its Model is null.
-            scroll.SetBinding(ImageScrollView.FlyByUrlProperty, new Binding(nameof(ViewModels.ActivityItemViewModel.ActivityListItem) + "." + nameof(Model.Model) + "." + nameof(Model.FlyByUrl)) { FallbackValue = null });
+            scroll.SetBinding(ImageScrollView.FlyByUrlProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.Model) + "." + nameof(Model.FlyByUrl)) { FallbackValue = null });
 
             scroll.ItemTemplate = new DataTemplate(() =>
             {

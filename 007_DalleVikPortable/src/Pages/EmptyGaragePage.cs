@@ -1,4 +1,4 @@
-using DalleVik.Portable.ViewModels;
+using DalleVik.Portable.PageModels;
 using Splat;
 using Xamarin.Forms;
 
