@@ -8,6 +8,12 @@ namespace DalleVik.Portable.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddCheckInContactPage : PageBase
     {
+        private Grid TableView;
+        private ProfileInputCell FirstNameCell;
+        private ProfileInputCell LastNameCell;
+        private ProfileInputCell PhoneNumberCell;
+        private ProfileInputCell EmailCell;
+
         public AddCheckInContactPage()
         {
             InitializeComponent();

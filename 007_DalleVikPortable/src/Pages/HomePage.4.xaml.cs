@@ -9,5 +9,8 @@ namespace DalleVik.Portable.Pages
 {
     public partial class HomePage : TabPageBase
     {
+        private SkiaSharp.Views.Forms.SKCanvasView SkiaArc;
+        private Controls.Buttons.IgnitionSecurityButton HomeIgSecOnOffButton;
+        private Controls.GaugesView gauges;
     }
 }
