@@ -9,7 +9,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.Widget;
 using Android.Text;
 using Android.Text.Style;
 using Android.Views;

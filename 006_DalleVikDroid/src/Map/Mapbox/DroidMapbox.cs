@@ -10,7 +10,6 @@ using DalleVik.Portable.Models;
 using Java.Lang;
 using Splat;
 using System.Text.RegularExpressions;
-using static Xamarin.Forms.PlatformConfiguration.Android.AppCompatActionBar;
 using DalleVik.Droid.Extensions;
 using Xamarin.Forms;
 using System.Collections.Generic;
