@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using DalleVik.Droid.LocalServices;
+using DalleVik.Droid.LocalServices.Medallia;
 using DalleVik.Droid.LocalServices.Notifications;
 using DalleVik.Droid.Services;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Device;
+using DalleVik.Portable.Services.Medallia;
 using DalleVik.Portable.Services.Notification;
 using TinyIoC;
 using Xamarin.Forms;
@@ -50,6 +54,10 @@ namespace DalleVik.Droid
 			var container = TinyIoCContainer.Current;
 			container.Register<INotificationPlatformService, DroidNotificationPlatformService>();
 			container.Register<IConcurrencyCollectionFactory, ConcurrencyCollectionFactory>();
+			container.Register<IKeyboardService, KeyboardService>();
+			container.Register<IDeviceInfoService, DeviceInfoService>();
+			container.Register<IAppSettingsService, DroidAppSettingsService>();
+			container.Register<IMedalliaService, DroidMedalliaService>();
 		}
 
 		partial void LoadApp();

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
+using Android.Content;
+using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -26,6 +29,28 @@ namespace DalleVik.Tests.Droid
             Assert.False(await service.HasPriorPermissionRequestAsync());
             await service.RequestPermissionAsync();
             Assert.True(await service.HasPriorPermissionRequestAsync());
+        }
+
+        [Fact]
+        public async Task DeviceIsIdentifiedByItsAndroidIdAndAnAbsentAdvertisingIdIsEmpty()
+        {
+            var context = new Android.App.Application();
+            var service = new DeviceInfoService(new ThreadInvocationHelper());
+            Assert.Equal(Android.Provider.Settings.Secure.GetString(context.ContentResolver, Android.Provider.Settings.Secure.AndroidId), service.GetDeviceID());
+            Assert.NotEmpty(service.GetDeviceID());
+            Assert.Equal("", await service.GetAdvertizingID());
+        }
+
+        [Fact]
+        public void LanguageSettingsOpenOnTheAppsOwnLocalePage()
+        {
+            new Android.App.Application();
+            Intent started = null;
+            Context.ActivityStarter = (_, intent) => started = intent;
+            try { new DroidAppSettingsService().OpenLanguageSettings(); }
+            finally { Context.ActivityStarter = null; }
+            Assert.Equal("android.settings.APP_LOCALE_SETTINGS", started.Action);
+            Assert.Equal("package:com.dallevik.app", started.Data.ToString());
         }
 
         /// <summary>Android 13 with preferences kept in memory.</summary>
