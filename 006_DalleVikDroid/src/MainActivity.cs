@@ -11,6 +11,7 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Device;
 using DalleVik.Portable.Services.Medallia;
 using DalleVik.Portable.Services.Notification;
+using LocalyticsXamarin.Forms;
 using TinyIoC;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -58,6 +59,7 @@ namespace DalleVik.Droid
 			container.Register<IDeviceInfoService, DeviceInfoService>();
 			container.Register<IAppSettingsService, DroidAppSettingsService>();
 			container.Register<IMedalliaService, DroidMedalliaService>();
+			container.Register<ILocalyticsXamarinForms, LocalyticsXamarinForms>();
 		}
 
 		partial void LoadApp();
