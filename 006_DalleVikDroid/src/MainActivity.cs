@@ -7,6 +7,7 @@ using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Medallia;
 using DalleVik.Droid.LocalServices.Notifications;
 using DalleVik.Droid.Services;
+using DalleVik.Portable;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Device;
 using DalleVik.Portable.Services.Medallia;
@@ -60,6 +61,8 @@ namespace DalleVik.Droid
 			container.Register<IAppSettingsService, DroidAppSettingsService>();
 			container.Register<IMedalliaService, DroidMedalliaService>();
 			container.Register<ILocalyticsXamarinForms, LocalyticsXamarinForms>();
+			container.Register<IAppRatingService, AppRatingService>();
+			container.Register<IMapProviderVersionService, MapProviderVersionService>();
 		}
 
 		partial void LoadApp();
