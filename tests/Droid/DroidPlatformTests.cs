@@ -14,11 +14,12 @@ namespace DalleVik.Tests.Droid
     public class DroidPlatformTests
     {
         [Fact]
-        public void PortableEffectNamesReachTheDroidEffects()
+        public void PortableControlsAndEffectNamesReachTheDroidRenderersAndEffects()
         {
             Forms.Init(new Android.App.Application(), null);
             Assert.IsType<DalleVik.Droid.Effects.MaxLinesEffect>(Effect.Resolve("RideCommand.MaxLinesEffect"));
             Assert.IsType<DalleVik.Droid.Effects.EditorStyleEffect>(Effect.Resolve("RideCommand.EditorStyleEffect"));
+            Assert.Equal(typeof(DalleVik.Droid.CustomRenderers.ExtendedLabelRenderer), Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(typeof(DalleVik.Portable.ExtendedLabel)));
         }
 
         [Fact]
