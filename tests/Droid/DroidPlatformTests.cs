@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using Android.Content;
+using DalleVik.Droid.LocalServices;
+using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace DalleVik.Tests.Droid
+{
+    public class DroidPlatformTests
+    {
+        [Fact]
+        public void PortableControlsAndEffectNamesReachTheDroidRenderersAndEffects()
+        {
+            Forms.Init(new Android.App.Application(), null);
+            Assert.IsType<DalleVik.Droid.Effects.MaxLinesEffect>(Effect.Resolve("RideCommand.MaxLinesEffect"));
+            Assert.IsType<DalleVik.Droid.Effects.EditorStyleEffect>(Effect.Resolve("RideCommand.EditorStyleEffect"));
+            Assert.Equal(typeof(DalleVik.Droid.CustomRenderers.ExtendedLabelRenderer), Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(typeof(DalleVik.Portable.ExtendedLabel)));
+        }
+
+        [Fact]
+        public async Task NotificationPermissionIsAskedForOnlyOnceOnAndroid13()
+        {
+            var essentials = DispatchProxy.Create<IXamarinEssentialsService, Essentials>();
+            var service = new DroidNotificationPlatformService(essentials);
+            Assert.False(await service.HasPriorPermissionRequestAsync());
+            await service.RequestPermissionAsync();
+            Assert.True(await service.HasPriorPermissionRequestAsync());
+        }
+
+        [Fact]
+        public async Task DeviceIsIdentifiedByItsAndroidIdAndAnAbsentAdvertisingIdIsEmpty()
+        {
+            var context = new Android.App.Application();
+            var service = new DeviceInfoService(new ThreadInvocationHelper());
+            Assert.Equal(Android.Provider.Settings.Secure.GetString(context.ContentResolver, Android.Provider.Settings.Secure.AndroidId), service.GetDeviceID());
+            Assert.NotEmpty(service.GetDeviceID());
+            Assert.Equal("", await service.GetAdvertizingID());
+        }
+
+        [Fact]
+        public void LanguageSettingsOpenOnTheAppsOwnLocalePage()
+        {
+            new Android.App.Application();
+            Intent started = null;
+            Context.ActivityStarter = (_, intent) => started = intent;
+            try { new DroidAppSettingsService().OpenLanguageSettings(); }
+            finally { Context.ActivityStarter = null; }
+            Assert.Equal("android.settings.APP_LOCALE_SETTINGS", started.Action);
+            Assert.Equal("package:com.dallevik.app", started.Data.ToString());
+        }
+
+        /// <summary>Android 13 with preferences kept in memory.</summary>
+        public class Essentials : DispatchProxy
+        {
+            readonly Dictionary<string, object> preferences = new Dictionary<string, object>();
+
+            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+            {
+                "get_MajorPlaformVersion" => 13,
+                "PreferencesGet" => preferences.TryGetValue((string)args[0], out var v) ? v : args[1],
+                "PreferencesSet" => preferences[(string)args[0]] = args[1],
+                _ => throw new System.NotSupportedException(method.Name),
+            };
+        }
+    }
+}
