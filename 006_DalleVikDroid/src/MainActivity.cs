@@ -3,10 +3,16 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using DalleVik.Droid.LocalServices;
+using DalleVik.Droid.LocalServices.Medallia;
 using DalleVik.Droid.LocalServices.Notifications;
 using DalleVik.Droid.Services;
+using DalleVik.Portable;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Device;
+using DalleVik.Portable.Services.Medallia;
 using DalleVik.Portable.Services.Notification;
+using LocalyticsXamarin.Forms;
 using TinyIoC;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -50,6 +56,13 @@ namespace DalleVik.Droid
 			var container = TinyIoCContainer.Current;
 			container.Register<INotificationPlatformService, DroidNotificationPlatformService>();
 			container.Register<IConcurrencyCollectionFactory, ConcurrencyCollectionFactory>();
+			container.Register<IKeyboardService, KeyboardService>();
+			container.Register<IDeviceInfoService, DeviceInfoService>();
+			container.Register<IAppSettingsService, DroidAppSettingsService>();
+			container.Register<IMedalliaService, DroidMedalliaService>();
+			container.Register<ILocalyticsXamarinForms, LocalyticsXamarinForms>();
+			container.Register<IAppRatingService, AppRatingService>();
+			container.Register<IMapProviderVersionService, MapProviderVersionService>();
 		}
 
 		partial void LoadApp();

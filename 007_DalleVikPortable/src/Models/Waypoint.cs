@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged
+	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable
 	{
 		public Waypoint()
 		{
@@ -113,6 +113,20 @@ namespace DalleVik.Portable.Models
 				this.isPublic = value;
 				this.IsChanged = true;
 				this.OnPropertyChanged ("IsPublic");
+			}
+		}
+
+		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
+		WaypointType[] waypointType;
+		public WaypointType[] WaypointType {
+			get { return this.waypointType; }
+			set {
+				if (this.waypointType == value)
+					return;
+
+				this.waypointType = value;
+				this.IsChanged = true;
+				this.OnPropertyChanged ("WaypointType");
 			}
 		}
 
