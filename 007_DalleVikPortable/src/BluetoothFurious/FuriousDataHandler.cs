@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 
 namespace DalleVik.Portable.BluetoothFurious
 {

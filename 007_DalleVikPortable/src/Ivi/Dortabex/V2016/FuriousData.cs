@@ -492,9 +492,5 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2016
         /// Starts at 0, set in the constructor.
         /// </summary>
         public long BytesRead { get; set; }
-
-        public Models.FuriousPOI[] Waypoints { get; set; }
-
-        public Models.FuriousPOI[] Buddies { get; set; }
     }
 }
