@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using DalleVik.Portable.BluetoothFurious;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
+using DalleVik.Portable.Models;
+using ProtoBuf;
+using Xunit;
+
+namespace DalleVik.Tests.Portable.Services
+{
+    // The 2016 display (Furious) link: framed protobuf messages, and list rows packed in the layout the display reports.
+    public class FuriousEncodingTests
+    {
+        static FuriousItemDecoder PoiLayout() => new FuriousItemDecoder(new FuriousData.GetListInfoMessageReceipt
+        {
+            ListType = ListManagerType.WayPoints,
+            ColumnData = new[]
+            {
+                new FuriousData.ColumnInfo { ColumnName = "LATITUDE", DataType = ListDataType.Float, ColumnWidth = 4 },
+                new FuriousData.ColumnInfo { ColumnName = "Longitude", DataType = ListDataType.Float, ColumnWidth = 4 },
+                new FuriousData.ColumnInfo { ColumnName = "Icon_Index", DataType = ListDataType.Integer16, ColumnWidth = 2 },
+                new FuriousData.ColumnInfo { ColumnName = "Unknown", DataType = ListDataType.Integer32, ColumnWidth = 4 },
+                new FuriousData.ColumnInfo { ColumnName = "Description", DataType = ListDataType.CharArray, ColumnWidth = 8 },
+            },
+        }, typeof(FuriousPOI));
+
+        [Fact]
+        public void Waypoint_rows_are_packed_in_the_display_layout_and_read_back()
+        {
+            var layout = PoiLayout();
+            var pois = new[]
+            {
+                new FuriousPOI { Latitude = 44.5f, Longitude = -93.25f, IconIndex = 3, Description = "Trailhead parking" },
+                new FuriousPOI { Latitude = -1f, Longitude = 2f, IconIndex = 0, Description = "Gas" },
+            };
+            var decoder = new FuriousDecoder();
+
+            var raw = decoder.EncodeListRows(pois.ToList(), layout, compressed: false);
+
+            Assert.Equal(22, layout.ItemSize);
+            Assert.Equal(44, raw.Length);
+            Assert.Equal(44.5f, BitConverter.ToSingle(raw, 0));
+            Assert.Equal(-93.25f, BitConverter.ToSingle(raw, 4));
+            Assert.Equal(3, BitConverter.ToInt16(raw, 8));
+            Assert.Equal(0, BitConverter.ToInt32(raw, 10));
+            Assert.Equal("Trailhea", Encoding.UTF8.GetString(raw, 14, 8));
+            Assert.Equal(new byte[] { (byte)'G', (byte)'a', (byte)'s', 0, 0, 0, 0, 0 }, raw.Skip(22 + 14).Take(8));
+
+            var packed = decoder.EncodeListRows(pois.ToList(), layout, compressed: true);
+            var back = decoder.DecodeListRows<FuriousPOI>(packed, 2, layout, compressed: true);
+
+            Assert.Equal(new float?[] { 44.5f, -1f }, back.Select(p => p.Latitude));
+            Assert.Equal(new float?[] { -93.25f, 2f }, back.Select(p => p.Longitude));
+            Assert.Equal(new[] { 3, 0 }, back.Select(p => p.IconIndex));
+            Assert.Equal(new[] { "Trailhea", "Gas" }, back.Select(p => p.Description));
+        }
+
+        [Fact]
+        public void Requests_carry_type_and_length_and_a_reply_split_over_two_reads_is_decoded_once_whole()
+        {
+            var request = FuriousDecoder.MakeRequest(new FuriousData.GetListInfoMessage { ListType = ListManagerType.BuddyList });
+            Assert.Equal((int)MessageTypes.GetListInfoMessage, request[0] | request[1] << 8);
+            Assert.Equal(request.Length - 6, BitConverter.ToInt32(request, 2));
+            Assert.Equal(ListManagerType.BuddyList, Serializer.Deserialize<FuriousData.GetListInfoMessage>(new MemoryStream(request, 6, request.Length - 6)).ListType);
+
+            var body = new MemoryStream();
+            Serializer.Serialize(body, new FuriousData.GetListInfoMessageReceipt { ListType = ListManagerType.WayPoints, MaxRows = 50 });
+            var reply = new byte[] { (byte)MessageTypes.GetListInfoMessageReceipt, 0 }.Concat(BitConverter.GetBytes((int)body.Length)).Concat(body.ToArray()).ToArray();
+            var decoder = new FuriousDecoder();
+            var data = new FuriousData();
+
+            Assert.Empty(decoder.ProcessData(reply.Take(5).ToArray(), ref data));
+            var packets = decoder.ProcessData(reply.Skip(5).ToArray(), ref data);
+
+            var packet = Assert.Single(packets);
+            Assert.Equal(MessageTypes.GetListInfoMessageReceipt, packet.Type);
+            Assert.Equal(reply.Length, packet.Length);
+            var receipt = Assert.IsType<FuriousData.GetListInfoMessageReceipt>(packet.Argument);
+            Assert.Equal(50, receipt.MaxRows);
+            Assert.Empty(decoder.ProcessData(new byte[0], ref data));
+        }
+    }
+}
