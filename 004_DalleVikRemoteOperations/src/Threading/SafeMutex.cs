@@ -9,7 +9,7 @@ namespace DalleVik.RemoteOperations.Threading;
 /// A one-slot semaphore used as a lock that throws when entry times out, reporting which caller
 /// still holds it.
 /// </summary>
-internal class SafeMutex
+public class SafeMutex
 {
     /// <summary>
     /// Initial and maximum count of one, so only one holder at a time; a Release without a matching
