@@ -84,11 +84,11 @@ namespace DalleVik.Portable.Services
         }
 
         /// <summary>
-        /// A request to BaseUri + controllerQuery with the common headers, and the bearer token when the call is not anonymous.
+        /// A request to BaseUri + controllerQuery (a leading '/' stays under the API's base path) with the common headers, and the bearer token when the call is not anonymous.
         /// </summary>
         protected async Task<HttpRequestMessage> CreateHttpRequestMessage(HttpMethod method, string controllerQuery, bool allowAsAnonymous)
         {
-            var request = new HttpRequestMessage(method, new Uri(BaseUri, controllerQuery));
+            var request = new HttpRequestMessage(method, new Uri(BaseUri, controllerQuery.TrimStart('/')));
             request.Headers.Add(SkuHeader, AppConfig.AppSku.ToString());
             request.Headers.Add(ClientIdHeader, AppConfig.ExternalLogClientId);
             request.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(AppConfig.DeviceCultureInfo.Name));
