@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using DalleVik.Portable.Models.Dto.V1;
 
 namespace DalleVik.Portable
 {
@@ -23,7 +22,7 @@ namespace DalleVik.Portable
     /// <summary>
     /// Opening hours by day, keyed by the lowercase three-letter day code ("mon" ... "sun").
     /// </summary>
-    public class WeekHours
+    public partial class WeekHours
     {
         public string[] DayCodes { get; } = { "mon", "tue", "wed", "thu", "fri", "sat", "sun" };
 
@@ -57,12 +56,6 @@ namespace DalleVik.Portable
             HoursByDay[code].Open = open;
             HoursByDay[code].Close = close;
             HasData = true;
-        }
-
-        public void SetAllHoursForDealer(IEnumerable<DealerDto.Hour> hours)
-        {
-            foreach (var hour in hours ?? Enumerable.Empty<DealerDto.Hour>())
-                SetDayHours(hour.Day, hour.Open, hour.Close);
         }
 
         IEnumerable<DayHours> Days()

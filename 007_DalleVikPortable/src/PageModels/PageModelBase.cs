@@ -258,7 +258,7 @@ namespace DalleVik.Portable.PageModels
             // message.
             var baseException = complete.Exception.GetBaseException();
 
-            LogHost.Default.ErrorException("OnNavigatedTo exception", baseException);
+            LogHost.Default.Error(baseException, "OnNavigatedTo exception");
             var service = TinyIoCContainer.Current.Resolve<IUserDialogs>();
             service.Alert("OnNavigatedTo exception: " + baseException.Message, "Error", null);
         }

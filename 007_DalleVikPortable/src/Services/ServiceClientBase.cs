@@ -91,7 +91,8 @@ namespace DalleVik.Portable.Services
             var request = new HttpRequestMessage(method, new Uri(BaseUri, controllerQuery.TrimStart('/')));
             request.Headers.Add(SkuHeader, AppConfig.AppSku.ToString());
             request.Headers.Add(ClientIdHeader, AppConfig.ExternalLogClientId);
-            request.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(AppConfig.DeviceCultureInfo.Name));
+            if (!string.IsNullOrEmpty(AppConfig.DeviceCultureInfo?.Name))
+                request.Headers.AcceptLanguage.Add(new StringWithQualityHeaderValue(AppConfig.DeviceCultureInfo.Name));
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             if (!allowAsAnonymous)
                 request.Headers.Authorization = await GetAuthorization().ConfigureAwait(false);

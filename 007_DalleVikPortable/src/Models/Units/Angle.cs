@@ -52,6 +52,8 @@ namespace DalleVik.Portable.Models.Units
             return value;
         }
 
+        public static bool operator ==(Angle slope1, Angle slope2) => slope1.radians == slope2.radians;
+
         public static bool operator !=(Angle slope1, Angle slope2)
         {
             return !(slope1 == slope2);
