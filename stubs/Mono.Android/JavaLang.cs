@@ -44,7 +44,6 @@ namespace Java.Lang
         public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing) { if (Handle != IntPtr.Zero) peers.TryRemove(Handle, out _); }
 
-        public virtual string ToString2() => ToString();
         public virtual bool Equals(Object obj) => ReferenceEquals(this, obj);
         public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static implicit operator Object(int value) => new Integer(value);
@@ -55,6 +54,14 @@ namespace Java.Lang
         public static explicit operator string(Object value) => value?.ToString();
         public static implicit operator Object(Object[] value) => value == null ? null : new ArrayObject(value);
         public static explicit operator Object[](Object value) => (value as ArrayObject)?.Items;
+        public static implicit operator Object(byte[] value) => value == null ? null : new ByteArrayObject(value);
+        public static explicit operator byte[](Object value) => (value as ByteArrayObject)?.Bytes;
+
+        sealed class ByteArrayObject : Object
+        {
+            public ByteArrayObject(byte[] bytes) { Bytes = bytes; }
+            public byte[] Bytes { get; }
+        }
         public static explicit operator float(Object value) => (value as Number)?.FloatValue() ?? throw new InvalidCastException();
         public static explicit operator int(Object value) => (value as Number)?.IntValue() ?? throw new InvalidCastException();
         public static explicit operator double(Object value) => (value as Number)?.DoubleValue() ?? throw new InvalidCastException();
@@ -139,11 +146,8 @@ namespace Java.Lang
         public IntPtr Handle { get; }
         public JniObjectReference PeerReference => new JniObjectReference(Handle);
         public virtual JniPeerMembers JniPeerMembers => _members;
-        public virtual string LocalizedMessage => Message;
         public Throwable Cause => InnerException as Throwable;
-        public void PrintStackTrace() => Console.Error.WriteLine(this);
         public void Dispose() { }
-        public static Throwable FromException(System.Exception e) => e as Throwable ?? new Throwable(e.Message);
     }
 
     public class Exception : Throwable

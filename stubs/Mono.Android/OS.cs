@@ -7,6 +7,18 @@ using Android.Runtime;
 
 namespace Android.OS
 {
+    /// <summary>This machine runs on mains power: the battery reads full and plugged in.</summary>
+    public static class BatteryManager
+    {
+        public const string ExtraLevel = "level", ExtraScale = "scale", ExtraStatus = "status", ExtraPlugged = "plugged";
+        internal static Android.Content.Intent Sticky()
+        {
+            var i = new Android.Content.Intent(Android.Content.Intent.ActionBatteryChanged);
+            i.PutExtra(ExtraLevel, 100).PutExtra(ExtraScale, 100).PutExtra(ExtraStatus, (int)BatteryStatus.Full).PutExtra(ExtraPlugged, (int)BatteryPlugged.Ac);
+            return i;
+        }
+    }
+
     public enum BatteryStatus { Unknown = 1, Charging = 2, Discharging = 3, NotCharging = 4, Full = 5 }
     public enum BatteryPlugged { Ac = 1, Usb = 2, Wireless = 4 }
     public enum BuildVersionCodes { Kitkat = 19, KitkatWatch = 20, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
@@ -37,10 +49,7 @@ namespace Android.OS
         public bool ContainsKey(string key) => values.ContainsKey(key);
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
         public void PutString(string key, string value) => values[key] = value;
-        public void PutInt(string key, int value) => values[key] = value;
-        public void PutLong(string key, long value) => values[key] = value;
         public void PutBoolean(string key, bool value) => values[key] = value;
-        public void PutDouble(string key, double value) => values[key] = value;
         public string GetString(string key) => Get(key) as string;
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
         public int GetInt(string key, int defaultValue = 0) => Get(key) is int v ? v : defaultValue;
@@ -106,9 +115,10 @@ namespace Android.OS
             return true;
         }
         public bool SendMessage(Message msg) { msg.Target = this; return Post(() => DispatchMessage(msg)); }
-        public bool SendEmptyMessage(int what) => SendMessage(new Message { What = what });
-        public Message ObtainMessage(int what, object obj = null) => new Message { What = what, Obj = obj as Java.Lang.Object, Target = this };
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
+        public Message ObtainMessage(int what) => Message.Obtain(this, what);
+        public Message ObtainMessage(int what, Java.Lang.Object obj) => Message.Obtain(this, what, obj);
+        public Message ObtainMessage(int what, int arg1, int arg2) => Message.Obtain(this, what, arg1, arg2);
+        public Message ObtainMessage(int what, int arg1, int arg2, Java.Lang.Object obj) => Message.Obtain(this, what, arg1, arg2, obj);
     }
 
     [Register("android/os/Message", DoNotGenerateAcw = true)]
@@ -153,9 +163,7 @@ namespace Android.OS
     [Register("android/os/PowerManager", DoNotGenerateAcw = true)]
     public class PowerManager : Java.Lang.Object
     {
-        public bool IsInteractive => true;
         public bool IsPowerSaveMode => false;
-        public bool IsIgnoringBatteryOptimizations(string packageName) => true;
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 
         [Register("android/os/PowerManager$WakeLock", DoNotGenerateAcw = true)]

@@ -11,7 +11,6 @@ namespace AndroidX.AppCompat.App
         public AppCompatActivity() { }
         protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Widget.Toolbar Toolbar { get; private set; }
-        public void SetSupportActionBar(Widget.Toolbar toolbar) => Toolbar = toolbar;
     }
 }
 
@@ -26,7 +25,6 @@ namespace AndroidX.AppCompat.Widget
         public string Subtitle { get; set; }
         public Android.Graphics.Drawables.Drawable NavigationIcon { get; set; }
         public Android.Graphics.Drawables.Drawable Logo { get; set; }
-        public void SetTitleTextColor(int color) { }
         public void SetNavigationIcon(int resId) { }
         public void SetNavigationOnClickListener(IOnClickListener listener) => navigationClick = listener;
         IOnClickListener navigationClick;
@@ -47,4 +45,17 @@ namespace AndroidX.AppCompat.Widget
     }
 }
 
-namespace AndroidX.AppCompat.View.Menu { internal static class NamespaceMarker { } }
+namespace AndroidX.AppCompat.View.Menu
+{
+    [Register("androidx/appcompat/view/menu/MenuItemImpl", DoNotGenerateAcw = true)]
+    public sealed class MenuItemImpl : Java.Lang.Object, Android.Views.IMenuItem
+    {
+        public MenuItemImpl(int itemId, string title) { ItemId = itemId; Title = title; }
+        public int ItemId { get; }
+        public string Title { get; set; }
+        public bool IsChecked { get; set; }
+        public global::Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        public Android.Views.IMenuItem SetIcon(global::Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public Android.Views.IMenuItem SetIcon(int iconRes) => SetIcon(global::Android.Content.Res.Resources.System.GetDrawable(iconRes));
+    }
+}

@@ -9,7 +9,7 @@ using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 
 
-namespace Xamarin.Forms.Platform.Android
+namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
@@ -23,7 +23,10 @@ namespace Xamarin.Forms.Platform.Android
     {
         public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
     }
+}
 
+namespace Xamarin.Forms.Platform.Android
+{
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
@@ -159,6 +162,11 @@ namespace Xamarin.Forms.Platform.Android
         public FormsEditText(Context context) : base(context) { }
     }
 
+    public class PickerEditText : global::Android.Widget.EditText
+    {
+        public PickerEditText(Context context) : base(context) { }
+    }
+
     public class EditorRenderer : ViewRenderer<Editor, FormsEditText>
     {
         public EditorRenderer(Context context) : base(context) { }
@@ -168,7 +176,7 @@ namespace Xamarin.Forms.Platform.Android
     public class PickerRenderer : ViewRenderer<Picker, global::Android.Widget.EditText>
     {
         public PickerRenderer(Context context) : base(context) { }
-        protected override global::Android.Widget.EditText CreateNativeControl() => new FormsEditText(Context);
+        protected override global::Android.Widget.EditText CreateNativeControl() => new PickerEditText(Context);
     }
 
     public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
@@ -191,12 +199,13 @@ namespace Xamarin.Forms.Platform.Android
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>
     {
         public TabbedRenderer(Context context) : base(context) { }
+        [Obsolete("This constructor is obsolete as of version 2.5. Please use TabbedRenderer(Context) instead.")]
+        public TabbedRenderer() : base(Forms.Context) { }
     }
 
     public abstract class CellRenderer : IRegisterable
     {
         protected virtual AView GetCellCore(Cell item, AView convertView, AViewGroup parent, Context context) => convertView ?? new global::Android.Widget.LinearLayout(context);
-        public AView GetCell(Cell item, AView convertView, AViewGroup parent, Context context) => GetCellCore(item, convertView, parent, context);
     }
 
     public class TextCellRenderer : CellRenderer
@@ -255,7 +264,6 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class ResourceManager
     {
-        public static int GetDrawableByName(string name) => 0;
         public static global::Android.Graphics.Drawables.Drawable GetDrawable(this Context context, string name) => new global::Android.Graphics.Drawables.Drawable();
         public static global::Android.Graphics.Drawables.Drawable GetDrawable(this global::Android.Content.Res.Resources resource, string name) => new global::Android.Graphics.Drawables.Drawable();
     }
@@ -265,13 +273,11 @@ namespace Xamarin.Forms.Platform.Android
         public static global::Android.Graphics.Color ToAndroid(this Color self) =>
             new global::Android.Graphics.Color((int)(255 * self.R), (int)(255 * self.G), (int)(255 * self.B), (int)(255 * self.A));
         public static global::Android.Graphics.Color ToAndroid(this Color self, Color defaultColor) => self == Color.Default ? defaultColor.ToAndroid() : self.ToAndroid();
-        public static Color ToColor(this global::Android.Graphics.Color color) => Color.FromRgba(color.R, color.G, color.B, color.A);
     }
 
     public static class ContextExtensions
     {
         public static double FromPixels(this Context self, double pixels) => pixels / self.Resources.DisplayMetrics.Density;
-        public static float ToPixels(this Context self, double dp) => (float)Math.Round(dp * self.Resources.DisplayMetrics.Density);
     }
 }
 
@@ -299,7 +305,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
     {
         public NavigationPageRenderer(Context context) : base(context) { }
         protected virtual Task<bool> OnPushAsync(Page view, bool animated) => Task.FromResult(true);
-        protected virtual Task<bool> OnPopViewAsync(Page page, bool animated) => Task.FromResult(true);
     }
 }
 

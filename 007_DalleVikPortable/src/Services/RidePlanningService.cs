@@ -5,12 +5,13 @@ using DalleVik.Portable.Map;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.V2.PlannedRides;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.V2;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.TrailSystem;
+using static DalleVik.Portable.TrailSystem;
 using Splat;
 using System;
 using System.Collections;
@@ -20,7 +21,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
 namespace DalleVik.Portable.Services
 {
