@@ -78,6 +78,12 @@ namespace DalleVik.Portable.Models
         public bool ShouldTemporarilyShowOnMap { get; set; }
 
         /// <summary>
+        /// The name UI tests find the model's view by.
+        /// </summary>
+        [JsonIgnore]
+        public string AutomationId { get; set; }
+
+        /// <summary>
         /// Set by every property change; whoever saves or syncs the model clears it.
         /// </summary>
         [JsonIgnore]
