@@ -47,4 +47,17 @@ namespace AndroidX.AppCompat.Widget
     }
 }
 
-namespace AndroidX.AppCompat.View.Menu { internal static class NamespaceMarker { } }
+namespace AndroidX.AppCompat.View.Menu
+{
+    [Register("androidx/appcompat/view/menu/MenuItemImpl", DoNotGenerateAcw = true)]
+    public sealed class MenuItemImpl : Java.Lang.Object, Android.Views.IMenuItem
+    {
+        public MenuItemImpl(int itemId, string title) { ItemId = itemId; Title = title; }
+        public int ItemId { get; }
+        public string Title { get; set; }
+        public bool IsChecked { get; set; }
+        public global::Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        public Android.Views.IMenuItem SetIcon(global::Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
+        public Android.Views.IMenuItem SetIcon(int iconRes) => SetIcon(global::Android.Content.Res.Resources.System.GetDrawable(iconRes));
+    }
+}

@@ -9,7 +9,7 @@ using AView = Android.Views.View;
 using AViewGroup = Android.Views.ViewGroup;
 
 
-namespace Xamarin.Forms.Platform.Android
+namespace Xamarin.Forms
 {
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public sealed class ExportRendererAttribute : HandlerAttribute
@@ -23,7 +23,10 @@ namespace Xamarin.Forms.Platform.Android
     {
         public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
     }
+}
 
+namespace Xamarin.Forms.Platform.Android
+{
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
         public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
@@ -159,6 +162,11 @@ namespace Xamarin.Forms.Platform.Android
         public FormsEditText(Context context) : base(context) { }
     }
 
+    public class PickerEditText : global::Android.Widget.EditText
+    {
+        public PickerEditText(Context context) : base(context) { }
+    }
+
     public class EditorRenderer : ViewRenderer<Editor, FormsEditText>
     {
         public EditorRenderer(Context context) : base(context) { }
@@ -168,7 +176,7 @@ namespace Xamarin.Forms.Platform.Android
     public class PickerRenderer : ViewRenderer<Picker, global::Android.Widget.EditText>
     {
         public PickerRenderer(Context context) : base(context) { }
-        protected override global::Android.Widget.EditText CreateNativeControl() => new FormsEditText(Context);
+        protected override global::Android.Widget.EditText CreateNativeControl() => new PickerEditText(Context);
     }
 
     public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
@@ -191,6 +199,8 @@ namespace Xamarin.Forms.Platform.Android
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>
     {
         public TabbedRenderer(Context context) : base(context) { }
+        [Obsolete("This constructor is obsolete as of version 2.5. Please use TabbedRenderer(Context) instead.")]
+        public TabbedRenderer() : base(Forms.Context) { }
     }
 
     public abstract class CellRenderer : IRegisterable
