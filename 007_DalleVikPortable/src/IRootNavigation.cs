@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace DalleVik.Portable.Pages
 {
     /// <summary>
-    /// The app's root page: pushes and pops pages on the displayed tab and on the modal stack.
+    /// The page that holds the app's navigation stacks (MainTabsPage); page models push and pop through it.
     /// </summary>
     public interface IRootNavigation
     {
@@ -16,13 +16,13 @@ namespace DalleVik.Portable.Pages
 
         Page DisplayedPage { get; }
 
-        void HandleOSBackNavigation();
-
         void PushPage(Page page, PageModelBase model);
 
         void PushModalPage(Page page, PageModelBase model, bool requireNavigation);
 
         void PopPage();
+
+        void HandleOSBackNavigation();
 
         Task PushPageAsync(Page page, PageModelBase model);
 
@@ -35,5 +35,12 @@ namespace DalleVik.Portable.Pages
         Task PopToPageAsync<TPage>(bool withTabSwitching);
 
         Task PopModalAsync(bool animate);
+    }
+
+    /// <summary>
+    /// A page that is pushed and popped without the transition animation.
+    /// </summary>
+    public interface INoAnimationOnTransition
+    {
     }
 }
