@@ -39,7 +39,7 @@ namespace DalleVik.Tests.Portable.Start
 
             note.Text = "b";
             Assert.True(note.IsChanged);
-            Assert.Equal(new[] { nameof(Note.Text) }, raised);
+            Assert.Single(raised, nameof(Note.Text));
         }
 
         [Fact]
