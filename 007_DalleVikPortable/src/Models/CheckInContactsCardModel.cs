@@ -5,7 +5,6 @@ using System.Windows.Input;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
-using DalleVik.Portable.Services.Configuration;
 using Splat;
 
 namespace DalleVik.Portable.Models

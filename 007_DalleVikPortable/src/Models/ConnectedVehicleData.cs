@@ -1,13 +1,11 @@
 using Newtonsoft.Json;
 using Polaris.ConnectedVehicle.Contracts;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Interfaces;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;
 using DalleVik.Portable.Models.ConnectedVehicle.Telemetry;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;
 using DalleVik.Portable.Models.RideCommandPlus;
 using DalleVik.RemoteOperations.Models;
-using DalleVik.RemoteOperations.Models.Diagnostics;
 using DalleVik.RemoteOperations.Models.TcuPlatform;
 using RoleService.Contracts;
 using Splat;

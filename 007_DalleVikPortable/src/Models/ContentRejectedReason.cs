@@ -1,4 +1,3 @@
-using DalleVik.RemoteOperations.Models.Valet;
 
 namespace DalleVik.Portable.Models
 {

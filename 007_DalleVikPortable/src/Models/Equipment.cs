@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using DalleVik.Portable.BluetoothLE;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.Gauge;
-using DalleVik.Portable.Services.General;
 using Splat;
 
 namespace DalleVik.Portable.Models

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DalleVik.Portable.Ivi;
 using DalleVik.Portable.Models.Units;
-using DalleVik.Portable.Services.PlannedRide;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Synchronizer2;
 using Splat;

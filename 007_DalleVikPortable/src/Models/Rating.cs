@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using PropertyChanged;
-using DalleVik.Portable.Services.Localization;
 
 namespace DalleVik.Portable.Models
 {

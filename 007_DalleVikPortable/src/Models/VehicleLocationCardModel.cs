@@ -12,7 +12,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Resources;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.GroupRide;

@@ -1,4 +1,3 @@
-using RoleService.Contracts.Entities;
 
 namespace DalleVik.Portable.Models
 {

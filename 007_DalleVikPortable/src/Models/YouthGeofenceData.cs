@@ -1,6 +1,5 @@
 using System;
 using PropertyChanged;
-using RoleService.Contracts.Entities;
 
 namespace DalleVik.Portable.Models
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
 using System.Net.Http;
-using DalleVik.Portable.Config;
 
 namespace DalleVik.Portable.Models.Dto
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Connected.Rider.Common.Contracts.Connected;
 using Newtonsoft.Json;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models.ConnectedVehicle.Telemetry;
 using Splat;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Services.Vehicle;
 using System;
 
 namespace DalleVik.Portable.Models.Gauge

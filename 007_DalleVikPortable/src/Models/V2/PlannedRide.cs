@@ -12,7 +12,6 @@ using Prism.Navigation;
 using PropertyChanged;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Units;
-using DalleVik.Portable.Services.RiderServices;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Services.V2;
 using DalleVik.Portable.Ivi;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Helpers;
 using Splat;
 using Xamarin.Forms;
 
