@@ -5,6 +5,7 @@ namespace DalleVik.Portable
     public enum ConnectionState
     {
         Disconnected,
+        Connecting,
         Connected
     }
 
