@@ -117,11 +117,11 @@ namespace DalleVik.Portable
                 }
             };
 
-            var segmentControlTintColor = new Style(typeof(XLabs.Forms.Controls.SegmentControl))
+            var segmentControlTintColor = new Style(typeof(DalleVik.Portable.Controls.SegmentControl))
             {
                 Setters =
                 {
-                    new Setter {Property = XLabs.Forms.Controls.SegmentControl.TintColorProperty, Value = ColorPalette.PrimaryAppColor},
+                    new Setter {Property = DalleVik.Portable.Controls.SegmentControl.TintColorProperty, Value = ColorPalette.PrimaryAppColor},
                 }
             };
 

@@ -34,20 +34,16 @@ namespace DalleVik.Portable
 		}
 
 		/// <summary>
-		/// Inserts are written first, then updates, then deletes. A waypoint found in both the
-		/// added and the deleted lists therefore ends up deleted.
+		/// Inserts and updates are written first, then deletes. A waypoint found in both
+		/// lists therefore ends up deleted.
 		/// </summary>
 		protected override async Task UpdateLocalModels ()
 		{
-			foreach (var newLocalWaypoint in LocalAdded) {
-				await waypointRepository.InsertOrUpdate(newLocalWaypoint);
+			foreach (var newLocalWaypoint in LocalsToPersist) {
+				await waypointRepository.Upsert(newLocalWaypoint, false);
 			}
-			foreach (var updatedWaypoint in LocalUpdated) {
-				await waypointRepository.InsertOrUpdate(updatedWaypoint);
-			}
-			foreach (var deletedWaypoint in LocalDeleted) {
-				// Deletion goes by Id alone, so only the Id of each deleted waypoint matters here.
-				await waypointRepository.DeleteById(deletedWaypoint.Id);
+			foreach (var deletedWaypoint in LocalsToDelete) {
+				await waypointRepository.Delete(deletedWaypoint.GuidKey, false);
 			}
 		}
 
@@ -57,13 +53,13 @@ namespace DalleVik.Portable
 		/// </summary>
 		protected override async Task UpdateRemoteModels ()
 		{
-			foreach (var newLocalWaypoint in LocalAdded) {
+			foreach (var newLocalWaypoint in RemotesToCreate) {
 				await waypointServiceClient.Add(newLocalWaypoint).ConfigureAwait(false);
 			}
-			foreach (var updatedWaypoint in LocalUpdated) {
+			foreach (var updatedWaypoint in RemotesToUpdate) {
 				await waypointServiceClient.Update(updatedWaypoint).ConfigureAwait(false);
 			}
-			foreach (var deletedWaypoint in LocalDeleted) {
+			foreach (var deletedWaypoint in RemotesToDelete) {
 				await waypointServiceClient.Delete(deletedWaypoint).ConfigureAwait(false);
 			}
 		}

@@ -179,7 +179,7 @@ namespace DalleVik.Portable.BluetoothLink
 				while(true)
 				{
 					acknowledgement = null;
-					this.service.Write (this.bluetoothDevice, message);
+					this.service.Write (this.bluetoothDevice, cleanMessage);
 
 					DateTime end = DateTime.UtcNow.AddSeconds(timeout);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Sync;
 using DalleVik.Portable.Storage;
@@ -59,44 +60,39 @@ namespace DalleVik.Portable.Sync
 
 		protected override async Task UpdateLocalModels()
 		{
-			foreach (var updated in SyncDiff.Updated)
+			foreach (var updated in LocalsToPersist)
 			{
 				// Removes the old record by Guid and then adds the new one, so an updated record
 				// moves to the end of the list.
-				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.Find(m => m.Guid.Equals(updated.Guid)));
+				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.FirstOrDefault(m => m.Guid.Equals(updated.Guid)));
 				this.vehicleToSync.MaintenanceRecords.Add((MaintenanceRecord)updated);
 			}
 
-			foreach (var deleted in SyncDiff.Deleted)
+			foreach (var deleted in LocalsToDelete)
 			{
-				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.Find(m => m.Guid.Equals(deleted.Guid)));
+				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.FirstOrDefault(m => m.Guid.Equals(deleted.Guid)));
 			}
 
-			foreach (var inserted in SyncDiff.Inserted)
-			{
-				this.vehicleToSync.MaintenanceRecords.Add((MaintenanceRecord)inserted);
-			}
-				
-			// Saves the whole user once, after all local edits for this vehicle are made.
-			await this.userRepository.Update();
+			// Saves the vehicle once, after all local edits for it are made.
+			await this.userRepository.UpsertVehicle(this.vehicleToSync, true);
 		}
 
 		protected override async Task UpdateRemoteModels()
 		{
 			// Delete
-			foreach (var deleted in SyncDiff.Deleted)
+			foreach (var deleted in RemotesToDelete)
 			{
 				await this.maintenanceRecordServiceClient.Delete(deleted.Guid).ConfigureAwait(false);
 			}
 
 			// Insert
-			foreach (var inserted in SyncDiff.Inserted)
+			foreach (var inserted in RemotesToCreate)
 			{
 				await this.maintenanceRecordServiceClient.Insert((MaintenanceRecord)inserted).ConfigureAwait(false);
 			}
 
 			// Update
-			foreach (var updated in SyncDiff.Updated)
+			foreach (var updated in RemotesToUpdate)
 			{
 				await this.maintenanceRecordServiceClient.Update((MaintenanceRecord)updated).ConfigureAwait(false);
 			}

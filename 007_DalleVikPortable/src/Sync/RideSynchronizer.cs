@@ -43,7 +43,7 @@ namespace DalleVik.Portable.Sync
         
         protected async override Task UpdateLocalModels ()
         {
-            foreach (var ride in AllLocal) {
+            foreach (var ride in LocalsToPersist) {
                 // Matches by Guid against the cached remote list; a ride with no remote match
                 // yields null here.
                 var remoteRideInfo = remoteRideInfos.FirstOrDefault (ri => ri.RideRecording.Guid == ride.Guid);
@@ -53,12 +53,12 @@ namespace DalleVik.Portable.Sync
         
         protected async override Task UpdateRemoteModels ()
         {
-            foreach (var ride in AddedLocal) {
+            foreach (var ride in RemotesToCreate) {
                 var positionDetails = await rideRepository.GetPositionDetails (ride);
                 await rideServiceClient.Save (new RideRecordingWithPositionDetails (ride, positionDetails)).ConfigureAwait (false);
             }
             
-            foreach (var ride in UpdatedLocal) {
+            foreach (var ride in RemotesToUpdate) {
                 var positionDetails = await rideRepository.GetPositionDetails (ride);
 
                 // A changed ride is replaced by deleting the server copy and saving it again; if

@@ -87,7 +87,7 @@ namespace DalleVik.Portable.Sync
 
 				vehicles.Add(newV);
 			}
-			await userRepository.Update(user);
+			await userRepository.Upsert(u => u.Vehicles = vehicles);
 
 		}
 
