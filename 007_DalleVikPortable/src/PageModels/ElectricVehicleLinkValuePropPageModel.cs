@@ -1,8 +1,6 @@
-using static DalleVik.Portable.DialogService;
 using System.Reactive.Threading.Tasks;
 using DalleVik.Portable.BluetoothLink;
 using System.Reactive;
-using DalleVik.Portable.BluetoothLink.BasicCommands;
 using DalleVik.Portable.Pages;
 using Newtonsoft.Json.Linq;
 using Splat;

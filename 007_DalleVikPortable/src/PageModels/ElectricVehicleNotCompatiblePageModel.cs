@@ -1,8 +1,6 @@
 using System.Reactive.Threading.Tasks;
 using System.Reactive;
 using DalleVik.Portable.BluetoothLink;
-using static DalleVik.Portable.DialogService;
-using DalleVik.Portable.BluetoothLink.BasicCommands;
 using DalleVik.Portable.Pages;
 using Newtonsoft.Json.Linq;
 using Splat;

@@ -6,10 +6,6 @@ using Action = System.Action;
 using XLabs.Platform.Services;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
-using DalleVik.Portable.Helpers;
-using DalleVik.Portable.Services.Payloads;
-using DalleVik.Portable.Services.Response;
-using DalleVik.Portable.Services.Response.Contracts;
 
 namespace DalleVik.Portable.PageModels
 {
