@@ -3,7 +3,6 @@ using Splat;
 using Xamarin;
 using Xamarin.Forms;
 using DalleVik.Portable.Pages;
-using ModernHttpClient;
 using Akavache;
 using System.Reactive.Linq;
 
