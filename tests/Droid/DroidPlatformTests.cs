@@ -54,6 +54,18 @@ namespace DalleVik.Tests.Droid
             Assert.Equal("package:com.dallevik.app", started.Data.ToString());
         }
 
+        [Fact]
+        public void PushMessageShowsANotificationThatOpensTheApp()
+        {
+            new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.NotificationService ? new Android.App.NotificationManager() : null;
+            new DalleVik.Droid.MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["message"] = "Service due", ["notificationId"] = "42" }));
+            var shown = Android.App.NotificationManager.Posted[0];
+            Assert.Equal("Service due", shown.Text);
+            Assert.Equal(typeof(DalleVik.Droid.MainActivity), shown.ContentIntent.Intent.Component.Type);
+            Assert.Equal("42", shown.ContentIntent.Intent.GetStringExtra("NotificationId"));
+        }
+
         /// <summary>Android 13 with preferences kept in memory.</summary>
         public class Essentials : DispatchProxy
         {

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using AndroidX.Core.App;
-using DalleVik.Portable.Services.Notifications;
 
 namespace DalleVik.Droid.LocalServices
 {
@@ -72,6 +71,23 @@ namespace DalleVik.Droid.LocalServices
         public static string GetChannelIdFromNotificationData(Context context, IDictionary<string, string> data)
         {
             return context.GetString(Resource.String.default_notification_channel_id);
+        }
+
+        /// <summary>
+        /// Downloads and decodes the image at the URL; null if either fails.
+        /// </summary>
+        static Bitmap GetBitmapfromUrl(string imageUrl)
+        {
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                using (var stream = client.GetStreamAsync(imageUrl).GetAwaiter().GetResult())
+                    return BitmapFactory.DecodeStream(stream);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 }
