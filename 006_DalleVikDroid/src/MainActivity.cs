@@ -63,6 +63,7 @@ namespace DalleVik.Droid
 			container.Register<ILocalyticsXamarinForms, LocalyticsXamarinForms>();
 			container.Register<IAppRatingService, AppRatingService>();
 			container.Register<IMapProviderVersionService, MapProviderVersionService>();
+			container.Register<IMessagingService, MessagingService>();
 		}
 
 		partial void LoadApp();

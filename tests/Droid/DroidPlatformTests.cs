@@ -55,6 +55,27 @@ namespace DalleVik.Tests.Droid
         }
 
         [Fact]
+        public void EmailAndTextMessagesOpenTheMessagingAppsFilledIn()
+        {
+            new Android.App.Application();
+            var started = new List<Intent>();
+            Context.ActivityStarter = (_, intent) => started.Add(intent);
+            try
+            {
+                var service = new DalleVik.Droid.Services.MessagingService();
+                service.OpenEmail(new DalleVik.Portable.Models.EmailMessage { To = "dealer@example.com", Subject = "Service", Body = "Hello" });
+                service.OpenSMS("5551234", "On my way");
+            }
+            finally { Context.ActivityStarter = null; }
+            Assert.Equal(Intent.ActionSend, started[0].Action);
+            Assert.Equal(new[] { "dealer@example.com" }, (string[])started[0].Extras.Get(Intent.ExtraEmail));
+            Assert.Equal("Service", started[0].GetStringExtra(Intent.ExtraSubject));
+            Assert.Equal(Intent.ActionSendto, started[1].Action);
+            Assert.Equal("smsto:5551234", started[1].Data.ToString());
+            Assert.Equal("On my way", started[1].GetStringExtra("sms_body"));
+        }
+
+        [Fact]
         public void PushMessageShowsANotificationThatOpensTheApp()
         {
             new Android.App.Application();

@@ -1,7 +1,6 @@
 using System;
 using Android.Util;
 using DalleVik.Droid.LocalServices;
-using DalleVik.Portable.Common.Settings;
 using DalleVik.Portable.Services;
 
 [assembly: Xamarin.Forms.Dependency(typeof(DatabaseFileHelper))]

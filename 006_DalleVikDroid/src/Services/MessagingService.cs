@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.Net;
 
-using DalleVik.Portable.PageBase;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Models;
 
