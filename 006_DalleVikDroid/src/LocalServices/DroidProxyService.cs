@@ -7,7 +7,6 @@ using DalleVik.Portable.Bluetooth;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.Messages;
-using DalleVik.Portable.Services.Places;
 using Splat;
 using Xamarin.Essentials;
 

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 
 using DalleVik.Portable;
-using DalleVik.Portable.PageBase;
+using static DalleVik.Portable.PageBase;
 
 namespace DalleVik.Droid.Services
 {

@@ -23,7 +23,6 @@ using Android.Content;
 using Android.Views;
 using Android.Graphics.Drawables;
 using Rg.Plugins.Popup.Extensions;
-using DalleVik.Portable.ViewModels;
 using Android.Runtime;
 using DalleVik.Portable.PageModels;
 using System.Threading;
