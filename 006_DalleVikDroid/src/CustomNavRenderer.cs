@@ -15,7 +15,7 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(DalleVik.Droid.CustomNavRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(DalleVik.Droid.CustomNavRenderer))]
 
 namespace DalleVik.Droid
 {

@@ -24,7 +24,7 @@ using Orientation = Android.Widget.Orientation;
 using Task = System.Threading.Tasks.Task;
 using View = Android.Views.View;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.TabbedPage), typeof(DalleVik.Droid.CustomTabRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TabbedPage), typeof(DalleVik.Droid.CustomTabRenderer))]
 
 namespace DalleVik.Droid
 {

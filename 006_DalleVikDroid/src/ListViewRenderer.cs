@@ -4,7 +4,7 @@ using Splat;
 using System;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(DalleVik.Droid.ListViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(DalleVik.Droid.ListViewRenderer))]
 
 namespace DalleVik.Droid
 {

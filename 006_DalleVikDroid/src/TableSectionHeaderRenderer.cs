@@ -5,7 +5,7 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportCell(typeof(Xamarin.Forms.TextCell), typeof(DalleVik.Droid.TableSectionHeaderRenderer))]
+[assembly: Xamarin.Forms.ExportCell(typeof(Xamarin.Forms.TextCell), typeof(DalleVik.Droid.TableSectionHeaderRenderer))]
 
 namespace DalleVik.Droid
 {

@@ -6,7 +6,7 @@ using DalleVik.Portable;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(DalleVik.Droid.CustomRenderers.CustomFontPickerRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Picker), typeof(DalleVik.Droid.CustomRenderers.CustomFontPickerRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers
 {

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ExtendedEditor = DalleVik.Portable.ExtendedEditor;
 
-[assembly: ExportRenderer(typeof(DalleVik.Portable.ExtendedEditor), typeof(DalleVik.Droid.CustomRenderers.ExtendedEditorRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.ExtendedEditor), typeof(DalleVik.Droid.CustomRenderers.ExtendedEditorRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers
 {

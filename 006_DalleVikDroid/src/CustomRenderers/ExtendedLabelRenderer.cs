@@ -4,7 +4,7 @@ using DalleVik.Droid.CustomRenderers;
 using Xamarin.Forms.Platform.Android;
 using ExtendedLabel = DalleVik.Portable.ExtendedLabel;
 
-[assembly: ExportRenderer(typeof(DalleVik.Portable.ExtendedLabel), typeof(DalleVik.Droid.CustomRenderers.ExtendedLabelRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.ExtendedLabel), typeof(DalleVik.Droid.CustomRenderers.ExtendedLabelRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers
 {

@@ -4,7 +4,7 @@ using DalleVik.Droid.CustomControls;
 using DalleVik.Portable.Controls;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.OutlinedLabel), typeof(DalleVik.Droid.CustomRenderers.OutlinedLabelRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.Controls.OutlinedLabel), typeof(DalleVik.Droid.CustomRenderers.OutlinedLabelRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers
 {

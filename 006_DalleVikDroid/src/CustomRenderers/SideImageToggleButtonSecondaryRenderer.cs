@@ -2,7 +2,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Material.Android;
 
-[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.Buttons.SideImageToggleButtonSecondary), typeof(DalleVik.Droid.CustomRenderers.SideImageToggleButtonSecondaryRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.Controls.Buttons.SideImageToggleButtonSecondary), typeof(DalleVik.Droid.CustomRenderers.SideImageToggleButtonSecondaryRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers
 {

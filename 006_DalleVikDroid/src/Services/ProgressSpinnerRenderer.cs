@@ -14,7 +14,7 @@ using Xamarin.Forms.Platform.Android;
 
 using AView = Android.Views.View;
 
-[assembly: ExportRenderer(typeof(DalleVik.Portable.Controls.ProgressSpinner), typeof(DalleVik.Droid.Services.ProgressSpinnerRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.Controls.ProgressSpinner), typeof(DalleVik.Droid.Services.ProgressSpinnerRenderer))]
 
 namespace DalleVik.Droid.Services
 {

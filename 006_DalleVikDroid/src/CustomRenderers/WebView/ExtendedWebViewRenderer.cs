@@ -5,7 +5,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(DalleVik.Droid.CustomRenderers.WebView.ExtendedWebViewRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(DalleVik.Droid.CustomRenderers.WebView.ExtendedWebViewRenderer))]
 
 namespace DalleVik.Droid.CustomRenderers.WebView
 {
