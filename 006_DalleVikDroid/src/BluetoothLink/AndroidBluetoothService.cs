@@ -7,6 +7,8 @@ using Android.Runtime;
 using Android.Util;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
+using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothStream = DalleVik.Portable.Bluetooth.IBluetoothStream;
 
 namespace DalleVik.Droid.BluetoothLink
 {

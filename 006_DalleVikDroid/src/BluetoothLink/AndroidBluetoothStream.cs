@@ -8,6 +8,9 @@ using Android.Util;
 using Java.Util;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
+using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothStream = DalleVik.Portable.Bluetooth.IBluetoothStream;
+using DalleVik.Droid.Bluetooth;
 using Splat;
 
 namespace DalleVik.Droid.BluetoothLink

@@ -1,5 +1,6 @@
 using Android.OS;
 using DalleVik.Portable.BluetoothLink;
+using DalleVik.Droid.Bluetooth;
 using DalleVik.Portable;
 using System.Threading;
 using Splat;
