@@ -1,8 +1,8 @@
 namespace DalleVik.Droid.Bluetooth
 {
     /// <summary>
-    /// Kinds of message reported by the Bluetooth code, one for each read, write, name, status or
-    /// failure event.
+    /// Kinds of message reported by the Bluetooth code, one for each read, write, name, status,
+    /// failure or timeout event.
     /// </summary>
     public enum BluetoothMessages
     {
@@ -10,6 +10,7 @@ namespace DalleVik.Droid.Bluetooth
         Write,
         DeviceName,
         StatusChanged,
-        Failure
+        Failure,
+        Timeout
     }
 }
