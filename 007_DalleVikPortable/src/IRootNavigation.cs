@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 
@@ -8,6 +10,12 @@ namespace DalleVik.Portable.Pages
     /// </summary>
     public interface IRootNavigation
     {
+        IReadOnlyList<Page> ModalStack { get; }
+
+        IReadOnlyList<Page> NavigationStack { get; }
+
+        Page DisplayedPage { get; }
+
         void PushPage(Page page, PageModelBase model);
 
         void PushModalPage(Page page, PageModelBase model, bool requireNavigation);
@@ -15,6 +23,18 @@ namespace DalleVik.Portable.Pages
         void PopPage();
 
         void HandleOSBackNavigation();
+
+        Task PushPageAsync(Page page, PageModelBase model);
+
+        Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation);
+
+        Task PopPageAsync();
+
+        Task PopToRootAsync(bool animate);
+
+        Task PopToPageAsync<TPage>(bool withTabSwitching);
+
+        Task PopModalAsync(bool animate);
     }
 
     /// <summary>
