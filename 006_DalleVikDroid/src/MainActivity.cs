@@ -64,6 +64,7 @@ namespace DalleVik.Droid
 			container.Register<IAppRatingService, AppRatingService>();
 			container.Register<IMapProviderVersionService, MapProviderVersionService>();
 			container.Register<IMessagingService, MessagingService>();
+			container.Register<DalleVik.Portable.BluetoothLink.BluetoothService>(new BluetoothLink.AndroidBluetoothService(this));
 		}
 
 		partial void LoadApp();

@@ -8,6 +8,7 @@ using Android.Util;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
 using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 using IBluetoothStream = DalleVik.Portable.Bluetooth.IBluetoothStream;
 
 namespace DalleVik.Droid.BluetoothLink

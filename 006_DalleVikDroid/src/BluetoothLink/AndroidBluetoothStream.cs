@@ -9,6 +9,7 @@ using Java.Util;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
 using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 using IBluetoothStream = DalleVik.Portable.Bluetooth.IBluetoothStream;
 using DalleVik.Droid.Bluetooth;
 using Splat;

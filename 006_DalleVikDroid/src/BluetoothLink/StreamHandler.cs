@@ -1,6 +1,7 @@
 using Android.OS;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Droid.Bluetooth;
+using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
 using DalleVik.Portable;
 using System.Threading;
 using Splat;
@@ -32,7 +33,7 @@ namespace DalleVik.Droid.BluetoothLink
                         var old = (ConnectionState)msg.Arg2;
 
                         this.Log().Debug("T#" + Thread.CurrentThread.ManagedThreadId + ": STATE " + old + " -> " + state);
-                        bluetoothHandler.OnStatusChanged(state, old);
+                        bluetoothHandler.StatusChangedHandler(state, old);
 
                         break;
                     }
