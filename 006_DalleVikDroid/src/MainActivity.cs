@@ -63,6 +63,8 @@ namespace DalleVik.Droid
 			container.Register<ILocalyticsXamarinForms, LocalyticsXamarinForms>();
 			container.Register<IAppRatingService, AppRatingService>();
 			container.Register<IMapProviderVersionService, MapProviderVersionService>();
+			container.Register<IMessagingService, MessagingService>();
+			container.Register<DalleVik.Portable.BluetoothLink.BluetoothService>(new BluetoothLink.AndroidBluetoothService(this));
 		}
 
 		partial void LoadApp();

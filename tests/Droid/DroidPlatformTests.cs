@@ -54,6 +54,39 @@ namespace DalleVik.Tests.Droid
             Assert.Equal("package:com.dallevik.app", started.Data.ToString());
         }
 
+        [Fact]
+        public void EmailAndTextMessagesOpenTheMessagingAppsFilledIn()
+        {
+            new Android.App.Application();
+            var started = new List<Intent>();
+            Context.ActivityStarter = (_, intent) => started.Add(intent);
+            try
+            {
+                var service = new DalleVik.Droid.Services.MessagingService();
+                service.OpenEmail(new DalleVik.Portable.Models.EmailMessage { To = "dealer@example.com", Subject = "Service", Body = "Hello" });
+                service.OpenSMS("5551234", "On my way");
+            }
+            finally { Context.ActivityStarter = null; }
+            Assert.Equal(Intent.ActionSend, started[0].Action);
+            Assert.Equal(new[] { "dealer@example.com" }, (string[])started[0].Extras.Get(Intent.ExtraEmail));
+            Assert.Equal("Service", started[0].GetStringExtra(Intent.ExtraSubject));
+            Assert.Equal(Intent.ActionSendto, started[1].Action);
+            Assert.Equal("smsto:5551234", started[1].Data.ToString());
+            Assert.Equal("On my way", started[1].GetStringExtra("sms_body"));
+        }
+
+        [Fact]
+        public void PushMessageShowsANotificationThatOpensTheApp()
+        {
+            new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.NotificationService ? new Android.App.NotificationManager() : null;
+            new DalleVik.Droid.MyFirebaseMessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["message"] = "Service due", ["notificationId"] = "42" }));
+            var shown = Android.App.NotificationManager.Posted[0];
+            Assert.Equal("Service due", shown.Text);
+            Assert.Equal(typeof(DalleVik.Droid.MainActivity), shown.ContentIntent.Intent.Component.Type);
+            Assert.Equal("42", shown.ContentIntent.Intent.GetStringExtra("NotificationId"));
+        }
+
         /// <summary>Android 13 with preferences kept in memory.</summary>
         public class Essentials : DispatchProxy
         {
