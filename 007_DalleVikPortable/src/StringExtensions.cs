@@ -1,5 +1,5 @@
 using System;
-using AppCommon;
+using System.Globalization;
 
 namespace DalleVik.Portable
 {
@@ -30,6 +30,11 @@ namespace DalleVik.Portable
             }
 
             return file;
+        }
+
+        public static string ToTitleCase(this string text)
+        {
+            return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(text.ToLower());
         }
     }
 }

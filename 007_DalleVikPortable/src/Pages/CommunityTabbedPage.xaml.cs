@@ -14,7 +14,7 @@ namespace DalleVik.Portable.Pages
 			InitializeComponent ();
 		}
 
-        LazyInitializeState ILazyInitializeAsync.LazyInitializeState => this.GetLazyInitializeState();
+        LazyInitializeState ILazyInitializeAsync.LazyInitializeState { get => this.GetLazyInitializeState(); set => LazyInitializeAsync.SetLazyInitializeState(this, value); }
 
         bool ILazyInitializeAsync.IsLoaded => this.GetIsLoaded();
 

@@ -194,7 +194,7 @@ namespace DalleVik.Portable.Pages
             Content = rootContentWrapper;
         }
 
-        LazyInitializeState ILazyInitializeAsync.LazyInitializeState => LazyInitializeAsync.GetLazyInitializeState(this);
+        LazyInitializeState ILazyInitializeAsync.LazyInitializeState { get => LazyInitializeAsync.GetLazyInitializeState(this); set => LazyInitializeAsync.SetLazyInitializeState(this, value); }
 
         bool ILazyInitializeAsync.IsLoaded => LazyInitializeAsync.GetIsLoaded(this);
 

@@ -21,7 +21,7 @@ namespace DalleVik.Portable.Pages
             view.SetValue(LazyInitializeStateProperty, value);
         }
 
-        public static LazyInitializeState GetLazyInitializeState(BindableObject view)
+        public static LazyInitializeState GetLazyInitializeState(this BindableObject view)
         {
             return (LazyInitializeState)view.GetValue(LazyInitializeStateProperty);
         }
@@ -34,7 +34,7 @@ namespace DalleVik.Portable.Pages
             view.SetValue(IsLoadedProperty, value);
         }
         
-        public static bool GetIsLoaded(BindableObject view)
+        public static bool GetIsLoaded(this BindableObject view)
         {
             return (bool)view.GetValue(IsLoadedProperty);
         }

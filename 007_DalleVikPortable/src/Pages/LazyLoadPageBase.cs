@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Pages
     [ContentProperty(nameof(LazyLoadPageBase.LazyContentTemplate))]
     public abstract class LazyLoadPageBase : PageBase, ILazyInitializeAsync
     {
-        LazyInitializeState ILazyInitializeAsync.LazyInitializeState => LazyInitializeAsync.GetLazyInitializeState(this);
+        LazyInitializeState ILazyInitializeAsync.LazyInitializeState { get => LazyInitializeAsync.GetLazyInitializeState(this); set => LazyInitializeAsync.SetLazyInitializeState(this, value); }
         bool ILazyInitializeAsync.IsLoaded => LazyInitializeAsync.GetIsLoaded(this);
         public virtual int LoadPriority => 0;
 

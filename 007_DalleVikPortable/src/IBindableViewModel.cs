@@ -1,0 +1,8 @@
+using System.ComponentModel;
+
+namespace DalleVik.Portable.PageModels.Base
+{
+    public interface IBindableViewModel : INotifyPropertyChanged
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace DalleVik.Portable
+{
+    public interface IMapMenuItemPlugin
+    {
+        int GroupSection { get; }
+    }
+}
