@@ -1,6 +1,5 @@
 using System.Linq;
 using Xamarin.Forms;
-using DalleVik.Portable.Resources;
 using XLabs.Platform.Device;
 
 namespace DalleVik.Portable

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Controls
 {
-    [XamlFilePath("Controls/ActivityItemButtons.xaml")]
 	public partial class ActivityItemButtons : StackLayout
     {
         public static readonly BindableProperty ItemProperty = BindableProperty.Create

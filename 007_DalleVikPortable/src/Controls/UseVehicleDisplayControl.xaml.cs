@@ -5,7 +5,6 @@ using FFImageLoading.Forms;
 
 namespace DalleVik.Portable.Controls
 {
-    [XamlFilePath("Controls/UseVehicleDisplayControl.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UseVehicleDisplayControl : ContentView
     {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using RierXApp.Portable.IOC;
 using DalleVik.Portable.Services;
 using TinyIoC;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/MapTab/TopDrawerView/ActiveRideDetailsView.xaml")]
     public partial class ActiveRideDetailsView : Grid
     {
         public ActiveRideDetailsView()

@@ -6,7 +6,6 @@ using Xamarin.Forms;
 namespace DalleVik.Portable.Pages
 {
 
-	[XamlFilePath("Pages/CommunityTab/CommunityTabbedPage.xaml")]
 	public partial class CommunityTabbedPage : ILazyInitializeAsync
     {
         public CommunityTabbedPage ()

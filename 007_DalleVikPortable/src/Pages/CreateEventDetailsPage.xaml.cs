@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable.Pages
 {
-	[XamlFilePath("Pages/CommunityTab/CreateEventDetailsPage.xaml")]
 	public partial class CreateEventDetailsPage : PageBase
     {
         public CreateEventDetailsPage ()

@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/OwnerControls/DisableSubscriptionPopupPage.xaml")]
     public partial class DisableSubscriptionPopupPage : RGPopupPageBase
     {
         /// <summary>

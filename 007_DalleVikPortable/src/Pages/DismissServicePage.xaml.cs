@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/GarageTab/DismissServicePage.xaml")]
     public partial class DismissServicePage : PageBase
     {
         public DismissServicePage()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/Popups/GroupMessageOptionsPopupPage.xaml")]
     public partial class GroupMessageOptionsPopupPage : RGPopupPageBase
     {
         /// <summary>

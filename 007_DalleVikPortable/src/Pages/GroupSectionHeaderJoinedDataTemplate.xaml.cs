@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderJoinedDataTemplate.xaml")]
     public partial class GroupSectionHeaderJoinedDataTemplate : DataTemplate
     {
         /// <summary>

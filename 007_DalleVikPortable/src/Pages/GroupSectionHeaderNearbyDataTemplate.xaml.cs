@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderNearbyDataTemplate.xaml")]
     public partial class GroupSectionHeaderNearbyDataTemplate : DataTemplate
     {
         /// <summary>

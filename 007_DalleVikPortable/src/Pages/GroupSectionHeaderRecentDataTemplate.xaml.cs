@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/GroupRide/GroupSectionHeaderRecentDataTemplate.xaml")]
     public partial class GroupSectionHeaderRecentDataTemplate : DataTemplate
     {
         /// <summary>

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/Popups/IgnitionSecurity/IgnitionSecurityInfoPopupPage.xaml")]
     public partial class IgnitionSecurityInfoPopupPage : PopupPage, INavigablePage
     {
         public event EventHandler PageAppearing;

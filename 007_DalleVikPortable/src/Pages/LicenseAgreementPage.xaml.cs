@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-	[XamlFilePath("Pages/OwnerControls/LicenseAgreementPage.xaml")]
 	public partial class LicenseAgreementPage : PageBase
 	{
 		public LicenseAgreementPage(LicenseAgreementPageModel pageModel)

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-	[XamlFilePath("Pages/OwnerControls/Privacy/PrivacySettingsPage.xaml")]
 	public partial class PrivacySettingsPage : PageBase
 	{
 		public PrivacySettingsPage()

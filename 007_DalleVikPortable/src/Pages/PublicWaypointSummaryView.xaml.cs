@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/MapTab/TopDrawerView/PublicWaypointSummaryView.xaml")]
     public partial class PublicWaypointSummaryView : ContentView
     {
         readonly ILocationService locationService;

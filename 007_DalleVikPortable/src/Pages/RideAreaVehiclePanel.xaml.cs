@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/MapTab/TopDrawerView/RideAreaVehiclePanel.xaml")]
 
     public partial class RideAreaVehiclePanel : WrapPanel
     {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlFilePath("Pages/MapTab/TopDrawerView/RidePlanningDrawerAdHocSummaryView.xaml")]
     public partial class RidePlanningDrawerAdHocSummaryView : StackLayout
     {
         /// <summary>

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Pages/ThreeButtonBluetoothPage.xaml")]
     public partial class ThreeButtonBluetoothPage : PageBase
     {
         ThreeButtonBluetoothPageModel pageModel;

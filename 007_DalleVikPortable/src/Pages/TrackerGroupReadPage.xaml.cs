@@ -5,7 +5,6 @@ using XLabs.Forms.Controls;
 
 namespace DalleVik.Portable.Pages
 {
-	[XamlFilePath("Pages/Tracker/TrackerGroupReadPage.xaml")]
 	public partial class TrackerGroupReadPage: PageBase
 	{
 		public TrackerGroupReadPage()

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Controls.Buttons
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	[Xamarin.Forms.Xaml.XamlFilePath("Controls/Buttons/ButtonPrimary.xaml")]
 	public partial class ButtonPrimary : Button
 	{
 		/// <summary>

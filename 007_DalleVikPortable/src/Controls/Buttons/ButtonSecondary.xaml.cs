@@ -2,7 +2,6 @@ using Xamarin.Forms.Xaml;
 namespace DalleVik.Portable.Controls.Buttons
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [Xamarin.Forms.Xaml.XamlFilePath("Controls/Buttons/ButtonSecondary.xaml")]
     public partial class ButtonSecondary : ButtonPrimary
     {
         public ButtonSecondary()

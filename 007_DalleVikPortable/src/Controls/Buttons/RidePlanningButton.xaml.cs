@@ -6,7 +6,6 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Controls.Buttons {
-    [XamlFilePath("Controls/Buttons/RidePlanningButton.xaml")]
     public partial class RidePlanningButton : Grid {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(RidePlanningButton), null, BindingMode.TwoWay);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(RidePlanningButton), null, BindingMode.TwoWay);

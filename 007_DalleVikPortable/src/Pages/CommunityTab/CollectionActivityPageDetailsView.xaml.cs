@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages.CommunityTab
 {
-    [XamlFilePath("Pages/CommunityTab/CollectionActivityPageDetailsView.xaml")]
     public partial class CollectionActivityPageDetailsView : ActivityPageDetailsCollectionViewBase
     {
         public CollectionActivityPageDetailsView()

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Pages.CommunityTab
 {
-    [XamlFilePath("Pages/CommunityTab/GeofenceActivityPageDetailsView.xaml")]
     public partial class GeofenceActivityPageDetailsView : ActivityPageDetailsViewBase
     {
         public GeofenceActivityPageDetailsView()
