@@ -99,5 +99,10 @@ namespace DalleVik.Portable
 					: none;
 			}
 		}
+		public static string Standard => RegularMedium;
+		public static string Bolder => RegularHeavy;
+		public static string Thin => RegularMedium;
+		public static string ItalicStandard => ItalicMedium;
+		public static string ItalicBold => ItalicBlack;
 	}
 }

@@ -13,7 +13,7 @@ namespace DalleVik.Portable
 		IDisplay display;
 		public GuestPropPageBase(IDisplay display):base()
 		{
-			this.BackgroundPlates= Background.GetBackgroundStandard();
+			this.BackgroundPlates= DalleVik.Portable.Background.GetBackgroundStandard();
 			this.display = display;
 			// Created here so DrawPageView can style them; a subclass that replaces them must do
 			// so before calling DrawPageView, or the old controls are laid out.

@@ -12,7 +12,7 @@ namespace DalleVik.Portable.Pages
         {
             Title = "Connect To Link";
 
-            BackgroundPlates = Background.GetEVDashboardCloudPlates();
+            BackgroundPlates = DalleVik.Portable.Background.GetEVDashboardCloudPlates();
 
             Padding = new Thickness(0);
 

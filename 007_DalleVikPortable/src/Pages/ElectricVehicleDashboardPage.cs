@@ -138,7 +138,7 @@ namespace DalleVik.Portable.Pages
         {
             Title = StringResources.BatteryTabTitle.SkuCasing ();
 
-			BackgroundPlates = Background.GetEVDashboardPlates ();
+			BackgroundPlates = DalleVik.Portable.Background.GetEVDashboardPlates();
 
 			// Makes sure the PropertyChanged handler is attached only once, even though
 			// OnAppearing runs on every appearance.

@@ -19,7 +19,7 @@ namespace DalleVik.Portable.Pages
             this.pageModel = pageModel;
 
             Title = "Battery";
-            BackgroundPlates = Background.GetEVDashboardCloudPlates();
+            BackgroundPlates = DalleVik.Portable.Background.GetEVDashboardCloudPlates();
             Padding = new Thickness(0);
 
             var learnMoreButton = new Button()

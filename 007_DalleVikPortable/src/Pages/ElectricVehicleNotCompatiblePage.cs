@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Pages
             this.pageModel = pageModel;
 
             Title = "Battery";
-            BackgroundPlates = Background.GetEVDashboardCloudPlates();
+            BackgroundPlates = DalleVik.Portable.Background.GetEVDashboardCloudPlates();
             Padding = new Thickness(0);
 
             // A fixed height of 200 is needed because AutoSize bounds would otherwise let the

@@ -17,8 +17,8 @@ namespace DalleVik.Portable.Pages
             // assigns BackgroundPlates inside itself before the outer assignment stores the same
             // result.
             BackgroundPlates = SkuData.OnSku<BackgroundPlate[]>(
-                () => Background.GetBackgroundStandard(),
-                () => BackgroundPlates = Background.GetEVDashboardCloudPlates());
+                () => DalleVik.Portable.Background.GetBackgroundStandard(),
+                () => BackgroundPlates = DalleVik.Portable.Background.GetEVDashboardCloudPlates());
 
             Padding = new Thickness(0);
 

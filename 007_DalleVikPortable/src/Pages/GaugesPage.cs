@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Pages
 		/// </summary>
 		public GaugesPage (GaugesPageModel gaugesPageModel,IDisplay display)
 		{			
-			BackgroundPlates = Background.GetBackgroundStandard();
+			BackgroundPlates = DalleVik.Portable.Background.GetBackgroundStandard();
 		
 			Title = "PERFORMANCE";
 

@@ -24,7 +24,7 @@ namespace DalleVik.Portable.Pages
 
         public RecordingsPage(RecordingsPageModel pageModel) 
         {
-            BackgroundPlates = Background.GetBackgroundStandard();
+            BackgroundPlates = DalleVik.Portable.Background.GetBackgroundStandard();
             Title = StringResources.RidesTabTitle.SkuCasing();
             this.pageModel = pageModel;
 

@@ -61,7 +61,7 @@ namespace DalleVik.Portable.Pages
 				ToolbarItems.Add (editVehicleItem);
 				editVehicleItem.SetBinding (ToolbarItem.CommandProperty, (VehicleReadPageModel vm) => vm.EditVehicleCommand);
 
-				BackgroundPlates = Background.GetBackgroundStandard ();
+				BackgroundPlates = DalleVik.Portable.Background.GetBackgroundStandard();
 				Padding = 0;
 
 				detailsStack = new StackLayout () {

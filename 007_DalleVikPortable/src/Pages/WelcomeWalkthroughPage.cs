@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Pages
             };
 
             // The walkthrough uses the plates returned by GetBackgroundPlates(false).
-            BackgroundPlates = Background.GetBackgroundPlates(false);
+            BackgroundPlates = DalleVik.Portable.Background.GetBackgroundPlates(false);
 
             var textColor = ColorPalette.Black;
             var messageMap = "View interactive trail maps.";
