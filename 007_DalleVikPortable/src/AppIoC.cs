@@ -137,7 +137,7 @@ namespace DalleVik.Portable
         /// Registers one implementation under two interfaces. Neither registration is logged.
         /// </summary>
         public static void RegisterSynchronizableRepository<TType, TImplementation>()
-            where TType : ModelBase
+            where TType : ModelBase, ISynchronizable
             where TImplementation : class, IRepository<TType>, ISynchronizableSource<TType>
         {
             App.IoCContainer.Register<IRepository<TType>, TImplementation>();

@@ -1,6 +1,7 @@
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Controls.Notifications;
 using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls
