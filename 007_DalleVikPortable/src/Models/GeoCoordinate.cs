@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Models
 	/// Represents a structure that defines a geographical position in decimal
 	/// degrees.
 	/// </summary>
-	public struct GeoCoordinate:IEquatable<GeoCoordinate>
+	public struct GeoCoordinate:IEquatable<GeoCoordinate>, ILatLon
 	{
 		/// <summary>
 		/// The maximum allowed accuracy when measured in decimal degrees.

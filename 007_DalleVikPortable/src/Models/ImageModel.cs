@@ -156,12 +156,12 @@ namespace DalleVik.Portable.Models
         #region Methods
 
         /// <summary>
-        /// The scenario is not consulted: an image never synced yields UpdateLocal, a synced one
-        /// UpdateRemote.
+        /// The scenario is not consulted: an image never synced yields LocalStore, a synced one
+        /// RemoteStore.
         /// </summary>
         public SyncAction? OverrideForScenario(SyncScenario scenario)
         {
-            return HasBeenSynced ? SyncAction.UpdateRemote : SyncAction.UpdateLocal;
+            return HasBeenSynced ? SyncAction.RemoteStore : SyncAction.LocalStore;
         }
 
         #endregion
