@@ -94,9 +94,13 @@ namespace DalleVik.Portable.Models
 
         RemoteWakePreventedByConnection = 28,
 
-        /// <summary>
-        /// Add new kinds after this one, starting at the next free number, 30.
-        /// </summary>
         RemoteWakeFailed = 29,
+
+        IgnitionSecyrityUpdateInProgress = 30,
+
+        /// <summary>
+        /// Add new kinds after this one, starting at the next free number, 32.
+        /// </summary>
+        SecuritySettingChangeInProgress = 31,
     }
 }
