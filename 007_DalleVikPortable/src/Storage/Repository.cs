@@ -11,6 +11,7 @@ namespace DalleVik.Portable.Storage
 
     using Akavache;
 
+    using DalleVik.Portable.Common.Events;
     using DalleVik.Portable.Models;
     using DalleVik.Portable.Services;
 
@@ -34,6 +35,8 @@ namespace DalleVik.Portable.Storage
 		private IBlobCache blobCache;
 
 		public Repository(IBlobCache blobCache) { this.blobCache = blobCache; }
+
+		public Repository(IBlobCache blobCache, IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this(blobCache) { }
 
 		public async Task Create(T entity)
 		{
@@ -59,7 +62,7 @@ namespace DalleVik.Portable.Storage
             this.Publish(new RepositoryUpdatedMessage<T>(RepositoryOperation.Create, entity.Guid));
 		}
 
-		public async Task<T> Get(string key, bool includeSoftDeleted = false)
+		public virtual async Task<T> Get(string key, bool includeSoftDeleted = false)
 		{
             PreLog<T>($"Get entity with key '{key}'");
 
@@ -76,7 +79,7 @@ namespace DalleVik.Portable.Storage
             return entity == null || ( entity.IsSoftDeleted && !includeSoftDeleted ) ? null : entity;
 		}
 
-        public async Task<IEnumerable<T>> GetAll(bool includeSoftDeleted = false)
+        public virtual async Task<IEnumerable<T>> GetAll(bool includeSoftDeleted = false)
         {
             PreLog<T>("Get all entities");
 
@@ -118,7 +121,7 @@ namespace DalleVik.Portable.Storage
             await this._Update(entity, setLastModified).ConfigureAwait(false);
 		}
 
-        public async Task Upsert(T entity, bool setLastModified = true, bool includeSoftDeleted = false)
+        public async Task Upsert(T entity, bool setLastModified = true, bool includeSoftDeleted = false, bool updateCache = true)
         {
             PreLog<T>("Upsert entity");
 
@@ -142,7 +145,7 @@ namespace DalleVik.Portable.Storage
             }
         }
 
-        public async Task Upsert(Action<T> action, string key = null, bool setLastModified = true, bool includeSoftDeleted = false)
+        public async Task Upsert(Action<T> action, string key = null, bool setLastModified = true, bool includeSoftDeleted = false, bool updateCache = true)
         {
             this.PreLog<T>($"Upsert entity with key {key}");
 
@@ -168,7 +171,7 @@ namespace DalleVik.Portable.Storage
             }
         }
 
-		public async Task Delete(string key, bool softDelete = true) // inactive by default
+		public virtual async Task Delete(string key, bool softDelete = true, bool setLastModified = true) // inactive by default
 		{
 			PreLog<T>("Delete entity");
 
@@ -195,7 +198,9 @@ namespace DalleVik.Portable.Storage
             this.Publish(new RepositoryUpdatedMessage<T>(RepositoryOperation.Delete, Guid.Parse(key)));
 		}
 
-		public async Task DeleteAll(bool softDelete = true, bool includeSoftDeleted = false) // inactive by default
+		public Task Wipe() => this.DeleteAll(false, true);
+
+		public virtual async Task DeleteAll(bool softDelete = true, bool includeSoftDeleted = false) // inactive by default
 		{
 			var entities = await this.GetAll(includeSoftDeleted);
 

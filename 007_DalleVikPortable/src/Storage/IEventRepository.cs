@@ -1,0 +1,8 @@
+using DalleVik.Portable.Models;
+
+namespace DalleVik.Portable.Storage
+{
+    public interface IEventRepository : IRepository<Event>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using DalleVik.Portable.Models.GroupRide;
+
+namespace DalleVik.Portable.Storage
+{
+    public interface IGroupRideDeviceRepository : IRepository<GroupRideDevice>
+    {
+    }
+}
