@@ -252,5 +252,10 @@ namespace DalleVik.Portable.Services.Permissions
         /// </summary>
         public static bool IsGranted(this PermissionStatus status) =>
             status == PermissionStatus.Granted || status == PermissionStatus.GrantedWithoutAsking;
+
+        /// <summary>
+        /// Xamarin.Essentials' statuses carry the same names and numbers as the app's.
+        /// </summary>
+        public static PermissionStatus ToRcStatus(this Xamarin.Essentials.PermissionStatus status) => (PermissionStatus)(int)status;
     }
 }
