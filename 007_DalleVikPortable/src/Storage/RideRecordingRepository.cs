@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -5,6 +6,7 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Akavache;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.Storage
 {
@@ -21,6 +23,25 @@ namespace DalleVik.Portable.Storage
         }
 
         static string PositionsKey(RideRecording ride) => "positions-" + ride.GuidKey;
+
+        public SyncType SyncType => SyncType.Local;
+
+        public Task<RideRecording> GetModel(Guid id, bool summaryDataOnly = false) => Get(id.ToString(), true);
+
+        public async Task<IEnumerable<RideRecording>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null)
+            => (await GetAll(true).ConfigureAwait(false)).Where(r => receivedAfter == null || r.LastModifiedDate > receivedAfter);
+
+        public Task StoreModel(RideRecording model) => Upsert(model, false, true, true);
+
+        public Task DeleteModel(RideRecording model) => Delete(model.GuidKey, true, true);
+
+        /// <summary>
+        /// The latest-started ride that has no stop time.
+        /// </summary>
+        public async Task<RideRecording> GetMostRecentIncompleteRide()
+            => (await GetAll().ConfigureAwait(false)).Where(r => r.StopTime == null).OrderByDescending(r => r.StartTime).FirstOrDefault();
+
+        public Task<List<PositionDetail>> GetRidePositionLogs(RideRecording ride) => GetPositionDetails(ride);
 
         public async Task<List<PositionDetail>> GetPositionDetails(RideRecording ride)
         {
