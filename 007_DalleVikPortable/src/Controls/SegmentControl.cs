@@ -5,7 +5,6 @@ using DalleVik.Portable.Effects;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using Splat;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls

@@ -1,3 +1,4 @@
+using DalleVik.Portable.Controls;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;

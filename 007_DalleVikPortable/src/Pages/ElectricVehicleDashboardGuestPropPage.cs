@@ -4,7 +4,6 @@ using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using XLabs.Platform.Device;
 
-using XLabs.Ioc;
 
 namespace DalleVik.Portable.Pages
 {

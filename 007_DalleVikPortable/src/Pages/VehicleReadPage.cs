@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using DalleVik.Portable.Controls;
 using DalleVik.Portable.PageModels;
 using XLabs.Forms.Controls;
 using DalleVik.Portable.BluetoothLink;
