@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XLabs.Ioc;
 using XLabs.Platform.Services;
 using System.Globalization;
 

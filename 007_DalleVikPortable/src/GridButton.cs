@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FFImageLoading.Work;
 using Splat;
 using Xamarin.Forms;
 

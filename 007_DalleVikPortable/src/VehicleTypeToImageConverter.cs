@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Text;
 using Xamarin.Forms;
-using XLabs.Serialization;
 
 namespace DalleVik.Portable
 {

@@ -3,7 +3,6 @@ using DalleVik.Portable.Converters;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Pages;
 using Xamarin.CommunityToolkit.Converters;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls

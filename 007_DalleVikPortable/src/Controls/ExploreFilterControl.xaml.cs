@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.I18n;
 using DalleVik.Portable.Controls.Buttons;
 using DalleVik.Portable.Models.Community.Filters;

@@ -1,6 +1,3 @@
-using Prism.Mvvm;
-using Rg.Plugins.Popup.Models;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

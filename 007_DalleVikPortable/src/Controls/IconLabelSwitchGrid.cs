@@ -1,5 +1,4 @@
 using System;
-using FFImageLoading.Extensions;
 using Xamarin.Forms;
 
 using DalleVik.Portable.Converters;

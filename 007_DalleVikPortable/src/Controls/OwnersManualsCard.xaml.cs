@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Prism.Navigation;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Extensions;
 using Xamarin.Essentials;

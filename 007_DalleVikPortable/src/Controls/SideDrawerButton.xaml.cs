@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using DalleVik.Portable.I18n;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

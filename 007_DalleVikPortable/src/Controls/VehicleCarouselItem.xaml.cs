@@ -1,7 +1,6 @@
 using System;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
-using Prism.Navigation;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using FFImageLoading.Helpers;
 using DalleVik.Portable.Config;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;

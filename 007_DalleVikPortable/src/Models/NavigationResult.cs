@@ -3,7 +3,6 @@ using System;
 namespace DalleVik.Portable.Models
 {
     using System;
-    using Prism.Navigation;
 
     /// <summary>
     /// Navigation result.

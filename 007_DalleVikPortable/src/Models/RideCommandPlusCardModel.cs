@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Prism.Commands;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.HomePageCards.RideCommandPlus;
 using DalleVik.Portable.Models.Units;

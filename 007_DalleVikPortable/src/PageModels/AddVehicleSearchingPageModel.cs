@@ -2,7 +2,6 @@ using Acr.UserDialogs;
 using Rensaren.Models.v1.ServiceProxy;
 using Rensaren.Models.v1.ServiceProxy.Apim;
 using Rensaren.Models.v1.ServiceProxy.Catalog;
-using Prism.Navigation;
 using DalleVik.Portable.BluetoothLE;
 using DalleVik.Portable.BluetoothLEMiniZeus;
 using DalleVik.Portable.Ivi.Dortabex;

@@ -6,9 +6,6 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Rideshare;
 using DalleVik.Portable.Validation;
 using DalleVik.Portable.Validation.Rules;
-using Prism.Commands;
-using Prism.Navigation;
-using Prism.Navigation.Xaml;
 using Splat;
 
 namespace DalleVik.Portable.PageModels

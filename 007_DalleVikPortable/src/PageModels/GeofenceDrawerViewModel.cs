@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Prism.Mvvm;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Common.Utilities;
 using DalleVik.Portable.Extensions;

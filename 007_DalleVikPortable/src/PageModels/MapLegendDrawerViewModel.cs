@@ -6,7 +6,6 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 using Splat;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.PageModels

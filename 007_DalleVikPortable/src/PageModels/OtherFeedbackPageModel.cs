@@ -1,5 +1,4 @@
 using CommonMark;
-using CommonMark.Syntax;
 using Newtonsoft.Json;
 using Rensaren.ConnectedVehicle.Contracts;
 using DalleVik.Portable.Enums;

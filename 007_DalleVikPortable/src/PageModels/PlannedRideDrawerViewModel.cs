@@ -20,7 +20,6 @@ using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Common.Models;
 using DalleVik.Portable.ExternalModels;
 using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
-using Prism.Navigation;
 using System.Collections;
 using System.Collections.ObjectModel;
 using static DalleVik.Portable.TrailSystem;

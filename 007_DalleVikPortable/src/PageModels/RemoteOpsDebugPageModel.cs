@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using MQTTnet;
 using MQTTnet.Client;
 using MQTTnet.Packets;
-using Prism.Mvvm;
 using DalleVik.Portable.Framework.Logging;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;

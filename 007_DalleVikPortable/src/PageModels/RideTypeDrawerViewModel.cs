@@ -1,7 +1,6 @@
 using System;
 using Acr.UserDialogs;
 using Splat;
-using Xamarin.CommunityToolkit.ObjectModel;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Extensions;

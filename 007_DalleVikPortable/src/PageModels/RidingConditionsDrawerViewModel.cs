@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using DalleVik.Portable.Services;
 using Splat;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Acr.UserDialogs;
 using DalleVik.Portable.Services.Mapping;
 using DalleVik.Portable.Services.Share;

@@ -6,8 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Polly;
-using Prism.AppModel;
-using Prism.Navigation;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;

@@ -14,7 +14,6 @@ namespace DalleVik.Portable.PageModels
     using Acr.UserDialogs;
     using Plugin.BluetoothLE;
     using Polly;
-    using Prism.Navigation;
     using DalleVik.Portable.Common.Events;
     using DalleVik.Portable.Extensions;
     using DalleVik.Portable.Ivi.Dortabex;

@@ -1,8 +1,6 @@
 using System.Reactive.Disposables;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Prism.Navigation;
-using Prism.Ioc;
 using Acr.UserDialogs;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;

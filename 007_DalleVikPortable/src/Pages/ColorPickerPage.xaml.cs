@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.Controls;
 using Xamarin.Forms.Xaml;
 using DalleVik.Portable.ViewModels;

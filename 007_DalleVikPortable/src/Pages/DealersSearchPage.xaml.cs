@@ -1,6 +1,5 @@
 #region
 
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;

@@ -1,6 +1,5 @@
 using System;
 using FFImageLoading.Forms;
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.I18n;
 using DalleVik.Portable.Models;

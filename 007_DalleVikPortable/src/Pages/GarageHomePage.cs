@@ -15,7 +15,6 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Effects;
-using Prism.Navigation;
 using System.Collections.Generic;
 using Prism.Common;
 using XamarinEssentialExtensions = DalleVik.Portable.Extensions.XamarinEssentialExtensions;

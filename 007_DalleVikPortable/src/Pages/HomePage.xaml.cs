@@ -11,7 +11,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Svg;
-using FFImageLoading.Config;
 
 namespace DalleVik.Portable.Pages
 {

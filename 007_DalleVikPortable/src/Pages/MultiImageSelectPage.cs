@@ -6,7 +6,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Rg.Plugins.Popup.Extensions;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace DalleVik.Portable.Pages

@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using XLabs.Ioc;
 
 using Xamarin;
 using Xamarin.Forms;

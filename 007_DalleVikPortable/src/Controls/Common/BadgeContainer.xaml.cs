@@ -2,7 +2,6 @@ using DalleVik.Portable.Behaviors;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.CommunityToolkit.Extensions;
 using Math = System.Math;
 using Xamarin.CommunityToolkit.UI.Views;
 

@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Navigation;
 using PropertyChanged;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Units;

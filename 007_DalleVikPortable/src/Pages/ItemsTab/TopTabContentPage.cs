@@ -1,4 +1,3 @@
-using Prism.Navigation;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 

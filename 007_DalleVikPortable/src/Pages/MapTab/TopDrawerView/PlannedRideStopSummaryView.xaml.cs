@@ -1,7 +1,6 @@
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Extensions;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
