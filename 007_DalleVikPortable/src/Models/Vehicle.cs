@@ -266,6 +266,21 @@ namespace DalleVik.Portable.Models
 			}
 		}
 
+		string displayType;
+		public string DisplayType
+		{
+			get { return displayType; }
+			set
+			{
+				if (string.Equals(displayType, value))
+					return;
+
+				displayType = value;
+				IsChanged = true;
+				OnPropertyChanged("DisplayType");
+			}
+		}
+
         /// <summary>
         /// With no access modifier this property is private, so only this class can read or replace
         /// the list. List&lt;string&gt; raises no notifications when its contents are edited.

@@ -20,5 +20,9 @@ namespace DalleVik.Portable.PageModels
         )
         {
         }
+
+        public GuestPageType PageType { get; set; }
+        public bool IsShowing { get; set; }
+        public bool IsModal { get; set; }
     }
 }

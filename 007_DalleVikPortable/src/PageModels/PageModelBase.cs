@@ -28,7 +28,7 @@ namespace DalleVik.Portable.PageModels
 	/// <summary>
 	/// Base class for all presentation models
 	/// </summary>
-	public abstract class PageModelBase : INotifyPropertyChanged, IMessenger, IEnableLogger
+	public abstract partial class PageModelBase : INotifyPropertyChanged, IMessenger, IEnableLogger
 	{
 
 
@@ -325,6 +325,12 @@ namespace DalleVik.Portable.PageModels
 
         #endregion
 
+
+        private static string currentPageModelType;
+
+        public static void SetCurrentPageModelType(string pageModelType) => currentPageModelType = pageModelType;
+
+        protected bool IsCurrentPageModel => GetType().Name == currentPageModelType;
 
         #region INotifyPropertyChanged Implementation
 

@@ -54,7 +54,7 @@ namespace DalleVik.Portable.PageModels
 			get { return skipSignInCommand ?? (skipSignInCommand = new CommandEx(async () =>
             {
                     authenticationStateMachine.MoveNext(AuthenticationStateTransitionName.ContinueAsGuest);
-                    await GoBack(animate: false);
+                    await GoBack();
             }, null, "SkipSignInCommand")); }
 		}
 
@@ -78,7 +78,7 @@ namespace DalleVik.Portable.PageModels
 		/// </summary>
 		public async Task DisplayLoginUi()
 		{
-			User user = null;
+			AuthState user = null;
 			try
 			{
 				user = await loginUIService.DisplayLoginUi();
@@ -98,8 +98,7 @@ namespace DalleVik.Portable.PageModels
 				{
 					userToUpdate.AccessToken = user.AccessToken;
 					userToUpdate.RefreshToken = user.RefreshToken;
-					userToUpdate.IdToken = user.IdToken;
-					userToUpdate.ProfileJson = user.ProfileJson;
+					userToUpdate.Profile = user.Profile;
 				});
 				if (string.IsNullOrEmpty(user.Profile.Referrer))
 				{
@@ -141,7 +140,7 @@ namespace DalleVik.Portable.PageModels
 			await DisplayLoginUi();
 			// Runs whether or not the login succeeded, so the screen always closes after the login
 			// UI.
-			await GoBack(animate:false);
+			await GoBack();
 		}
 	}
 }
