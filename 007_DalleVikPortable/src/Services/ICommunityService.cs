@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Repositories;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Models.ConnectedVehicle;
 using DalleVik.Portable.Models.DTOs;

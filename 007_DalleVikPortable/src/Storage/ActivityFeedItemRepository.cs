@@ -6,7 +6,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.Synchronizer2.Messengers;
 using Splat;
 
 namespace DalleVik.Portable.Storage

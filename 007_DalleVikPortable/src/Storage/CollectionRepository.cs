@@ -6,7 +6,6 @@ using Akavache;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Synchronizer2;
-using DalleVik.Portable.Synchronizer2.Messengers;
 using Splat;
 using RemoteCollection = DalleVik.Portable.Models.Collection;
 

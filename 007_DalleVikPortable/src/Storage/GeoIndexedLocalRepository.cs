@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Akavache;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Extentions;
 using DalleVik.Portable.Models;
 using Splat;
 

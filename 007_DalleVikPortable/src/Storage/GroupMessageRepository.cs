@@ -1,6 +1,5 @@
 using Akavache;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Extentions;
 using DalleVik.Portable.Models.GroupRide;
 
 namespace DalleVik.Portable.Storage

@@ -5,7 +5,6 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Akavache;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Extentions;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.Synchronizer2;
 using Splat;

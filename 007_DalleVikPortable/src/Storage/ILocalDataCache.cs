@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Splat;
 using Akavache;
-using DalleVik.Portable.Constants;
 
 namespace DalleVik.Portable.Storage
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
-using DalleVik.Portable.Constants;
 using DalleVik.Portable.Models;
 
 namespace DalleVik.Portable.Storage

@@ -8,10 +8,7 @@ using System.Threading.Tasks;
 using Akavache;
 using Splat;
 using DalleVik.Portable.Exceptions;
-using DalleVik.Portable.Helper;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Exceptions;
-using DalleVik.Portable.Persistence.Trip.Remote;
 
 namespace DalleVik.Portable.Storage
 {
