@@ -1,0 +1,11 @@
+using System.Globalization;
+
+namespace DalleVik.Portable.I18n
+{
+    public interface ILocalizationService
+    {
+        CultureInfo GetCurrentCultureInfo();
+
+        void SetLocale(CultureInfo ci);
+    }
+}
