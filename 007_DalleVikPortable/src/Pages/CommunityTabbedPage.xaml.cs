@@ -6,7 +6,6 @@ using Xamarin.Forms;
 namespace DalleVik.Portable.Pages
 {
 
-	[XamlFilePath("Pages/CommunityTab/CommunityTabbedPage.xaml")]
 	public partial class CommunityTabbedPage : ILazyInitializeAsync
     {
         public CommunityTabbedPage ()
@@ -14,7 +13,7 @@ namespace DalleVik.Portable.Pages
 			InitializeComponent ();
 		}
 
-        LazyInitializeState ILazyInitializeAsync.LazyInitializeState => this.GetLazyInitializeState();
+        LazyInitializeState ILazyInitializeAsync.LazyInitializeState { get => this.GetLazyInitializeState(); set => LazyInitializeAsync.SetLazyInitializeState(this, value); }
 
         bool ILazyInitializeAsync.IsLoaded => this.GetIsLoaded();
 

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using DalleVik.Portable.Controls;
 using DalleVik.Portable.PageModels;
 using XLabs.Forms.Controls;
 using DalleVik.Portable.BluetoothLink;
@@ -61,7 +62,7 @@ namespace DalleVik.Portable.Pages
 				ToolbarItems.Add (editVehicleItem);
 				editVehicleItem.SetBinding (ToolbarItem.CommandProperty, (VehicleReadPageModel vm) => vm.EditVehicleCommand);
 
-				BackgroundPlates = Background.GetBackgroundStandard ();
+				BackgroundPlates = DalleVik.Portable.Background.GetBackgroundStandard();
 				Padding = 0;
 
 				detailsStack = new StackLayout () {
