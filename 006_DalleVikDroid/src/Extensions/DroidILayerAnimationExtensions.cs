@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Com.Mapbox.Lorvobex.Style.Layers;
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Animations;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Android.Util;
 using Com.Mapbox.Lorvobex.Style.Layers;
-using Rg.Plugins.Popup.Extensions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Animations;
 using Xamarin.Forms;

@@ -22,7 +22,6 @@ using System;
 using Android.Content;
 using Android.Views;
 using Android.Graphics.Drawables;
-using Rg.Plugins.Popup.Extensions;
 using Android.Runtime;
 using DalleVik.Portable.PageModels;
 using System.Threading;
