@@ -5,6 +5,14 @@ namespace DalleVik.Portable
 {
     public static class StringExtensions
     {
+        /// <summary>
+        /// A VIN has 17 letters and digits, without I, O and Q.
+        /// </summary>
+        public static bool IsValidVin(this string vin)
+        {
+            return vin != null && System.Text.RegularExpressions.Regex.IsMatch(vin, "^[A-HJ-NPR-Z0-9]{17}$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        }
+
         public static string SkuCasing(this string oldString)
         {
             var localString = oldString;

@@ -13,7 +13,7 @@ namespace DalleVik.Portable.Storage
     /// <summary>
     /// Recorded rides; each ride's recorded positions are kept beside it under "positions-{ride Guid}".
     /// </summary>
-    public class RideRecordingRepository : Repository<RideRecording>
+    public class RideRecordingRepository : Repository<RideRecording>, IRideRecordingRepository
     {
         readonly IBlobCache blobCache;
 
