@@ -69,6 +69,8 @@ namespace DalleVik.Portable
                 this.canExecute = canExecute;
         }
 
+        public string CommandName { get { return commandName; } set { commandName = value; } }
+
         public event EventHandler CanExecuteChanged;
 
         public Task LastExecutionStatus { get; private set; }

@@ -29,6 +29,7 @@ namespace DalleVik.Portable.Controls
         None,
         DefaultWhite,
         SkuColor,
+        ThemedWhite,
     }
 
     public enum SkuButtonIconSize

@@ -445,9 +445,9 @@ namespace DalleVik.Portable.Controls
         {
             var skuButtonColorType = SkuButtonColorType.ThemedWhite;
 
-            var skuButtonIconType = SkuButtonIconType.IconLeft;
+            var skuButtonIconType = SkuButtonIconType.Left;
 
-            var button = new SkuButton(skuButtonColorType, skuButtonIconType, autoTextMultiplier:autoFontSize)
+            var button = new SkuButton(skuButtonColorType, skuButtonIconType, autoFontSize:autoFontSize)
             {
                 ButtonId = segmentId,
                 TextDefault = StringExtensions.SkuCasing(segmentText),

@@ -1392,7 +1392,7 @@ namespace DalleVik.Portable.Controls
 
             // The inner button stays transparent. Its command is the only route from a tap into
             // the control's state.
-            button.Command = new CommandEx(async () => await UpdateIsSelectedFromButtonTap(), "tapped", GetType().Name);
+            button.Command = new CommandEx(async () => await UpdateIsSelectedFromButtonTap(), commandName: $"{GetType().Name}.tapped");
         }
 
         private void InitializeDefaultItems()
@@ -1592,7 +1592,7 @@ namespace DalleVik.Portable.Controls
             backgroundImage.SetBinding(
                 Image.SourceProperty,
                 nameof(BackgroundImage),
-                converter: new StringToImageSourceConverter());
+                converter: new StringToImageSourceConverter(false));
 
             // A null, empty or whitespace-only name hides the image layer.
             backgroundImage.SetBinding(
