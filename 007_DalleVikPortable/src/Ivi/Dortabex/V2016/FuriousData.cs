@@ -21,6 +21,10 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2016
         /// </summary>
         public GetDeviceInfoMessageReceipt DeviceInfo { get; set; }
 
+        public Models.FuriousPOI[] Buddies { get; set; }
+
+        public Models.FuriousPOI[] Waypoints { get; set; }
+
 
         #region helper classes/enums/etc
         #region helper classes
