@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using TypeConverterAttribute = Xamarin.Forms.TypeConverterAttribute;
 
 namespace DalleVik.Portable.Controls.Common
 {
