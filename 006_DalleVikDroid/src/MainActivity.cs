@@ -65,6 +65,8 @@ namespace DalleVik.Droid
 			container.Register<IMapProviderVersionService, MapProviderVersionService>();
 			container.Register<IMessagingService, MessagingService>();
 			container.Register<DalleVik.Portable.BluetoothLink.BluetoothService>(new BluetoothLink.AndroidBluetoothService(this));
+			container.Register<Akavache.IBlobCache>(Akavache.BlobCache.LocalMachine);
+			container.Register<Acr.UserDialogs.IUserDialogs>(Acr.UserDialogs.UserDialogs.Instance);
 		}
 
 		partial void LoadApp();
