@@ -4,6 +4,7 @@ using System.Security.Claims;
 using System.Threading;
 using System.Threading.Tasks;
 using Auth0.OidcClient;
+using Splat;
 using IdentityModel.Client;
 using Xamarin.Forms.Internals;
 using IdentityModel.OidcClient;

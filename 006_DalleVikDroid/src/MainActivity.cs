@@ -67,6 +67,8 @@ namespace DalleVik.Droid
 			container.Register<DalleVik.Portable.BluetoothLink.BluetoothService>(new BluetoothLink.AndroidBluetoothService(this));
 			container.Register<Akavache.IBlobCache>(Akavache.BlobCache.LocalMachine);
 			container.Register<Acr.UserDialogs.IUserDialogs>(Acr.UserDialogs.UserDialogs.Instance);
+			container.Register<ILoginUIService, LoginUIService>().AsSingleton();
+			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
 		}
 
 		partial void LoadApp();

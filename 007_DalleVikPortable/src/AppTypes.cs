@@ -58,5 +58,23 @@ namespace DalleVik.Portable
         public string Referrer { get; set; }
 
         public List<string> Roles { get; set; } = new List<string>();
+
+        public string Connection { get; set; }
+
+        public bool EmailVerified { get; set; }
+
+        public string ClientID { get; set; }
+
+        public string Provider { get; set; }
+
+        public string Picture { get; set; }
+
+        public string Nickname { get; set; }
+
+        public List<string> IdentityTypes { get; set; }
+
+        public System.DateTime? CreatedAt { get; set; }
+
+        public string PortalApiCookies { get; set; }
     }
 }

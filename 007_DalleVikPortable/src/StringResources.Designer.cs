@@ -1055,6 +1055,7 @@ namespace DalleVik.Portable {
         public static string RCPlusVehicleLocatorTitle => ResourceManager.GetString("RCPlusVehicleLocatorTitle", resourceCulture);
         public static string RadarWeatherText => ResourceManager.GetString("RadarWeatherText", resourceCulture);
         public static string ReauthBiometricButtonText => ResourceManager.GetString("ReauthBiometricButtonText", resourceCulture);
+        public static string ReauthDoesNotMatch => ResourceManager.GetString("ReauthDoesNotMatch", resourceCulture);
         public static string ReauthOwnerControlsHeader => ResourceManager.GetString("ReauthOwnerControlsHeader", resourceCulture);
         public static string ReauthOwnerControlsIgnitionSecurityHeader => ResourceManager.GetString("ReauthOwnerControlsIgnitionSecurityHeader", resourceCulture);
         public static string ReauthOwnerControlsIgnitionSecurityText => ResourceManager.GetString("ReauthOwnerControlsIgnitionSecurityText", resourceCulture);

@@ -7,5 +7,7 @@ namespace DalleVik.Portable.I18n
         CultureInfo GetCurrentCultureInfo();
 
         void SetLocale(CultureInfo ci);
+
+        string SupportedFormatCultureCode { get; }
     }
 }
