@@ -14,4 +14,19 @@ public abstract class BindableBase: INotifyPropertyChanged
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
+
+    /// <summary>
+    /// Sets the field and raises PropertyChanged when the value differs; returns whether it did.
+    /// </summary>
+    protected bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
+    {
+        if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(storage, value))
+        {
+            return false;
+        }
+
+        storage = value;
+        RaisePropertyChanged(propertyName);
+        return true;
+    }
 }
