@@ -44,5 +44,19 @@ namespace DalleVik.Portable
         {
             return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(text.ToLower());
         }
+
+        // A health value's units as the user reads them: pressure, temperature, speed and distance
+        // follow the user's metric choice, any other unit is shown as sent.
+        public static string GetUnits(this string units)
+        {
+            switch (units.Trim().ToLowerInvariant())
+            {
+                case "psi": case "kpa": return UserUnitsConverter.Units(UserUnits.PsiKpa);
+                case "f": case "c": case "°f": case "°c": case "degf": case "degc": return UserUnitsConverter.Units(UserUnits.oFoC);
+                case "mph": case "kph": case "km/h": return UserUnitsConverter.Units(UserUnits.MphKph);
+                case "mi": case "km": return UserUnitsConverter.Units(UserUnits.MiKm);
+                default: return units;
+            }
+        }
     }
 }
