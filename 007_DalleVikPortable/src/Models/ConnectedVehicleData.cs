@@ -190,7 +190,7 @@ namespace DalleVik.Portable.Models
             /// <summary>
             /// Stays TcuNotAvailable until a status is assigned.
             /// </summary>
-            private VehicleIgnitionSecurityStatus _VehicleIgnitionSecurityStatus = VehicleIgnitionSecurityStatus.TcuNotAvailable;
+            private VehicleIgnitionSecurityStatus _VehicleIgnitionSecurityStatus = VehicleIgnitionSecurityStatus.Empty;
             public VehicleIgnitionSecurityStatus IgnitionSecurityStatus
             {
                 get { return _VehicleIgnitionSecurityStatus; }
@@ -472,7 +472,7 @@ namespace DalleVik.Portable.Models
                 }
             }
 
-            private RemoteWakeStateModifiers _tcuRemoteWakeStateModifier = RemoteWakeStateModifiers.Unknown;
+            private RemoteWakeStateModifiers _tcuRemoteWakeStateModifier = RemoteWakeStateModifiers.None;
             public RemoteWakeStateModifiers TcuRemoteWakeStateModifier
             {
                 get { return _tcuRemoteWakeStateModifier; }
@@ -600,8 +600,8 @@ namespace DalleVik.Portable.Models
 
             public void AddEligibleCommandCode(VehicleCommandCodes commandCode, string modifier = "None")
             {
-                // Unknown is never stored, so it never counts as supported.
-                if (commandCode == VehicleCommandCodes.Unknown)
+                // Undefined is never stored, so it never counts as supported.
+                if (commandCode == VehicleCommandCodes.Undefined)
                     return;
 
                 if (!EligibleCommandCodes.ContainsKey(commandCode))
@@ -616,8 +616,8 @@ namespace DalleVik.Portable.Models
 
             public void RemoveEligibleCommandCode(VehicleCommandCodes commandCode)
             {
-                // Unknown is ignored here too. Removing a code that is absent does nothing.
-                if (commandCode == VehicleCommandCodes.Unknown)
+                // Undefined is ignored here too. Removing a code that is absent does nothing.
+                if (commandCode == VehicleCommandCodes.Undefined)
                     return;
 
                 if (EligibleCommandCodes.ContainsKey(commandCode))

@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Models
     /// so a no-op assignment neither sets IsChanged nor raises PropertyChanged. Many read-only
     /// members are views over the Properties dictionary and the single GaugeConfiguration.
     /// </summary>
-    public class Equipment : ModelBase, ICloneable<Equipment>, IGarageable, IBluetoothLEEnabled
+    public class Equipment : ModelBase, ICloneable<Equipment>, IGarageable, IBluetoothLEEnabled, Synchronizer2.ISynchronizable
     {
         AppSku appSku;
         public AppSku AppSku
@@ -787,8 +787,7 @@ namespace DalleVik.Portable.Models
         }
 
         /// <summary>
-        /// Getter-only: the value is written out on serialize but never read back into this
-        /// property. It survives a round trip only inside Properties.
+        /// Kept inside Properties, so it survives a round trip with that dictionary.
         /// </summary>
         [JsonPropertyAttribute("bleDeviceIdentifier")]
         public virtual string BleDeviceIdentifier
@@ -796,6 +795,10 @@ namespace DalleVik.Portable.Models
             get
             {
                 return Properties.GetPropertyValue<string>("bleDeviceIdentifier");
+            }
+            set
+            {
+                Properties.SetPropertyValue("bleDeviceIdentifier", value);
             }
         }
 

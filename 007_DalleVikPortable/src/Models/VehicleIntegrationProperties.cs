@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Models
     /// new value differs, so assigning the same value does not refresh the UI.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class VehicleIntegrationProperties : ICloneable<VehicleIntegrationProperties>
+    public class VehicleIntegrationProperties : ModelBase, ICloneable<VehicleIntegrationProperties>
     {
         private HelmetBehaviorsEnum helmetDetectionBehavior;
         private int? restartLockDelay;

@@ -628,6 +628,87 @@ namespace DalleVik.Portable.Models.Gauge
         #region Private Methods
 
         /// <summary>
+        /// Rebuilds Gauges: one gauge per health value of the model health set, filled from the telemetry reading
+        /// that its threshold key names (the tire keys share one tire gauge), then the DTC gauge, ordering and grouping.
+        /// </summary>
+        private void ConfigureGauges()
+        {
+            safeMutex.Wait();
+            try
+            {
+                Gauges.Clear();
+                var telemetry = ConnectedDataProperties?.ConnectedTelemetryProperties?.TelemetryDictionary();
+                HasNotConnected = telemetry == null;
+                TirePressureGaugeValues tireGauge = null;
+                foreach (var healthValue in ConnectedDataProperties?.ModelHealthSet?.EquipmentHealthValues ?? new List<VehicleHealthValue>())
+                {
+                    var key = healthValue.Thresholds?.HealthValueKey;
+                    if (TireReading(telemetry, key) is ValueTelemetry<double> tire)
+                    {
+                        if (tireGauge == null)
+                            Gauges.Add(tireGauge = new TirePressureGaugeValues { DisplayName = healthValue.DisplayName });
+                        tireGauge.ApplyTelemetryValue(tire, healthValue);
+                        tireGauge.Timestamp = tire.TimestampUTCDateTime;
+                        continue;
+                    }
+
+                    var gauge = new GaugeValues(healthValue) { ConnectedDataProperties = ConnectedDataProperties };
+                    key = key?.ToUpper();
+                    if (key != null && telemetry != null && telemetry.TryGetValue(key, out var reading) && reading != null)
+                    {
+                        if (reading is ValueTelemetry<double> number)
+                        {
+                            gauge.Value = (float)number.Value;
+                            gauge.Timestamp = number.TimestampUTCDateTime;
+                            if (key == nameof(VehicleTelemetry.EvChargeStatus).ToUpper())
+                                gauge.DisplayValue = ConvertChargeStatus(number.Value);
+                        }
+                        else if (reading is TelemetryBase other)
+                            gauge.Timestamp = other.TimestampUTCDateTime;
+
+                        if (this is GeneratorGaugeConfiguration)
+                            SetGeneratorGaugeValues(telemetry, key, gauge);
+                    }
+                    Gauges.Add(gauge);
+                }
+
+                ConfigureDtcGauge();
+                OrderAndGroupGauges();
+                DefaultGauges = Gauges.Where(g => g.IsDefault).ToList();
+                AdditionalGauges = Gauges.Count - DefaultGauges.Count;
+            }
+            finally
+            {
+                safeMutex.Release();
+            }
+        }
+
+        /// <summary>
+        /// The tire threshold keys (AdditionalTelemetryConsts.TirePressureTelemetryConsts) name one side of the tire
+        /// pressure reading, as TirePressureGaugeValues reads them.
+        /// </summary>
+        private static ValueTelemetry<double> TireReading(IDictionary<string, object> telemetry, string key)
+        {
+            if (telemetry == null || !telemetry.TryGetValue(nameof(VehicleTelemetry.TirePressure).ToUpper(), out var reading)
+                || !(reading is TirePressureValueTelemetry tires))
+                return null;
+            double? value;
+            switch (key)
+            {
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.Front:
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.FrontMult: value = tires.Front; break;
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.FrontLeft: value = tires.FrontLeft; break;
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.FrontRight: value = tires.FrontRight; break;
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.Rear:
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.RearMult: value = tires.Rear; break;
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.RearLeft: value = tires.RearLeft; break;
+                case AdditionalTelemetryConsts.TirePressureTelemetryConsts.RearRight: value = tires.RearRight; break;
+                default: return null;
+            }
+            return value.HasValue ? new ValueTelemetry<double> { Value = value.Value, TimestampSeconds = tires.TimestampSeconds, TimestampUTCDateTime = tires.TimestampUTCDateTime } : null;
+        }
+
+        /// <summary>
         /// Applies one generator health value to gaugeValue. telemetryDictionary must hold
         /// healthValueKey, since the indexer is read without a check. gaugeValue must be a
         /// GaugeValues, since the power-output branch casts it. Keys other than engine temperature

@@ -91,6 +91,10 @@ namespace DalleVik.Portable.Models.Gauge
 
         public int DisplayValueFontSize { get; set; } = 28;
 
+        public Color? DisplayValueColor { get; set; }
+
+        public Color? SpecificGaugeColor { get; set; }
+
 
         public string DisplayName { get; set; }
 

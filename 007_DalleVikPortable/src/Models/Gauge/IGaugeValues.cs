@@ -50,6 +50,8 @@ namespace DalleVik.Portable.Models.Gauge
         /// Font size applied to the DisplayValue text; settable, unlike Units or IsCircle.
         /// </summary>
         int DisplayValueFontSize { get; set; }
+
+        Xamarin.Forms.Color? DisplayValueColor { get; set; }
         /// <summary>
         /// Gets the units of the value.
         /// </summary>

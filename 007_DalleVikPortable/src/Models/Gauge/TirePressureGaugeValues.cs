@@ -49,6 +49,8 @@ namespace DalleVik.Portable.Models.Gauge
 
         public int DisplayValueFontSize { get; set; } = 28;
 
+        public Color? DisplayValueColor { get; set; }
+
         public System.DateTime? Timestamp { get; set; }
 
         public string TimestampDisplayValue

@@ -56,7 +56,7 @@ namespace DalleVik.Portable.Services.Share
                 return;
             }
 
-            nativeShareService.Share(url: url, subject: title);
+            nativeShareService.Share(url, title);
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
             return evFuelGaugeValue.HasValue;
         }
 
-        public static (bool? Front, bool? FrontLeft, bool? FrontRight, bool? Rear, bool? RearLeft, bool? RearRight)
+        public static (bool? FrontLow, bool? FrontLeftLow, bool? FrontRightLow, bool? RearLow, bool? RearLeftLow, bool? RearRightLow)
             TirePressureLowIndicators(this VehicleTelemetry telemetry)
         {
             return (telemetry?.GetProperty<bool?>("tirePressureLowIndicators_Front"),

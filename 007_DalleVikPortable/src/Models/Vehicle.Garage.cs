@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models.Gauge;
+
+namespace DalleVik.Portable.Models
+{
+	/// <summary>
+	/// The vehicle as a garage member: its connected data, gauges, features and schedule, as the garage services fill them.
+	/// </summary>
+	public partial class Vehicle : IGarageable
+	{
+		AppSku appSku;
+		VehicleBrand? brand;
+		VehicleClassCode? classCode;
+		string modelId;
+		bool? isConnectedEligible;
+		bool? isConnectedEquipment;
+		bool vehicleIsAssociatedWithAppSku = true;
+		bool hasDisplay = true;
+		bool isGeofenceEnabled;
+		ConnectedVehicleData connectedVehicleData;
+		VehicleIntegrationProperties vehicleIntegrationProperties = new VehicleIntegrationProperties();
+		VehicleData vehicleData;
+		MaintenanceSchedule maintenanceSchedule;
+		List<VehicleDiagnosticTroubleCodes> diagnosticCodes;
+		List<string> gaugeConfigurationPermission;
+		FCSModelPlatform fcsModelPlatform;
+		GaugeConfiguration gaugeConfiguration;
+		ObservableCollection<MaintenanceServiceRecord> maintenanceServiceRecords = new ObservableCollection<MaintenanceServiceRecord>();
+
+		bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, value))
+				return false;
+			field = value;
+			IsChanged = true;
+			OnPropertyChanged(propertyName);
+			return true;
+		}
+
+		public AppSku AppSku { get => appSku; set => Set(ref appSku, value); }
+		public VehicleBrand? Brand { get => brand; set => Set(ref brand, value); }
+		public VehicleClassCode? ClassCode { get => classCode; set => Set(ref classCode, value); }
+		public string ModelId { get => modelId; set => Set(ref modelId, value); }
+		public bool? IsConnectedEligible { get => isConnectedEligible; set => Set(ref isConnectedEligible, value); }
+		public bool? IsConnectedEquipment { get => isConnectedEquipment; set => Set(ref isConnectedEquipment, value); }
+		public bool VehicleIsAssociatedWithAppSku { get => vehicleIsAssociatedWithAppSku; set => Set(ref vehicleIsAssociatedWithAppSku, value); }
+		public bool HasDisplay { get => hasDisplay; set => Set(ref hasDisplay, value); }
+		public bool IsGeofenceEnabled { get => isGeofenceEnabled; set => Set(ref isGeofenceEnabled, value); }
+		public VehicleIntegrationProperties VehicleIntegrationProperties { get => vehicleIntegrationProperties; set => Set(ref vehicleIntegrationProperties, value); }
+		public VehicleData VehicleData { get => vehicleData; set => Set(ref vehicleData, value); }
+		public MaintenanceSchedule MaintenanceSchedule { get => maintenanceSchedule; set => Set(ref maintenanceSchedule, value); }
+		public List<VehicleDiagnosticTroubleCodes> DiagnosticCodes { get => diagnosticCodes; set => Set(ref diagnosticCodes, value); }
+		public List<string> GaugeConfigurationPermission { get => gaugeConfigurationPermission; set => Set(ref gaugeConfigurationPermission, value); }
+		public FCSModelPlatform FCSModelPlatform { get => fcsModelPlatform; set => Set(ref fcsModelPlatform, value); }
+
+		public ConnectedVehicleData ConnectedVehicleData
+		{
+			get => connectedVehicleData;
+			set
+			{
+				if (Set(ref connectedVehicleData, value))
+					OnPropertyChanged(nameof(ConnectedDataProperties));
+			}
+		}
+
+		[JsonIgnore]
+		public IConnectedData ConnectedDataProperties => ConnectedVehicleData;
+
+		/// <summary>
+		/// Connected vehicles report their location to the cloud; the others are not polled.
+		/// </summary>
+		[JsonIgnore]
+		public bool ShouldPollForLocation => IsConnectedEquipment == true;
+
+		[JsonIgnore]
+		public string ModelHealthSetIdentifier => ModelId;
+
+		[JsonIgnore]
+		public string PrimaryImageUrl => imageUrls?.FirstOrDefault();
+
+		[JsonIgnore]
+		public string PlaceholderSilhouette => $"Ghost{AppConfig.AppSku}.png";
+
+		[JsonIgnore]
+		public GaugeConfigurationType? GaugeConfigurationType => this.GetGaugeConfigurationType();
+
+		[JsonIgnore]
+		public GaugeConfiguration GaugeConfiguration { get => gaugeConfiguration; set => Set(ref gaugeConfiguration, value); }
+
+		int? IGarageable.ModelYear => int.TryParse(ModelYear, out var year) ? year : (int?)null;
+
+		ObservableCollection<MaintenanceServiceRecord> IGarageable.MaintenanceRecords
+		{
+			get => maintenanceServiceRecords;
+			set => Set(ref maintenanceServiceRecords, value, nameof(MaintenanceRecords));
+		}
+
+		public void ApplyNewTelemetryValues(IConnectedTelemetry connectedTelemetry)
+		{
+			if (ConnectedDataProperties == null || connectedTelemetry == null)
+				return;
+
+			ConnectedDataProperties.ApplyConnectedTelemetryValues(connectedTelemetry);
+			GaugeConfiguration = this.GetGaugeConfiguration();
+		}
+
+		public IConnectedLocation GetLastRecordedLocationIfExists() => ConnectedDataProperties?.LastRecordedLocation;
+	}
+}
