@@ -1,3 +1,5 @@
+using DalleVik.Portable.Services.Geocoding;
+
 namespace DalleVik.Portable
 {
     public class ConnectionChangedMessage

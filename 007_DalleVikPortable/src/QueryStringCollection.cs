@@ -9,6 +9,12 @@ namespace DalleVik.Portable
 	{
         public QueryStringCollection() { }
 
+        public QueryStringCollection(IEnumerable<KeyValuePair<string, string>> args)
+        {
+            foreach (var arg in args)
+                this[arg.Key] = arg.Value;
+        }
+
         public override string ToString()
         {
             int count = Count;

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Models.RidingCondition;
 
 namespace DalleVik.Portable
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DalleVik.Portable.Core.Location;
 using DalleVik.Portable.Models;
 
 namespace DalleVik.Portable

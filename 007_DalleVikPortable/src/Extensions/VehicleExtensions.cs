@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DalleVik.Portable.Config;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.RemoteOperations;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;

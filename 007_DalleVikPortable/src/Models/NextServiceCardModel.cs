@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using MongoDB.Bson;
 using DalleVik.Portable.Common.Events;
+using RoleService.Contracts;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.PageModels.Maintenance;

@@ -168,6 +168,14 @@ namespace DalleVik.Portable.Models
 		}
 
 		/// <summary>
+		/// The waypoint as a planned-ride stop; RidePlanningService.LoadModelForStop finds it again by "waypoint".
+		/// </summary>
+		public virtual V2.PlannedRideFeature ToPlannedRideFeature()
+		{
+			return V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, "waypoint");
+		}
+
+		/// <summary>
 		/// Keeps subscribers out of the serialized state.
 		/// </summary>
 		[field: NonSerialized] public event PropertyChangedEventHandler PropertyChanged;

@@ -14,7 +14,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
         HttpClient httpClient;
         public HttpRequestElements()
         {
-		    QueryStringArgs = new Extensions.QueryStringCollection();
+		    QueryStringArgs = new QueryStringCollection();
             Headers = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
 			HttpTimeoutLength = 10000;
 			httpClient = AppIoC.Resolve<HttpClient>();
@@ -23,7 +23,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
         public string Method {get;set;}
         public string URL {get;set;}
         public string Version {get;set;}
-        public Extensions.QueryStringCollection QueryStringArgs {get;set;}
+        public QueryStringCollection QueryStringArgs {get;set;}
         public Dictionary<string, string> Headers {get;set;}
         public int BodySize {get;set;}
         public byte[] BodyData {get;set;}

@@ -62,5 +62,20 @@ namespace DalleVik.Portable.Models.Search
 				}
 			}
 		}
+
+		private Address _address;
+		public Address Address
+		{
+			get { return _address; }
+			set
+			{
+				if (!object.Equals(_address, value))
+				{
+					_address = value;
+					IsChanged = true;
+					OnPropertyChanged(nameof(Address));
+				}
+			}
+		}
 	}
 }
