@@ -266,7 +266,12 @@ namespace TinyIoC
                     || CanResolve(p.ParameterType)));
             if (constructor == null)
             {
-                throw new TinyIoCResolutionException(type);
+                // The first parameter of the widest constructor that can't be supplied says why.
+                var missing = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()?
+                    .GetParameters().FirstOrDefault(p => !parameters.ContainsKey(p.Name) && !CanResolve(p.ParameterType));
+                Exception inner = null;
+                try { if (missing != null) Resolve(missing.ParameterType, null, null); } catch (Exception e) { inner = e; }
+                throw new TinyIoCResolutionException(type, inner);
             }
 
             var args = constructor.GetParameters()

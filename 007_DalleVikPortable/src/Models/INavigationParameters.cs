@@ -1,7 +1,7 @@
 namespace DalleVik.Portable.Models
 {
     /// <summary>The parameters handed to a page model on navigation.</summary>
-    public interface INavigationParameters
+    public interface INavigationParameters : IParameters
     {
         void Add(string key, object value);
 

@@ -9,7 +9,6 @@ namespace DalleVik.Portable.PageModels
 	using DalleVik.Portable.Models;
 	using DalleVik.Portable.Services;
 	using DalleVik.Portable.Storage;
-	using DalleVik.Portable.Types;
 
 	using XLabs.Platform.Services;
 
