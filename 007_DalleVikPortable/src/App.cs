@@ -70,6 +70,11 @@ namespace DalleVik.Portable
         /// </summary>
         public static LocalyticsXamarin.Forms.ILocalyticsXamarinForms Localytics => IoCContainer.Resolve<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>();
 
+        /// <summary>
+        /// The ride type a profile without one starts with: the app's own SKU.
+        /// </summary>
+        public static AppSku GetDefaultRideType(ITimeService timeService) => AppConfig.AppSku;
+
         public static Queue<string> RecentAnalyticEvents
         {
             get

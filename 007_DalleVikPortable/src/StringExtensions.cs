@@ -13,6 +13,11 @@ namespace DalleVik.Portable
             return vin != null && System.Text.RegularExpressions.Regex.IsMatch(vin, "^[A-HJ-NPR-Z0-9]{17}$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
+        public static string RemoveNonLatinCharacters(this string text)
+        {
+            return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, @"[^\u0000-\u024F]", string.Empty);
+        }
+
         public static string SkuCasing(this string oldString)
         {
             var localString = oldString;

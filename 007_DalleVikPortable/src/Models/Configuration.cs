@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Splat;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -23,6 +24,11 @@ namespace DalleVik.Portable.Models
         /// Low zoom, so the starting view shows most of the continent around the center point.
         /// </summary>
         private const float UsZoom = 2.9f;
+
+        /// <summary>
+        /// How long a group rider may send nothing before showing as disconnected, unless the remote app config says otherwise.
+        /// </summary>
+        public const int DefaultGroupRideMaxInactivePeriodSeconds = 300;
 
         static string _logFileSpec;
 
@@ -159,6 +165,22 @@ namespace DalleVik.Portable.Models
         }
 
 
+        Dictionary<string, DateTime> _lastSynchronizedIndividual = new Dictionary<string, DateTime>();
+        /// <summary>
+        /// The last sync time of each synchronized type, by the type's full name.
+        /// </summary>
+        public Dictionary<string, DateTime> LastSynchronizedIndividual { get { return _lastSynchronizedIndividual; } set { if (this._lastSynchronizedIndividual != value) { _lastSynchronizedIndividual = value; IsChanged = true; OnPropertyChanged("LastSynchronizedIndividual"); } } }
+
+        AppSku _currentRideType;
+        public AppSku CurrentRideType { get { return _currentRideType; } set { if (this._currentRideType != value) { _currentRideType = value; IsChanged = true; OnPropertyChanged("CurrentRideType"); } } }
+
+        bool _hasSelectedRideType;
+        public bool HasSelectedRideType { get { return _hasSelectedRideType; } set { if (this._hasSelectedRideType != value) { _hasSelectedRideType = value; IsChanged = true; OnPropertyChanged("HasSelectedRideType"); } } }
+
+        DateTime _currentRideTypeLastModifiedDate;
+        public DateTime CurrentRideTypeLastModifiedDate { get { return _currentRideTypeLastModifiedDate; } set { if (this._currentRideTypeLastModifiedDate != value) { _currentRideTypeLastModifiedDate = value; IsChanged = true; OnPropertyChanged("CurrentRideTypeLastModifiedDate"); } } }
+
+
         /// <summary>
         /// What token we use to explicitly tell Auth0 the URI to use in its redirect back after its done
         /// and how we terminate any lingering Auth0 browser SSO cookies
@@ -187,6 +209,17 @@ namespace DalleVik.Portable.Models
             SelectedVehicleGuid = null;
             BuddyTrackingOn = false;
             BuddyTrackShowMeToNonBuddies = true;
+        }
+
+        /// <summary>
+        /// Back to a fresh install's settings: Initialize's defaults, no sync dates, no chosen ride type.
+        /// </summary>
+        public void Reset()
+        {
+            Initialize();
+            LastSynchronizedIndividual = new Dictionary<string, DateTime>();
+            CurrentRideType = AppSku.NONE;
+            HasSelectedRideType = false;
         }
 		#endregion persisted members
 

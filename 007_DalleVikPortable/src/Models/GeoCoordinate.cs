@@ -36,6 +36,8 @@ namespace DalleVik.Portable.Models
 
 		}
 
+		public static explicit operator Position(GeoCoordinate coordinate) => new Position(coordinate);
+
 		/// <summary>
 		/// Gets or sets the latitude in decimal degrees.
 		/// </summary>

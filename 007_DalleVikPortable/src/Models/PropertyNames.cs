@@ -6,6 +6,8 @@ namespace DalleVik.Portable.Models
         public const string AddressFormattedForCell = "AddressFormattedForCell";
         public const string AddressId = "AddressId";
         public const string AddressLine = "AddressLine";
+        public const string AddressLine1 = "AddressLine1";
+        public const string AddressLine2 = "AddressLine2";
         public const string AddressPreferredTitle = "AddressPreferredTitle";
         public const string AppSku = "AppSku";
         public const string Area = "Area";

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -136,6 +137,33 @@ namespace DalleVik.Portable.Models
 			get { return userProfileDetail; }
 			set { userProfileDetail = value; }
 		}
+
+		public AppSku CurrentRideType { get; set; }
+		public string RiderNickname { get; set; }
+		public string RiderPhoneNumber { get; set; }
+		public bool RiderIsPhoneShared { get; set; }
+		public bool RiderIsAnonymousLocationShared { get; set; }
+		public ObservableCollection<string> PreferredDealerIds { get; set; }
+		public string EulaVersion { get; set; }
+		public List<AcceptedEula> AcceptedEulas { get; set; }
+		public NotificationPreferences NotifyRecommendedMaintenance { get; set; }
+		public DateTime? RiderProfileLastModifiedDate { get; set; }
+		public bool UseMetricUnits { get; set; }
+		public List<GroupRide.Group> Groups { get; set; }
+		public List<Notifications.ProfileNotificationSettings> Settings { get; set; }
+		public EntityColor ProfileColor { get; set; }
+
+		/// <summary>
+		/// The rider profile fields kept on the user, as a profile (a new copy on each read).
+		/// </summary>
+		[JsonIgnore]
+		public RiderProfile RiderProfile => new RiderProfile
+		{
+			CurrentRideType = CurrentRideType, Nickname = RiderNickname, PhoneNumber = RiderPhoneNumber, IsPhoneNumberShared = RiderIsPhoneShared,
+			IsLocationShared = RiderIsAnonymousLocationShared, PreferredDealerIds = PreferredDealerIds ?? new ObservableCollection<string>(), EulaVersion = EulaVersion,
+			AcceptedEulas = AcceptedEulas, NotifyRecommendedMaintenance = NotifyRecommendedMaintenance ?? new NotificationPreferences(),
+			UseMetricUnits = UseMetricUnits, Name = Name, Groups = Groups, Settings = Settings, RiderColor = ProfileColor, LastModifiedDate = RiderProfileLastModifiedDate,
+		};
 
 		bool hasSeenGemDisclaimer;
 		public bool HasSeenGemDisclaimer

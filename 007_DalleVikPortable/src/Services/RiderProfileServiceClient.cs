@@ -257,7 +257,7 @@ namespace DalleVik.Portable.Services
         {
             using (var response = await this.MakeGetRequest(controllerName, tokenSource))
             {
-                if (this.HasContent(response))
+                if (HasContent(response))
                 {
                     var remoteResult = (await response.DeserializeResponse<RiderProfileDto>());
 
