@@ -12,6 +12,7 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Device;
 using DalleVik.Portable.Services.Medallia;
 using DalleVik.Portable.Services.Notification;
+using DalleVik.Portable.Storage;
 using LocalyticsXamarin.Forms;
 using TinyIoC;
 using Xamarin.Forms;
@@ -69,6 +70,8 @@ namespace DalleVik.Droid
 			container.Register<Acr.UserDialogs.IUserDialogs>(Acr.UserDialogs.UserDialogs.Instance);
 			container.Register<ILoginUIService, LoginUIService>().AsSingleton();
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
+			container.Register<IAuthRepository, DroidAuthRepository>();
+			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
 		}
 
 		partial void LoadApp();

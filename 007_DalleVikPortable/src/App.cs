@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using DalleVik.Portable.BluetoothFurious;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
 using Splat;
 using Xamarin.Forms;
 using DalleVik.Portable.Entities;
@@ -29,6 +32,21 @@ namespace DalleVik.Portable
             // Only messages sent with the same empty-string key reach this handler.
             MessagingCenter.Subscribe<AnalyticsTrackedMessage>(this, string.Empty, this.PostAnalyticsEvent);
 
+            TinyIoCContainer.Current.Register<Prism.Events.IEventAggregator, Prism.Events.EventAggregator>();
+            TinyIoCContainer.Current.Register<IEventHub, EventHub>();
+            TinyIoCContainer.Current.Register<IThreadInvocationHelper, ThreadInvocationHelper>();
+            TinyIoCContainer.Current.Register<IXamarinEssentialsService, XamarinEssentialsService>();
+            TinyIoCContainer.Current.Register<IConnectivity, EssentialsConnectivityWrapper>();
+            TinyIoCContainer.Current.Register<ITimeService, TimeService>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<User>, UserRepository>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<Configuration>, ConfigurationRepository>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<ConfigurableFeatureFlags>, ConfigurableFeatureFlagsRepository>();
+            TinyIoCContainer.Current.Register<IConfigurationService, ConfigurationService>();
+            TinyIoCContainer.Current.Register<IFeatureService, FeatureService>();
+            TinyIoCContainer.Current.Register<IAuthStateService, PublicAuthStateService>();
+            TinyIoCContainer.Current.Register<IServerLogServiceClient, ServerLogServiceClient>();
+            TinyIoCContainer.Current.Register<IRiderProfileServiceClient, RiderProfileServiceClient>();
+            TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();
             TinyIoCContainer.Current.Register<IVehicleServiceClient, VehicleServiceClient>();
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();

@@ -33,9 +33,9 @@ namespace DalleVik.Portable.Storage
 
             var authState = await authRepository.TryGet();
 
-            // A stored state whose CurrentState is notLoggedIn is treated like no record, and the
+            // A stored state whose CurrentState is None is treated like no record, and the
             // caller gets null.
-            if (authState != null && authState.CurrentState() != DataAuthState.notLoggedIn) {
+            if (authState != null && authState.CurrentState() != AuthenticationState.None) {
                 this.Log().Info($"[AuthState] Get from {authRepository.GetType().Name} : {authState.CurrentState()}");
                 return authState;
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Akavache;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Splat;
@@ -32,6 +33,10 @@ namespace DalleVik.Portable.Storage
         {
             this.blobCache = blobCache;
             repository = new Repository<T> (blobCache);
+        }
+
+        public SingletonRepository (IBlobCache blobCache, IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this (blobCache)
+        {
         }
 
         public async Task<bool> Any ()
