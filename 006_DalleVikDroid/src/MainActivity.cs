@@ -72,6 +72,9 @@ namespace DalleVik.Droid
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
 			container.Register<IAuthRepository, DroidAuthRepository>();
 			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
+			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
+			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);
+			container.Register<XLabs.Platform.Services.INetwork, XLabs.Platform.Services.Network>();
 		}
 
 		partial void LoadApp();

@@ -47,6 +47,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IServerLogServiceClient, ServerLogServiceClient>();
             TinyIoCContainer.Current.Register<IRiderProfileServiceClient, RiderProfileServiceClient>();
             TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
+            TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();
             TinyIoCContainer.Current.Register<IVehicleServiceClient, VehicleServiceClient>();
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();

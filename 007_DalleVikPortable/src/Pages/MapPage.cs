@@ -7,7 +7,6 @@ using XLabs.Platform.Device;
 using XLabs.Enums;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
-using DalleVik.Portable.Presenters;
 using DalleVik.Portable.Services;
 using Splat;
 
