@@ -38,6 +38,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IXamarinEssentialsService, XamarinEssentialsService>();
             TinyIoCContainer.Current.Register<IConnectivity, EssentialsConnectivityWrapper>();
             TinyIoCContainer.Current.Register<ITimeService, TimeService>();
+            TinyIoCContainer.Current.Register(typeof(IInMemoryDataCache<>), typeof(InMemoryDataCache<>)).AsSingleton();
             TinyIoCContainer.Current.Register<ISingletonRepository<User>, UserRepository>();
             TinyIoCContainer.Current.Register<ISingletonRepository<Configuration>, ConfigurationRepository>();
             TinyIoCContainer.Current.Register<ISingletonRepository<ConfigurableFeatureFlags>, ConfigurableFeatureFlagsRepository>();

@@ -28,6 +28,7 @@ namespace TinyIoC
         {
             private readonly object gate = new object();
             internal Func<TinyIoCContainer, NamedParameterOverloads, object> Create;
+            internal Type Implementation;
             internal bool Singleton;
             internal bool HasInstance;
             internal object Instance;
@@ -35,6 +36,12 @@ namespace TinyIoC
             public RegisterOptions AsSingleton()
             {
                 Singleton = true;
+                return this;
+            }
+
+            internal RegisterOptions WithLifetime(bool singleton)
+            {
+                Singleton = singleton;
                 return this;
             }
 
@@ -89,6 +96,9 @@ namespace TinyIoC
             }
         }
 
+        // An open generic (IFoo<>, Foo<>) gives each closed type its own registration, with the open one's lifetime.
+        public RegisterOptions Register(Type registerType, Type registerImplementation) => Add(registerType, null, registerImplementation);
+
         public RegisterOptions Register<TImplementation>() where TImplementation : class
             => Add(typeof(TImplementation), null, typeof(TImplementation));
 
@@ -130,7 +140,7 @@ namespace TinyIoC
         private object Resolve(Type resolveType, string name, NamedParameterOverloads parameters)
         {
             parameters = parameters ?? new NamedParameterOverloads();
-            var options = (name == null ? null : Find(resolveType, name)) ?? Find(resolveType, null);
+            var options = (name == null ? null : Find(resolveType, name)) ?? Find(resolveType, null) ?? Closed(resolveType);
             try
             {
                 if (options != null)
@@ -214,6 +224,7 @@ namespace TinyIoC
                 // An interface or abstract type is shared by default; a concrete type gets a new object on each resolve.
                 Singleton = registerType.IsInterface || registerType.IsAbstract,
                 Create = implementationType == null ? null : (c, p) => c.Construct(implementationType, p),
+                Implementation = implementationType,
             };
             lock (registrations)
             {
@@ -232,6 +243,20 @@ namespace TinyIoC
             }
         }
 
+        private RegisterOptions Closed(Type type)
+        {
+            var open = type.IsGenericType ? Find(type.GetGenericTypeDefinition(), null) : null;
+            if (open?.Implementation == null || !open.Implementation.IsGenericTypeDefinition)
+            {
+                return null;
+            }
+
+            lock (registrations)
+            {
+                return Find(type, null) ?? Add(type, null, open.Implementation.MakeGenericType(type.GetGenericArguments())).WithLifetime(open.Singleton);
+            }
+        }
+
         private List<RegisterOptions> Registered(Type type)
         {
             lock (registrations)
@@ -242,7 +267,7 @@ namespace TinyIoC
 
         private bool CanResolve(Type type)
         {
-            if (Find(type, null) != null)
+            if (Find(type, null) != null || (type.IsGenericType && Find(type.GetGenericTypeDefinition(), null)?.Implementation != null))
             {
                 return true;
             }
