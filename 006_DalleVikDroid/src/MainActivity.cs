@@ -71,6 +71,7 @@ namespace DalleVik.Droid
 			container.Register<ILoginUIService, LoginUIService>().AsSingleton();
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
 			container.Register<IAuthRepository, DroidAuthRepository>();
+			container.Register<DalleVik.Portable.I18n.ILocalizationService, DroidLocalizationService>();
 			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);
