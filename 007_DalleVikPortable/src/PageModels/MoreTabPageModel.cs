@@ -24,7 +24,6 @@ namespace DalleVik.Portable.PageModels
         private CommandEx logoutCommand;
         private AuthenticationStateMachine authenticationStateMachine;
         private OfflineMapManager mapManager;
-        private ServiceClientBase serviceClientBase;
         private RideRecordingRepository rideRepository;
         private RideRecordingServiceBase rideRecordingService;
         private WaypointRepository waypointRepository;
@@ -44,7 +43,6 @@ namespace DalleVik.Portable.PageModels
                 TroubleCodeRepository troubleCodeRepository,
                 DalleVik.Portable.Models.AuthenticationStateMachine authenticationStateMachine, 
                 OfflineMapManager mapManager,
-                ServiceClientBase serviceClientBase,
                 ISynchronizer synchronizer,
                 XLabs.Platform.Services.INetwork network,
                 DalleVik.Portable.BluetoothLink.ILinkDataHandler linkDataHandler)
@@ -55,7 +53,6 @@ namespace DalleVik.Portable.PageModels
             this.userRepository = userRepository;
             this.authenticationStateMachine = authenticationStateMachine;
             this.buddyTrackService = buddyTrackService;
-            this.serviceClientBase = serviceClientBase;
             this.mapManager = mapManager;
             this.rideRepository = rideRepository;
             this.rideRecordingService = rideRecordingService;
