@@ -206,6 +206,7 @@ namespace DalleVik.Portable
 		public static Color BorderColor => Color.FromHex("CCCCCC");
 		public static Color BottomDrawerSeparator => Color.FromHex("E0E0E0");
 		public static Color ButtonDisabled => Color.FromHex("B2B2B2");
+		public static Color ClearButtonDisabled => Color.Transparent;
 		public static Color CheckBoxSkuColor => Color.FromHex("0079C1");
 		public static Color DefaultViewGray => Color.FromHex("F2F2F2");
 		public static Color DisabledIconGray => Color.FromHex("C7C7CC");

@@ -840,6 +840,7 @@ namespace DalleVik.Portable {
         public static string LocationNotFoundMessage => ResourceManager.GetString("LocationNotFoundMessage", resourceCulture);
         public static string LocationNotFoundTitle => ResourceManager.GetString("LocationNotFoundTitle", resourceCulture);
         public static string LocationPermissionBLERationale => ResourceManager.GetString("LocationPermissionBLERationale", resourceCulture);
+        public static string LocalStoragePermissionRationale => ResourceManager.GetString("LocalStoragePermissionRationale", resourceCulture);
         public static string LocationPermissionRationale => ResourceManager.GetString("LocationPermissionRationale", resourceCulture);
         public static string LocationServiceForNavigationDescription => ResourceManager.GetString("LocationServiceForNavigationDescription", resourceCulture);
         public static string LocationServiceForNavigationWarningMessage => ResourceManager.GetString("LocationServiceForNavigationWarningMessage", resourceCulture);
@@ -965,6 +966,7 @@ namespace DalleVik.Portable {
         public static string PlannedRideDetailViewMinutes => ResourceManager.GetString("PlannedRideDetailViewMinutes", resourceCulture);
         public static string PlannedRideDetailViewPortalText => ResourceManager.GetString("PlannedRideDetailViewPortalText", resourceCulture);
         public static string PlannedRides => ResourceManager.GetString("PlannedRides", resourceCulture);
+        public static string PleaseGrantLocalStoragePermissionMessage => ResourceManager.GetString("PleaseGrantLocalStoragePermissionMessage", resourceCulture);
         public static string PleaseGrantLocationPermissionMessage => ResourceManager.GetString("PleaseGrantLocationPermissionMessage", resourceCulture);
         public static string PleaseGrantPhotosPermissionMessage => ResourceManager.GetString("PleaseGrantPhotosPermissionMessage", resourceCulture);
         public static string PleaseSignInText => ResourceManager.GetString("PleaseSignInText", resourceCulture);

@@ -171,6 +171,7 @@ namespace Android.Widget
         public void SetScaleType(ScaleType scaleType) { }
         public void SetColorFilter(Color color) { }
         public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+        public void SetColorFilter(ColorFilter cf) { }
 
         public enum ScaleType { Matrix, FitXy, FitStart, FitCenter, FitEnd, Center, CenterCrop, CenterInside }
     }

@@ -218,7 +218,7 @@ namespace DalleVik.Droid.Bluetooth
         private void SendConnectionChangedMessage(bool isConnected)
         {
             var btMsg = new IVIBluetoothMessage();
-            btMsg.EventType = isConnected ? BluetoothEventType.Connected : BluetoothEventType.Disconnected;
+            btMsg.EventType = isConnected ? BluetoothEventType.Connect : BluetoothEventType.Disconnect;
             btMsg.Name = name;
             eventHub.Publish(btMsg);
 

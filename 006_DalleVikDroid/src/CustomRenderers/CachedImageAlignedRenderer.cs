@@ -28,7 +28,7 @@ namespace DalleVik.Droid.CustomRenderers
 				profileImage.SetScaleType (Android.Widget.ImageView.ScaleType.CenterCrop);
 				// Images are cropped to fill and anchored to the top centre, so cropping removes
 				// the bottom of tall images instead of both ends.
-				profileImage.Alignment = Portable.Models.ImageAlignmentMask.Top | Portable.Models.ImageAlignmentMask.CenterX;
+				profileImage.Alignment = Portable.Models.ImageAlignmentMask.Top | Portable.Models.ImageAlignmentMask.Center;
 
 				SetNativeControl (profileImage);
 			}

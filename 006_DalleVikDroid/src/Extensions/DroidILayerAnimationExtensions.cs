@@ -118,11 +118,11 @@ namespace DalleVik.Droid.Extensions
             // already be in that property's units, such as degrees for rotation.
             switch (layerAnimation.Type)
             {
-                case LayerAnimations.LayerAnimationType.Rotation:
+                case LayerAnimations.LayerAnimationType.IconRotation:
                     return f => symbolLayer.SetProperties(PropertyFactory.IconRotate(new Java.Lang.Float(f)));
-                case LayerAnimations.LayerAnimationType.Transform:
+                case LayerAnimations.LayerAnimationType.Scale:
                     return f => symbolLayer.SetProperties(PropertyFactory.IconSize(new Java.Lang.Float(f)));
-                case LayerAnimations.LayerAnimationType.Opacity:
+                case LayerAnimations.LayerAnimationType.IconOpacity:
                     return f => symbolLayer.SetProperties(PropertyFactory.IconOpacity(new Java.Lang.Float(f)));
             }
 
@@ -139,7 +139,7 @@ namespace DalleVik.Droid.Extensions
             var hasCustomSetter = layerAnimation?.CompletionTransform != null;
             switch (layerAnimation.Type)
             {
-                case LayerAnimations.LayerAnimationType.Rotation:
+                case LayerAnimations.LayerAnimationType.IconRotation:
                     if (hasCustomSetter)
                     {
                         // A missing or non-numeric current value counts as 0 before the transform
@@ -151,7 +151,7 @@ namespace DalleVik.Droid.Extensions
                     // so it restores the pre-animation value.
                     originalValue = originalValue ?? symbolLayer.IconRotate;
                     break;
-                case LayerAnimations.LayerAnimationType.Transform:
+                case LayerAnimations.LayerAnimationType.Scale:
                     if (hasCustomSetter)
                     {
                         var currentValue = (symbolLayer.IconSize?.Value as Java.Lang.Number)?.DoubleValue() ?? 0;
@@ -159,7 +159,7 @@ namespace DalleVik.Droid.Extensions
                     }
                     originalValue = originalValue ?? symbolLayer.IconSize;
                     break;
-                case LayerAnimations.LayerAnimationType.Opacity:
+                case LayerAnimations.LayerAnimationType.IconOpacity:
                     if (hasCustomSetter)
                     {
                         var currentValue = (symbolLayer.IconOpacity?.Value as Java.Lang.Number)?.DoubleValue() ?? 0;
@@ -185,7 +185,7 @@ namespace DalleVik.Droid.Extensions
         {
             switch (layerAnimation.Type)
             {
-                case LayerAnimations.LayerAnimationType.Transform:
+                case LayerAnimations.LayerAnimationType.Scale:
                     // The radius is captured once, so f scales the original radius; for example, a
                     // radius of 10 with f at 1.5 gives 15.
                     var originalValue = (circleLayer?.CircleRadius?.Value as Java.Lang.Number)?.DoubleValue();
@@ -209,7 +209,7 @@ namespace DalleVik.Droid.Extensions
             var hasCustomSetter = layerAnimation.CompletionTransform != null;
             switch (layerAnimation.Type)
             {
-                case LayerAnimations.LayerAnimationType.Transform:
+                case LayerAnimations.LayerAnimationType.Scale:
                     if (hasCustomSetter)
                     {
                         var currentValue = (circleLayer.CircleRadius?.Value as Java.Lang.Number)?.DoubleValue() ?? 0;

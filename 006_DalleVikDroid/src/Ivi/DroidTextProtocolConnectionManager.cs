@@ -19,7 +19,7 @@ namespace DalleVik.Droid.Ivi
         public DroidTextProtocolConnectionManager() : base()
         {
             SetServiceID(TextProtocolServiceId);
-            SetName(BluetoothConnectionName.ECAN);
+            SetName(BluetoothConnectionName.TextProtocol);
         }
     }
 }

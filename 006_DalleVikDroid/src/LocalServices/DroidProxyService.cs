@@ -48,13 +48,13 @@ namespace DalleVik.Droid.LocalServices
                 {
                     await System.Threading.Tasks.Task.Delay(0);  // for suppress warning.
                     // Events from other Bluetooth connection names are ignored.
-                    if (msg.Name == BluetoothConnectionName.Proxy)
+                    if (msg.Name == BluetoothConnectionName.ProxyProtocol)
                     {
-                        if (msg.EventType == BluetoothEventType.Connected)
+                        if (msg.EventType == BluetoothEventType.Connect)
                         {
                             await StartProxyForegroundService();
                         }
-                        else if (msg.EventType == BluetoothEventType.Disconnected)
+                        else if (msg.EventType == BluetoothEventType.Disconnect)
                         {
                             StopProxyForegroundService();
                         }

@@ -50,9 +50,9 @@ namespace DalleVik.Droid.Services
         public override DeviceType GetDeviceType()
         {
             if (Device.Idiom == TargetIdiom.Tablet)
-                return DeviceType.Tablet;
+                return DeviceType.AndroidTablet;
 
-            return DeviceType.Phone;
+            return DeviceType.AndroidPhone;
         }
 
         public override DeviceOrientation GetDeviceOrientation()
@@ -185,7 +185,7 @@ namespace DalleVik.Droid.Services
 
                         // 2. AC
                         if (acCharge)
-                            return PowerSource.AC;
+                            return PowerSource.Ac;
 
                         // 3. USB
                         if (usbCharge)

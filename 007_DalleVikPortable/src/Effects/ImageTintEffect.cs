@@ -10,5 +10,7 @@ namespace DalleVik.Portable.Effects
         public ImageTintEffect() : base("RideCommand.ImageTintEffect")
         {
         }
+
+        public Color TintColor { get; set; }
     }
 }

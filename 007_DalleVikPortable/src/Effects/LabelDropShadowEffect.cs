@@ -16,5 +16,6 @@ namespace DalleVik.Portable.Effects
         public float ShadowOffsetX { get; set; }
         public float ShadowOffsetY { get; set; }
         public float ShadowOpacity { get; set; }
+        public Color Color { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace DalleVik.Portable.Pages
     public enum BackButtonStyle
     {
         Default,
-        Cancel
+        Cancel,
+        Dark
     }
 }

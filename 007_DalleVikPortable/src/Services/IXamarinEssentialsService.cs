@@ -54,6 +54,7 @@ namespace DalleVik.Portable.Services
 		event EventHandler<CompassChangedEventArgs> CompassReadingChanged;
 
 		string AppDataDirectory { get; }
+		System.IO.FileInfo[] ListAppFiles();
 
 		// Device Info
 		DevicePlatform DevicePlatform { get; }

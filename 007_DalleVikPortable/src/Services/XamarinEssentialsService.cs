@@ -20,6 +20,8 @@ namespace DalleVik.Portable.Services
 
         public string AppDataDirectory => FileSystem.AppDataDirectory;
 
+        public System.IO.FileInfo[] ListAppFiles() => new System.IO.DirectoryInfo(FileSystem.AppDataDirectory).GetFiles("*", System.IO.SearchOption.AllDirectories);
+
         public bool IsMonitoring => Compass.IsMonitoring;
 
         public DevicePlatform DevicePlatform => DeviceInfo.Platform;

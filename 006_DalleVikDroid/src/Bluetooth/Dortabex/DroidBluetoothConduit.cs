@@ -13,6 +13,7 @@ using DalleVik.Portable.AppState;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Ivi.Dortabex;
+using DalleVik.Portable.Models;
 using DalleVik.Portable.Services.Permissions;
 
 namespace DalleVik.Droid.Bluetooth.Dortabex
