@@ -18,6 +18,7 @@ namespace AndroidHost
     public static class Program
     {
         static readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        static readonly Dictionary<IServiceConnection, (Service Service, Intent Intent)> bindings = new Dictionary<IServiceConnection, (Service, Intent)>();
         static Handler main;
         static Activity foreground;
         static string shown;
@@ -61,13 +62,24 @@ namespace AndroidHost
             Context.ServiceStarter = (_, intent) =>
             {
                 if (intent.Component?.Type is Type t && typeof(Service).IsAssignableFrom(t))
-                    main.Post(() =>
-                    {
-                        if (!services.TryGetValue(t, out var service)) { services[t] = service = (Service)Create(t); service.OnCreate(); }
-                        service.OnStartCommand(intent, 0, ++startId);
-                    });
+                    main.Post(() => Service(t).OnStartCommand(intent, 0, ++startId));
                 return intent.Component;
             };
+            Context.ServiceBinder = (intent, connection) =>
+            {
+                if (intent.Component?.Type is not Type t || !typeof(Service).IsAssignableFrom(t)) return false;
+                main.Post(() =>
+                {
+                    var service = Service(t);
+                    bindings[connection] = (service, intent);
+                    connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+                });
+                return true;
+            };
+            Context.ServiceUnbinder = connection => main.Post(() =>
+            {
+                if (bindings.Remove(connection, out var binding)) binding.Service.OnUnbind(binding.Intent);
+            });
             Context.ServiceStopper = intent =>
             {
                 if (intent.Component?.Type is not Type t || !services.Remove(t, out var service)) return false;
@@ -81,6 +93,12 @@ namespace AndroidHost
                 ?? throw new InvalidOperationException("No activity with MainLauncher = true in " + app.GetName().Name);
             Launch(launcher, new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
             Watch();
+        }
+
+        static Service Service(Type type)
+        {
+            if (!services.TryGetValue(type, out var service)) { services[type] = service = (Service)Create(type); service.OnCreate(); }
+            return service;
         }
 
         static object Create(Type type) => type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null

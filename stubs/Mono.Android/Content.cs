@@ -51,8 +51,10 @@ namespace Android.Content
         public virtual bool StopService(Intent service) => ServiceStopper?.Invoke(service) ?? false;
         public static Func<Context, Intent, ComponentName> ServiceStarter;
         public static Func<Intent, bool> ServiceStopper;
-        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
-        public virtual void UnbindService(IServiceConnection conn) { }
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => ServiceBinder?.Invoke(service, conn) ?? false;
+        public virtual void UnbindService(IServiceConnection conn) => ServiceUnbinder?.Invoke(conn);
+        public static Func<Intent, IServiceConnection, bool> ServiceBinder;
+        public static Action<IServiceConnection> ServiceUnbinder;
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
 

@@ -8,7 +8,7 @@ using Xamarin.Forms.Platform.Android;
 using LayoutAlignment = Android.Views.GravityFlags;
 using TextAlignment = Xamarin.Forms.TextAlignment;
 
-[assembly: ExportEffect(typeof(TextAlignmentEffect), DalleVik.Portable.Effects.TextAlignmentEffect.EffectName)]
+[assembly: ExportEffect(typeof(DalleVik.Droid.Effects.TextAlignmentEffect), DalleVik.Portable.Effects.TextAlignmentEffect.EffectName)]
 namespace DalleVik.Droid.Effects
 {
     public class TextAlignmentEffect : PlatformEffect
