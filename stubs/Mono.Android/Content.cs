@@ -17,6 +17,7 @@ namespace Android.Content
             PowerService = "power", TelephonyService = "phone", VibratorService = "vibrator", WindowService = "window", WifiService = "wifi", SensorService = "sensor";
 
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        static readonly Dictionary<string, Intent> sticky = new Dictionary<string, Intent>();
         static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
 
         protected Context() { }
@@ -34,8 +35,8 @@ namespace Android.Content
         {
             lock (systemServices)
             {
-                if (!systemServices.TryGetValue(name, out var service))
-                    systemServices[name] = service = SystemServiceFactory?.Invoke(name);
+                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name)) != null)
+                    systemServices[name] = service;
                 return service;
             }
         }
@@ -62,7 +63,17 @@ namespace Android.Content
         {
             if (receiver != null)
                 lock (receivers) receivers.Add((receiver, filter));
-            return filter != null && filter.Match(Intent.ActionBatteryChanged) ? Android.OS.BatteryManager.Sticky() : null;
+            if (filter == null) return null;
+            lock (sticky)
+                foreach (var last in sticky.Values)
+                    if (filter.Match(last.Action)) return new Intent(last);
+            return filter.Match(Intent.ActionBatteryChanged) ? Android.OS.BatteryManager.Sticky() : null;
+        }
+
+        public virtual void SendStickyBroadcast(Intent intent)
+        {
+            lock (sticky) sticky[intent.Action] = new Intent(intent);
+            SendBroadcast(intent);
         }
 
         public virtual void UnregisterReceiver(BroadcastReceiver receiver)

@@ -1,10 +1,14 @@
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Droid.Services;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -86,6 +90,41 @@ namespace DalleVik.Tests.Droid
             Assert.Equal(typeof(DalleVik.Droid.MainActivity), shown.ContentIntent.Intent.Component.Type);
             Assert.Equal("42", shown.ContentIntent.Intent.GetStringExtra("NotificationId"));
         }
+
+        [Fact]
+        public void ABatteryFallingBelowTheThresholdIsToldFromAndroidsBatteryBroadcast()
+        {
+            var app = new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.PowerService ? new Android.OS.PowerManager() : null;
+            typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            TinyIoC.TinyIoCContainer.Current.Register<IEventHub>(hub);
+            var changes = new List<BatteryStateChangeMessage>();
+            hub.Subscribe<BatteryStateChangeMessage>(changes.Add);
+            var service = new DroidDeviceInformationService();
+            try
+            {
+                Battery(app, 80, Android.OS.BatteryStatus.Charging, Android.OS.BatteryPlugged.Ac);
+                Assert.Equal((80, BatteryStatus.Charging, PowerSource.Ac), (service.GetRemainingBatteryPercent(), service.GetBatteryStatus(), service.GetPowerSource()));
+                service.StartBatteryStateMonitor(20, 20);
+                Thread.Sleep(300);
+                Battery(app, 15, Android.OS.BatteryStatus.Discharging, 0);
+                for (var i = 0; i < 100 && changes.Count == 0; i++) Thread.Sleep(50);
+            }
+            finally
+            {
+                service.StopBatteryStateMonitor();
+                Battery(app, 100, Android.OS.BatteryStatus.Full, Android.OS.BatteryPlugged.Ac);
+                Context.SystemServiceFactory = null;
+            }
+            var change = Assert.Single(changes);
+            Assert.True(change.BatteryPercentChange && change.BatteryStatusChange && change.PowerSourceChange);
+            Assert.Equal((15, BatteryStatus.Discharging, PowerSource.Battery), (change.BatteryState.BatteryPercent, change.BatteryState.BatteryStatus, change.BatteryState.PowerSource));
+        }
+
+        static void Battery(Context context, int level, Android.OS.BatteryStatus status, Android.OS.BatteryPlugged plugged) =>
+            context.SendStickyBroadcast(new Intent(Intent.ActionBatteryChanged).PutExtra(Android.OS.BatteryManager.ExtraLevel, level).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
+                .PutExtra(Android.OS.BatteryManager.ExtraStatus, (int)status).PutExtra(Android.OS.BatteryManager.ExtraPlugged, (int)plugged));
 
         /// <summary>Android 13 with preferences kept in memory.</summary>
         public class Essentials : DispatchProxy
