@@ -52,6 +52,7 @@ namespace AndroidHost
                 Context.PowerService => new PowerManager(),
                 Context.TelephonyService => new TelephonyManager(),
                 Context.InputMethodService => new InputMethodManager(),
+                Context.LocationService => new Android.Locations.LocationManager(),
                 _ => null,
             };
             Context.ActivityStarter = (_, intent) =>

@@ -1,4 +1,4 @@
-// Stands in for the rest of Mono.Android that the app calls (Java.Util, Java.Lang extras, Android.Text, Database, Media, Bluetooth, Telephony, Webkit, Xamarin.Android.Net): a phone's hardware is absent, so radios report nothing found.
+// Stands in for the rest of Mono.Android that the app calls (Java.Util, Java.Lang extras, Android.Text, Database, Media, Bluetooth, Telephony, Webkit, Locations, Xamarin.Android.Net): a phone's hardware is absent, so radios report nothing found and GPS fixes come only from the test provider.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -467,9 +467,50 @@ namespace Android.Locations
         public double Longitude { get; set; }
         public double Altitude { get; set; }
         public float Accuracy { get; set; }
-        public float Speed { get; set; }
-        public float Bearing { get; set; }
+        public float Speed { get => speed; set { speed = value; HasSpeed = true; } }
+        public float Bearing { get => bearing; set { bearing = value; HasBearing = true; } }
+        public bool HasSpeed { get; private set; }
+        public bool HasBearing { get; private set; }
         public long Time { get; set; }
+        float speed, bearing;
+    }
+
+    public interface ILocationListener : IJavaObject, Java.Interop.IJavaPeerable
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, Availability status, Android.OS.Bundle extras);
+    }
+
+    public enum Availability { OutOfService, TemporarilyUnavailable, Available }
+
+    /// <summary>Location is on; fixes come only from SetTestProviderLocation, as from a mock provider.</summary>
+    [Register("android/location/LocationManager", DoNotGenerateAcw = true)]
+    public class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps", NetworkProvider = "network";
+        readonly List<(string Provider, ILocationListener Listener)> listeners = new List<(string, ILocationListener)>();
+
+        public bool IsProviderEnabled(string provider) => true;
+
+        public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener)
+        {
+            lock (listeners) listeners.Add((provider, listener));
+        }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (listeners) listeners.RemoveAll(l => l.Listener == listener);
+        }
+
+        public void SetTestProviderLocation(string provider, Location location)
+        {
+            List<ILocationListener> matched;
+            lock (listeners) matched = listeners.FindAll(l => l.Provider == provider).ConvertAll(l => l.Listener);
+            foreach (var listener in matched)
+                listener.OnLocationChanged(location);
+        }
     }
 }
 

@@ -213,11 +213,11 @@ namespace DalleVik.Droid.CustomRenderers
             {
                 LayoutParameters = nativeLayout,
                 Visibility = ViewStates.Gone,
-                Typeface = Typeface.CreateFromAsset(this.Context.Assets, CustomFontFamily.DefaultButton.FileName),
+                Typeface = Typeface.CreateFromAsset(this.Context.Assets, CustomFontFamily.DefaultButton),
                 StateListAnimator = null
             };
 
-            buttonOverlay.SetTextSize(Android.Util.ComplexUnitType.Sp, FontHelper.Medium);
+            buttonOverlay.SetTextSize(Android.Util.ComplexUnitType.Sp, (float)FontHelper.Medium);
             buttonOverlay.SetTextColor(btnStateList);
             buttonOverlay.SetBackgroundColor(ColorPalette.LightGray.ToAndroid());
             buttonOverlay.Click += (sender, args) => PublishDoneMessage();
@@ -516,20 +516,20 @@ namespace DalleVik.Droid.CustomRenderers
             {
                switch (msg.Type)
                 {
-                    case TabBarMessageType.ShowDoneButton:
-                    case TabBarMessageType.ShowCancelButton:
-                    case TabBarMessageType.ShowSubmitButton:
+                    case TabBarMessageType.HideTabBarWithDone:
+                    case TabBarMessageType.HideTabBarWithCancel:
+                    case TabBarMessageType.HideTabBarWithSubmit:
                         ShowButtonView(msg.Type);
                         break;
 
-                    case TabBarMessageType.HideDoneButton:
-                    case TabBarMessageType.HideCancelButton:
-                    case TabBarMessageType.HideSubmitButton:
+                    case TabBarMessageType.ShowTabBarWithDone:
+                    case TabBarMessageType.ShowTabBarWithCancel:
+                    case TabBarMessageType.ShowTabBarWithSubmit:
                         HideButtonView(msg.Type);
                         break;
 
-                    // HideEditCancel only hides the overlay; its text is left as it was.
-                    case TabBarMessageType.HideEditCancel:
+                    // HideButtonBar only hides the overlay; its text is left as it was.
+                    case TabBarMessageType.HideButtonBar:
                         HideButtonView(msg.Type);
                         break;
 
@@ -546,11 +546,11 @@ namespace DalleVik.Droid.CustomRenderers
                     default:
                         if (weakBottomNav.TryGetTarget(out Google.Android.Material.BottomNavigation.BottomNavigationView bottomNavigationView))
                         {
-                            if (msg.Type == TabBarMessageType.HideNativeTabs)
+                            if (msg.Type == TabBarMessageType.HideTabBar)
                             {
                                 bottomNavigationView.Visibility = ViewStates.Gone;
                             }
-                            else if (msg.Type == TabBarMessageType.ShowNativeTabs)
+                            else if (msg.Type == TabBarMessageType.ShowTabBar)
                             {
                                 bottomNavigationView.Visibility = ViewStates.Visible;
                             }
@@ -583,7 +583,7 @@ namespace DalleVik.Droid.CustomRenderers
 
         private void PublishDoneMessage()
         {
-            AppIoC.Resolve<IEventHub>().Publish(new TabBarMessage(TabBarMessageType.OnDone));
+            AppIoC.Resolve<IEventHub>().Publish(new TabBarMessage(TabBarMessageType.DoneButtonPressed));
         }
 
         private string GetButtonText(TabBarMessageType messageType)
@@ -591,12 +591,12 @@ namespace DalleVik.Droid.CustomRenderers
             // Done is the default label; cancel and submit types replace it.
             string buttonText = StringResources.DoneString;
 
-            if (messageType == TabBarMessageType.ShowCancelButton || messageType == TabBarMessageType.HideCancelButton)
+            if (messageType == TabBarMessageType.HideTabBarWithCancel || messageType == TabBarMessageType.ShowTabBarWithCancel)
             {
                 buttonText = StringResources.CancelString;
             }
 
-            if (messageType == TabBarMessageType.ShowSubmitButton || messageType == TabBarMessageType.HideSubmitButton)
+            if (messageType == TabBarMessageType.HideTabBarWithSubmit || messageType == TabBarMessageType.ShowTabBarWithSubmit)
             {
                 buttonText = StringResources.SubmitString;
             }
