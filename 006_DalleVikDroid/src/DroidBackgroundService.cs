@@ -11,7 +11,7 @@ namespace DalleVik.Droid
 {
 	public class DroidBackgroundService: BackgroundService
 	{
-		public DroidBackgroundService (DalleVik.Portable.Common.Events.IEventHub eventHub) : base(eventHub)
+		public DroidBackgroundService (DalleVik.Portable.Common.Events.IEventHub eventHub)
 		{
 		}
 

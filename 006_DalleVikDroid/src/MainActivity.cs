@@ -60,6 +60,18 @@ namespace DalleVik.Droid
 			LoadApp();
 		}
 
+		protected override void OnResume()
+		{
+			base.OnResume();
+			((DroidBackgroundService)TinyIoCContainer.Current.Resolve<IBackgroundService>()).SetForeground(true);
+		}
+
+		protected override void OnPause()
+		{
+			((DroidBackgroundService)TinyIoCContainer.Current.Resolve<IBackgroundService>()).SetForeground(false);
+			base.OnPause();
+		}
+
 		void RegisterPlatformServices()
 		{
 			var container = TinyIoCContainer.Current;
@@ -88,6 +100,7 @@ namespace DalleVik.Droid
 			container.Register<GraphicsService>((c, _) => new DroidGraphicsService(c.Resolve<IXamarinEssentialsService>(), this, c.Resolve<IThreadInvocationHelper>()));
 			container.Register<ITextProtocolConnectionManager, DroidTextProtocolConnectionManager>().AsSingleton();
 			container.Register<IBluetoothNativeConduit, DroidBluetoothConduit>().AsSingleton();
+			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 		}
 
 		partial void LoadApp();

@@ -1,6 +1,10 @@
+using System;
+
 namespace DalleVik.Portable
 {
-    public class BackgroundService
+    public delegate void StateChanged(bool foreground);
+
+    public class BackgroundService : IBackgroundService
     {
         bool foreground;
 
@@ -9,6 +13,8 @@ namespace DalleVik.Portable
         }
 
         public event StateChanged OnStateChanged;
+
+        public event EventHandler<bool> ForegroundChanged;
 
         public bool Foreground
         {
@@ -27,6 +33,7 @@ namespace DalleVik.Portable
                     {
                         OnStateChanged(value);
                     }
+                    ForegroundChanged?.Invoke(this, value);
                 }
             }
         }

@@ -122,6 +122,21 @@ namespace DalleVik.Tests.Droid
             Assert.Equal((15, BatteryStatus.Discharging, PowerSource.Battery), (change.BatteryState.BatteryPercent, change.BatteryState.BatteryStatus, change.BatteryState.PowerSource));
         }
 
+        [Fact]
+        public void ResumingAndPausingTheActivityTellTheAppItIsInTheForegroundAndBackground()
+        {
+            var background = new DalleVik.Droid.DroidBackgroundService(null);
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.IBackgroundService>(background);
+            var told = new List<bool>();
+            background.ForegroundChanged += (_, foreground) => told.Add(foreground);
+            var activity = new DalleVik.Droid.MainActivity();
+            activity.PerformResume();
+            Assert.True(background.Foreground);
+            activity.PerformPause();
+            Assert.False(background.Foreground);
+            Assert.Equal(new[] { true, false }, told);
+        }
+
         static void Battery(Context context, int level, Android.OS.BatteryStatus status, Android.OS.BatteryPlugged plugged) =>
             context.SendStickyBroadcast(new Intent(Intent.ActionBatteryChanged).PutExtra(Android.OS.BatteryManager.ExtraLevel, level).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
                 .PutExtra(Android.OS.BatteryManager.ExtraStatus, (int)status).PutExtra(Android.OS.BatteryManager.ExtraPlugged, (int)plugged));
