@@ -99,6 +99,8 @@ namespace DalleVik.Droid
 			container.Register<IMapboxIntegrityService, DroidMapboxIntegrityService>();
 			container.Register<GraphicsService>((c, _) => new DroidGraphicsService(c.Resolve<IXamarinEssentialsService>(), this, c.Resolve<IThreadInvocationHelper>()));
 			container.Register<ITextProtocolConnectionManager, DroidTextProtocolConnectionManager>().AsSingleton();
+			container.Register<IConnectionManager>((c, _) => (DroidTextProtocolConnectionManager)c.Resolve<ITextProtocolConnectionManager>());
+			container.Register<IBluetoothService>((c, _) => new Bluetooth.AndroidBluetoothService(this)).AsSingleton();
 			container.Register<IBluetoothNativeConduit, DroidBluetoothConduit>().AsSingleton();
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 		}

@@ -55,7 +55,7 @@ namespace DalleVik.Droid
         private DateTime startTime = SyncTime.UtcNow;
         private System.Timers.Timer timer;
         private RideRecordingForegroundServiceBroadcastReceiver broadcastReceiver;
-        private TimeSpanConverter timeSpanConverter = new TimeSpanConverter(Granularity.Hours);
+        private TimeSpanConverter timeSpanConverter = new TimeSpanConverter(Granularity.HoursMinutesSeconds);
         private DistanceConverter distanceConverter = new DistanceConverter();
         /// <summary>
         /// In milliseconds, so the notification text refreshes once a second.

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 using Splat;
 using TinyIoC;
@@ -263,12 +264,12 @@ namespace DalleVik.Portable
 
         private void HandleGpsUpdate(LocationUpdateMessage message)
         {
-            if (message.Angle.HasValue)
+            if (message.Heading.HasValue)
             {
                 // Rounds to the nearest 45° sector and wraps with the mask. For example, 350°
                 // gives 7.78, which rounds to 8 and masks to 0 ("N"). -90° gives -2, which masks
                 // to 6 ("W"). Midpoints round to even: 22.5° gives "N" and 67.5° gives "E".
-                var index = (int)Math.Round(message.Angle.Value.Degrees / 45f) & 7;
+                var index = (int)Math.Round(message.Heading.Value.Degrees / 45f) & 7;
                 var compassPoint = compassPoints[index];
                 UpdateGauge(Compass, compassPoint);
             }

@@ -1142,6 +1142,9 @@ namespace DalleVik.Portable {
         public static string RideRecordingControlPanelTime => ResourceManager.GetString("RideRecordingControlPanelTime", resourceCulture);
         public static string RideRecordingInterruptedMessage => ResourceManager.GetString("RideRecordingInterruptedMessage", resourceCulture);
         public static string RideRecordingInterruptedTitle => ResourceManager.GetString("RideRecordingInterruptedTitle", resourceCulture);
+        public static string RideRecordingNotificationChannelDescription => ResourceManager.GetString("RideRecordingNotificationChannelDescription", resourceCulture);
+        public static string RideRecordingNotificationChannelTitle => ResourceManager.GetString("RideRecordingNotificationChannelTitle", resourceCulture);
+        public static string RideRecordingNotificationTitle => ResourceManager.GetString("RideRecordingNotificationTitle", resourceCulture);
         public static string RideRecordingStopTrackingText => ResourceManager.GetString("RideRecordingStopTrackingText", resourceCulture);
         public static string RideStatsViewRideCountDescription => ResourceManager.GetString("RideStatsViewRideCountDescription", resourceCulture);
         public static string RideStatsViewRideDistanceDescription => ResourceManager.GetString("RideStatsViewRideDistanceDescription", resourceCulture);
