@@ -46,6 +46,19 @@ namespace AndroidHost
 
         static void Start(Assembly app)
         {
+            Install(main);
+            var application = app.GetTypes().FirstOrDefault(t => typeof(AApplication).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
+            ((AApplication)(application != null ? Create(application) : new AApplication())).OnCreate();
+            var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("No activity with MainLauncher = true in " + app.GetName().Name);
+            Launch(launcher, new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+            Watch();
+        }
+
+        /// <summary>Does Android's part for activities and services the app starts, stops and binds, on the given main-loop handler.</summary>
+        public static void Install(Handler handler)
+        {
+            main = handler;
             Context.SystemServiceFactory = name => name switch
             {
                 Context.NotificationService => new NotificationManager(),
@@ -87,13 +100,6 @@ namespace AndroidHost
                 main.Post(service.OnDestroy);
                 return true;
             };
-
-            var application = app.GetTypes().FirstOrDefault(t => typeof(AApplication).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
-            ((AApplication)(application != null ? Create(application) : new AApplication())).OnCreate();
-            var launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
-                ?? throw new InvalidOperationException("No activity with MainLauncher = true in " + app.GetName().Name);
-            Launch(launcher, new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-            Watch();
         }
 
         static Service Service(Type type)

@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
+using DalleVik.Droid;
 using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Notifications;
 using DalleVik.Droid.Services;
@@ -136,6 +137,54 @@ namespace DalleVik.Tests.Droid
             Assert.False(background.Foreground);
             Assert.Equal(new[] { true, false }, told);
         }
+
+        [Fact]
+        public async Task ARideRecordsGpsFixesThroughTheBoundRideRecordingServiceUntilItStops()
+        {
+            var app = new Android.App.Application();
+            var main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
+            AndroidHost.Program.Install(main);
+            if (Android.OS.Looper.MainLooper.Thread == null)
+                new Thread(Android.OS.Looper.Loop) { IsBackground = true }.Start();
+            var gps = (Android.Locations.LocationManager)app.GetSystemService(Context.LocationService);
+            var reported = new TaskCompletionSource<IList<PositionDetail>>();
+            var connected = new TaskCompletionSource<RideRecordingForegroundServiceConnection>();
+            main.Post(() =>
+            {
+                var listener = new RideRecordingForegroundServiceClientListener();
+                listener.OnUpdatedPosition += (_, positions) => reported.TrySetResult(positions);
+                var connection = new RideRecordingForegroundServiceConnection(listener);
+                BoundForegroundServiceBase.StartBoundService(app, typeof(RideRecordingForegroundService), connection, false);
+                connected.SetResult(connection);
+            });
+            var ride = await connected.Task;
+            await ride.ServiceReady.WaitAsync(System.TimeSpan.FromSeconds(10));
+            Assert.True(ride.IsConnected);
+            var file = $"ride-{System.Guid.NewGuid()}.log";
+            ride.StartServiceWorker(new RideRecording(), file);
+            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33)));
+            var positions = await reported.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
+            Assert.Equal((47.61, -122.33), (positions[0].Latitude, positions[0].Longitude));
+
+            var stopped = new TaskCompletionSource<bool>();
+            main.Post(() =>
+            {
+                ride.StopServiceWorker();
+                BoundForegroundServiceBase.StopBoundForegroundService(app, typeof(RideRecordingForegroundService), ride);
+                main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(48.0, -122.0)));
+                main.Post(() => stopped.SetResult(true));
+            });
+            await stopped.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
+            var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, file);
+            var recorded = System.IO.File.ReadAllLines(path);
+            System.IO.File.Delete(path);
+            Assert.StartsWith("47.610000 -122.330000,", Assert.Single(recorded));
+        }
+
+        static Android.Locations.Location Fix(double latitude, double longitude) => new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
+        {
+            Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+        };
 
         static void Battery(Context context, int level, Android.OS.BatteryStatus status, Android.OS.BatteryPlugged plugged) =>
             context.SendStickyBroadcast(new Intent(Intent.ActionBatteryChanged).PutExtra(Android.OS.BatteryManager.ExtraLevel, level).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
