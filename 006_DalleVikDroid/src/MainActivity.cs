@@ -103,6 +103,7 @@ namespace DalleVik.Droid
 			container.Register<IBluetoothService>((c, _) => new Bluetooth.AndroidBluetoothService(this)).AsSingleton();
 			container.Register<IBluetoothNativeConduit, DroidBluetoothConduit>().AsSingleton();
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
+			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 		}
 
 		partial void LoadApp();

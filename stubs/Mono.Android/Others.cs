@@ -475,6 +475,20 @@ namespace Android.Locations
         float speed, bearing;
     }
 
+    /// <summary>No geocoding service here: no address is found.</summary>
+    [Register("android/location/Geocoder", DoNotGenerateAcw = true)]
+    public sealed class Geocoder : Java.Lang.Object
+    {
+        public Geocoder(Context context) { }
+        public IList<Address> GetFromLocation(double latitude, double longitude, int maxResults) => new List<Address>();
+    }
+
+    [Register("android/location/Address", DoNotGenerateAcw = true)]
+    public class Address : Java.Lang.Object
+    {
+        public string Locality { get; set; }
+    }
+
     public interface ILocationListener : IJavaObject, Java.Interop.IJavaPeerable
     {
         void OnLocationChanged(Location location);

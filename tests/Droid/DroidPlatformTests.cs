@@ -181,6 +181,23 @@ namespace DalleVik.Tests.Droid
             Assert.StartsWith("47.610000 -122.330000,", Assert.Single(recorded));
         }
 
+        [Fact]
+        public void AGpsFixBecomesTheRidersCurrentLocationAndIsPublished()
+        {
+            var app = new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.LocationService ? new Android.Locations.LocationManager() : null;
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var published = new List<DalleVik.Portable.Models.Messages.LocationUpdateMessage>();
+            hub.Subscribe<DalleVik.Portable.Models.Messages.LocationUpdateMessage>(published.Add);
+            var service = new DroidLocationService(hub);
+            Assert.False(service.HasValidCurrentLocation());
+            ((Android.Locations.LocationManager)app.GetSystemService(Context.LocationService)).SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33));
+            Context.SystemServiceFactory = null;
+            Assert.True(service.HasValidCurrentLocation());
+            Assert.Equal((47.61, -122.33), (service.GetCurrentLocation().Latitude, service.GetCurrentLocation().Longitude));
+            Assert.Equal(47.61, Assert.Single(published).Position.Latitude);
+        }
+
         static Android.Locations.Location Fix(double latitude, double longitude) => new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
         {
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
