@@ -104,6 +104,8 @@ namespace DalleVik.Droid
 			container.Register<IBluetoothNativeConduit, DroidBluetoothConduit>().AsSingleton();
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
+			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
+			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>().AsSingleton();
 		}
 
 		partial void LoadApp();

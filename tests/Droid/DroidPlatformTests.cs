@@ -198,6 +198,32 @@ namespace DalleVik.Tests.Droid
             Assert.Equal(47.61, Assert.Single(published).Position.Latitude);
         }
 
+        [Fact]
+        public void LosingTheInternetStopsNetworkCallsAndIsPublished()
+        {
+            new Android.App.Application();
+            typeof(MainActivity).GetProperty(nameof(MainActivity.Activity)).SetValue(null, new MainActivity());
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var changes = new List<DalleVik.Portable.NetworkChangedMessage>();
+            hub.Subscribe<DalleVik.Portable.NetworkChangedMessage>(changes.Add);
+            var phone = new Connectivity();
+            var service = new DalleVik.Droid.LocalServices.Network.DroidNetworkConnectivityService(hub, phone);
+            Assert.True(service.CanMakeNetworkCall());
+            phone.Change(Xamarin.Essentials.NetworkAccess.None);
+            Assert.False(service.CanMakeNetworkCall());
+            Assert.Equal((InternetAccess.Available, InternetAccess.Unavailable), (Assert.Single(changes).OldAccess, changes[0].NewAccess));
+        }
+
+        class Connectivity : IConnectivity
+        {
+            public event System.EventHandler<Xamarin.Essentials.ConnectivityChangedEventArgs> ConnectivityChanged;
+            public Xamarin.Essentials.NetworkAccess NetworkAccess { get; private set; } = Xamarin.Essentials.NetworkAccess.Internet;
+            public IEnumerable<Xamarin.Essentials.ConnectionProfile> ConnectionProfiles { get; } = new[] { Xamarin.Essentials.ConnectionProfile.Cellular };
+
+            public void Change(Xamarin.Essentials.NetworkAccess access) =>
+                ConnectivityChanged?.Invoke(this, new Xamarin.Essentials.ConnectivityChangedEventArgs(NetworkAccess = access, ConnectionProfiles));
+        }
+
         static Android.Locations.Location Fix(double latitude, double longitude) => new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
         {
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
