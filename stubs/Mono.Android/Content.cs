@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Android.Content (Context, Intent, receivers): intents carry their extras; broadcasts reach receivers registered in this process.
+// Stands in for Mono.Android's Android.Content (Context, Intent, receivers): intents carry their extras; broadcasts (sticky ones kept) reach receivers registered in this process; services start, stop and bind through the host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
