@@ -1,4 +1,4 @@
-// Stands in for Mono.Android's Android.Content (Context, Intent, receivers): intents carry their extras; broadcasts reach receivers registered in this process.
+// Stands in for Mono.Android's Android.Content (Context, Intent, receivers): intents carry their extras; broadcasts (sticky ones kept) reach receivers registered in this process; services start, stop and bind through the host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +17,7 @@ namespace Android.Content
             PowerService = "power", TelephonyService = "phone", VibratorService = "vibrator", WindowService = "window", WifiService = "wifi", SensorService = "sensor";
 
         static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        static readonly Dictionary<string, Intent> sticky = new Dictionary<string, Intent>();
         static readonly Dictionary<string, Java.Lang.Object> systemServices = new Dictionary<string, Java.Lang.Object>();
 
         protected Context() { }
@@ -34,8 +35,8 @@ namespace Android.Content
         {
             lock (systemServices)
             {
-                if (!systemServices.TryGetValue(name, out var service))
-                    systemServices[name] = service = SystemServiceFactory?.Invoke(name);
+                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name)) != null)
+                    systemServices[name] = service;
                 return service;
             }
         }
@@ -51,8 +52,10 @@ namespace Android.Content
         public virtual bool StopService(Intent service) => ServiceStopper?.Invoke(service) ?? false;
         public static Func<Context, Intent, ComponentName> ServiceStarter;
         public static Func<Intent, bool> ServiceStopper;
-        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
-        public virtual void UnbindService(IServiceConnection conn) { }
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => ServiceBinder?.Invoke(service, conn) ?? false;
+        public virtual void UnbindService(IServiceConnection conn) => ServiceUnbinder?.Invoke(conn);
+        public static Func<Intent, IServiceConnection, bool> ServiceBinder;
+        public static Action<IServiceConnection> ServiceUnbinder;
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
 
@@ -60,7 +63,17 @@ namespace Android.Content
         {
             if (receiver != null)
                 lock (receivers) receivers.Add((receiver, filter));
-            return filter != null && filter.Match(Intent.ActionBatteryChanged) ? Android.OS.BatteryManager.Sticky() : null;
+            if (filter == null) return null;
+            lock (sticky)
+                foreach (var last in sticky.Values)
+                    if (filter.Match(last.Action)) return new Intent(last);
+            return filter.Match(Intent.ActionBatteryChanged) ? Android.OS.BatteryManager.Sticky() : null;
+        }
+
+        public virtual void SendStickyBroadcast(Intent intent)
+        {
+            lock (sticky) sticky[intent.Action] = new Intent(intent);
+            SendBroadcast(intent);
         }
 
         public virtual void UnregisterReceiver(BroadcastReceiver receiver)

@@ -1,10 +1,15 @@
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
+using DalleVik.Droid;
 using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Droid.Services;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -86,6 +91,147 @@ namespace DalleVik.Tests.Droid
             Assert.Equal(typeof(DalleVik.Droid.MainActivity), shown.ContentIntent.Intent.Component.Type);
             Assert.Equal("42", shown.ContentIntent.Intent.GetStringExtra("NotificationId"));
         }
+
+        [Fact]
+        public void ABatteryFallingBelowTheThresholdIsToldFromAndroidsBatteryBroadcast()
+        {
+            var app = new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.PowerService ? new Android.OS.PowerManager() : null;
+            typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            TinyIoC.TinyIoCContainer.Current.Register<IEventHub>(hub);
+            var changes = new List<BatteryStateChangeMessage>();
+            hub.Subscribe<BatteryStateChangeMessage>(changes.Add);
+            var service = new DroidDeviceInformationService();
+            try
+            {
+                Battery(app, 80, Android.OS.BatteryStatus.Charging, Android.OS.BatteryPlugged.Ac);
+                Assert.Equal((80, BatteryStatus.Charging, PowerSource.Ac), (service.GetRemainingBatteryPercent(), service.GetBatteryStatus(), service.GetPowerSource()));
+                service.StartBatteryStateMonitor(20, 20);
+                Thread.Sleep(300);
+                Battery(app, 15, Android.OS.BatteryStatus.Discharging, 0);
+                for (var i = 0; i < 100 && changes.Count == 0; i++) Thread.Sleep(50);
+            }
+            finally
+            {
+                service.StopBatteryStateMonitor();
+                Battery(app, 100, Android.OS.BatteryStatus.Full, Android.OS.BatteryPlugged.Ac);
+                Context.SystemServiceFactory = null;
+            }
+            var change = Assert.Single(changes);
+            Assert.True(change.BatteryPercentChange && change.BatteryStatusChange && change.PowerSourceChange);
+            Assert.Equal((15, BatteryStatus.Discharging, PowerSource.Battery), (change.BatteryState.BatteryPercent, change.BatteryState.BatteryStatus, change.BatteryState.PowerSource));
+        }
+
+        [Fact]
+        public void ResumingAndPausingTheActivityTellTheAppItIsInTheForegroundAndBackground()
+        {
+            var background = new DalleVik.Droid.DroidBackgroundService(null);
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.IBackgroundService>(background);
+            var told = new List<bool>();
+            background.ForegroundChanged += (_, foreground) => told.Add(foreground);
+            var activity = new DalleVik.Droid.MainActivity();
+            activity.PerformResume();
+            Assert.True(background.Foreground);
+            activity.PerformPause();
+            Assert.False(background.Foreground);
+            Assert.Equal(new[] { true, false }, told);
+        }
+
+        [Fact]
+        public async Task ARideRecordsGpsFixesThroughTheBoundRideRecordingServiceUntilItStops()
+        {
+            var app = new Android.App.Application();
+            var main = new Android.OS.Handler(Android.OS.Looper.MainLooper);
+            AndroidHost.Program.Install(main);
+            if (Android.OS.Looper.MainLooper.Thread == null)
+                new Thread(Android.OS.Looper.Loop) { IsBackground = true }.Start();
+            var gps = (Android.Locations.LocationManager)app.GetSystemService(Context.LocationService);
+            var reported = new TaskCompletionSource<IList<PositionDetail>>();
+            var connected = new TaskCompletionSource<RideRecordingForegroundServiceConnection>();
+            main.Post(() =>
+            {
+                var listener = new RideRecordingForegroundServiceClientListener();
+                listener.OnUpdatedPosition += (_, positions) => reported.TrySetResult(positions);
+                var connection = new RideRecordingForegroundServiceConnection(listener);
+                BoundForegroundServiceBase.StartBoundService(app, typeof(RideRecordingForegroundService), connection, false);
+                connected.SetResult(connection);
+            });
+            var ride = await connected.Task;
+            await ride.ServiceReady.WaitAsync(System.TimeSpan.FromSeconds(10));
+            Assert.True(ride.IsConnected);
+            var file = $"ride-{System.Guid.NewGuid()}.log";
+            ride.StartServiceWorker(new RideRecording(), file);
+            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33)));
+            var positions = await reported.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
+            Assert.Equal((47.61, -122.33), (positions[0].Latitude, positions[0].Longitude));
+
+            var stopped = new TaskCompletionSource<bool>();
+            main.Post(() =>
+            {
+                ride.StopServiceWorker();
+                BoundForegroundServiceBase.StopBoundForegroundService(app, typeof(RideRecordingForegroundService), ride);
+                main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(48.0, -122.0)));
+                main.Post(() => stopped.SetResult(true));
+            });
+            await stopped.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
+            var path = System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, file);
+            var recorded = System.IO.File.ReadAllLines(path);
+            System.IO.File.Delete(path);
+            Assert.StartsWith("47.610000 -122.330000,", Assert.Single(recorded));
+        }
+
+        [Fact]
+        public void AGpsFixBecomesTheRidersCurrentLocationAndIsPublished()
+        {
+            var app = new Android.App.Application();
+            Context.SystemServiceFactory = name => name == Context.LocationService ? new Android.Locations.LocationManager() : null;
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var published = new List<DalleVik.Portable.Models.Messages.LocationUpdateMessage>();
+            hub.Subscribe<DalleVik.Portable.Models.Messages.LocationUpdateMessage>(published.Add);
+            var service = new DroidLocationService(hub);
+            Assert.False(service.HasValidCurrentLocation());
+            ((Android.Locations.LocationManager)app.GetSystemService(Context.LocationService)).SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33));
+            Context.SystemServiceFactory = null;
+            Assert.True(service.HasValidCurrentLocation());
+            Assert.Equal((47.61, -122.33), (service.GetCurrentLocation().Latitude, service.GetCurrentLocation().Longitude));
+            Assert.Equal(47.61, Assert.Single(published).Position.Latitude);
+        }
+
+        [Fact]
+        public void LosingTheInternetStopsNetworkCallsAndIsPublished()
+        {
+            new Android.App.Application();
+            typeof(MainActivity).GetProperty(nameof(MainActivity.Activity)).SetValue(null, new MainActivity());
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var changes = new List<DalleVik.Portable.NetworkChangedMessage>();
+            hub.Subscribe<DalleVik.Portable.NetworkChangedMessage>(changes.Add);
+            var phone = new Connectivity();
+            var service = new DalleVik.Droid.LocalServices.Network.DroidNetworkConnectivityService(hub, phone);
+            Assert.True(service.CanMakeNetworkCall());
+            phone.Change(Xamarin.Essentials.NetworkAccess.None);
+            Assert.False(service.CanMakeNetworkCall());
+            Assert.Equal((InternetAccess.Available, InternetAccess.Unavailable), (Assert.Single(changes).OldAccess, changes[0].NewAccess));
+        }
+
+        class Connectivity : IConnectivity
+        {
+            public event System.EventHandler<Xamarin.Essentials.ConnectivityChangedEventArgs> ConnectivityChanged;
+            public Xamarin.Essentials.NetworkAccess NetworkAccess { get; private set; } = Xamarin.Essentials.NetworkAccess.Internet;
+            public IEnumerable<Xamarin.Essentials.ConnectionProfile> ConnectionProfiles { get; } = new[] { Xamarin.Essentials.ConnectionProfile.Cellular };
+
+            public void Change(Xamarin.Essentials.NetworkAccess access) =>
+                ConnectivityChanged?.Invoke(this, new Xamarin.Essentials.ConnectivityChangedEventArgs(NetworkAccess = access, ConnectionProfiles));
+        }
+
+        static Android.Locations.Location Fix(double latitude, double longitude) => new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
+        {
+            Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+        };
+
+        static void Battery(Context context, int level, Android.OS.BatteryStatus status, Android.OS.BatteryPlugged plugged) =>
+            context.SendStickyBroadcast(new Intent(Intent.ActionBatteryChanged).PutExtra(Android.OS.BatteryManager.ExtraLevel, level).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
+                .PutExtra(Android.OS.BatteryManager.ExtraStatus, (int)status).PutExtra(Android.OS.BatteryManager.ExtraPlugged, (int)plugged));
 
         /// <summary>Android 13 with preferences kept in memory.</summary>
         public class Essentials : DispatchProxy
