@@ -100,6 +100,17 @@ namespace DalleVik.Portable
             return new MiniZeusSyncResult(WasSetPasscodeSuccess, 0, 0, string.Empty);
         }
 
+        public Task<bool> IsGaugeUnlocked() => Task.FromResult(IsPasscodeCorrect);
+
+        Task<MiniZeusSyncResult> Synced() => Task.FromResult(new MiniZeusSyncResult(true, 0, 0));
+        public Task<MiniZeusSyncResult> SetVehicleLockout(bool requirePasscode, int? restartDelay, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetHelmetRequired(bool isHelmetRequired, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetHelmetNotDetectedBehavior(HelmetBehaviorsEnum helmetBehavior, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetVehicleMaxSpeed(bool isMaxSpeedSet, int? maxSpeed, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetGeofence(int geofenceSlotNumber, Geofence geofence, Vehicle vehicle, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetSelectedGeofence(MiniZeusService.SelectedGeofence selectedGeofence, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> ClearGeofences(string passcode, bool slot1 = false, bool slot2 = false, bool slot3 = false) => Synced();
+
         public void AddVehiclesToMiniZeusService(int count)
         {
             for (int i = 0; i < count; i++)

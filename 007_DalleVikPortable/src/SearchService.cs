@@ -8,6 +8,7 @@ using DalleVik.Portable.Services.RecentSearches;
 using DalleVik.Portable.Storage;
 using SearchResultModel = DalleVik.Portable.Models.Search.SearchResponse;
 using DalleVik.Portable.Storage.V2;
+using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
 using DalleVik.Portable.Models.V2;
 using Xamarin.Essentials;
 using System;

@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Models
     /// Shared collection of saved items. Tracks edits through IsChanged, raises change
     /// notifications, can be deep-cloned and builds a share request.
     /// </summary>
-    public class Collection : ModelWithLocation, IShareableModel, ICloneable<Collection>, IModelWithSnapshot
+    public class Collection : ModelWithLocation, IShareableModel, ICloneable<Collection>, IModelWithSnapshot, Synchronizer2.ISynchronizable
     {
 		private string _description;
 		private string _riderId;

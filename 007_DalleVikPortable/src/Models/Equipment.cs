@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Models
     /// so a no-op assignment neither sets IsChanged nor raises PropertyChanged. Many read-only
     /// members are views over the Properties dictionary and the single GaugeConfiguration.
     /// </summary>
-    public class Equipment : ModelBase, ICloneable<Equipment>, IGarageable, IBluetoothLEEnabled
+    public class Equipment : ModelBase, ICloneable<Equipment>, IGarageable, IBluetoothLEEnabled, Synchronizer2.ISynchronizable
     {
         AppSku appSku;
         public AppSku AppSku

@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Models
 
     #endregion
 
-    public class Geofence : ModelBase, IShareableModel, IModelWithBounds, IModelWithSnapshot
+    public class Geofence : ModelBase, IShareableModel, IModelWithBounds, IModelWithSnapshot, Synchronizer2.ISynchronizable
     {
         #region Constructors
 

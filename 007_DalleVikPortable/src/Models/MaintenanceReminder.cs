@@ -6,7 +6,7 @@ namespace DalleVik.Portable.Models
     /// Setters compare ordinally. An equal value, including null to null, neither sets IsChanged
     /// nor raises a notification.
     /// </summary>
-    public class MaintenanceReminder : ModelBase
+    public class MaintenanceReminder : ModelBase, Synchronizer2.ISynchronizable
     {
         /// <summary>
         /// Identifiers are strings here, unlike the Guid ids of the JSON maintenance types.

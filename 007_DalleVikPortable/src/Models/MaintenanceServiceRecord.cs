@@ -10,7 +10,7 @@ namespace DalleVik.Portable.Models
     /// Service entry for one piece of equipment. Each setter returns early on an equal value;
     /// otherwise it sets IsChanged and notifies.
     /// </summary>
-    public class MaintenanceServiceRecord : ModelBase, ICloneable<MaintenanceServiceRecord>
+    public class MaintenanceServiceRecord : ModelBase, ICloneable<MaintenanceServiceRecord>, Synchronizer2.ISynchronizable
     {
         #region IMaintenanceServiceRecord
 

@@ -10,7 +10,7 @@ namespace DalleVik.Portable.Models
     /// notification only when the value differs, and strings compare ordinally.
     /// </summary>
     [AddINotifyPropertyChangedInterface]
-    public class Share : ModelBase, IModelWithSnapshot
+    public class Share : ModelBase, IModelWithSnapshot, Synchronizer2.ISynchronizable
     {
         private string sharedByName;
         private string riderId;

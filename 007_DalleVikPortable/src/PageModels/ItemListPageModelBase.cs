@@ -15,6 +15,7 @@ using DalleVik.Portable.PageModels.SideMenu;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Synchronizer2;
 using Splat;
 using Xamarin.Forms;

@@ -463,9 +463,9 @@ namespace DalleVik.Portable.PageModels
             // still supply a bearer header for the logout request.
             await this.ClearAuth0Cookie(); 
 
-            // syncDelete is false, so waypoints and trouble codes are removed only from this
+            // The deletes are hard, so waypoints and trouble codes are removed only from this
             // device and the deletion is not synchronized.
-            await this.waypointRepository.DeleteAll(syncDelete: false, sendMessageOnComplete: true);
+            await this.waypointRepository.DeleteAll(softDelete: false);
             await this.rideRepository.HardDeleteAllRidesAndFiles();
             await this.troubleCodeRepository.DeleteAll(syncDelete: false, sendMessageOnComplete: true);
             await this.userRepository.Delete();

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using Acr.UserDialogs;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Models.V2;
 using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using Xamarin.Forms;

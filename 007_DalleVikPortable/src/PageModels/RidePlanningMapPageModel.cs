@@ -13,6 +13,7 @@ using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Map;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using Splat;
 using System;
 using System.Collections.Generic;

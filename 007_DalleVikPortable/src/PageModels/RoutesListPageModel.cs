@@ -8,6 +8,7 @@ using DalleVik.Portable.Models.V2;
 using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.PageModels

@@ -14,6 +14,7 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Storage.V2;
+using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
 using Xamarin.Essentials;
 
 namespace DalleVik.Portable.PageModels

@@ -90,12 +90,22 @@ namespace DalleVik.Portable.Services
             return geofences.First(g => g.Guid == id);
         }
 
-        public async Task<List<Geofence>> GetAll(DateTime? modifiedAfter = null, CancellationTokenSource tokenSource = null)
+        public async Task<List<Geofence>> GetGeofences(DateTime? modifiedAfter = null, bool includeDeleted = true, CancellationTokenSource tokenSource = null)
         {
             await Task.Delay(0);
             // modifiedAfter is ignored. The full set is always returned.
             return geofences.ToList();
         }
+
+        public SyncType SyncType => SyncType.CVC;
+
+        public Task<Geofence> GetModel(Guid id, bool summaryDataOnly = false) => Get(id);
+
+        public async Task<IEnumerable<Geofence>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null) => await GetGeofences(receivedAfter);
+
+        public Task StoreModel(Geofence model) => Put(model);
+
+        public Task DeleteModel(Geofence model) => Delete(model);
 
         public async Task Put(Geofence geofence, CancellationTokenSource tokenSource = null)
         {
@@ -120,7 +130,7 @@ namespace DalleVik.Portable.Services
         IEnumerable<Geofence> CreateGeofences()
         {
             // Guid.NewGuid gives fresh ids on every construction, so tests must read ids from
-            // GetAll rather than hard-code them.
+            // GetGeofences rather than hard-code them.
             var office = new Geofence
             {
                 Guid = Guid.NewGuid(),

@@ -10,7 +10,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.DTOs.Mapbox;
 using Splat;
-using Coordinate = DalleVik.Portable.Models.Coordinate;
 
 namespace DalleVik.Portable.Services
 {

@@ -9,6 +9,7 @@ using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.V2.PlannedRides;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 using static DalleVik.Portable.TrailSystem;

@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Models.GroupRide
     /// Group ride device.
     /// Matches UF 14.1.0 GroupRideDeviceProfile model
     /// </summary>
-    public class GroupRideDeviceProfile : ModelBase
+    public class GroupRideDeviceProfile : ModelBase, Synchronizer2.ISynchronizable
     {
         private string deviceId;
         private string deviceType;

@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
     /// Shared state for every notification. Each setter skips equal values. Otherwise it sets
     /// IsChanged and raises PropertyChanged, so subclasses should follow the same pattern.
     /// </summary>
-    public abstract class NotificationBase : ModelBase
+    public abstract class NotificationBase : ModelBase, Synchronizer2.ISynchronizable
     {
         private string _riderId;
         private string _title;
