@@ -9,6 +9,8 @@ namespace DalleVik.Portable
 	{
         public QueryStringCollection() { }
 
+        public QueryStringCollection(IEnumerable<KeyValuePair<string, string>> pairs) : base(pairs) { }
+
         public override string ToString()
         {
             int count = Count;

@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Models
 	/// A vehicle can have 1:Many MaintenanceRecords. 
 	/// A MaintenanceRecord can have 1:Many x CRUD(MaintenanceRecordType).
 	/// </summary>
-	public class Vehicle : ModelBase, INotifyPropertyChanged, Synchronizer2.ISynchronizable
+	public partial class Vehicle : ModelBase, INotifyPropertyChanged, Synchronizer2.ISynchronizable
 	{
 		/// <summary>
 		/// Every public setter below returns early on an equal value. Otherwise it sets IsChanged

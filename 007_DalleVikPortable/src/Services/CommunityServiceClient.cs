@@ -102,7 +102,7 @@ namespace DalleVik.Portable.Services
 			// Filter parameters are appended after the receivedAfter parameters.
 			if (filters != null)
 			{
-				qString = new Extensions.QueryStringCollection(qString.Concat(filters.GetQueryString()));
+				qString = new QueryStringCollection(qString.Concat(filters.GetQueryString()));
 			}
 			// Paging is sent only when both page and size are given. If only one is given, neither
 			// is sent.

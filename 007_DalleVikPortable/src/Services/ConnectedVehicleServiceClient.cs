@@ -11,6 +11,7 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle;
 using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.DeviceManagement;
+using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.VehicleLocation;
 
 namespace DalleVik.Portable.Services
 {
@@ -161,7 +162,7 @@ namespace DalleVik.Portable.Services
             parameters["page"] = "1";
             parameters["size"] = size?.ToString() ?? MaxLocationHistorySize.ToString();
 
-            using HttpResponseMessage response = await MakeGetRequest(LocationHistoryRoute, queryParams: parameters);
+            using HttpResponseMessage response = await MakeGetRequest(LocationHistoryRoute, queryString: parameters);
             response.EnsureSuccessStatusCode();
 
             if (HasContent(response))
@@ -210,7 +211,7 @@ namespace DalleVik.Portable.Services
 
             try
             {
-                using HttpResponseMessage response = await MakeGetRequest(LocationRoute, queryParams: parameters);
+                using HttpResponseMessage response = await MakeGetRequest(LocationRoute, queryString: parameters);
                 response.EnsureSuccessStatusCode();
 
                 if (HasContent(response))

@@ -46,7 +46,7 @@ namespace DalleVik.Portable.Services
 				queryParams["viewDismissed"] = viewDismissed.ToString();
 			}
 
-			using (HttpResponseMessage response = await this.MakeGetRequest(DTCRoute, queryStrings: queryParams))
+			using (HttpResponseMessage response = await this.MakeGetRequest(DTCRoute, queryString: queryParams))
 			{
 				response.EnsureSuccessStatusCode();
 

@@ -33,7 +33,7 @@ namespace DalleVik.Portable.Services
 
             try
             {
-                using (var response = await MakeGetRequest(ModelPlatformsRoute, queryParameters: qsc))
+                using (var response = await MakeGetRequest(ModelPlatformsRoute, queryString: qsc))
                 {
                     // Checked before EnsureSuccessStatusCode, so 401 returns null quietly instead
                     // of being logged as a failure.
@@ -76,7 +76,7 @@ namespace DalleVik.Portable.Services
 
             try
             {
-                using (var response = await MakeGetRequest(ModelPlatformsRoute, queryParameters: qsc))
+                using (var response = await MakeGetRequest(ModelPlatformsRoute, queryString: qsc))
                 {
                     if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Models.V2.PlannedRides;
+using DalleVik.Portable.Models.DTOs.RoutingApi.Routing;
 using Splat;
 using System.Collections.Generic;
 using System.Linq;

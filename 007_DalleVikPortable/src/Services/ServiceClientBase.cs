@@ -44,10 +44,10 @@ namespace DalleVik.Portable.Services
         public Task<HttpResponseMessage> MakeGetRequest(string controller, CancellationTokenSource tokenSource = null, QueryStringCollection queryString = null, bool? allowAsAnonymousOverride = default)
             => Send(HttpMethod.Get, FormatQueryString(controller, queryString), null, tokenSource, allowAsAnonymousOverride);
 
-        public Task<HttpResponseMessage> MakePostRequest(string controllerQuery, object dto, CancellationTokenSource tokenSource = null, bool? allowAsAnonymousOverride = default)
+        public Task<HttpResponseMessage> MakePostRequest(string controllerQuery, object dto = null, CancellationTokenSource tokenSource = null, bool? allowAsAnonymousOverride = default)
             => Send(HttpMethod.Post, controllerQuery, dto, tokenSource, allowAsAnonymousOverride);
 
-        public Task<HttpResponseMessage> MakePutRequest(string controllerQuery, object dto, CancellationTokenSource tokenSource = null, bool? allowAsAnonymousOverride = default)
+        public Task<HttpResponseMessage> MakePutRequest(string controllerQuery, object dto = null, CancellationTokenSource tokenSource = null, bool? allowAsAnonymousOverride = default)
             => Send(HttpMethod.Put, controllerQuery, dto, tokenSource, allowAsAnonymousOverride);
 
         public Task<HttpResponseMessage> MakePatchRequest(string controllerQuery, object dto, CancellationTokenSource tokenSource = null, bool? allowAsAnonymousOverride = default)
@@ -86,7 +86,7 @@ namespace DalleVik.Portable.Services
         /// <summary>
         /// A request to BaseUri + controllerQuery (a leading '/' stays under the API's base path) with the common headers, and the bearer token when the call is not anonymous.
         /// </summary>
-        protected async Task<HttpRequestMessage> CreateHttpRequestMessage(HttpMethod method, string controllerQuery, bool allowAsAnonymous)
+        protected async Task<HttpRequestMessage> CreateHttpRequestMessage(HttpMethod method, string controllerQuery, bool allowAsAnonymous, object dto = null)
         {
             var request = new HttpRequestMessage(method, new Uri(BaseUri, controllerQuery.TrimStart('/')));
             request.Headers.Add(SkuHeader, AppConfig.AppSku.ToString());
@@ -96,6 +96,8 @@ namespace DalleVik.Portable.Services
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             if (!allowAsAnonymous)
                 request.Headers.Authorization = await GetAuthorization().ConfigureAwait(false);
+            if (dto != null)
+                request.Content = new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, "application/json");
             return request;
         }
 
@@ -120,16 +122,14 @@ namespace DalleVik.Portable.Services
             return query == null || query.Count == 0 ? route : route + (route.Contains("?") ? "&" : "?") + query;
         }
 
-        protected static bool HasContent(HttpResponseMessage response)
+        protected bool HasContent(HttpResponseMessage response)
         {
             return response.StatusCode != HttpStatusCode.NoContent && response.Content != null && response.Content.Headers.ContentLength != 0;
         }
 
         async Task<HttpResponseMessage> Send(HttpMethod method, string controllerQuery, object dto, CancellationTokenSource tokenSource, bool? allowAsAnonymousOverride)
         {
-            var request = await CreateHttpRequestMessage(method, controllerQuery, allowAsAnonymousOverride ?? AllowAsAnonymous).ConfigureAwait(false);
-            if (dto != null)
-                request.Content = new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, "application/json");
+            var request = await CreateHttpRequestMessage(method, controllerQuery, allowAsAnonymousOverride ?? AllowAsAnonymous, dto).ConfigureAwait(false);
             return await SendAsync(request, tokenSource?.Token ?? CancellationToken.None).ConfigureAwait(false);
         }
 

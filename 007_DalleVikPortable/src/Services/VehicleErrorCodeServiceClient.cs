@@ -2,6 +2,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.DTOs.EtcApi;
 using Splat;
 
 namespace DalleVik.Portable.Services

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.VehicleSpecs;
+using DalleVik.Portable.Models.DTOs.EtcApi;
 using Splat;
 
 namespace DalleVik.Portable.Services
@@ -54,8 +55,8 @@ namespace DalleVik.Portable.Services
             {
                 using var response = await MakeGetRequest(
                     $"{controllerName}",
-                    cancellationTokenSource: linkedCancellationToken,
-                    parameters: queryParams
+                    tokenSource: linkedCancellationToken,
+                    queryString: queryParams
                 );
 
                 // A non-success status throws here and is caught below. Callers therefore get null

@@ -21,7 +21,7 @@ namespace DalleVik.Portable.Services
             // Deselects the active geofence before its slot is cleared.
             var resultSetSelected = await this.miniZeusService.SetSelectedGeofence(MiniZeusService.SelectedGeofence.None, passcode);
             // Runs even when the deselect failed. The combined result fails if either step failed.
-            var resultClearGeofences = await this.miniZeusService.ClearGeofences(passcode, clearPrimaryGeofence: true, clearSecondsGeofence: true, clearThirdGeofence: true);
+            var resultClearGeofences = await this.miniZeusService.ClearGeofences(passcode, slot1: true, slot2: true, slot3: true);
 
             bool wasSuccess = resultSetSelected.WasSuccess && resultClearGeofences.WasSuccess;
             // Times from both device calls are summed into one result.
@@ -41,11 +41,11 @@ namespace DalleVik.Portable.Services
         {
             if (geofenceSlotIndex == 2)
             {
-                return await this.miniZeusService.ClearGeofences(passcode, clearPrimaryGeofence: false, clearSecondsGeofence: true, clearThirdGeofence: true);
+                return await this.miniZeusService.ClearGeofences(passcode, slot1: false, slot2: true, slot3: true);
             }
             else if (geofenceSlotIndex == 3)
             {
-                return await this.miniZeusService.ClearGeofences(passcode, clearPrimaryGeofence: false, clearSecondsGeofence: false, clearThirdGeofence: true);
+                return await this.miniZeusService.ClearGeofences(passcode, slot1: false, slot2: false, slot3: true);
             }
 
             // Any other index returns a failure without contacting the device.

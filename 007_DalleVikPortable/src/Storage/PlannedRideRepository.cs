@@ -107,7 +107,7 @@ namespace DalleVik.Portable.Storage
 			try
 			{
 				// Reads hold the per-key lock. Any failure is logged and reported as a null ride.
-				isLocked = await safeMutex.WaitAsync(key: key);
+				isLocked = await safeMutex.WaitAsync(itemKey: key);
 				plannedRide = await base.Get(key, includeSoftDeleted).ConfigureAwait(false);
 			}
 			catch (Exception ex)
@@ -118,7 +118,7 @@ namespace DalleVik.Portable.Storage
 			{
 				if (isLocked)
 				{
-					safeMutex.Release(key: key);
+					safeMutex.Release(itemKey: key);
 				}
 			}
 			return plannedRide;
@@ -156,7 +156,7 @@ namespace DalleVik.Portable.Storage
 			try
 			{
 				// Waits up to 60000 ms, which is 60 seconds, for this ride's key.
-				isLocked = await safeMutex.WaitAsync(60000, key: model.GuidKey);
+				isLocked = await safeMutex.WaitAsync(60000, itemKey: model.GuidKey);
 				if (!hasPositionFile)
 				{
 					if (await base.Get(model.GuidKey).ConfigureAwait(false) != null)
@@ -174,7 +174,7 @@ namespace DalleVik.Portable.Storage
 			{
 				if (isLocked)
 				{
-					safeMutex.Release(key: model.GuidKey);
+					safeMutex.Release(itemKey: model.GuidKey);
 				}
 			}
 		}

@@ -34,6 +34,12 @@ namespace DalleVik.Portable.Storage
 
 		private IBlobCache blobCache;
 
+		protected readonly Extensions.SafeMutex safeMutex = new Extensions.SafeMutex();
+
+		public int ItemCount { get; private set; }
+
+		protected async Task SetItemCount() => ItemCount = (await GetAll().ConfigureAwait(false)).Count();
+
 		public Repository(IBlobCache blobCache) { this.blobCache = blobCache; }
 
 		public Repository(IBlobCache blobCache, IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this(blobCache) { }
@@ -91,7 +97,7 @@ namespace DalleVik.Portable.Storage
             return entities.Where(e => !e.IsSoftDeleted);
         }
 
-        public async Task Update(T entity, bool setLastModified = true, bool includeSoftDeleted = false)
+        public async Task Update(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false)
         {
             this.PreLog<T>("Update entity");
 
@@ -103,10 +109,10 @@ namespace DalleVik.Portable.Storage
             // written.
             await this.GetOrThrow(entity, includeSoftDeleted).ConfigureAwait(false);
 
-            await this._Update(entity, setLastModified).ConfigureAwait(false);
+            await this._Update(entity, setLastModifiedDate).ConfigureAwait(false);
         }
 
-		public async Task Update(Action<T> action, string key, bool setLastModified = true, bool includeSoftDeleted = false)
+		public async Task Update(Action<T> action, string key, bool setLastModifiedDate = true, bool includeSoftDeleted = false)
         {
             PreLog<T>($"Update entity with key {key}");
 
@@ -118,10 +124,10 @@ namespace DalleVik.Portable.Storage
             // The action edits the fetched instance in place before it is written back.
             action(entity);
 
-            await this._Update(entity, setLastModified).ConfigureAwait(false);
+            await this._Update(entity, setLastModifiedDate).ConfigureAwait(false);
 		}
 
-        public async Task Upsert(T entity, bool setLastModified = true, bool includeSoftDeleted = false, bool updateCache = true)
+        public async Task Upsert(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool updateCache = true)
         {
             PreLog<T>("Upsert entity");
 
@@ -141,11 +147,11 @@ namespace DalleVik.Portable.Storage
             else
             {
                 // The stored copy is discarded and the passed entity replaces it whole.
-                await this._Update(entity, setLastModified).ConfigureAwait(false);
+                await this._Update(entity, setLastModifiedDate).ConfigureAwait(false);
             }
         }
 
-        public async Task Upsert(Action<T> action, string key = null, bool setLastModified = true, bool includeSoftDeleted = false, bool updateCache = true)
+        public async Task Upsert(Action<T> action, string key = null, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool updateCache = true)
         {
             this.PreLog<T>($"Upsert entity with key {key}");
 
@@ -167,11 +173,11 @@ namespace DalleVik.Portable.Storage
             else
             {
                 action(entity);
-                await this._Update(entity, setLastModified).ConfigureAwait(false);
+                await this._Update(entity, setLastModifiedDate).ConfigureAwait(false);
             }
         }
 
-		public virtual async Task Delete(string key, bool softDelete = true, bool setLastModified = true) // inactive by default
+		public virtual async Task Delete(string key, bool softDelete = true, bool setLastModifiedDate = true) // inactive by default
 		{
 			PreLog<T>("Delete entity");
 
@@ -262,12 +268,12 @@ namespace DalleVik.Portable.Storage
             this.Log().Debug("{0} entity of type {1}", operation, generic.FullName);
         }
 
-        private async Task _Update(T entity, bool setLastModified = true)
+        private async Task _Update(T entity, bool setLastModifiedDate = true)
         {
             if (entity == null)
                 throw new ArgumentNullException("Entity is null");
 
-            if (setLastModified)
+            if (setLastModifiedDate)
                 entity.LastModifiedDate = Now();
 
             await this.blobCache.InsertObject<T>(entity.GuidKey, entity).ToTask().ConfigureAwait(false);

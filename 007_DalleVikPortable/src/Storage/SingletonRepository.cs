@@ -34,6 +34,8 @@ namespace DalleVik.Portable.Storage
             repository = new Repository<T> (blobCache);
         }
 
+        public SingletonRepository (IBlobCache blobCache, Common.Events.IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this (blobCache) { }
+
         public async Task<bool> Any ()
         {
             PreLog<T> ("Any");

@@ -45,8 +45,8 @@ public async Task<IEnumerable<ConnectedRideRecording>> Get(
 
 	using (var response =
 		await MakePostRequest(
-			route: $"{BaseRoute}/{CurrentEndpointName}",
-			body: vinsWithDatesThreads))
+			controllerQuery: $"{BaseRoute}/{CurrentEndpointName}",
+			dto: vinsWithDatesThreads))
 	{
 		response.EnsureSuccessStatusCode();
 
@@ -83,7 +83,7 @@ public async Task<bool> CompleteRide(string vin)
 {
 	using (var response =
 		await MakePostRequest(
-			route: $"{BaseRoute}/{vin}/{CompleteEndpointName}"))
+			controllerQuery: $"{BaseRoute}/{vin}/{CompleteEndpointName}"))
 	{
 		// Check for rides that can't be completed owing to length and location. These will be
 		// deleted, and thus lost.
@@ -105,7 +105,7 @@ public async Task DiscardRide(
 {
 	using (var response =
 		await MakeDeleteRequest(
-			route: $"{BaseRoute}/{vin}/{DiscardEndpointName}",
+			controllerQuery: $"{BaseRoute}/{vin}/{DiscardEndpointName}",
 			tokenSource: tokenSource))
 	{
 		// We are silently succeeding if the ride was there and the endpoint decided they don't have
@@ -127,7 +127,7 @@ public async Task DeleteCurrentRide(
 {
 	using (var response =
 		await MakeDeleteRequest(
-			route: $"{BaseRoute}/{vin}/{CurrentEndpointName}",
+			controllerQuery: $"{BaseRoute}/{vin}/{CurrentEndpointName}",
 			tokenSource: tokenSource))
 	{
 		// We are silently succeeding if the ride was there and the endpoint decided they don't have

@@ -38,9 +38,9 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 			{
 				using (var response =
 					await MakeGetRequest(
-						route: ControllerName,
+						controller: ControllerName,
 						tokenSource: CreateLinkedCTS(cancellationToken),
-						queryParams: queryParams))
+						queryString: queryParams))
 				{
 					response.EnsureSuccessStatusCode();
 

@@ -81,7 +81,7 @@ namespace DalleVik.Portable.Services.Equipments
             List<Equipment> equipmentList = new List<Equipment>();
             // The flags are sent as plain ToString() text; for example, includeDeleted true goes
             // out as "True".
-            DalleVik.Portable.Extensions.QueryStringCollection queryStringCollection = new DalleVik.Portable.Extensions.QueryStringCollection()
+            QueryStringCollection queryStringCollection = new QueryStringCollection()
             {
                 ["receivedAfter"] = receivedAfter.ToString(),
                 ["includeDeleted"] = includeDeleted.ToString(),

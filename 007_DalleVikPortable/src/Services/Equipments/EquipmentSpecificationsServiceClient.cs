@@ -31,12 +31,12 @@ namespace DalleVik.Portable.Services.Equipments
             }
 
             // Both keys are always sent, and the one the caller left out keeps its default value.
-            DalleVik.Portable.Extensions.QueryStringCollection collection = new DalleVik.Portable.Extensions.QueryStringCollection()
+            QueryStringCollection collection = new QueryStringCollection()
             {
                 ["model"] = model,
                 ["serialNumber"] = serialNumber
             };
-            using (var response = await MakeGetRequest(ControllerName, queryParams: collection))
+            using (var response = await MakeGetRequest(ControllerName, queryString: collection))
             {
                 response.EnsureSuccessStatusCode();
                 if (HasContent(response))

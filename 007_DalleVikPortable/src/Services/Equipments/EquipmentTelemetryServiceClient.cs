@@ -37,7 +37,7 @@ namespace DalleVik.Portable.Services.Equipments
             };
             try
             {
-                using (var response = await MakeGetRequest(ControllerNameGetLatest, token, queryParams: collection))
+                using (var response = await MakeGetRequest(ControllerNameGetLatest, token, queryString: collection))
                 {
                     response.EnsureSuccessStatusCode();
                     if (HasContent(response))

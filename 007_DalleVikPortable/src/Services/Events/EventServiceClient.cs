@@ -206,7 +206,7 @@ namespace DalleVik.Portable.Services.Events
         public async Task<CollectionContents> GetEventContent(bool isPublicEvent, Guid id, CancellationTokenSource tokenSource = null)
         {
             // An access token is ensured only for public events.
-            using (var httpResponse = await MakeGetRequest($"{ControllerName}/{id}/{ContentsName}", tokenSource, null, ensureAccessToken: isPublicEvent))
+            using (var httpResponse = await MakeGetRequest($"{ControllerName}/{id}/{ContentsName}", tokenSource, null, allowAsAnonymousOverride: isPublicEvent ? false : (bool?)null))
             {
                 httpResponse.EnsureSuccessStatusCode();
                 if (HasContent(httpResponse))
@@ -227,7 +227,7 @@ namespace DalleVik.Portable.Services.Events
             // Collection contents always require an access token.
             using (var httpResponse =
                 await MakeGetRequest($"{ControllerName}/{eventId}/{CollectionsName}/{collectionId}/{ContentsName}", tokenSource, null,
-                    ensureAccessToken: true))
+                    allowAsAnonymousOverride: false))
             {
                 httpResponse.EnsureSuccessStatusCode();
                 if (HasContent(httpResponse))
@@ -279,7 +279,7 @@ namespace DalleVik.Portable.Services.Events
 
             // Search requests always ensure an access token.
             using (var httpResponse =
-                await MakeGetRequest($"{ControllerName}/{SearchName}", tokenSource, parameters, ensureAccessToken: true))
+                await MakeGetRequest($"{ControllerName}/{SearchName}", tokenSource, parameters, allowAsAnonymousOverride: false))
             {
                 httpResponse.EnsureSuccessStatusCode();
                 if (HasContent(httpResponse))

@@ -7,6 +7,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.DTOs.TrailApi;
 using DalleVik.Portable.Services.Collections;
 using DalleVik.Portable.Storage;
+using Splat;
 
 namespace DalleVik.Portable.Services.Favorites
 {
@@ -14,7 +15,7 @@ namespace DalleVik.Portable.Services.Favorites
     /// Client for the "favorites" controller. Other collection operations come from
     /// CollectionServiceClient.
     /// </summary>
-    public class FavoritesServiceClient : CollectionServiceClient, IFavoritesServiceClient
+    public class FavoritesServiceClient : CollectionServiceClient, IFavoritesServiceClient, IEnableLogger
     {
         public FavoritesServiceClient(ICollectionRepository collectionRepository, HttpClient httpClient, IAuthStateService authService)
             : base(collectionRepository, httpClient, authService)

@@ -47,7 +47,7 @@ namespace DalleVik.Portable.Services.GroupRide
 			var routeWithQuery = FormatQueryString(DeviceProfileListRoute, queryString);
 			try
 			{
-				using (var response = await MakeDeleteRequest(routeWithQuery, token: token))
+				using (var response = await MakeDeleteRequest(routeWithQuery, tokenSource: token))
 				{
 					response.EnsureSuccessStatusCode();
 				}

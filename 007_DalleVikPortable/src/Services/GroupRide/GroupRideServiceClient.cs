@@ -296,7 +296,7 @@ namespace DalleVik.Portable.Services.GroupRide
             bool result = false;
             try
             {
-                using (HttpResponseMessage response = await this.MakeDeleteRequest(url, token: token))
+                using (HttpResponseMessage response = await this.MakeDeleteRequest(url, tokenSource: token))
                 {
                     // Only 204 counts as left. Any other status, or an exception, returns false.
                     if (response.StatusCode == System.Net.HttpStatusCode.NoContent)
@@ -656,7 +656,7 @@ namespace DalleVik.Portable.Services.GroupRide
             try
             {
                 // No timeout is applied here; a null tokenSource is passed on as is.
-                using (HttpResponseMessage response = await this.MakeDeleteRequest(url, token: tokenSource))
+                using (HttpResponseMessage response = await this.MakeDeleteRequest(url, tokenSource: tokenSource))
                 {
                     response.EnsureSuccessStatusCode();
                 }

@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace DalleVik.Portable.Services.Http
 {
 	public static class HttpMessageHandlerBuilderExtensions

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.RideCommandPlus;
+using DalleVik.Portable.Models.DTOs.RideCommandPlus;
 using Splat;
 
 namespace DalleVik.Portable.Services.RideCommandPlus
