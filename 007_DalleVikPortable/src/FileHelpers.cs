@@ -17,6 +17,22 @@ namespace DalleVik.Portable
 			this.fileSystem = fileSystem;
 		}
 
+		private DalleVik.Portable.Services.IXamarinEssentialsService essentials;
+
+		public FileHelpers(DalleVik.Portable.Services.IXamarinEssentialsService essentials)
+		{
+			this.essentials = essentials;
+		}
+
+		/**
+		 * The file of that name in the app's data folder, or null when there is none.
+		 */
+		public FileInfo GetExistingFile(string fileName)
+		{
+			var file = new FileInfo(Path.Combine(essentials.AppDataDirectory, fileName));
+			return file.Exists ? file : null;
+		}
+
 		/**
 		 * Makes a file name acceptable to the file system.
 		 */
@@ -88,7 +104,7 @@ namespace DalleVik.Portable
 		{
 			// Must name the same folder that CacheFile moves files into, or keys would not
 			// resolve.
-			return Path.Combine(fileSystem.Public.FullName, imageKey);
+			return Path.Combine(fileSystem?.Public.FullName ?? essentials.CacheDirectory, imageKey);
 		}
 
 		

@@ -31,7 +31,7 @@ namespace DalleVik.Portable.Models
 			this.longitude = longitude;
 		}
 
-		public GeoCoordinate (Position position):this(position.Latitude,position.Longitude)
+		public GeoCoordinate (ILatLon position):this(position.Latitude,position.Longitude)
 		{
 
 		}

@@ -88,7 +88,7 @@ namespace DalleVik.Portable.Services
         public async Task<List<ActivityFeedItem>> GetActivityFeedItems(ExploreFilterSet exploreFilterSet, int? page = null)
         {
             var activities = new List<ActivityFeedItem>();
-            var activityFeedItems = await communityServiceClient.GetActivityFeedItems(filterSet: exploreFilterSet, page: page, pageSize: page.HasValue ? PageSize : (int?)null);
+            var activityFeedItems = await communityServiceClient.GetActivityFeedItems(filters: exploreFilterSet, page: page, size: page.HasValue ? PageSize : (int?)null);
             activities.AddRange(activityFeedItems);
             return activities;
         }
@@ -154,7 +154,7 @@ namespace DalleVik.Portable.Services
             if (!authenticationService.IsUserAuthenticated)
                 postMessage = StringResources.PostReportedMessageGuest;
 
-            if (await userDialogs.ShowConfirmMessage(postMessage, StringResources.PostReportedTitle, StringResources.OkButtonText, StringResources.PostReportedUndo))
+            if (await userDialogs.ConfirmAsync(postMessage, StringResources.PostReportedTitle, StringResources.OkButtonText, StringResources.PostReportedUndo))
                 return new PostReportedResult { CommunityItemId = communityItemId };
             else
             {

@@ -97,7 +97,7 @@ namespace DalleVik.Portable.Services
         /// <param name="requestSize">Request size.</param>
         /// <param name="responseSize">Response size.</param>
         /// <param name="errorMessage">Error message.</param>
-        void RecordNetworkCall(int requestId, string requestType, DateTime methodStartUtc, string url, int requestSize, int responseSize, string errorMessage);
+        void RecordNetworkCall(int requestId, string requestType, DateTime methodStartUtc, string url, int requestSize, int responseSize, string errorMessage = null);
         /// <summary>
         /// Returns recorded method timings as text; the data stays until Clear is called.
         /// </summary>
