@@ -27,6 +27,7 @@ namespace DalleVik.Portable.Models
             {
                 RecentSearchType = RecentSearchType.Atomic;
             }
+            Guid = Guid.NewGuid();
             // Local time, set on every construction through this overload.
             CreationDate = DateTime.Now;
         }
