@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Models {
   using Newtonsoft.Json;
   using Splat;
 
-  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable {
+  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
     public RideRecording ()
     {
       this.RideEventTimestamps = new List<Tuple<RideEvent, DateTime>> ();

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable
+	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
 	{
 		public Waypoint()
 		{
