@@ -9,7 +9,11 @@ namespace DalleVik.Portable
 	{
         public QueryStringCollection() { }
 
-        public QueryStringCollection(IEnumerable<KeyValuePair<string, string>> pairs) : base(pairs) { }
+        public QueryStringCollection(IEnumerable<KeyValuePair<string, string>> args)
+        {
+            foreach (var arg in args)
+                this[arg.Key] = arg.Value;
+        }
 
         public override string ToString()
         {
