@@ -188,7 +188,7 @@ namespace DalleVik.Portable.Services
                         {
                             if (alert.EventDate != null)
                             {
-                                var locations = await connectedVehicleLocationService.GetVehicleLocations(vehicle.Vin, alert.EventDate.Value, take: 1);
+                                var locations = await connectedVehicleLocationService.GetVehicleLocations(vehicle.Vin, alert.EventDate.Value, size: 1);
 
                                 alert.Locations = locations.OrderBy(l => l.Time).ToList();
                             }

@@ -119,8 +119,7 @@ namespace DalleVik.Portable.Services
             {
                 // After ToUniversalTime, "O" gives round-trip ISO 8601 with seven fractional
                 // digits and a Z suffix. A value of Unspecified kind is treated as local time.
-                schemaVersionDictionary["timestamp"] = image.TimeStamp.Value.ToUniversalTime().ToString(formatProvider: CultureInfo.InvariantCulture,
-                                                                                                         format: "O");
+                schemaVersionDictionary["timestamp"] = image.TimeStamp.Value.ToUniversalTime().ToString("O", CultureInfo.InvariantCulture);
             }
             else //null timestamps default to the current UtcNow
             {

@@ -229,7 +229,7 @@ namespace DalleVik.Portable.Services
             await rideRecordingRepository.Upsert(ride =>
             {
                 ride.FlyByUrl = url;
-            }, rideGuid.ToString(), quiet: false, setLastModifiedDate: false);
+            }, rideGuid.ToString(), setLastModifiedDate: false);
 
             // Update ride after syncing flyby url. This can help share flyby info with activities (since they require flyby url)
             return await rideRecordingRepository.Get(rideGuid.ToString());

@@ -102,8 +102,8 @@ namespace DalleVik.Portable.Services
                                 PlannedRideFeature routeSegment =  PlannedRideFeatureCollection.CreateRouteSegmentFeature(
                                     segmentCoordinates,
                                     segmentType: feature.Properties.SegmentType,
-                                    distance: feature.Properties.Distance,
-                                    duration: feature.Properties.Duration,
+                                    lengthInMeters: feature.Properties.Distance,
+                                    durationInSeconds: feature.Properties.Duration,
                                     minElevation: feature.Properties.MinElevation,
                                     maxElevation: feature.Properties.MaxElevation);
                                     

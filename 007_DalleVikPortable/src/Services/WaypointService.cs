@@ -136,7 +136,7 @@ namespace DalleVik.Portable.Services
             {
                 await this.dtoClient.Put(waypoint);
 
-                var result = await this.synchronizer.Synchronize<Waypoint>(waypoint.Guid, SyncType.CVC, purgeQueue: false);
+                var result = await this.synchronizer.Synchronize<Waypoint>(waypoint.Guid, SyncType.CVC);
                 result.ThrowAllExceptions();
             }
             catch

@@ -16,7 +16,7 @@ namespace DalleVik.Portable.Storage
         /// <summary>
         /// Inserts or replaces; setLastModifiedDate can be false to keep a server timestamp.
         /// </summary>
-        Task Upsert(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool updateCache = true);
+        Task Upsert(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool enableSchemaCheck = true);
         /// <summary>
         /// The action changes the entity found by key; a null key is allowed.
         /// </summary>

@@ -127,7 +127,7 @@ namespace DalleVik.Portable.Storage
             await this._Update(entity, setLastModifiedDate).ConfigureAwait(false);
 		}
 
-        public async Task Upsert(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool updateCache = true)
+        public async Task Upsert(T entity, bool setLastModifiedDate = true, bool includeSoftDeleted = false, bool enableSchemaCheck = true)
         {
             PreLog<T>("Upsert entity");
 

@@ -202,7 +202,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
                     
                     vehicle.ConnectedVehicleData.SecuritySettings = securitySettings;
                     // Saved locally only, since these values came from the server.
-                    await this.vehicleRepository.Upsert(vehicle, upsertToCloud: false);
+                    await this.vehicleRepository.Upsert(vehicle, setLastModifiedDate: false);
                     eventHub.Publish(new VehicleSecuritySettingsUpdatedMessage(vehicle));
                 }
             }
@@ -265,7 +265,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
                 // the new values stay stored locally and the method returns false.
                 // ConnectedVehicleData must be non-null.
                 vehicle.ConnectedVehicleData.SecuritySettings = securitySettings;
-                await this.vehicleRepository.Upsert(vehicle, upsertToCloud: false);
+                await this.vehicleRepository.Upsert(vehicle, setLastModifiedDate: false);
                 eventHub.Publish(new VehicleSecuritySettingsUpdatedMessage(vehicle));
                 
                 await this.connectedVehicleSecuritySettingsClient.Put(

@@ -316,7 +316,7 @@ namespace DalleVik.Portable.Services.Customer
 				u.ProfilePhones = customerProfile.Phones;
 			}).ConfigureAwait(true);
 
-			AuthService.CurrentUser = await userRepository.Get(forceReadFromDisk: false);
+			AuthService.CurrentUser = await userRepository.Get();
 		}
 
 		/// <summary>
