@@ -254,9 +254,9 @@ namespace DalleVik.Portable.Services
 		private void HandleConfigurationChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// Bookkeeping properties are never queued for the batched write.
-			if (e.PropertyName == nameof(SyncableModel.LastModifiedDate) ||
-				e.PropertyName == nameof(VersionedModel.DeletionDate) ||
-				e.PropertyName == nameof(VersionedModel.IsSoftDeleted))
+			if (e.PropertyName == nameof(ModelBase.LastModifiedDate) ||
+				e.PropertyName == nameof(ModelBase.DeletionDate) ||
+				e.PropertyName == nameof(ModelBase.IsSoftDeleted))
 			{
 				return;
 			}

@@ -35,7 +35,7 @@ namespace DalleVik.Portable.Storage
 
             // A stored state whose CurrentState is notLoggedIn is treated like no record, and the
             // caller gets null.
-            if (authState != null && authState.CurrentState() != DataAuthState.notLoggedIn) {
+            if (authState != null && authState.CurrentState() != AuthenticationState.None) {
                 this.Log().Info($"[AuthState] Get from {authRepository.GetType().Name} : {authState.CurrentState()}");
                 return authState;
             }
