@@ -10,14 +10,9 @@ using Polly.Retry;
 using Prism.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Authentication.Responses;
 using DalleVik.Portable.Models.Community.Filters;
-using DalleVik.Portable.Models.ConnectedBike;
 using DalleVik.Portable.Models.DTOs;
-using DalleVik.Portable.Models.DTOs.CommunityServiceClient;
-using DalleVik.Portable.Models.DTOs.Rides;
 using DalleVik.Portable.Models.DTOs.TrailApi;
-using DalleVik.Portable.Models.Triplog;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 using Splat;
@@ -107,7 +102,7 @@ namespace DalleVik.Portable.Services
 			// Filter parameters are appended after the receivedAfter parameters.
 			if (filters != null)
 			{
-				qString = new Extensions.QueryStringCollection(qString.Concat(filters.GetQueryString()));
+				qString = new QueryStringCollection(qString.Concat(filters.GetQueryString()));
 			}
 			// Paging is sent only when both page and size are given. If only one is given, neither
 			// is sent.

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Models.V2.PlannedRides;
+using DalleVik.Portable.Models.DTOs.RoutingApi.Routing;
 using Splat;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,8 +102,8 @@ namespace DalleVik.Portable.Services
                                 PlannedRideFeature routeSegment =  PlannedRideFeatureCollection.CreateRouteSegmentFeature(
                                     segmentCoordinates,
                                     segmentType: feature.Properties.SegmentType,
-                                    distance: feature.Properties.Distance,
-                                    duration: feature.Properties.Duration,
+                                    lengthInMeters: feature.Properties.Distance,
+                                    durationInSeconds: feature.Properties.Duration,
                                     minElevation: feature.Properties.MinElevation,
                                     maxElevation: feature.Properties.MaxElevation);
                                     

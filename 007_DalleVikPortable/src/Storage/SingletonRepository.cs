@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Akavache;
-using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Splat;
@@ -35,9 +34,7 @@ namespace DalleVik.Portable.Storage
             repository = new Repository<T> (blobCache);
         }
 
-        public SingletonRepository (IBlobCache blobCache, IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this (blobCache)
-        {
-        }
+        public SingletonRepository (IBlobCache blobCache, Common.Events.IEventHub eventHub, IInMemoryDataCache<T> inMemoryDataCache) : this (blobCache) { }
 
         public async Task<bool> Any ()
         {
