@@ -17,7 +17,7 @@ namespace DalleVik.Portable
                 {
                     execute((T)o);
                 }
-            }), commandName, sourceFile, lineNumber)
+            }), commandName)
         {
         }
 
@@ -28,7 +28,7 @@ namespace DalleVik.Portable
                 {
                     execute((T)o);
                 }
-            }), new Func<object, bool>(o => IsValidParameter(o) && canExecute((T)o)), commandName, sourceFile, lineNumber)
+            }), new Func<object, bool>(o => IsValidParameter(o) && canExecute((T)o)), commandName)
         {
         }
 
@@ -43,7 +43,7 @@ namespace DalleVik.Portable
                 {
                     execute((T)o);
                 }
-            }), commandName, sourceFile, lineNumber)
+            }), commandName)
         {
         }
 
@@ -54,7 +54,7 @@ namespace DalleVik.Portable
                 {
                     execute((T)o);
                 }
-            }), new Func<object, bool>(o => IsValidParameter(o) && canExecute((T)o)), commandName, sourceFile, lineNumber)
+            }), new Func<object, bool>(o => IsValidParameter(o) && canExecute((T)o)), commandName)
         {
         }
 

@@ -305,7 +305,7 @@ namespace DalleVik.Portable
            
         }
 
-        public ContactView(bool layoutWithSmallIcons, double dipWidth, int maxItems)
+        public ContactView(bool layoutWithSmallIcons, double dipWidth, int maxItems = 4)
         {
             this.layoutWithSmallIcons = layoutWithSmallIcons;
             ContactDealer = new ExternalContact();

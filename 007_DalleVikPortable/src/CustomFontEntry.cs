@@ -11,6 +11,8 @@ namespace DalleVik.Portable
         {
         }
 
+        public event System.EventHandler BackspacePressedWhenEmpty;
+
         public bool? HasBorder
         {
             get { return hasBorder; }

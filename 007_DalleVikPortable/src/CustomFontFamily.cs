@@ -100,6 +100,7 @@ namespace DalleVik.Portable
 			}
 		}
 		public static string Standard => RegularMedium;
+		public static string Bold => RegularBold;
 		public static string Bolder => RegularHeavy;
 		public static string Thin => RegularMedium;
 		public static string ItalicStandard => ItalicMedium;

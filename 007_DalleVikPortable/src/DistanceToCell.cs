@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Xamarin.Forms;
-using DalleVik.Portable.Helpers;
 
 namespace DalleVik.Portable
 {

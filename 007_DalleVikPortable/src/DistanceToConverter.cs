@@ -29,7 +29,7 @@ namespace DalleVik.Portable
             var riderLocation = (ILatLon) value;
             var userLocation = locationService.GetCurrentLocation();
 
-            return BuildDistanceMessage(riderLocation, userLocation);
+            return BuildDistanceMessage(riderLocation, new GeoCoordinate(userLocation.Latitude, userLocation.Longitude));
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -59,7 +59,8 @@ namespace DalleVik.Portable
         ConditionMarkerGood,
         ConditionMarkerOkay,
         ConditionMarkerPoor,
-        RidePlanningControlPoint
+        RidePlanningControlPoint,
+        Start
     }
 
     /// <summary>

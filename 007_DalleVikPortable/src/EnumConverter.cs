@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using DalleVik.Portable.Models;
 using TinyIoC;
 using Xamarin.Forms;
 

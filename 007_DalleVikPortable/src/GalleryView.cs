@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable
 {
-	public class GalleryView : SwipeView, IMessenger
+	public class GalleryView : SwipeGestureView, IMessenger
 	{
 		Color colorSelect;
 		Color colorUnselect;

@@ -58,7 +58,7 @@ namespace DalleVik.Portable
             BindingContext = model;
 
             // Hides the icon, value and units together.
-            SetBinding<GaugeViewModel>(Xamarin.Forms.VisualElement.IsVisibleProperty, vm => vm.IsVisible);
+            this.SetBinding<GaugeViewModel>(Xamarin.Forms.VisualElement.IsVisibleProperty, vm => vm.IsVisible);
 
             Padding = 0;
             Orientation = StackOrientation.Horizontal;

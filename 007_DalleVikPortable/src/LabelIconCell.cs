@@ -55,6 +55,7 @@ namespace DalleVik.Portable
 		#endregion
 
 		private bool showDisclosure = false;
+		private Color iconColor;
 
 		/// <summary>
 		/// Only a disclosure cell builds its view here. Otherwise the view is built when

@@ -1,6 +1,5 @@
 using System;
 using FFImageLoading.Forms;
-using DalleVik.Portable.Constants;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Effects;

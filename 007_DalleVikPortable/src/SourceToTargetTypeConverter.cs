@@ -4,27 +4,19 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable
 {
-    /// <summary>
-    /// One-way wrapper around a delegate. The value must be a TSource; null for a value-type
-    /// TSource throws on the cast.
-    /// </summary>
     public class SourceToTargetTypeConverter<TSource, TTarget> : IValueConverter
     {
-        System.Func<TSource, TTarget> conversion;
+        private readonly Func<TSource, TTarget> convert;
 
-        public SourceToTargetTypeConverter(System.Func<TSource, TTarget> conversion)
+        public SourceToTargetTypeConverter(Func<TSource, TTarget> convert)
         {
-            this.conversion = conversion;
+            this.convert = convert;
         }
 
-        public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
-        {
-            return conversion((TSource)value);
-        }
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => convert(value is TSource source ? source : default);
 
-        public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new System.NotSupportedException();
-        }
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            => throw new NotSupportedException();
     }
 }

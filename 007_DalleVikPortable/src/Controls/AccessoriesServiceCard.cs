@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Controls
 {
-    [XamlCompilation(compilation: XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AccessoriesServiceCard : HomePageCard
     {
         ICommand navigateToPathCommand;

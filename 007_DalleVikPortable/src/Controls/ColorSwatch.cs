@@ -96,7 +96,7 @@ namespace DalleVik.Portable.Controls
             // not any parent's context.
             BindingContext = this;
 
-            SetBinding(Grid.BackgroundColorProperty, "Color", BindingMode.Default, new EntityColorConverter(), null);
+            this.SetBinding(Grid.BackgroundColorProperty, "Color", BindingMode.Default, new EntityColorConverter(), null);
 
             Children.Add(checkMarkImage, 0, 0);
             // Added last so the button lies over the checkmark and takes taps across the whole

@@ -66,6 +66,11 @@ namespace DalleVik.Portable.Controls
             currentRow++;
         }
 
+        private void AddGridRow(double height)
+        {
+            RowDefinitions.Add(new RowDefinition { Height = new GridLength(height, GridUnitType.Absolute) });
+        }
+
         private void AddItemWithOptions(View view, string styleId, CommandEx command = null, object commandParameter = null, CustomTableViewSeparatorType separator = CustomTableViewSeparatorType.DefaultMargin)
         {
             if (command != null)
@@ -81,7 +86,7 @@ namespace DalleVik.Portable.Controls
 
             Children.Add(view, 0, currentRow);
 
-            if (separator != CustomTableViewSeparatorType.NoSeparator)
+            if (separator != CustomTableViewSeparatorType.None)
             {
                 // The separator takes its own 1-unit row. The caller's currentRow++ then moves
                 // past it.

@@ -1,11 +1,11 @@
 using Xamarin.CommunityToolkit.Markup;
+using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
-using XamarinExtensions;
 
 namespace DalleVik.Portable.Controls
 {
     /// <summary>
-    /// Binds by name to the properties of EngineLockoutTimeCellModel, so renaming them breaks the
+    /// Binds by name to the properties of EngineLockoutEditPageModel.LockoutTime, so renaming them breaks the
     /// bindings silently.
     /// </summary>
     public class EngineLockoutTimeCell : ViewCell
@@ -19,12 +19,12 @@ namespace DalleVik.Portable.Controls
             StackLayout textStack = new StackLayout { HorizontalOptions = LayoutOptions.StartAndExpand, VerticalOptions = LayoutOptions.Center, Spacing = Device.RuntimePlatform == "iOS" ? 4 : 2, TranslationY = -3 };
 
             Label textLabel = new Label { FontSize = FontHelper.Medium, TranslationY = Device.RuntimePlatform == "iOS" ? 4 : 2 };
-            textLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutTimeCellModel.TimeString));
+            textLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutEditPageModel.LockoutTime.TimeString));
 
             Label subTextLabel = new Label { FontSize = FontHelper.Small, TextColor = ColorPalette.SemiTransparentBlack50 };
-            subTextLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutTimeCellModel.SubtextString));
+            subTextLabel.SetBinding(Label.TextProperty, nameof(EngineLockoutEditPageModel.LockoutTime.SubtextString));
             // Hides the subtext when it is null or empty, leaving only the time label.
-            subTextLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutTimeCellModel.SubtextString), converter: new SourceToTargetTypeConverter<string, bool>(s => !string.IsNullOrEmpty(s)));
+            subTextLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutEditPageModel.LockoutTime.SubtextString), converter: new SourceToTargetTypeConverter<string, bool>(s => !string.IsNullOrEmpty(s)));
 
             textStack.Children.Add(textLabel);
             textStack.Children.Add(subTextLabel);
@@ -33,7 +33,7 @@ namespace DalleVik.Portable.Controls
 
             var checkImage = new ColorableImage { ColorableImageSource = new Models.ColorableImageSource("IconCheckmark.png"), TintColor = ColorPalette.SemiTransparentBlack50, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 24 };
             // The checkmark shows only while IsSelected is true.
-            checkImage.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutTimeCellModel.IsSelected));
+            checkImage.SetBinding(VisualElement.IsVisibleProperty, nameof(EngineLockoutEditPageModel.LockoutTime.IsSelected));
 
             cellContent.Children.Add(checkImage);
 

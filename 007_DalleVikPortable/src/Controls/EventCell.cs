@@ -208,7 +208,7 @@ namespace DalleVik.Portable.Controls
 
         static View CreateEventNameLabel()
         {
-            var label = new ExtendedLabel(lineCount: 2)
+            var label = new ExtendedLabel(maxRows: 2)
             {
                 FontSize = FontHelper.BodyText
             };

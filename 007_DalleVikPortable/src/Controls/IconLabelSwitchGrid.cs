@@ -182,7 +182,7 @@ namespace DalleVik.Portable.Controls
                     Height = new GridLength(1, GridUnitType.Absolute)
                 });
 
-                BorderLine displayDivider = new BorderLine(displayBorderLine: true);
+                BorderLine displayDivider = new BorderLine(isHorizontal: true);
                 Children.Add(displayDivider, 0, 1);
                 // The span of 7 must match the number of column definitions below. Change both
                 // together.

@@ -148,7 +148,7 @@ namespace DalleVik.Portable.Controls
                 if (SelectedImagesSource.Any(img => img.Guid == imageModel.Guid))
                     image.IsSelected = true;
 
-                if (image is BindableObject bob)
+                if (image is View bob)
                 {
                     bob.BindingContext = imageModel;
                     Children.Add(bob);

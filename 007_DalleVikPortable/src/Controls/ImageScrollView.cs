@@ -467,6 +467,13 @@ namespace DalleVik.Portable.Controls
                 }
             }
         }
+        void ScrollContentSizeChangedHandler(object sender, EventArgs e)
+        {
+            // The star column of a horizontal scroll has no width of its own, so the Ayvri view takes the visible width.
+            if (ShowAyvri && ayvriView.WidthRequest != scrollView.Width)
+                ayvriView.WidthRequest = scrollView.Width;
+        }
+
         void AddImagesToStack(IEnumerable<ImageModel> images)
         {
             // imageStack exists only after a build that found images. The first photo added to an

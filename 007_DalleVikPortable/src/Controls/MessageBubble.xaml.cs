@@ -14,6 +14,8 @@ namespace DalleVik.Portable.Controls
     [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class MessageBubble : StackLayout
     {
+        private Color originalColor;
+
         /// <summary>
         /// Most properties use propertyChanging, so their handlers run before the value is stored.
         /// Inside such a handler, reading the same property returns the old value, and only

@@ -14,7 +14,7 @@ namespace DalleVik.Portable.Controls
     {
         public static Checkbox CreateCheckBox()
         {
-            return new Checkbox(isChecked: false, color: ColorPalette.CheckBoxSkuColor, uncheckedColor: Color.White, borderColor: Color.Gray)
+            return new Checkbox(isAlwaysChecked: false, backgroundColor: ColorPalette.CheckBoxSkuColor, checkmarkColor: Color.White, borderColor: Color.Gray)
             {
                 AutomationId = "checkbox",
                 HeightRequest = 25,

@@ -1,3 +1,5 @@
+using System.Linq;
+using System;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls
@@ -137,6 +139,20 @@ namespace DalleVik.Portable.Controls
                 OnPropertyChanged();
             }
         }
+        private void LayoutGrid()
+        {
+            var counts = new[] { Count1, Count2, Count3, Count4, Count5 };
+            var bars = new[] { count1, count2, count3, count4, count5 };
+            var total = counts.Sum();
+            for (var i = 0; i < bars.Length; i++)
+            {
+                // The bar spans its share of the six rating columns.
+                bars[i].IsVisible = counts[i] > 0;
+                if (counts[i] > 0)
+                    SetColumnSpan(bars[i], Math.Max(1, (int)Math.Round(6.0 * counts[i] / total)));
+            }
+        }
+
         public RatingBreakdownView()
         {
             InitializeComponent();

@@ -87,6 +87,17 @@ namespace DalleVik.Portable.Controls
             }
         }
 
+        private void ApplyRating(double rating)
+        {
+            var stars = new[] { star1, star2, star3, star4, star5 };
+            for (var i = 0; i < stars.Length; i++)
+            {
+                stars[i].Source = rating >= i + 1 ? (UseSkuColors ? FullStarSkuColor : FullStarGold)
+                    : rating >= i + 0.5 ? (UseSkuColors ? HalfStarSkuColor : HalfStarGold)
+                    : EmptyStar;
+            }
+        }
+
         /// <summary>
         /// Any failure, including a bad cast, is only written to the debug output, and the stars
         /// keep their previous images.

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 using  DalleVik.Portable.PageModels.Maintenance;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Pages;

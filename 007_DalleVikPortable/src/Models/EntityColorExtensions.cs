@@ -11,5 +11,7 @@ namespace DalleVik.Portable.Models
         {
             return Enum.GetValues(typeof(EntityColor)).Cast<EntityColor>();
         }
+
+        public static string ToColorString(this EntityColor color) => $"#{(int)color:X6}";
     }
 }

@@ -48,7 +48,7 @@ namespace DalleVik.Portable.Pages
                     CommandParameter = d,
                     Padding = new Thickness(6.0, 0.0)
                 };
-                button.Effects.Add(Effect.Resolve("RideCommand.NoCapsButtonEffect"));
+                button.Effects.Add(Effect.Resolve("RideCommand.NoCapsButtonTextEffect"));
 
                 // This path resolves against the option set as the button's BindingContext, so
                 // each option must expose SelectDistanceCommand.

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Controls.Garage
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class GarageMaintenanceTabControl : ContentView
 	{
 	}

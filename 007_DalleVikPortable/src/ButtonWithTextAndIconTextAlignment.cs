@@ -1,0 +1,9 @@
+namespace DalleVik.Portable
+{
+    public enum ButtonWithTextAndIconTextAlignment
+    {
+        Left,
+        Right,
+        Bottom
+    }
+}

@@ -1,0 +1,13 @@
+namespace DalleVik.Portable
+{
+    public enum ContactType
+    {
+        Address,
+        Email,
+        Phone,
+        Website,
+        Message,
+        Save,
+        Info
+    }
+}

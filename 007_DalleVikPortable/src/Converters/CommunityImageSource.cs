@@ -1,0 +1,8 @@
+namespace DalleVik.Portable.Converters
+{
+    public enum CommunityImageSource
+    {
+        CoverImage,
+        Snapshot
+    }
+}
