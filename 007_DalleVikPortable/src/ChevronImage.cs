@@ -4,6 +4,10 @@ namespace DalleVik.Portable
 {
 	public class ChevronImage : Image
 	{
+		public ChevronImage () : this (LayoutOptions.End)
+		{
+		}
+
 		public ChevronImage (LayoutOptions options)
 		{
 			// The resource name must match the embedded image path exactly.

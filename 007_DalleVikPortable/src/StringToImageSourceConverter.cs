@@ -14,6 +14,10 @@ namespace DalleVik.Portable
   /// </summary>
   public class StringToImageSourceConverter : IValueConverter, IEnableLogger
   {
+      public StringToImageSourceConverter() : this(false)
+      {
+      }
+
       public StringToImageSourceConverter(bool useThumbnail)
       {
           this.useThumbnail = useThumbnail;

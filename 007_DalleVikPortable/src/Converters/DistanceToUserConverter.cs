@@ -10,9 +10,7 @@ namespace DalleVik.Portable.Extensions
     {
         private readonly ILocationService locationService;
 
-        public DistanceToUserConverter() : this(AppIoC.Resolve<ILocationService>())
-        {
-        }
+        public static DistanceToUserConverter CreateDefault() => new DistanceToUserConverter(AppIoC.Resolve<ILocationService>());
 
         public DistanceToUserConverter(ILocationService locationService)
         {
