@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using DalleVik.Portable;
 using DalleVik.Portable.Converters;
+using DalleVik.Portable.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -62,6 +64,45 @@ namespace DalleVik.Tests.Portable.Ui
         public void DealerNamesAreTitleCased()
         {
             Assert.Equal("John's Powersports Inc", Run(new StringToTitleCaseConverter(), "JOHN'S POWERSPORTS INC"));
+        }
+
+        [Fact]
+        public void ExploreLengthLabelsShowTheUsersUnit()
+        {
+            var label = new ExploreFilterMilesToKilometersLabelConverter();
+            Assert.Equal("25 " + StringResources.UnitsMileAbbreviation, Run(label, (25d, false), LengthFilterConversionType.Min));
+            Assert.Equal("40 - 1609 " + StringResources.UnitsKilometerAbbreviation, Run(label, (40d, 1609d, true), LengthFilterConversionType.Ranges));
+            Assert.Equal(string.Empty, Run(label, null, LengthFilterConversionType.Min));
+        }
+
+        [Fact]
+        public void ExploreDateRangesRunFromTodayToTheEndOfTheWeekOrMonth()
+        {
+            var today = DateTime.Today;
+            var saturday = today.AddDays(6 - (int)today.DayOfWeek);
+            var monthEnd = new DateTime(today.Year, today.Month, 1).AddMonths(1).AddDays(-1);
+            var dates = new ExploreFilterDateConverter();
+            Assert.Equal($"{today:M/d}|{saturday:M/d}", Run(dates, "{0}|{1}", DateType.ThisWeek));
+            Assert.Equal($"{today:M/d}|{monthEnd:M/d}", Run(dates, "{0}|{1}", DateType.ThisMonth));
+        }
+
+        [Fact]
+        public void LocationTextAbbreviatesStatesAndProvinces()
+        {
+            var states = new StateNameToAbbreviationConverter();
+            Assert.Equal("IL", Run(states, "Illinois"));
+            Assert.Equal("BC", Run(states, "british columbia"));
+            Assert.Equal("WY", Run(states, "Wyoming"));
+            Assert.Equal("MN", Run(states, "MN"));
+            Assert.Equal("Bavaria", Run(states, "Bavaria"));
+            Assert.Equal(string.Empty, Run(states, null));
+        }
+
+        [Fact]
+        public void RecordedRideTimeShowsHoursAndMinutes()
+        {
+            Assert.Equal("3:05", Run(new RideRecordingActiveLengthTimeConverter(), new TimeSpan(3, 5, 59)));
+            Assert.Equal("26:00", Run(new RideRecordingActiveLengthTimeConverter(), TimeSpan.FromHours(26)));
         }
     }
 }

@@ -2,6 +2,9 @@ using System;
 using System.Globalization;
 using DalleVik.Portable;
 using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
+using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using Xunit;
 
@@ -24,6 +27,48 @@ namespace DalleVik.Tests.Portable.Ui
             Assert.Equal(true, Run(new ReverseBooleanConverter(), null));
             Assert.Equal(true, Run(new ErrorStringValueConverter(), "Required"));
             Assert.Equal(false, Run(new ErrorStringValueConverter(), ""));
+        }
+
+        [Fact]
+        public void RidingConditionsSplitIntoPoorOkayAndGoodAtThirdsOfTheScale()
+        {
+            var conditions = new RidingConditionTypeConverter();
+            object As(Type type, object value) => conditions.Convert(value, type, null, CultureInfo.InvariantCulture);
+            Assert.Equal(RidingCondition.Good, As(typeof(Enum), 67));
+            Assert.Equal(RidingCondition.Okay, As(typeof(Enum), 66));
+            Assert.Equal(RidingCondition.Okay, As(typeof(Enum), 34));
+            Assert.Equal(RidingCondition.Poor, As(typeof(Enum), 33));
+            Assert.Equal(RidingCondition.NotAvailable, As(typeof(Enum), null));
+            Assert.Equal(ColorPalette.RidingConditionGood, As(typeof(Color), 90));
+            Assert.Equal("POOR", As(typeof(string), 0));
+            Assert.Equal("IconOkayCondition.png", As(typeof(ImageSource), 50));
+        }
+
+        [Fact]
+        public void DistancesToTheUserSortUnknownsLastAndShowInTheGivenUnits()
+        {
+            var here = new FixedLocation { Current = new PositionDetail { Latitude = 45, Longitude = -93 } };
+            var place = new GeoCoordinate(45.01, -93);
+            var toUser = new DistanceToUserConverter(here);
+            Assert.InRange((double)toUser.Convert(place, typeof(double), null, CultureInfo.InvariantCulture), 1100, 1125);
+            Assert.Equal("1.1 km", toUser.Convert(place, typeof(string), new UserUnitsConverter(UserUnits.Kilometers, "F1"), CultureInfo.InvariantCulture));
+            Assert.Equal(double.MaxValue, new DistanceToUserConverter(new FixedLocation()).Convert(place, typeof(double), null, CultureInfo.InvariantCulture));
+
+            var rideDistance = new RideDistanceWithUnitsConverter { DisplayIfNull = "--" };
+            Assert.Equal("--", rideDistance.Convert(null, typeof(string), false, CultureInfo.InvariantCulture));
+            Assert.Equal("1.0 mi", rideDistance.Convert(1609.344, typeof(string), false, CultureInfo.InvariantCulture));
+            Assert.Equal("1.6 km", rideDistance.Convert(1609.344, typeof(string), true, CultureInfo.InvariantCulture));
+        }
+
+        private class FixedLocation : ILocationService
+        {
+            public PositionDetail Current { get; set; }
+            public LocationUpdateMessage BestPositionUpdate => null;
+            public bool IsLocationServiceEnabled() => Current != null;
+            public bool HasGpsModuleEnabled() => Current != null;
+            public bool HasValidCurrentLocation() => Current != null;
+            public PositionDetail GetCurrentLocation() => Current;
+            public string GetCityName(GeoCoordinate coordinate) => null;
         }
     }
 }
