@@ -3,6 +3,7 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Models;
 using System;
 using System.IO;
+using System.Windows.Input;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable
@@ -403,6 +404,101 @@ namespace DalleVik.Portable
             Children.Add(websiteIconFrame);
             Children.Add(emailIconFrame);
         }
+
+        public static readonly BindableProperty SaveCommandProperty = BindableProperty.Create(nameof(SaveCommand), typeof(ICommand), typeof(ContactView));
+
+        public static readonly BindableProperty IsSavedProperty = BindableProperty.Create(nameof(IsSaved), typeof(bool), typeof(ContactView), false,
+            propertyChanged: (bindable, oldValue, newValue) => ((ContactView)bindable).OnPropertyChanged(nameof(SaveIconImageSource)));
+
+        public static readonly BindableProperty InfoCommandProperty = BindableProperty.Create(nameof(InfoCommand), typeof(ICommand), typeof(ContactView));
+
+        private readonly StackLayout buttonRow;
+
+        /// <summary>
+        /// One row of buttons, one per contact type in the given order; AddCustomButton appends more. A phone or message
+        /// button whose unknown-number error is shown stays visible without a number and reports it when tapped.
+        /// </summary>
+        public ContactView(bool includeBorderline, ContactType[] contactTypesForButtons, bool hintButtonVisible = false, bool showUnknownNumberError = false, bool showUnknownMessageError = false, bool inDrawer = true)
+        {
+            ContactDealer = new ExternalContact();
+            iconSize = IconSizeSmall;
+            Spacing = 0;
+            buttonRow = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 20, HorizontalOptions = inDrawer ? LayoutOptions.FillAndExpand : LayoutOptions.Start };
+            Children.Add(buttonRow);
+            if (includeBorderline)
+                Children.Add(new BorderLine());
+            foreach (var type in contactTypesForButtons)
+            {
+                var button = CreateIconCell(hintButtonVisible ? type.ToString() : null);
+                button.IconImageSource = GetImageSource(type);
+                Action tapped;
+                switch (type)
+                {
+                    case ContactType.Address:
+                        button.SetBinding<ContactView>(VisualElement.IsVisibleProperty, v => v.AddressIsVisible);
+                        tapped = () => ContactDealer.NavigateToAddressCommand.Execute(null);
+                        break;
+                    case ContactType.Email:
+                        button.SetBinding<ContactView>(VisualElement.IsVisibleProperty, v => v.EmailIsVisible);
+                        tapped = () => ContactDealer.NavigateToEmailCommand.Execute(null);
+                        break;
+                    case ContactType.Website:
+                        button.SetBinding<ContactView>(VisualElement.IsVisibleProperty, v => v.WebsiteIsVisible);
+                        tapped = () => ContactDealer.NavigateToWebsiteCommand.Execute(null);
+                        break;
+                    case ContactType.Phone:
+                    case ContactType.Message:
+                        if (!(type == ContactType.Phone ? showUnknownNumberError : showUnknownMessageError))
+                            button.SetBinding<ContactView>(VisualElement.IsVisibleProperty, v => v.PhoneIsVisible);
+                        if (type == ContactType.Phone)
+                            tapped = () => ContactDealer.NavigateToPhoneCommand.Execute(null);
+                        else
+                            tapped = () =>
+                            {
+                                if (PhoneIsVisible)
+                                    Device.OpenUri(new Uri("sms:" + System.Text.RegularExpressions.Regex.Replace(Phone, @"[^\d+]", string.Empty)));
+                                else
+                                    ContactDealer.LogError("message");
+                            };
+                        break;
+                    case ContactType.Save:
+                        button.SetBinding<ContactView>(IconCell.IconImageSourceProperty, v => v.SaveIconImageSource);
+                        tapped = () => SaveCommand?.Execute(null);
+                        break;
+                    default:
+                        tapped = () => InfoCommand?.Execute(null);
+                        break;
+                }
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += (sender, e) => tapped();
+                button.GestureRecognizers.Add(tap);
+                buttonRow.Children.Add(button);
+            }
+        }
+
+        public static ContactView CreateForDealerWidget() => new ContactView(false, new[] { ContactType.Phone, ContactType.Address, ContactType.Info });
+
+        public ICommand SaveCommand
+        {
+            get => (ICommand)GetValue(SaveCommandProperty);
+            set => SetValue(SaveCommandProperty, value);
+        }
+
+        public bool IsSaved
+        {
+            get => (bool)GetValue(IsSavedProperty);
+            set => SetValue(IsSavedProperty, value);
+        }
+
+        public ICommand InfoCommand
+        {
+            get => (ICommand)GetValue(InfoCommandProperty);
+            set => SetValue(InfoCommandProperty, value);
+        }
+
+        public ImageSource SaveIconImageSource => IsSaved ? ImageSource.FromFile("IconSavedBlack.png") : GetImageSource(ContactType.Save);
+
+        public void AddCustomButton(View button) => buttonRow.Children.Add(button);
 
         private IconCell CreateIconCell(string staticText)
         {

@@ -3,7 +3,7 @@ using DalleVik.Portable.Pages;
 using DalleVik.Portable.Services;
 using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
-using static DalleVik.Portable.Controls.ContactView;
+using static DalleVik.Portable.ContactView;
 
 namespace DalleVik.Portable.Controls
 {
