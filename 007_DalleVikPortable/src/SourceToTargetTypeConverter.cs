@@ -4,19 +4,27 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable
 {
+    /// <summary>
+    /// One-way wrapper around a delegate. The value must be a TSource; null for a value-type
+    /// TSource throws on the cast.
+    /// </summary>
     public class SourceToTargetTypeConverter<TSource, TTarget> : IValueConverter
     {
-        private readonly Func<TSource, TTarget> convert;
+        System.Func<TSource, TTarget> conversion;
 
-        public SourceToTargetTypeConverter(Func<TSource, TTarget> convert)
+        public SourceToTargetTypeConverter(System.Func<TSource, TTarget> conversion)
         {
-            this.convert = convert;
+            this.conversion = conversion;
         }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => convert(value is TSource source ? source : default);
+        public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
+        {
+            return conversion((TSource)value);
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-            => throw new NotSupportedException();
+        public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new System.NotSupportedException();
+        }
     }
 }
