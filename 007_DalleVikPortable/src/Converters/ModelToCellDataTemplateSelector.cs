@@ -8,13 +8,13 @@ namespace DalleVik.Portable.Converters
 {
     public class ModelToCellDataTemplateSelector : DataTemplateSelector
     {
-        private readonly DataTemplate rideRecordingTemplate = new DataTemplate(() => new RideRecordingCell<RideRecording>(null, true));
-        private readonly DataTemplate plannedRideTemplate = new DataTemplate(() => new PlannedRideCell<PlannedRide>(null, true));
-        private readonly DataTemplate v2PlannedRideTemplate = new DataTemplate(() => new PlannedRideCell<Models.V2.PlannedRide>(null, true));
-        private readonly DataTemplate waypointTemplate = new DataTemplate(() => new WaypointCell<Waypoint>(null, AppIoC.Resolve<ILocationService>(), true));
-        private readonly DataTemplate collectionTemplate = new DataTemplate(() => new CollectionCell<Collection>(null, true));
-        private readonly DataTemplate geofenceTemplate = new DataTemplate(() => new GeofenceCell<Geofence>(null, true));
-        private readonly DataTemplate eventTemplate = new DataTemplate(() => new EventCell(true));
+        private readonly DataTemplate rideRecordingTemplate = new DataTemplate(() => new RideRecordingCell<RideRecording>(null));
+        private readonly DataTemplate plannedRideTemplate = new DataTemplate(() => new PlannedRideCell<PlannedRide>(null));
+        private readonly DataTemplate v2PlannedRideTemplate = new DataTemplate(() => new PlannedRideCell<Models.V2.PlannedRide>(null));
+        private readonly DataTemplate waypointTemplate = new DataTemplate(() => new WaypointCell<Waypoint>(null, AppIoC.Resolve<ILocationService>()));
+        private readonly DataTemplate collectionTemplate = new DataTemplate(() => new CollectionCell<Collection>(null));
+        private readonly DataTemplate geofenceTemplate = new DataTemplate(() => new GeofenceCell<Geofence>(null));
+        private readonly DataTemplate eventTemplate = new DataTemplate(() => new EventCell());
         private readonly DataTemplate emptyTemplate = new DataTemplate(typeof(ViewCell));
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
