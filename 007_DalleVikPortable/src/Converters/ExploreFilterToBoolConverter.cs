@@ -9,7 +9,9 @@ namespace DalleVik.Portable.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (value is ExploreFilterSet) == (parameter?.ToString() == bool.TrueString.ToLowerInvariant() || true.Equals(parameter));
+            if (value is ExploreFilterSet)
+                return false;
+            return parameter?.ToString() == "true" ? value is IExploreFilter filter && filter.IsEnabled : true;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -9,7 +9,7 @@ namespace DalleVik.Portable.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is ExploreFilterSet ? null : (value as IExploreFilter)?.GetDisplayText();
+            return value is string text ? text : value is ExploreFilterSet ? null : (value as IExploreFilter)?.GetDisplayText();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -9,8 +9,10 @@ namespace DalleVik.Portable.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is ExploreFilterSet || parameter?.ToString() == "true")
-                return "IconFilter.png";
+            if (parameter?.ToString() == "true")
+                return "IconClose.png";
+            if (value is string text)
+                return text == StringResources.ExploreFilterFilter ? "IconFilter.png" : null;
             switch (value)
             {
                 case DateFilter _: return "IconFilterDate.png";
