@@ -3,6 +3,7 @@ using System.Globalization;
 using DalleVik.Portable;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
@@ -58,6 +59,26 @@ namespace DalleVik.Tests.Portable.Ui
             Assert.Equal("--", rideDistance.Convert(null, typeof(string), false, CultureInfo.InvariantCulture));
             Assert.Equal("1.0 mi", rideDistance.Convert(1609.344, typeof(string), false, CultureInfo.InvariantCulture));
             Assert.Equal("1.6 km", rideDistance.Convert(1609.344, typeof(string), true, CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
+        public void DistancesPickTheirUnitBySize()
+        {
+            object Show(double meters, bool metric) => new DistanceConverter().Convert(Distance.InMeters(meters), typeof(string), metric, CultureInfo.InvariantCulture);
+            Assert.Equal("50 " + StringResources.UnitsMeters, Show(50, true));
+            Assert.Equal("5.0 " + StringResources.UnitsKilometers, Show(5000, true));
+            Assert.Equal("25 " + StringResources.UnitsKilometers, Show(25000, true));
+            Assert.Equal("98 " + StringResources.UnitsFeet, Show(30, false));
+            Assert.Equal("2.5 " + StringResources.UnitsMiles, Show(1609.344 * 2.5, false));
+            Assert.Equal("1,234 " + StringResources.UnitsMiles, Show(1609.344 * 1234, false));
+            Assert.Equal(string.Empty, new DistanceConverter().Convert(null, typeof(string), true, CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
+        public void UnsetDatesShowBlankAndSetOnesTakeTheirPrefix()
+        {
+            Assert.Equal(string.Empty, Run(new DateTimeStringConverter(), default(DateTime)));
+            Assert.Equal("Due 3/5/2024", Run(new DateTimeStringConverter("M/d/yyyy", "Due"), new DateTime(2024, 3, 5)));
         }
 
         private class FixedLocation : ILocationService
