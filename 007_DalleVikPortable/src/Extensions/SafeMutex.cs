@@ -3,7 +3,7 @@ namespace DalleVik.Portable.Extensions
     /// <summary>
     /// The app's name for 004's one-holder lock.
     /// </summary>
-    public class SafeMutex : DalleVik.RemoteOperations.Threading.SafeMutex
+    public class SafeMutex : DalleVik.RemoteOperations.Threading.SafeMutex, ISafeMutex
     {
         public SafeMutex()
         {

@@ -1,10 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Exceptions;
-using DalleVik.Portable.PageModels.Popups;
 using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.PageModels

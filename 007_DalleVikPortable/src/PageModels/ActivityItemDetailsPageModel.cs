@@ -9,7 +9,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Events;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.V2;

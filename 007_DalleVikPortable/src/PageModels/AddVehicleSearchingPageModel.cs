@@ -1,7 +1,4 @@
 using Acr.UserDialogs;
-using Rensaren.Models.v1.ServiceProxy;
-using Rensaren.Models.v1.ServiceProxy.Apim;
-using Rensaren.Models.v1.ServiceProxy.Catalog;
 using DalleVik.Portable.BluetoothLE;
 using DalleVik.Portable.BluetoothLEMiniZeus;
 using DalleVik.Portable.Ivi.Dortabex;
@@ -18,7 +15,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models.Dto.V1;
 using DalleVik.Portable.Models;
 using Splat;
-using MiniZeus = Rensaren.Models.v1.ServiceProxy.MiniZeus;
 using System.Collections.Specialized;
 
 namespace DalleVik.Portable.PageModels

@@ -1,5 +1,4 @@
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Repositories;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Splat;

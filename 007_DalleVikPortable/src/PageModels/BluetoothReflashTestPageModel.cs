@@ -13,7 +13,6 @@ using Splat;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.Utilities;
 
-using MinoDex.Utilities;       
 
 namespace DalleVik.Portable.PageModels
 {

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using Splat;
-using DalleVik.Portable.Helpers;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -7,6 +7,7 @@ using DalleVik.Portable.Services;
 using Xamarin.Forms;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Controllers;
+using DalleVik.Portable.PageModels.Cells;
 
 namespace DalleVik.Portable.PageModels
 {

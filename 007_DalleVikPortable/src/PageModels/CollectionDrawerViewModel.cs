@@ -11,7 +11,6 @@ using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Collections;
-using DalleVik.Portable.Services.Logging;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Synchronizer2;
 using Splat;

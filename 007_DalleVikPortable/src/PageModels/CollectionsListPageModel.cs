@@ -7,9 +7,9 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
-using Polaris.ConnectedVehicle.Contracts.Ignition;
 using DalleVik.Portable.Services.Collections;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Synchronizer2;
 using Acr.UserDialogs;
 namespace DalleVik.Portable.PageModels

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using DalleVik.Portable.Interfaces;
 
 namespace DalleVik.Portable.PageModels
 {

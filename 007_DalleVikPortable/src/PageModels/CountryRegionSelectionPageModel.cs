@@ -1,9 +1,6 @@
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Utilities;
-using DalleVik.Portable.Utilities.Constants;
-using DalleVik.Portable.ViewModels.CreateContent.Wizards;
-using DalleVik.Portable.Views.Pages.Common;
 using Splat;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Logging;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Storage;
 

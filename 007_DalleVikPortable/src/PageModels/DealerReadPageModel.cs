@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
 using Splat;

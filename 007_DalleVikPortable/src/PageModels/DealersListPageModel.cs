@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using DalleVik.Portable.Commands;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;

@@ -10,6 +10,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Collections;
 using DalleVik.Portable.Services.V2;
+using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using Splat;
 using Xamarin.Forms;
 

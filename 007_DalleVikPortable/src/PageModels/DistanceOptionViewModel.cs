@@ -3,9 +3,6 @@ using System.ComponentModel;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Rideshare;
-using DalleVik.Portable.Validation;
-using DalleVik.Portable.Validation.Rules;
 using Splat;
 
 namespace DalleVik.Portable.PageModels

@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Localization.Resources;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Collections;

@@ -5,7 +5,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Models.Units;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 

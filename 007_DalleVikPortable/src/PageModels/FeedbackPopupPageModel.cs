@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Collections.Generic;
-using static DalleVik.Portable.Models.MedalliaFormConstants;
 using Rg.Plugins.Popup.Contracts;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;

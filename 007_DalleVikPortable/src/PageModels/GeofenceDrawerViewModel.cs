@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Utilities;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
@@ -14,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static DalleVik.Portable.Analytics.AnalyticsEventTags;
+using static DalleVik.Portable.AnalyticsEventTags;
 
 namespace DalleVik.Portable.PageModels
 {

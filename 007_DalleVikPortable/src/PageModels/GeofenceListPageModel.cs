@@ -12,6 +12,7 @@ namespace DalleVik.Portable.PageModels
     using DalleVik.Portable.Models.Parameters;
     using DalleVik.Portable.Services;
     using DalleVik.Portable.Services.V2;
+    using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
     using DalleVik.Portable.Synchronizer2;
 
     /// <summary>

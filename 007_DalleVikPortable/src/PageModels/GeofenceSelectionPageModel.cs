@@ -319,7 +319,7 @@ namespace DalleVik.Portable.PageModels
 			RaisePropertyChanged(nameof(ShouldAllowSave));
 		}
 
-		private void MoveTopItemsIfNeeded(DalleVik.Portable.Models.NetworkChangedMessage msg)
+		private void MoveTopItemsIfNeeded(DalleVik.Portable.NetworkChangedMessage msg)
 		{
 			// While the alert banner is visible, the compass sits below it at the banner's height.
 			// Otherwise the offset is 0.

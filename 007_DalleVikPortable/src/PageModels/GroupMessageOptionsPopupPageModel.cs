@@ -3,7 +3,6 @@ using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using System.Threading.Tasks;
-using Pages = DalleVik.Portable.Models.PageModelConstants;
 using DalleVik.Portable.Services.GroupRide;
 
 namespace DalleVik.Portable.PageModels

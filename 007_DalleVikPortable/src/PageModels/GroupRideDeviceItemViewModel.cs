@@ -6,7 +6,6 @@ using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels.Base;
 using DalleVik.Portable.PageModels.GroupRide;
 using DalleVik.Portable.PageModels.Images;
-using DalleVik.Portable.Presentation;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Extensions;
 

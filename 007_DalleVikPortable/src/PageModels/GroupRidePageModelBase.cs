@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.PageModels

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Models.Routes;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using DalleVik.Portable.Models.GroupRide;
-using DalleVik.Portable.Models.Routes;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -8,7 +8,6 @@ namespace DalleVik.Portable.PageModels
 	using System.Threading.Tasks;
 	using DalleVik.Portable.Models;
 	using DalleVik.Portable.PageModels;
-	using DalleVik.Portable.Models.Bluetooth;
 
 	/// <summary>
 	/// Lets the user pick what happens when no helmet is detected. The vehicle's current choice is

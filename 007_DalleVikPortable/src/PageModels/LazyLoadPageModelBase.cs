@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using DalleVik.Portable.Pages;
 
 namespace DalleVik.Portable.PageModels
 {

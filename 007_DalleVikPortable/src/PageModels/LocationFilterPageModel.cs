@@ -5,7 +5,6 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Services;
 using System.Threading.Tasks;
-using DalleVik.Portable.Localytics;
 
 namespace DalleVik.Portable.PageModels
 {

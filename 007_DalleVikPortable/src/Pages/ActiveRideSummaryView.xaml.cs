@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.I18n;
 using Xamarin.Forms.Xaml;
-using FontAwesome;
 
 namespace DalleVik.Portable.Pages
 {

@@ -4,7 +4,6 @@ using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Models;
 using System.Reactive.Linq;
 using DalleVik.Portable.Controls;
-using MapboxXamarinForms.Controls;
 
 namespace DalleVik.Portable.Pages
 {

@@ -17,8 +17,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Effects;
 using System.Collections.Generic;
 using Prism.Common;
-using XamarinEssentialExtensions = DalleVik.Portable.Extensions.XamarinEssentialExtensions;
-using StringExtensions = DalleVik.Portable.Services.StringExtensions;
+using StringExtensions = DalleVik.Portable.StringExtensions;
 
 namespace DalleVik.Portable.Pages
 {

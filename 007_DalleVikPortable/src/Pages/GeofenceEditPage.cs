@@ -8,7 +8,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
-using ColorPalette = DalleVik.Portable.Services.ColorPalette;
+using ColorPalette = DalleVik.Portable.ColorPalette;
 
 namespace DalleVik.Portable.Pages
 {

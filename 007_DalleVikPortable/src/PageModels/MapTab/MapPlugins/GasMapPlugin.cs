@@ -1,4 +1,5 @@
 using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 
@@ -57,6 +58,8 @@ namespace DalleVik.Portable.PageModels.MapTab.MapPlugins {
                 }
             }
         }
+
+        public MapOverlay SwitchableOverlay => null;
 
         public bool IsMenuItemWithNavigation => false;
 

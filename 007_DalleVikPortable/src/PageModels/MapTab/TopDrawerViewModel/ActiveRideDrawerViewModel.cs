@@ -1,4 +1,4 @@
-namespace DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel
+namespace DalleVik.Portable.PageModels
 {
     using System;
     using System.ComponentModel;
@@ -10,12 +10,13 @@ namespace DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel
     using DalleVik.Portable.Extensions;
     using DalleVik.Portable.Models;
     using DalleVik.Portable.Models.Messages;
-    using DalleVik.Portable.ResourcesStrings;
+    using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
     using DalleVik.Portable.Services;
     using DalleVik.Portable.Services.Http;
     using DalleVik.Portable.Services.Share;
     using Splat;
     using Units = DalleVik.Portable.Models.Units;
+    using Timer = System.Timers.Timer;
 
     /// <summary>
     /// Top drawer with live statistics for one ride recording. Phone recordings are reprocessed
