@@ -95,7 +95,7 @@ namespace DalleVik.Portable
         /// Only the asynchronous path sets IsExecuting and LastExecutionException. Exceptions from
         /// a synchronous action never reach HandleException.
         /// </summary>
-        public async void Execute(object parameter)
+        public async void Execute(object parameter = null)
         {
             if (asyncExecute != null)
             {
@@ -119,6 +119,12 @@ namespace DalleVik.Portable
             }
             else
                 execute(parameter);
+        }
+
+        public Task ExecuteAsync(object parameter = null)
+        {
+            Execute(parameter);
+            return LastExecutionStatus ?? Task.CompletedTask;
         }
 
         void HandleException(Exception ex, object parameter)

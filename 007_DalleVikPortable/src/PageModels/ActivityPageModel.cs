@@ -103,7 +103,7 @@ namespace DalleVik.Portable.PageModels
                 {
                     // Navigation starts before the analytics tag and is awaited only afterwards,
                     // so tagging does not wait for the modal to open.
-                    Task loadingEvents = this.NavigateToModal<CreateEventInfoPageModel>(canAccessByGuest: true);
+                    Task loadingEvents = this.navigationService.NavigateToModal<CreateEventInfoPageModel>();
 
                     App.Localytics.TagEvent(AnalyticsEventTags.CommunityList.TapCreateEvent);
 
@@ -206,7 +206,7 @@ namespace DalleVik.Portable.PageModels
             async () => {
                 if (await authService.EnsureLoggedIn(StringResources.ActivityPageLoginToCreatePost))
                 {
-                    await this.navigationService.NavigateToModal<NewPostPageModel>(canAccessByGuest: true);
+                    await this.navigationService.NavigateToModal<NewPostPageModel>();
                     App.Localytics.TagEvent(AnalyticsEventTags.CommunityList.TapNewPost);
                 }
             });

@@ -536,7 +536,7 @@ namespace DalleVik.Portable.PageModels
                     dialogService.HideLoading();
                 }
                 // Returns whether the update succeeded or failed.
-                await GoBack(animate:false);
+                await GoBack();
                 return;
             }
         }

@@ -84,7 +84,7 @@ namespace DalleVik.Portable.PageModels
         /// <summary>
         /// A new command instance is created on every read of this property.
         /// </summary>
-        public CommandEx BackCommand => new CommandEx(async () => await this.GoBack(animate: false), null, nameof(BackCommand));
+        public CommandEx BackCommand => new CommandEx(async () => await this.GoBack(), null, nameof(BackCommand));
 
         public string BTSearchingLabelText =>
             this.IsMotorcycle ? StringResources.AddVehicleStartPageBluetoothSearchingIND :

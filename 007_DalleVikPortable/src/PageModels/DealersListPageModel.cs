@@ -24,7 +24,7 @@ namespace DalleVik.Portable.PageModels
         readonly ILocationService locationService;
         ObservableCollection<Dealer> localDealers = null;
         ConfigurationRepository configRepo;
-        DealerServiceClient dealerServiceClient;
+        DealerService dealerServiceClient;
         INetwork network;
         CommandEx showDealerRecordCommand;
         UserRepository userRepository;

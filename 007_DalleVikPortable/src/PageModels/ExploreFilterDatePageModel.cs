@@ -104,7 +104,7 @@ namespace DalleVik.Portable.PageModels
 
             // The page is popped before the event is tagged, so the caller receives the filter
             // even if tagging throws.
-            await navigationService.PopModal(result, isAnimate: true);
+            await navigationService.PopModal(result, animate: true);
 
             var queryParameters = new Dictionary<string, string> { { "filter value", result.GetQueryString().ToString() } };
             App.Localytics.TagEvent(AnalyticsEventTags.CommunityExplorePage.DateFilterAdded, queryParameters);

@@ -24,7 +24,7 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx DoneCommand => new CommandEx(async () =>
         {
-            await navigationService.PopModal(isAnimate: true);
+            await navigationService.PopModal(animate: true);
         });
 
         /// <summary>

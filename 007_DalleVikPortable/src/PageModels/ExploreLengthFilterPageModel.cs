@@ -129,7 +129,7 @@ namespace DalleVik.Portable.PageModels
                 result = new LengthFilter(MaxValueInMeters, MinValueInMeters);
             }
 
-            await navigationService.PopModal(result, isAnimate: true);
+            await navigationService.PopModal(result, animate: true);
 
             var queryParameters = new Dictionary<string, string> { { "filter value", result.GetQueryString().ToString() } };
             App.Localytics.TagEvent(AnalyticsEventTags.CommunityExplorePage.RideLengthFilterAdded, queryParameters);

@@ -190,6 +190,8 @@ namespace DalleVik.Portable.PageModels
             await Task.Delay(0);
         }
 
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property) => RaisePropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
         protected void RaisePropertyChanged([CallerMemberName]string propertyName = null)
         {
             // Copied to a local so a handler removed after the null check does not cause a null

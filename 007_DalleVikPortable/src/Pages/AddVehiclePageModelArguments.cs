@@ -1,7 +1,7 @@
 using System;
 using DalleVik.Portable.Models;
 
-namespace DalleVik.Portable.Pages
+namespace DalleVik.Portable.PageModels
 {
     /// <summary>
     /// The vehicle can be passed as an object, a Guid or a VIN. Each of these is optional.

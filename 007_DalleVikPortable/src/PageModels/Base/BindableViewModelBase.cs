@@ -17,6 +17,8 @@ namespace DalleVik.Portable.PageModels.Base
         /// Raises the PropertyChanged event so to notify observers of the property state change..
         /// </summary>
         /// <param name="propertyName">The property changed.</param>
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<System.Func<T>> property) => RaisePropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
         protected void RaisePropertyChanged([CallerMemberName]string propertyName = null)
         {
             // The handler is read once, so an unsubscribe between the check and the call cannot
