@@ -263,35 +263,43 @@ namespace DalleVik.Portable.PageModels
             service.Alert("OnNavigatedTo exception: " + baseException.Message, "Error", null);
         }
 
-        protected void NavigateToExternalUri(string uri)
+        protected Task NavigateToExternalUri(string uri)
         {
             Device.OpenUri(new Uri(uri));
+            return Task.CompletedTask;
         }
 
-        protected void NavigateTo<T>() where T : PageModelBase
+        protected Task NavigateTo<T>() where T : PageModelBase
         {
-            NavigateTo<T>(null);
+            return NavigateTo<T>(null);
         }
 
-        protected void NavigateTo<T>(object parameter) where T : PageModelBase
+        protected Task NavigateTo<T>(object parameter) where T : PageModelBase
         {
             Page page;
             var pageModel = PreparePush<T>(parameter, out page);
             this.InvokeAnalyticsMessage(pageModel);
             this.RootNavigation.PushPage(page, pageModel);
+            return Task.CompletedTask;
         }
 
-        protected void NavigateToModal<T>(bool requireNavigation = false) where T : PageModelBase
+        protected Task NavigateToModal<T>(bool requireNavigation = false) where T : PageModelBase
         {
-            NavigateToModal<T>(null, requireNavigation);
+            return NavigateToModal<T>(null, requireNavigation);
         }
 
-        protected void NavigateToModal<T>(object parameter, bool requireNavigation) where T : PageModelBase
+        protected Task NavigateToModal<T>(object parameter) where T : PageModelBase
+        {
+            return NavigateToModal<T>(parameter, false);
+        }
+
+        protected Task NavigateToModal<T>(object parameter, bool requireNavigation) where T : PageModelBase
         {
             Page page;
             var pageModel = PreparePush<T>(parameter, out page);
             this.InvokeAnalyticsMessage(pageModel);
             this.RootNavigation.PushModalPage(page, pageModel, requireNavigation);
+            return Task.CompletedTask;
         }
 
         protected async Task GoBack(bool commandBypassed = false)
