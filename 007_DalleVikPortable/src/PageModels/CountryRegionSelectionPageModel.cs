@@ -51,7 +51,7 @@ namespace DalleVik.Portable.PageModels
                     {
                         SelectionType = selectionType,
                         CurrentSelection = currentSelection
-                    }, animate: false);
+                    });
                 }
                 // If the user navigated from the app to this page, we still have the original page
                 // We will utilize the GoBack method on the PageModelBase to ensure its handling values for back navigation as added

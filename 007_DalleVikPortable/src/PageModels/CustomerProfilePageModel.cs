@@ -225,7 +225,7 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx SaveFieldCommand =>
             saveFieldCommand ??
-            (saveFieldCommand = new CommandEx(async field =>
+            (saveFieldCommand = new CommandEx(async @field =>
                                               {
                                                   var cts = new CancellationTokenSource();
                                                   try
@@ -233,7 +233,7 @@ namespace DalleVik.Portable.PageModels
                                                       // The command parameter must be the property name,
                                                       // such as "FirstName". Any other value matches no
                                                       // branch and sends nothing.
-                                                      if (field.ToString() == nameof(FirstName))
+                                                      if (@field.ToString() == nameof(FirstName))
                                                       {
                                                           // A field with a validation error is not sent, and
                                                           // no dialog is shown here because the error text is
@@ -251,7 +251,7 @@ namespace DalleVik.Portable.PageModels
 
                                                           await customerProfileServiceClient.UpdateCustomerProfileFirstName(CustomerProfile, cts);
                                                       }
-                                                      else if (field.ToString() == nameof(LastName))
+                                                      else if (@field.ToString() == nameof(LastName))
                                                       {
                                                           if (!string.IsNullOrWhiteSpace(LastNameError))
                                                           {
@@ -266,7 +266,7 @@ namespace DalleVik.Portable.PageModels
 
                                                           await customerProfileServiceClient.UpdateCustomerProfileLastName(CustomerProfile, cts);
                                                       }
-                                                      else if (field.ToString() == nameof(PhoneNumber))
+                                                      else if (@field.ToString() == nameof(PhoneNumber))
                                                       {
                                                           if (!string.IsNullOrWhiteSpace(PhoneNumberError))
                                                           {

@@ -222,5 +222,14 @@ namespace DalleVik.Portable.PageModels
         /// notice.
         /// </summary>
         public (double, double, bool) RangeValues => (MinValue, MaxValue, UseMetricUnits);
+
+        /// <summary>
+        /// A bound at the slider's end is no bound.
+        /// </summary>
+        public double? MaxValueInMeters => MaxValue >= SliderMax ? (double?)null : InMeters(MaxValue);
+
+        public double? MinValueInMeters => MinValue <= SliderMin ? (double?)null : InMeters(MinValue);
+
+        private double InMeters(double value) => (UseMetricUnits ? Distance.InKilometers(value) : Distance.InStatuteMiles(value)).Meters;
     }
 }

@@ -455,11 +455,11 @@ namespace DalleVik.Portable.PageModels
             if (navResult?.Success != true)
             {
                 await this.DisplayAlert(
-                    title: StringResources.GenericErrorTitle,
-                    message: StringResources.GenericNavigationError,
-                    accept: "Ok",
-                    cancel: null,
-                    exception: navResult.Exception);
+                    StringResources.GenericErrorTitle,
+                    StringResources.GenericNavigationError,
+                    "Ok",
+                    null,
+                    navResult.Exception);
             }
         }
 

@@ -295,12 +295,12 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx CloseMultiSelectViewCommand => new CommandEx(item =>
         {
-            multiSelectService.SetMultiSelectMode(false, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(false, showOptionsBar: true);
         });
 
         public CommandEx OpenMultiSelectViewCommand => new CommandEx(item =>
         {
-            multiSelectService.SetMultiSelectMode(true, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(true, showOptionsBar: true);
         });
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace DalleVik.Portable.PageModels
             {
                 navigationService.HasActionsToDismiss = true;
 
-                multiSelectService.SetMultiSelectMode(true, setupTopOptionsBar: true);
+                multiSelectService.SetMultiSelectMode(true, showOptionsBar: true);
                 selectedItem.IsSelected = true;
                 multiSelectService.SelectItem(selectedItem.TModelBase);
             }
@@ -842,7 +842,7 @@ namespace DalleVik.Portable.PageModels
         private void ShowUpdatedCollectionOnMap(Collection collection)
         {
             mapController.SelectOnMap(collection, false);
-            multiSelectService.SetMultiSelectMode(false, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(false, showOptionsBar: true);
         }
 
         /// <summary>

@@ -16,5 +16,7 @@ namespace DalleVik.Portable.PageModels
         protected Task PopModal(object parameter = null, bool animate = true) => NavigationService.PopModal(parameter, animate);
 
         protected Task PopModal(bool animate) => NavigationService.PopModal(null, animate);
+
+        protected Task NavigateToPopup<T>(object parameter = null) where T : PageModelBase => NavigationService.NavigateToPopup<T>(parameter);
     }
 }

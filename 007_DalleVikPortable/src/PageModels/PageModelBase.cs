@@ -288,7 +288,7 @@ namespace DalleVik.Portable.PageModels
             return NavigateToModal<T>(null, requireNavigation);
         }
 
-        protected Task NavigateToModal<T>(object parameter) where T : PageModelBase
+        public Task NavigateToModal<T>(object parameter) where T : PageModelBase
         {
             return NavigateToModal<T>(parameter, false);
         }
