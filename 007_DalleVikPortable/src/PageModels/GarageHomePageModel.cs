@@ -1238,8 +1238,8 @@ namespace DalleVik.Portable.PageModels
                             var maintenanceRecordParameters = new MaintenanceRecordEditPageModelArguments(vehicle);
                             await this.navigationService.NavigateToModal<MaintenanceRecordEditPageModel>(new NavigationParameters
                             {
-                                { AppConstants.ParameterNames.MaintenanceRecordParameters, maintenanceRecordParameters },
-                                { AppConstants.ParameterNames.MaintenanceRecordParameters, maintenanceRecordParameters }
+                                { NavParamKeys.MaintenanceRecordParameters, maintenanceRecordParameters },
+                                { NavParamKeys.MaintenanceRecordParameters, maintenanceRecordParameters }
                             });
 
                         }
@@ -1293,11 +1293,11 @@ namespace DalleVik.Portable.PageModels
                 {
                     if(IsPagePresentedModally)
                     {
-                        await this.NavigateTo<AddVehicleSearchingPageModel>(VehicleSearchPageModelArgType.AddB1Gauge);
+                        await this.NavigateTo<AddVehicleSearchingPageModel>(AddVehicleSearchingPageModel.AddB1GaugeNavParam);
                     }
                     else
                     {
-                        await this.NavigateToModal<AddVehicleSearchingPageModel>(VehicleSearchPageModelArgType.AddB1Gauge);
+                        await this.NavigateToModal<AddVehicleSearchingPageModel>(AddVehicleSearchingPageModel.AddB1GaugeNavParam);
                     }
                 }
                 else
@@ -1756,10 +1756,10 @@ namespace DalleVik.Portable.PageModels
                 var vehicle = SelectedGarageMember as Vehicle;
                 var navigationParameters = new NavigationParameters
                 {
-                    { AppConstants.ReauthParameterNames.PageTitle, string.Format(StringResources.GarageHomePageOwnerControlsListViewItem, VehicleType.ToTitleCase()) },
-                    { AppConstants.ReauthParameterNames.NavigationType, typeof(OwnerControlsPageModel) },
-                    { AppConstants.ReauthParameterNames.VehicleModelId, vehicle?.ModelId },
-                    { AppConstants.ReauthParameterNames.NavigationTypeParameters, new NavigationParameters
+                    { NavParamKeys.PageTitle, string.Format(StringResources.GarageHomePageOwnerControlsListViewItem, VehicleType.ToTitleCase()) },
+                    { NavParamKeys.NavigationType, typeof(OwnerControlsPageModel) },
+                    { NavParamKeys.VehicleModelId, vehicle?.ModelId },
+                    { NavParamKeys.NavigationTypeParameters, new NavigationParameters
                         {
                             {"VehiclePolicy", vehicle?.ConnectedVehicleData?.VehiclePolicy},
                             {"RiderId", RiderId},
@@ -1767,9 +1767,9 @@ namespace DalleVik.Portable.PageModels
                             {"VehicleModelId", vehicle?.ModelId},
                         }
                     },
-                    { AppConstants.ReauthParameterNames.ReauthContentType, ReauthContentTypes.CustomControl },
-                    { AppConstants.ReauthParameterNames.ReauthContentTypeContext, ReauthCustomControlTypes.OwnerControls },
-                    { AppConstants.ReauthParameterNames.VehicleModelId, vehicle?.ModelId }
+                    { NavParamKeys.ReauthContentType, ReauthContentTypes.CustomControl },
+                    { NavParamKeys.ReauthContentTypeContext, ReauthCustomControlTypes.OwnerControls },
+                    { NavParamKeys.VehicleModelId, vehicle?.ModelId }
                 };
                 var navigationResult = await navigationService.NavigateTo<ReauthPageModel>(navigationParameters);
                 if(!navigationResult.Success)
@@ -1836,7 +1836,7 @@ namespace DalleVik.Portable.PageModels
 
         public override async Task OnNavigatingBackTo(object parameter)
         {
-            if(parameter is INavigationParameters navigationParameters && navigationParameters.TryGetValue(AppConstants.ParameterNames.IsSelectedGarageMemberDeleted, out bool isDeleted))
+            if(parameter is INavigationParameters navigationParameters && navigationParameters.TryGetValue(NavParamKeys.IsSelectedGarageMemberDeleted, out bool isDeleted))
             {
                 if(isDeleted)
                 {
@@ -1856,7 +1856,7 @@ namespace DalleVik.Portable.PageModels
             }
             else
             {
-                if(parameter is NavigationParameters parameters && parameters.TryGetValue(AppConstants.ParameterNames.SelectedVehicle, out Vehicle vehicle))
+                if(parameter is NavigationParameters parameters && parameters.TryGetValue(NavParamKeys.SelectedVehicle, out Vehicle vehicle))
                 {
                     await this.garageService.SetSelectedGarageMember(vehicle);
                 }
@@ -1865,7 +1865,7 @@ namespace DalleVik.Portable.PageModels
                     UpdateMaintenanceRecordInList(updatedRecord);
                 }
                 else if(parameter is INavigationParameters parms
-                    && parms.TryGetValue(AppConstants.ParameterNames.FromPageModelType, out Type t)
+                    && parms.TryGetValue(NavParamKeys.FromPageModelType, out Type t)
                     && t == typeof(CheckInContactsPageModel))
                 {
                     return;
@@ -2020,13 +2020,13 @@ namespace DalleVik.Portable.PageModels
                 return true;
             }
 
-            if(navParameters.TryGetValue(AppConstants.ParameterNames.IsPresentedModally, out bool isPresentedModally))
+            if(navParameters.TryGetValue(NavParamKeys.IsPresentedModally, out bool isPresentedModally))
                 IsPagePresentedModally = isPresentedModally;
 
-            if(navParameters.TryGetValue(AppConstants.ParameterNames.FromPageModelType, out Type t))
+            if(navParameters.TryGetValue(NavParamKeys.FromPageModelType, out Type t))
                 IsHomePageSelection = t == typeof(HomePageModel);
 
-            if(navParameters.TryGetValue(AppConstants.ParameterNames.IsSelectedGarageMemberDeleted, out bool isDeleted) && isDeleted)
+            if(navParameters.TryGetValue(NavParamKeys.IsSelectedGarageMemberDeleted, out bool isDeleted) && isDeleted)
             {
                 try
                 {

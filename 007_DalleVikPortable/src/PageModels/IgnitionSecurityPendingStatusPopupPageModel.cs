@@ -8,6 +8,7 @@ using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using Splat;
+using NavConstants = DalleVik.Portable.Models.NavParamKeys;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -30,6 +30,10 @@ namespace DalleVik.Portable.PageModels {
             this.repositoryGetter = repositoryGetter;
         }
         
+        protected override void OnEntitySelected(string overlayName, bool locateEntityOnMap, string entityGuid, ModelBase model) {
+            OnEntitySelected(overlayName, locateEntityOnMap, entityGuid, model as T);
+        }
+
         protected override string GetEntityId(T entity) {
             return entity.GuidKey;
         }

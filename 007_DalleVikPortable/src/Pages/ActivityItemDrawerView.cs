@@ -6,6 +6,7 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Controls.Buttons;
 using System.Reactive;
 using DalleVik.Portable.Models;
+using Model = DalleVik.Portable.PageModels.ActivityListItem;
 
 namespace DalleVik.Portable.Pages
 {
@@ -135,7 +136,7 @@ namespace DalleVik.Portable.Pages
             scroll.SetBinding(ImageScrollView.OpenAyvriLinkCommandProperty, nameof(PageModels.ActivityItemDrawerViewModel.FlyByCommand));
             // FallbackValue null applies when the path cannot be resolved, such as while
             // ActivityListItem or its Model is null.
-            scroll.SetBinding(ImageScrollView.FlyByUrlProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.Model) + "." + nameof(Model.FlyByUrl)) { FallbackValue = null });
+            scroll.SetBinding(ImageScrollView.FlyByUrlProperty, new Binding(nameof(PageModels.ActivityItemDrawerViewModel.ActivityListItem) + "." + nameof(Model.Model) + "." + nameof(PlannedRide.FlyByUrl)) { FallbackValue = null });
 
             scroll.ItemTemplate = new DataTemplate(() =>
             {

@@ -22,7 +22,7 @@ namespace DalleVik.Portable.Pages
             // Title is first picked from the view model's Add/Edit mode; InitializeComponent also
             // binds TitleProperty to IsEditing, so the binding overrides this once a binding
             // context is set.
-            Title = $"{(Prism.Container.Resolve<AddOrEditVehicleViewModel>().AddOrEditVehicleViewModelType == AddOrEditVehicleViewModelType.Add ? StringResources.AddVehicles : StringResources.EditVehicleTitle)}";
+            Title = $"{(TinyIoC.TinyIoCContainer.Current.Resolve<AddOrEditVehicleViewModel>().AddOrEditVehicleViewModelType == AddOrEditVehicleViewModelType.Add ? StringResources.AddVehicles : StringResources.EditVehicleTitle)}";
         }
 
         /// <summary>
@@ -392,5 +392,15 @@ namespace DalleVik.Portable.Pages
 
             return grid;
         }
+
+        private Entry NameEntry, VinEntry;
+        private Label categoryLabel, makeLabel, yearLabel, modelLabel;
+        private Picker categoryPicker, makePicker, yearPicker, modelPicker;
+
+        // Each transparent button over a field opens that field's hidden picker.
+        private void CategoryButton_Clicked(object sender, System.EventArgs e) => categoryPicker.Focus();
+        private void MakeButton_Clicked(object sender, System.EventArgs e) => makePicker.Focus();
+        private void YearButton_Clicked(object sender, System.EventArgs e) => yearPicker.Focus();
+        private void ModelButton_Clicked(object sender, System.EventArgs e) => modelPicker.Focus();
     }
 }

@@ -15,6 +15,7 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Effects;
+using Xamarin.CommunityToolkit.Markup;
 using System.Collections.Generic;
 using Prism.Common;
 using StringExtensions = DalleVik.Portable.StringExtensions;
@@ -115,9 +116,7 @@ namespace DalleVik.Portable.Pages
 		private StackLayout CreatePageContent()
 		{
 
-			var segmentControl = new SegmentControl(hasSingleSegment: false, rowHeight: 44,
-				isRoundControl: false, hasBorderWhenSelected: true, cornerRadius: null, hasBackground: true,
-				canPressButtons: false)
+			var segmentControl = new SegmentControl(segmentHeight: 44, hasRoundedCorners: false)
 			{
 				TintColor = ColorPalette.PrimaryAppColor,
 				Margin = new Thickness(15, 0),
@@ -501,7 +500,7 @@ namespace DalleVik.Portable.Pages
 				.Add(OptionRow(StringResources.GarageHomePageErrorCodeLookupListViewItem,
 					"btnVehicleErrorCodeLookup",
 					nameof(GarageHomePageModel.ShowVehicleErrorCodeLookupPageCommand),
-					isVisible: nameof(GarageHomePageModel.IsSelectedVehicleRensaren)));
+					isVisible: nameof(GarageHomePageModel.IsSelectedVehiclePolaris)));
 			highlightedRowStackLayout
 				.Children
 				.Add(OptionRow(StringExtensions.ToTitleCase(string.Format(StringResources.GarageHomePageVehicleHelpListViewItem, VehicleType)),
