@@ -15,6 +15,8 @@ using System;
 
 namespace DalleVik.Portable.PageModels
 {
+    using LocationFilter = DalleVik.Portable.Models.Community.Filters.LocationFilter;
+
     /// <summary>
     /// Paged activity feed. Refresh restarts at page 1 and replaces the list. Load-more appends the
     /// next page. A request made while offline is replayed when the network returns.

@@ -8,6 +8,8 @@ using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.PageModels
 {
+    using LocationFilter = DalleVik.Portable.Models.Community.Filters.LocationFilter;
+
     /// <summary>
     /// Lists the filters that apply to one explore category and opens the editor for the tapped
     /// filter.

@@ -10,6 +10,7 @@ namespace DalleVik.Portable.PageModels
     using DalleVik.Portable.Common.Events;
     using DalleVik.Portable.Models;
     using DalleVik.Portable.Services;
+    using Splat;
 
     /// <summary>
     /// Tab host that mirrors the multi-select service state. Opened with a parameter, it works as a

@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 
 namespace DalleVik.Portable.PageModels
 {
+    using LocationFilter = DalleVik.Portable.Models.Community.Filters.LocationFilter;
+
     /// <summary>
     /// View model for the explore area filter: the current position or a searched place, plus a
     /// radius held in metres whose slider bounds depend on the user's unit setting.
