@@ -1,14 +1,9 @@
 using System;
 using System.Reactive;
-using DalleVik.Portable.Common.Constants;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Utilities;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Analytics;
-using DalleVik.Portable.Services.Exceptions;
 using Splat;
 
 namespace DalleVik.Portable

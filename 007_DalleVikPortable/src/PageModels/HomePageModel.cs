@@ -375,6 +375,8 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        public string PrimaryImageUrl => CurrentGarageMember?.PrimaryImageUrl;
+
         /// <summary>
         /// Null whenever the user is signed out, even if the garage service still holds a
         /// selection. Most derived properties depend on this.
@@ -555,12 +557,13 @@ namespace DalleVik.Portable.PageModels
                 {
                     if (vehicle?.ConnectedVehicleData?.TelemetryTimeStamp is null && vehicle?.IsConnectedEquipment != true)
                     {
-                        if (vehicle?.ModelYear >= 2017 && this.CurrentGarageMember?.ModelYear <= 2019)
+                        int.TryParse(vehicle.ModelYear, out var modelYear);
+                        if (modelYear >= 2017 && modelYear <= 2019)
                         {
                             return StringResources.HomePagePairViaBluetoothMessage;
                         }
 
-                        if (vehicle?.ModelYear <= 2016)
+                        if (modelYear > 0 && modelYear <= 2016)
                         {
                             return string.Empty;
                         }
@@ -714,8 +717,8 @@ namespace DalleVik.Portable.PageModels
                     this.RaisePropertyChanged(() => this.HomePageCards);    // Refresh card order due to a visibility change.
                     this.RaisePropertyChanged(() => this.TimestampText);
                 },
-                debounceTime: 30,
-                threadHelper: threadHelper
+                milliseconds: 30,
+                mainThread: threadHelper
             );
 
             // Runs the selection handler once for the member already selected at construction.
