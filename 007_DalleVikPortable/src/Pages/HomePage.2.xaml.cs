@@ -400,7 +400,7 @@ namespace DalleVik.Portable.Pages
             {
                 Binding = new Binding("AppSku"),
                 Value = "IND",
-                Setters = { new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0, 25, 0, 0) } }
+                Setters = { new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0, 25, 0, 0) } }
             });
 
             VehicleImage.SetValue(FFImageLoading.Forms.CachedImage.CacheTypeProperty, (FFImageLoading.Cache.CacheType?)FFImageLoading.Cache.CacheType.All);

@@ -12,5 +12,6 @@ namespace DalleVik.Portable.Pages
         private SkiaSharp.Views.Forms.SKCanvasView SkiaArc;
         private Controls.Buttons.IgnitionSecurityButton HomeIgSecOnOffButton;
         private Controls.GaugesView gauges;
+        private FFImageLoading.Svg.Forms.SvgCachedImage VehicleImage;
     }
 }
