@@ -23,5 +23,7 @@ namespace DalleVik.Portable
         public UserReadyException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        public string Title { get; set; }
     }
 }

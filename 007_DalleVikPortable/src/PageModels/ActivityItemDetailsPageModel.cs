@@ -339,7 +339,7 @@ namespace DalleVik.Portable.PageModels
                 // A parameter that isn't an ILatLon gives a null coordinate. The exception is
                 // caught below and only logged.
                 var coordinate = parameter as ILatLon;
-                await Map.OpenAsync(new Location(coordinate.Latitude, coordinate.Longitude), new MapLaunchOptions { NavigationMode = NavigationMode.Driving });
+                await Xamarin.Essentials.Map.OpenAsync(new Location(coordinate.Latitude, coordinate.Longitude), new MapLaunchOptions { NavigationMode = NavigationMode.Driving });
                 this.TagActivityDetailsEvent(AnalyticsEventTags.CommunityItem.NavigateToEventStart, null);
             }
             catch (Exception ex)

@@ -348,7 +348,7 @@ namespace DalleVik.Portable.PageModels
                         // Any parameter that is not ILatLon becomes null. The resulting exception
                         // is caught and logged below rather than shown.
                         var location = parameter as ILatLon;
-                        await Map.OpenAsync(new Location(location.Latitude, location.Longitude), new MapLaunchOptions { NavigationMode = NavigationMode.Driving });
+                        await Xamarin.Essentials.Map.OpenAsync(new Location(location.Latitude, location.Longitude), new MapLaunchOptions { NavigationMode = NavigationMode.Driving });
                     }
                     catch (Exception e)
                     {

@@ -544,12 +544,12 @@ namespace DalleVik.Portable.PageModels
                 var deviceId = this.Devices.SelectedItem?.DeviceId;
                 // DeviceId is null here if no device is selected.
                 var groupDevice = new GroupSummaryDevice { GroupId = group.Id, DeviceId = deviceId, IsSharing = true };
-                newGroupViewModel = new GroupViewModel(group, new List<GroupSummaryDevice> { groupDevice }, isMember: false, GroupToggledCommand);
+                newGroupViewModel = new GroupViewModel(group, new List<GroupSummaryDevice> { groupDevice }, false, GroupToggledCommand);
                 newGroupViewModel.IsSharingLocation = true;
 
                 JoinedGroups.Add(newGroupViewModel);
 
-                await groupRideService.SetActiveGroup(group, joinedGroup: true);
+                await groupRideService.SetActiveGroup(group, true);
                 await StartGroupRide();
             }
 

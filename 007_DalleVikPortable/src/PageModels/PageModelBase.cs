@@ -397,7 +397,7 @@ namespace DalleVik.Portable.PageModels
 
         #region Helper Methods
 
-        private static PageModelBase ResolvePageModel<T>(object parameter, Type sourceType = null) where T : PageModelBase
+        public static PageModelBase ResolvePageModel<T>(object parameter = null, Type sourceType = null) where T : PageModelBase
         {
             var pageModel = (PageModelBase)TinyIoCContainer.Current.Resolve<T>();
             // OnNavigatedTo starts as soon as the model is resolved, before its page exists. The

@@ -121,7 +121,7 @@ namespace DalleVik.Portable.Pages
             {
                 // Scrolls only when the target is still in ItemsSource. Errors from the scroll are
                 // swallowed.
-                int index = collectionView?.ItemsSource?.Cast<object>()?.IndexOf(target) ?? -1;
+                int index = collectionView?.ItemsSource?.Cast<object>()?.ToList().IndexOf(target) ?? -1;
                 if (index != -1)
                 {
                     collectionView.ScrollTo(target, position: ScrollToPosition.MakeVisible, animate: animate);
