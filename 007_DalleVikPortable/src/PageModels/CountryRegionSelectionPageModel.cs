@@ -1,9 +1,6 @@
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Utilities;
-using DalleVik.Portable.Utilities.Constants;
-using DalleVik.Portable.ViewModels.CreateContent.Wizards;
-using DalleVik.Portable.Views.Pages.Common;
 using Splat;
 using System;
 using System.Collections.Generic;
@@ -54,7 +51,7 @@ namespace DalleVik.Portable.PageModels
                     {
                         SelectionType = selectionType,
                         CurrentSelection = currentSelection
-                    }, animate: false);
+                    });
                 }
                 // If the user navigated from the app to this page, we still have the original page
                 // We will utilize the GoBack method on the PageModelBase to ensure its handling values for back navigation as added

@@ -5,7 +5,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Models.Units;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 
@@ -130,7 +129,7 @@ namespace DalleVik.Portable.PageModels
                 result = new LengthFilter(MaxValueInMeters, MinValueInMeters);
             }
 
-            await navigationService.PopModal(result, isAnimate: true);
+            await navigationService.PopModal(result, animate: true);
 
             var queryParameters = new Dictionary<string, string> { { "filter value", result.GetQueryString().ToString() } };
             App.Localytics.TagEvent(AnalyticsEventTags.CommunityExplorePage.RideLengthFilterAdded, queryParameters);
@@ -223,5 +222,14 @@ namespace DalleVik.Portable.PageModels
         /// notice.
         /// </summary>
         public (double, double, bool) RangeValues => (MinValue, MaxValue, UseMetricUnits);
+
+        /// <summary>
+        /// A bound at the slider's end is no bound.
+        /// </summary>
+        public double? MaxValueInMeters => MaxValue >= SliderMax ? (double?)null : InMeters(MaxValue);
+
+        public double? MinValueInMeters => MinValue <= SliderMin ? (double?)null : InMeters(MinValue);
+
+        private double InMeters(double value) => (UseMetricUnits ? Distance.InKilometers(value) : Distance.InStatuteMiles(value)).Meters;
     }
 }

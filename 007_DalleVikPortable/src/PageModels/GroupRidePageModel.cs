@@ -9,26 +9,15 @@ using Acr.UserDialogs;
 using LocalyticsXamarin.Forms;
 using Newtonsoft.Json;
 using DalleVik.Portable.Behaviors;
-using DalleVik.Portable.Common.Commands;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Extensions;
-using DalleVik.Portable.Common.Services;
-using DalleVik.Portable.DataAccess.Models;
-using DalleVik.Portable.DataAccess.Services;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels.GroupRide;
-using DalleVik.Portable.PageModels.Models.API.APIGateway.MobileGateway;
 using DalleVik.Portable.Pages;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.API;
-using DalleVik.Portable.Services.Groups;
 using DalleVik.Portable.Services.GroupRide;
-using DalleVik.Portable.Services.RemoteOperationsService;
-using DalleVik.Portable.Services.Vehicle;
-using DalleVik.Portable.Services.Vehicle.Models;
 using Splat;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -555,12 +544,12 @@ namespace DalleVik.Portable.PageModels
                 var deviceId = this.Devices.SelectedItem?.DeviceId;
                 // DeviceId is null here if no device is selected.
                 var groupDevice = new GroupSummaryDevice { GroupId = group.Id, DeviceId = deviceId, IsSharing = true };
-                newGroupViewModel = new GroupViewModel(group, new List<GroupSummaryDevice> { groupDevice }, isMember: false, GroupToggledCommand);
+                newGroupViewModel = new GroupViewModel(group, new List<GroupSummaryDevice> { groupDevice }, false, GroupToggledCommand);
                 newGroupViewModel.IsSharingLocation = true;
 
                 JoinedGroups.Add(newGroupViewModel);
 
-                await groupRideService.SetActiveGroup(group, joinedGroup: true);
+                await groupRideService.SetActiveGroup(group, true);
                 await StartGroupRide();
             }
 

@@ -2,14 +2,13 @@ using System;
 using System.Threading.Tasks;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Exceptions;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;
 using DalleVik.Portable.Models.Parameters;
-using DalleVik.Portable.PageModels.Common;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using Splat;
+using NavConstants = DalleVik.Portable.Models.NavParamKeys;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -11,7 +11,6 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.V2;
-using DalleVik.Portable.PageModels.SideMenu;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.V2;
@@ -296,12 +295,12 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx CloseMultiSelectViewCommand => new CommandEx(item =>
         {
-            multiSelectService.SetMultiSelectMode(false, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(false, showOptionsBar: true);
         });
 
         public CommandEx OpenMultiSelectViewCommand => new CommandEx(item =>
         {
-            multiSelectService.SetMultiSelectMode(true, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(true, showOptionsBar: true);
         });
 
         /// <summary>
@@ -368,7 +367,7 @@ namespace DalleVik.Portable.PageModels
             {
                 navigationService.HasActionsToDismiss = true;
 
-                multiSelectService.SetMultiSelectMode(true, setupTopOptionsBar: true);
+                multiSelectService.SetMultiSelectMode(true, showOptionsBar: true);
                 selectedItem.IsSelected = true;
                 multiSelectService.SelectItem(selectedItem.TModelBase);
             }
@@ -843,7 +842,7 @@ namespace DalleVik.Portable.PageModels
         private void ShowUpdatedCollectionOnMap(Collection collection)
         {
             mapController.SelectOnMap(collection, false);
-            multiSelectService.SetMultiSelectMode(false, setupTopOptionsBar: true);
+            multiSelectService.SetMultiSelectMode(false, showOptionsBar: true);
         }
 
         /// <summary>

@@ -5,10 +5,11 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Services;
 using System.Threading.Tasks;
-using DalleVik.Portable.Localytics;
 
 namespace DalleVik.Portable.PageModels
 {
+    using LocationFilter = DalleVik.Portable.Models.Community.Filters.LocationFilter;
+
     /// <summary>
     /// View model for the explore area filter: the current position or a searched place, plus a
     /// radius held in metres whose slider bounds depend on the user's unit setting.
