@@ -1,6 +1,5 @@
 using CommonMark;
 using Newtonsoft.Json;
-using Rensaren.ConnectedVehicle.Contracts;
 using DalleVik.Portable.Enums;
 using DalleVik.Portable.Features;
 using DalleVik.Portable.Models;

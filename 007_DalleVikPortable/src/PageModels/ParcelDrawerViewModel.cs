@@ -6,7 +6,6 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using Splat;
 using System;
-using Rensaren.ControlsPortable.Extensions;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Rensaren.Mobile.Hybrids.Interfaces;
 
 namespace DalleVik.Portable.Pages
 {

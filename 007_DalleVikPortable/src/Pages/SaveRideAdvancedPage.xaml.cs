@@ -1,4 +1,3 @@
-using Rensaren.Mobile.Hybrids.Pages;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 namespace DalleVik.Portable.Pages

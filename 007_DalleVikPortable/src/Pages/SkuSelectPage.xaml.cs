@@ -4,7 +4,6 @@ using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.Fingerprint;
-using Rensaren.ConnectedVehicle.Contracts;
 using DalleVik.Portable.Services;
 using FFImageLoading.Forms;
 

@@ -2,7 +2,6 @@
 
 using Xamarin.Forms;
 using Chassis.Controls.ViewModels;
-using Rensaren.Mobile.Hybrids.Controls;
 using DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;

@@ -1,7 +1,7 @@
 namespace DalleVik.Portable.Pages
 {
 	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-	public partial class VehicleDataLocationPage : global::DalleVik.Portable.Pages.PageBase
+	public partial class VehicleDataLocationPage : global::DalleVik.Portable.PageBase
 	{
 		public VehicleDataLocationPage()
 		{
