@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Localytics;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Events;

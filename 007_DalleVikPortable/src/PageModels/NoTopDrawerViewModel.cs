@@ -1,5 +1,4 @@
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Information.DataObjects;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;

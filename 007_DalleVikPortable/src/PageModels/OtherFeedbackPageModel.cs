@@ -1,7 +1,5 @@
 using CommonMark;
 using Newtonsoft.Json;
-using DalleVik.Portable.Enums;
-using DalleVik.Portable.Features;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
 

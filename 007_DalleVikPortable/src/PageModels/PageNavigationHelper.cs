@@ -1,5 +1,4 @@
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Helpers;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Utilities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;

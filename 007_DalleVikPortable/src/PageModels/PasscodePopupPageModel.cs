@@ -4,18 +4,12 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using DalleVik.Portable.Exceptions;
-using DalleVik.Portable.Helpers;
-using DalleVik.Portable.Messages;
-using DalleVik.Portable.Messages.Bluetooth;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.Reauth;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
-using DalleVik.Portable.Views.ObreBex;
-using DalleVik.Portable.Views.ObreBex.IgnitionSecurity.ChangePassword;
-using DalleVik.Portable.Views.ObreBex.IgnitionSecurity.RecoverPin;
 using Splat;
 
 namespace DalleVik.Portable.PageModels

@@ -17,8 +17,6 @@ using DalleVik.Portable.Synchronizer2;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.Messages;
-using DalleVik.Portable.Common.Models;
-using DalleVik.Portable.ExternalModels;
 using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
 using System.Collections;
 using System.Collections.ObjectModel;

@@ -9,7 +9,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Animations;
 using DalleVik.Portable.Map.Mapbox;
-using DalleVik.Portable.Map.NonPersistent;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
 using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;

@@ -1,5 +1,4 @@
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.PageModels

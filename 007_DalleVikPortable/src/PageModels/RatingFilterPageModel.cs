@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Rideshare;
 using Splat;
 
 namespace DalleVik.Portable.PageModels

@@ -2,17 +2,12 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels.Cms;
-using DalleVik.Portable.PageModels.Modals;
-using DalleVik.Portable.ResourceBundles;
-using DalleVik.Portable.View;
 using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DalleVik.Portable.Models.RideCommandPlus;
-using Polaris.ConnectedVehicle.Contracts.Models.Data;
-using DalleVik.Portable.PageModels.RCPlusCheckIn;
 using DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.DeviceManagement;
 
 namespace DalleVik.Portable.PageModels

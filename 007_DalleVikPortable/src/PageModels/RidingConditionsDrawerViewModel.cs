@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Services;
 using Splat;
 using Acr.UserDialogs;
-using DalleVik.Portable.Services.Mapping;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Extensions;

@@ -1,4 +1,3 @@
-using DalleVik.Portable.Common.Analytics;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Map;
 using DalleVik.Portable.Models;

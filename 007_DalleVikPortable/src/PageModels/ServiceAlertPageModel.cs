@@ -10,7 +10,6 @@ using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Extensions;
 using Sharpnado.Presentation.Forms;
 using Splat;
 using Xamarin.Forms;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Presentation;
 using Splat;
 
 namespace DalleVik.Portable.PageModels

@@ -1,10 +1,8 @@
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Telemetry;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels.Notifications;
-using DalleVik.Portable.Resources;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Splat;

@@ -8,8 +8,6 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Events;
 using DalleVik.Portable.Services.Favorites;
 using DalleVik.Portable.Services.Share;
-using DalleVik.Portable.ViewModels.CreateContent;
-using DalleVik.Portable.ViewModels.CreateContent.Wizards;
 using Splat;
 using System;
 using System.Collections.Generic;

@@ -8,31 +8,22 @@ using System.Threading.Tasks;
 using System.Timers;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using Polaris.ConnectedVehicle.Contracts.Responses.V2;
-using Polaris.ConnectedVehicle.Contracts.Responses.V3;
 using Polly.Caching;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Extensions.ResourceExtensions.Community;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
-using DalleVik.Portable.Models.Settings.V2;
 using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using Xamarin.Forms;
-using DalleVik.Portable.Common.Helpers;
-using DalleVik.Portable.Services.A365;
 using Splat;
-using DalleVik.Portable.Extensions.ResourceExtensions;
 using DrawingModels = DalleVik.Portable.Models.DrawingModels;
 using MapModels = DalleVik.Portable.Models.MapModels;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
-using Polaris.ConnectedVehicle.Contracts.Responses.V4;
 using Color = Polaris.ConnectedVehicle.Contracts.Model.Settings.V2.Color;
-using DalleVik.Portable.Models.Helpers;
 
 #endregion
 

@@ -4,8 +4,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Messages;
-using DalleVik.Portable.CommonPortable.Extensions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.GroupRide;

@@ -1,8 +1,6 @@
 using Acr.UserDialogs;
 using LocalyticsXamarin.Forms;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Messages;
-using DalleVik.Portable.CommonPortable.Extensions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.GroupRide;

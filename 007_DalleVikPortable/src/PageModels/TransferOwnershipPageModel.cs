@@ -1,6 +1,5 @@
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.View;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

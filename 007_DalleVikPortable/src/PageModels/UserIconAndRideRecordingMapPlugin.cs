@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Splat;
 using DalleVik.Portable.Common;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Feature;
 using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.GroupRide;

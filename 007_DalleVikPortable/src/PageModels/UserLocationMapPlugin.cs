@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Feature;
 using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;

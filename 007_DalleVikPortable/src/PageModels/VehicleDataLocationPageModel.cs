@@ -4,7 +4,6 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Extensions;
 using System;
 using System.Threading.Tasks;
-using DalleVik.Portable.View;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -6,7 +6,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.GroupRideTab;
 using DalleVik.Portable.Services;
 using Splat;
 using Xamarin.Forms;

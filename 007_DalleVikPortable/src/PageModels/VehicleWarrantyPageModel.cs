@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Common.Events.Implementation;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -1,12 +1,10 @@
 using System;
 using Acr.UserDialogs;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Reposistory;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
-using DalleVik.Portable.Net;
 
 namespace DalleVik.Portable.PageModels
 {

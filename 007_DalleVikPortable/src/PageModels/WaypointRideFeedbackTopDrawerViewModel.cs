@@ -1,16 +1,10 @@
 using System.Reactive.Linq;
 using Acr.UserDialogs;
-using DalleVik.Portable.Common.Commands;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Extensions;
 using DalleVik.Portable.Controls;
-using DalleVik.Portable.Common.Helpers;
-using DalleVik.Portable.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Services.Agreement;
-using DalleVik.Portable.Services.Errors;
 using DalleVik.Portable.Services.Share;
 using Xamarin.Forms;
 

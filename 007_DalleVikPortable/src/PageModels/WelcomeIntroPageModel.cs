@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Contracts;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 

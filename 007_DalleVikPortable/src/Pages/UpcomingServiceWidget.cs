@@ -1,7 +1,6 @@
 #nullable enable
 
 using Xamarin.Forms;
-using Chassis.Controls.ViewModels;
 using DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
