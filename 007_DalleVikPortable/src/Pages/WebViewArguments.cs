@@ -1,4 +1,4 @@
-namespace DalleVik.Portable.Pages
+namespace DalleVik.Portable
 {
     /// <summary>
     /// ShareUrl is kept apart from Url, so the link that gets shared can differ from the page that
