@@ -1,0 +1,6 @@
+namespace DalleVik.Portable.PageModels.Cms
+{
+    public interface IRideCommandPlusSubscriptionCmsContentViewModel : IHtmlCmsContentViewModel
+    {
+    }
+}
