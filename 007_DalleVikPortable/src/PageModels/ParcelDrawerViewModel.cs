@@ -1,12 +1,10 @@
 using Acr.UserDialogs;
 using DalleVik.Portable.Common.Events;
-using DalleVik.Portable.Common.Utilities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using Splat;
 using System;
-using Rensaren.ControlsPortable.Extensions;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using Xamarin.Forms;

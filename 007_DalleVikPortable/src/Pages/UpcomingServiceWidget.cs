@@ -1,8 +1,6 @@
 #nullable enable
 
 using Xamarin.Forms;
-using Chassis.Controls.ViewModels;
-using Rensaren.Mobile.Hybrids.Controls;
 using DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
