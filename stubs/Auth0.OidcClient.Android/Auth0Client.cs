@@ -1,14 +1,12 @@
-// Stands in for Auth0's OIDC client for Android: no Auth0 tenant is reachable, so it signs in the user given as login_hint and issues unsigned tokens for that user.
+// Stands in for Auth0's OIDC client for Android: no browser sign-in can run, so it asks the tenant at Domain (the sign-in stand-in) for the tokens of the user given as login_hint (password grant).
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http;
 using System.Security.Claims;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using IdentityModel.Client;
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
 using IdentityModel.OidcClient.Results;
@@ -34,31 +32,39 @@ namespace Auth0.OidcClient
 
     public class Auth0Client
     {
-        static readonly ConcurrentDictionary<string, string> refreshTokens = new ConcurrentDictionary<string, string>();
         readonly Auth0ClientOptions options;
 
         public Auth0Client(Auth0ClientOptions options) { this.options = options; }
 
-        public Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default)
+        public async Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default)
         {
-            var email = LoginHint(extraParameters);
-            if (string.IsNullOrEmpty(email))
-                return Task.FromResult(new LoginResult("login_required", "No user was given to sign in (login_hint)"));
-            var refreshToken = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-            refreshTokens[refreshToken] = email;
-            var claims = Claims(email);
-            return Task.FromResult(With(new LoginResult(), ("User", new ClaimsPrincipal(new ClaimsIdentity(claims, "auth0"))), ("IdentityToken", Token(claims)),
-                ("AccessToken", Token(claims)), ("RefreshToken", refreshToken), ("AccessTokenExpiration", DateTimeOffset.UtcNow.AddHours(1)), ("AuthenticationTime", DateTimeOffset.UtcNow)));
+            var user = LoginHint(extraParameters);
+            if (string.IsNullOrEmpty(user))
+                return new LoginResult("login_required", "No user was given to sign in (login_hint)");
+            var token = await Backchannel(options.BackchannelHandler).RequestPasswordTokenAsync(new PasswordTokenRequest
+                { Address = TokenEndpoint, ClientId = options.ClientId, UserName = user, Scope = options.Scope }, cancellationToken);
+            if (token.IsError)
+                return new LoginResult(token.Error, token.ErrorDescription);
+            var claims = new JwtSecurityTokenHandler().ReadJwtToken(token.IdentityToken).Claims;
+            return With(new LoginResult(), ("User", new ClaimsPrincipal(new ClaimsIdentity(claims, "auth0"))), ("IdentityToken", token.IdentityToken),
+                ("AccessToken", token.AccessToken), ("RefreshToken", token.RefreshToken), ("AccessTokenExpiration", DateTimeOffset.UtcNow.AddSeconds(token.ExpiresIn)),
+                ("AuthenticationTime", DateTimeOffset.UtcNow));
         }
 
-        public Task<RefreshTokenResult> RefreshTokenAsync(string refreshToken, object extraParameters = null, CancellationToken cancellationToken = default)
+        public async Task<RefreshTokenResult> RefreshTokenAsync(string refreshToken, object extraParameters = null, CancellationToken cancellationToken = default)
         {
-            if (refreshToken == null || !refreshTokens.TryGetValue(refreshToken, out var email))
-                return Task.FromResult(With(new RefreshTokenResult(), ("Error", "invalid_grant")));
-            var claims = Claims(email);
-            return Task.FromResult(With(new RefreshTokenResult(), ("AccessToken", Token(claims)), ("IdentityToken", Token(claims)), ("RefreshToken", refreshToken),
-                ("ExpiresIn", 3600), ("AccessTokenExpiration", DateTimeOffset.UtcNow.AddHours(1))));
+            var token = await Backchannel(options.RefreshTokenMessageHandler).RequestRefreshTokenAsync(new RefreshTokenRequest
+                { Address = TokenEndpoint, ClientId = options.ClientId, RefreshToken = refreshToken }, cancellationToken);
+            if (token.IsError)
+                return With(new RefreshTokenResult(), ("Error", token.Error));
+            return With(new RefreshTokenResult(), ("AccessToken", token.AccessToken), ("IdentityToken", token.IdentityToken), ("RefreshToken", token.RefreshToken),
+                ("ExpiresIn", token.ExpiresIn), ("AccessTokenExpiration", DateTimeOffset.UtcNow.AddSeconds(token.ExpiresIn)));
         }
+
+        /// <summary>The tenant's token endpoint; the sign-in stand-in there is plain http.</summary>
+        string TokenEndpoint => (options.Domain.Contains("://") ? "" : "http://") + options.Domain.TrimEnd('/') + "/oauth/token";
+
+        static HttpClient Backchannel(HttpMessageHandler handler) => handler == null ? new HttpClient() : new HttpClient(handler, false);
 
         /// <summary>The OIDC result types only have internal setters.</summary>
         static T With<T>(T result, params (string Name, object Value)[] values)
@@ -76,17 +82,5 @@ namespace Auth0.OidcClient
             var data = type.GetProperty("Data")?.GetValue(parameters);
             return data?.GetType().GetProperty("login_hint")?.GetValue(data) as string;
         }
-
-        static List<Claim> Claims(string email) => new List<Claim>
-        {
-            new Claim("sub", "auth0|" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant())))[..24].ToLowerInvariant()),
-            new Claim("email", email),
-            new Claim("email_verified", "true"),
-            new Claim("name", email),
-            new Claim("nickname", email.Split('@')[0]),
-        };
-
-        string Token(IEnumerable<Claim> claims) =>
-            new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken("https://" + options.Domain + "/", options.ClientId, claims, DateTime.UtcNow, DateTime.UtcNow.AddHours(1)));
     }
 }

@@ -35,10 +35,10 @@ namespace DalleVik.Portable.Services.RemoteOperations
         }
 
         /// <summary>
-        /// Routing key for this handler, taken from the AlertNotification TCU operation so it
+        /// Routing key for this handler, taken from the Alerts TCU operation so it
         /// matches that subscription.
         /// </summary>
-        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.AlertNotification.ToString();
+        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts.ToString();
 
         /// <summary>
         /// Only TCU subscriptions with a non-empty VIN and an AlertNotificationContract payload are
@@ -107,7 +107,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
         {
             // Null updates and other TCU operations are logged and ignored. This check sits
             // outside the try, so it must not throw.
-            if (commandUpdate == null || commandUpdate.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.AlertNotification)
+            if (commandUpdate == null || commandUpdate.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts)
             {
                 Console.WriteLine($"[MQTT] This AlertNotificationHandler is not designed to process the incoming data, defined as '{commandUpdate?.TcuOperation}'");
                 return;

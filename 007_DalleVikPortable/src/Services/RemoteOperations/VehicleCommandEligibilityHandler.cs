@@ -34,7 +34,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
             this.vehicleRepository = vehicleRepository;
         }
 
-        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteOperationEligibility.ToString();
+        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility.ToString();
 
         public async Task ProcessMessage<T>(RemoteOpsMessageReceivedArgs message, T subscriptionArgs) where T : IRemoteOpsSubscriptionArgs
         {
@@ -130,7 +130,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
         public async Task ProcessCommandUpdate(ITcuCommandUpdate commandUpdate)
         {
             // A null update also ends up here, because its operation evaluates to null.
-            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteOperationEligibility)
+            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility)
             {
                 Console.WriteLine($"[MQTT] This {nameof(VehicleCommandEligibilityHandler)} is not designed to process the incoming data, defined as '{commandUpdate?.TcuOperation}'");
                 return;

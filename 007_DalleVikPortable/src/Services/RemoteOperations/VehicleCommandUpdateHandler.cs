@@ -45,9 +45,9 @@ namespace DalleVik.Portable.Services.RemoteOperations
         #region IRemoteOpsMessageHandler Members
 
         /// <summary>
-        /// Ties this handler to VehicleCommandUpdate subscription messages.
+        /// Ties this handler to RemoteCommandUpdates subscription messages.
         /// </summary>
-        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.VehicleCommandUpdate.ToString();
+        public string OperationKey => TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates.ToString();
 
         public async Task ProcessMessage<T>(RemoteOpsMessageReceivedArgs message, T subscriptionArgs)
             where T : IRemoteOpsSubscriptionArgs
@@ -128,7 +128,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
         {
             // A null update also ends here, because the null-conditional gives null, which is not
             // VehicleCommandUpdate.
-            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.VehicleCommandUpdate)
+            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandUpdates)
             {
                 Console.WriteLine($"[MQTT] This {nameof(VehicleCommandUpdateHandler)} is not designed to process the incoming data, defined as '{commandUpdate?.TcuOperation}'");
                 return;

@@ -20,10 +20,10 @@ namespace DalleVik.Portable.Services.RemoteOperations
         private bool showDebugInfo = true;
 
         /// <summary>
-        /// The key is the name of the VehicleTelemetry enum member, so renaming that member changes
+        /// The key is the name of the Telemetry enum member, so renaming that member changes
         /// which operation this handler answers to.
         /// </summary>
-        public string OperationKey => nameof(TcuSubscriptionArgs.TcuSubscriptionOperations.VehicleTelemetry);
+        public string OperationKey => nameof(TcuSubscriptionArgs.TcuSubscriptionOperations.Telemetry);
 
         public VehicleTelemetryHandler(
             IGarageService garageService,
@@ -102,7 +102,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
         {
             // The null-conditional makes a null update compare unequal, so null and other
             // operations both return here before the try block.
-            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.VehicleTelemetry)
+            if (commandUpdate?.TcuOperation != TcuSubscriptionArgs.TcuSubscriptionOperations.Telemetry)
             {
                 System.Console.WriteLine($"[MQTT] This VehicleTelemetryHandler is not designed to process the incoming data, defined as '{commandUpdate?.TcuOperation}'");
                 return;
