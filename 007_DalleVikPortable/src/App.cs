@@ -12,7 +12,7 @@ using TinyIoC;
 
 namespace DalleVik.Portable
 {
-    public class App : Application
+    public partial class App : Application
     {
         /// <summary>
         /// 30 is only the initial capacity; PostAnalyticsEvent enforces the limit. The field is
@@ -39,6 +39,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
             TinyIoCContainer.Current.Register<TroubleCodeService, TroubleCodeService>().AsSingleton();
             TinyIoCContainer.Current.Register<LinkReflashManager, LinkReflashManager>().AsSingleton();
+            StartRemoteOperations();
 
             // Anything logged while the main page is resolved uses the level in effect before the
             // next lines apply Configuration.LogLevel.
@@ -59,6 +60,8 @@ namespace DalleVik.Portable
 
             this.MainPage = mainPage;
         }
+
+        partial void StartRemoteOperations();
 
         /// <summary>
         /// The container every registration of the app goes into.
