@@ -63,9 +63,11 @@ public class BackendVehiclesJobTests
         var mine = await SignIn("rider@example.com");
         var vehicle = new Vehicle { Guid = Guid.NewGuid(), Name = "Trail sled", Vin = "1ABCD23EF4G567890" };
         await mine.Create(vehicle);
+        vehicle.Name = "Race sled";
+        await mine.Update(vehicle);
 
         var listed = Assert.Single(await mine.Get());
-        Assert.Equal((vehicle.Guid, "Trail sled", vehicle.Vin), (listed.Guid, listed.Name, listed.Vin));
+        Assert.Equal((vehicle.Guid, "Race sled", vehicle.Vin), (listed.Guid, listed.Name, listed.Vin));
         Assert.Empty(await (await SignIn("other@example.com")).Get());
     }
 }
