@@ -16,6 +16,9 @@ using AppConfig = DalleVik.Portable.AppConfig;
 
 namespace DalleVik.Tests.Backend;
 
+/// <summary>Its tests point AppConfig's shared URLs at their backend, so they run alone.</summary>
+[CollectionDefinition(nameof(BackendVehiclesJobTests), DisableParallelization = true)]
+[Collection(nameof(BackendVehiclesJobTests))]
 public class BackendVehiclesJobTests
 {
     sealed class Localization : LocalizationServiceBase
@@ -42,32 +45,39 @@ public class BackendVehiclesJobTests
         return root;
     }
 
-    /// <summary>A rider signs in through the app's OIDC client; the vehicle the app posts for them comes back in their list, not in another rider's.</summary>
+    /// <summary>Signs the rider in through the app's OIDC client and keeps the token where the app's vehicle client reads it.</summary>
+    static async Task<VehicleServiceClient> SignIn(string rider)
+    {
+        var login = await new DroidOidcClient(new Localization()).LoginAsync(rider);
+        Assert.False(login.IsError, login.Error);
+        Assert.Equal(rider, login.Profile.Email);
+        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+        await users.Upsert(u => u.AccessToken = login.AccessToken);
+        return new VehicleServiceClient(users, null, null);
+    }
+
+    /// <summary>The vehicle the app posts and then changes for a signed-in rider comes back once in their list, not in another rider's.</summary>
     [Fact]
     public async Task SignedInRiderSeesTheVehicleTheAppPostedForThem()
     {
         var root = await StartBackend();
-        AppConfig.Settings.TrailApiBaseUrl = root + "/trail/";
-        AppConfig.Settings.Auth0DomainName = root.Replace("http://", "") + "/oidc";
-
-        async Task<VehicleServiceClient> SignIn(string rider)
+        var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
+        (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
+        try
         {
-            var login = await new DroidOidcClient(new Localization()).LoginAsync(rider);
-            Assert.False(login.IsError, login.Error);
-            Assert.Equal(rider, login.Profile.Email);
-            var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
-            await users.Upsert(u => u.AccessToken = login.AccessToken);
-            return new VehicleServiceClient(users, null, null);
+            var mine = await SignIn("rider@example.com");
+            var vehicle = new Vehicle { Guid = Guid.NewGuid(), Name = "Trail sled", Vin = "1ABCD23EF4G567890" };
+            await mine.Create(vehicle);
+            vehicle.Name = "Race sled";
+            await mine.Update(vehicle);
+
+            var listed = Assert.Single(await mine.Get());
+            Assert.Equal((vehicle.Guid, "Race sled", vehicle.Vin), (listed.Guid, listed.Name, listed.Vin));
+            Assert.Empty(await (await SignIn("other@example.com")).Get());
         }
-
-        var mine = await SignIn("rider@example.com");
-        var vehicle = new Vehicle { Guid = Guid.NewGuid(), Name = "Trail sled", Vin = "1ABCD23EF4G567890" };
-        await mine.Create(vehicle);
-        vehicle.Name = "Race sled";
-        await mine.Update(vehicle);
-
-        var listed = Assert.Single(await mine.Get());
-        Assert.Equal((vehicle.Guid, "Race sled", vehicle.Vin), (listed.Guid, listed.Name, listed.Vin));
-        Assert.Empty(await (await SignIn("other@example.com")).Get());
+        finally
+        {
+            (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
+        }
     }
 }
