@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace DalleVik.Portable.Bluetooth
 {
-    public interface ITextProtocolConnectionManager
+    public interface ITextProtocolConnectionManager : IConnectionManager
     {
         event EventHandler<bool> IsConnectedChanged;
         Task SeekForDeviceAndConnect();

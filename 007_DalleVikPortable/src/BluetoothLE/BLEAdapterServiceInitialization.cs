@@ -520,7 +520,7 @@ namespace DalleVik.Portable.BluetoothLE
             {
                 this.PrintDebugOutput($"device is connected. Enabling subscription now.");
                 success = await this.EnableSubcriptionForCharacteristic(characteristic, subscriptionParameter);
-                App.Localytics.TagEvent(AnalyticsEventTags.PolarisPowerGenerator.ConnectedBluetooth);
+                App.Localytics.TagEvent(AnalyticsEventTags.RensarenPowerGenerator.ConnectedBluetooth);
             }
             else
             {
@@ -650,7 +650,7 @@ namespace DalleVik.Portable.BluetoothLE
 				foundDevice.CancelConnection();
 				this.PrintDebugOutput($"has completed. bleDeviceIdentifier: {bleDeviceIdentifier}, Device.Status={foundDevice.Status}");
 
-				App.Localytics.TagEvent(AnalyticsEventTags.PolarisPowerGenerator.DisconnectedBluetooth);
+				App.Localytics.TagEvent(AnalyticsEventTags.RensarenPowerGenerator.DisconnectedBluetooth);
 			});
 			return Task.CompletedTask;
 	    }

@@ -281,7 +281,7 @@ namespace DalleVik.Portable.BluetoothLE
 				&& subscriptionParameter.WaitTimeout != TimeSpan.MinValue // Timespan min value specified = min time before wait timeout e.g. in the event of a timeout send an update to the ui layer
 				&& subscriptionParameter.WaitTimeoutAction != null) // Need to do something if the timeout occurs
 			{
-				subscriptionParameter.WaitTimer = new Timer((a) =>
+				subscriptionParameter.WaitTimer = new System.Threading.Timer((a) =>
 				{
 					var bleParameter = a as BLESubscriptionParameter;
 					var dateNotificationWasReceived = subscriptionParameter.LastNotificationReceived;

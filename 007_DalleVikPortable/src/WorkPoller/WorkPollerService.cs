@@ -725,7 +725,7 @@ namespace DalleVik.Portable.WorkPoller
                     result = result | PollerAppStateValue.UserNotAuthenticated;
                 }
 
-                if (networkConnectivityService.InternetAccess == InternetAccess.Connected)
+                if (networkConnectivityService.InternetAccess == InternetAccess.Available)
                 {
                     result = result | PollerAppStateValue.HasNetworkConnectivity;
                 }
