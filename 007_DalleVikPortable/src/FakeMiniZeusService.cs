@@ -37,7 +37,7 @@ namespace DalleVik.Portable
             return Task.FromResult(true);
         }
 
-        public void ScanForPolarisBleVehicleAndConnect(string deviceName = null, string vin = null)
+        public void ScanForRensarenBleVehicleAndConnect(string deviceName = null, string vin = null)
         {
             IsScanning = true;
         }

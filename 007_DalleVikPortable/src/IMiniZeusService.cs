@@ -29,7 +29,7 @@ namespace DalleVik.Portable
         /// <summary>
         /// Both arguments are optional; null for either leaves that filter unset.
         /// </summary>
-        void ScanForPolarisBleVehicleAndConnect(string deviceName = null, string vin = null);
+        void ScanForRensarenBleVehicleAndConnect(string deviceName = null, string vin = null);
         bool Disconnect();
 
         Task<bool> IsGaugeUnlocked();

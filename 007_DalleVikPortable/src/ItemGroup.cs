@@ -24,6 +24,8 @@ namespace DalleVik.Portable
 
         public string SortKey { get; private set; }
 
+        public Color TitleBackgroundColor { get; private set; }
+
         public override string ToString()
         {
             return GroupName;

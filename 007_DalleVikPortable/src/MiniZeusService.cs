@@ -114,8 +114,8 @@ namespace DalleVik.Portable
         public void StopScanningForDevices()
         {
             // Within this class, only this method resets IsScanning. While IsScanning is true,
-            // ScanForPolarisBleVehicleAndConnect does nothing.
-            BleHelper.StopScanningForPolarisVehicles();
+            // ScanForRensarenBleVehicleAndConnect does nothing.
+            BleHelper.StopScanningForRensarenVehicles();
             IsScanning = false;
         }
 
@@ -129,7 +129,7 @@ namespace DalleVik.Portable
             return Task.CompletedTask;
         }
 
-        public void ScanForPolarisBleVehicleAndConnect(string deviceName = null, string vin = null)
+        public void ScanForRensarenBleVehicleAndConnect(string deviceName = null, string vin = null)
         {
             // At least one identifier is required. When both are given, deviceName wins and vin is
             // ignored.
@@ -142,12 +142,12 @@ namespace DalleVik.Portable
             {
                 if (!string.IsNullOrEmpty(deviceName))
                 {
-                    BleHelper.ScanForPolarisBleVehicleAndConnect(deviceName, null);
+                    BleHelper.ScanForRensarenBleVehicleAndConnect(deviceName, null);
                 }
                 else
                 {
                     // The VIN is passed upper-cased, so "abc123" is sent as "ABC123".
-                    BleHelper.ScanForPolarisBleVehicleAndConnect(null, vin.ToUpper());
+                    BleHelper.ScanForRensarenBleVehicleAndConnect(null, vin.ToUpper());
                 }
 
                 IsScanning = true;

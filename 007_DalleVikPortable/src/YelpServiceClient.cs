@@ -52,23 +52,23 @@ namespace DalleVik.Portable
 
 			// XLabs' List<T>.ForEach extension must hand back the list, since its result is copied
 			// into a new list; the tag is written on the deserialized objects before copying.
-			var serviceStations = new List<Business>(servstations.ForEach(
+			var serviceStations = new List<Business>(servstations.AsEnumerable().ForEach(
 				(b) => b.CategoryFilter = "servicestations"));
 
 			var food = data.Item2.ToObject<List<Business>> ();
-			var foodAndBev = new List<Business>(food.ForEach(
+			var foodAndBev = new List<Business>(food.AsEnumerable().ForEach(
 				(b) => b.CategoryFilter = "food"));
 
 			// This request searched both emergency rooms and urgent care, but every result is
 			// tagged "urgent_care" alike.
 			var medial = data.Item3.ToObject<List<Business>> ();
-			var medical = new List<Business>(medial.ForEach(
+			var medical = new List<Business>(medial.AsEnumerable().ForEach(
 				(b) => b.CategoryFilter = "urgent_care"));
 
 			// The request used "hotels" while the tag is "hotel"; code reading CategoryFilter must
 			// match the tag, not the query value.
 			var hot = data.Item4.ToObject<List<Business>> ();
-			var hotels = new List<Business>(hot.ForEach(
+			var hotels = new List<Business>(hot.AsEnumerable().ForEach(
 				(b) => b.CategoryFilter = "hotel"));
 
 			// Results are merged in a fixed order: service stations, food, urgent care, hotels. A

@@ -100,6 +100,16 @@ namespace DalleVik.Portable.Models
         #region Internal Constructor
 
         /// <summary>
+        /// The tile at <paramref name="zoom"/> that holds <paramref name="position"/>.
+        /// </summary>
+        internal Tile(Position position, int zoom, int slice)
+            : this(TileCoordinate(Position.Normalize(position).X, zoom), TileCoordinate(Position.Normalize(position).Y, zoom), zoom, slice)
+        {
+        }
+
+        static int TileCoordinate(double normalized, int zoom) => (int)Math.Max(0, Math.Min(Math.Floor(normalized * (1L << zoom)), (1L << zoom) - 1));
+
+        /// <summary>
         /// <para>
         /// Instantiates an instance of the <see cref="Tile"/> class with a known
         /// <paramref name="coordinateX"/>, <paramref name="coordinateY"/>, and

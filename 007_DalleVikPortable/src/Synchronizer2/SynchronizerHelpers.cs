@@ -68,12 +68,12 @@ namespace DalleVik.Portable.Synchronizer2
             {
                 case SyncScenario.OnlyExistsLocally:
                     applicableModel = local;
-                    return local.IsSoftDeleted()
+                    return local.IsSoftDeleted
                         ? SyncAction.RemoteDelete
                         : SyncAction.RemoteStore;
                 case SyncScenario.OnlyExistsRemotely:
                     applicableModel = remote;
-                    return remote.IsSoftDeleted()
+                    return remote.IsSoftDeleted
                         ? SyncAction.LocalDelete
                         : SyncAction.LocalStore;
                 case SyncScenario.BothSoftDeleted:
@@ -126,6 +126,8 @@ namespace DalleVik.Portable.Synchronizer2
                     return SyncAction.Nothing;
             }
         }
+
+        static bool IsSoftDeleted(this ISynchronizable model) => model.DeletionDate.HasValue;
 
         /// <summary>
         /// The checks run in order, so soft-delete states win over conflict resolution. At least

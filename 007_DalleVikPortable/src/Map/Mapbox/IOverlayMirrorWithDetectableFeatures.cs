@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Map.Mapbox
     /// <summary>
     /// Hit testing for overlay features made at runtime rather than in the stylesheet.
     /// </summary>
-    public interface IOverlayMirrorWithDetectableFeatures
+    public interface IOverlayMirrorWithDetectableFeatures : IOverlayMirror
     {
         /// <summary>
         /// Returns the feature under the point, or null when none is hit.

@@ -98,7 +98,7 @@ namespace DalleVik.Portable.Map.Mapbox
             StringAttributes[MapFeature.EntityIdField] = entityId;
         }
 
-        protected void OnPropertyChanged(string property)
+        protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string property = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }

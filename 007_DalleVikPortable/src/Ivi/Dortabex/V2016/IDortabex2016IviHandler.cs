@@ -7,6 +7,8 @@ using DalleVik.Portable.Models.Messages;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2016
 {
+    using LocationUpdateMessage = DalleVik.Portable.Models.Messages.LocationUpdateMessage;
+
     /// <summary>
     /// Contract for the older display protocol, whose list and message enums live in the V2016
     /// namespace and differ from the V2017 ones.

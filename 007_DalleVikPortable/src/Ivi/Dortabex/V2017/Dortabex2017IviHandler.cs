@@ -22,6 +22,8 @@ using System.Xml.Serialization;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {
+    using LocationUpdateMessage = DalleVik.Portable.Models.Messages.LocationUpdateMessage;
+
     /// <summary>
     /// Handles one Bluetooth session with the display. All request/receipt traffic is serialized
     /// through SendProtoMessage, and connection state is cleared in one place, EndSession.

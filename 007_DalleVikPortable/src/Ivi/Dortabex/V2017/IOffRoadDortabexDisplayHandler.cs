@@ -7,6 +7,8 @@ using DalleVik.Portable.Models.Messages;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {
+    using LocationUpdateMessage = DalleVik.Portable.Models.Messages.LocationUpdateMessage;
+
     public interface IOffRoadDortabexDisplayHandler : IDortabex2017IviHandlerBase
     {
         TrackInfo GetRideTracksFromDisplay();
