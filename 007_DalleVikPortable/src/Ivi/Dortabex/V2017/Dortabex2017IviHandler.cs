@@ -241,7 +241,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
 
                 return new LocationUpdateMessage(LocationSensor.FuriousGPS, gpsTime, gpsError)
                 {
-                    Position = new GeoCoordinate(result[0], result[1]),
+                    Position = new Position(result[0], result[1]),
                     Heading = Angle.InRadians((float)result[6]),
                     Speed = Speed.InKilometersPerHour((float)result[7])
                 };

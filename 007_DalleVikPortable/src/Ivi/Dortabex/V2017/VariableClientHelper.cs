@@ -45,7 +45,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
         /// <summary>
         /// The fetched values of the named variables, in the order asked; empty while one of them has no value.
         /// </summary>
-        public static double[] GetVariables(IEnumerable<string> names)
+        public static double[] GetVariables(params string[] names)
         {
             var found = names.Select(n => variableMaps.Find(v => v.Name == n)).Select(v => v != null && values.TryGetValue(v.Key, out var value) ? value : (double?)null).ToList();
             return found.All(v => v.HasValue) ? found.Select(v => v.Value).ToArray() : new double[0];
