@@ -17,7 +17,7 @@ namespace DalleVik.Portable
             // Starts with source None, the default timestamp and a very large error, so the first
             // real update either has a smaller error or falls past the grace period, and it
             // replaces this placeholder.
-            this.BestUpdate = new LocationUpdateMessage(LocationSensor.None, default(DateTime), Models.Units.Distance.InNauticalMiles(10800))
+            this.BestUpdate = new Models.Messages.LocationUpdateMessage(LocationSensor.None, default(DateTime), Models.Units.Distance.InNauticalMiles(10800))
             {
                 Position = new Models.Position(0.0f, 0.0f),
                 Speed = Models.Units.Speed.InMilesPerHour(0.0f),
@@ -25,17 +25,17 @@ namespace DalleVik.Portable
             };
         }
 
-        public LocationUpdateMessage BestUpdate
+        public Models.Messages.LocationUpdateMessage BestUpdate
         {
             get; private set;
         }
 
-        private Dictionary<LocationSensor, LocationUpdateMessage> updatesBySensor = new Dictionary<LocationSensor, LocationUpdateMessage>();
+        private Dictionary<LocationSensor, Models.Messages.LocationUpdateMessage> updatesBySensor = new Dictionary<LocationSensor, Models.Messages.LocationUpdateMessage>();
 
-        public bool ReportUpdate(LocationUpdateMessage newUpdate)
+        public bool ReportUpdate(Models.Messages.LocationUpdateMessage newUpdate)
         {
             // refresh rate specified
-            if( this.updatesBySensor.TryGetValue(newUpdate.Source, out LocationUpdateMessage previousUpdate) )
+            if( this.updatesBySensor.TryGetValue(newUpdate.Source, out Models.Messages.LocationUpdateMessage previousUpdate) )
             {
                 double durationInMilliseconds = (newUpdate.Timestamp - previousUpdate.Timestamp).TotalMilliseconds;
                 // Only gaps from 0 up to 99 ms are throttled. A reading 50 ms after the last one

@@ -49,8 +49,8 @@ namespace DalleVik.Portable.Models
             Guid = geofence.Guid;
             Type = FeatureCollectionContainerType.Geofence;
             OwnerEmail = geofence.OwnerEmail;
-            CreationDate = geofence.CreationDate;
-            ModificationDate = geofence.LastModifiedDate;
+            CreationDate = geofence.CreationDate.GetValueOrDefault();
+            ModificationDate = geofence.LastModifiedDate.GetValueOrDefault();
             DeletionDate = geofence.DeletionDate;
             FeatureCollection = new GeofenceFeatureCollectionDto
             {

@@ -126,7 +126,7 @@ namespace DalleVik.Portable.Models.GroupRide
             var retVal = new GroupRideDeviceProfileDto
                 {
                     Id = Guid,
-                    ModificationDate = LastModifiedDate,
+                    ModificationDate = LastModifiedDate.GetValueOrDefault(),
                     DeletionDate = DeletionDate,
                     DeviceId = DeviceId,
                     DeviceType = DeviceType,

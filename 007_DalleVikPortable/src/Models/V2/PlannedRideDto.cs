@@ -29,8 +29,8 @@ namespace DalleVik.Portable.Models.V2
             FlyByUrl = plannedRide.FlyByUrl;
             DemoContentVersion = plannedRide.DemoContentVersion;
             FeatureCollection = plannedRide.FeatureCollection;
-            CreationDate = plannedRide.CreationDate;
-            ModificationDate = plannedRide.LastModifiedDate;
+            CreationDate = plannedRide.CreationDate.GetValueOrDefault();
+            ModificationDate = plannedRide.LastModifiedDate.GetValueOrDefault();
             DeletionDate = plannedRide.DeletionDate;
             ExtensionData = plannedRide.ExtensionData;
         }

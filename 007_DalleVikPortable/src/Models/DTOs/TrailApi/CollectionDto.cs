@@ -27,8 +27,8 @@ namespace DalleVik.Portable.Models.DTOs.TrailApi
             Items = collection.Items?.ToList();
             Latitude = collection.GeoCoordinate.Latitude;
             Longitude = collection.GeoCoordinate.Longitude;
-            CreationDate = collection.CreationDate;
-            ModificationDate = collection.LastModifiedDate;
+            CreationDate = collection.CreationDate.GetValueOrDefault();
+            ModificationDate = collection.LastModifiedDate.GetValueOrDefault();
             DeletionDate = collection.DeletionDate;
         }
 
