@@ -29,6 +29,11 @@ namespace DalleVik.Portable
         {
         }
 
+        public CommandEx(Action execute, string commandName, string sourceFile, int lineNumber)
+            : this(execute, commandName)
+        {
+        }
+
         public CommandEx(Action execute, Func<bool> canExecute, [CallerMemberName] string commandName = null) 
             : this(_ => execute(), _ => canExecute(), commandName)
         {

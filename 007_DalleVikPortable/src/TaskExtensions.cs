@@ -29,6 +29,20 @@ namespace DalleVik.Portable
         }
 
         /// <summary>
+        /// Awaits the task and drops any exception it ends with.
+        /// </summary>
+        public static async Task SwallowException(this Task task)
+        {
+            try
+            {
+                await task;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// The await rethrows the unwrapped exception and also catches cancellation, so unlike
         /// LogFaulted a canceled task is logged.
         /// </summary>

@@ -48,6 +48,11 @@ namespace DalleVik.Portable.Models
         /// <summary>
         /// The message was sent as a test message.
         /// </summary>
-        PC
+        PC,
+
+        /// <summary>
+        /// The campaign work was completed (VehicleNotification.GetIsServiceCompleted).
+        /// </summary>
+        C = 8
     }
 }

@@ -7,6 +7,8 @@ namespace DalleVik.Portable.Models
     public class FCSModelPlatform
     {
         public List<FCSModelPlatformItem> Items { get; set; } = new List<FCSModelPlatformItem>();
+
+        public bool IsFeatureEnabled(string featureName) => Items?.Any(item => item.IsFeatureAvailable(featureName)) == true;
     }
 
     public class FCSModelPlatformItem

@@ -36,6 +36,16 @@ namespace DalleVik.Portable.Models
 
 		}
 
+		public GeoCoordinate (double latitude, double longitude, double elevation) : this(latitude, longitude)
+		{
+			Elevation = elevation;
+		}
+
+		/// <summary>
+		/// The GeoJSON position: longitude first.
+		/// </summary>
+		public double[] ToPositionArray () => new[] { Longitude, Latitude };
+
 		public static explicit operator Position(GeoCoordinate coordinate) => new Position(coordinate);
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace DalleVik.Portable.Models
             {
                 return p;
             }
-            GeoCoordinate previous = null;
+            GeoCoordinate previous;
             // Starting from the last point treats the ring as closed. [A,B,C,A] becomes [B,C,A].
             // Any point within 0.001 m of its predecessor is dropped.
             previous = Coordinates.Last();

@@ -131,6 +131,8 @@ namespace DalleVik.Portable.Models
             PropertyChanged?.Invoke(this, eventArgs);
         }
 
+        protected void NotifyPropertyChanged(string propertyName) => NotifyPropertyChanged(new PropertyChangedEventArgs(propertyName));
+
         #endregion
 
         #region Property Backings

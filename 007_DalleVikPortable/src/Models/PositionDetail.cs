@@ -20,6 +20,11 @@ namespace DalleVik.Portable.Models
         public long? Timestamp { get { return timestamp; } set { timestamp = value; } }
         public DateTime? DateTime { get { return dateTime; } set { dateTime = value; } }
 
+        /// <summary>
+        /// Callers compare a missing fix with the (0,0) location.
+        /// </summary>
+        public static implicit operator GeoCoordinate(PositionDetail detail) => detail == null ? default(GeoCoordinate) : new GeoCoordinate(detail.Latitude, detail.Longitude);
+
         public override string ToString()
         {
             // The current local time stands in when the fix carries no DateTime, so the text

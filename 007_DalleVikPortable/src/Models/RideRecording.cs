@@ -64,6 +64,20 @@ namespace DalleVik.Portable.Models {
     }
 
 
+    private DeviceType deviceType;
+    public DeviceType DeviceType {
+      get { return this.deviceType; }
+      set {
+        if (deviceType == value) {
+          return;
+        }
+
+        this.deviceType = value;
+        IsChanged = true;
+        this.OnPropertyChanged ("DeviceType");
+      }
+    }
+
     [DebuggerBrowsable (DebuggerBrowsableState.Never)]
     private string name;
     public string Name {

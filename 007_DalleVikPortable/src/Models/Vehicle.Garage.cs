@@ -17,6 +17,7 @@ namespace DalleVik.Portable.Models
 		VehicleBrand? brand;
 		VehicleClassCode? classCode;
 		string modelId;
+		string seriesCode;
 		bool? isConnectedEligible;
 		bool? isConnectedEquipment;
 		bool vehicleIsAssociatedWithAppSku = true;
@@ -46,6 +47,7 @@ namespace DalleVik.Portable.Models
 		public VehicleBrand? Brand { get => brand; set => Set(ref brand, value); }
 		public VehicleClassCode? ClassCode { get => classCode; set => Set(ref classCode, value); }
 		public string ModelId { get => modelId; set => Set(ref modelId, value); }
+		public string SeriesCode { get => seriesCode; set => Set(ref seriesCode, value); }
 		public bool? IsConnectedEligible { get => isConnectedEligible; set => Set(ref isConnectedEligible, value); }
 		public bool? IsConnectedEquipment { get => isConnectedEquipment; set => Set(ref isConnectedEquipment, value); }
 		public bool VehicleIsAssociatedWithAppSku { get => vehicleIsAssociatedWithAppSku; set => Set(ref vehicleIsAssociatedWithAppSku, value); }

@@ -33,8 +33,9 @@ namespace DalleVik.Portable.Models
             if (!telemetryValue.HasValue)
                 return Color.Transparent;
 
-            // High bands are checked from the top down, so a value at or above VeryHigh never gets
-            // High's colour. Bands with a null Value are skipped.
+            // High bands are checked from the top down and low bands from the bottom up, so a value at
+            // or above VeryHigh never gets High's colour, nor one at or below VeryLow Low's. Bands with
+            // a null Value are skipped.
             if (CheckGreaterThanRange(telemetryValue.Value, VeryHigh?.Value))
             {
                 return Color.FromHex(VeryHigh.Color);
@@ -43,13 +44,13 @@ namespace DalleVik.Portable.Models
             {
                 return Color.FromHex(High.Color);
             }
-            if (CheckLessThanRange(telemetryValue.Value, Low?.Value))
-            {
-                return Color.FromHex(Low.Color);
-            }
             if (CheckLessThanRange(telemetryValue.Value, VeryLow?.Value))
             {
                 return Color.FromHex(VeryLow.Color);
+            }
+            if (CheckLessThanRange(telemetryValue.Value, Low?.Value))
+            {
+                return Color.FromHex(Low.Color);
             }
             // A value outside every band, or with none set, gets the Ok colour, or Transparent
             // without one.

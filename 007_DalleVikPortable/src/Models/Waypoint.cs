@@ -31,6 +31,19 @@ namespace DalleVik.Portable.Models
 			}
 		}
 
+		IEnumerable<Snapshot> snapshots;
+		public IEnumerable<Snapshot> Snapshots {
+			get { return this.snapshots; }
+			set {
+				if (Equals (this.snapshots, value))
+					return;
+
+				this.snapshots = value;
+				this.IsChanged = true;
+				this.OnPropertyChanged ("Snapshots");
+			}
+		}
+
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		string description;
 		public string Description {

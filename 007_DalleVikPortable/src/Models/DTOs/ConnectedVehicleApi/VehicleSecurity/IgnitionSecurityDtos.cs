@@ -25,7 +25,6 @@ namespace DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.VehicleSecurity
             {
                 Status = Status,
                 IsPasscodeSet = PasscodeSet,
-                IsIgnitionSecurityAvailable = Available,
                 LastRemoteOperation = LastRemoteOperation?.ToModel()
             };
         }
