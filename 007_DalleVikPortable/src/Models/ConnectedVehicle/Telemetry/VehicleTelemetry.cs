@@ -205,7 +205,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
 
         public DateTime? MostRecentTelemetryTimestamp()
         {
-            return null;
+            return Extensions.VehicleTelemetryExtensions.LatestTimeStamp(this);
         }
 
 
