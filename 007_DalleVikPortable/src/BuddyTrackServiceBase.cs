@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Splat;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using Splat;
 
-using DalleVik.Portable.Messages;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 

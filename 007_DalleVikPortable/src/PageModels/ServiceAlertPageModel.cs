@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels.Cells;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Parameters;

@@ -18,12 +18,9 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using Xamarin.Forms;
 using Splat;
-using DrawingModels = DalleVik.Portable.Models.DrawingModels;
-using MapModels = DalleVik.Portable.Models.MapModels;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
-using Color = Polaris.ConnectedVehicle.Contracts.Model.Settings.V2.Color;
 
 #endregion
 

@@ -6,6 +6,7 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels.Cells;
 using DalleVik.Portable.Services;
 using Splat;
 using Xamarin.Forms;
