@@ -163,4 +163,10 @@ namespace Acr.UserDialogs
             return new Shown();
         }
     }
+
+    public static class UserDialogsExtensions
+    {
+        public static void InfoToast(this IUserDialogs dialogs, string title, string description = null, int timeoutMillis = 3000)
+            => dialogs.Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description).SetDuration(timeoutMillis));
+    }
 }
