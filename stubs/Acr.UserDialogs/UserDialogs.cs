@@ -29,6 +29,7 @@ namespace Acr.UserDialogs
         void HideLoading();
         IDisposable Toast(string title, TimeSpan? dismissTimer = null);
         IDisposable Toast(ToastConfig config);
+        void InfoToast(string title, string description = null, int timeoutMillis = 3000);
     }
 
     public class UserDialogs : IUserDialogs
@@ -157,6 +158,9 @@ namespace Acr.UserDialogs
 
         public IDisposable Toast(string title, TimeSpan? dismissTimer = null) => Toast(new ToastConfig(title));
 
+        public void InfoToast(string title, string description = null, int timeoutMillis = 3000)
+            => Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description).SetDuration(timeoutMillis));
+
         public IDisposable Toast(ToastConfig config)
         {
             Write("TOAST", config.Message);
@@ -164,9 +168,4 @@ namespace Acr.UserDialogs
         }
     }
 
-    public static class UserDialogsExtensions
-    {
-        public static void InfoToast(this IUserDialogs dialogs, string title, string description = null, int timeoutMillis = 3000)
-            => dialogs.Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description).SetDuration(timeoutMillis));
-    }
 }

@@ -85,7 +85,7 @@ namespace DalleVik.Portable.PageModels
 
             this.ShowStatePicker = new CommandEx(() => 
             {
-                this.NavigateToModal<OfflineMapPageModel>(showNavBar: true);
+                this.NavigateToModal<OfflineMapPageModel>(requireNavigation: true);
                 
             }, "ShowStatePicker");
 
@@ -337,7 +337,7 @@ namespace DalleVik.Portable.PageModels
             {
                 return new CommandEx(() => 
                 {
-                    this.NavigateToModal<LinkReflashPageModel>(showNavBar: true);
+                    this.NavigateToModal<LinkReflashPageModel>(requireNavigation: true);
                 }, "ShowLinkReflashPage");
             }
         }
