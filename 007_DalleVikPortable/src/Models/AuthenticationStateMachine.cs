@@ -47,6 +47,12 @@ namespace DalleVik.Portable.Models
 		}
 
 		public AuthenticationState CurrentState {get {return currentState; }}
+
+		/// <summary>
+		/// The signed-in user's bearer header, from the stored auth state; null when nobody is signed in.
+		/// </summary>
+		public async System.Threading.Tasks.Task<System.Net.Http.Headers.AuthenticationHeaderValue> GenerateBearerAuthenticationHeader()
+			=> (await App.IoCContainer.Resolve<Services.IAuthStateService>().Get())?.GetAuthorizationHeaderValue();
 		public bool IsAuthenticated
 		{
 			get { return currentState == AuthenticationState.Authenticated; }

@@ -181,6 +181,8 @@ namespace DalleVik.Portable.Models
         public DateTime CurrentRideTypeLastModifiedDate { get { return _currentRideTypeLastModifiedDate; } set { if (this._currentRideTypeLastModifiedDate != value) { _currentRideTypeLastModifiedDate = value; IsChanged = true; OnPropertyChanged("CurrentRideTypeLastModifiedDate"); } } }
 
 
+        public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);
+
         /// <summary>
         /// What token we use to explicitly tell Auth0 the URI to use in its redirect back after its done
         /// and how we terminate any lingering Auth0 browser SSO cookies
