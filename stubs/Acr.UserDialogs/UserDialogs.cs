@@ -29,6 +29,7 @@ namespace Acr.UserDialogs
         void HideLoading();
         IDisposable Toast(string title, TimeSpan? dismissTimer = null);
         IDisposable Toast(ToastConfig config);
+        void InfoToast(string title, string description = null, int timeoutMillis = 3000);
     }
 
     public class UserDialogs : IUserDialogs
@@ -157,10 +158,14 @@ namespace Acr.UserDialogs
 
         public IDisposable Toast(string title, TimeSpan? dismissTimer = null) => Toast(new ToastConfig(title));
 
+        public void InfoToast(string title, string description = null, int timeoutMillis = 3000)
+            => Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description).SetDuration(timeoutMillis));
+
         public IDisposable Toast(ToastConfig config)
         {
             Write("TOAST", config.Message);
             return new Shown();
         }
     }
+
 }
