@@ -558,6 +558,9 @@ namespace DalleVik.Portable {
         public static string DownloadTooLargeText => ResourceManager.GetString("DownloadTooLargeText", resourceCulture);
         public static string DrawAreaText => ResourceManager.GetString("DrawAreaText", resourceCulture);
         public static string DrawerShareThreeDots => ResourceManager.GetString("DrawerShareThreeDots", resourceCulture);
+        public static string DroidProxyNotificationChannelTitle => ResourceManager.GetString("DroidProxyNotificationChannelTitle", resourceCulture);
+        public static string DroidProxyNotificationContext => ResourceManager.GetString("DroidProxyNotificationContext", resourceCulture);
+        public static string DroidProxyNotificationTitle => ResourceManager.GetString("DroidProxyNotificationTitle", resourceCulture);
         public static string DuplicateVehicleVinErrorHeader => ResourceManager.GetString("DuplicateVehicleVinErrorHeader", resourceCulture);
         public static string DuplicateVehicleVinErrorMessage => ResourceManager.GetString("DuplicateVehicleVinErrorMessage", resourceCulture);
         public static string EVCriticalLowBatteryBannerText => ResourceManager.GetString("EVCriticalLowBatteryBannerText", resourceCulture);

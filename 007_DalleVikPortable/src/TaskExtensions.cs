@@ -28,6 +28,13 @@ namespace DalleVik.Portable
             }).Forget();
         }
 
+        public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level) =>
+            task.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                    logger.Log().Write(t.Exception?.GetBaseException(), message, level);
+            }).Forget();
+
         /// <summary>
         /// The await rethrows the unwrapped exception and also catches cancellation, so unlike
         /// LogFaulted a canceled task is logged.
