@@ -70,6 +70,7 @@ namespace Com.Mapbox.Geojson
         public static Feature FromGeometry(IGeometry geometry, JsonObject properties, string id) => new Feature(geometry, properties, id);
         public JsonObject Properties() => properties;
         public void AddStringProperty(string key, string value) => properties[key] = value;
+        public void AddNumberProperty(string key, Java.Lang.Number value) => properties[key] = value?.DoubleValue();
         public bool HasProperty(string key) => properties.ContainsKey(key);
         public string ToJson() => new JsonObject
         {

@@ -224,6 +224,16 @@ namespace DalleVik.Tests.Droid
                 ConnectivityChanged?.Invoke(this, new Xamarin.Essentials.ConnectivityChangedEventArgs(NetworkAccess = access, ConnectionProfiles));
         }
 
+        [Fact]
+        public void AMapPointBecomesAGeoJsonFeatureCarryingItsEntityId()
+        {
+            var point = new DalleVik.Portable.Map.Mapbox.PointFeature("dealer-7") { Coordinate = new GeoCoordinate(47.61, -122.33) };
+            var feature = (Com.Mapbox.Geojson.Feature)new DalleVik.Droid.Map.Mapbox.DroidPointFeatureHandler(point).CreateNativeMapFeature();
+            var json = System.Text.Json.Nodes.JsonNode.Parse(feature.ToJson());
+            Assert.Equal("dealer-7", (string)json["properties"]["id"]);
+            Assert.Equal((-122.33, 47.61), ((double)json["geometry"]["coordinates"][0], (double)json["geometry"]["coordinates"][1]));
+        }
+
         static Android.Locations.Location Fix(double latitude, double longitude) => new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
         {
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
