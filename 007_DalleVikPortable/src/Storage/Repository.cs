@@ -38,6 +38,14 @@ namespace DalleVik.Portable.Storage
 
 		public int ItemCount { get; private set; }
 
+		/// <summary>
+		/// The index tables beside the cache (map-area lookups) live in one SQLite file in the app's data folder.
+		/// </summary>
+		protected Akavache.Sqlite3.Internal.SQLiteConnection RawConnection => rawConnection.Value;
+
+		static readonly Lazy<Akavache.Sqlite3.Internal.SQLiteConnection> rawConnection = new Lazy<Akavache.Sqlite3.Internal.SQLiteConnection>(
+			() => new Akavache.Sqlite3.Internal.SQLiteConnection(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "index.db")));
+
 		protected async Task SetItemCount() => ItemCount = (await GetAll().ConfigureAwait(false)).Count();
 
 		public Repository(IBlobCache blobCache) { this.blobCache = blobCache; }
