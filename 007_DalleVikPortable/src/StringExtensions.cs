@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using DalleVik.Portable.Models;
 
 namespace DalleVik.Portable
 {
@@ -12,6 +15,20 @@ namespace DalleVik.Portable
         {
             return vin != null && System.Text.RegularExpressions.Regex.IsMatch(vin, "^[A-HJ-NPR-Z0-9]{17}$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
+
+        /// <summary>
+        /// The format with the first ordinal (1, 2, ...) that no existing model's name has taken.
+        /// </summary>
+        public static string GenerateGenericOrdinalName<T>(string format, IEnumerable<T> existing) where T : ModelBase
+        {
+            var taken = new HashSet<string>(existing?.Select(m => m.Name).Where(n => n != null) ?? Enumerable.Empty<string>());
+            var ordinal = 1;
+            while (ordinal <= taken.Count && taken.Contains(string.Format(CultureInfo.CurrentCulture, format, ordinal)))
+                ordinal++;
+            return string.Format(CultureInfo.CurrentCulture, format, ordinal);
+        }
+
+        public static string GetLegalFileName(this string fileName) => FileHelpers.GetLegalFileName(fileName);
 
         public static string RemoveNonLatinCharacters(this string text)
         {
