@@ -70,7 +70,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 			if (garageMember?.Guid == null)
 				return null;
 
-			var telemetry = await connectedVehicleHealthServiceClient.GetAsync(garageMember.Guid.Value, cancellationToken);
+			var telemetry = await connectedVehicleHealthServiceClient.GetAsync(garageMember.Guid, cancellationToken);
 
 			if (telemetry != null)
 			{
