@@ -8,7 +8,7 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable
 {
-	public class GalleryView : SwipeGestureView, IMessenger
+	public class GalleryView : Controls.SwipeView, IMessenger
 	{
 		Color colorSelect;
 		Color colorUnselect;

@@ -49,9 +49,7 @@ namespace DalleVik.Portable.Controls
 			RowSpacing = 0;
 			RowDefinitions.Clear();
 			// The gauge row height depends on device width; the caption row below is a fixed 35.
-			var gaugesHeight = FontHelper.GetSizeByDeviceWidth(graniteValue: 66, 
-                                                     blueoceanValue: 66, 
-                                                     valriValue: 56);
+			var gaugesHeight = FontHelper.GetSizeByDeviceWidth(66, 66, 56);
 			RowDefinitions.Add(new RowDefinition { Height = new GridLength(gaugesHeight) });
 			RowDefinitions.Add(new RowDefinition { Height = new GridLength(35) });									
 		}

@@ -120,8 +120,8 @@ namespace DalleVik.Portable.Controls
             backgroundImage.SetBinding(CachedImage.SourceProperty, "ImagePath");
             backgroundImage.SetBinding(Element.AutomationIdProperty, "ImagePath");
 
-            var foregroundImagePortrait = new ForegroundImage(this.display.SmallerDimension(), this.display.LargerDimension(), isForZeroNotchHardware: false);
-            var foregroundImageLandscape = new ForegroundImage(this.display.SmallerDimension(), this.display.LargerDimension(), isForZeroNotchHardware: true);
+            var foregroundImagePortrait = new ForegroundImage(this.display.SmallerDimension(), this.display.LargerDimension());
+            var foregroundImageLandscape = new ForegroundImage(this.display.SmallerDimension(), this.display.LargerDimension());
 
             // The label fills the foreground image height minus the button row; for a 120-high
             // image that is 120 - (44 + 15) = 61.

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 
 namespace DalleVik.Portable.Controls.Notifications
 {
-	public partial class NotificationSwipeView : SwipeView
+	public partial class NotificationSwipeView : Xamarin.Forms.SwipeView
     {
 		/// <summary>
 		/// Loads the XAML layout, whose bindings expect a NotificationViewModelBase BindingContext.

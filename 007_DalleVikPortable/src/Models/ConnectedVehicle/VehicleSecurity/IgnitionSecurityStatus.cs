@@ -10,6 +10,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity
         On = 1,
         Off = 2,
         PendingOn = 3,
-        PendingOff = 4
+        PendingOff = 4,
+        Unknown = 5
     }
 }
