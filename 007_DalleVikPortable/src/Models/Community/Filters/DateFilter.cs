@@ -15,7 +15,7 @@ namespace DalleVik.Portable.Models.Community.Filters
             To = to;
             AppliedFilter = appliedFilter;
 
-            if (appliedFilter == DateType.Any)
+            if (appliedFilter == DateType.None)
             {
                 IsEnabled = false;
             }
