@@ -4,6 +4,7 @@ using System.Globalization;
 using DalleVik.Portable;
 using DalleVik.Portable.Converters;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Community.Filters;
 using Xamarin.Forms;
 using Xunit;
 
@@ -84,6 +85,21 @@ namespace DalleVik.Tests.Portable.Ui
             var dates = new ExploreFilterDateConverter();
             Assert.Equal($"{today:M/d}|{saturday:M/d}", Run(dates, "{0}|{1}", DateType.ThisWeek));
             Assert.Equal($"{today:M/d}|{monthEnd:M/d}", Run(dates, "{0}|{1}", DateType.ThisMonth));
+        }
+
+        [Fact]
+        public void ExploreFilterButtonsShowTextAndTheClearIconOnlyForSetFilters()
+        {
+            var visible = new ExploreFilterToBoolConverter();
+            var thisWeek = new DateFilter(null, null, DateType.ThisWeek);
+            var anyDate = new DateFilter(null, null, DateType.None);
+            Assert.Equal(true, Run(visible, thisWeek, "true"));
+            Assert.Equal(false, Run(visible, anyDate, "true"));
+            Assert.Equal(true, Run(visible, anyDate, "false"));
+            Assert.Equal(false, Run(visible, "•••", "true"));
+            Assert.Equal(false, Run(visible, new ExploreFilterSet(), "false"));
+            Assert.Equal("•••", Run(new ExploreFilterToDisplayStringConverter(), "•••"));
+            Assert.Equal("IconClose.png", Run(new ExploreFilterToImageSourceConverter(), thisWeek, "true"));
         }
 
         [Fact]
