@@ -24,6 +24,11 @@ namespace DalleVik.Portable
         {
         }
 
-        public string Title { get; set; }
+        public UserReadyException(string title, string message) : base(message)
+        {
+            Title = title;
+        }
+
+        public string Title { get; }
     }
 }

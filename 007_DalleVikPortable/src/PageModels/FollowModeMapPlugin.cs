@@ -174,7 +174,7 @@ namespace DalleVik.Portable.PageModels
         public async Task LocateMeTapped()
         {
             // Ask permissions
-            var status = await permissionService.RequestLocationPermissions(android: false, ios: false);
+            var status = await permissionService.RequestLocationPermissions();
 
             if (!status.IsGranted())
                 throw new PermissionDeniedException();

@@ -117,7 +117,7 @@ namespace DalleVik.Portable.PageModels.MapTab.MapPlugins
             // rather than onto it.
             var latitudeRange = 0.0011;
             var path = new GeoCoordinate(entity.Location.Coordinates.Latitude + offset, entity.Location.Coordinates.Longitude + latitudeRange);
-            var bounds = new Bounds(new Bounds(new List<Position> { path }), 200);
+            var bounds = new Bounds(new Bounds(new List<Position> { new Position(path) }), 200);
 
             if (path.IsValid())
             {
