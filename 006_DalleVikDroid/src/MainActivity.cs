@@ -3,15 +3,25 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using DalleVik.Droid.Bluetooth.Dortabex;
+using DalleVik.Droid.Ivi;
 using DalleVik.Droid.LocalServices;
 using DalleVik.Droid.LocalServices.Medallia;
 using DalleVik.Droid.LocalServices.Notifications;
+using DalleVik.Droid.LocalServices.Permissions;
+using DalleVik.Droid.LocalServices.Share;
 using DalleVik.Droid.Services;
 using DalleVik.Portable;
+using DalleVik.Portable.Bluetooth;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Graphics;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Device;
 using DalleVik.Portable.Services.Medallia;
 using DalleVik.Portable.Services.Notification;
+using DalleVik.Portable.Storage;
+using DalleVik.Portable.Services.Permissions;
+using DalleVik.Portable.Services.Share;
 using LocalyticsXamarin.Forms;
 using TinyIoC;
 using Xamarin.Forms;
@@ -51,6 +61,18 @@ namespace DalleVik.Droid
 			LoadApp();
 		}
 
+		protected override void OnResume()
+		{
+			base.OnResume();
+			((DroidBackgroundService)TinyIoCContainer.Current.Resolve<IBackgroundService>()).SetForeground(true);
+		}
+
+		protected override void OnPause()
+		{
+			((DroidBackgroundService)TinyIoCContainer.Current.Resolve<IBackgroundService>()).SetForeground(false);
+			base.OnPause();
+		}
+
 		void RegisterPlatformServices()
 		{
 			var container = TinyIoCContainer.Current;
@@ -69,6 +91,27 @@ namespace DalleVik.Droid
 			container.Register<Acr.UserDialogs.IUserDialogs>(Acr.UserDialogs.UserDialogs.Instance);
 			container.Register<ILoginUIService, LoginUIService>().AsSingleton();
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
+			container.Register<IAuthRepository, DroidAuthRepository>();
+			container.Register<DalleVik.Portable.I18n.ILocalizationService, DroidLocalizationService>();
+			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
+			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
+			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);
+			container.Register<XLabs.Platform.Services.INetwork, XLabs.Platform.Services.Network>();
+			var logger = new DefaultDroidLogger();
+			Splat.Locator.CurrentMutable.Register(() => logger, typeof(Splat.ILogger));
+			container.Register<DeviceInformationServiceBase, DroidDeviceInformationService>().AsSingleton();
+			container.Register<IDeviceOSVersionService>((c, _) => (DroidDeviceInformationService)c.Resolve<DeviceInformationServiceBase>());
+			container.Register<IPermissionService, DroidPermissionService>().AsSingleton();
+			container.Register<INativeShareService, ShareService>();
+			container.Register<IMapboxIntegrityService, DroidMapboxIntegrityService>();
+			container.Register<GraphicsService>((c, _) => new DroidGraphicsService(c.Resolve<IXamarinEssentialsService>(), this, c.Resolve<IThreadInvocationHelper>()));
+			container.Register<ITextProtocolConnectionManager, DroidTextProtocolConnectionManager>().AsSingleton();
+			container.Register<IConnectionManager>((c, _) => (DroidTextProtocolConnectionManager)c.Resolve<ITextProtocolConnectionManager>());
+			container.Register<IBluetoothService>((c, _) => new Bluetooth.AndroidBluetoothService(this)).AsSingleton();
+			container.Register<IBluetoothNativeConduit, DroidBluetoothConduit>().AsSingleton();
+			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
+			container.Register<ILocationService, DroidLocationService>().AsSingleton();
+			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
 		}
 
 		partial void LoadApp();

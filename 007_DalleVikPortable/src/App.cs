@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using DalleVik.Portable.BluetoothFurious;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
 using Splat;
 using Xamarin.Forms;
 using DalleVik.Portable.Entities;
@@ -12,7 +15,7 @@ using TinyIoC;
 
 namespace DalleVik.Portable
 {
-    public class App : Application
+    public partial class App : Application
     {
         /// <summary>
         /// 30 is only the initial capacity; PostAnalyticsEvent enforces the limit. The field is
@@ -29,6 +32,23 @@ namespace DalleVik.Portable
             // Only messages sent with the same empty-string key reach this handler.
             MessagingCenter.Subscribe<AnalyticsTrackedMessage>(this, string.Empty, this.PostAnalyticsEvent);
 
+            TinyIoCContainer.Current.Register<Prism.Events.IEventAggregator, Prism.Events.EventAggregator>();
+            TinyIoCContainer.Current.Register<IEventHub, EventHub>();
+            TinyIoCContainer.Current.Register<IThreadInvocationHelper, ThreadInvocationHelper>();
+            TinyIoCContainer.Current.Register<IXamarinEssentialsService, XamarinEssentialsService>();
+            TinyIoCContainer.Current.Register<IConnectivity, EssentialsConnectivityWrapper>();
+            TinyIoCContainer.Current.Register<ITimeService, TimeService>();
+            TinyIoCContainer.Current.Register(typeof(IInMemoryDataCache<>), typeof(InMemoryDataCache<>)).AsSingleton();
+            TinyIoCContainer.Current.Register<ISingletonRepository<User>, UserRepository>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<Configuration>, ConfigurationRepository>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<ConfigurableFeatureFlags>, ConfigurableFeatureFlagsRepository>();
+            TinyIoCContainer.Current.Register<IConfigurationService, ConfigurationService>();
+            TinyIoCContainer.Current.Register<IFeatureService, FeatureService>();
+            TinyIoCContainer.Current.Register<IAuthStateService, PublicAuthStateService>();
+            TinyIoCContainer.Current.Register<IServerLogServiceClient, ServerLogServiceClient>();
+            TinyIoCContainer.Current.Register<IRiderProfileServiceClient, RiderProfileServiceClient>();
+            TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
+            TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();
             TinyIoCContainer.Current.Register<IVehicleServiceClient, VehicleServiceClient>();
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();
@@ -39,6 +59,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
             TinyIoCContainer.Current.Register<TroubleCodeService, TroubleCodeService>().AsSingleton();
             TinyIoCContainer.Current.Register<LinkReflashManager, LinkReflashManager>().AsSingleton();
+            StartRemoteOperations();
 
             // Anything logged while the main page is resolved uses the level in effect before the
             // next lines apply Configuration.LogLevel.
@@ -60,6 +81,8 @@ namespace DalleVik.Portable
             this.MainPage = mainPage;
         }
 
+        partial void StartRemoteOperations();
+
         /// <summary>
         /// The container every registration of the app goes into.
         /// </summary>
@@ -69,6 +92,11 @@ namespace DalleVik.Portable
         /// The analytics client the platform registered.
         /// </summary>
         public static LocalyticsXamarin.Forms.ILocalyticsXamarinForms Localytics => IoCContainer.Resolve<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>();
+
+        /// <summary>
+        /// The ride type a profile without one starts with: the app's own SKU.
+        /// </summary>
+        public static AppSku GetDefaultRideType(ITimeService timeService) => AppConfig.AppSku;
 
         public static Queue<string> RecentAnalyticEvents
         {

@@ -37,7 +37,7 @@ namespace DalleVik.Portable
             return Task.FromResult(true);
         }
 
-        public void ScanForPolarisBleVehicleAndConnect(string deviceName = null, string vin = null)
+        public void ScanForRensarenBleVehicleAndConnect(string deviceName = null, string vin = null)
         {
             IsScanning = true;
         }
@@ -99,6 +99,17 @@ namespace DalleVik.Portable
             // unchanged.
             return new MiniZeusSyncResult(WasSetPasscodeSuccess, 0, 0, string.Empty);
         }
+
+        public Task<bool> IsGaugeUnlocked() => Task.FromResult(IsPasscodeCorrect);
+
+        Task<MiniZeusSyncResult> Synced() => Task.FromResult(new MiniZeusSyncResult(true, 0, 0));
+        public Task<MiniZeusSyncResult> SetVehicleLockout(bool requirePasscode, int? restartDelay, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetHelmetRequired(bool isHelmetRequired, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetHelmetNotDetectedBehavior(HelmetBehaviorsEnum helmetBehavior, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetVehicleMaxSpeed(bool isMaxSpeedSet, int? maxSpeed, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetGeofence(int geofenceSlotNumber, Geofence geofence, Vehicle vehicle, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> SetSelectedGeofence(MiniZeusService.SelectedGeofence selectedGeofence, string passcode) => Synced();
+        public Task<MiniZeusSyncResult> ClearGeofences(string passcode, bool slot1 = false, bool slot2 = false, bool slot3 = false) => Synced();
 
         public void AddVehiclesToMiniZeusService(int count)
         {

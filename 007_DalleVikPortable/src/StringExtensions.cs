@@ -13,6 +13,11 @@ namespace DalleVik.Portable
             return vin != null && System.Text.RegularExpressions.Regex.IsMatch(vin, "^[A-HJ-NPR-Z0-9]{17}$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
+        public static string RemoveNonLatinCharacters(this string text)
+        {
+            return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, @"[^\u0000-\u024F]", string.Empty);
+        }
+
         public static string SkuCasing(this string oldString)
         {
             var localString = oldString;
@@ -43,6 +48,20 @@ namespace DalleVik.Portable
         public static string ToTitleCase(this string text)
         {
             return CultureInfo.CurrentCulture.TextInfo.ToTitleCase(text.ToLower());
+        }
+
+        // A health value's units as the user reads them: pressure, temperature, speed and distance
+        // follow the user's metric choice, any other unit is shown as sent.
+        public static string GetUnits(this string units)
+        {
+            switch (units.Trim().ToLowerInvariant())
+            {
+                case "psi": case "kpa": return UserUnitsConverter.Units(UserUnits.PsiKpa);
+                case "f": case "c": case "°f": case "°c": case "degf": case "degc": return UserUnitsConverter.Units(UserUnits.oFoC);
+                case "mph": case "kph": case "km/h": return UserUnitsConverter.Units(UserUnits.MphKph);
+                case "mi": case "km": return UserUnitsConverter.Units(UserUnits.MiKm);
+                default: return units;
+            }
         }
     }
 }

@@ -31,10 +31,12 @@ namespace DalleVik.Portable.Models
 			this.longitude = longitude;
 		}
 
-		public GeoCoordinate (Position position):this(position.Latitude,position.Longitude)
+		public GeoCoordinate (ILatLon position):this(position.Latitude,position.Longitude)
 		{
 
 		}
+
+		public static explicit operator Position(GeoCoordinate coordinate) => new Position(coordinate);
 
 		/// <summary>
 		/// Gets or sets the latitude in decimal degrees.

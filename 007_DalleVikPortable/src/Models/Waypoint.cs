@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable
+	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
 	{
 		public Waypoint()
 		{
@@ -165,6 +165,14 @@ namespace DalleVik.Portable.Models
 		public string ImageFile {
 			// Null when the list is empty.
 			get { return this.ImageFiles.FirstOrDefault (); }
+		}
+
+		/// <summary>
+		/// The waypoint as a planned-ride stop; RidePlanningService.LoadModelForStop finds it again by "waypoint".
+		/// </summary>
+		public virtual V2.PlannedRideFeature ToPlannedRideFeature()
+		{
+			return V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, "waypoint");
 		}
 
 		/// <summary>

@@ -22,6 +22,8 @@ using System.Xml.Serialization;
 
 namespace DalleVik.Portable.Ivi.Dortabex.V2017
 {
+    using LocationUpdateMessage = DalleVik.Portable.Models.Messages.LocationUpdateMessage;
+
     /// <summary>
     /// Handles one Bluetooth session with the display. All request/receipt traffic is serialized
     /// through SendProtoMessage, and connection state is cleared in one place, EndSession.
@@ -239,7 +241,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
 
                 return new LocationUpdateMessage(LocationSensor.FuriousGPS, gpsTime, gpsError)
                 {
-                    Position = new GeoCoordinate(result[0], result[1]),
+                    Position = new Position(result[0], result[1]),
                     Heading = Angle.InRadians((float)result[6]),
                     Speed = Speed.InKilometersPerHour((float)result[7])
                 };
