@@ -13,7 +13,12 @@ namespace DalleVik.Portable
         {
         }
 
-        public static void LogFaulted(this Task task, string message, IEnableLogger logger)
+        public static async Task SwallowException(this Task task)
+        {
+            try { await task; } catch { }
+        }
+
+        public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level = LogLevel.Warn)
         {
             // Only faulted tasks are logged. Success and cancellation pass without a log entry.
             task.ContinueWith(t =>
@@ -21,9 +26,9 @@ namespace DalleVik.Portable
                 if (t.IsFaulted)
                 {
                     if (t.Exception != null)
-                        logger.Log().WarnException(message, t.Exception.GetBaseException());
+                        logger.Log().Write(t.Exception.GetBaseException(), message, level);
                     else
-                        logger.Log().Warn(message);
+                        logger.Log().Write(message, level);
                 }
             }).Forget();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
 using Splat;
 
