@@ -12,6 +12,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Events;
