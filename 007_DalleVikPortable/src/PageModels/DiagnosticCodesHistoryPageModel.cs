@@ -57,7 +57,7 @@ namespace DalleVik.Portable.PageModels
             // line throws.
             selectedVehicle = garageService.SelectedGarageMember as Vehicle;
 
-            DiagnosticCodes = GetSortedCodes(await dtcService.GetDtcsAsync(selectedVehicle.Vin, dismissedOnly: true));
+            DiagnosticCodes = GetSortedCodes(await dtcService.GetDtcsAsync(selectedVehicle.Vin, viewDismissed: true));
 
             await base.OnNavigatingTo(parameter);
         }

@@ -184,7 +184,7 @@ namespace DalleVik.Portable.PageModels
                     else
                     {
                         ErrorMessage = string.Empty;
-                        if (State == PasscodePageState.Enter)
+                        if (State == PasscodePageState.EnterCurrent)
                         {
                             this.currentPasscode = passcodeAttempt;
                             CheckEnteredPasscodeCommand.Execute(currentPasscode);

@@ -20,7 +20,7 @@ namespace DalleVik.Portable.PageModels.ExternalLinks
         /// <summary>
         /// Created once, on first read, and reused after that.
         /// </summary>
-        public ICommand TappedCommand => tappedCommand ?? (tappedCommand = new CommandEx(OnTappedAsync,
+        public ICommand TappedCommand => tappedCommand ?? (tappedCommand = new CommandEx(OnTappedAsync, null,
         nameof(TappedCommand)));
 
         protected INavigationService NavigationService { get; }
