@@ -34,7 +34,7 @@ namespace DalleVik.Portable.Pages
             Spacing = 0,
             Children = {
               new Label { Text = measure.Title, TextColor=Color.White, XAlign=TextAlignment.Center },
-              valueLabel = new Label { TextColor = Color.Lime, XAlign = TextAlignment.Center, FontAttributes=FontAttributes.Bold}
+              (valueLabel = new Label { TextColor = Color.Lime, XAlign = TextAlignment.Center, FontAttributes=FontAttributes.Bold })
             }
           };
           // Column i in row 0, matching the column definition added for this measure.
