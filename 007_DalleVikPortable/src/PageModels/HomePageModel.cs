@@ -557,13 +557,12 @@ namespace DalleVik.Portable.PageModels
                 {
                     if (vehicle?.ConnectedVehicleData?.TelemetryTimeStamp is null && vehicle?.IsConnectedEquipment != true)
                     {
-                        int.TryParse(vehicle.ModelYear, out var modelYear);
-                        if (modelYear >= 2017 && modelYear <= 2019)
+                        if (vehicle?.ModelYear >= 2017 && this.CurrentGarageMember?.ModelYear <= 2019)
                         {
                             return StringResources.HomePagePairViaBluetoothMessage;
                         }
 
-                        if (modelYear > 0 && modelYear <= 2016)
+                        if (vehicle?.ModelYear <= 2016)
                         {
                             return string.Empty;
                         }
