@@ -29,7 +29,7 @@ namespace DalleVik.Portable.Extensions
 			return $"ctr{TextToTitleCase(text)}";
 		}
 
-		public static string GetLabelAutomationId(string text)
+		public static string GetLabelAutomationId(this string text)
 		{
 			return $"lbl{TextToTitleCase(text)}";
 		}

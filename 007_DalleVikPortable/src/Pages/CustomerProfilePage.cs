@@ -222,9 +222,9 @@ namespace DalleVik.Portable.Pages
             phoneCell.AttachEventToInputUnfocused((sender, focusArgs) => { pageModel.SaveFieldCommand.Execute("PhoneNumber"); });
             phoneCell.SetBinding(ProfileInputCell.InputProperty, $"PhoneNumber");
 
-            table.AddView(firstNameCell, styleId: StyleIdFirstName, separatorType: CustomTableViewSeparatorType.FullScreen);
-            table.AddView(lastNameCell, styleId: StyleIdLastName, separatorType: CustomTableViewSeparatorType.FullScreen);
-            table.AddView(phoneCell, styleId: StyleIdPhone, separatorType: CustomTableViewSeparatorType.FullScreen);
+            table.AddView(firstNameCell, styleId: StyleIdFirstName, separator: CustomTableViewSeparatorType.FullScreen);
+            table.AddView(lastNameCell, styleId: StyleIdLastName, separator: CustomTableViewSeparatorType.FullScreen);
+            table.AddView(phoneCell, styleId: StyleIdPhone, separator: CustomTableViewSeparatorType.FullScreen);
 
             // Each cell is paired with the page model name that carries its field's error.
             AttachInputCellTriggers(firstNameCell, "FirstNameError");
@@ -274,9 +274,9 @@ namespace DalleVik.Portable.Pages
                 FontSize = FontHelper.Small
             };
 
-            table.AddView(emailCell, styleId: StyleIdEmail, separatorType: CustomTableViewSeparatorType.FullScreen);
-            table.AddView(changePasswordCell, styleId: StyleIdPassword, command: pageModel.ChangePasswordCommand, separatorType: CustomTableViewSeparatorType.FullScreen);
-            table.AddView(deleteAccountCell, styleId: StyleIdDelete, command: pageModel.DeleteAccountCommand, separatorType: CustomTableViewSeparatorType.DefaultMargin);
+            table.AddView(emailCell, styleId: StyleIdEmail, separator: CustomTableViewSeparatorType.FullScreen);
+            table.AddView(changePasswordCell, styleId: StyleIdPassword, command: pageModel.ChangePasswordCommand, separator: CustomTableViewSeparatorType.FullScreen);
+            table.AddView(deleteAccountCell, styleId: StyleIdDelete, command: pageModel.DeleteAccountCommand, separator: CustomTableViewSeparatorType.DefaultMargin);
 
             return table;
         }
@@ -294,7 +294,7 @@ namespace DalleVik.Portable.Pages
             // row. Each row binds to its own address.
             foreach (var address in this.pageModel.Addresses)
             {
-                var tableCell = new ProfileInputCell(height: 40)
+                var tableCell = new ProfileInputCell(ProfileInputCell.ConstGridLengthTitle, 40)
                 {
                     CellType = ProfileInputCellType.ReadOnlyWithChevron,
                     FontSize = FontHelper.Small,
@@ -318,7 +318,7 @@ namespace DalleVik.Portable.Pages
                 AutomationSuffix = "AddNewAddress"
             };
 
-            table.AddView(addAddressCell, styleId: StyleIdAddAddress, separatorType: CustomTableViewSeparatorType.FullScreen, command: pageModel.AddAddressCommand);
+            table.AddView(addAddressCell, styleId: StyleIdAddAddress, separator: CustomTableViewSeparatorType.FullScreen, command: pageModel.AddAddressCommand);
 
             return table;
         }
