@@ -53,7 +53,7 @@ namespace DalleVik.Portable.Pages
         {
             if (item is IGaugeValues gaugeValue)
             {
-                if (gaugeValue.GaugeType == GaugeType.TirePressure)
+                if (gaugeValue.GaugeType == Models.Gauge.GaugeType.TirePressure)
                 {
                     return this.VehicleInfoTirePressureTextView;
                 }

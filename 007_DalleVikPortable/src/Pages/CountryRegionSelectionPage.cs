@@ -4,6 +4,7 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
+using XLabs.Forms.Controls;
 
 namespace DalleVik.Portable.Pages
 {
