@@ -9,7 +9,7 @@ namespace DalleVik.Portable.Services.Medallia
         /// <summary>
         /// Exactly one of the callbacks is expected to run for each form shown.
         /// </summary>
-        void ShowForm(string formId, Action onSuccess, Action<MedalliaExternalError> onError);
+        void ShowForm(string formId, Action onSuccess = null, Action<MedalliaExternalError> onError = null);
         void SetCustomParameter(string key, object obj);
         /// <summary>
         /// Sets several custom parameters in one call.
