@@ -28,7 +28,7 @@ namespace DalleVik.Portable.Pages
 			this.display = display;
 			this.featureService = featureService;
 
-			SetBinding(TitleProperty, "PageTitle");
+			this.SetBinding(TitleProperty, "PageTitle");
 
 			BackToolbarItem backToolbarItem = new BackToolbarItem(Device.RuntimePlatform == "iOS");
 			// The toolbar back item runs the same save command as the hardware back button, so
