@@ -13,11 +13,6 @@ namespace DalleVik.Portable
         {
         }
 
-        public static async Task SwallowException(this Task task)
-        {
-            try { await task; } catch { }
-        }
-
         public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level = LogLevel.Warn)
         {
             // Only faulted tasks are logged. Success and cancellation pass without a log entry.
