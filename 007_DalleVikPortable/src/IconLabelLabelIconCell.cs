@@ -28,9 +28,15 @@ namespace DalleVik.Portable
             CellGrid.Children.Add(new StackLayout { Spacing = 0, VerticalOptions = LayoutOptions.Center, Children = { TitleLabel, DetailsLabel } }, 1, 0);
             CellGrid.Children.Add(RightDetails, 2, 0);
             if (!string.IsNullOrEmpty(imageRightPath))
-                CellGrid.Children.Add(new Image { Source = imageRightPath, VerticalOptions = LayoutOptions.Center }, 3, 0);
+            {
+                var rightImage = new Image { Source = imageRightPath, VerticalOptions = LayoutOptions.Center };
+                rightImage.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => OnRightImageTapped?.Invoke(this)) });
+                CellGrid.Children.Add(rightImage, 3, 0);
+            }
             View = CellGrid;
         }
+
+        public event System.Action<Cell> OnRightImageTapped;
 
         public string Title
         {
