@@ -219,10 +219,10 @@ namespace DalleVik.Portable.Pages
 
 			var syncToVehicleButton = new EntityActionButton();
 
-			syncToVehicleButton.SetBinding(IsVisibleProperty, nameof(IParameterEntity.IsSyncableToVehicle));
+			syncToVehicleButton.SetBinding(IsVisibleProperty, "IsSyncableToVehicle");
 			syncToVehicleButton.SetBinding(Button.CommandProperty, "SyncToBikeCommand");
 			// HasSyncedToVehicle true shows the "done" icon, false the plain sync icon.
-			syncToVehicleButton.SetBinding(Button.ImageSourceProperty, nameof(IParameterEntity.HasSyncedToVehicle),
+			syncToVehicleButton.SetBinding(Button.ImageSourceProperty, "HasSyncedToVehicle",
 				converter: new SourceToTargetTypeConverter<bool, ImageSource>(b => b ? ImageSource.FromFile("IconSyncToVehicleDone.png") : ImageSource.FromFile("IconSyncToVehicle.png")));
 
 			buttons.Add(syncToVehicleButton);
@@ -232,9 +232,9 @@ namespace DalleVik.Portable.Pages
 				AutomationId = "btnShowOnMap"
 			};
 			// ShowOnMap true shows IconShow, false IconHide.
-			showButton.SetBinding(Button.ImageSourceProperty, nameof(EntityBase.ShowOnMap), converter: new SourceToTargetTypeConverter<bool, ImageSource>(arg => arg ? ImageSource.FromFile("IconShow.png") : ImageSource.FromFile("IconHide.png")));
+			showButton.SetBinding(Button.ImageSourceProperty, "ShowOnMap", converter: new SourceToTargetTypeConverter<bool, ImageSource>(arg => arg ? ImageSource.FromFile("IconShow.png") : ImageSource.FromFile("IconHide.png")));
 			showButton.SetBinding(Button.CommandProperty, "ShowOnMapCommand");
-			showButton.SetBinding(IsVisibleProperty, nameof(EntityBase.IsHidable));
+			showButton.SetBinding(IsVisibleProperty, "IsHidable");
 
 			buttons.Add(showButton);
 
@@ -252,8 +252,8 @@ namespace DalleVik.Portable.Pages
 					FontSize = FontHelper.LabelText
 				};
 			saveButton.SetBinding(Button.CommandProperty, "SaveExternalContentCommand");
-			saveButton.SetBinding(IsVisibleProperty, nameof(EntityBase.IsSaveable));
-			saveButton.SetBinding(IsVisibleProperty, nameof(EntityBase.IsExternallySharedContent));
+			saveButton.SetBinding(IsVisibleProperty, "IsSaveable");
+			saveButton.SetBinding(IsVisibleProperty, "IsExternallySharedContent");
 			buttons.Add(saveButton);
 
 			var shareButton = new EntityActionButton
@@ -261,7 +261,7 @@ namespace DalleVik.Portable.Pages
 				ImageSource = "IconShare.png",
 				AutomationId = "btnShare"
 			};
-			shareButton.SetBinding(IsVisibleProperty, nameof(EntityBase.IsShareable));
+			shareButton.SetBinding(IsVisibleProperty, "IsShareable");
 			shareButton.SetBinding(Button.CommandProperty, "ShareCommand");
 			buttons.Add(shareButton);
 
@@ -402,7 +402,7 @@ namespace DalleVik.Portable.Pages
 					Spacing = 10
 				};
 			// ReverseBooleanConverter hides this stack for externally shared content.
-			internalButtonView.SetBinding(IsVisibleProperty, nameof(EntityBase.IsExternallySharedContent),
+			internalButtonView.SetBinding(IsVisibleProperty, "IsExternallySharedContent",
 					converter: new ReverseBooleanConverter());
 			internalButtons = CreateInternalButtons();
 			foreach (var internalButton in internalButtons)
