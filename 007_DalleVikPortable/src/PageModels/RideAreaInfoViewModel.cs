@@ -248,9 +248,9 @@ namespace DalleVik.Portable.PageModels
 
             switch (trailSystem.TypeIndicator)
             {
-                // TrailSystemType.None, like a missing trail system, shows the generic trail
+                // TrailSystemType.All (never set), like a missing trail system, shows the generic trail
                 // system label.
-                case TrailSystemType.None:
+                case TrailSystemType.All:
                     return StringResources.TrailSystem;
                 default:
                     return trailSystem.TypeIndicator.GetDisplayValue();

@@ -12,7 +12,7 @@ using Splat;
 
 namespace DalleVik.Portable.PageModels
 {
-	public class TrailSystemDrawerViewModel : DrawerViewModel
+	public class TrailSystemDrawerViewModel : DrawerViewModel, IEnableLogger
 	{
 		#region Fields
 
@@ -401,9 +401,9 @@ namespace DalleVik.Portable.PageModels
 
 		public string TrailSystemType {
 			get {
-				// A null trail system or type None falls back to "Trail System", which also
+				// A null trail system or an unset type (All) falls back to "Trail System", which also
 				// prefixes AddressDescription.
-				return TrailSystem == null ? "Trail System" : TrailSystem.TypeIndicator == TrailSystem.TrailSystemType.None ? "Trail System" :
+				return TrailSystem == null ? "Trail System" : TrailSystem.TypeIndicator == TrailSystem.TrailSystemType.All ? "Trail System" :
 					TrailSystem.TypeIndicator.GetDisplayValue ();
 			}
 		}
@@ -460,7 +460,7 @@ namespace DalleVik.Portable.PageModels
 				// A missing temperature shows "Unknown". Spaces are stripped so number and units
 				// read as one token.
 				var currentTemperature = observations.Responses[0].Observation.Temperature.HasValue ? UserUnitsConverter.NumberAndUnits(
-					Models.Temperature.InFahrenheit(observations.Responses[0].Observation.Temperature.Value), UserUnits.oo, "F0").Replace(" ", string.Empty) : "Unknown";
+					Models.Units.Temperature.InFahrenheit(observations.Responses[0].Observation.Temperature.Value), UserUnits.oo, "F0").Replace(" ", string.Empty) : "Unknown";
 				CurrentTemperature = currentTemperature;
 				CurrentConditions = observations.Responses[0].Observation.Weather;
 
