@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Splat;
 using XLabs;
 
-using DalleVik.Portable.Messages;
 
 namespace DalleVik.Portable.PageModels
 {
