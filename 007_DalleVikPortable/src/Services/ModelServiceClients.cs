@@ -28,6 +28,8 @@ namespace DalleVik.Portable.Services
         Task<IEnumerable<RideRecordingWithPositionDetails>> Get();
         Task Save(RideRecordingWithPositionDetails ride);
         Task Delete(RideRecordingWithPositionDetails ride);
+        Task Put(RideRecording ride, List<PositionDetail> positionDetails);
+        Task Delete(RideRecording ride, List<PositionDetail> positionDetails);
     }
 
     /// <summary>
@@ -117,5 +119,7 @@ namespace DalleVik.Portable.Services
         public Task<IEnumerable<RideRecordingWithPositionDetails>> Get() => GetList<RideRecordingWithPositionDetails>(Route);
         public Task Save(RideRecordingWithPositionDetails ride) => Post(Route, ride);
         public Task Delete(RideRecordingWithPositionDetails ride) => Remove($"{Route}/{ride.RideRecording.Guid}");
+        public Task Put(RideRecording ride, List<PositionDetail> positionDetails) => Put($"{Route}/{ride.Guid}", new RideRecordingWithPositionDetails(ride, positionDetails));
+        public Task Delete(RideRecording ride, List<PositionDetail> positionDetails) => Remove($"{Route}/{ride.Guid}");
     }
 }
