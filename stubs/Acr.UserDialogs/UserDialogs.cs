@@ -163,4 +163,11 @@ namespace Acr.UserDialogs
             return new Shown();
         }
     }
+
+    public static class UserDialogsExtensions
+    {
+        /// <summary>The older toast with a title and a description line.</summary>
+        public static IDisposable InfoToast(this IUserDialogs dialogs, string title, string description = null, int timeoutMillis = 2000)
+            => dialogs.Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description));
+    }
 }

@@ -8,7 +8,7 @@ using DalleVik.Portable.Extensions;
 
 namespace DalleVik.Portable.PageModels
 {
-    public class WaypointDrawerViewModel : DrawerViewModel
+    public class WaypointDrawerViewModel : DrawerViewModel, Splat.IEnableLogger
     {
         private WaypointRepository waypointRepository;
         private IMapOperations mapOperations;
@@ -109,7 +109,7 @@ namespace DalleVik.Portable.PageModels
 
         public override async Task OnNavigatedTo(object parameter)
         {
-            Waypoint = await waypointRepository.Get(parameter.ToString(), fromCacheOnly: false);
+            Waypoint = await waypointRepository.Get(parameter.ToString());
             // Cleared after loading so that opening and closing without edits skips the save.
             Waypoint.IsChanged = false;
         }
@@ -135,7 +135,7 @@ namespace DalleVik.Portable.PageModels
                 // started.
                 if (moveWaypointMode)
                     w.GeoCoordinate = mapOperations.MapCenterCoordinate;
-            }, Waypoint.GuidKey, insertPriority: true, dispose: false);
+            }, Waypoint.GuidKey);
 
             if (moveWaypointMode)
                 this.Publish(new ChangeMapCrosshairMessage(false));
@@ -168,7 +168,7 @@ namespace DalleVik.Portable.PageModels
                 // The repository's instance replaces the current one, so HasPhoto and the commands
                 // refresh.
                 Waypoint = wp;
-            }, Waypoint.GuidKey, handlePriority:true, createIfNotFound:false);
+            }, Waypoint.GuidKey);
         }
 
         async Task DeleteWaypoint()
