@@ -20,7 +20,7 @@ namespace DalleVik.Portable.Pages
 				Aspect = Aspect.AspectFit,
 			};
 			// Photo is a string; the converter turns it into an image source.
-			image.SetBinding(Image.SourceProperty, (PointOfInterestDrawerViewModel vm) => vm.PointOfInterest.Photo, converter: new StringToImageSourceConverter(isApplicationImage: false));
+			image.SetBinding(Image.SourceProperty, (PointOfInterestDrawerViewModel vm) => vm.PointOfInterest.Photo, converter: new StringToImageSourceConverter(false));
 		
 			var container = new StackLayout {
 				VerticalOptions = LayoutOptions.FillAndExpand,

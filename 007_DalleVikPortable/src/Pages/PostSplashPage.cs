@@ -15,7 +15,7 @@ namespace DalleVik.Portable.Pages
 			// On iOS the top padding of 20 keeps content clear of the status bar; the other
 			// platforms get none.
 			Padding = new Thickness(0, Device.OnPlatform(20, 0, 0), 0, 0);
-			BackgroundPlates = DalleVik.Portable.Background.GetBackgroundPlates(blur: false);
+			BackgroundPlates = DalleVik.Portable.Background.GetBackgroundPlates(false);
 			var buttonStyle = new Style(typeof(Button))
 			{
 				Setters =
