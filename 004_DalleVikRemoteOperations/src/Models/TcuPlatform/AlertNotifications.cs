@@ -9,6 +9,9 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         EvLowBattery = 1,
         EvVeryLowBattery = 2,
         EvCriticalLowBattery = 3,
+        MILStatusRed = 4,
+        MILStatusYellow = 5,
+        MILStatusYellowFlashing = 6,
     }
 
     /// <summary>

@@ -77,9 +77,8 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             // Persist the amended vehicle data.
                             if (vehicleDataHasChanged)
                             {
-                                // Saved only on change. createEntryIfNotExists is false, so a
-                                // vehicle that has no stored entry is not added here.
-                                await this.vehicleRepository.Upsert(vehicle, forceWrite: true, createEntryIfNotExists: false, requireLock: true);
+                                // Saved only on change.
+                                await this.vehicleRepository.Upsert(vehicle);
                             }
 
                             Console.WriteLine($"[MQTT] Vehicle alert notification '{mqttMessage.NotificationType}' message data has processed. Has vehicle data changed='{vehicleDataHasChanged}'");
@@ -139,7 +138,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     // Persist the amended vehicle data.
                     if (vehicleDataHasChanged)
                     {
-                        await this.vehicleRepository.Upsert(vehicle, forceWrite: true, createEntryIfNotExists: false, requireLock: true);
+                        await this.vehicleRepository.Upsert(vehicle);
                     }
 
                     Console.WriteLine($"[MQTT] Vehicle command code '{commandUpdate.CommandCode}' update data has processed. Has vehicle data changed='{vehicleDataHasChanged}'");

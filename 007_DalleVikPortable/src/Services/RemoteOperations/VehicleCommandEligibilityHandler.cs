@@ -67,7 +67,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                                 // A non-numeric code makes Int32.Parse throw. The outer catch then
                                 // logs it, and the remaining items, the save and the alert are all
                                 // skipped.
-                                if (Int32.Parse(item.Code) == (int)VehicleCommandCodes.RemoteOpWake)
+                                if (Int32.Parse(item.Code) == (int)VehicleCommandCodes.RemoteWake)
                                 {
                                     // The eligibility values come from the first
                                     // CommandEligibilityUpdate in AdditionalProperties, not from
@@ -76,7 +76,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                                     vehicleDataHasChanged = this.ParseRemoteWakeResponse(value, message.AdditionalProperties.OfType<CommandEligibilityUpdate>().FirstOrDefault());
                                     // This reads the stored data after the update, so the alert
                                     // shows the resulting state.
-                                    tempDialogText.AppendLine($"  RemoteWakeEligibility='{value.IsCommandCodeSupported(VehicleCommandCodes.RemoteOpWake)}' Modifier='{value.FindCommandModifier(VehicleCommandCodes.RemoteOpWake)}'");
+                                    tempDialogText.AppendLine($"  RemoteWakeEligibility='{value.IsCommandCodeSupported(VehicleCommandCodes.RemoteWake)}' Modifier='{value.FindCommandModifier(VehicleCommandCodes.RemoteWake)}'");
                                 }
                                 else
                                 {
@@ -88,7 +88,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             {
                                 // The save comes before the alert, so a failing dialog cannot
                                 // prevent it.
-                                await this.vehicleRepository.Upsert(vehicle, tryPersist: true);
+                                await this.vehicleRepository.Upsert(vehicle);
                             }
 
                             // Any failure while showing the alert is swallowed, and the data has
@@ -101,7 +101,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                                 {
                                     // The alert is shown on the main thread without being awaited,
                                     // and the message topic is used as its title.
-                                    threadingHelper.InvokeOnMainThreadAsync(() => dialogService.ShowAlertMessage(tempDialogText.ToString(), message.Topic.Topic)).Forget();
+                                    threadingHelper.InvokeOnMainThreadAsync(() => dialogService.AlertAsync(tempDialogText.ToString(), message.Topic.Topic)).Forget();
                                 }
                             }
                             catch (Exception) { }
@@ -149,7 +149,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
 
                 var value = vehicle.ConnectedVehicleData;
                 bool vehicleDataHasChanged = false;
-                if (commandUpdate.CommandCode == VehicleCommandCodes.RemoteOpWake)
+                if (commandUpdate.CommandCode == VehicleCommandCodes.RemoteWake)
                 {
                     // A wake code arriving on any other update type leaves the data unchanged.
                     if (commandUpdate is CommandEligibilityUpdate eligibilityUpdate)
@@ -164,7 +164,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
 
                 if (vehicleDataHasChanged)
                 {
-                    await this.vehicleRepository.Upsert(vehicle, tryPersist: true);
+                    await this.vehicleRepository.Upsert(vehicle);
                 }
 
                 Console.WriteLine($"[MQTT] Vehicle command code '{commandUpdate.CommandCode}' eligibility data has processed. Has vehicle data changed='{vehicleDataHasChanged}'");
@@ -192,17 +192,17 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     return dataChanged;
                 }
 
-                var isVehicleWakeEligible = vehicleData.IsCommandCodeSupported(VehicleCommandCodes.RemoteOpWake);
-                var vehicleWakeEligibleModifier = vehicleData.FindCommandModifier(VehicleCommandCodes.RemoteOpWake);
+                var isVehicleWakeEligible = vehicleData.IsCommandCodeSupported(VehicleCommandCodes.RemoteWake);
+                var vehicleWakeEligibleModifier = vehicleData.FindCommandModifier(VehicleCommandCodes.RemoteWake);
                 if (isVehicleWakeEligible != commandEligibilityUpdate.IsEligible || vehicleWakeEligibleModifier != commandEligibilityUpdate.IsEligibleModifier.ToString())
                 {
                     if (commandEligibilityUpdate.IsEligible)
                     {
-                        vehicleData.AddEligibleCommandCode(VehicleCommandCodes.RemoteOpWake, commandEligibilityUpdate.IsEligibleModifier.ToString());
+                        vehicleData.AddEligibleCommandCode(VehicleCommandCodes.RemoteWake, commandEligibilityUpdate.IsEligibleModifier.ToString());
                     }
                     else
                     {
-                        vehicleData.RemoveEligibleCommandCode(VehicleCommandCodes.RemoteOpWake);
+                        vehicleData.RemoveEligibleCommandCode(VehicleCommandCodes.RemoteWake);
                     }
 
                     dataChanged = true;

@@ -250,15 +250,15 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             valueHasChanged = ParseRemoteWakeResponse(connectedVehicleData, new RemoteWakeUpdate(vehicleRoState));
                             break;
 
-                        case VehicleCommandCodes.SecurityCommandLocation:
+                        case VehicleCommandCodes.LocationSecurity:
                             valueHasChanged = ParseLocationSecurityResponse(connectedVehicleData, new LocationSecurityUpdate(vehicleRoState));
                             break;
 
-                        case VehicleCommandCodes.SecurityCommandBumpAlert:
+                        case VehicleCommandCodes.BumpAlert:
                             valueHasChanged = ParseBumpAlertResponse(connectedVehicleData, new BumpAlertUpdate(vehicleRoState));
                             break;
 
-                        case VehicleCommandCodes.SecurityCommandIgnition:
+                        case VehicleCommandCodes.IgnitionSecurity:
                             valueHasChanged = ParseIgnitionSecurityResponse(connectedVehicleData, new IgnitionSecurityUpdate(vehicleRoState));
                             break;
 
@@ -464,38 +464,37 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     bool.TryParse(enableValue, out ignitionEngaged);
                 }
 
-                // None skips the switch entirely.
+                // Unknown skips the switch entirely.
                 var status = IgnitionSecurityStatus.NotAvailable;
-                if (ignitionSecurityUpdate.State != VehicleCommandStatuses.None)
+                if (ignitionSecurityUpdate.State != VehicleCommandStatuses.Unknown)
                 {
                     switch (ignitionSecurityUpdate.State)
                     {
-                        // Init gives the same pending status as the in-flight states below.
-                        case VehicleCommandStatuses.Init:
+                        // Pending gives the same pending status as the in-flight states below.
+                        case VehicleCommandStatuses.Pending:
                             status = ignitionEngaged
                                 ? IgnitionSecurityStatus.PendingOn
                                 : IgnitionSecurityStatus.PendingOff;
                             break;
-                        case VehicleCommandStatuses.Received:
-                        case VehicleCommandStatuses.HasQueued:
-                        case VehicleCommandStatuses.InProgress:
-                        case VehicleCommandStatuses.Cancelling:
+                        case VehicleCommandStatuses.PendingKeyOn:
+                        case VehicleCommandStatuses.SentToVehicle:
+                        case VehicleCommandStatuses.Processing:
+                        case VehicleCommandStatuses.ProcessedOnDevice:
                             status = ignitionEngaged
                                 ? IgnitionSecurityStatus.PendingOn
                                 : IgnitionSecurityStatus.PendingOff;
                             break;
-                        case VehicleCommandStatuses.Completed:
+                        case VehicleCommandStatuses.Success:
                             status = ignitionEngaged
                                 ? IgnitionSecurityStatus.On
                                 : IgnitionSecurityStatus.Off;
                             break;
-                        case VehicleCommandStatuses.Fail:
-                        case VehicleCommandStatuses.Error:
-                        // Queued counts as a failure here, while HasQueued above counts as still
-                        // pending.
-                        case VehicleCommandStatuses.Queued:
+                        case VehicleCommandStatuses.Failed:
+                        case VehicleCommandStatuses.NotSupported:
+                        case VehicleCommandStatuses.NotPermitted:
                         case VehicleCommandStatuses.Timeout:
-                        case VehicleCommandStatuses.Canceled:
+                        case VehicleCommandStatuses.ExecutionTimeout:
+                        case VehicleCommandStatuses.Cancelled:
                             // The dialog is told the state the rider asked for, which is the
                             // opposite of the status recorded below.
                             var stateModifierValue = ignitionEngaged
@@ -513,7 +512,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
                             // is shown. Its failures are not seen by the catch below.
                             activeAlertStateService
                                 .ShowRemoteOperationsStatusDialog(
-                                    VehicleCommandCodes.SecurityCommandIgnition,
+                                    VehicleCommandCodes.IgnitionSecurity,
                                     ignitionSecurityUpdate.State,
                                     stateModifierValue)
                                 .Forget(); // <-- We want to show the RemoteOps status dialog to the user, and then continue.
@@ -525,14 +524,14 @@ namespace DalleVik.Portable.Services.RemoteOperations
                     }
                 }
 
-                // NotAvailable comes from a None state or an unsupported state. It only fills an
+                // NotAvailable comes from an Unknown state or an unsupported state. It only fills an
                 // empty record and never overwrites a known status.
                 if (status != IgnitionSecurityStatus.NotAvailable
                     || vehicleData.IgnitionSecurityStatus == null)
                 {
                     if (vehicleData.IgnitionSecurityStatus == null)
                     {
-                        vehicleData.IgnitionSecurityStatus = new VehicleIgnitionSecurityStatus(ignitionSecurityUpdate.Vin, status);
+                        vehicleData.IgnitionSecurityStatus = new VehicleIgnitionSecurityStatus(ignitionSecurityUpdate.Vin, status, null, null);
                         vehicleDataHasChanged = true;
                     }
                     else if (vehicleData.IgnitionSecurityStatus.Status != status)

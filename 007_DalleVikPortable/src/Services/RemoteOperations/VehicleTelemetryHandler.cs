@@ -137,5 +137,25 @@ namespace DalleVik.Portable.Services.RemoteOperations
                 this.Log().Error(ex, "Failed to process incoming MQTT message.");
             }
         }
+
+        /// <summary>
+        /// Applies each update to the vehicle's telemetry through the health gauge with its logical event id; true when
+        /// the telemetry took at least one value.
+        /// </summary>
+        protected bool ParseIncomingTelemetryUpdate(Vehicle vehicle, IEnumerable<TelemetryUpdate> telemetryUpdates)
+        {
+            var telemetry = vehicle.ConnectedVehicleData.Telemetry;
+            var changed = false;
+            foreach (var update in telemetryUpdates)
+            {
+                var healthValue = vehicle.ConnectedVehicleData.ModelHealthSet?.EquipmentHealthValues?.FirstOrDefault(a => a.LogicalEventId == update.LogicalEventId);
+                changed |= healthValue != null && telemetry != null && telemetry.UpdateTelemetryValue(healthValue, update.GaugeValue, update.Timestamp);
+            }
+            if (changed)
+            {
+                vehicle.ConnectedVehicleData.ApplyConnectedTelemetryValues(telemetry);
+            }
+            return changed;
+        }
     }
 }
