@@ -1,6 +1,8 @@
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Ivi.Dortabex.V2017;
+using ListManagerType = DalleVik.Portable.Ivi.Dortabex.V2016.ListManagerType;
+using ListUpdateType = DalleVik.Portable.Ivi.Dortabex.V2016.ListUpdateType;
 using DalleVik.Portable.Services;
 using System;
 using System.Collections.Generic;

@@ -1319,7 +1319,7 @@ namespace DalleVik.Portable.BluetoothLEMiniZeus
             if (User.StaticUseMetricUnits)
             {
                 // Rounds up, so 40 kph (24.85 mph) becomes 25.
-                convertedSpeed = (int)Math.Ceiling(Units.Speed.InKilometersPerHour(speedInKPH).MilesPerHour);
+                convertedSpeed = (int)Math.Ceiling(Models.Units.Speed.InKilometersPerHour(speedInKPH).MilesPerHour);
             }
             return convertedSpeed;
         }
