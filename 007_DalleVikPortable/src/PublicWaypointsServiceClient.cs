@@ -30,7 +30,7 @@ namespace DalleVik.Portable
         /// </summary>
         public async Task<PublicWaypoint> GetPublicWaypoint(Guid waypointId, CancellationTokenSource tokenSource = null)
         {
-            using (var httpResponse = await this.MakeGetRequest($"{this.waypointsControllerName}/{waypointId}", cts: tokenSource))
+            using (var httpResponse = await this.MakeGetRequest($"{this.waypointsControllerName}/{waypointId}", tokenSource: tokenSource))
             {
                 httpResponse.EnsureSuccessStatusCode();
 
@@ -68,7 +68,7 @@ namespace DalleVik.Portable
 
             try
             {
-                using (var response = await this.MakePostRequest(this.publicWaypointsControllerName, dtos, cts: tokenSource))
+                using (var response = await this.MakePostRequest(this.publicWaypointsControllerName, dtos, tokenSource: tokenSource))
                 {
                     response.EnsureSuccessStatusCode();
 

@@ -242,8 +242,9 @@ static class Program
 
     static bool Owns(Doc d, Req r) => d.Owner == r.User;
 
-    /// <summary>Stores a new item under its own id, or the Guid of the app's models, else a new one.</summary>
+    /// <summary>Stores a new item under its own id, or the Guid of the app's model (or of the model it wraps, as a ride its recording), else a new one.</summary>
     internal static Doc Create(Req r, string coll, JsonObject body) => Db.Put(coll, new[] { Json.Str(body, "id"), Json.Str(body, "guid") }
+        .Concat(body.Select(p => Json.Str(p.Value as JsonObject, "guid")))
         .FirstOrDefault(k => k != null && k != Guid.Empty.ToString()) ?? Guid.NewGuid().ToString(), body, r.User);
 
     /// <summary>The items of a collection that the caller sees, after the synchroniser's filters and the query's field matches.</summary>
