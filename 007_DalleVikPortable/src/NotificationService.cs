@@ -6,7 +6,6 @@ using Acr.UserDialogs;
 using Plugin.Fingerprint;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.AppResources;
 using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.Services;
