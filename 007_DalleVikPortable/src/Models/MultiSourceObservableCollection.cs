@@ -64,7 +64,7 @@ namespace DalleVik.Portable.Models
 
             // Intersect returns elements taken from items, so the Except below can rely on default
             // reference equality.
-            var itemsToUpdate = items.Intersect(this.ToList(), ModelBaseEqualityComparer.Default).ToList();
+            var itemsToUpdate = items.Intersect<T>(this.ToList(), ModelBaseEqualityComparer.Default).ToList();
 
             var newItems = items.Except(itemsToUpdate).ToList();
 
