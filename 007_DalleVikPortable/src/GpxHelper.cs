@@ -118,7 +118,7 @@ namespace DalleVik.Portable
                 RawBIKEDetail.FeatureCollection.AddStopFeature(
                     (double)decimal.Parse(xWaypoint.Attribute(GpxLat).Value, CultureInfo.InvariantCulture),
                     (double)decimal.Parse(xWaypoint.Attribute(GpxLon).Value, CultureInfo.InvariantCulture),
-                    displayName: name);
+                    name: name);
             }
 
             // The first waypoint sets the ride coordinate. Its geometry must be a
