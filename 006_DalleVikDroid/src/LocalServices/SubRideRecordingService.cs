@@ -9,6 +9,7 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
 using Android.OS;
 using Android.Util;
 

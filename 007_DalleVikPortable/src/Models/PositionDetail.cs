@@ -14,6 +14,7 @@ namespace DalleVik.Portable.Models
 
         public double Latitude { get { return latitude; } set { latitude = value; } }
         public double Longitude { get { return longitude; } set { longitude = value; } }
+        public double Elevation { get; set; }
         public double? Heading { get { return heading; } set { heading = value; } }
         public double? HorzAccuracy { get { return horzAccuracy; } set { horzAccuracy = value; } }
         public double? VertAccuracy { get { return vertAccuracy; } set { vertAccuracy = value; } }
