@@ -202,7 +202,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
             {
                 // DueInMeters is shown in the user's distance unit with no decimals. "0" is used
                 // when the converter returns null.
-                var dueInString = UserUnitsConverter.NumberAndUnits(Units.Distance.InMeters(DueInMeters), UserUnits.MiKm, "F0") ?? "0";
+                var dueInString = UserUnitsConverter.NumberAndUnits(Models.Units.Distance.InMeters(DueInMeters), UserUnits.MiKm, "F0") ?? "0";
                 return StringResources.NextServiceDueInLabel + " " + dueInString;
             }
 
@@ -213,7 +213,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
                 if (DismissedAtOdometerMeters != null)
                 {
                     var dueInString = UserUnitsConverter.NumberAndUnits(
-                            Units.Distance.InMeters((int)DismissedAtOdometerMeters), UserUnits.MiKm, "F0") ??
+                            Models.Units.Distance.InMeters((int)DismissedAtOdometerMeters), UserUnits.MiKm, "F0") ??
                                       "0";
                     return StringResources.NextServiceCompletedAtLabel + " " + dueInString;
                 }
@@ -229,7 +229,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
         {
             if (IsInProgress || IsFuture)
             {
-                var dueInString = UserUnitsConverter.NumberAndUnits(Units.Distance.InMeters(DueInMeters), UserUnits.MiKm, "F0") ?? "0";
+                var dueInString = UserUnitsConverter.NumberAndUnits(Models.Units.Distance.InMeters(DueInMeters), UserUnits.MiKm, "F0") ?? "0";
                 return StringResources.NextServiceDueInLabel + " " + dueInString;
             }
 
@@ -237,7 +237,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
             {
                 if (DismissedAtOdometerMeters != null)
                 {
-                    var dueInString = UserUnitsConverter.NumberAndUnits(Units.Distance.InMeters((int)DismissedAtOdometerMeters), UserUnits.MiKm, "F0") ?? "0";
+                    var dueInString = UserUnitsConverter.NumberAndUnits(Models.Units.Distance.InMeters((int)DismissedAtOdometerMeters), UserUnits.MiKm, "F0") ?? "0";
                     return StringResources.NextServiceCompletedAtLabel + " " + dueInString;
                 }
             }
@@ -249,7 +249,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
             {
                 // Math.Abs drops the sign, so a DueInMeters of -5000 shows the same distance as
                 // 5000.
-                var dueInString = UserUnitsConverter.NumberAndUnits(Math.Abs(Units.Distance.InMeters(DueInMeters)), UserUnits.MiKm, "F0") ?? "0";
+                var dueInString = UserUnitsConverter.NumberAndUnits(Math.Abs(Models.Units.Distance.InMeters(DueInMeters)), UserUnits.MiKm, "F0") ?? "0";
                 return StringResources.NextServiceOverdueStateLabel +
                        StringResources.UpcomingServiceOverdueByLabel + dueInString;
             }
@@ -287,7 +287,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
             if (vehicle == null)
                 return false;
             var garageType = vehicle.GetGaugeConfigurationType();
-            return garageType.Value == Gauge.GaugeConfigurationType.EV;
+            return garageType.Value == Models.Gauge.GaugeConfigurationType.EV;
         }
 
         #endregion
