@@ -154,6 +154,9 @@ namespace DalleVik.Portable.Models
 
         public bool BuddyTrackingOn { get { return _buddyTrackingOn; } set { if (this._buddyTrackingOn != value) { _buddyTrackingOn = value; IsChanged = true; OnPropertyChanged("BuddyTrackingOn"); } } }
 
+        bool _hasSeenWinchControlWarning;
+        public bool HasSeenWinchControlWarning { get { return _hasSeenWinchControlWarning; } set { if (this._hasSeenWinchControlWarning != value) { _hasSeenWinchControlWarning = value; IsChanged = true; OnPropertyChanged("HasSeenWinchControlWarning"); } } }
+
         public bool BuddyTrackShowMeToNonBuddies { get { return _buddyTrackShowMeToNonBuddies; } set { if (this._buddyTrackShowMeToNonBuddies != value) { _buddyTrackShowMeToNonBuddies = value; IsChanged = true; OnPropertyChanged("BuddyTrackShowMeToNonBuddies"); } } }
 
 
