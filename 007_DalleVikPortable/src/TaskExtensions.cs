@@ -13,7 +13,7 @@ namespace DalleVik.Portable
         {
         }
 
-        public static void LogFaulted(this Task task, string message, IEnableLogger logger)
+        public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level = LogLevel.Warn)
         {
             // Only faulted tasks are logged. Success and cancellation pass without a log entry.
             task.ContinueWith(t =>
@@ -21,11 +21,32 @@ namespace DalleVik.Portable
                 if (t.IsFaulted)
                 {
                     if (t.Exception != null)
-                        logger.Log().WarnException(message, t.Exception.GetBaseException());
+                        logger.Log().Write(t.Exception.GetBaseException(), message, level);
                     else
-                        logger.Log().Warn(message);
+                        logger.Log().Write(message, level);
                 }
             }).Forget();
+        }
+
+        public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level) =>
+            task.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                    logger.Log().Write(t.Exception?.GetBaseException(), message, level);
+            }).Forget();
+
+        /// <summary>
+        /// Awaits the task and drops any exception it ends with.
+        /// </summary>
+        public static async Task SwallowException(this Task task)
+        {
+            try
+            {
+                await task;
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>

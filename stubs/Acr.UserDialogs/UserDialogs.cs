@@ -164,10 +164,4 @@ namespace Acr.UserDialogs
         }
     }
 
-    public static class UserDialogsExtensions
-    {
-        /// <summary>The older toast with a title and a description line.</summary>
-        public static IDisposable InfoToast(this IUserDialogs dialogs, string title, string description = null, int timeoutMillis = 2000)
-            => dialogs.Toast(new ToastConfig(string.IsNullOrEmpty(description) ? title : title + ": " + description));
-    }
 }
