@@ -13,7 +13,7 @@ namespace DalleVik.Portable.Pages
             InitializeComponent();
             
             
-            stack.SetBinding (Layout.PaddingProperty, "DidSubmitMedalliaFeedback", BindingMode.Default, new SourceToTargetTypeConverter<bool, Thickness>(didSubmit => new Thickness(20, 20, 20, didSubmit ? 80 : 50)));
+            stack.SetBinding (Xamarin.Forms.Layout.PaddingProperty, "DidSubmitMedalliaFeedback", BindingMode.Default, new SourceToTargetTypeConverter<bool, Thickness>(didSubmit => new Thickness(20, 20, 20, didSubmit ? 80 : 50)));
         }
     }
 }
