@@ -24,7 +24,7 @@ namespace DalleVik.Portable.PageModels
             async () =>
         {
             // Closes the modal with animation and returns no result.
-            await navigationService.PopModal(null, animated: true);
+            await navigationService.PopModal(null, animate: true);
         }
         );
 
