@@ -72,23 +72,6 @@ namespace DalleVik.Portable
         /// </summary>
         public static double ToDouble(this string text) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : 0;
 
-        public static string GetLegalFileName(this string fileName) => FileHelpers.GetLegalFileName(fileName);
-
-        /// <summary>
-        /// The format filled with the lowest ordinal (from 1) that no model's name has yet, e.g. "Ride {0}" gives "Ride 3"
-        /// when "Ride 1" and "Ride 2" exist.
-        /// </summary>
-        public static string GenerateGenericOrdinalName<T>(string format, IEnumerable<T> models) where T : Models.ModelBase
-        {
-            var names = new HashSet<string>((models ?? Enumerable.Empty<T>()).Select(m => m?.Name));
-            for (var ordinal = 1; ; ordinal++)
-            {
-                var name = string.Format(CultureInfo.CurrentCulture, format, ordinal);
-                if (!names.Contains(name) || ordinal > names.Count)
-                    return name;
-            }
-        }
-
         // A health value's units as the user reads them: pressure, temperature, speed and distance
         // follow the user's metric choice, any other unit is shown as sent.
         public static string GetUnits(this string units)

@@ -28,13 +28,6 @@ namespace DalleVik.Portable
             }).Forget();
         }
 
-        public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level) =>
-            task.ContinueWith(t =>
-            {
-                if (t.IsFaulted)
-                    logger.Log().Write(t.Exception?.GetBaseException(), message, level);
-            }).Forget();
-
         /// <summary>
         /// Awaits the task and drops any exception it ends with.
         /// </summary>
