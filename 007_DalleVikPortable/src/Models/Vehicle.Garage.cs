@@ -111,6 +111,40 @@ namespace DalleVik.Portable.Models
 			GaugeConfiguration = this.GetGaugeConfiguration();
 		}
 
+		VehicleSettings vehicleSettings;
+		VehiclePrivacySettings privacySettings;
+		VehicleSpecs.VehicleSpec vehicleSpec;
+		ImageWithMetaData threeQuartersViewImage;
+		string modelGroup, category;
+		bool deviceConnected, hasLocationError;
+		IDictionary<string, object> additionalProperties;
+
+		public VehicleSettings VehicleSettings { get => vehicleSettings; set => Set(ref vehicleSettings, value); }
+		public VehiclePrivacySettings PrivacySettings { get => privacySettings; set => Set(ref privacySettings, value); }
+		public VehicleSpecs.VehicleSpec VehicleSpec { get => vehicleSpec; set => Set(ref vehicleSpec, value); }
+		public ImageWithMetaData ThreeQuartersViewImage { get => threeQuartersViewImage; set => Set(ref threeQuartersViewImage, value); }
+		public string ModelGroup { get => modelGroup; set => Set(ref modelGroup, value); }
+		public string Category { get => category; set => Set(ref category, value); }
+		public bool DeviceConnected { get => deviceConnected; set => Set(ref deviceConnected, value); }
+		public bool HasLocationError { get => hasLocationError; set => Set(ref hasLocationError, value); }
+		public IDictionary<string, object> AdditionalProperties { get => additionalProperties; set => Set(ref additionalProperties, value); }
+
+		[JsonIgnore]
+		public string YearMakeModelCombined => string.Join(" ", new[] { ModelYear, Make, Model }.Where(s => !string.IsNullOrWhiteSpace(s)));
+
+		[JsonIgnore]
+		public Xamarin.Forms.Color BrandColor => string.IsNullOrEmpty(Color) ? Xamarin.Forms.Color.Default : Xamarin.Forms.Color.FromHex(Color);
+
+		public Vehicle Clone() => JsonConvert.DeserializeObject<Vehicle>(JsonConvert.SerializeObject(this));
+
+		public void ClearTelemetryValues()
+		{
+			if (ConnectedDataProperties == null)
+				return;
+			ConnectedDataProperties.ApplyConnectedTelemetryValues(null);
+			GaugeConfiguration = null;
+		}
+
 		public IConnectedLocation GetLastRecordedLocationIfExists() => ConnectedDataProperties?.LastRecordedLocation;
 	}
 }
