@@ -32,6 +32,8 @@ namespace DalleVik.Portable
         {
         }
 
+        public string Vin { get; set; }
+
         public DateTime PurchaseDate {
             get {
                 return purchaseDate;

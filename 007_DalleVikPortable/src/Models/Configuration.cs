@@ -183,6 +183,23 @@ namespace DalleVik.Portable.Models
         DateTime _currentRideTypeLastModifiedDate;
         public DateTime CurrentRideTypeLastModifiedDate { get { return _currentRideTypeLastModifiedDate; } set { if (this._currentRideTypeLastModifiedDate != value) { _currentRideTypeLastModifiedDate = value; IsChanged = true; OnPropertyChanged("CurrentRideTypeLastModifiedDate"); } } }
 
+        void Set<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string name = null) { if (EqualityComparer<T>.Default.Equals(field, value)) return; field = value; IsChanged = true; OnPropertyChanged(name); }
+
+        Eula _eula;
+        public Eula Eula { get => _eula; set => Set(ref _eula, value); }
+        List<int> _viewedTutorials = new List<int>();
+        public List<int> ViewedTutorials { get => _viewedTutorials; set => Set(ref _viewedTutorials, value); }
+        FeedbackPromptConfiguration _feedbackPromptConfiguration;
+        public FeedbackPromptConfiguration FeedbackPromptConfiguration { get => _feedbackPromptConfiguration; set => Set(ref _feedbackPromptConfiguration, value); }
+        bool _hasBeenShownRoutingDisclaimer;
+        public bool HasBeenShownRoutingDisclaimer { get => _hasBeenShownRoutingDisclaimer; set => Set(ref _hasBeenShownRoutingDisclaimer, value); }
+        System.Globalization.CultureInfo _secondaryAppLanguage;
+        public System.Globalization.CultureInfo SecondaryAppLanguage { get => _secondaryAppLanguage; set => Set(ref _secondaryAppLanguage, value); }
+        bool _shouldPromptForIosRideTrackingIssue = true;
+        public bool ShouldPromptForIosRideTrackingIssue { get => _shouldPromptForIosRideTrackingIssue; set => Set(ref _shouldPromptForIosRideTrackingIssue, value); }
+        DateTime _pointOfInterestLastUpdatedDate;
+        public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
+
 
         public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);
 

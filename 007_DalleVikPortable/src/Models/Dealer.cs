@@ -139,6 +139,22 @@ namespace DalleVik.Portable.Models
             }
         }
 
+        GeoCoordinate geoCoordinate;
+        public GeoCoordinate GeoCoordinate
+        {
+            get { return this.geoCoordinate; }
+            set
+            {
+                if (this.geoCoordinate.Equals(value))
+                    return;
+                this.geoCoordinate = value;
+                this.IsChanged = true;
+                OnPropertyChanged(() => GeoCoordinate);
+            }
+        }
+
+        public bool HasOperatingHours => Hours?.HasOperatingHours == true;
+
         public ObservableCollection<string> ProductLines
         {
             get

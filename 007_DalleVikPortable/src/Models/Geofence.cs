@@ -55,6 +55,8 @@ namespace DalleVik.Portable.Models
             }
         }
 
+        public bool IsValid => Points != null && Points.Count >= 3;
+
         /// <summary>
         /// Gets the owner's email associated with this geofence
         /// </summary>

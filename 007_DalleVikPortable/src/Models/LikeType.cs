@@ -6,6 +6,7 @@ namespace DalleVik.Portable.Models
     public enum LikeType
     {
         Unknown,
+        None = Unknown,
         Like,
         Dislike,
         Love

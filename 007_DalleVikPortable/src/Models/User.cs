@@ -140,6 +140,8 @@ namespace DalleVik.Portable.Models
 
 		public AppSku CurrentRideType { get; set; }
 		public string RiderNickname { get; set; }
+		public string Username { get; set; }
+		public ObservableCollection<CheckInContact> CheckInContacts { get; set; } = new ObservableCollection<CheckInContact>();
 		public string RiderPhoneNumber { get; set; }
 		public bool RiderIsPhoneShared { get; set; }
 		public bool RiderIsAnonymousLocationShared { get; set; }
