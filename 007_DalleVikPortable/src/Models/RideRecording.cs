@@ -254,6 +254,8 @@ namespace DalleVik.Portable.Models {
       }
     }
 
+    public List<ImageModel> Images { get; set; } = new List<ImageModel> ();
+
     [DebuggerBrowsable (DebuggerBrowsableState.Never)]
     private string positionsFile;
     public string PositionsFile {
