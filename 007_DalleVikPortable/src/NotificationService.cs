@@ -303,7 +303,7 @@ namespace DalleVik.Portable
 				// With no stored answer, Android below 13 defaults to "already asked", so those
 				// devices are prompted only when overrideDenied is true. Every run that gets past
 				// the guard above ends in the finally block, which stores true.
-				if (xamarinEssentialsService.PreferencesGet<bool>(HasPriorDeviceNotifPermissionRequestInternal, devicePlatformTooOld)
+				if (xamarinEssentialsService.PreferencesGet(HasPriorDeviceNotifPermissionRequestInternal, devicePlatformTooOld)
 					&& !overrideDenied)
 				{
 					return; // No need to ask twice if this request path isn't overridden

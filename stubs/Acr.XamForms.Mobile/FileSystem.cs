@@ -82,5 +82,9 @@ namespace Acr.XamForms.Mobile.Media
 
     public interface IMediaPicker
     {
+        bool IsCameraAvailable { get; }
+        bool IsPhotoGalleryAvailable { get; }
+        Task<IMediaFile> PickPhoto();
+        Task<IMediaFile> TakePhoto();
     }
 }
