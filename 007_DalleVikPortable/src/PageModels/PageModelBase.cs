@@ -30,6 +30,7 @@ namespace DalleVik.Portable.PageModels
 	/// </summary>
 	public abstract partial class PageModelBase : INotifyPropertyChanged, IMessenger, IEnableLogger
 	{
+		public Guid PageInstanceId { get; } = Guid.NewGuid();
 
 
 		#region Properties
