@@ -21,6 +21,7 @@ using Splat;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
 #endregion
 
