@@ -1,20 +1,7 @@
-using System;
-using System.Globalization;
-using DalleVik.Portable.Models;
-using Xamarin.Forms;
-
 namespace DalleVik.Portable.Extensions
 {
-    public class EntityColorConverter : IValueConverter
+    /// <summary>The name the tracker pages use for <see cref="Converters.EntityColorToColorConverter"/>.</summary>
+    public class EntityColorConverter : Converters.EntityColorToColorConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value is EntityColor color ? ColorPalette.EntityColor(color) : Color.Default;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
     }
 }
