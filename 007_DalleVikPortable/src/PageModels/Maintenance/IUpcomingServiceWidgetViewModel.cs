@@ -12,10 +12,10 @@ namespace DalleVik.Portable.PageModels.Maintenance
     /// Built from a tuple of vehicle, policy contract, user profile and maintenance schedule, so
     /// all four are supplied together.
     /// </summary>
-    public interface IUpcomingServiceWidgetViewModel : IItemViewModel<(Vehicle,
-        VehiclePolicyContract VehiclePolicyContract,
-        UserProfileDetail UserProfile,
-        MaintenanceSchedule MaintenanceSchedule)>
+    public interface IUpcomingServiceWidgetViewModel : IItemViewModel<(Vehicle Vehicle,
+        VehiclePolicyContract Policy,
+        UserProfileDetail User,
+        MaintenanceSchedule Schedule)>
     {
         /// <summary>
         /// Odometer as a Distance value; OdometerLabel carries its display text.
