@@ -128,7 +128,7 @@ namespace DalleVik.Portable
 				this.Log ().Debug ("Using 0,0,for manual location update");
 			}
 
-			var manualUpdate = new LocationUpdateMessage {
+			var manualUpdate = new LocationUpdateMessage(LocationSensor.Manual, DateTime.UtcNow, Distance.InMeters(0)) {
 				Position = new Position(currentPosition.Latitude, currentPosition.Longitude)
 			};
             // Reuses the speed and heading the server last echoed back, falling back to zero when
@@ -138,12 +138,12 @@ namespace DalleVik.Portable
                 && lastRiderDtoResponse.Heading.HasValue)
             {
                 manualUpdate.Speed = Speed.InKilometersPerHour((float)lastRiderDtoResponse.Speed.Value);
-                manualUpdate.Angle = Angle.InDegrees((float)lastRiderDtoResponse.Heading.Value);
+                manualUpdate.Heading = Angle.InDegrees((float)lastRiderDtoResponse.Heading.Value);
             }
             else
             {
                 manualUpdate.Speed = Speed.InKilometersPerHour(0);
-                manualUpdate.Angle = Angle.InDegrees(0);
+                manualUpdate.Heading = Angle.InDegrees(0);
             }
 			
 		    // Published as a LocationUpdateMessage so it goes through the same subscriber and
@@ -172,25 +172,23 @@ namespace DalleVik.Portable
 		}
 
 	    async Task UpdateLocation (LocationUpdateMessage update) {
-            var ride = await userRepository.GetCurrentRide();
-	        if (ride == null) {
+	        var user = await userRepository.Get();
+	        if (user == null) {
 	            return;
 	        }
-
-	        var user = await userRepository.GetCurrentUser();
                 
 	        var request = new BuddyTrackRiderDto {
 	            Location = new GeoCoordinate(update.Position.Latitude, update.Position.Longitude),
 	            LocationTimestamp = DateTime.UtcNow,
-                Name = user.FirstName == null || user.LastName == null ? user.UserName : user.FirstName + " " + user.LastName,
-                Heading = update.Angle.InDegrees,
-                Speed =  update.Speed.InKilometersPerHour
+                Name = user.Profile?.Name ?? user.Username,
+                Heading = update.Heading?.Degrees,
+                Speed =  update.Speed?.KilometersPerHour
 	        };
 
             // Restarted before the post, so a slow or failing request does not trigger manual
             // updates on top of it.
             elapsedSinceServerUpdate.Restart();
-            var response = await buddyServiceClient.PostById(ride.RiderId, request);
+            var response = await buddyServiceClient.Put(request);
             if (response == null) {
                 return;
             }

@@ -138,7 +138,7 @@ namespace DalleVik.Portable
             var sw = new Stopwatch();
             sw.Start();
 
-            var assembly = typeof(SeedData).GetTypeInfo().Assembly;
+            var assembly = typeof(TrailSystemAnnotationManager).GetTypeInfo().Assembly;
 
             var errors = new List<string>();
 
@@ -176,25 +176,25 @@ namespace DalleVik.Portable
             await Task.WhenAll (trailSystems).ConfigureAwait (false);
             sw.Stop();
 
-            LogHost.Default.Debug ("Created trail systems from seed data in {0:N0} msec", sw.ElapsedMilliseconds);
+            LogHost.Default.Debug ($"Created trail systems from seed data in {sw.ElapsedMilliseconds:N0} msec");
         }
 
         private async Task UpdateTrailSystems()
         {
             #if GEM
             #else
-            var trailSystemService = new TrailSystemServiceClient();
+            var trailSystemService = new TrailSystemServiceClient(userRepository, configRepository, loginService);
 
             // Update any server-side updates.
             var config = await configRepository.Get().ConfigureAwait (false);
             var lastUpdated = config.TrailSystemsLastUpdated;
-            var trailSystems = await trailSystemService.GetTrailSystemUpdates (lastUpdated).ConfigureAwait (false);
+            var trailSystems = await trailSystemService.Get (lastUpdated).ConfigureAwait (false);
 
             foreach (var ts in trailSystems) {
                 await this.trailSystemRepository.Update(ts).ConfigureAwait (false);
             }
 
-            await this.configRepository.Update (c => c.TrailSystemsLastUpdated = DateTime.UtcNow).ConfigureAwait (false);
+            await this.configRepository.Upsert (c => c.TrailSystemsLastUpdated = DateTime.UtcNow).ConfigureAwait (false);
 
             #endif
         }

@@ -76,7 +76,7 @@ namespace DalleVik.Portable.Services
         }
         public async Task<List<PointOfInterest>> StartPOISearchFactual(double north, double west, double south, double east)
         {
-            var factual = new FactualServiceClient(Constants.FactualKey, Constants.POSAPIBaseUrl);
+            var factual = new FactualServiceClient();
             var poiTypes = new POIType[]{ POIType.Lodging, POIType.Fuel, POIType.Food, POIType.Medical};
             // All four category searches start before any is awaited, so they run at the same
             // time. Results are then added in the order of poiTypes; if any search fails, awaiting
@@ -85,7 +85,7 @@ namespace DalleVik.Portable.Services
 
             foreach(var poiType in poiTypes)
             {
-                tasks.Add(factual.POISearch(north, west, south, east, poiType));
+                tasks.Add(factual.GetPlaces(north, west, south, east, poiType));
             }
 
             var poiList = new List<PointOfInterest>();

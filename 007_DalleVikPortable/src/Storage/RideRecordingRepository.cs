@@ -43,6 +43,18 @@ namespace DalleVik.Portable.Storage
 
         public Task<List<PositionDetail>> GetRidePositionLogs(RideRecording ride) => GetPositionDetails(ride);
 
+        public async Task<PolyLine> GetRidePolyline(Guid id)
+        {
+            var line = new PolyLine { LineType = LineType.TrackedRide };
+            line.Coordinates.AddRange((await GetPositionDetails(await GetModel(id))).Select(p => new GeoCoordinate(p.Latitude, p.Longitude)));
+            if (line.Coordinates.Count > 0)
+            {
+                line.NorthWestBound = new GeoCoordinate(line.Coordinates.Max(c => c.Latitude), line.Coordinates.Min(c => c.Longitude));
+                line.SouthEastBound = new GeoCoordinate(line.Coordinates.Min(c => c.Latitude), line.Coordinates.Max(c => c.Longitude));
+            }
+            return line;
+        }
+
         public async Task<List<PositionDetail>> GetPositionDetails(RideRecording ride)
         {
             try
