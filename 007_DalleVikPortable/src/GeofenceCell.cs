@@ -14,7 +14,7 @@ namespace DalleVik.Portable
 	/// snapshot, 1-unit divider, star-sized text area) and two rows: the content row and a 1-unit
 	/// border row.
 	/// </summary>
-	public class GeofenceCell<T> : ViewCell where T : ModelBase
+	public class GeofenceCell<T> : ViewCell where T : ModelBase, Synchronizer2.ISynchronizable
 	{
 		private Grid _containerGrid;
 		private CachedImage _image;

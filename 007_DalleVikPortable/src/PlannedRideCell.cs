@@ -11,7 +11,7 @@ using DalleVik.Portable.PageModels;
 namespace DalleVik.Portable
 {
     public class PlannedRideCell<T> : ViewCell
-            where T : ModelBase
+            where T : ModelBase, Synchronizer2.ISynchronizable
     {
         Grid container;
         CachedImage image;

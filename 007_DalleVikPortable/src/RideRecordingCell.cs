@@ -15,7 +15,7 @@ namespace DalleVik.Portable
     /// SelectableListItem&lt;ModelBase&gt; whose TModelBase is a RideRecording, and most bindings
     /// below use paths rooted at "TModelBase".
     /// </summary>
-    public class RideRecordingCell<T> : ViewCell, IEnableLogger where T : ModelBase
+    public class RideRecordingCell<T> : ViewCell, IEnableLogger where T : ModelBase, Synchronizer2.ISynchronizable
     {
         private Grid gnp;
 

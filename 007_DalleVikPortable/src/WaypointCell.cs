@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace DalleVik.Portable
 {
-    public class WaypointCell<T> : ViewCell where T : ModelBase
+    public class WaypointCell<T> : ViewCell where T : ModelBase, Synchronizer2.ISynchronizable
     {
         private Grid god;
 

@@ -15,7 +15,7 @@ namespace DalleVik.Portable.Controls
     /// and 3 name and date. The ORV build adds 4 divider and 5 send-to-vehicle. Row 1 is the 1-unit
     /// bottom border.
     /// </summary>
-    public class CollectionCell<T> : ViewCell where T : ModelBase
+    public class CollectionCell<T> : ViewCell where T : ModelBase, Synchronizer2.ISynchronizable
     {
         public static readonly BindableProperty DisableMultiSelectionProperty = BindableProperty.Create(nameof(DisableMultiSelection), typeof(bool), typeof(CollectionCell<T>), false, BindingMode.OneWay);
 

@@ -27,7 +27,7 @@ namespace DalleVik.Portable.PageModels
     /// entries of the multi-select service, shared across lists, it counts, deletes and reloads
     /// for.
     /// </summary>
-    public abstract class ItemListPageModelBase<T> : LoginPageModel, IEnableLogger where T : ModelBase
+    public abstract class ItemListPageModelBase<T> : LoginPageModel, IEnableLogger where T : ModelBase, ISynchronizable
     {
         protected readonly IPlannedRideService plannedRideService;
         protected readonly IRideService rideService;

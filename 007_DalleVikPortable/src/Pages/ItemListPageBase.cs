@@ -20,7 +20,7 @@ namespace DalleVik.Portable.Pages
     /// an empty placeholder, overlaid floating buttons and a multi-select bar. Once lazy
     /// initialization has run, Content can be replaced from LazyContentTemplate.
     /// </summary>
-    public abstract class ItemListPageBase<T> : TopTabContentPage, ILazyInitializeAsync where T : ModelBase
+    public abstract class ItemListPageBase<T> : TopTabContentPage, ILazyInitializeAsync where T : ModelBase, Synchronizer2.ISynchronizable
     {
         public static readonly BindableProperty LazyContentTemplateProperty = BindableProperty.CreateAttached(
             nameof(LazyContentTemplate),

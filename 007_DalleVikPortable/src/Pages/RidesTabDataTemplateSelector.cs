@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Pages
     /// Picks the cell for a list item from the runtime type of its model. Every cell shares the
     /// same page model.
     /// </summary>
-    public class RidesTabDataTemplateSelector<T> : DataTemplateSelector where T : ModelBase
+    public class RidesTabDataTemplateSelector<T> : DataTemplateSelector where T : ModelBase, Synchronizer2.ISynchronizable
     {
         readonly DataTemplate plannedRideTemplate;
         readonly DataTemplate rideRecordingTemplate;

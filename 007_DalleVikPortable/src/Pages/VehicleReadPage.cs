@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xamarin.Forms;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.PageModels;
@@ -52,7 +53,7 @@ namespace DalleVik.Portable.Pages
 				firstAppearing = false;
 
 				// This repeats the title binding already set in the constructor.
-				SetBinding (TitleProperty, (VehicleReadPageModel vm) => vm.Title);
+				this.SetBinding (TitleProperty, (VehicleReadPageModel vm) => vm.Title);
 
 				var editVehicleItem = new ToolbarItem {
 					Text = "Edit",
@@ -290,25 +291,10 @@ namespace DalleVik.Portable.Pages
 				TintColor = ColorPalette.PrimaryAppColor,
 			};
 
-			segmentCtrl.AddSegment ("Records", 
-				bottomLeftCorner: true, 
-				bottomRightCorner: false, 
-				topLeftCorner: true, 
-				topRightCorner: false);
-			// Details carries the right-hand rounded corners only when it is the last segment,
-			// that is, when no trouble-codes segment follows.
-			segmentCtrl.AddSegment ("Details", 
-				bottomLeftCorner: false, 
-				bottomRightCorner: !showTroubleCodes, 
-				topLeftCorner: false, 
-				topRightCorner: !showTroubleCodes);
+			// The last segment carries the right-hand rounded corners.
+			segmentCtrl.SegmentsList = showTroubleCodes ? new List<string> { "Records", "Details", "Trouble Codes" } : new List<string> { "Records", "Details" };
 
 			if (showTroubleCodes) {
-				segmentCtrl.AddSegment ("Trouble Codes", 
-					bottomLeftCorner: false, 
-					bottomRightCorner: true, 
-					topLeftCorner: false, 
-					topRightCorner: true);
 				// The badge is bound only when the segment exists, so the count is never shown
 				// while the link is disconnected.
 				segmentCtrl.SetBinding (SegmentControl.BadgeCountProperty, (VehicleReadPageModel vm) => vm.TroubleCodeCount);

@@ -119,7 +119,7 @@ namespace DalleVik.Portable.Pages
 
             // The gallery width matches each page's WidthRequest, which is set to the display
             // width, so each swipe moves exactly one page.
-            var galleryView = new GalleryView(display.DipWidth(), showPageIndicators: true, imageCentered: true)
+            var galleryView = new GalleryView(display.DipWidth(), showPageIndicatorDots: true, showArrows: false)
             {
                 CurrentItem = 0,
                 ItemSource = images

@@ -5,6 +5,8 @@ namespace XLabs.Enums
   public enum TextCellDetailLocation
   {
     Below=0,
-    Right=1
+    Right=1,
+    Bottom,
+    Middle
   }
 }
