@@ -5,6 +5,6 @@ namespace DalleVik.Portable
 {
     public static class TypeExtensions
     {
-        public static MethodInfo GetNonPublicMethod(this Type type, string name) => type.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+        public static MethodInfo GetNonPublicMethod(this Type type, string name) => type.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
     }
 }

@@ -130,7 +130,7 @@ namespace AndroidHost
             var page = FApplication.Current?.MainPage;
             var now = Describe(page);
             var modal = page?.Navigation.ModalStack.LastOrDefault();
-            if (modal != null) now += " | modal: " + Describe(modal);
+            if (modal != null && modal != page) now += " | modal: " + Describe(modal);
             if (now != shown) Console.WriteLine("[screen] " + (shown = now));
             main.PostDelayed(Watch, 250);
         }

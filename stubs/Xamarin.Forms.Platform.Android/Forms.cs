@@ -145,6 +145,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Xamarin.Forms.Application.Current = application;
+            application.NavigationProxy.Inner = new PlatformNavigation(application);
             // The page shown appears once the activity's view is up, and so does each later main page.
             application.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage)) Appear(application.MainPage); };
             new Handler(Looper.MainLooper).Post(() => Appear(application.MainPage));
