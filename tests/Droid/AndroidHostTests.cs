@@ -9,7 +9,7 @@ namespace DalleVik.Tests.Droid
     public class AndroidHostTests
     {
         [Fact]
-        public async Task TheAppStartsOnItsMainPageWithTabs()
+        public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughOfferingSignIn()
         {
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
             foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll"), "--seconds", "45" })
@@ -21,12 +21,13 @@ namespace DalleVik.Tests.Droid
                 var read = Task.Run(async () =>
                 {
                     for (string line; (line = await host.StandardOutput.ReadLineAsync()) != null;)
-                        if (line.StartsWith("[screen] ") && line.Contains("MainDrawerPage") && line.Contains("MainTabsPage") && line.Contains(" tabs: ["))
+                        if (line.StartsWith("[screen] ") && line.Contains("MainDrawerPage") && line.Contains("MainTabsPage") && line.Contains(" tabs: [")
+                            && line.EndsWith("| modal: DalleVik.Portable.Pages.WelcomeWalkthroughPage"))
                             return line;
                     return null;
                 });
                 var shown = await read.WaitAsync(TimeSpan.FromSeconds(60));
-                Assert.True(shown != null, "no main page with tabs; stderr: " + (host.HasExited ? await errors : ""));
+                Assert.True(shown != null, "no main tabs under the welcome walkthrough; stderr: " + (host.HasExited ? await errors : ""));
             }
             finally
             {

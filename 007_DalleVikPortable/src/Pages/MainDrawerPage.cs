@@ -56,6 +56,10 @@ namespace DalleVik.Portable.Pages
 			IsPresented = false;
 		}
 
+		public void DisableSwipeGesture() => IsGestureEnabled = false;
+
+		public void EnableSwipeGesture() => IsGestureEnabled = IsPresented;
+
 		public override bool ShouldShowToolbarButton()
 		{
 			return pageModel.ShowVehiclesButton;

@@ -14,7 +14,7 @@ namespace DalleVik.Portable.Pages
         {
             ShowLogo = false;
 
-            SetBinding(TitleProperty, "WebViewArguments.Title");
+            this.SetBinding(TitleProperty, "WebViewArguments.Title");
 
             var backButtonToolbarItem = new BackToolbarItem();
             backButtonToolbarItem.SetBinding(MenuItem.CommandProperty, "BackCommand");

@@ -190,6 +190,12 @@ namespace DalleVik.Portable.Services
 					present.PropertyChanged -= HandleConfigurationChanged;
 
 				configuration = await configurationRepository.Get(false).ConfigureAwait(false);
+				if (configuration == null)
+				{
+					// First start on this device: its configuration is made with the device's own Guid.
+					await configurationRepository.Upsert(c => c.DeviceGuid = Guid.NewGuid()).ConfigureAwait(false);
+					configuration = await configurationRepository.Get(false).ConfigureAwait(false);
+				}
 				this.OnCurrentConfigurationChanged?.Invoke(this, configuration);
 
 				if (configuration is INotifyPropertyChanged surely)
