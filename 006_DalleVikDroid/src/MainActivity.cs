@@ -113,8 +113,11 @@ namespace DalleVik.Droid
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
+			container.Register<RideRecordingServiceBase>((c, _) => (DroidRideRecordingService)c.Resolve<IRideRecordingService>());
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
+			container.Register<POISearchServiceBase, DroidPOISearchService>().AsSingleton();
+			container.Register<OfflineMapManager, DroidOfflineMapManager>().AsSingleton();
 		}
 
 		partial void LoadApp();

@@ -54,6 +54,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();
             TinyIoCContainer.Current.Register<IWaypointServiceClient, WaypointServiceClient>();
             TinyIoCContainer.Current.Register<IRideServiceClient, RideServiceClient>();
+            TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>();
             TinyIoCContainer.Current.Register<IBuddyTrackRiderServiceClient, BuddyTrackRiderServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<IBuddyTrackGroupServiceClient, BuddyTrackGroupServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
