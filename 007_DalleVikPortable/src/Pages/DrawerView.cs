@@ -287,14 +287,8 @@ namespace DalleVik.Portable.Pages
                 tabs.Add(tab2);
             if (has3)
                 tabs.Add(tab3);
-            for (int i = 0; i < tabs.Count; ++i)
-            {
-                bool isFirst = (i == 0);
-                bool isLast = (i == tabs.Count - 1);
-                // First and last flags round the outer ends of the strip; a single "Map" tab is
-                // both first and last.
-                result.AddSegment(tabs[i], isFirst, isLast, isFirst, isLast);
-            }
+            // The control rounds the outer ends of the strip.
+            result.SegmentsList = tabs;
 
             result.SelectedSegmentChanged += (object sender, int segmentIndex) =>
             {
