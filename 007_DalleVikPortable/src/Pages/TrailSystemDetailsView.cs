@@ -221,10 +221,10 @@ namespace DalleVik.Portable.Pages
 		{
 			var button = new ButtonWithTextAndIcon(
 				ButtonWithTextAndIconTextAlignment.Left, 
-				roundedLeftTop: true, 
-				roundedLeftBottom: true,
-				roundedRightTop: true,
-				roundedRightBottom: true) 
+				topLeft: true, 
+				bottomLeft: true,
+				topRight: true,
+				bottomRight: true) 
 			{
 				ButtonLabelText = cta.Hypertext,
 				ButtonTappedCommand = new CommandEx(() => this.viewModel.ShowCallToActionWebsite.Execute(cta)),
