@@ -55,6 +55,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IWaypointServiceClient, WaypointServiceClient>();
             TinyIoCContainer.Current.Register<IRideServiceClient, RideServiceClient>();
             TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>();
+            TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
             TinyIoCContainer.Current.Register<IBuddyTrackRiderServiceClient, BuddyTrackRiderServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<IBuddyTrackGroupServiceClient, BuddyTrackGroupServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();

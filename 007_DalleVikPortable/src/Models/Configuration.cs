@@ -199,6 +199,18 @@ namespace DalleVik.Portable.Models
         public bool ShouldPromptForIosRideTrackingIssue { get => _shouldPromptForIosRideTrackingIssue; set => Set(ref _shouldPromptForIosRideTrackingIssue, value); }
         DateTime _pointOfInterestLastUpdatedDate;
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
+        bool _trailsAreVisible = true;
+        public bool TrailsAreVisible { get => _trailsAreVisible; set => Set(ref _trailsAreVisible, value); }
+        TrailSystem.TrailSystemVehicleClass _selectedTrailVehicleClass = TrailSystem.TrailSystemVehicleClass.ORV;
+        public TrailSystem.TrailSystemVehicleClass SelectedTrailVehicleClass { get => _selectedTrailVehicleClass; set => Set(ref _selectedTrailVehicleClass, value); }
+        bool _isSatelliteLayerEnabled;
+        public bool IsSatelliteLayerEnabled { get => _isSatelliteLayerEnabled; set => Set(ref _isSatelliteLayerEnabled, value); }
+        bool _designatedPavedVisible = true;
+        public bool DesignatedPavedVisible { get => _designatedPavedVisible; set => Set(ref _designatedPavedVisible, value); }
+        bool _designatedUnpavedVisible = true;
+        public bool DesignatedUnpavedVisible { get => _designatedUnpavedVisible; set => Set(ref _designatedUnpavedVisible, value); }
+        bool _unmaintainedVisible = true;
+        public bool UnmaintainedVisible { get => _unmaintainedVisible; set => Set(ref _unmaintainedVisible, value); }
 
 
         public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);
