@@ -118,6 +118,8 @@ namespace DalleVik.Droid
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
 			container.Register<POISearchServiceBase, DroidPOISearchService>().AsSingleton();
 			container.Register<OfflineMapManager, DroidOfflineMapManager>().AsSingleton();
+			container.Register<Naxam.Controls.Forms.IOfflineStorageService, Naxam.Controls.Mapbox.Platform.Droid.OfflineStorageService>().AsSingleton();
+			container.Register<IOfflineMapService, DroidOfflineMapService>().AsSingleton();
 		}
 
 		partial void LoadApp();

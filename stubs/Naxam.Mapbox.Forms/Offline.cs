@@ -40,11 +40,14 @@ namespace Naxam.Controls.Forms
     {
         public ulong CountOfResourcesCompleted { get; set; }
         public ulong CountOfResourcesExpected { get; set; }
+        public ulong CountOfBytesCompleted { get; set; }
+        public ulong CountOfTilesCompleted { get; set; }
     }
 
     public class OfflinePack
     {
         public Dictionary<string, string> Info { get; set; }
+        public OfflinePackRegion Region { get; set; }
         public OfflinePackProgress Progress { get; set; }
         public OfflinePackState State { get; set; }
     }

@@ -87,6 +87,29 @@ namespace DalleVik.Portable.Models
             }
         }
 
+        /// <summary>The id kept in the map pack's info.</summary>
+        public string Id { get; set; }
+
+        public string SnapshotPath { get; set; }
+
+        /// <summary>Tiles the map pack holds; they count against the tile limit of all packs.</summary>
+        public long Tiles { get; set; }
+
+        private bool isPending;
+
+        /// <summary>Waiting for a connection that allows the download.</summary>
+        public bool IsPending
+        {
+            get { return isPending; }
+            set
+            {
+                if (isPending == value)
+                    return;
+                isPending = value;
+                OnPropertyChanged("IsPending");
+            }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public virtual void OnPropertyChanged(string propertyName)

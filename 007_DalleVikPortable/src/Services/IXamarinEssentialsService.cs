@@ -55,6 +55,9 @@ namespace DalleVik.Portable.Services
 
 		string AppDataDirectory { get; }
 		System.IO.FileInfo[] ListAppFiles();
+		/// <summary>Writes the bytes to a file of that name in the app's data folder and returns its full path.</summary>
+		string SaveData(byte[] data, string fileName);
+		System.Threading.Tasks.Task<string> SaveDataAsync(byte[] data, string fileName);
 
 		// Device Info
 		DevicePlatform DevicePlatform { get; }

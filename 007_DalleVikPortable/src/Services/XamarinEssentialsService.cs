@@ -22,6 +22,21 @@ namespace DalleVik.Portable.Services
 
         public System.IO.FileInfo[] ListAppFiles() => new System.IO.DirectoryInfo(FileSystem.AppDataDirectory).GetFiles("*", System.IO.SearchOption.AllDirectories);
 
+        public string SaveData(byte[] data, string fileName)
+        {
+            var path = System.IO.Path.Combine(FileSystem.AppDataDirectory, fileName);
+            System.IO.File.WriteAllBytes(path, data);
+            return path;
+        }
+
+        public async System.Threading.Tasks.Task<string> SaveDataAsync(byte[] data, string fileName)
+        {
+            var path = System.IO.Path.Combine(FileSystem.AppDataDirectory, fileName);
+            using (var file = System.IO.File.Create(path))
+                await file.WriteAsync(data, 0, data.Length);
+            return path;
+        }
+
         public bool IsMonitoring => Compass.IsMonitoring;
 
         public DevicePlatform DevicePlatform => DeviceInfo.Platform;
