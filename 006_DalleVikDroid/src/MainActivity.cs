@@ -120,6 +120,7 @@ namespace DalleVik.Droid
 			container.Register<OfflineMapManager, DroidOfflineMapManager>().AsSingleton();
 			container.Register<Naxam.Controls.Forms.IOfflineStorageService, Naxam.Controls.Mapbox.Platform.Droid.OfflineStorageService>().AsSingleton();
 			container.Register<IOfflineMapService, DroidOfflineMapService>().AsSingleton();
+			container.Register<IMapSnapshotService, DroidMapSnapshotService>().AsSingleton();
 		}
 
 		partial void LoadApp();

@@ -13,6 +13,11 @@ namespace DalleVik.Portable
         {
         }
 
+        /// <summary>
+        /// True when the task ends within the time; false on timeout or for no task.
+        /// </summary>
+        public static async Task<bool> Timeout(Task task, int milliseconds) => task != null && await Task.WhenAny(task, Task.Delay(milliseconds)) == task;
+
         public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level = LogLevel.Warn)
         {
             // Only faulted tasks are logged. Success and cancellation pass without a log entry.

@@ -14,7 +14,7 @@ namespace DalleVik.Portable.Services
     /// </summary>
     public interface IMapSnapshotService
     {
-        Task<byte[]> GenerateSnapshot(MapView map);
+        Task<byte[]> GenerateSnapshot(Naxam.Controls.Forms.MapView map);
 
         Task<byte[]> GenerateSnapshot(Bounds bounds, int dipWidth, int dipHeight);
 

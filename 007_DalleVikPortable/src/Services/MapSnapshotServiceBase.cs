@@ -57,7 +57,7 @@ namespace DalleVik.Portable.Services
             get { return ImplicitMapStyle?.UrlString; }
         }
 
-        public Task<byte[]> GenerateSnapshot(MapView map)
+        public Task<byte[]> GenerateSnapshot(Naxam.Controls.Forms.MapView map)
         {
             if (map?.Functions == null)
             {
