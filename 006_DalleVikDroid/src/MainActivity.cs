@@ -113,8 +113,14 @@ namespace DalleVik.Droid
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
+			container.Register<RideRecordingServiceBase>((c, _) => (DroidRideRecordingService)c.Resolve<IRideRecordingService>());
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
+			container.Register<POISearchServiceBase, DroidPOISearchService>().AsSingleton();
+			container.Register<OfflineMapManager, DroidOfflineMapManager>().AsSingleton();
+			container.Register<Naxam.Controls.Forms.IOfflineStorageService, Naxam.Controls.Mapbox.Platform.Droid.OfflineStorageService>().AsSingleton();
+			container.Register<IOfflineMapService, DroidOfflineMapService>().AsSingleton();
+			container.Register<IMapSnapshotService, DroidMapSnapshotService>().AsSingleton();
 		}
 
 		partial void LoadApp();
