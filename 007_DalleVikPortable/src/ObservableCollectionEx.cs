@@ -59,6 +59,8 @@ namespace DalleVik.Portable
 
         public void Update(int index, T item) => this[index] = item;
 
+        public void Update(T item, IEqualityComparer<T> comparer) => Update(new[] { item }, comparer);
+
         /// <summary>
         /// Puts each given item in the place of the item it equals by the comparer; items with no equal are ignored.
         /// </summary>

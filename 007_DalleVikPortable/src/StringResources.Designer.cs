@@ -953,6 +953,8 @@ namespace DalleVik.Portable {
         public static string OSFinalVersionWarningTitle => ResourceManager.GetString("OSFinalVersionWarningTitle", resourceCulture);
         public static string OSUpcomingFinalVersionWarningText => ResourceManager.GetString("OSUpcomingFinalVersionWarningText", resourceCulture);
         public static string OSUpcomingFinalVersionWarningTitle => ResourceManager.GetString("OSUpcomingFinalVersionWarningTitle", resourceCulture);
+        public static string ObjectionableContentLinkMessage => ResourceManager.GetString("ObjectionableContentLinkMessage", resourceCulture);
+        public static string ObjectionableContentProfanityMessage => ResourceManager.GetString("ObjectionableContentProfanityMessage", resourceCulture);
         public static string ObjectionableContentTitle => ResourceManager.GetString("ObjectionableContentTitle", resourceCulture);
         public static string OfText => ResourceManager.GetString("OfText", resourceCulture);
         public static string Off => ResourceManager.GetString("Off", resourceCulture);

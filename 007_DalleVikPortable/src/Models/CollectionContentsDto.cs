@@ -38,5 +38,7 @@ namespace DalleVik.Portable.Models
             contents.AddRange(Events?.Select(e => (ModelBase)e.ToEvent()) ?? Enumerable.Empty<ModelBase>());
             return contents;
         }
+
+        public IEnumerable<IShareableModel> ToShareableModels() => ToCollectionContents().OfType<IShareableModel>();
     }
 }

@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Models {
   using Newtonsoft.Json;
   using Splat;
 
-  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
+  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable, IShareableModel {
     public RideRecording ()
     {
       this.RideEventTimestamps = new List<Tuple<RideEvent, DateTime>> ();
@@ -371,5 +371,13 @@ namespace DalleVik.Portable.Models {
     }
 
     #endregion
+  
+    public List<PositionDetail> PositionDetails { get; set; }
+
+    public ShareRequest ToShareRequest () => new ShareRequest {
+      Channel = Services.Share.ExternalShareService.Channel, Campaign = Services.Share.ExternalShareService.Sharingv1,
+      Tags = Services.Share.ExternalShareService.StandardTags, Title = Name, PublicDisplayTitle = Name,
+      SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.TrackedRide } }
+    };
   }
 }

@@ -75,7 +75,7 @@ namespace DalleVik.Portable.Models
         /// <summary>
         /// Rebuilds the ride and its positions from the parallel coordinate and property lists.
         /// </summary>
-        public RideRecordingWithPositionDetails ConvertToRideRecording()
+        public RideRecording ConvertToRideRecording()
         {
             // rebuild the position log details
             var positionLogDetails = new List<PositionDetail>();
@@ -130,7 +130,8 @@ namespace DalleVik.Portable.Models
             {
                 rideRecording.GeoCoordinate = new GeoCoordinate(positionLogDetails[0].Latitude, positionLogDetails[0].Longitude);
             }
-            return new RideRecordingWithPositionDetails(rideRecording, positionLogDetails);
+            rideRecording.PositionDetails = positionLogDetails;
+            return rideRecording;
         }
 
         /// <summary>

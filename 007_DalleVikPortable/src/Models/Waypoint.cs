@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
+	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable, IShareableModel
 	{
 		public Waypoint()
 		{
@@ -201,5 +201,12 @@ namespace DalleVik.Portable.Models
 
 			handler (this, new PropertyChangedEventArgs(propertyName));
 		}
+	
+		public ShareRequest ToShareRequest() => new ShareRequest
+		{
+			Channel = Services.Share.ExternalShareService.Channel, Campaign = Services.Share.ExternalShareService.Sharingv1,
+			Tags = Services.Share.ExternalShareService.StandardTags, Title = Name, PublicDisplayTitle = Name,
+			SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.Waypoint } }
+		};
 	}
 }

@@ -418,7 +418,7 @@ namespace DalleVik.Portable.PageModels
                 RaisePropertyChanged(() => Coordinate);
 
                 if (Event != null)
-                    Event.GeoCoordinate = value != null ? new GeoCoordinate(value) : null;
+                    Event.GeoCoordinate = value != null ? new GeoCoordinate(value) : default;
 
                 // A non-zero coordinate with no address clears the displayed address, so
                 // validation then rests on the coordinate alone.

@@ -7,6 +7,7 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Pages;
 using DalleVik.Portable.Services.Events;
 
 namespace DalleVik.Portable.PageModels

@@ -127,7 +127,7 @@ namespace DalleVik.Portable.PageModels
         {
             if (showDebugInfo)
             {
-                this.Log().Debug($"RepositoryFeed {typeof(T).ToString()} { msg.ModelChangeType.ToString() } {msg.Model.Guid.ToString()}");
+                this.Log().Debug($"RepositoryFeed {typeof(T).ToString()} {msg.Model.Guid.ToString()}");
             }
             // Unlike repository messages, the model carried by the message is used directly, with
             // no repository read.

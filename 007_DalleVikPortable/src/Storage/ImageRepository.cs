@@ -18,6 +18,18 @@ namespace DalleVik.Portable.Storage
             : base(blobCache, eventHub, inMemoryDataCache)
         {
         }
+        /// <summary>
+        /// keepExisting leaves a stored image as it is; doNotSync marks the image as already on the server.
+        /// </summary>
+        public async Task Upsert(ImageModel model, bool keepExisting, bool doNotSync)
+        {
+            if (keepExisting && await this.Get(model.GuidKey) != null)
+                return;
+            if (doNotSync)
+                model.HasBeenSynced = true;
+            await this.Upsert(model);
+        }
+
         #region ISynchronizableSource methods/properties
 
         public SyncType SyncType => SyncType.Local;
