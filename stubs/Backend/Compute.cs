@@ -30,6 +30,8 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
+        ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
         ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
@@ -215,6 +217,30 @@ static class Compute
         var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
     }
+
+    static readonly string[] Linked = { "waypoint", "plannedRide", "trackedRide", "geofence", "collection", "event" };
+
+    /// <summary>The community feed, newest first: the riders' posts (my-community-items) as feed items, each with the entity it links.</summary>
+    static IEnumerable<JsonObject> Feed(Req r) => List(r, new Shape("trail/community-items", Kind.Coll, true), "trail/my-community-items").Reverse().Select(d =>
+    {
+        var o = d.Body.DeepClone().AsObject();
+        void Fill(string k, string v) { if (Json.Get(o, k) == null) o[k] = v; }
+        Fill("appSku", r.Http.Request.Headers["Ext-Sku"].ToString());
+        Fill("riderId", d.Owner);
+        Fill("sharedByName", d.Owner);
+        var link = Json.Get(o, "linkedItem") as JsonObject;
+        var type = Json.Str(link, "entityType");
+        var key = int.TryParse(type, out var n) ? Linked.ElementAtOrDefault(n - 1) : Linked.FirstOrDefault(k => string.Equals(k, type, StringComparison.OrdinalIgnoreCase));
+        if (Json.Get(o, "content") == null && key != null && Db.FindAnywhere("trail", Json.Str(link, "id")) is Doc e && !e.Deleted)
+        {
+            o["content"] = new JsonObject { [key] = e.Body.DeepClone() };
+        }
+        return o;
+    });
+
+    /// <summary>The page (from 1) of the given size, when both are asked for.</summary>
+    static IEnumerable<JsonObject> Page(Req r, IEnumerable<JsonObject> all) =>
+        int.TryParse(r.Q("page"), out var p) && int.TryParse(r.Q("size"), out var z) ? all.Skip((p - 1) * z).Take(z) : all;
 
     /// <summary>Keeps the user's like or rating of a community item and answers the item's community content counted over all users.</summary>
     static IResult Vote(Req r, string kind, string value)

@@ -153,9 +153,9 @@ namespace DalleVik.Portable.Services.Collections
 
             try
             {
-                new CollectionDto(collection);
+                var collectionDto = new CollectionDto(collection);
                 using (var resp = await MakePostRequest(controllerName, 
-                                                        collection, 
+                                                        collectionDto, 
                                                         tokenSource))
                 {
                     resp.EnsureSuccessStatusCode();

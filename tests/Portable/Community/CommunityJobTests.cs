@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text.Json;
+using System.Threading.Tasks;
+using DalleVik.Portable;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Community.Filters;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Collections;
+using Xunit;
+
+namespace DalleVik.Tests.Portable.Community;
+
+/// <summary>Its tests point AppConfig's shared trail URL at their backend, so they run with the other backend tests, one at a time.</summary>
+[Collection("BackendVehiclesJobTests")]
+public class CommunityJobTests
+{
+    sealed class SignedIn : IAuthStateService
+    {
+        public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
+        public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
+        public User CurrentUser { get; set; }
+        public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
+        public Task Upsert(Action<AuthState> upsertAction) { upsertAction(CurrentAuthenticatedUser); return Task.CompletedTask; }
+        public Task<bool> Delete() => Task.FromResult(true);
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        var port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>Starts stubs/Backend on 127.0.0.1 and points the app's trail API at it; gives a sign-in for a rider.</summary>
+    static async Task<Func<string, Task<IAuthStateService>>> StartBackend()
+    {
+        var port = FreePort();
+        var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}" } });
+        var root = $"http://127.0.0.1:{port}";
+        var http = new HttpClient();
+        for (var i = 0; ; i++)
+        {
+            try { (await http.GetAsync(root + "/oidc/.well-known/openid-configuration")).EnsureSuccessStatusCode(); break; }
+            catch (HttpRequestException) when (i < 100 && !run.IsCompleted) { await Task.Delay(100); }
+        }
+        AppConfig.Settings.TrailApiBaseUrl = root + "/trail/";
+        return async rider =>
+        {
+            var answer = await http.PostAsync(root + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = rider }));
+            var token = JsonDocument.Parse(await answer.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString();
+            var auth = new SignedIn();
+            auth.CurrentAuthenticatedUser.LogIn("refresh", token, "install");
+            return auth;
+        };
+    }
+
+    [Fact]
+    public async Task ACollectionTheRiderCreatesComesBackInTheirCollectionsOnly()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var mine = new CollectionServiceClient(null, null, await signIn(Guid.NewGuid() + "@example.com"));
+            var collection = new Collection { Guid = Guid.NewGuid(), Name = "Lake loop", Items = new List<CollectionItem>() };
+
+            await mine.Create(collection);
+
+            var listed = Assert.Single(await mine.GetAll());
+            Assert.Equal((collection.Guid, "Lake loop"), (listed.Guid, listed.Name));
+            Assert.Empty(await new CollectionServiceClient(null, null, await signIn(Guid.NewGuid() + "@example.com")).GetAll());
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
+    [Fact]
+    public async Task TheCommunityFeedListsARidersPostWithTheCollectionItShares()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var rider = await signIn("rider@example.com");
+            var collection = new Collection { Guid = Guid.NewGuid(), Name = "Lake loop", Items = new List<CollectionItem>() };
+            await new CollectionServiceClient(null, null, rider).Create(collection);
+            await Community(rider).CreateUserCommunityItem(new CommunityItemDto
+            {
+                Id = Guid.NewGuid(), Name = "Ride with us", Description = "Sunday morning",
+                LinkedItem = new CommunityLinkedItemDto { Id = collection.Guid, EntityType = EntityType.Collection },
+            });
+
+            var feed = await Community(await signIn("other@example.com")).GetActivityFeedItems(new ExploreFilterSet(), 1);
+
+            var item = new ActivityListItem(Assert.Single(feed));
+            Assert.Equal(("Ride with us", "Sunday morning", "rider@example.com"), (item.Name, item.Description, item.ActivityFeedItem.SharedByName));
+            Assert.Equal((collection.Guid, "Lake loop"), (item.Model.Guid, item.Model.Name));
+            Assert.Empty(await Community(rider).GetActivityFeedItems(new ExploreFilterSet(), 2));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
+    static CommunityService Community(IAuthStateService auth) =>
+        new(new CommunityServiceClient(null, new UserProfileDetail(), null, auth), null, null, null);
+}
