@@ -7,7 +7,17 @@ namespace DalleVik.Portable.Models {
   using Newtonsoft.Json;
   using Splat;
 
-  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable, IShareableModel {
+  public class RideRecording : ModelWithLocation, IShareableModel, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
+    public ShareRequest ToShareRequest() => new ShareRequest
+    {
+        Channel = Services.Share.ExternalShareService.Channel,
+        Campaign = Services.Share.ExternalShareService.Sharingv1,
+        Tags = Services.Share.ExternalShareService.StandardTags,
+        Title = Name,
+        PublicDisplayTitle = Name,
+        SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.TrackedRide } }
+    };
+
     public RideRecording ()
     {
       this.RideEventTimestamps = new List<Tuple<RideEvent, DateTime>> ();
@@ -256,6 +266,15 @@ namespace DalleVik.Portable.Models {
 
     public List<ImageModel> Images { get; set; } = new List<ImageModel> ();
 
+    public List<PositionDetail> PositionDetails { get; set; }
+    public double MinElevation { get; set; }
+    public double MaxElevation { get; set; }
+    public string FlyByUrl { get; set; }
+
+    public Bounds GetBounds () => PositionDetails?.Count > 0 ? new Bounds (PositionDetails) : new Bounds (GeoCoordinate, GeoCoordinate);
+
+    public Newtonsoft.Json.Linq.JObject ToGeoJson () => Newtonsoft.Json.Linq.JObject.FromObject (new RideRecordingDto (this, PositionDetails));
+
     [DebuggerBrowsable (DebuggerBrowsableState.Never)]
     private string positionsFile;
     public string PositionsFile {
@@ -371,13 +390,5 @@ namespace DalleVik.Portable.Models {
     }
 
     #endregion
-  
-    public List<PositionDetail> PositionDetails { get; set; }
-
-    public ShareRequest ToShareRequest () => new ShareRequest {
-      Channel = Services.Share.ExternalShareService.Channel, Campaign = Services.Share.ExternalShareService.Sharingv1,
-      Tags = Services.Share.ExternalShareService.StandardTags, Title = Name, PublicDisplayTitle = Name,
-      SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.TrackedRide } }
-    };
   }
 }
