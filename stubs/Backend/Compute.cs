@@ -22,6 +22,8 @@ static class Compute
         ("GET", "trail/vehicle/*/readings", false, r => Merge(Db.In(r.Full).Where(d => !d.Deleted)) is JsonObject o ? Ok(o) : Results.NoContent()),
         ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Json.Has(d.Body, r.Q("search")))
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
+        ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
+        ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
         ("GET", "trail/place", true, Places), ("GET", "trail/place/standard", true, Places), ("GET", "search/place", true, Places),
@@ -30,8 +32,6 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
-        ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
-        ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
         ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
