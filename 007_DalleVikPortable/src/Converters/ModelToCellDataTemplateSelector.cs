@@ -25,9 +25,9 @@ namespace DalleVik.Portable.Converters
                 case Models.V2.PlannedRide _: return v2PlannedRideTemplate;
                 case PlannedRide _: return plannedRideTemplate;
                 case Waypoint _: return waypointTemplate;
+                case Event _: return eventTemplate;
                 case Collection _: return collectionTemplate;
                 case Geofence _: return geofenceTemplate;
-                case Event _: return eventTemplate;
                 default: return emptyTemplate;
             }
         }

@@ -12,6 +12,10 @@ namespace DalleVik.Portable.Models
             ParentEntity = parentEntity;
         }
 
+        public ShowNavigationDrawerArguments(object parameter) : this(parameter, null)
+        {
+        }
+
         public object Parameter { get; private set; }
 
         public object ParentEntity { get; private set; }

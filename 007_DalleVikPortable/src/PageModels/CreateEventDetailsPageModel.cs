@@ -290,7 +290,7 @@ namespace DalleVik.Portable.PageModels
 					if (await DeleteCommunityItemForEvent(updatedEvent.AssociatedCommunityPostId.ToString()))
 					{
 						updatedEvent.AssociatedCommunityPostId = null;
-						await eventRepository.Upsert(updatedEvent, forceChangeTracking: false, forceDirty: false);
+						await eventRepository.Upsert(updatedEvent, setLastModifiedDate: false);
 					}
 				}
 				else
@@ -332,7 +332,7 @@ namespace DalleVik.Portable.PageModels
 				// again.
 				updatedEvent.AssociatedCommunityPostId = communityPostId;
 
-				await eventRepository.Upsert(updatedEvent, forceChangeTracking: false, forceDirty: false);
+				await eventRepository.Upsert(updatedEvent, setLastModifiedDate: false);
 			}
 			catch(Exception exception)
 			{

@@ -96,7 +96,7 @@ namespace DalleVik.Portable.PageModels
         {
             if (share is Share itemToDelete)
             {
-                var stopSharing = await this.dialogService.ShowConfirmMessage(StringResources.StopSharingPopupBodyText, StringResources.StopSharingPopupTitleText, StringResources.StopSharingText, StringResources.CancelText).ConfigureAwait(true);
+                var stopSharing = await this.dialogService.ConfirmAsync(StringResources.StopSharingPopupBodyText, StringResources.StopSharingPopupTitleText, StringResources.StopSharingText, StringResources.CancelText).ConfigureAwait(true);
 
                 if (stopSharing)
                 {
@@ -157,7 +157,7 @@ namespace DalleVik.Portable.PageModels
 
         private async Task UpdateSharedItemsList()
         {
-            var items = await this.shareService.GetAll(repopulateModel: true).ConfigureAwait(true);
+            var items = await this.shareService.GetAll(forceUpdate: true).ConfigureAwait(true);
             // A null result leaves the current list as it was.
             if (items != null)
             {

@@ -261,8 +261,8 @@ namespace DalleVik.Portable.PageModels
 
             // Opened as a modal in editing mode. Saved changes can reach this page through the
             // RepositoryUpdatedMessage subscription.
-            var args = new CreateEventArguments(Event?.TModelBase.Clone(), isEditing: true, showCancelButton: false);
-            await NavigateToModal<CreateEventInfoPageModel>(args, addNavigationContainer: true);
+            var args = new CreateEventArguments(Event?.TModelBase.Clone(), isEditing: true);
+            await NavigateToModal<CreateEventInfoPageModel>(args, requireNavigation: true);
         }));
 
         public CommandEx ShowOnMapTappedCommand => showOnMapTappedCommand ?? (showOnMapTappedCommand = new CommandEx(async () =>
@@ -372,7 +372,7 @@ namespace DalleVik.Portable.PageModels
             // animation.
             if (Event == null)
             {
-                await GoBack(animate: false); // no event, go back
+                await GoBack(); // no event, go back
                 return;
             }
 
