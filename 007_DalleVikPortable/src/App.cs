@@ -62,8 +62,10 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.Favorites.IFavoritesServiceClient, Services.Favorites.FavoritesServiceClient>();
             TinyIoCContainer.Current.Register<IEventRepository, EventRepository>();
             TinyIoCContainer.Current.Register<Services.Events.IEventServiceClient, Services.Events.EventServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Events.IEventService, Services.Events.EventService>();
             TinyIoCContainer.Current.Register<Services.Share.IShareServiceClient, Services.Share.ShareServiceClient>();
             TinyIoCContainer.Current.Register<Services.Events.IReshareServiceClient, Services.Share.ShareServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Share.IExternalShareService, Services.Share.ExternalShareService>();
             TinyIoCContainer.Current.Register<IImageServiceClient, ImageServiceClient>();
             TinyIoCContainer.Current.Register<IImageService, ImageService>();
             TinyIoCContainer.Current.Register(typeof(IRepositoryFeed<>), typeof(RepositoryFeed<>));
