@@ -13,6 +13,8 @@ using DalleVik.Portable.Models.Community.Filters;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Collections;
+using DalleVik.Portable.Services.Events;
+using DalleVik.Portable.Services.Share;
 using Xunit;
 
 namespace DalleVik.Tests.Portable.Community;
@@ -108,6 +110,49 @@ public class CommunityJobTests
             Assert.Equal(("Ride with us", "Sunday morning", "rider@example.com"), (item.Name, item.Description, item.ActivityFeedItem.SharedByName));
             Assert.Equal((collection.Guid, "Lake loop"), (item.Model.Guid, item.Model.Name));
             Assert.Empty(await Community(rider).GetActivityFeedItems(new ExploreFilterSet(), 2));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
+    [Fact]
+    public async Task APublicEventARiderSavesIsFoundByAnotherRidersSearch()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var ride = new Event { Guid = Guid.NewGuid(), Name = "Sunday ride " + Guid.NewGuid(), Visibility = EventVisibility.Public, StartDate = DateTime.UtcNow.AddDays(1), Items = new List<CollectionItem>() };
+
+            await new EventServiceClient(null, await signIn(Guid.NewGuid() + "@example.com")).Update(ride);
+
+            var found = Assert.Single(await new EventServiceClient(null, await signIn(Guid.NewGuid() + "@example.com")).GetPublicEvents(ride.Name, 10));
+            Assert.Equal((ride.Guid, ride.Name, EventVisibility.Public), (found.Guid, found.Name, found.Visibility));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
+    [Fact]
+    public async Task ACollectionSharedByOneRiderOpensForAnotherThroughTheShare()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var rider = await signIn(Guid.NewGuid() + "@example.com");
+            var collection = new Collection { Guid = Guid.NewGuid(), Name = "Lake loop", Items = new List<CollectionItem>() };
+            await new CollectionServiceClient(null, null, rider).Create(collection);
+
+            var share = await new ShareServiceClient(null, rider).Create(collection.ToShareRequest());
+
+            var opened = await new ShareServiceClient(null, await signIn(Guid.NewGuid() + "@example.com")).GetExternalShareCollection(share.Guid, collection.Guid);
+            var shared = Assert.IsType<Collection>(opened);
+            Assert.Equal((collection.Guid, "Lake loop"), (shared.Guid, shared.Name));
         }
         finally
         {
