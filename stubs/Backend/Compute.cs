@@ -23,6 +23,7 @@ static class Compute
         ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Json.Has(d.Body, r.Q("search")))
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
         ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
+        ("GET", "trail/**/contents", true, Contents),
         ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
@@ -220,6 +221,10 @@ static class Compute
 
     static readonly string[] Linked = { "waypoint", "plannedRide", "trackedRide", "geofence", "collection", "event" };
 
+    /// <summary>The content key of an item's entityType, sent as the enum's number or name.</summary>
+    static string LinkKey(JsonObject item) => Json.Str(item, "entityType") is string t
+        ? int.TryParse(t, out var n) ? Linked.ElementAtOrDefault(n - 1) : Linked.FirstOrDefault(k => string.Equals(k, t, StringComparison.OrdinalIgnoreCase)) : null;
+
     /// <summary>The community feed, newest first: the riders' posts (my-community-items) as feed items, each with the entity it links.</summary>
     static IEnumerable<JsonObject> Feed(Req r) => List(r, new Shape("trail/community-items", Kind.Coll, true), "trail/my-community-items").Reverse().Select(d =>
     {
@@ -229,14 +234,30 @@ static class Compute
         Fill("riderId", d.Owner);
         Fill("sharedByName", d.Owner);
         var link = Json.Get(o, "linkedItem") as JsonObject;
-        var type = Json.Str(link, "entityType");
-        var key = int.TryParse(type, out var n) ? Linked.ElementAtOrDefault(n - 1) : Linked.FirstOrDefault(k => string.Equals(k, type, StringComparison.OrdinalIgnoreCase));
-        if (Json.Get(o, "content") == null && key != null && Db.FindAnywhere("trail", Json.Str(link, "id")) is Doc e && !e.Deleted)
+        if (Json.Get(o, "content") == null && LinkKey(link) is string key && Db.FindAnywhere("trail", Json.Str(link, "id")) is Doc e && !e.Deleted)
         {
             o["content"] = new JsonObject { [key] = e.Body.DeepClone() };
         }
         return o;
     });
+
+    /// <summary>A collection's or event's contents (named by the id before "contents"): the entities its items name, one list per kind.</summary>
+    static IResult Contents(Req r)
+    {
+        if (Db.FindAnywhere("trail", r.Segs[^2]) is not Doc c || c.Deleted)
+        {
+            return Results.NotFound();
+        }
+        var o = new JsonObject();
+        foreach (var item in (Json.Get(c.Body, "items") as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+        {
+            if (LinkKey(item) is string key && Db.FindAnywhere("trail", Json.Str(item, "id")) is Doc e && !e.Deleted)
+            {
+                ((o[key + "s"] ??= new JsonArray()) as JsonArray).Add(e.Body.DeepClone());
+            }
+        }
+        return Ok(o);
+    }
 
     /// <summary>The page (from 1) of the given size, when both are asked for.</summary>
     static IEnumerable<JsonObject> Page(Req r, IEnumerable<JsonObject> all) =>

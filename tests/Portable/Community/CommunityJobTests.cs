@@ -89,18 +89,21 @@ public class CommunityJobTests
     }
 
     [Fact]
-    public async Task TheCommunityFeedListsARidersPostWithTheCollectionItShares()
+    public async Task TheCommunityFeedListsARidersPostWithTheCollectionItSharesAndItsContents()
     {
         var trail = AppConfig.Settings.TrailApiBaseUrl;
         try
         {
             var signIn = await StartBackend();
             var rider = await signIn("rider@example.com");
-            var collection = new Collection { Guid = Guid.NewGuid(), Name = "Lake loop", Items = new List<CollectionItem>() };
+            var beach = new Collection { Guid = Guid.NewGuid(), Name = "Beach", Items = new List<CollectionItem>() };
+            var collection = new Collection { Guid = Guid.NewGuid(), Name = "Lake loop", Items = new List<CollectionItem> { new() { Id = beach.Guid, EntityType = EntityType.Collection } } };
+            await new CollectionServiceClient(null, null, rider).Create(beach);
             await new CollectionServiceClient(null, null, rider).Create(collection);
+            var postId = Guid.NewGuid();
             await Community(rider).CreateUserCommunityItem(new CommunityItemDto
             {
-                Id = Guid.NewGuid(), Name = "Ride with us", Description = "Sunday morning",
+                Id = postId, Name = "Ride with us", Description = "Sunday morning",
                 LinkedItem = new CommunityLinkedItemDto { Id = collection.Guid, EntityType = EntityType.Collection },
             });
 
@@ -110,6 +113,7 @@ public class CommunityJobTests
             Assert.Equal(("Ride with us", "Sunday morning", "rider@example.com"), (item.Name, item.Description, item.ActivityFeedItem.SharedByName));
             Assert.Equal((collection.Guid, "Lake loop"), (item.Model.Guid, item.Model.Name));
             Assert.Empty(await Community(rider).GetActivityFeedItems(new ExploreFilterSet(), 2));
+            Assert.Equal(beach.Guid, Assert.Single(await Community(rider).GetCollectionContent(postId, null, collection.Guid)).Guid);
         }
         finally
         {
