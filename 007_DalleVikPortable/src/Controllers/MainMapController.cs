@@ -12,6 +12,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.PageModels.MapTab.MapPlugins;
+using DalleVik.Portable.Pages;
 using DalleVik.Portable.Pages.MapTab;
 
 namespace DalleVik.Portable.Controllers
@@ -181,7 +182,7 @@ namespace DalleVik.Portable.Controllers
                 VehicleMapPlugin.SelectVehicle(vehicle);
             
             if (vehicle?.GetLastRecordedLocationIfExists() != null)
-                DrawerMapPlugin.ShowDrawer(typeof(VehicleLocationDrawerViewModel), vehicle, addDrawerAsChild: false);
+                DrawerMapPlugin.ShowDrawer(typeof(VehicleLocationDrawerViewModel), vehicle, addAsChild: false);
         }
         
         public void StopZoomToVehicle()
@@ -272,6 +273,8 @@ namespace DalleVik.Portable.Controllers
 
             if (showDebugInfo) Log("\n\nShow And Initialize Map ... released map lock and returning ...");
         }
+
+        private void Log(string message) => this.Log().Debug(message);
 
         private void MapPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

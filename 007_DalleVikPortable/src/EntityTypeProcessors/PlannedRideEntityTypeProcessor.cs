@@ -1,6 +1,7 @@
 using System;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.PageModels;
 
 namespace DalleVik.Portable.EntityTypeProcessors

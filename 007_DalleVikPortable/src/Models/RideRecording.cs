@@ -7,7 +7,17 @@ namespace DalleVik.Portable.Models {
   using Newtonsoft.Json;
   using Splat;
 
-  public class RideRecording : ModelWithLocation, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
+  public class RideRecording : ModelWithLocation, IShareableModel, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
+    public ShareRequest ToShareRequest() => new ShareRequest
+    {
+        Channel = Services.Share.ExternalShareService.Channel,
+        Campaign = Services.Share.ExternalShareService.Sharingv1,
+        Tags = Services.Share.ExternalShareService.StandardTags,
+        Title = Name,
+        PublicDisplayTitle = Name,
+        SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.TrackedRide } }
+    };
+
     public RideRecording ()
     {
       this.RideEventTimestamps = new List<Tuple<RideEvent, DateTime>> ();

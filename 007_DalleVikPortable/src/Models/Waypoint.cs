@@ -6,8 +6,18 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
+	public class Waypoint : ModelWithLocation, IShareableModel, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
 	{
+		public ShareRequest ToShareRequest() => new ShareRequest
+		{
+			Channel = Services.Share.ExternalShareService.Channel,
+			Campaign = Services.Share.ExternalShareService.Sharingv1,
+			Tags = Services.Share.ExternalShareService.StandardTags,
+			Title = Name,
+			PublicDisplayTitle = Name,
+			SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.Waypoint } }
+		};
+
 		public Waypoint()
 		{
 			// Starts empty so ImageFile reads null instead of throwing.

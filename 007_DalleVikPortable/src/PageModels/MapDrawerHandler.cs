@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using Splat;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -248,6 +248,13 @@ namespace DalleVik.Portable.PageModels
             return pageType;
         }
 
+        public static void OnNavigatedToExceptionCheck(Task complete, Type viewModelType)
+        {
+            if (complete.Exception != null)
+                LogHost.Default.Warn($"OnNavigatedTo of {viewModelType?.Name} failed");
+            OnNavigatedToExceptionCheck(complete);
+        }
+
         public static void OnNavigatedToExceptionCheck(Task complete)
         {
             // Exception is null when the task ran to completion or was cancelled, so neither case

@@ -13,6 +13,7 @@ using Xamarin.Forms;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Services;
+using Splat;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Synchronizer2;
 using DalleVik.Portable.Common.Events;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Splat;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;

@@ -26,6 +26,8 @@ namespace DalleVik.Portable.PageModels
         protected LayerSelector layerSelector;
         #endregion
 
+        public MapOverlay SwitchableOverlay => switchableOverlay;
+
         public PopularityHeatMapPlugin(IConfigurationService configurationService, IRideTypeService rideTypeService)
         {
             this.configurationService = configurationService;

@@ -42,7 +42,7 @@ namespace DalleVik.Portable.PageModels
         /// Read-through value. This class raises no change notification for it, so a change made by
         /// the service reaches the binding only if something else raises it.
         /// </summary>
-        public Models.AppSku CurrentRideType { get => rideTypeService.CurrentRideType; }
+        public AppSku CurrentRideType { get => rideTypeService.CurrentRideType; }
 
         private CommandEx updateCurrentRideTypeCommand;
         /// <summary>
@@ -54,8 +54,8 @@ namespace DalleVik.Portable.PageModels
                 updateCurrentRideTypeCommand ??
                 (updateCurrentRideTypeCommand = new CommandEx(async (obj) =>
                 {
-                    // The command parameter must be a Models.AppSku, or this cast fails.
-                    await rideTypeService.UpdateCurrentRideType((Models.AppSku)obj);
+                    // The command parameter must be a AppSku, or this cast fails.
+                    await rideTypeService.UpdateCurrentRideType((AppSku)obj);
                 }));
         }
 

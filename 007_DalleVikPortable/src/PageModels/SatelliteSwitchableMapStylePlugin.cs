@@ -51,6 +51,8 @@ namespace DalleVik.Portable.PageModels {
         }
 
         public int GroupSection => 1;
+
+        public MapOverlay SwitchableOverlay => null;
         
         #endregion // IMapPluginWithMapLayersSwitch
 

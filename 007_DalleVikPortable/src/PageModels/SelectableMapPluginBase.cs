@@ -11,6 +11,7 @@ using DalleVik.Portable.Models.V2;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Services;
+using Splat;
 
 namespace DalleVik.Portable.PageModels
 {

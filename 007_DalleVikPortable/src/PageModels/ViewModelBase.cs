@@ -74,7 +74,7 @@ namespace DalleVik.Portable.PageModels
         public object Parameter
         {
             get { return _parameter; }
-            private set
+            internal set
             {
                 if (Equals(_parameter, value))
                 {

@@ -5,7 +5,6 @@ using DalleVik.Portable.Controls;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
-using FontWeight = DalleVik.Portable.Controls.FontWeight;
 using HorizontalAlignment = Xamarin.Forms.TextAlignment;
 
 namespace DalleVik.Portable.Pages

@@ -10,6 +10,8 @@ namespace DalleVik.Portable
         Type GetMapDrawerType(EntityType entityType);
         Type GetMapDrawerType(ModelBase model);
         string GetOverlayName(EntityType entityType);
+        string GetIconName(EntityType entityType);
+        string GetMarketingName(EntityType entityType);
         ActivityListItem CreateChildActivityListItemFromModel(ActivityListItem parent, ModelBase childModel);
     }
 }
