@@ -17,6 +17,16 @@ namespace DalleVik.Portable.Models
     {
         private List<ObservableCollection<T>> sources;
 
+        public MultiSourceObservableCollection(params ObservableCollection<T>[] sources)
+        {
+            this.sources = sources.ToList();
+            foreach (var source in this.sources)
+            {
+                AddAndOrUpdateItems(source.ToList());
+                source.CollectionChanged += Source_CollectionChanged;
+            }
+        }
+
 		private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)

@@ -250,7 +250,7 @@ namespace DalleVik.Portable.PageModels
             if (preview != null)
             {
                 eventHub.Publish(new EntitySelectedMessage(preview.CopyId.ToString(), nameof(PlannedRide), true));
-                eventHub.Publish(new ShowMapDrawerMessage(type: typeof(PlannedRideDrawerViewModel), parameter: preview.CopyId));
+                eventHub.Publish(new ShowMapDrawerMessage(drawerType: typeof(PlannedRideDrawerViewModel), drawerNavigationParameter: preview.CopyId));
             }
         }
 
@@ -283,7 +283,7 @@ namespace DalleVik.Portable.PageModels
             var arguments = new PlannedRideStopViewModelArguments { RouteStop = selectedStop, Model = wpModel };
 
             // The ride is passed as the parent entity of the stop drawer.
-            eventHub.Publish(new ShowMapDrawerMessage(type: typeof(PlannedRideStopDrawerViewModel), parameter: new ShowNavigationDrawerArguments(arguments, PlannedRide), true));
+            eventHub.Publish(new ShowMapDrawerMessage(drawerType: typeof(PlannedRideStopDrawerViewModel), drawerNavigationParameter: new ShowNavigationDrawerArguments(arguments, PlannedRide), true));
         });
 
         protected void SetPlannedRideShowMoreMenuCommand()
@@ -516,7 +516,7 @@ namespace DalleVik.Portable.PageModels
                         editingAppSku = AppSku.SNO;
 
                     await rideTypeService.UpdateCurrentRideType(editingAppSku);
-                    await navigationService.NavigateToModal<RidePlanningMapPageModel>(new RidePlanningModelArguments(appSku: editingAppSku), true);
+                    await navigationService.NavigateToModal<RidePlanningMapPageModel>(new RidePlanningModelArguments(rideType: editingAppSku), true);
                 }
                 else
                 {

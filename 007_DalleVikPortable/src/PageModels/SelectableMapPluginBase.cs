@@ -384,7 +384,7 @@ namespace DalleVik.Portable.PageModels
         /// Because this is async void, callers cannot await it, and the entity lookup may finish
         /// after the call returns.
         /// </summary>
-        protected async void OnEntitySelected(string overlayName, bool locateEntityOnMap, string entityGuid, T model)
+        protected async void OnEntitySelected(string overlayName, bool locateEntityOnMap, string entityGuid, T model = default)
         {
             if (this.IsThisPluginOverlay(overlayName))
             {

@@ -121,7 +121,7 @@ namespace DalleVik.Portable.Pages
             // Stays visible while Submitting so the faded content still holds its layout. It is
             // hidden in Error and in any other state.
             stackLayout.SetBinding(IsVisibleProperty, nameof(RidingConditionsPopupModel.PopupState), BindingMode.Default, new SourceToTargetTypeConverter<RidingConditionsPopupState, bool>(popupState =>
-                popupState == RidingConditionsPopupState.Ask || popupState == RidingConditionsPopupState.Submitting));
+                popupState == RidingConditionsPopupState.Rating || popupState == RidingConditionsPopupState.Submitting));
 
             stackLayout.Children.Add(CreateSetLocationButton());
 

@@ -55,10 +55,10 @@ namespace DalleVik.Portable.Pages
 
             // Opacity is used instead of IsVisible, so the rating layout keeps its space. The grid
             // cell then stays the same size while the spinner or the error view shows over it.
-            innerLayout.SetBinding(OpacityProperty, "PopupState", converter: new SourceToTargetTypeConverter<RidingConditionsPopupState, int>(state => state == RidingConditionsPopupState.Ready ? 1 : 0));
+            innerLayout.SetBinding(OpacityProperty, "PopupState", converter: new SourceToTargetTypeConverter<RidingConditionsPopupState, int>(state => state == RidingConditionsPopupState.Rating ? 1 : 0));
 
             // All three children share the single cell and overlap. PopupState decides which one
-            // shows: Ready shows the form, Submitting the spinner, Error the message.
+            // shows: Rating shows the form, Submitting the spinner, Error the message.
             var innerLayoutGrid = new Grid
             {
                 BackgroundColor = ColorPalette.LightBackground,
