@@ -5,6 +5,7 @@ using DalleVik.Droid.CustomRenderers;
 using DalleVik.Portable;
 using DalleVik.Portable.Controls;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
