@@ -87,6 +87,12 @@ namespace DalleVik.Portable
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, item, index));
         }
 
+        public void Refresh(IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+                Refresh(item);
+        }
+
         void RaiseReset()
         {
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));

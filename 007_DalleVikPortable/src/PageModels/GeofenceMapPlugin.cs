@@ -101,7 +101,7 @@ namespace DalleVik.Portable.PageModels
 
             await EnableSelection(Models, RootLayerName);
             // Restores the persisted switch state under the IsAreasLayerEnabled configuration key.
-            await this.EnablePersistedShowOnMap(configurationService, nameof(configurationService.IsAreasLayerEnabled));
+            await this.EnablePersistedShowOnMap(configurationService, "IsAreasLayerEnabled");
             SubscribeToSharedEntityMessages();
             overlay = new VectorMapOverlay
             {

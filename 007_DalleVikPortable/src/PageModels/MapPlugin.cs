@@ -102,6 +102,15 @@ namespace DalleVik.Portable.PageModels
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value))
+                return false;
+            field = value;
+            RaisePropertyChanged(propertyName);
+            return true;
+        }
+
         public virtual bool IsEnabled { get; } = true;
     }
 }

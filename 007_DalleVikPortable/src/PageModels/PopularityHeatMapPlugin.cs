@@ -107,7 +107,7 @@ namespace DalleVik.Portable.PageModels
 
             // The setting name is passed through nameof, so renaming the property keeps the
             // persisted key in step.
-            await this.EnablePersistedShowOnMap(configurationService, nameof(IConfigurationService.ConfigurationSettings.IsHeatMapLayerEnabled));
+            await this.EnablePersistedShowOnMap(configurationService, "IsHeatMapLayerEnabled");
         }
 
         public event SwitchChangedEventHandler SwitchOnChanged;

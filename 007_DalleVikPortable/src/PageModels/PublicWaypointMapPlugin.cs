@@ -88,7 +88,7 @@ namespace DalleVik.Portable.PageModels
             // publicWaypoints is the collection this overlay draws from; OnCameraMoved replaces
             // its contents.
             await this.EnableSelection(publicWaypoints, PublicWaypointLayerSelector);
-            await this.EnablePersistedShowOnMap(configurationService, nameof(IConfigurationService.ConfigurationSettings.IsPublicWaypointsLayerEnabled));
+            await this.EnablePersistedShowOnMap(configurationService, "IsPublicWaypointsLayerEnabled");
             map.PropertyChanged += Map_PropertyChanged;
             rideTypeService.RideTypeChanged += RideTypeService_RideTypeChanged;
 
@@ -139,7 +139,7 @@ namespace DalleVik.Portable.PageModels
             // The type is stored under "type" alongside the colour field name for the map layers
             // to read.
             feature.StringAttributes[EntityTypeField] = entity.ToMapboxType();
-            return Task.FromResult(new[] { feature }.AsEnumerable());
+            return Task.FromResult(new MapFeature[] { feature }.AsEnumerable());
         }
 
         protected override void LocateMyEntity(PublicWaypoint entity)

@@ -62,7 +62,7 @@ namespace DalleVik.Portable.PageModels
             // layer and are turned into entities by ParseBakedData.
             var locatorPinLayerSelector = new[]{ RootLayerName };
             await this.EnableSelection(null, locatorPinLayerSelector);
-            await this.EnablePersistedShowOnMap(configurationService, nameof(IConfigurationService.ConfigurationSettings.IsRideAreasLayerEnabled));
+            await this.EnablePersistedShowOnMap(configurationService, "IsRideAreasLayerEnabled");
         }
 
         public override Task ShowDrawer(object parameter)
@@ -97,7 +97,7 @@ namespace DalleVik.Portable.PageModels
         {
             var feature = new PointFeature(entity.GuidKey);
             feature.Coordinate = entity.GeoCoordinate;
-            return Task.FromResult(new[] { feature }.AsEnumerable());
+            return Task.FromResult(new MapFeature[] { feature }.AsEnumerable());
         }
 
         protected override bool OnBakedFeatureSelectedFromMap(string guidKey, MapFeature feature)

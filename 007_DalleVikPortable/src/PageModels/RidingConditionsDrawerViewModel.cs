@@ -195,7 +195,7 @@ namespace DalleVik.Portable.PageModels
             if (profile == null)
             {
                 this.Log().Warn("Could not submit abuse report -- RidingConditionsDrawerViewModel.ReportTrailConditionAbuse");
-                throw new DalleVikException("Could not submit abuse report.", null);
+                throw new DalleVikException("Could not submit abuse report.");
             }
 
             // This rider's id goes onto the report before it is sent to the service.

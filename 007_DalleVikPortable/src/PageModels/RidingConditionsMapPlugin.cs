@@ -119,7 +119,7 @@ namespace DalleVik.Portable.PageModels {
             await base.Initialize(map);
 
             await this.EnableSelection(this.conditions, new string[] { RootLayerName });
-            await this.EnablePersistedShowOnMap(this.configurationService, nameof(this.configurationService.IsRidingConditionsLayerEnabled));
+            await this.EnablePersistedShowOnMap(this.configurationService, "IsRidingConditionsLayerEnabled");
             // Seeds the slider value from the service's lifespan in hours;
             // SnowConditionChangedMessage refreshes it later.
             this.MenuItemExtraValue = this.conditionsService.ReportLifespanInHours;
@@ -297,7 +297,7 @@ namespace DalleVik.Portable.PageModels {
         private void TurnOnRidingConditionsLayerOnSubmission(RidingConditionsFeedbackMessage msg) {
             // Only a Submitted feedback turns the layer on; other feedback types never turn it
             // off.
-            if (msg.FeedbackType == FeedbackType.Submitted) {
+            if (msg.FeedbackType == RidingConditonsFeedbackPopupType.ReportSubmitSuccess) {
                 this.SwitchOn = true;
             }
         }

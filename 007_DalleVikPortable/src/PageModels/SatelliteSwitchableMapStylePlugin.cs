@@ -59,7 +59,7 @@ namespace DalleVik.Portable.PageModels {
         public override async Task Initialize(MapViewModel map) {
             // The saved switch state is applied before base.Initialize runs, the reverse of the
             // order RidingConditionsMapPlugin uses.
-            await EnablePersistedShowOnMap(this.configurationService, nameof(this.configurationService.IsSatelliteLayerEnabled));
+            await this.EnablePersistedShowOnMap(this.configurationService, "IsSatelliteLayerEnabled");
             await base.Initialize(map);
             
         }
