@@ -365,7 +365,7 @@ namespace DalleVik.Portable.PageModels
                     try
                     {
                         var url = parameter as string;
-                        await NavigateToExternalUri(url);
+                        NavigateToExternalUri(url);
                     }
                     catch (Exception e)
                     {
@@ -617,7 +617,7 @@ namespace DalleVik.Portable.PageModels
             if (ActivityListItem.EntityType == EntityType.Event)
             {
                 // The edit page gets Clone() of the event, not the instance this drawer displays.
-                var communityEventNotPartOfADayPlan = new CreateEventArguments(((Event)ActivityListItem.Model).Clone(), editMode: true);
+                var communityEventNotPartOfADayPlan = new CreateEventArguments(((Event)ActivityListItem.Model).Clone(), isEditing: true);
 
                 //move to create event page
                 await navigationService.NavigateToModal<CreateEventInfoPageModel>(communityEventNotPartOfADayPlan, true);
@@ -626,7 +626,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // navigate to preview page
                 await navigationService.NavigateToModal<CommunityPreviewPostPageModel>(
-                    new CommunityPreviewPostPageModelArguments(ActivityListItem, editMode: true), true);
+                    new CommunityPreviewPostPageModelArguments(ActivityListItem, true), true);
             }
         }
 
@@ -697,7 +697,7 @@ namespace DalleVik.Portable.PageModels
                     {
                         // This runs whether or not the deletion succeeded. It has its own try so a
                         // sync failure cannot stop the drawer from closing.
-                        await synchronizer.Synchronize<Event>(eventToDelete.Guid, type:SyncType.CVC);
+                        await synchronizer.Synchronize<Event>(eventToDelete.Guid, syncType:SyncType.CVC);
                     }
                     catch (Exception e)
                     {
