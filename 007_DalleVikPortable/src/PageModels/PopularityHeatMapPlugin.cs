@@ -26,6 +26,8 @@ namespace DalleVik.Portable.PageModels
         protected LayerSelector layerSelector;
         #endregion
 
+        public MapOverlay SwitchableOverlay => switchableOverlay;
+
         public PopularityHeatMapPlugin(IConfigurationService configurationService, IRideTypeService rideTypeService)
         {
             this.configurationService = configurationService;
@@ -105,7 +107,7 @@ namespace DalleVik.Portable.PageModels
 
             // The setting name is passed through nameof, so renaming the property keeps the
             // persisted key in step.
-            await this.EnablePersistedShowOnMap(configurationService, nameof(IConfigurationService.ConfigurationSettings.IsHeatMapLayerEnabled));
+            await this.EnablePersistedShowOnMap(configurationService, "IsHeatMapLayerEnabled");
         }
 
         public event SwitchChangedEventHandler SwitchOnChanged;
