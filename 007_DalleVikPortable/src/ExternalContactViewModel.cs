@@ -2,13 +2,9 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
-using DalleVik.Portable.Common.Constants;
-using DalleVik.Portable.Common.Messages;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.MemberProfile;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
-using DalleVik.Portable.Helpers;
 using System.Reactive.Linq;
 using DalleVik.Portable.Services.GroupRide;
 using System.Collections.Generic;
@@ -129,7 +125,7 @@ namespace DalleVik.Portable
                 string phoneNumber = Regex.Replace(ExternalContactModel.Phone, @"[^\d]", string.Empty);
                 // For example, "+49 (89) 123-45" becomes "tel:498912345".
                 string phoneString = $"tel:{phoneNumber}";
-                return new CommandEx(async () => { await NavigateToExternalUri(phoneString); });
+                return new CommandEx(async () => { NavigateToExternalUri(phoneString); });
 			}
 		}
 
@@ -214,7 +210,7 @@ namespace DalleVik.Portable
 					{
 						{ "URL", url }
 					});
-					await NavigateToExternalUri(url);
+					NavigateToExternalUri(url);
 				});
 			}
 		}

@@ -30,6 +30,8 @@ namespace DalleVik.Portable
 
         public static string GetLegalFileName(this string fileName) => FileHelpers.GetLegalFileName(fileName);
 
+        public static string SplitCamelCase(this string text) => text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, "(?<=[a-z0-9])(?=[A-Z])", " ");
+
         public static string RemoveNonLatinCharacters(this string text)
         {
             return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, @"[^\u0000-\u024F]", string.Empty);

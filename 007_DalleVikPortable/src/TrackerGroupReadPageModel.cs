@@ -10,7 +10,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Common;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
@@ -461,7 +460,7 @@ namespace DalleVik.Portable
                 dialogService.ShowLoading(StringResources.GroupRideJoiningGroupMessage);
                 var result = await groupRideService.JoinGroup(Group.Group, passcode);
 
-                if (result == JoinGroupResult.Ok)
+                if (result == JoinGroupResult.Joined)
                 {
                     Group.IsSharingLocation = true;
                     // When the group ride is already enabled the spinner is hidden now. Otherwise

@@ -199,6 +199,18 @@ namespace DalleVik.Portable.Models
         public bool ShouldPromptForIosRideTrackingIssue { get => _shouldPromptForIosRideTrackingIssue; set => Set(ref _shouldPromptForIosRideTrackingIssue, value); }
         DateTime _pointOfInterestLastUpdatedDate;
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
+        bool _isTrackerOn;
+        public bool IsTrackerOn { get => _isTrackerOn; set => Set(ref _isTrackerOn, value); }
+        GroupRide.Group _activeGroup;
+        public GroupRide.Group ActiveGroup { get => _activeGroup; set => Set(ref _activeGroup, value); }
+        Guid? _pendingTrackerInviteCode;
+        public Guid? PendingTrackerInviteCode { get => _pendingTrackerInviteCode; set => Set(ref _pendingTrackerInviteCode, value); }
+        Guid? _pendingTrackerGroupToJoin;
+        public Guid? PendingTrackerGroupToJoin { get => _pendingTrackerGroupToJoin; set => Set(ref _pendingTrackerGroupToJoin, value); }
+        DateTime? _sessionLastStartedTimeStamp;
+        public DateTime? SessionLastStartedTimeStamp { get => _sessionLastStartedTimeStamp; set => Set(ref _sessionLastStartedTimeStamp, value); }
+        double _appForegroundTimeSeconds;
+        public double AppForegroundTimeSeconds { get => _appForegroundTimeSeconds; set => Set(ref _appForegroundTimeSeconds, value); }
 
 
         public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);

@@ -89,6 +89,8 @@ namespace DalleVik.Portable.Models
         [JsonIgnore]
         public bool IsChanged { get; set; }
 
+        public void PopulateWithGeneratedData() => ModelMetaDataAttribute.PopulateWithGeneratedData(GetType(), this);
+
         /// <summary>
         /// Copies the base state into a clone; derived PopulateClone methods call it last.
         /// </summary>

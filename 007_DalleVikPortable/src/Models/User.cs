@@ -154,6 +154,8 @@ namespace DalleVik.Portable.Models
 		public List<GroupRide.Group> Groups { get; set; }
 		public List<Notifications.ProfileNotificationSettings> Settings { get; set; }
 		public EntityColor ProfileColor { get; set; }
+		[JsonIgnore]
+		public GroupRideLeaderStatus TrackerFollowing { get; } = new GroupRideLeaderStatus(Services.GroupRide.GroupRideServiceBase.MaxLeaderHistory);
 
 		/// <summary>
 		/// The rider profile fields kept on the user, as a profile (a new copy on each read).

@@ -9,6 +9,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.GroupRide;
+using Group = DalleVik.Portable.Models.GroupRide.Group;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -47,7 +47,7 @@ namespace DalleVik.Portable.Pages
                 fontSize = FontHelper.Small;
             }
 
-            SetBinding(TitleProperty, nameof(PageModel.Title));
+            this.SetBinding(TitleProperty, nameof(TrackerGroupEditPageModel.Title));
 
             // The passcode row and the table height are fixed when the content is built, so
             // toggling the passcode requirement rebuilds the whole page. Entered values survive
@@ -125,7 +125,7 @@ namespace DalleVik.Portable.Pages
             behavior.SetBinding(EventToCommandBehavior.CommandProperty, nameof(TrackerGroupEditPageModel.ValidateNameCommand));
             nameCell.Behaviors.Add(behavior);
 
-            var visibleNearbyCell = new ProfileInputCell(switchWidth: 100)
+            var visibleNearbyCell = new ProfileInputCell(100)
             {
                 AutomationSuffix = "VisibleNearby",
                 Title = StringResources.GroupVisibleToNearbyRiders,
@@ -144,7 +144,7 @@ namespace DalleVik.Portable.Pages
                 new ReverseBooleanConverter());
             visibleNearbyCell.Behaviors.Add(new LandscapeNotchSafeAreaToPaddingEffectBehavior());
 
-            var passwordRequiredCell = new ProfileInputCell(switchWidth: 100)
+            var passwordRequiredCell = new ProfileInputCell(100)
             {
                 AutomationSuffix = "PasscodeRequired",
                 Title = StringResources.TrackerGroupEditPasscodeRequired,

@@ -84,7 +84,7 @@ namespace DalleVik.Portable.Services
                     {
                         this.distance = value;
                         this.IsChanged = true;
-                        this.RaisePropertyChanged(FakeBuddyInfoPropertyNames.Distance);
+                        this.RaisePropertyChanged(nameof(Distance));
                     }
                 }
             }
@@ -103,7 +103,7 @@ namespace DalleVik.Portable.Services
                     {
                         this.headingVariation = value;
                         this.IsChanged = true;
-                        this.RaisePropertyChanged(FakeBuddyInfoPropertyNames.HeadingVariation);
+                        this.RaisePropertyChanged(nameof(HeadingVariation));
                     }
                 }
             }

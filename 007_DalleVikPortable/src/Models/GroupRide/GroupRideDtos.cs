@@ -138,6 +138,11 @@ namespace DalleVik.Portable.Models.GroupRide
 
     public static class GroupStatusUpdateExtensions
     {
+        public static List<TimeStampedPositionDto> ToPositions(this IEnumerable<TimeStampedPosition> positions)
+        {
+            return positions?.Select(p => new TimeStampedPositionDto { Latitude = p.Latitude, Longitude = p.Longitude, Time = p.Time }).ToList() ?? new List<TimeStampedPositionDto>();
+        }
+
         /// <summary>Puts the other riders' updates into the rider's own status as its nearby riders.</summary>
         public static GroupRideStatus ToGroupRideStatus(this IEnumerable<GroupStatusUpdate> updates, GroupRideStatus status)
         {

@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows.Input;
 using DalleVik.Portable.Models.GroupRide;
 using ISGroupRideDeviceListViewModel =
-    DalleVik.Portable.PageModels.GroupRide.ISelectableGroupRideDeviceListViewModel;
+    DalleVik.Portable.PageModels.ISelectableGroupRideDeviceListViewModel;
 using ISGroupRideDeviceItemViewModel =
-    DalleVik.Portable.PageModels.GroupRide.ISelectableGroupRideDeviceItemViewModel;
+    DalleVik.Portable.PageModels.ISelectableGroupRideDeviceItemViewModel;
 
 
 namespace DalleVik.Portable.PageModels.GroupRide

@@ -593,7 +593,7 @@ namespace DalleVik.Portable.Services.GroupRide
                 group.Passcode = passcode;
                 var result = await groupRideServiceClient.JoinGroup(group);
 
-                if (result == JoinGroupResult.Successful)
+                if (result == JoinGroupResult.Joined)
                 {
                     // A successful join makes the group active and starts group ride as visible.
                     await this.SetActiveGroup(group, true);
@@ -652,7 +652,7 @@ namespace DalleVik.Portable.Services.GroupRide
             {
                 var creationResult = await groupRideServiceClient.CreateGroup(group, token);
 
-                if (creationResult == CreateGroupResult.Successful)
+                if (creationResult == CreateGroupResult.Created)
                 {
                     // The join result is ignored; the caller only sees whether creation succeeded.
                     await this.JoinGroup(group, group.Passcode);
@@ -1380,7 +1380,7 @@ namespace DalleVik.Portable.Services.GroupRide
             // looked up again on the next call.
             if (this.deviceId is null)
             {
-                this.deviceId = this.configService.CurrentConfiguration?.DeviceGuid;
+                this.deviceId = this.configService.CurrentConfiguration?.DeviceGuid.ToString();
             }
 
             return Task.FromResult(this.deviceId);

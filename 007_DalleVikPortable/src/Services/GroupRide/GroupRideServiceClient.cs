@@ -638,7 +638,7 @@ namespace DalleVik.Portable.Services.GroupRide
                 Id = rider.Guid,
                 RiderId = rider.RiderId,
                 RiderName = rider.Handle,
-                RiderColor = rider.Color == null ? EntityColor.DefaultColor : (EntityColor)rider.Color,
+                RiderColor = rider.Color == null ? EntityColor.Blue : (EntityColor)rider.Color,
                 IsInHelpAlert = rider.IsInHelpAlert
             }).ToList();
 

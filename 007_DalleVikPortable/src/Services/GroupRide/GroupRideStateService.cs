@@ -152,7 +152,7 @@ namespace DalleVik.Portable.Services.GroupRide
 
                 if (configuration != null)
                 {
-                    this.currentDeviceId = configuration.DeviceGuid;
+                    this.currentDeviceId = configuration.DeviceGuid.ToString();
                 }
             }
 
