@@ -32,7 +32,7 @@ namespace DalleVik.Droid
 
         private GroupRideForegroundServiceBroadcastReceiver broadcastReceiver;
         private IGroupRideService groupRideService;
-        private Timer timer;
+        private System.Timers.Timer timer;
         private SafeMutex timerMutex = new SafeMutex();
 
         public GroupRideForegroundService()

@@ -113,6 +113,9 @@ namespace DalleVik.Droid
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
+			container.Register<DalleVik.Portable.Services.GroupRide.IGroupRideService, LocalServices.GroupRide.DroidGroupRideService>().AsSingleton();
+			container.Register<ILocalNotificationService, LocalServices.GroupRide.DroidLocalNotificationService>();
+			container.Register<ILifecycleService, LifecycleService>();
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
 		}

@@ -59,6 +59,20 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
             TinyIoCContainer.Current.Register<TroubleCodeService, TroubleCodeService>().AsSingleton();
             TinyIoCContainer.Current.Register<LinkReflashManager, LinkReflashManager>().AsSingleton();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideServiceClient, Services.GroupRide.GroupRideServiceClient>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
+            TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IGroupRideDisplayService, GroupRideDisplayService>().AsSingleton();
+            TinyIoCContainer.Current.Register<IForegroundTrackerService, ForegroundTrackerService>().AsSingleton();
+            TinyIoCContainer.Current.Register<IGroupListUpdater, GroupListUpdater>();
+            TinyIoCContainer.Current.Register<ISelectableGroupRideDeviceListViewModel, PageModels.GroupRide.SelectableGroupRideDeviceListViewModel>();
+            TinyIoCContainer.Current.Register<ISelectableGroupRideDeviceItemViewModel, PageModels.GroupRide.SelectableGroupRideDeviceItemViewModel>();
+            TinyIoCContainer.Current.Register<IRepository<Models.GroupRide.GroupMessage>, GroupMessageRepository>();
+            TinyIoCContainer.Current.Register<IRepository<Models.GroupRide.GroupMessageRoom>, GroupMessageRoomRepository>();
+            TinyIoCContainer.Current.Register<IRepository<Models.GroupRide.RecentGroup>, RecentGroupRepository>();
+            TinyIoCContainer.Current.Register<IGroupSummaryRepository, GroupSummaryRepository>();
+            TinyIoCContainer.Current.Register<IGroupRideDeviceProfileRepository, GroupRideDeviceProfileRepository>();
             StartRemoteOperations();
 
             // Anything logged while the main page is resolved uses the level in effect before the

@@ -732,6 +732,12 @@ namespace DalleVik.Portable {
         public static string GroupRideJoiningGroupMessage => ResourceManager.GetString("GroupRideJoiningGroupMessage", resourceCulture);
         public static string GroupRideLeaveGroupErrorTitle => ResourceManager.GetString("GroupRideLeaveGroupErrorTitle", resourceCulture);
         public static string GroupRideLeaveGroupNoConnectivityErrorMessage => ResourceManager.GetString("GroupRideLeaveGroupNoConnectivityErrorMessage", resourceCulture);
+        public static string GroupRideNotificationButtonText => ResourceManager.GetString("GroupRideNotificationButtonText", resourceCulture);
+        public static string GroupRideNotificationChannelDescription => ResourceManager.GetString("GroupRideNotificationChannelDescription", resourceCulture);
+        public static string GroupRideNotificationChannelTitle => ResourceManager.GetString("GroupRideNotificationChannelTitle", resourceCulture);
+        public static string GroupRideNotificationManyRidersContext => ResourceManager.GetString("GroupRideNotificationManyRidersContext", resourceCulture);
+        public static string GroupRideNotificationOneRiderContext => ResourceManager.GetString("GroupRideNotificationOneRiderContext", resourceCulture);
+        public static string GroupRideNotificationTitle => ResourceManager.GetString("GroupRideNotificationTitle", resourceCulture);
         public static string GroupRidePageModelJoinedGroups => ResourceManager.GetString("GroupRidePageModelJoinedGroups", resourceCulture);
         public static string GroupRidePageModelNearbyGroups => ResourceManager.GetString("GroupRidePageModelNearbyGroups", resourceCulture);
         public static string GroupRidePageModelNoJoinedGroups => ResourceManager.GetString("GroupRidePageModelNoJoinedGroups", resourceCulture);
