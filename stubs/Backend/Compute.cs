@@ -30,6 +30,10 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/group-ride/group/*/member", false, Join),
+        ("POST", "trail/group-ride/messages", false, Send),
+        ("DELETE", "trail/group-ride/group/*/member", false, r => Db.Find("#" + r.Full, r.User + "@") is Doc m && !m.Deleted
+            && Db.Delete(m, null) != null ? Results.NoContent() : Results.NotFound()),
         ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
         ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
@@ -239,6 +243,39 @@ static class Compute
         ratings["myRating"] = (int?)Json.Num(mine, "rating") ?? 0;
         content["myLikeType"] = Json.Str(mine, "like");
         return Ok(content);
+    }
+
+    /// <summary>Joins the caller to a group: a private one asks for its passcode, or its id as the invitation code.</summary>
+    static IResult Join(Req r)
+    {
+        var body = r.Body as JsonObject ?? new JsonObject();
+        if (Db.Find("trail/group-ride/group", r.Segs[2]) is not Doc g || g.Deleted)
+        {
+            return Results.NotFound();
+        }
+        if (Json.Str(g.Body, "isPrivate") == "true" && Json.Str(g.Body, "passcode") != Json.Str(body, "passcode")
+            && !string.Equals(Json.Str(body, "invideCode"), g.Id, StringComparison.OrdinalIgnoreCase))
+        {
+            return Results.Unauthorized();
+        }
+        Db.Put("#" + r.Full, r.User + "@", body, r.User);
+        return Results.NoContent();
+    }
+
+    /// <summary>Keeps each message the app sends as one message of its group's room, from the sending device.</summary>
+    static IResult Send(Req r)
+    {
+        var body = r.Body as JsonObject;
+        foreach (var m in (Json.Get(body, "messages") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(m => m.DeepClone().AsObject()))
+        {
+            m["groupId"] = Json.Str(body, "groupdId");
+            m["fromSenderId"] = Json.Str(body, "deviceId");
+            m["lat"] = Json.Num(m, "latitude") ?? 0;
+            m["lon"] = Json.Num(m, "longitude") ?? 0;
+            m["receivedAt"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            Db.Put("trail/group-ride/messages", Json.Str(m, "messageId") ?? Guid.NewGuid().ToString(), m, r.User);
+        }
+        return Results.NoContent();
     }
 
     static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted

@@ -201,6 +201,8 @@ namespace DalleVik.Portable.Models
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
         bool _isTrackerOn;
         public bool IsTrackerOn { get => _isTrackerOn; set => Set(ref _isTrackerOn, value); }
+        bool _isHelpActivated;
+        public bool IsHelpActivated { get => _isHelpActivated; set => Set(ref _isHelpActivated, value); }
         GroupRide.Group _activeGroup;
         public GroupRide.Group ActiveGroup { get => _activeGroup; set => Set(ref _activeGroup, value); }
         Guid? _pendingTrackerInviteCode;
