@@ -309,6 +309,10 @@ namespace DalleVik.Portable
             }
         }
 
+        public Xamarin.Forms.Color CellHeaderBackground { get; set; }
+
+        public double TrackersHeightRequest => (AllTrackers?.Sum(g => g.Count + 1) ?? 0) * 44;
+
         public ObservableCollection<GroupedMembers> AllTrackers
         {
             get { return allTrackers; }
