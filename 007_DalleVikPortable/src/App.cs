@@ -73,6 +73,11 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IRepository<Models.GroupRide.RecentGroup>, RecentGroupRepository>();
             TinyIoCContainer.Current.Register<IGroupSummaryRepository, GroupSummaryRepository>();
             TinyIoCContainer.Current.Register<IGroupRideDeviceProfileRepository, GroupRideDeviceProfileRepository>();
+            TinyIoCContainer.Current.Register<IGroupRideDeviceRepository, GroupRideDeviceRepository>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceService, Services.GroupRide.GroupRideDeviceService>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceServiceClient, Services.GroupRide.GroupRideDeviceServiceClient>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupSummaryService, Services.GroupRide.GroupSummaryService>();
+            TinyIoCContainer.Current.Register<Services.GroupRide.IGroupSummaryServiceClient, Services.GroupRide.GroupSummaryServiceClient>();
             StartRemoteOperations();
 
             // Anything logged while the main page is resolved uses the level in effect before the
