@@ -114,6 +114,9 @@ namespace DalleVik.Droid
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
 			container.Register<RideRecordingServiceBase>((c, _) => (DroidRideRecordingService)c.Resolve<IRideRecordingService>());
+			container.Register<DalleVik.Portable.Services.GroupRide.IGroupRideService, LocalServices.GroupRide.DroidGroupRideService>().AsSingleton();
+			container.Register<ILocalNotificationService, LocalServices.GroupRide.DroidLocalNotificationService>();
+			container.Register<ILifecycleService, LifecycleService>();
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
 			container.Register<POISearchServiceBase, DroidPOISearchService>().AsSingleton();
