@@ -420,7 +420,7 @@ namespace DalleVik.Portable.Controls
             this.SetBinding(DistanceValueProperty, nameof(RecordingStateService) + "." + nameof(RecordingStateService.SelectedCurrentRide) + "." + nameof(RecordingStateService.SelectedCurrentRide.ActiveLength));
             this.SetBinding(DistanceUnitsProperty, nameof(RecordingStateService) + "." + nameof(RecordingStateService.UserPreferredUnits));
             this.SetBinding(DurationValueProperty, nameof(RecordingStateService) + "." + nameof(RecordingStateService.SelectedCurrentRide) + "." + nameof(RecordingStateService.SelectedCurrentRide.ActiveLengthTime));
-            this.SetBinding(DeviceNameProperty, nameof(RecordingStateService) + "." + nameof(RecordingStateService.SelectedCurrentRide) + "." + nameof(RecordingStateService.SelectedCurrentRide.VehicleName));
+            this.SetBinding(DeviceNameProperty, nameof(RecordingStateService) + "." + nameof(RecordingStateService.SelectedCurrentRide) + "." + nameof(ConnectedRideRecording.VehicleName));
         }
 
         /// <summary>

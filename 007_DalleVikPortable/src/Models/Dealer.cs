@@ -9,7 +9,7 @@ namespace DalleVik.Portable.Models
     /// the value is stored, IsChanged is set and that property's change is raised. Strings compare
     /// ordinally; other types use ==.
     /// </summary>
-    public class Dealer : ModelBase, INotifyPropertyChanged
+    public class Dealer : ModelWithLocation, INotifyPropertyChanged
     {
         Address address;
         string email;
@@ -140,7 +140,7 @@ namespace DalleVik.Portable.Models
         }
 
         GeoCoordinate geoCoordinate;
-        public GeoCoordinate GeoCoordinate
+        public override GeoCoordinate GeoCoordinate
         {
             get { return this.geoCoordinate; }
             set

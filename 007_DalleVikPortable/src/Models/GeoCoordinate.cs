@@ -46,6 +46,8 @@ namespace DalleVik.Portable.Models
 		/// </summary>
 		public double[] ToPositionArray () => new[] { Longitude, Latitude };
 
+		public string GetLatLongForDisplay () => string.Format ("{0:F5}, {1:F5}", Latitude, Longitude);
+
 		public static explicit operator Position(GeoCoordinate coordinate) => new Position(coordinate);
 
 		/// <summary>

@@ -74,6 +74,8 @@ namespace DalleVik.Portable.Models
 
         public virtual bool ShouldShowOnMap { get; set; }
 
+        public string ClientGuidKey { get; set; }
+
         [JsonIgnore]
         public bool ShouldTemporarilyShowOnMap { get; set; }
 

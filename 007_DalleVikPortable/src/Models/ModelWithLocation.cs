@@ -5,6 +5,6 @@ namespace DalleVik.Portable.Models
   /// </summary>
   public class ModelWithLocation : ModelBase
   {
-    public GeoCoordinate GeoCoordinate { get; set; }
+    public virtual GeoCoordinate GeoCoordinate { get; set; }
   }
 }

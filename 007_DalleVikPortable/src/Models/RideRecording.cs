@@ -256,6 +256,15 @@ namespace DalleVik.Portable.Models {
 
     public List<ImageModel> Images { get; set; } = new List<ImageModel> ();
 
+    public List<PositionDetail> PositionDetails { get; set; }
+    public double MinElevation { get; set; }
+    public double MaxElevation { get; set; }
+    public string FlyByUrl { get; set; }
+
+    public Bounds GetBounds () => PositionDetails?.Count > 0 ? new Bounds (PositionDetails) : new Bounds (GeoCoordinate, GeoCoordinate);
+
+    public Newtonsoft.Json.Linq.JObject ToGeoJson () => Newtonsoft.Json.Linq.JObject.FromObject (new RideRecordingDto (this, PositionDetails));
+
     [DebuggerBrowsable (DebuggerBrowsableState.Never)]
     private string positionsFile;
     public string PositionsFile {

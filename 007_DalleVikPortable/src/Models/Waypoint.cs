@@ -183,6 +183,10 @@ namespace DalleVik.Portable.Models
 		/// <summary>
 		/// The waypoint as a planned-ride stop; RidePlanningService.LoadModelForStop finds it again by "waypoint".
 		/// </summary>
+		public static string GetNextDefaultName (IEnumerable<Waypoint> waypoints) => StringExtensions.GenerateGenericOrdinalName ("Waypoint {0}", waypoints);
+
+		public Bounds GetBounds () => new Bounds (GeoCoordinate, GeoCoordinate);
+
 		public virtual V2.PlannedRideFeature ToPlannedRideFeature()
 		{
 			return V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, "waypoint");

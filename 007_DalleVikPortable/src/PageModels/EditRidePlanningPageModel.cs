@@ -148,7 +148,7 @@ namespace DalleVik.Portable.PageModels
         {
             if (!Model.Name.Equals(OriginalName))
             {
-                string originalId = feature != null ? feature.Properties.OriginalId : string.Empty;
+                string originalId = feature != null ? ((PlannedRideFeatureWaypointProperties)feature.Properties).OriginalId : string.Empty;
                 EditWaypointLabelMessage editWaypointLabelMessage = 
                     new EditWaypointLabelMessage(Model.Name, originalId);
                 eventHub.Publish(editWaypointLabelMessage);
@@ -168,7 +168,7 @@ namespace DalleVik.Portable.PageModels
                 {
                     // Selected entity is a point
                     feature = selectedFeature;
-                    OriginalName = feature.Properties.Name;
+                    OriginalName = ((PlannedRideFeatureWaypointProperties)feature.Properties).Name;
                     // The editor starts with the waypoint's label from the feature properties,
                     // overriding whatever name the model carried.
                     Model.Name = OriginalName;
@@ -188,7 +188,7 @@ namespace DalleVik.Portable.PageModels
             }
 
             // Selected entity is a point
-            GeoCoordinate coordinate = feature.Geometry.Coordinate;
+            GeoCoordinate coordinate = ((PlannedRidePointGeometry)feature.Geometry).Coordinate;
             GentlyPanCameraToCoordinate(coordinate);
         }
 

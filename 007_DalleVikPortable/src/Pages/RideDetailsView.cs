@@ -2,6 +2,7 @@ namespace DalleVik.Portable.Pages
 {
     using System;
     using XLabs.Platform.Device;
+    using XLabs.Forms.Controls;
     using Xamarin.Forms;
     using PageModels;
     using Models;

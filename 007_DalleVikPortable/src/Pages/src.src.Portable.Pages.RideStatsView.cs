@@ -276,6 +276,10 @@ namespace DalleVik.Portable.Pages
             return this.GetValueLabelFontSizeForCustomFont(characterCount);
         }
 
+        private double GetUnitLabelTranslationYForSystemFont(int characterCount) => -0.1 * this.GetValueLabelFontSizeForSystemFont(characterCount);
+
+        private double GetUnitLabelTranslationYForCustomFont(int characterCount) => -0.15 * this.GetValueLabelFontSizeForCustomFont(characterCount);
+
         private double GetValueLabelFontSizeForCustomFont(int characterCount)
         {
             double fontSize = FontHelper.DeviceWidthLarge;

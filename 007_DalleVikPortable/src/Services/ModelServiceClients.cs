@@ -30,6 +30,8 @@ namespace DalleVik.Portable.Services
         Task Delete(RideRecordingWithPositionDetails ride);
         Task Put(RideRecording ride, List<PositionDetail> positionDetails);
         Task Delete(RideRecording ride, List<PositionDetail> positionDetails);
+        Task<string> GetFlyBy(Guid rideGuid);
+        Task<RideRecording> AddImagesToRideByGuid(RideRecording ride, List<Guid> imageGuids);
     }
 
     /// <summary>
@@ -121,5 +123,23 @@ namespace DalleVik.Portable.Services
         public Task Delete(RideRecordingWithPositionDetails ride) => Remove($"{Route}/{ride.RideRecording.Guid}");
         public Task Put(RideRecording ride, List<PositionDetail> positionDetails) => Put($"{Route}/{ride.Guid}", new RideRecordingWithPositionDetails(ride, positionDetails));
         public Task Delete(RideRecording ride, List<PositionDetail> positionDetails) => Remove($"{Route}/{ride.Guid}");
+
+        public async Task<string> GetFlyBy(Guid rideGuid)
+        {
+            using (var response = await MakeGetRequest($"{Route}/{rideGuid}/flyby").ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.DeserializeResponse<string>().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<RideRecording> AddImagesToRideByGuid(RideRecording ride, List<Guid> imageGuids)
+        {
+            using (var response = await MakePutRequest($"{Route}/{ride.Guid}/images", imageGuids).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.DeserializeResponse<RideRecording>().ConfigureAwait(false);
+            }
+        }
     }
 }

@@ -9,7 +9,6 @@ using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.V2.PlannedRides;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services.V2;
-using IPlannedRideService = DalleVik.Portable.Services.V2.IPlannedRideService;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 using static DalleVik.Portable.TrailSystem;
@@ -34,7 +33,7 @@ namespace DalleVik.Portable.Services
     public class RidePlanningService : IRidePlanningService, INotifyPropertyChanged, IEnableLogger
     {
         private readonly IEventHub eventHubService;
-        private readonly IPlannedRideService plannedRideService;
+        private readonly V2.IPlannedRideService plannedRideService;
         private readonly IWaypointService waypointService;
         private readonly IDealerService dealerService;
         private readonly IPlaceServiceClient placeServiceClient;
@@ -65,7 +64,7 @@ namespace DalleVik.Portable.Services
         public event EventHandler<EntityColor> OnPlannedRideChangedColor;
 
         public RidePlanningService(IEventHub eventHubService,
-                                   IPlannedRideService plannedRideService,
+                                   V2.IPlannedRideService plannedRideService,
                                    IWaypointService waypointService,
                                    IDealerService dealerService,
                                    IPlaceServiceClient placeServiceClient,
@@ -419,7 +418,7 @@ namespace DalleVik.Portable.Services
                 await InProgressPlannedRide.GenerateDefaultNameAsync(plannedRideService, threadHelper);
             }
 
-            await plannedRideService.Upsert(InProgressPlannedRide, sendImmediately: true);
+            await plannedRideService.Upsert(InProgressPlannedRide);
         }
 
         public void LeaveRidePlanningMode()
