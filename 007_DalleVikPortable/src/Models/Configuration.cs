@@ -168,6 +168,24 @@ namespace DalleVik.Portable.Models
         }
 
 
+        bool _snappingToTrailsEnabled;
+        public bool SnappingToTrailsEnabled { get { return _snappingToTrailsEnabled; } set { if (this._snappingToTrailsEnabled != value) { _snappingToTrailsEnabled = value; IsChanged = true; OnPropertyChanged("SnappingToTrailsEnabled"); } } }
+
+        bool _snappingToRidesEnabled;
+        public bool SnappingToRidesEnabled { get { return _snappingToRidesEnabled; } set { if (this._snappingToRidesEnabled != value) { _snappingToRidesEnabled = value; IsChanged = true; OnPropertyChanged("SnappingToRidesEnabled"); } } }
+
+        bool _isHelpActivated;
+        public bool IsHelpActivated { get { return _isHelpActivated; } set { if (this._isHelpActivated != value) { _isHelpActivated = value; IsChanged = true; OnPropertyChanged("IsHelpActivated"); } } }
+
+        bool _isImprovedGpsFilteringOn;
+        public bool IsImprovedGpsFilteringOn { get { return _isImprovedGpsFilteringOn; } set { if (this._isImprovedGpsFilteringOn != value) { _isImprovedGpsFilteringOn = value; IsChanged = true; OnPropertyChanged("IsImprovedGpsFilteringOn"); } } }
+
+        double _improvedGpsFilteringMinimumMovementThresholdInMeters;
+        public double ImprovedGpsFilteringMinimumMovementThresholdInMeters { get { return _improvedGpsFilteringMinimumMovementThresholdInMeters; } set { if (this._improvedGpsFilteringMinimumMovementThresholdInMeters != value) { _improvedGpsFilteringMinimumMovementThresholdInMeters = value; IsChanged = true; OnPropertyChanged("ImprovedGpsFilteringMinimumMovementThresholdInMeters"); } } }
+
+        int _improvedGpsFilteringDuplicateLocationMinimum;
+        public int ImprovedGpsFilteringDuplicateLocationMinimum { get { return _improvedGpsFilteringDuplicateLocationMinimum; } set { if (this._improvedGpsFilteringDuplicateLocationMinimum != value) { _improvedGpsFilteringDuplicateLocationMinimum = value; IsChanged = true; OnPropertyChanged("ImprovedGpsFilteringDuplicateLocationMinimum"); } } }
+
         Dictionary<string, DateTime> _lastSynchronizedIndividual = new Dictionary<string, DateTime>();
         /// <summary>
         /// The last sync time of each synchronized type, by the type's full name.

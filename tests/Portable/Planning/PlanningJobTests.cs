@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading.Tasks;
+using Akavache;
+using DalleVik.Droid;
+using DalleVik.Portable;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.V2;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
+using DalleVik.Portable.Synchronizer2;
+using Xunit;
+using static DalleVik.Tests.RemoteOperations.RemoteOpsTestHost;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
+
+namespace DalleVik.Tests.Portable.Planning;
+
+/// <summary>The planning jobs against the backend stand-in; they point AppConfig's shared URLs at it, so they run with the other backend tests.</summary>
+[Collection("BackendVehiclesJobTests")]
+public class PlanningJobTests
+{
+    sealed class Localization : LocalizationServiceBase
+    {
+        public override CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
+        public override void SetLocale(CultureInfo ci) { }
+        public override string GetSupportedAppLanguage(string appLanguage, string appLanguageWithRegion) => "en";
+    }
+
+    sealed class AuthStates : IAuthStateService
+    {
+        public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
+        public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
+        public DalleVik.Portable.Models.User CurrentUser { get; set; }
+        public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
+        public Task Upsert(Action<AuthState> upsertAction) { upsertAction(CurrentAuthenticatedUser); return Task.CompletedTask; }
+        public Task<bool> Delete() => Task.FromResult(true);
+    }
+
+    /// <summary>Starts stubs/Backend on a free port, points the trail and routing APIs and sign-in at it and signs a rider in.</summary>
+    static async Task WithSignedInRider(Func<AuthStates, Task> job)
+    {
+        int port = FreePort();
+        var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}" } });
+        var root = $"http://127.0.0.1:{port}";
+        using (var http = new HttpClient())
+            for (int i = 0; ; i++)
+            {
+                try { (await http.GetAsync(root + "/oidc/.well-known/openid-configuration")).EnsureSuccessStatusCode(); break; }
+                catch (HttpRequestException) when (i < 100 && !run.IsCompleted) { await Task.Delay(100); }
+            }
+        var s = DalleVik.Portable.AppConfig.Settings;
+        var saved = (s.TrailApiBaseUrl, s.RoutingApiBaseUrl, s.Auth0DomainName);
+        (s.TrailApiBaseUrl, s.RoutingApiBaseUrl, s.Auth0DomainName) = (root + "/trail/", root + "/routing/", root.Replace("http://", "") + "/oidc");
+        try
+        {
+            var login = await new DroidOidcClient(new Localization()).LoginAsync("planner@example.com");
+            var auth = new AuthStates();
+            auth.CurrentAuthenticatedUser.LogIn(login.RefreshToken, login.AccessToken, "install");
+            await job(auth);
+        }
+        finally
+        {
+            (s.TrailApiBaseUrl, s.RoutingApiBaseUrl, s.Auth0DomainName) = saved;
+        }
+    }
+
+    /// <summary>Stands in for the held Synchronizer2.Synchronizer: a model given to it is stored at its remote source.</summary>
+    sealed class RemoteStore<TModel>(ISynchronizableSource<TModel> remote) : ISynchronizer where TModel : ISynchronizable
+    {
+        public async Task<SyncReport> Synchronize<T>(T model, SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) where T : ModelBase, ISynchronizable
+        {
+            await remote.StoreModel((TModel)(object)model);
+            return new SyncReport();
+        }
+        public Task<SyncReport> Synchronize(SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) => throw new NotSupportedException();
+        public Task<SyncReport> Synchronize<T>(Guid id, SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) where T : ModelBase, ISynchronizable => throw new NotSupportedException();
+        public Task<SyncReport> Synchronize<T>(IEnumerable<Guid> ids, SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) where T : ModelBase, ISynchronizable => throw new NotSupportedException();
+        public Task<SyncReport> Synchronize<T>(IEnumerable<T> models, SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) where T : ModelBase, ISynchronizable => throw new NotSupportedException();
+        public Task<SyncReport> Synchronize<T>(SyncType syncType = SyncType.CVC, bool syncSummaryDataOnly = false) where T : ModelBase, ISynchronizable => throw new NotSupportedException();
+        public Task<DateTime?> GetLastSynchronized<T>() where T : ModelBase, ISynchronizable => throw new NotSupportedException();
+    }
+
+    /// <summary>A ride planned with two stops and the routed segments between them is saved and reaches the rider's planned rides on the server.</summary>
+    [Fact]
+    public Task A_ride_planned_with_two_stops_is_routed_saved_and_uploaded() => WithSignedInRider(async auth =>
+    {
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var threads = new ThreadInvocationHelper();
+        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+        var configs = new ConfigurationRepository(BlobCache.InMemory);
+        await configs.Upsert(c => { });
+        var config = new ConfigurationService(configs, threads);
+        var rides = new DalleVik.Portable.Storage.V2.PlannedRideRepository(BlobCache.InMemory,
+            new DalleVik.Portable.Storage.V2.PlannedRideFileRepository(new XamarinEssentialsService()), hub, new InMemoryDataCache<PlannedRide>());
+        var client = new DalleVik.Portable.Services.V2.PlannedRideServiceClient(rides, null, auth);
+        var sync = new RemoteStore<PlannedRide>(client);
+        var rideTypes = new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub);
+        var planning = new RidePlanningService(hub, new DalleVik.Portable.Services.V2.PlannedRideService(rides, sync), null, null, null, null,
+            new RoutingServiceClient(null, auth), config, rideTypes, sync, null, auth, threads);
+
+        while (await config.GetPersistedProperty<bool>("SnappingToTrailsEnabled") == null)
+            await Task.Delay(10);
+        await planning.StartRidePlanningMode();
+        GeoCoordinate start = new GeoCoordinate(60.10, 10.10), end = new GeoCoordinate(60.20, 10.30);
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(start, name: "Trailhead"), null);
+        var routed = await planning.GetRouteFromGroundGuidance(new[] { Tuple.Create<ILatLon, ILatLon>(start, end) });
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(end, name: "Camp"), routed.SelectMany(r => r.Routes));
+        await planning.Save();
+
+        var uploaded = Assert.Single(await client.GetWithPositions());
+        Assert.Equal(planning.InProgressPlannedRide.Guid, uploaded.Guid);
+        Assert.False(string.IsNullOrWhiteSpace(uploaded.Name));
+        Assert.Equal(new[] { "Trailhead", "Camp" }, uploaded.FeatureCollection.Waypoints.Select(w => ((PlannedRideFeatureWaypointProperties)w.Properties).Name));
+        Assert.True(uploaded.FeatureCollection.Count > 3, "the routed segments between the stops are kept");
+        Assert.Equal(uploaded.Guid, Assert.Single(await rides.GetAll()).Guid);
+    });
+}
