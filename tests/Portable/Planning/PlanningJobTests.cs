@@ -121,4 +121,27 @@ public class PlanningJobTests
         Assert.True(uploaded.FeatureCollection.Count > 3, "the routed segments between the stops are kept");
         Assert.Equal(uploaded.Guid, Assert.Single(await rides.GetAll()).Guid);
     });
+
+    /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides.</summary>
+    [Fact]
+    public Task A_recorded_ride_is_processed_stored_and_uploaded() => WithSignedInRider(async auth =>
+    {
+        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+        await users.Upsert(u => u.AccessToken = auth.CurrentAuthenticatedUser.AccessToken);
+        var client = new RideServiceClient(users, null, null);
+        var rides = new RideRecordingRepository(BlobCache.InMemory);
+        var ride = new RideRecording { Guid = Guid.NewGuid(), Name = "Morning ride", TotalLengthMeters = 1200 };
+        ride.AddRideEvent(RideRecording.RideEvent.Start);
+        ride.PositionDetails = new[] { 0.5, 412, 388, 455 }.Select((e, i) => new PositionDetail { Latitude = 60 + i * 0.001, Longitude = 10, Elevation = e }).ToList();
+        new RideRecordingProcessor().ProcessInProgressRideRecording(ride);
+        ride.AddRideEvent(RideRecording.RideEvent.Stop);
+        await rides.Upsert(ride);
+
+        await new DalleVik.Portable.Sync.RideSynchronizer(rides, client).Synchronize();
+
+        var uploaded = Assert.Single(await client.Get(), r => r.RideRecording.Guid == ride.Guid).RideRecording;
+        Assert.Equal((388.0, 455.0), (uploaded.MinElevation, uploaded.MaxElevation));
+        Assert.Equal(("Morning ride", 1200.0), (uploaded.Name, uploaded.TotalLengthMeters));
+        Assert.NotNull(uploaded.StopTime);
+    });
 }
