@@ -112,6 +112,7 @@ namespace DalleVik.Droid
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
+			container.Register<ISubRideRecordingService, LocalServices.SubRideRecordingService>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();

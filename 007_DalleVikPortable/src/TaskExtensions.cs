@@ -29,6 +29,11 @@ namespace DalleVik.Portable
         }
 
         /// <summary>
+        /// Waits for the task at most the given time; true when it finished within it.
+        /// </summary>
+        public static async Task<bool> Timeout(this Task task, int milliseconds) => await Task.WhenAny(task, Task.Delay(milliseconds)) == task;
+
+        /// <summary>
         /// Awaits the task and drops any exception it ends with.
         /// </summary>
         public static async Task SwallowException(this Task task)

@@ -8,6 +8,7 @@ namespace DalleVik.Portable.Models
         NetworkConnectionNotAvailableLoggingInAsGuest,
         GPSHasNoPosition,
         GPSNeedsAccessToLocationServices,
+        LocationStale,
         DealerServiceError,
         GeofenceCannotCrossItself,
         GeofencePointLimitReached,
