@@ -112,6 +112,7 @@ namespace DalleVik.Droid
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
+			container.Register<ISubRideRecordingService, LocalServices.SubRideRecordingService>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
 			container.Register<RideRecordingServiceBase>((c, _) => (DroidRideRecordingService)c.Resolve<IRideRecordingService>());
 			container.Register<DalleVik.Portable.Services.GroupRide.IGroupRideService, LocalServices.GroupRide.DroidGroupRideService>().AsSingleton();
