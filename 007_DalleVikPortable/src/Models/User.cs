@@ -73,6 +73,8 @@ namespace DalleVik.Portable.Models
 			set { vehicles = value; }
 		}
 
+        public Guid? SelectedVehicleGuid { get; set; }
+
         ObservableCollection<Dealer> preferredDealers;
         public ObservableCollection<Dealer> PreferredDealers { get { return preferredDealers; } set { preferredDealers = value; } }
         

@@ -94,8 +94,6 @@ namespace DalleVik.Portable.Models
 		[JsonIgnore]
 		public GaugeConfiguration GaugeConfiguration { get => gaugeConfiguration; set => Set(ref gaugeConfiguration, value); }
 
-		int? IGarageable.ModelYear => int.TryParse(ModelYear, out var year) ? year : (int?)null;
-
 		ObservableCollection<MaintenanceServiceRecord> IGarageable.MaintenanceRecords
 		{
 			get => maintenanceServiceRecords;
@@ -129,8 +127,16 @@ namespace DalleVik.Portable.Models
 		public bool HasLocationError { get => hasLocationError; set => Set(ref hasLocationError, value); }
 		public IDictionary<string, object> AdditionalProperties { get => additionalProperties; set => Set(ref additionalProperties, value); }
 
+		bool? isPolarisVehicle;
+		IEnumerable<ImageWithMetaData> stockImages;
+		ObservableCollection<VehicleResource> vehicleResources;
+
+		public bool? IsPolarisVehicle { get => isPolarisVehicle; set => Set(ref isPolarisVehicle, value); }
+		public IEnumerable<ImageWithMetaData> StockImages { get => stockImages; set => Set(ref stockImages, value); }
+		public ObservableCollection<VehicleResource> VehicleResources { get => vehicleResources; set => Set(ref vehicleResources, value); }
+
 		[JsonIgnore]
-		public string YearMakeModelCombined => string.Join(" ", new[] { ModelYear, Make, Model }.Where(s => !string.IsNullOrWhiteSpace(s)));
+		public string YearMakeModelCombined => string.Join(" ", new[] { ModelYear?.ToString(), Make, Model }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
 		[JsonIgnore]
 		public Xamarin.Forms.Color BrandColor => string.IsNullOrEmpty(Color) ? Xamarin.Forms.Color.Default : Xamarin.Forms.Color.FromHex(Color);

@@ -23,7 +23,7 @@ namespace DalleVik.Portable.Models
 		string vin;
 		string make;
 		string model;
-		string modelYear;
+		int? modelYear;
 		VehicleType? vehicleType;
 		Warranty warranty;
 		ObservableCollection<MaintenanceRecord> maintenanceRecords;
@@ -157,12 +157,12 @@ namespace DalleVik.Portable.Models
 		/// Gets or sets the model year.
 		/// </summary>
 		/// <value>The model year.</value>
-		public string ModelYear
+		public int? ModelYear
 		{
 			get { return modelYear; }
             set
             {
-                if (string.Equals(modelYear, value))
+                if (modelYear == value)
                     return;
 				
 				modelYear = value;

@@ -48,7 +48,7 @@ namespace DalleVik.Portable.PageModels
         {
             new VehicleViewModel("Make", Vehicle.Make),
             new VehicleViewModel("Model", Vehicle.Model),
-            new VehicleViewModel("Year", Vehicle.ModelYear),
+            new VehicleViewModel("Year", Vehicle.ModelYear?.ToString()),
             new VehicleViewModel("VIN", Vehicle.Vin),
             new VehicleViewModel("Color", Vehicle.Color)
         }.Where(d => !string.IsNullOrEmpty(d.Description)).ToList();

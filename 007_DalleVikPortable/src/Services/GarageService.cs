@@ -14,6 +14,7 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Exceptions;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.ConnectedVehicle.Telemetry;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
@@ -1092,8 +1093,8 @@ namespace DalleVik.Portable.Services
 					}
 				}
 
-				vehicle.MaintenanceSchedule = await this.maintenanceService.GetMaintenanceScheduleAsync(vehicle);
-				vehicle.MaintenanceRecords =
+				vehicle.MaintenanceSchedule = await this.maintenanceService.GetMaintenanceScheduleAsync(vehicle, false);
+				((IGarageable)vehicle).MaintenanceRecords =
 					new ObservableCollection<MaintenanceServiceRecord>(
 						await maintenanceRecordRepository.GetRecordsByVehicleId(vehicle.Guid));
 

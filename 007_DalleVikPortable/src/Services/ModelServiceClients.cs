@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
@@ -21,6 +22,10 @@ namespace DalleVik.Portable.Services
         Task Update(MaintenanceRecord record);
         Task Delete(Guid recordId);
         Task DeleteForVehicle(Guid vehicleId);
+        Task Delete(MaintenanceServiceRecord record);
+        Task<List<MaintenanceVehicleCategory>> GetMaintenanceVehicleCategories();
+        Task<List<MaintenanceProviderType>> GetMaintenanceProviderTypes();
+        Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes();
     }
 
     public interface IRideServiceClient
@@ -102,6 +107,10 @@ namespace DalleVik.Portable.Services
         public Task Update(MaintenanceRecord record) => Put($"{Route}/{record.Guid}", record);
         public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
         public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
+        public Task Delete(MaintenanceServiceRecord record) => Remove($"{Route}/{record.Guid}");
+        public async Task<List<MaintenanceVehicleCategory>> GetMaintenanceVehicleCategories() => (await GetList<MaintenanceVehicleCategory>("v1/maintenance-vehicle-categories")).ToList();
+        public async Task<List<MaintenanceProviderType>> GetMaintenanceProviderTypes() => (await GetList<MaintenanceProviderType>("v1/maintenance-provider-types")).ToList();
+        public async Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes() => (await GetList<MaintenanceServiceCategory>("v1/maintenance-service-types")).ToList();
     }
 
     /// <summary>

@@ -114,7 +114,7 @@ namespace DalleVik.Portable.Services
             // round trip only normalises the number: "02021" becomes 2021.
             vehicle.ModelYear = int.Parse(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", int.Parse(vinResponse.ModelYear)));
             vehicle.ModelGroup = vinResponse.ModelGroup;
-            vehicle.ClassCode = vinResponse.VehicleClassCode;
+            vehicle.ClassCode = Enum.TryParse<VehicleClassCode>(vinResponse.VehicleClassCode, out var classCode) ? classCode : (VehicleClassCode?)null;
             vehicle.SeriesCode = vinResponse.SeriesCode;
             vehicle.DisplayType = vinResponse.DisplayType;
             vehicle.StockImages = vinResponse.StockImages;

@@ -39,9 +39,8 @@ namespace DalleVik.Portable.Services
             if (shouldOverwrite)
             {
                 vehicle.Model = vinResponse.ModelDescription;
-                // Round-trips through int so the stored year is plain digits, e.g. " 02016 "
-                // becomes "2016"; a non-numeric year throws FormatException.
-                vehicle.ModelYear = string.Format("{0}", int.Parse(vinResponse.ModelYear));
+                // A non-numeric year throws FormatException.
+                vehicle.ModelYear = int.Parse(vinResponse.ModelYear);
 
 
                 // Reads the prefix from vehicle.Vin, not from the response; a Vin shorter than

@@ -207,5 +207,11 @@ namespace DalleVik.Portable.Models.Dto.V1
             get { return _warranty; }
             set { _warranty = value; }
         }
+
+        [JsonProperty("displayType")]
+        public string DisplayType { get; set; }
+
+        [JsonProperty("stockImages")]
+        public System.Collections.Generic.IEnumerable<ImageWithMetaData> StockImages { get; set; }
     }
 }

@@ -39,10 +39,7 @@ namespace DalleVik.Portable.Models.Dto.V2
             this.Vin = vehicle.Vin;
             this.Make = vehicle.Make;
             this.Model = vehicle.Model;
-            // The model keeps the year as text, while this DTO carries a number. Only a whole
-            // number in int range survives, so "2015" gives 2015, but "MY15" or an empty string
-            // gives null and the year is serialized as null.
-            this.ModelYear = this.ConvertYear(vehicle.ModelYear);
+            this.ModelYear = vehicle.ModelYear;
             this.VehicleType = vehicle.VehicleType;
         }
 
@@ -182,9 +179,7 @@ namespace DalleVik.Portable.Models.Dto.V2
         /// <returns>The to vehicle.</returns>
         public Vehicle ConvertToVehicle()
         {
-            // This reverses the Vehicle constructor. A null ModelYear becomes an empty string
-            // rather than null. A parsed year loses its original formatting, so " 2015" comes back
-            // as "2015".
+            // This reverses the Vehicle constructor.
             return new Vehicle
             {
                 Id = Id,
@@ -197,7 +192,7 @@ namespace DalleVik.Portable.Models.Dto.V2
                 Vin = Vin,
                 Make = Make,
                 Model = Model,
-                ModelYear = ModelYear.ToString(),
+                ModelYear = ModelYear,
                 VehicleType = VehicleType
             };
         }
