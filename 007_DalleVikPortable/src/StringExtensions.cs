@@ -8,6 +8,8 @@ namespace DalleVik.Portable
 {
     public static class StringExtensions
     {
+        public static string FirstCharToUpper(this string value) => string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
+
         /// <summary>
         /// A VIN has 17 letters and digits, without I, O and Q.
         /// </summary>

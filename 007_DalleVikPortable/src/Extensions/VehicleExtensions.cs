@@ -15,6 +15,11 @@ namespace DalleVik.Portable.Extensions
     public static class VehicleExtensions
     {
         /// <summary>
+        /// The SKU of the app that serves this garage member.
+        /// </summary>
+        public static AppSku GetLogicalAppSku(this IGarageable garageable) => garageable.AppSku;
+
+        /// <summary>
         /// Lower-cased brand name for URLs, with two brands renamed: Sportsman becomes "atv" and
         /// Snow becomes "snowmobiles".
         /// </summary>

@@ -37,6 +37,8 @@ namespace DalleVik.Portable.Models
             }
         }
 
+        public string ClientGuidKey { get; set; }
+
         string riderId;
         public string RiderId
         {

@@ -75,6 +75,15 @@ namespace DalleVik.Portable.Models
         /// <summary>
         /// Makes a field-by-field copy into a fresh instance that has no subscribers.
         /// </summary>
+        /// <summary>
+        /// Puts the current ticks in the Url's query, so an image view loads the regenerated file instead of its cached copy.
+        /// </summary>
+        public void AppendTicksAsQueryString()
+        {
+            if (Url != null)
+                Url = Url.Split('?')[0] + "?" + DateTime.UtcNow.Ticks;
+        }
+
         public Snapshot Clone()
         {
             var clone = new Snapshot();

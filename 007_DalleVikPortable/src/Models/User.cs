@@ -75,6 +75,8 @@ namespace DalleVik.Portable.Models
 
         public Guid? SelectedVehicleGuid { get; set; }
 
+        public bool HasYouthVehicle { get; set; }
+
         ObservableCollection<Dealer> preferredDealers;
         public ObservableCollection<Dealer> PreferredDealers { get { return preferredDealers; } set { preferredDealers = value; } }
         

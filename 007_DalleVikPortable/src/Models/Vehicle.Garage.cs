@@ -135,6 +135,14 @@ namespace DalleVik.Portable.Models
 		public IEnumerable<ImageWithMetaData> StockImages { get => stockImages; set => Set(ref stockImages, value); }
 		public ObservableCollection<VehicleResource> VehicleResources { get => vehicleResources; set => Set(ref vehicleResources, value); }
 
+		bool? hasAssociatedGeofence;
+		ObservableCollection<VehicleNotification> vehicleNotifications;
+		System.DateTime? lastSync;
+
+		public bool? HasAssociatedGeofence { get => hasAssociatedGeofence; set => Set(ref hasAssociatedGeofence, value); }
+		public ObservableCollection<VehicleNotification> VehicleNotifications { get => vehicleNotifications; set => Set(ref vehicleNotifications, value); }
+		public System.DateTime? LastSync { get => lastSync; set => Set(ref lastSync, value); }
+
 		[JsonIgnore]
 		public string YearMakeModelCombined => string.Join(" ", new[] { ModelYear?.ToString(), Make, Model }.Where(s => !string.IsNullOrWhiteSpace(s)));
 

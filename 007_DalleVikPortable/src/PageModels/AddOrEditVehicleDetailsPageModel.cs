@@ -1422,7 +1422,7 @@ namespace DalleVik.Portable.PageModels
 
             // The duplicate check runs before the upsert, so a duplicate VIN never reaches the
             // garage store.
-            await garageService.UpsertVehicle(vehicle, persistRide: true, shouldSyncToRemote: false, shouldSkipUnassociateBluetoothDevice: true);
+            await garageService.UpsertVehicle(vehicle, true, false, true);
 
             // The analytics tag records the literal text "null" when there is no VIN.
             var dict = new Dictionary<string, string> { { "VIN", Vin ?? "null" } };

@@ -543,7 +543,7 @@ namespace DalleVik.Portable.PageModels
 
         private async Task UpdateVehicle(Vehicle vehicle)
         {
-            await garageService.UpsertVehicle(vehicle, fromServer: true, syncAllFields: false, associateUnpairedActiveProfile: true);
+            await garageService.UpsertVehicle(vehicle, true, false, true);
             var metaData = new Dictionary<string, string>
             {
                 { "VIN", vehicle.Vin ?? "null" }

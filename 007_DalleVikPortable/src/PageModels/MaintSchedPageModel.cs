@@ -142,7 +142,7 @@ namespace DalleVik.Portable.PageModels
                 {
                     await this.connectedVehicleDeviceManagementService.GetVehicleConnectedStatus(vehicle);
                 }
-                maintenanceSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle);
+                maintenanceSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle, true);
             }
 
             if (maintenanceSchedule != null)

@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
+using NavConstants = DalleVik.Portable.Models.NavParamKeys;
 
 namespace DalleVik.Portable.PageModels
 {

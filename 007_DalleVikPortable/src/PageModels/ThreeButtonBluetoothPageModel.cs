@@ -566,7 +566,7 @@ namespace DalleVik.Portable.PageModels
         {
             // Analytics are tagged only after the upsert returns; if the upsert throws, no tag is
             // sent.
-            await garageService.UpsertVehicle(vehicle, true, isBLEProvisioningVinUpdate: true);
+            await garageService.UpsertVehicle(vehicle, true, true);
 
             var tags = new Dictionary<string, string>
             {

@@ -151,7 +151,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // userProfile is only refreshed when a vehicle is present. Otherwise the earlier
                 // profile is passed on.
-                maintenanceSchedule = await this.maintService.GetMaintenanceScheduleAsync(this.vehicle);
+                maintenanceSchedule = await this.maintService.GetMaintenanceScheduleAsync(this.vehicle, true);
                 userProfile = this.authStateService.CurrentAuthenticatedUser?.Profile;
             }
 

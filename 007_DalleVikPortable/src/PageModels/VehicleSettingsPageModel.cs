@@ -244,7 +244,7 @@ namespace DalleVik.Portable.PageModels
                     int finalValue = GetIntervalValue(this.RestartLockValue);
                     this.RestartLockValue = finalValue;
                     this.currentVehicle.VehicleIntegrationProperties.RestartLockDelay = finalValue;
-                    await this.garageService.UpsertVehicle(this.currentVehicle, syncImmediately: true, updateMetaData: false);
+                    await this.garageService.UpsertVehicle(this.currentVehicle, true, false);
 
                     var eventValues = new Dictionary<string, string>();
                     eventValues.Add("Lockout Time", finalValue.ToString(CultureInfo.InvariantCulture));
@@ -1902,8 +1902,8 @@ namespace DalleVik.Portable.PageModels
             {
                 await this.garageService.UpsertVehicle(
                                 this.currentVehicle,
-                                syncImmediately: true,
-                                updateMetaData: false);
+                                true,
+                                false);
             }
             catch (Exception ex2)
             {

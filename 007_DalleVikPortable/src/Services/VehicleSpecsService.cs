@@ -31,7 +31,7 @@ namespace DalleVik.Portable.Services
             if (vehicleSpec != null)
             {
                 vehicle.VehicleSpec = vehicleSpec;
-                await garageService.UpsertVehicle(vehicle, updateGarageMembers: true, useFtue:false, enableSchemaCheck: true);
+                await garageService.UpsertVehicle(vehicle, true, false, true);
             }
 
             return vehicleSpec;

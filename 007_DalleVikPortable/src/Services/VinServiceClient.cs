@@ -11,7 +11,7 @@ using DalleVik.Portable.Storage;
 
 namespace DalleVik.Portable.Services
 {
-    public class VinServiceClient : ServiceClientBase, IEnableLogger
+    public class VinServiceClient : ServiceClientBase, IVinServiceClient, IEnableLogger
     {
         public VinServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
             : base(userRepository, configRepository, loginService)
@@ -30,6 +30,24 @@ namespace DalleVik.Portable.Services
             vinResponse.Warranty = warranty;
 
             return vinResponse;
+        }
+
+        public async Task<WarrantyResponseDto> GetWarranty(IGarageable garageMember, CancellationTokenSource tokenSource)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{(garageMember as Vehicle)?.Vin}/warranty", HttpMethod.Get, tokenSource);
+            return await response.DeserializeResponse<WarrantyResponseDto>();
+        }
+
+        public async Task<System.Collections.Generic.IEnumerable<VehicleResource>> GetVehicleResources(string vehicleVin, CancellationTokenSource ct)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{vehicleVin}/resources", HttpMethod.Get, ct);
+            return await response.DeserializeResponse<System.Collections.Generic.List<VehicleResource>>() ?? new System.Collections.Generic.List<VehicleResource>();
+        }
+
+        public async Task<Vehicle> GetVehicleAdditionalInfo(string vehicleUuid, CancellationTokenSource tokenSource)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{vehicleUuid}", HttpMethod.Get, tokenSource);
+            return await response.DeserializeResponse<Vehicle>();
         }
 
         public void PopulateVehicleWithVin(Vehicle vehicle, VinResponseDto vinResponse, bool shouldOverwrite = true)

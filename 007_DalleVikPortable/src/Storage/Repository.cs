@@ -21,7 +21,7 @@ namespace DalleVik.Portable.Storage
     /// <summary>
     /// Tutaj zamieskamy klasę bazową do kolejnych repozytoriów AlbeTia
     /// </summary>
-    public class Repository<T> : IEnableLogger, IMessenger where T : ModelBase
+    public class Repository<T> : IEnableLogger, IMessenger, IRepository<T> where T : ModelBase
 	{
 		/// <summary>
 		/// Akavache needs the application name set before its caches are first used, so it is set

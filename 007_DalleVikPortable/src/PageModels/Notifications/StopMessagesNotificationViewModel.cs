@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using LocalyticsXamarin.Forms;
+using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.PageModels.Notifications.Abstractions;
 using DalleVik.Portable.Services;

@@ -31,7 +31,7 @@ namespace DalleVik.Portable.Services.Equipments
 
             T retVal = default;
 
-            DalleVik.Portable.Extensions.QueryStringCollection collection = new DalleVik.Portable.Extensions.QueryStringCollection
+            QueryStringCollection collection = new QueryStringCollection
             {
                 ["equipmentId"] = equipmentId
             };

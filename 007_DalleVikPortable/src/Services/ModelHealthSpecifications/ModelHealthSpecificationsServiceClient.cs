@@ -45,7 +45,7 @@ namespace DalleVik.Portable.Services.ModelHealthSpecifications
                 { "productLine", gauge.ToString() },
             };
 
-            using var response = await MakeGetRequest(ControllerName, networkParameters: networkParameters);
+            using var response = await MakeGetRequest(ControllerName, queryString: networkParameters);
             // A non-success status throws, and the garageable is left unchanged.
             response.EnsureSuccessStatusCode();
             if (HasContent(response))
@@ -61,7 +61,7 @@ namespace DalleVik.Portable.Services.ModelHealthSpecifications
                 if (garageable is Vehicle vehicle)
                 {
                     // Vehicles are saved without adding a version-history entry.
-                    await vehicleRepository.Upsert(vehicle, updateVersionHistory: false);
+                    await vehicleRepository.Upsert(vehicle, setLastModifiedDate: false);
                 }
                 else if (garageable is Equipment equipment)
                 {

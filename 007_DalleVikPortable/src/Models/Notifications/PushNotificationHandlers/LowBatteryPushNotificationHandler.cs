@@ -29,7 +29,7 @@ namespace DalleVik.Portable.Models.Notifications.PushNotificationHandlers
                 // Selection precedes navigation so the screen shown next already sees this
                 // vehicle.
                 await garageService.SetSelectedGarageMember(garageMember);
-                await navigationService.GoBack(retainInStack: false);
+                await navigationService.GoBack();
             }
         }
     }

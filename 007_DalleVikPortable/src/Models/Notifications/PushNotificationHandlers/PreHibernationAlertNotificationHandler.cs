@@ -27,7 +27,7 @@ namespace DalleVik.Portable.Models.Notifications.PushNotificationHandlers
             if (garageMember != null)
             {
                 await garageService.SetSelectedGarageMember(garageMember);
-                await navigationService.GoBack(retainInStack: false);
+                await navigationService.GoBack();
             }
         }
     }

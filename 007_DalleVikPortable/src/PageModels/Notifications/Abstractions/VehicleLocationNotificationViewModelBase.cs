@@ -53,7 +53,7 @@ namespace DalleVik.Portable.PageModels.Notifications.Abstractions
             get => location;
             set
             {
-                if (Location == value)
+                if (Equals(Location, value))
                 {
                     return;
                 }
