@@ -94,6 +94,7 @@ namespace DalleVik.Droid
 			container.Register<IAuthRepository, DroidAuthRepository>();
 			container.Register<DalleVik.Portable.I18n.ILocalizationService, DroidLocalizationService>();
 			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
+			container.Register<IDiagnosticService, Services.DiagnosticService>();
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);
 			container.Register<XLabs.Platform.Services.INetwork, XLabs.Platform.Services.Network>();
