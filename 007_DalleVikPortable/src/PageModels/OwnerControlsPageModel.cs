@@ -418,7 +418,7 @@ namespace DalleVik.Portable.PageModels
             {
                 var isVisible = false;
                 // An Unknown status is treated the same as no status, so the section stays hidden.
-                if (IsIgnitionSecurityEnabled && VehicleIgnitionSecurityStatus != null && VehicleIgnitionSecurityStatus.Status != VehicleIgnitionSecurityStatus.Unknown)
+                if (IsIgnitionSecurityEnabled && VehicleIgnitionSecurityStatus != null && VehicleIgnitionSecurityStatus.Status != IgnitionSecurityStatus.Unknown)
                 {
                     isVisible = true;
                 }

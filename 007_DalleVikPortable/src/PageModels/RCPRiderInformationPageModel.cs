@@ -294,7 +294,7 @@ namespace DalleVik.Portable.PageModels
                     // Loading is shown only in this branch, but the finally below hides it on
                     // every path.
                     userDialogs.ShowLoading(StringResources.LoadingWithDots);
-                    riderProfile = await riderProfileServiceClient.GetRiderProfile(suppressNotification: true);
+                    riderProfile = await riderProfileServiceClient.GetRiderProfile(true);
                     if (riderProfile != null)
                     {
                         SetInitialValues();

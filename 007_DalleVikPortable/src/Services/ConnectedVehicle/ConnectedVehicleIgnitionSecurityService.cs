@@ -127,10 +127,10 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 		public async Task UpdateIgnitionSecurity(string vin, string status, string passcode, CancellationToken cancellationToken = new CancellationToken())
 		{
 			await connectedVehicleSecuritySettingsClient.PatchIgnitionSecurityAsync(
-				vin: vin,
-				status: status,
-				passcode: passcode,
-				tokenSource: cancellationToken);
+				vin,
+				status,
+				passcode,
+				cancellationToken);
 		}
 
 		/// <summary>
@@ -147,14 +147,14 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 			}
 
 			await connectedVehicleRemoteOperationsServiceClient.PostRemoteOperationsAsync(
-				vin: vin,
-				operationCode: "4003",
-				expirationTime: DateTime.UtcNow,
-				attributes: new Dictionary<string, object>
+				vin,
+				"4003",
+				DateTime.UtcNow,
+				new Dictionary<string, object>
 				{
 					{ "enable", isOn }
 				},
-				cancellationToken: cancellationToken);
+				cancellationToken);
 		}
 
 		public async Task ApplyConnectedVehicleSummaryData(
@@ -315,10 +315,10 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 			}
 
 			var operations = await connectedVehicleRemoteOperationsServiceClient.GetRemoteOpsByVinAsync(
-				vin: vin,
-				operationCode: "4003",
-				count: 1,
-				cancelToken: cancellationToken);
+				vin,
+				"4003",
+				1,
+				cancellationToken);
 
 			return operations?.FirstOrDefault();
 		}
