@@ -94,6 +94,23 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.Equipments.IEquipmentService, Services.Equipments.EquipmentService>();
             TinyIoCContainer.Current.Register<Services.Equipments.IEquipmentTelemetryServiceClient, Services.Equipments.EquipmentTelemetryServiceClient>();
             TinyIoCContainer.Current.Register<Services.Equipments.IEquipmentTelemetryService, Services.Equipments.EquipmentTelemetryService>();
+            TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleIgnitionSecurityService, Services.ConnectedVehicle.ConnectedVehicleIgnitionSecurityService>();
+            TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleSummaryServiceClient, Services.ConnectedVehicle.ConnectedVehicleSummaryServiceClient>();
+            TinyIoCContainer.Current.Register<IProofOfPossessionServiceClient, ProofOfPossessionServiceClient>();
+            TinyIoCContainer.Current.Register<IProofOfPossessionService, ProofOfPossessionService>();
+            TinyIoCContainer.Current.Register<INotificationService, NotificationService>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandlerFactory, Models.Notifications.Factories.NotificationHandlerFactory>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.ILocalNotificationHandlerFactory>((c, p) => (Models.Notifications.Factories.NotificationHandlerFactory)c.Resolve<Models.Notifications.Abstractions.IPushNotificationHandlerFactory>());
+            TinyIoCContainer.Current.Register<Models.Notifications.IGenericPushNotificationHandler, Models.Notifications.PushNotificationHandlers.GenericPushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.IgnitionSecurityNotification>, Models.Notifications.PushNotificationHandlers.IgnitionSecurityPushNotificationHandler>();
+            AppIoC.RegisterSingletonMultiple<Models.Notifications.Abstractions.IPushNotificationHandler>(typeof(Models.Notifications.PushNotificationHandlers.IgnitionSecurityPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.LowBatteryPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.PreHibernationAlertNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.TalvitraDeviceUpdatePushNotificationHandler));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.DefaultNotificationViewModel>(nameof(Models.Notifications.Abstractions.NotificationBase));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.GenericNotificationViewModel>(nameof(Models.Notifications.GenericNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.IgnitionSecurityNotificationViewModel>(nameof(Models.Notifications.IgnitionSecurityNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.BumpAlertNotificationViewModel>(nameof(Models.Notifications.BumpAlertNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.GeofenceBreachNotificationViewModel>(nameof(Models.Notifications.GeofenceBreachNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.PostRideReportNotificationViewModel>(nameof(Models.Notifications.PostRideReportNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.SOSAlertNotificationViewModel>(nameof(Models.Notifications.SOSAlertNotification));
             TinyIoCContainer.Current.Register<IGarageService, GarageService>();
             StartRemoteOperations();
 

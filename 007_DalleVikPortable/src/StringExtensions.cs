@@ -8,6 +8,12 @@ namespace DalleVik.Portable
 {
     public static class StringExtensions
     {
+        /// <summary>
+        /// The text for a possession claim's failure code: its PoPTerminationErrorText resource, or the unknown-failure text.
+        /// </summary>
+        public static string GetPoPErrorText(this string failureCode, bool isTermination, string vehicleType)
+            => string.Format(StringResources.ResourceManager.GetString("PoPTerminationErrorText" + failureCode) ?? StringResources.PoPTerminationErrorTextUnknownMessage, vehicleType);
+
         public static string FirstCharToUpper(this string value) => string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
 
         /// <summary>
