@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Akavache;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Notifications;
+using DalleVik.Portable.Models.Notifications.Abstractions;
+using DalleVik.Portable.Models.Notifications.Factories;
+using DalleVik.Portable.Models.Notifications.PushNotificationHandlers;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Equipments;
+using DalleVik.Portable.Storage;
+using Xunit;
+
+namespace DalleVik.Tests.Portable.Vehicle
+{
+    // The garage is read through GarageService from the rider's stored vehicles, and pushes reach the garage through their handlers.
+    public class GarageTests
+    {
+        sealed class Threads : IThreadInvocationHelper
+        {
+            public void BeginInvoke(Action action) => action();
+            public Task InvokeOnMainThreadAsync(Action action) { action(); return Task.CompletedTask; }
+            public Task InvokeOnMainThreadAsync(Func<Task> action) => action();
+            public Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> func) => func();
+            public Task InvokeOnBackgroundThread(Action action, CancellationToken cancellationToken = default) { action(); return Task.CompletedTask; }
+            public Task InvokeOnBackgroundThread(Func<Task> action, CancellationToken cancellationToken = default) => action();
+            public Task<T> InvokeOnBackgroundThread<T>(Func<T> func, CancellationToken cancellationToken = default) => Task.FromResult(func());
+            public Task<T> InvokeOnBackgroundThread<T>(Func<Task<T>> func, CancellationToken cancellationToken = default) => func();
+            public void StartTimer(TimeSpan interval, Func<bool> callback) { }
+            public void StartTimerOnBackgroundThread(TimeSpan interval, Func<bool> callback) { }
+            public Task DelayAsync(TimeSpan delay, Func<Task> action) => action();
+        }
+
+        sealed class SignedIn : IAuthStateService
+        {
+            public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
+            public SignedIn() => CurrentAuthenticatedUser.LogIn("refresh", "access", "install");
+            public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
+            public User CurrentUser { get; set; }
+            public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
+            public Task Upsert(Action<AuthState> upsertAction) => Task.CompletedTask;
+            public Task<bool> Delete() => Task.FromResult(true);
+        }
+
+        public class Navigation : DispatchProxy
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add(targetMethod.Name);
+                return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            }
+        }
+
+        static readonly IBlobCache cache = BlobCache.InMemory;
+
+        static GarageService Garage()
+        {
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var vehicles = new VehicleRepository(cache, hub, new InMemoryDataCache<DalleVik.Portable.Models.Vehicle>(), null, null);
+            var equipment = new EquipmentService(new EquipmentRepository(cache, hub, new InMemoryDataCache<Equipment>()), null);
+            var auth = new SignedIn();
+            return new GarageService(new UserRepository(cache, new ConfigurationRepository(cache)), null, hub, null, null, null, vehicles, null,
+                null, null, null, null, null, null, null, null, null, null, equipment, new Threads(), null, new RolesService(null, null, auth, null, new InMemoryDataCache<RoleService.Contracts.VehiclePolicyContract>()), null, auth,
+                Enumerable.Empty<DalleVik.Portable.BluetoothLE.IBluetoothLEService>(), null, null);
+        }
+
+        static async Task Store(params DalleVik.Portable.Models.Vehicle[] vehicles)
+        {
+            var repository = new VehicleRepository(cache, null, null, null, null);
+            await repository.DeleteAll(false, true);
+            foreach (var vehicle in vehicles)
+                await repository.Create(vehicle);
+        }
+
+        [Fact]
+        public async Task The_garage_lists_the_riders_stored_vehicles_connected_ones_first_and_leaves_out_deleted_ones()
+        {
+            var sold = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Sold", DeletionDate = DateTime.UtcNow };
+            await Store(
+                new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail", CreationDate = DateTime.UtcNow },
+                new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Tourer", ConnectedVehicleData = new ConnectedVehicleData() },
+                sold);
+
+            var members = await Garage().GetAllGarageMembers();
+
+            Assert.Equal(new[] { "Tourer", "Trail" }, members.Select(m => m.Name));
+        }
+
+        [Fact]
+        public async Task A_low_battery_push_goes_to_its_handler_which_selects_the_notified_vehicle_and_goes_back()
+        {
+            await Store(
+                new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail", Vin = "VIN-TRAIL" },
+                new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Tourer", Vin = "VIN-TOURER" });
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            var navigation = DispatchProxy.Create<INavigationService, Navigation>();
+            var factory = new NotificationHandlerFactory(new GenericPushNotificationHandler(null, navigation),
+                new IPushNotificationHandler[] { new LowBatteryPushNotificationHandler(navigation, garage) }, new ILocalNotificationHandler[0]);
+
+            await factory.GetPushNotificationHandlerFor(new LowBatteryNotification { VIN = "VIN-TRAIL" })();
+
+            Assert.Equal("Trail", garage.SelectedGarageMember.Name);
+            Assert.Equal(new[] { nameof(INavigationService.GoBack) }, ((Navigation)(object)navigation).Calls);
+        }
+    }
+}
