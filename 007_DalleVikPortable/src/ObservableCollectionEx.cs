@@ -98,6 +98,16 @@ namespace DalleVik.Portable
     public static class ListReplaceExtensions
     {
         /// <summary>
+        /// Makes the collection hold exactly the given items, in their order.
+        /// </summary>
+        public static void UpdateCollection<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            collection.Clear();
+            foreach (var item in items)
+                collection.Add(item);
+        }
+
+        /// <summary>
         /// Makes the list hold the new items while keeping the instances it already holds for equal items (handing each pair
         /// to merger when given): items absent from the new list are removed unless preserver keeps them, new ones are
         /// inserted where findIndexForInsert says (else appended). Returns whether anything was added or removed.

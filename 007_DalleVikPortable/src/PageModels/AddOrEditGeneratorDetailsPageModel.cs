@@ -130,7 +130,7 @@ namespace DalleVik.Portable.PageModels
                 await garageService.SetSelectedGarageMember(garage);
 
                 //Send Localytics event
-                App.Localytics.TagEvent(AnalyticsEventTags.PolarisPowerGenerator.Added);
+                App.Localytics.TagEvent(AnalyticsEventTags.RensarenPowerGenerator.Added);
 
                 // Add returns to the home page and Edit goes back one page. Any other mode stays
                 // on this page after saving.

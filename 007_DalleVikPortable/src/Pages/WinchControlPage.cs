@@ -23,7 +23,7 @@ namespace DalleVik.Portable.Pages
             Padding = new Thickness(0,10,0,0);
             BackgroundColor = ColorPalette.LightBackground;
 
-            SetBinding(TitleProperty, "IsPlowMode", 
+            this.SetBinding(TitleProperty, "IsPlowMode", 
                 converter: new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? StringResources.WinchControlPageModelPlowTitle : StringResources.WinchControlPageModelTitle));
 
             var backButton = new BackToolbarItem(Device.RuntimePlatform == Device.iOS);
