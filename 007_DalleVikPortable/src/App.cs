@@ -111,6 +111,7 @@ namespace DalleVik.Portable
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.GeofenceBreachNotificationViewModel>(nameof(Models.Notifications.GeofenceBreachNotification));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.PostRideReportNotificationViewModel>(nameof(Models.Notifications.PostRideReportNotification));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.SOSAlertNotificationViewModel>(nameof(Models.Notifications.SOSAlertNotification));
+            TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleRemoteWakeService, Services.ConnectedVehicle.ConnectedVehicleRemoteWakeService>();
             TinyIoCContainer.Current.Register<IGarageService, GarageService>();
             StartRemoteOperations();
 

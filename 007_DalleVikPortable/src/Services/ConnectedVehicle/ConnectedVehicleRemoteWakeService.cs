@@ -79,8 +79,8 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
                 var isGlobalRemoteWakeEnabled = featureService.IsRemoteWakeEnabled();
                 var isVehicleOwner = (vehicle?.ConnectedDataProperties as ISecurityAwareConnectedData)?.IsUserOwner(userId) == true;
                 var vehicleConditions = vehicle?.IsConnectedEligible == true;
-                var remoteStartCommandCode = vehicle?.ConnectedVehicleData?.IsCommandCodeSupported(VehicleCommandCodes.RemoteStart) == true;
-                var isInjectableSleepingState = vehicle?.ConnectedVehicleData?.TcuRemoteWakeState == RemoteWakeStates.Supported;
+                var remoteStartCommandCode = vehicle?.ConnectedVehicleData?.IsCommandCodeSupported(VehicleCommandCodes.RemoteWake) == true;
+                var isInjectableSleepingState = vehicle?.ConnectedVehicleData?.TcuRemoteWakeState == RemoteWakeStates.Asleep;
                 // Only the first FCS platform item is consulted. A missing or empty list counts as
                 // unavailable.
                 var isRemoteWakeAvailableWithFCS = vehicle?.FCSModelPlatform?.Items?.FirstOrDefault()?.IsFeatureAvailable("RemoteWake") == true;
