@@ -73,6 +73,10 @@ namespace DalleVik.Portable.Models
 			set { vehicles = value; }
 		}
 
+        public Guid? SelectedVehicleGuid { get; set; }
+
+        public bool HasYouthVehicle { get; set; }
+
         ObservableCollection<Dealer> preferredDealers;
         public ObservableCollection<Dealer> PreferredDealers { get { return preferredDealers; } set { preferredDealers = value; } }
         

@@ -11,7 +11,7 @@ using DalleVik.Portable.Storage;
 
 namespace DalleVik.Portable.Services
 {
-    public class VinServiceClient : ServiceClientBase, IEnableLogger
+    public class VinServiceClient : ServiceClientBase, IVinServiceClient, IEnableLogger
     {
         public VinServiceClient(UserRepository userRepository, ConfigurationRepository configRepository, ILoginUIService loginService)
             : base(userRepository, configRepository, loginService)
@@ -32,6 +32,24 @@ namespace DalleVik.Portable.Services
             return vinResponse;
         }
 
+        public async Task<WarrantyResponseDto> GetWarranty(IGarageable garageMember, CancellationTokenSource tokenSource)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{(garageMember as Vehicle)?.Vin}/warranty", HttpMethod.Get, tokenSource);
+            return await response.DeserializeResponse<WarrantyResponseDto>();
+        }
+
+        public async Task<System.Collections.Generic.IEnumerable<VehicleResource>> GetVehicleResources(string vehicleVin, CancellationTokenSource ct)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{vehicleVin}/resources", HttpMethod.Get, ct);
+            return await response.DeserializeResponse<System.Collections.Generic.List<VehicleResource>>() ?? new System.Collections.Generic.List<VehicleResource>();
+        }
+
+        public async Task<Vehicle> GetVehicleAdditionalInfo(string vehicleUuid, CancellationTokenSource tokenSource)
+        {
+            var response = await MakeV2Request($"v1/vehicles/{vehicleUuid}", HttpMethod.Get, tokenSource);
+            return await response.DeserializeResponse<Vehicle>();
+        }
+
         public void PopulateVehicleWithVin(Vehicle vehicle, VinResponseDto vinResponse, bool shouldOverwrite = true)
         {
             // When false, model, year and type are kept, but the warranty fields below are still
@@ -39,9 +57,8 @@ namespace DalleVik.Portable.Services
             if (shouldOverwrite)
             {
                 vehicle.Model = vinResponse.ModelDescription;
-                // Round-trips through int so the stored year is plain digits, e.g. " 02016 "
-                // becomes "2016"; a non-numeric year throws FormatException.
-                vehicle.ModelYear = string.Format("{0}", int.Parse(vinResponse.ModelYear));
+                // A non-numeric year throws FormatException.
+                vehicle.ModelYear = int.Parse(vinResponse.ModelYear);
 
 
                 // Reads the prefix from vehicle.Vin, not from the response; a Vin shorter than
