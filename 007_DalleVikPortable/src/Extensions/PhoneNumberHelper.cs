@@ -10,6 +10,13 @@ namespace DalleVik.Portable.Extensions
         public static string FormatPhoneNumberFromDisplay(this string number)
             => number == null ? null : new string(number.Where(char.IsDigit).ToArray());
 
+        /// <summary>Ten digits, or eleven with the leading country code 1.</summary>
+        public static bool ValidatePhoneNumber(this string number)
+        {
+            var digits = number.FormatPhoneNumberFromDisplay() ?? "";
+            return digits.Length == 10 || digits.Length == 11 && digits[0] == '1';
+        }
+
         public static string FormatPhoneNumberFromContactsDisplay(this string number)
             => number == null ? null : (number.TrimStart().StartsWith("+") ? "+" : "") + number.FormatPhoneNumberFromDisplay();
 

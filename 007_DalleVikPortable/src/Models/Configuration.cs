@@ -197,6 +197,19 @@ namespace DalleVik.Portable.Models
         public System.Globalization.CultureInfo SecondaryAppLanguage { get => _secondaryAppLanguage; set => Set(ref _secondaryAppLanguage, value); }
         bool _shouldPromptForIosRideTrackingIssue = true;
         public bool ShouldPromptForIosRideTrackingIssue { get => _shouldPromptForIosRideTrackingIssue; set => Set(ref _shouldPromptForIosRideTrackingIssue, value); }
+        public const int DefaultTrackerMaxInactivityPeriodInMinutes = 30;
+        double _appForegroundTimeSeconds;
+        public double AppForegroundTimeSeconds { get => _appForegroundTimeSeconds; set => Set(ref _appForegroundTimeSeconds, value); }
+        int _trackerMaxInactivityPeriodInMinutes;
+        public int TrackerMaxInactivityPeriodInMinutes { get => _trackerMaxInactivityPeriodInMinutes; set => Set(ref _trackerMaxInactivityPeriodInMinutes, value); }
+        int _tripFeedbackPromptDurationMinutes;
+        public int TripFeedbackPromptDurationMinutes { get => _tripFeedbackPromptDurationMinutes; set => Set(ref _tripFeedbackPromptDurationMinutes, value); }
+        int _vehicleLocationPollingSeconds;
+        public int VehicleLocationPollingSeconds { get => _vehicleLocationPollingSeconds; set => Set(ref _vehicleLocationPollingSeconds, value); }
+        int _vehicleLocationAlertPollingSeconds;
+        public int VehicleLocationAlertPollingSeconds { get => _vehicleLocationAlertPollingSeconds; set => Set(ref _vehicleLocationAlertPollingSeconds, value); }
+        double _trailConditionDefaultReportLifespanInHours;
+        public double TrailConditionDefaultReportLifespanInHours { get => _trailConditionDefaultReportLifespanInHours; set => Set(ref _trailConditionDefaultReportLifespanInHours, value); }
         DateTime _pointOfInterestLastUpdatedDate;
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
 

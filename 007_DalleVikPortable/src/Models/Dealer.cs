@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
@@ -152,6 +154,14 @@ namespace DalleVik.Portable.Models
                 OnPropertyChanged(() => GeoCoordinate);
             }
         }
+
+        IEnumerable<ProductLine> KnownProductLines => ProductLinesListConverter.ConvertProductLinesList(ProductLines?.ToList() ?? new List<string>());
+
+        public bool IsRelevantToSku(AppSku sku) => KnownProductLines.Any(p => p.PreferredApp == sku);
+
+        /// <summary>No code: every dealer. Else a dealer of that product line or of the app that line prefers.</summary>
+        public bool IsRelevantToProductLine(VehicleClassCode? code) =>
+            code == null || KnownProductLines.Any(p => p.Name == code.ToString() || p.PreferredApp.ToString() == code.ToString());
 
         public bool HasOperatingHours => Hours?.HasOperatingHours == true;
 

@@ -13,6 +13,8 @@ namespace DalleVik.Portable.Models
 
     public class FCSModelPlatformItem
     {
+        public string Name { get; set; }
+
         public List<FCSFeature> Features { get; set; } = new List<FCSFeature>();
 
         public bool IsFeatureAvailable(string featureName)

@@ -2,7 +2,7 @@ using System;
 
 namespace DalleVik.Portable.Models
 {
-    public class PositionDetail
+    public class PositionDetail : ILatLon
     {
         private double latitude;
         private double longitude;

@@ -126,6 +126,8 @@ namespace DalleVik.Portable.Models {
       }
     }
 
+    public string Vin { get; set; }
+
     /// <summary>
     /// Derived from the event list on every read, so it is not written to JSON.
     /// </summary>

@@ -167,6 +167,19 @@ namespace DalleVik.Portable.Models
 			UseMetricUnits = UseMetricUnits, Name = Name, Groups = Groups, Settings = Settings, RiderColor = ProfileColor, LastModifiedDate = RiderProfileLastModifiedDate,
 		};
 
+		public bool HasDisabledAutoRidingConditionsPrompt { get; set; }
+		public string ProfileFirstName { get; set; }
+		public string ProfileLastName { get; set; }
+		public IList<Customer.CustomerAddress> ProfileAddresses { get; set; }
+		public IList<Customer.CustomerPhone> ProfilePhones { get; set; }
+
+		/// <summary>
+		/// The customer profile fields kept on the user, as a profile (a new copy on each read; null until one was saved).
+		/// </summary>
+		[JsonIgnore]
+		public Customer.CustomerProfile CustomerProfile => ProfileFirstName == null && ProfileLastName == null && ProfileAddresses == null && ProfilePhones == null ? null
+			: new Customer.CustomerProfile { FirstName = ProfileFirstName, LastName = ProfileLastName, Addresses = ProfileAddresses ?? new List<Customer.CustomerAddress>(), Phones = ProfilePhones ?? new List<Customer.CustomerPhone>() };
+
 		bool hasSeenGemDisclaimer;
 		public bool HasSeenGemDisclaimer
 		{

@@ -11,6 +11,7 @@ using DalleVik.Portable.Models.Reauth;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.ConnectedVehicle;
 using Splat;
+using NavConstants = DalleVik.Portable.Models.NavParamKeys;
 
 namespace DalleVik.Portable.PageModels
 {
@@ -409,7 +410,7 @@ namespace DalleVik.Portable.PageModels
                         { NavConstants.NavigationTypeParameters, new NavigationParameters()
                             {
                                 { NavConstants.VehiclePolicy, policy },
-                                { NavConstants.RiderId, SelectedVehicle.RiderId },
+                                { NavConstants.RiderId, policy?.OwnerGrant?.RiderId },
                                 { NavConstants.VehicleVin, SelectedVehicle.Vin },
                             }
                         },

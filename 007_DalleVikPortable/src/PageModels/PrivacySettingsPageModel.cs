@@ -397,7 +397,7 @@ namespace DalleVik.Portable.PageModels
                 this.workPoller.RegisterWorkPollProvider(
                     this.PrivacySettingsPollerProvider,
                     PollerFrequencyValue.Active,
-                    registerForImmediatePolling: false);
+                    executeImmediately: false);
             }
         }
 
@@ -777,8 +777,8 @@ namespace DalleVik.Portable.PageModels
 
             await this.activeAlertStateService.UpdateLocationAlertSettings(
                 vehicle: vehicle,
-                locationServicesDisabled: false,
-                bumpAlertEnabled: bumpAlertEnabled);
+                shouldSendLocationAlerts: true,
+                shouldSendBumpAlerts: bumpAlertEnabled);
 
             await this.vehicleSettingsService.Post(privacySettings.Vin, vehicleSettings);
 

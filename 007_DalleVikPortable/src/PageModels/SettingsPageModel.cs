@@ -13,7 +13,6 @@ using Splat;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 using Xamarin.Forms;
-using static DalleVik.Portable.Extensions.StorageExtensions;
 
 namespace DalleVik.Portable.PageModels
 {

@@ -13,13 +13,10 @@ namespace DalleVik.Portable.PageModels
     using DalleVik.Portable.Extensions;
     using DalleVik.Portable.Models;
     using DalleVik.Portable.Models.Parameters;
-    using DalleVik.Portable.Models.Shared;
     using DalleVik.Portable.Models.Units;
     using DalleVik.Portable.PageModels.MapTab.TopDrawerViewModel;
-    using DalleVik.Portable.ResourcesStrings;
     using DalleVik.Portable.Services;
     using DalleVik.Portable.Services.Http;
-    using DalleVik.Portable.Services.Managers;
     using static DalleVik.Portable.TrailSystem;
 
     /// <summary>

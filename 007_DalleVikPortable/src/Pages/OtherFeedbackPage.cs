@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Pages
     {
         public OtherFeedbackPage()
         {
-            Title = Extensions.StringExtensions.SkuCasing(Helpers.StringResources.OtherFeedbackPageTitle);
+            Title = StringExtensions.SkuCasing(StringResources.OtherFeedbackPageTitle);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace DalleVik.Portable.Pages
 
             BackgroundColor = ColorPalette.LightGray;
 
-            Title = Extensions.StringExtensions.SkuCasing(StringResources.SettingsPageTitle);
+            Title = StringExtensions.SkuCasing(StringResources.SettingsPageTitle);
             // Must be assigned before CreateSettingsTable runs, because the units row reads the
             // scaled width from it.
             this.display = display;

@@ -4,7 +4,6 @@ using Label = Xamarin.Forms.Label;
 
 namespace DalleVik.Portable.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ValidateAppDataPage : PageBase
     {
         public ValidateAppDataPage()

@@ -55,7 +55,7 @@ namespace DalleVik.Portable.Models.Dto.V1
             }
 
             var dealer = CreateDealer();
-            dealer.ProductLines = productLines.ToList();
+            dealer.ProductLines = new System.Collections.ObjectModel.ObservableCollection<string>(productLines.Select(p => p.Name));
 
             var address = new Address
             {
