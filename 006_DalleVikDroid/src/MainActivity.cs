@@ -93,6 +93,7 @@ namespace DalleVik.Droid
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
 			container.Register<IAuthRepository, DroidAuthRepository>();
 			container.Register<DalleVik.Portable.I18n.ILocalizationService, DroidLocalizationService>();
+			container.Register<DalleVik.Portable.I18n.IDeviceSystemLanguage, LocalServices.DeviceLanguage>();
 			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);

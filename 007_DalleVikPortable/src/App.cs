@@ -47,6 +47,11 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IAuthStateService, PublicAuthStateService>();
             TinyIoCContainer.Current.Register<IServerLogServiceClient, ServerLogServiceClient>();
             TinyIoCContainer.Current.Register<IRiderProfileServiceClient, RiderProfileServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Customer.ICustomerProfileServiceClient, Services.Customer.CustomerProfileServiceClient>().AsSingleton();
+            TinyIoCContainer.Current.Register<IFeedbackServiceClient, FeedbackServiceClient>();
+            TinyIoCContainer.Current.Register<IFeedbackService, FeedbackService>();
+            TinyIoCContainer.Current.Register<IDealerRepository, DealerRepository>().AsSingleton();
+            TinyIoCContainer.Current.Register<IDealerService, DealerService>();
             TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
             TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();

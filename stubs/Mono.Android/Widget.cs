@@ -176,6 +176,14 @@ namespace Android.Widget
         public enum ScaleType { Matrix, FitXy, FitStart, FitCenter, FitEnd, Center, CenterCrop, CenterInside }
     }
 
+    [Register("android/widget/SeekBar", DoNotGenerateAcw = true)]
+    public class SeekBar : View
+    {
+        public SeekBar(Context context) : base(context) { }
+        public Drawable ProgressDrawable { get; set; }
+        public Drawable Thumb { get; set; }
+    }
+
     [Register("android/widget/ListView", DoNotGenerateAcw = true)]
     public class ListView : ViewGroup
     {
