@@ -102,6 +102,18 @@ static class Program
         r.Body = await ReadBody(http.Request);
         lock (Db.Gate)
         {
+            if (r.Method == "PATCH" && r.Body is JsonArray ops)
+            {
+                var (shape, coll, id) = Resolve(r.Full);
+                var old = shape.Kind == Kind.Doc ? Db.Find("#" + coll, (shape.Public ? "" : r.User) + "@" + r.Q("vin")) : id == null ? null : Db.Find(coll, id);
+                var patched = Json.Patch(old?.Body, ops);
+                if (!ops.OfType<JsonObject>().Any(o => string.Equals(Json.Str(o, "path"), "/lastModifiedDate", StringComparison.OrdinalIgnoreCase)))
+                {
+                    patched.Remove(patched.FirstOrDefault(p => string.Equals(p.Key, "lastModifiedDate", StringComparison.OrdinalIgnoreCase)).Key ?? "");
+                }
+                r.Body = patched;
+                http.Request.Method = "PUT";
+            }
             var compute = Compute.Routes.FirstOrDefault(c => c.Method == r.Method && Match(c.Pattern, r.Full));
             if (compute.Run != null)
             {

@@ -45,6 +45,35 @@ static class Json
     public static DateTime? Date(string s) => DateTime.TryParse(s, CultureInfo.InvariantCulture,
         DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var d) ? d : null;
 
+    /// <summary>Applies a JSON Patch (add, replace, remove) to a copy of the document (or to an empty one); member names match in any casing.</summary>
+    public static JsonObject Patch(JsonObject doc, JsonArray ops)
+    {
+        var root = doc?.DeepClone().AsObject() ?? new JsonObject();
+        foreach (var op in ops.OfType<JsonObject>())
+        {
+            var path = (Str(op, "path") ?? "").Trim('/').Split('/');
+            JsonNode at = root;
+            foreach (var seg in path[..^1])
+            {
+                at = at is JsonArray a ? a[int.Parse(seg)] : Get(at as JsonObject, seg) ?? (((JsonObject)at)[seg] = new JsonObject());
+            }
+            var (key, value, remove) = (path[^1], Get(op, "value")?.DeepClone(), Str(op, "op") == "remove");
+            if (at is JsonObject o)
+            {
+                key = o.FirstOrDefault(p => string.Equals(p.Key, key, StringComparison.OrdinalIgnoreCase)).Key ?? key;
+                if (remove) o.Remove(key); else o[key] = value;
+            }
+            else if (at is JsonArray list)
+            {
+                if (key == "-") list.Add(value);
+                else if (remove) list.RemoveAt(int.Parse(key));
+                else if (Str(op, "op") == "add") list.Insert(int.Parse(key), value);
+                else list[int.Parse(key)] = value;
+            }
+        }
+        return root;
+    }
+
     public static JsonArray Array(IEnumerable<JsonNode> nodes) => new(nodes.Select(n => n?.DeepClone()).ToArray());
 }
 

@@ -29,7 +29,7 @@ public class BackendVehiclesJobTests
     }
 
     /// <summary>The backend program (stubs/Backend) started in this process on free ports of 127.0.0.1.</summary>
-    static async Task<string> StartBackend()
+    internal static async Task<string> StartBackend()
     {
         int port = FreePort();
         var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);

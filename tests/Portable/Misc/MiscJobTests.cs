@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Akavache;
+using DalleVik.Portable;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Customer;
+using DalleVik.Portable.Models.Dto.V1;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.Customer;
+using DalleVik.Portable.Storage;
+using Xunit;
+using AppConfig = DalleVik.Portable.AppConfig;
+
+namespace DalleVik.Tests.Portable.Misc
+{
+    /// <summary>Runs with the backend tests: it points AppConfig's shared URLs at its own backend.</summary>
+    [Collection("BackendVehiclesJobTests")]
+    public class MiscJobTests
+    {
+        /// <summary>Answers every call with its return type's empty value and tells which page model was navigated to.</summary>
+        public class Stand : DispatchProxy
+        {
+            public TaskCompletionSource<Type> NavigatedTo = new TaskCompletionSource<Type>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == "NavigateTo")
+                    NavigatedTo.TrySetResult(method.GetGenericArguments()[0]);
+                var type = method.ReturnType;
+                if (type == typeof(Task))
+                    return Task.CompletedTask;
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                    return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, new object[] { null });
+                return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+            }
+        }
+
+        sealed class SignedIn : IAuthStateService
+        {
+            public AuthState CurrentAuthenticatedUser { get; set; }
+            public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
+            public User CurrentUser { get; set; }
+            public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
+            public Task Upsert(Action<AuthState> upsertAction) { upsertAction(CurrentAuthenticatedUser); return Task.CompletedTask; }
+            public Task<bool> Delete() => Task.FromResult(true);
+        }
+
+        static T Fake<T>() => DispatchProxy.Create<T, Stand>();
+
+        static async Task<SignedIn> SignIn(string root, string rider)
+        {
+            using var http = new HttpClient();
+            var answer = await http.PostAsync(root + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = rider }));
+            var tokens = JsonNode.Parse(await answer.Content.ReadAsStringAsync());
+            return new SignedIn { CurrentAuthenticatedUser = new AuthState { AccessToken = (string)tokens["access_token"], RefreshToken = (string)tokens["refresh_token"] } };
+        }
+
+        static async Task<T> WithBackend<T>(Func<string, Task<T>> test)
+        {
+            var root = await DalleVik.Tests.Backend.BackendVehiclesJobTests.StartBackend();
+            var trail = AppConfig.Settings.TrailApiBaseUrl;
+            AppConfig.Settings.TrailApiBaseUrl = root + "/trail/";
+            try { return await test(root); }
+            finally { AppConfig.Settings.TrailApiBaseUrl = trail; }
+        }
+
+        [Fact]
+        public async Task AReportedIssueReachesTheServerWithItsPlaceAndTheRiderSeesTheThankYouPage()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            TinyIoC.TinyIoCContainer.Current.Register<IEventHub>(new EventHub(new Prism.Events.EventAggregator()));
+            (JsonArray stored, Type next) = await WithBackend(async root =>
+            {
+                var rider = await SignIn(root, "rider@example.com");
+                var navigation = Fake<INavigationService>();
+                Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+                typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+                var device = new DalleVik.Droid.Services.DroidDeviceInformationService();
+                var model = new ReportIssuePageModel(navigation, Acr.UserDialogs.UserDialogs.Instance, new EventHub(new Prism.Events.EventAggregator()),
+                    new FeedbackServiceClient(null, rider), new EmailHelper(null, device, null, rider, Fake<IRideTypeService>()))
+                { Description = "Bridge washed out" };
+                await model.OnNavigatingTo(new GeoCoordinate(47.61, -122.33));
+                model.SubmitCommand.Execute(null);
+                var page = await ((Stand)(object)navigation).NavigatedTo.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                using var http = new HttpClient();
+                http.DefaultRequestHeaders.Authorization = rider.CurrentAuthenticatedUser.GetAuthorizationHeaderValue();
+                return (JsonNode.Parse(await http.GetStringAsync(root + "/trail/feedback")).AsArray(), page);
+            });
+            Assert.Equal(typeof(ReportIssueThankYouPageModel), next);
+            var feedback = Assert.Single(stored);
+            Assert.Equal(("Bridge washed out", 47.61, -122.33), ((string)feedback["Description"], (double)feedback["Latitude"], (double)feedback["Longitude"]));
+        }
+
+        [Fact]
+        public async Task ANameChangedOnOnePhoneIsReadOnAnother()
+        {
+            var name = await WithBackend(async root =>
+            {
+                async Task<CustomerProfileServiceClient> Phone(ISingletonRepository<User> users) => new CustomerProfileServiceClient(users,
+                    new EventHub(new Prism.Events.EventAggregator()), null, await SignIn(root, "rider@example.com"), new DalleVik.Portable.Extensions.ThreadInvocationHelper());
+                await (await Phone(new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory))))
+                    .UpdateCustomerProfileFirstName(new CustomerProfile { FirstName = "Ann", LastName = "Lee" });
+                var other = await Phone(Fake<ISingletonRepository<User>>());
+                CustomerProfile read = null;
+                for (var i = 0; i < 100 && read?.FirstName == null; i++, await Task.Delay(100))
+                    read = await other.GetCustomerProfile(true);
+                return read?.FirstName;
+            });
+            Assert.Equal("Ann", name);
+        }
+
+        [Fact]
+        public async Task NearbyDealersAreTheNearestOfTheAppsProductLineNearestFirst()
+        {
+            static Dealer At(string id, string line, double lat, double lon) => new DealerDto
+            {
+                DealerId = id, DealerName = id, RawProductLines = new List<string> { line }, Address = new DealerDto.AddressDetail(),
+                Geometry = new DealerDto.DealerGeometry { Coordinates = new List<double> { lon, lat } },
+            }.ConvertToDealer();
+            var repository = new DealerRepository(null, Fake<IRideTypeService>(), new LocalBlobCache(BlobCache.InMemory),
+                new EventHub(new Prism.Events.EventAggregator()), new InMemoryDataCache<Dealer>());
+            foreach (var dealer in new[] { At("far", "IND", 45.0, -122.3), At("near", "IND", 47.5, -122.3), At("snow", "SNO", 47.6, -122.3) })
+            {
+                dealer.Guid = Guid.NewGuid();
+                await repository.Create(dealer);
+            }
+            var service = new DealerService(repository, null, null, null);
+
+            var nearby = await service.GetNearbyDealers(new GeoCoordinate(47.61, -122.33), 2);
+
+            Assert.Equal(AppSku.IND, AppConfig.AppSku);
+            Assert.Equal(new[] { "near", "far" }, nearby.Select(d => d.Id));
+        }
+    }
+}
