@@ -23,10 +23,10 @@ namespace DalleVik.Portable
 
         #region Members
 
-        private static BindableProperty addressProperty;
+        public static readonly BindableProperty AddressProperty;
         private static BindableProperty coordinateProperty;
         private static BindableProperty emailProperty;
-        private static BindableProperty phoneProperty;
+        public static readonly BindableProperty PhoneProperty;
         private static BindableProperty websiteProperty;
 
         private int iconSize;
@@ -36,13 +36,6 @@ namespace DalleVik.Portable
 
         #region Properties
 
-        public static BindableProperty AddressProperty
-        {
-            get
-            {
-                return addressProperty;
-            }
-        }
         public static BindableProperty CoordinateProperty
         {
             get
@@ -55,13 +48,6 @@ namespace DalleVik.Portable
             get
             {
                 return emailProperty;
-            }
-        }
-        public static BindableProperty PhoneProperty
-        {
-            get
-            {
-                return phoneProperty;
             }
         }
         public static BindableProperty WebsiteProperty
@@ -265,7 +251,7 @@ namespace DalleVik.Portable
             // equality guard returns at once because the value is already stored, which stops the
             // re-entry. The callbacks dereference ContactDealer, so it must be set before any of
             // these properties change; the constructor assigns it first.
-            addressProperty = BindableProperty.Create<ContactView, Address>(ctrl => ctrl.Address, null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
+            AddressProperty = BindableProperty.Create<ContactView, Address>(ctrl => ctrl.Address, null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
              {
                  var cntrl = (ContactView)bindable;
                  cntrl.Address = newValue;
@@ -289,7 +275,7 @@ namespace DalleVik.Portable
                 cntrl.ContactDealer.EmailAddress = newValue;
                 cntrl.OnPropertyChanged("EmailIsVisible");
             });
-            phoneProperty = BindableProperty.Create<ContactView, string>(ctrl => ctrl.Phone, string.Empty, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
+            PhoneProperty = BindableProperty.Create<ContactView, string>(ctrl => ctrl.Phone, string.Empty, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
             {
                 var cntrl = (ContactView)bindable;
                 cntrl.Phone = newValue;
