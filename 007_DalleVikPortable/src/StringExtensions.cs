@@ -72,7 +72,6 @@ namespace DalleVik.Portable
             return file;
         }
 
-        public static string FirstCharToUpper(this string text) => string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
 
         public static string ToTitleCase(this string text)
         {

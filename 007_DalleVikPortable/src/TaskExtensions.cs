@@ -13,11 +13,6 @@ namespace DalleVik.Portable
         {
         }
 
-        /// <summary>
-        /// True when the task ends within the time; false on timeout or for no task.
-        /// </summary>
-        public static async Task<bool> Timeout(Task task, int milliseconds) => task != null && await Task.WhenAny(task, Task.Delay(milliseconds)) == task;
-
         public static void LogFaulted(this Task task, string message, IEnableLogger logger, LogLevel level = LogLevel.Warn)
         {
             // Only faulted tasks are logged. Success and cancellation pass without a log entry.
@@ -36,7 +31,7 @@ namespace DalleVik.Portable
         /// <summary>
         /// Waits for the task at most the given time; true when it finished within it.
         /// </summary>
-        public static async Task<bool> Timeout(this Task task, int milliseconds) => await Task.WhenAny(task, Task.Delay(milliseconds)) == task;
+        public static async Task<bool> Timeout(this Task task, int milliseconds) => task != null && await Task.WhenAny(task, Task.Delay(milliseconds)) == task;
 
         /// <summary>
         /// Awaits the task and drops any exception it ends with.

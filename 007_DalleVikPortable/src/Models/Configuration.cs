@@ -244,8 +244,6 @@ namespace DalleVik.Portable.Models
         public bool UnmaintainedVisible { get => _unmaintainedVisible; set => Set(ref _unmaintainedVisible, value); }
         bool _isTrackerOn;
         public bool IsTrackerOn { get => _isTrackerOn; set => Set(ref _isTrackerOn, value); }
-        bool _isHelpActivated;
-        public bool IsHelpActivated { get => _isHelpActivated; set => Set(ref _isHelpActivated, value); }
         GroupRide.Group _activeGroup;
         public GroupRide.Group ActiveGroup { get => _activeGroup; set => Set(ref _activeGroup, value); }
         Guid? _pendingTrackerInviteCode;
@@ -254,8 +252,6 @@ namespace DalleVik.Portable.Models
         public Guid? PendingTrackerGroupToJoin { get => _pendingTrackerGroupToJoin; set => Set(ref _pendingTrackerGroupToJoin, value); }
         DateTime? _sessionLastStartedTimeStamp;
         public DateTime? SessionLastStartedTimeStamp { get => _sessionLastStartedTimeStamp; set => Set(ref _sessionLastStartedTimeStamp, value); }
-        double _appForegroundTimeSeconds;
-        public double AppForegroundTimeSeconds { get => _appForegroundTimeSeconds; set => Set(ref _appForegroundTimeSeconds, value); }
 
 
         public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);

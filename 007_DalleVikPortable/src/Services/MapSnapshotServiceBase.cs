@@ -183,7 +183,7 @@ namespace DalleVik.Portable.Services
 
                 // Done after the write and while still holding the lock, so the next load of this
                 // path reads the new file.
-                await ImageService.Instance.InvalidateCacheEntryAsync(fullFilePath, CacheType.Memory, false);
+                await FFImageLoading.ImageService.Instance.InvalidateCacheEntryAsync(fullFilePath, CacheType.Memory, false);
 
                 return fullFilePath;
             }
