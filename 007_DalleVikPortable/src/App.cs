@@ -54,6 +54,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IDealerService, DealerService>();
             TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
             TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
+            TinyIoCContainer.Current.Register<IAuthenticationService, AuthenticationService>().AsSingleton();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();
             TinyIoCContainer.Current.Register<IVehicleServiceClient, VehicleServiceClient>();
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();

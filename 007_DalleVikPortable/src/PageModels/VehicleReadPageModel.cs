@@ -84,13 +84,13 @@ namespace DalleVik.Portable.PageModels
             });
         });
 
-        public CommandEx EditVehicleCommand => new CommandEx(() => NavigateToModal<AddOrEditVehicleDetailsPageModel>(Vehicle, true), "EditVehicleCommand");
+        public CommandEx EditVehicleCommand => new CommandEx(() => NavigateToModal<VehicleEditPageModel>(Vehicle, true), "EditVehicleCommand");
 
         public CommandEx ContactDealerCommand => new CommandEx(() => NavigateTo<DealersListPageModel>(), "ContactDealerCommand");
 
-        public CommandEx AddMaintenanceRecordCommand => new CommandEx(() => NavigateTo<MaintLogPageModel>(Vehicle), "AddMaintenanceRecordCommand");
+        public CommandEx AddMaintenanceRecordCommand => new CommandEx(() => NavigateTo<MaintenanceRecordEditPageModel>(new object[] { Vehicle }), "AddMaintenanceRecordCommand");
 
-        public CommandEx ShowMaintenanceRecordCommand => new CommandEx(record => NavigateTo<MaintLogPageModel>(Vehicle), "ShowMaintenanceRecordCommand");
+        public CommandEx ShowMaintenanceRecordCommand => new CommandEx(record => NavigateTo<MaintenanceRecordReadPageModel>(new object[] { Vehicle, record }), "ShowMaintenanceRecordCommand");
 
         /// <summary>
         /// Soft-deletes the record on the vehicle; the next sync removes it on the server.

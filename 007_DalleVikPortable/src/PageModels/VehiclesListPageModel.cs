@@ -53,7 +53,7 @@ namespace DalleVik.Portable.PageModels
 
         public Command RefreshList => new Command(async () => await Load());
 
-        public CommandEx CreateNewVehicleCommand => new CommandEx(() => NavigateToModal<AddVehicleStartPageModel>(true), "CreateNewVehicleCommand");
+        public CommandEx CreateNewVehicleCommand => new CommandEx(() => NavigateToModal<VehicleEditPageModel>(true), "CreateNewVehicleCommand");
 
         protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs) => Load();
 
