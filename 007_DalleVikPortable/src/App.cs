@@ -55,6 +55,11 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
             TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
             TinyIoCContainer.Current.Register<IAuthenticationService, AuthenticationService>().AsSingleton();
+            TinyIoCContainer.Current.Register<IHttpServiceClient, HttpServiceClient>();
+            TinyIoCContainer.Current.Register<IOwnersServiceClient, OwnersServiceClient>();
+            TinyIoCContainer.Current.Register<ICheckInContactServiceClient, CheckInContactServiceClient>();
+            TinyIoCContainer.Current.Register<ICheckInContactService, CheckInContactService>();
+            TinyIoCContainer.Current.Register<AppState.IAppCurrentProperties, AppState.AppCurrentProperties>();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();
             TinyIoCContainer.Current.Register<IVehicleServiceClient, VehicleServiceClient>();
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();
@@ -119,6 +124,7 @@ namespace DalleVik.Portable
             AppIoC.RegisterSynchronizableRepository<Vehicle, VehicleRepository>();
             AppIoC.RegisterSynchronizableRepository<MaintenanceReminder, MaintenanceReminderRepository>();
             AppIoC.RegisterSynchronizableRepository<Equipment, EquipmentRepository>();
+            AppIoC.RegisterSynchronizableRepository<Geofence, GeofenceRepository>();
             TinyIoCContainer.Current.Register<IEquipmentRepository>((c, p) => (EquipmentRepository)c.Resolve<IRepository<Equipment>>());
             TinyIoCContainer.Current.Register<ILocalDataCache, LocalDataCache>();
             TinyIoCContainer.Current.Register<IWarrantyCache, WarrantyCache>();
