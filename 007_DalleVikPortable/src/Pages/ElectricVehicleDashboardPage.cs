@@ -297,7 +297,7 @@ namespace DalleVik.Portable.Pages
 				updateView = true;
 
 			// Charging maps to ChargingPage (0) and every other mode to DrivingPage (1).
-			var dpMode = pageModel.Mode == ElectricVehicleDashboardPageModel.DashboardModes.Charging ? 0 : 1;
+			var dpMode = pageModel.Mode == ElectricVehicleDashboardPageModel.ModeCharging ? 0 : 1;
 			if (currentPage != dpMode) 
 			{
 				currentPage = dpMode;

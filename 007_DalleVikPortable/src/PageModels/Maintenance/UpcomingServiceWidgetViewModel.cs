@@ -190,7 +190,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
             {
                 if(showDebugInfo)
                     foreach (var interval in item.Schedule.Intervals)
-                        Debug.WriteLine($"{interval.GenericName.PadRight(9)} | sched: {interval.ScheduledKilometers.ToString().PadRight(11)} | ~sched: {interval.ScheduledKilometers.ToString().PadRight(11)}");
+                        Debug.WriteLine($"{interval.IntervalKey.PadRight(9)} | sched: {interval.Kilometers.ToString().PadRight(11)} | ~sched: {interval.Kilometers.ToString().PadRight(11)}");
                 var intervals = serviceIntervalListVMFactory.Invoke();
                 intervals.SetItems(item.Schedule?.Intervals ?? Enumerable.Empty<ServiceInterval>());
                 this.Services = intervals;
