@@ -55,6 +55,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IWaypointServiceClient, WaypointServiceClient>();
             TinyIoCContainer.Current.Register<IRideServiceClient, RideServiceClient>();
             TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>();
+            TinyIoCContainer.Current.Register<IPlaceServiceClient, PlaceServiceClient>();
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IBuddyTrackRiderServiceClient, BuddyTrackRiderServiceClient>().AsSingleton();

@@ -138,6 +138,14 @@ namespace DalleVik.Portable.Models
 			}
 		}
 
+		public string Description { get; set; }
+		public string[] Photos { get; set; }
+		public POIStatus POIStatus { get; set; }
+		public bool IsPremium { get; set; }
+		public string SponsoredClubId { get; set; }
+		public string PremiumClubName { get; set; }
+		public string PremiumClubWebsite { get; set; }
+
 		// Read-only properties
 
 		public string CoordinateString {

@@ -98,7 +98,7 @@ namespace DalleVik.Portable.Models.V2.DTOs
 			poi.SponsoredClubId = this.SponsoredClubId;
 			poi.PremiumClubName = this.SponsoredClubName;
 			poi.PremiumClubWebsite = this.SponsoredClubWebsite;
-			poi.Id = this.Id;
+			poi.Id = this.Id?.GetHashCode() ?? 0;
 			// An Id that is not a GUID gets a fresh random Guid. Mapping the same record twice
 			// then gives two different Guids, while Id keeps the raw string.
 			if (Guid.TryParse(this.Id, out var guid))
