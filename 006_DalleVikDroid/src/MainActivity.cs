@@ -93,7 +93,9 @@ namespace DalleVik.Droid
 			container.Register<IOidcClient, DroidOidcClient>().AsSingleton();
 			container.Register<IAuthRepository, DroidAuthRepository>();
 			container.Register<DalleVik.Portable.I18n.ILocalizationService, DroidLocalizationService>();
+			container.Register<DalleVik.Portable.I18n.IDeviceSystemLanguage, LocalServices.DeviceLanguage>();
 			container.Register<INetworkConnectivityService, LocalServices.Network.DroidNetworkConnectivityService>();
+			container.Register<IDiagnosticService, Services.DiagnosticService>();
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice);
 			container.Register(XLabs.Platform.Device.AndroidDevice.CurrentDevice.Display);
 			container.Register<XLabs.Platform.Services.INetwork, XLabs.Platform.Services.Network>();
@@ -112,8 +114,12 @@ namespace DalleVik.Droid
 			container.Register<IBackgroundService, DroidBackgroundService>().AsSingleton();
 			container.Register<ILocationService, DroidLocationService>().AsSingleton();
 			container.Register<IConnectivity, EssentialsConnectivityWrapper>().AsSingleton();
+			container.Register<ISubRideRecordingService, LocalServices.SubRideRecordingService>().AsSingleton();
 			container.Register<IRideRecordingService, DroidRideRecordingService>().AsSingleton();
 			container.Register<RideRecordingServiceBase>((c, _) => (DroidRideRecordingService)c.Resolve<IRideRecordingService>());
+			container.Register<DalleVik.Portable.Services.GroupRide.IGroupRideService, LocalServices.GroupRide.DroidGroupRideService>().AsSingleton();
+			container.Register<ILocalNotificationService, LocalServices.GroupRide.DroidLocalNotificationService>();
+			container.Register<ILifecycleService, LifecycleService>();
 			container.Register<DalleVik.Portable.Services.Camera.ICameraRollService, LocalServices.Camera.DroidCameraRollService>().AsSingleton();
 			container.Register<IPopupLauncher, PopupLauncher>().AsSingleton();
 			container.Register<POISearchServiceBase, DroidPOISearchService>().AsSingleton();

@@ -59,6 +59,8 @@ namespace DalleVik.Portable
 
         public void Update(int index, T item) => this[index] = item;
 
+        public void Update(T item, IEqualityComparer<T> comparer) => Update(new[] { item }, comparer);
+
         /// <summary>
         /// Puts each given item in the place of the item it equals by the comparer; items with no equal are ignored.
         /// </summary>
@@ -87,6 +89,12 @@ namespace DalleVik.Portable
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, item, index));
         }
 
+        public void Refresh(IEnumerable<T> items)
+        {
+            foreach (var item in items.ToList())
+                Refresh(item);
+        }
+
         void RaiseReset()
         {
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
@@ -97,6 +105,16 @@ namespace DalleVik.Portable
 
     public static class ListReplaceExtensions
     {
+        /// <summary>
+        /// Makes the collection hold exactly the given items, in their order.
+        /// </summary>
+        public static void UpdateCollection<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            collection.Clear();
+            foreach (var item in items)
+                collection.Add(item);
+        }
+
         /// <summary>
         /// Makes the list hold the new items while keeping the instances it already holds for equal items (handing each pair
         /// to merger when given): items absent from the new list are removed unless preserver keeps them, new ones are

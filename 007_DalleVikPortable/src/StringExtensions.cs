@@ -9,6 +9,14 @@ namespace DalleVik.Portable
     public static class StringExtensions
     {
         /// <summary>
+        /// The text for a possession claim's failure code: its PoPTerminationErrorText resource, or the unknown-failure text.
+        /// </summary>
+        public static string GetPoPErrorText(this string failureCode, bool isTermination, string vehicleType)
+            => string.Format(StringResources.ResourceManager.GetString("PoPTerminationErrorText" + failureCode) ?? StringResources.PoPTerminationErrorTextUnknownMessage, vehicleType);
+
+        public static string FirstCharToUpper(this string value) => string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
+
+        /// <summary>
         /// A VIN has 17 letters and digits, without I, O and Q.
         /// </summary>
         public static bool IsValidVin(this string vin)
@@ -29,6 +37,8 @@ namespace DalleVik.Portable
         }
 
         public static string GetLegalFileName(this string fileName) => FileHelpers.GetLegalFileName(fileName);
+
+        public static string SplitCamelCase(this string text) => text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, "(?<=[a-z0-9])(?=[A-Z])", " ");
 
         public static string RemoveNonLatinCharacters(this string text)
         {
@@ -61,6 +71,7 @@ namespace DalleVik.Portable
 
             return file;
         }
+
 
         public static string ToTitleCase(this string text)
         {

@@ -10,7 +10,6 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
-using DalleVik.Portable.Models.Common;
 using DalleVik.Portable.Models.GroupRide;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
@@ -310,6 +309,10 @@ namespace DalleVik.Portable
             }
         }
 
+        public Xamarin.Forms.Color CellHeaderBackground { get; set; }
+
+        public double TrackersHeightRequest => (AllTrackers?.Sum(g => g.Count + 1) ?? 0) * 44;
+
         public ObservableCollection<GroupedMembers> AllTrackers
         {
             get { return allTrackers; }
@@ -461,7 +464,7 @@ namespace DalleVik.Portable
                 dialogService.ShowLoading(StringResources.GroupRideJoiningGroupMessage);
                 var result = await groupRideService.JoinGroup(Group.Group, passcode);
 
-                if (result == JoinGroupResult.Ok)
+                if (result == JoinGroupResult.Joined)
                 {
                     Group.IsSharingLocation = true;
                     // When the group ride is already enabled the spinner is hidden now. Otherwise

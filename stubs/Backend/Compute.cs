@@ -22,6 +22,9 @@ static class Compute
         ("GET", "trail/vehicle/*/readings", false, r => Merge(Db.In(r.Full).Where(d => !d.Deleted)) is JsonObject o ? Ok(o) : Results.NoContent()),
         ("GET", "trail/events/search", true, r => Ok(Json.Array(Db.In("trail/events").Where(d => !d.Deleted && Json.Has(d.Body, r.Q("search")))
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
+        ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
+        ("GET", "trail/**/contents", true, Contents),
+        ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
         ("GET", "trail/place", true, Places), ("GET", "trail/place/standard", true, Places), ("GET", "search/place", true, Places),
@@ -30,6 +33,10 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/group-ride/group/*/member", false, Join),
+        ("POST", "trail/group-ride/messages", false, Send),
+        ("DELETE", "trail/group-ride/group/*/member", false, r => Db.Find("#" + r.Full, r.User + "@") is Doc m && !m.Deleted
+            && Db.Delete(m, null) != null ? Results.NoContent() : Results.NotFound()),
         ("PUT", "trail/community-items/*/likes", false, r => Vote(r, "like", r.Q("type"))),
         ("PUT", "trail/community-items/*/ratings", false, r => Vote(r, "rating", r.Q("rating"))),
         ("GET", "trail/group-ride/my-groups", false, r => Ok(Json.Array(MyGroups(r).Select(d => d.Body)))),
@@ -216,6 +223,50 @@ static class Compute
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
     }
 
+    static readonly string[] Linked = { "waypoint", "plannedRide", "trackedRide", "geofence", "collection", "event" };
+
+    /// <summary>The content key of an item's entityType, sent as the enum's number or name.</summary>
+    static string LinkKey(JsonObject item) => Json.Str(item, "entityType") is string t
+        ? int.TryParse(t, out var n) ? Linked.ElementAtOrDefault(n - 1) : Linked.FirstOrDefault(k => string.Equals(k, t, StringComparison.OrdinalIgnoreCase)) : null;
+
+    /// <summary>The community feed, newest first: the riders' posts (my-community-items) as feed items, each with the entity it links.</summary>
+    static IEnumerable<JsonObject> Feed(Req r) => List(r, new Shape("trail/community-items", Kind.Coll, true), "trail/my-community-items").Reverse().Select(d =>
+    {
+        var o = d.Body.DeepClone().AsObject();
+        void Fill(string k, string v) { if (Json.Get(o, k) == null) o[k] = v; }
+        Fill("appSku", r.Http.Request.Headers["Ext-Sku"].ToString());
+        Fill("riderId", d.Owner);
+        Fill("sharedByName", d.Owner);
+        var link = Json.Get(o, "linkedItem") as JsonObject;
+        if (Json.Get(o, "content") == null && LinkKey(link) is string key && Db.FindAnywhere("trail", Json.Str(link, "id")) is Doc e && !e.Deleted)
+        {
+            o["content"] = new JsonObject { [key] = e.Body.DeepClone() };
+        }
+        return o;
+    });
+
+    /// <summary>A collection's or event's contents (named by the id before "contents"): the entities its items name, one list per kind.</summary>
+    static IResult Contents(Req r)
+    {
+        if (Db.FindAnywhere("trail", r.Segs[^2]) is not Doc c || c.Deleted)
+        {
+            return Results.NotFound();
+        }
+        var o = new JsonObject();
+        foreach (var item in (Json.Get(c.Body, "items") as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+        {
+            if (LinkKey(item) is string key && Db.FindAnywhere("trail", Json.Str(item, "id")) is Doc e && !e.Deleted)
+            {
+                ((o[key + "s"] ??= new JsonArray()) as JsonArray).Add(e.Body.DeepClone());
+            }
+        }
+        return Ok(o);
+    }
+
+    /// <summary>The page (from 1) of the given size, when both are asked for.</summary>
+    static IEnumerable<JsonObject> Page(Req r, IEnumerable<JsonObject> all) =>
+        int.TryParse(r.Q("page"), out var p) && int.TryParse(r.Q("size"), out var z) ? all.Skip((p - 1) * z).Take(z) : all;
+
     /// <summary>Keeps the user's like or rating of a community item and answers the item's community content counted over all users.</summary>
     static IResult Vote(Req r, string kind, string value)
     {
@@ -239,6 +290,39 @@ static class Compute
         ratings["myRating"] = (int?)Json.Num(mine, "rating") ?? 0;
         content["myLikeType"] = Json.Str(mine, "like");
         return Ok(content);
+    }
+
+    /// <summary>Joins the caller to a group: a private one asks for its passcode, or its id as the invitation code.</summary>
+    static IResult Join(Req r)
+    {
+        var body = r.Body as JsonObject ?? new JsonObject();
+        if (Db.Find("trail/group-ride/group", r.Segs[2]) is not Doc g || g.Deleted)
+        {
+            return Results.NotFound();
+        }
+        if (Json.Str(g.Body, "isPrivate") == "true" && Json.Str(g.Body, "passcode") != Json.Str(body, "passcode")
+            && !string.Equals(Json.Str(body, "invideCode"), g.Id, StringComparison.OrdinalIgnoreCase))
+        {
+            return Results.Unauthorized();
+        }
+        Db.Put("#" + r.Full, r.User + "@", body, r.User);
+        return Results.NoContent();
+    }
+
+    /// <summary>Keeps each message the app sends as one message of its group's room, from the sending device.</summary>
+    static IResult Send(Req r)
+    {
+        var body = r.Body as JsonObject;
+        foreach (var m in (Json.Get(body, "messages") as JsonArray ?? new JsonArray()).OfType<JsonObject>().Select(m => m.DeepClone().AsObject()))
+        {
+            m["groupId"] = Json.Str(body, "groupdId");
+            m["fromSenderId"] = Json.Str(body, "deviceId");
+            m["lat"] = Json.Num(m, "latitude") ?? 0;
+            m["lon"] = Json.Num(m, "longitude") ?? 0;
+            m["receivedAt"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            Db.Put("trail/group-ride/messages", Json.Str(m, "messageId") ?? Guid.NewGuid().ToString(), m, r.User);
+        }
+        return Results.NoContent();
     }
 
     static IEnumerable<Doc> MyGroups(Req r) => Db.In("trail/group-ride/group").Where(g => !g.Deleted

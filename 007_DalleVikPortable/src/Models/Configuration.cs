@@ -168,6 +168,24 @@ namespace DalleVik.Portable.Models
         }
 
 
+        bool _snappingToTrailsEnabled;
+        public bool SnappingToTrailsEnabled { get { return _snappingToTrailsEnabled; } set { if (this._snappingToTrailsEnabled != value) { _snappingToTrailsEnabled = value; IsChanged = true; OnPropertyChanged("SnappingToTrailsEnabled"); } } }
+
+        bool _snappingToRidesEnabled;
+        public bool SnappingToRidesEnabled { get { return _snappingToRidesEnabled; } set { if (this._snappingToRidesEnabled != value) { _snappingToRidesEnabled = value; IsChanged = true; OnPropertyChanged("SnappingToRidesEnabled"); } } }
+
+        bool _isHelpActivated;
+        public bool IsHelpActivated { get { return _isHelpActivated; } set { if (this._isHelpActivated != value) { _isHelpActivated = value; IsChanged = true; OnPropertyChanged("IsHelpActivated"); } } }
+
+        bool _isImprovedGpsFilteringOn;
+        public bool IsImprovedGpsFilteringOn { get { return _isImprovedGpsFilteringOn; } set { if (this._isImprovedGpsFilteringOn != value) { _isImprovedGpsFilteringOn = value; IsChanged = true; OnPropertyChanged("IsImprovedGpsFilteringOn"); } } }
+
+        double _improvedGpsFilteringMinimumMovementThresholdInMeters;
+        public double ImprovedGpsFilteringMinimumMovementThresholdInMeters { get { return _improvedGpsFilteringMinimumMovementThresholdInMeters; } set { if (this._improvedGpsFilteringMinimumMovementThresholdInMeters != value) { _improvedGpsFilteringMinimumMovementThresholdInMeters = value; IsChanged = true; OnPropertyChanged("ImprovedGpsFilteringMinimumMovementThresholdInMeters"); } } }
+
+        int _improvedGpsFilteringDuplicateLocationMinimum;
+        public int ImprovedGpsFilteringDuplicateLocationMinimum { get { return _improvedGpsFilteringDuplicateLocationMinimum; } set { if (this._improvedGpsFilteringDuplicateLocationMinimum != value) { _improvedGpsFilteringDuplicateLocationMinimum = value; IsChanged = true; OnPropertyChanged("ImprovedGpsFilteringDuplicateLocationMinimum"); } } }
+
         Dictionary<string, DateTime> _lastSynchronizedIndividual = new Dictionary<string, DateTime>();
         /// <summary>
         /// The last sync time of each synchronized type, by the type's full name.
@@ -197,6 +215,19 @@ namespace DalleVik.Portable.Models
         public System.Globalization.CultureInfo SecondaryAppLanguage { get => _secondaryAppLanguage; set => Set(ref _secondaryAppLanguage, value); }
         bool _shouldPromptForIosRideTrackingIssue = true;
         public bool ShouldPromptForIosRideTrackingIssue { get => _shouldPromptForIosRideTrackingIssue; set => Set(ref _shouldPromptForIosRideTrackingIssue, value); }
+        public const int DefaultTrackerMaxInactivityPeriodInMinutes = 30;
+        double _appForegroundTimeSeconds;
+        public double AppForegroundTimeSeconds { get => _appForegroundTimeSeconds; set => Set(ref _appForegroundTimeSeconds, value); }
+        int _trackerMaxInactivityPeriodInMinutes;
+        public int TrackerMaxInactivityPeriodInMinutes { get => _trackerMaxInactivityPeriodInMinutes; set => Set(ref _trackerMaxInactivityPeriodInMinutes, value); }
+        int _tripFeedbackPromptDurationMinutes;
+        public int TripFeedbackPromptDurationMinutes { get => _tripFeedbackPromptDurationMinutes; set => Set(ref _tripFeedbackPromptDurationMinutes, value); }
+        int _vehicleLocationPollingSeconds;
+        public int VehicleLocationPollingSeconds { get => _vehicleLocationPollingSeconds; set => Set(ref _vehicleLocationPollingSeconds, value); }
+        int _vehicleLocationAlertPollingSeconds;
+        public int VehicleLocationAlertPollingSeconds { get => _vehicleLocationAlertPollingSeconds; set => Set(ref _vehicleLocationAlertPollingSeconds, value); }
+        double _trailConditionDefaultReportLifespanInHours;
+        public double TrailConditionDefaultReportLifespanInHours { get => _trailConditionDefaultReportLifespanInHours; set => Set(ref _trailConditionDefaultReportLifespanInHours, value); }
         DateTime _pointOfInterestLastUpdatedDate;
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
         bool _trailsAreVisible = true;
@@ -211,6 +242,16 @@ namespace DalleVik.Portable.Models
         public bool DesignatedUnpavedVisible { get => _designatedUnpavedVisible; set => Set(ref _designatedUnpavedVisible, value); }
         bool _unmaintainedVisible = true;
         public bool UnmaintainedVisible { get => _unmaintainedVisible; set => Set(ref _unmaintainedVisible, value); }
+        bool _isTrackerOn;
+        public bool IsTrackerOn { get => _isTrackerOn; set => Set(ref _isTrackerOn, value); }
+        GroupRide.Group _activeGroup;
+        public GroupRide.Group ActiveGroup { get => _activeGroup; set => Set(ref _activeGroup, value); }
+        Guid? _pendingTrackerInviteCode;
+        public Guid? PendingTrackerInviteCode { get => _pendingTrackerInviteCode; set => Set(ref _pendingTrackerInviteCode, value); }
+        Guid? _pendingTrackerGroupToJoin;
+        public Guid? PendingTrackerGroupToJoin { get => _pendingTrackerGroupToJoin; set => Set(ref _pendingTrackerGroupToJoin, value); }
+        DateTime? _sessionLastStartedTimeStamp;
+        public DateTime? SessionLastStartedTimeStamp { get => _sessionLastStartedTimeStamp; set => Set(ref _sessionLastStartedTimeStamp, value); }
 
 
         public Uri Auth0BaseAddress => new Uri("https://" + AppConfig.Auth0DomainName);

@@ -74,6 +74,8 @@ namespace DalleVik.Portable.Models
 
         public virtual bool ShouldShowOnMap { get; set; }
 
+        public string ClientGuidKey { get; set; }
+
         [JsonIgnore]
         public bool ShouldTemporarilyShowOnMap { get; set; }
 
@@ -88,6 +90,8 @@ namespace DalleVik.Portable.Models
         /// </summary>
         [JsonIgnore]
         public bool IsChanged { get; set; }
+
+        public void PopulateWithGeneratedData() => ModelMetaDataAttribute.PopulateWithGeneratedData(GetType(), this);
 
         /// <summary>
         /// Copies the base state into a clone; derived PopulateClone methods call it last.

@@ -73,6 +73,10 @@ namespace DalleVik.Portable.Models
 			set { vehicles = value; }
 		}
 
+        public Guid? SelectedVehicleGuid { get; set; }
+
+        public bool HasYouthVehicle { get; set; }
+
         ObservableCollection<Dealer> preferredDealers;
         public ObservableCollection<Dealer> PreferredDealers { get { return preferredDealers; } set { preferredDealers = value; } }
         
@@ -154,6 +158,8 @@ namespace DalleVik.Portable.Models
 		public List<GroupRide.Group> Groups { get; set; }
 		public List<Notifications.ProfileNotificationSettings> Settings { get; set; }
 		public EntityColor ProfileColor { get; set; }
+		[JsonIgnore]
+		public GroupRideLeaderStatus TrackerFollowing { get; } = new GroupRideLeaderStatus(Services.GroupRide.GroupRideServiceBase.MaxLeaderHistory);
 
 		/// <summary>
 		/// The rider profile fields kept on the user, as a profile (a new copy on each read).
@@ -166,6 +172,19 @@ namespace DalleVik.Portable.Models
 			AcceptedEulas = AcceptedEulas, NotifyRecommendedMaintenance = NotifyRecommendedMaintenance ?? new NotificationPreferences(),
 			UseMetricUnits = UseMetricUnits, Name = Name, Groups = Groups, Settings = Settings, RiderColor = ProfileColor, LastModifiedDate = RiderProfileLastModifiedDate,
 		};
+
+		public bool HasDisabledAutoRidingConditionsPrompt { get; set; }
+		public string ProfileFirstName { get; set; }
+		public string ProfileLastName { get; set; }
+		public IList<Customer.CustomerAddress> ProfileAddresses { get; set; }
+		public IList<Customer.CustomerPhone> ProfilePhones { get; set; }
+
+		/// <summary>
+		/// The customer profile fields kept on the user, as a profile (a new copy on each read; null until one was saved).
+		/// </summary>
+		[JsonIgnore]
+		public Customer.CustomerProfile CustomerProfile => ProfileFirstName == null && ProfileLastName == null && ProfileAddresses == null && ProfilePhones == null ? null
+			: new Customer.CustomerProfile { FirstName = ProfileFirstName, LastName = ProfileLastName, Addresses = ProfileAddresses ?? new List<Customer.CustomerAddress>(), Phones = ProfilePhones ?? new List<Customer.CustomerPhone>() };
 
 		bool hasSeenGemDisclaimer;
 		public bool HasSeenGemDisclaimer

@@ -6,8 +6,18 @@ using System.Linq;
 
 namespace DalleVik.Portable.Models
 {
-	public class Waypoint : ModelWithLocation, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
+	public class Waypoint : ModelWithLocation, IShareableModel, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable
 	{
+		public ShareRequest ToShareRequest() => new ShareRequest
+		{
+			Channel = Services.Share.ExternalShareService.Channel,
+			Campaign = Services.Share.ExternalShareService.Sharingv1,
+			Tags = Services.Share.ExternalShareService.StandardTags,
+			Title = Name,
+			PublicDisplayTitle = Name,
+			SharedItems = new[] { new ShareItem { Id = Guid, Type = EntityType.Waypoint } }
+		};
+
 		public Waypoint()
 		{
 			// Starts empty so ImageFile reads null instead of throwing.
@@ -183,6 +193,10 @@ namespace DalleVik.Portable.Models
 		/// <summary>
 		/// The waypoint as a planned-ride stop; RidePlanningService.LoadModelForStop finds it again by "waypoint".
 		/// </summary>
+		public static string GetNextDefaultName (IEnumerable<Waypoint> waypoints) => StringExtensions.GenerateGenericOrdinalName ("Waypoint {0}", waypoints);
+
+		public Bounds GetBounds () => new Bounds (GeoCoordinate, GeoCoordinate);
+
 		public virtual V2.PlannedRideFeature ToPlannedRideFeature()
 		{
 			return V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, "waypoint");

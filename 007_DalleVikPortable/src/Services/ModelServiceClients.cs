@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
@@ -21,6 +22,10 @@ namespace DalleVik.Portable.Services
         Task Update(MaintenanceRecord record);
         Task Delete(Guid recordId);
         Task DeleteForVehicle(Guid vehicleId);
+        Task Delete(MaintenanceServiceRecord record);
+        Task<List<MaintenanceVehicleCategory>> GetMaintenanceVehicleCategories();
+        Task<List<MaintenanceProviderType>> GetMaintenanceProviderTypes();
+        Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes();
     }
 
     public interface IRideServiceClient
@@ -30,6 +35,8 @@ namespace DalleVik.Portable.Services
         Task Delete(RideRecordingWithPositionDetails ride);
         Task Put(RideRecording ride, List<PositionDetail> positionDetails);
         Task Delete(RideRecording ride, List<PositionDetail> positionDetails);
+        Task<string> GetFlyBy(Guid rideGuid);
+        Task<RideRecording> AddImagesToRideByGuid(RideRecording ride, List<Guid> imageGuids);
     }
 
     /// <summary>
@@ -102,6 +109,10 @@ namespace DalleVik.Portable.Services
         public Task Update(MaintenanceRecord record) => Put($"{Route}/{record.Guid}", record);
         public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
         public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
+        public Task Delete(MaintenanceServiceRecord record) => Remove($"{Route}/{record.Guid}");
+        public async Task<List<MaintenanceVehicleCategory>> GetMaintenanceVehicleCategories() => (await GetList<MaintenanceVehicleCategory>("v1/maintenance-vehicle-categories")).ToList();
+        public async Task<List<MaintenanceProviderType>> GetMaintenanceProviderTypes() => (await GetList<MaintenanceProviderType>("v1/maintenance-provider-types")).ToList();
+        public async Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes() => (await GetList<MaintenanceServiceCategory>("v1/maintenance-service-types")).ToList();
     }
 
     /// <summary>
@@ -121,5 +132,23 @@ namespace DalleVik.Portable.Services
         public Task Delete(RideRecordingWithPositionDetails ride) => Remove($"{Route}/{ride.RideRecording.Guid}");
         public Task Put(RideRecording ride, List<PositionDetail> positionDetails) => Put($"{Route}/{ride.Guid}", new RideRecordingWithPositionDetails(ride, positionDetails));
         public Task Delete(RideRecording ride, List<PositionDetail> positionDetails) => Remove($"{Route}/{ride.Guid}");
+
+        public async Task<string> GetFlyBy(Guid rideGuid)
+        {
+            using (var response = await MakeGetRequest($"{Route}/{rideGuid}/flyby").ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.DeserializeResponse<string>().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<RideRecording> AddImagesToRideByGuid(RideRecording ride, List<Guid> imageGuids)
+        {
+            using (var response = await MakePutRequest($"{Route}/{ride.Guid}/images", imageGuids).ConfigureAwait(false))
+            {
+                response.EnsureSuccessStatusCode();
+                return await response.DeserializeResponse<RideRecording>().ConfigureAwait(false);
+            }
+        }
     }
 }
