@@ -65,7 +65,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IMaintenanceRecordServiceClient, MaintenanceRecordServiceClient>();
             TinyIoCContainer.Current.Register<IWaypointServiceClient, WaypointServiceClient>();
             TinyIoCContainer.Current.Register<IRideServiceClient, RideServiceClient>();
-            TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>();
+            TinyIoCContainer.Current.Register<IPlaceServiceClient, PlaceServiceClient>();
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IRepository<ActivityFeedItem>, ActivityFeedItemRepository>();
@@ -135,7 +135,6 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IVinService, VinService>();
             TinyIoCContainer.Current.Register<IVehicleDataServiceClient, VehicleDataServiceClient>();
             TinyIoCContainer.Current.Register<IVehicleDataService, VehicleDataService>();
-            TinyIoCContainer.Current.Register<IGeocodeService, MapboxGeocodeService>();
             TinyIoCContainer.Current.Register<IDTCServiceClient, DTCServiceClient>();
             TinyIoCContainer.Current.Register<IDTCService, DTCService>();
             TinyIoCContainer.Current.Register<IRolesServiceClient, Services.Roles.RolesServiceClient>();
