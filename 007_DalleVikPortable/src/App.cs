@@ -67,7 +67,10 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ICommunityService, CommunityService>();
             TinyIoCContainer.Current.Register<ICollectionRepository, CollectionRepository>();
             TinyIoCContainer.Current.Register<Services.Collections.ICollectionServiceClient, Services.Collections.CollectionServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Collections.ICollectionService, Services.Collections.CollectionServiceBase>();
+            TinyIoCContainer.Current.Register<IGeofenceService, GeofenceService>();
             TinyIoCContainer.Current.Register<Services.Favorites.IFavoritesServiceClient, Services.Favorites.FavoritesServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Favorites.IFavoritesService, Services.Favorites.FavoritesService>();
             TinyIoCContainer.Current.Register<IEventRepository, EventRepository>();
             TinyIoCContainer.Current.Register<Services.Events.IEventServiceClient, Services.Events.EventServiceClient>();
             TinyIoCContainer.Current.Register<Services.Events.IEventService, Services.Events.EventService>();
