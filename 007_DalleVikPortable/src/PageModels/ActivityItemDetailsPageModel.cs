@@ -228,7 +228,7 @@ namespace DalleVik.Portable.PageModels
         /// <summary>
         /// Read on each access; no change notification is raised for it.
         /// </summary>
-        public bool IsSnowMode => this.rideTypeService.CurrentRideType == RideType.Snow;
+        public bool IsSnowMode => this.rideTypeService.CurrentRideType == AppSku.SNO;
 
         /// <summary>
         /// Gets a value indicating whether we need the parent screen for this page to be removed from the nav stack
