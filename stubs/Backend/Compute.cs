@@ -24,6 +24,8 @@ static class Compute
             .TakeLast(int.TryParse(r.Q("limit"), out var n) ? n : int.MaxValue).Select(d => d.Body)))),
         ("GET", "trail/community-items", true, r => Ok(Json.Array(Page(r, Feed(r))))),
         ("GET", "trail/**/contents", true, Contents),
+        ("POST", "trail/v1/images/moderate", false, Image),
+        ("GET", "trail/v1/images/*", true, r => Images.TryGetValue(r.Segs[2], out var b) ? Results.File(b, "image/jpeg") : Results.NotFound()),
         ("GET", "trail/community-items/*", true, r => Feed(r).FirstOrDefault(o => Json.Str(o, "id") == r.Segs[1]) is JsonObject o ? Ok(o) : Results.NotFound()),
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
@@ -221,6 +223,24 @@ static class Compute
         var body = r.Body as JsonObject ?? new JsonObject();
         var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
+    }
+
+    static readonly Dictionary<string, byte[]> Images = new();
+
+    /// <summary>Keeps an uploaded picture (the form's file) and answers its model with the address it is served from.</summary>
+    static IResult Image(Req r)
+    {
+        if (r.Http.Request.Form.Files.FirstOrDefault() is not IFormFile file)
+        {
+            return Results.BadRequest();
+        }
+        using var bytes = new System.IO.MemoryStream();
+        file.OpenReadStream().CopyTo(bytes);
+        var id = r.Q("id") ?? Guid.NewGuid().ToString();
+        Images[id] = bytes.ToArray();
+        var url = $"{r.Http.Request.Scheme}://{r.Http.Request.Host}/trail/v1/images/{id}";
+        var body = new JsonObject { ["imageUrl"] = url, ["thumbnailUrl"] = url, ["timestamp"] = r.Q("timestamp"), ["lat"] = r.Q("lat"), ["lon"] = r.Q("lon") };
+        return Ok(Db.Put("trail/v1/images", id, body, r.User).Body, 201);
     }
 
     static readonly string[] Linked = { "waypoint", "plannedRide", "trackedRide", "geofence", "collection", "event" };

@@ -164,6 +164,27 @@ public class CommunityJobTests
         }
     }
 
+    [Fact]
+    public async Task APictureTheRiderUploadsIsServedFromTheAddressTheServerGivesBack()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var picture = new ImageModel { Guid = Guid.NewGuid(), Name = "ride.jpg", GeoCoordinate = new GeoCoordinate(60.39, 5.32) };
+            var bytes = new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 };
+
+            var posted = await new ImageServiceClient(null, null, null, await signIn(Guid.NewGuid() + "@example.com")).Post(picture, bytes);
+
+            Assert.Equal(picture.Guid, posted.Guid);
+            Assert.Equal(bytes, await new HttpClient().GetByteArrayAsync(posted.ImageUrl));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
     static CommunityService Community(IAuthStateService auth) =>
         new(new CommunityServiceClient(null, new UserProfileDetail(), null, auth), null, null, null);
 }
