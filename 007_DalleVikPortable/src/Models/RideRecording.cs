@@ -271,6 +271,9 @@ namespace DalleVik.Portable.Models {
     public List<PositionDetail> PositionDetails { get; set; }
     public double MinElevation { get; set; }
     public double MaxElevation { get; set; }
+    public double? AverageSpeed { get; set; }
+    public int? StoppedTimeInSeconds { get; set; }
+    public string ActiveLengthTimeFormatted => ActiveLengthTime.ToString (@"h\:mm\:ss");
     public string FlyByUrl { get; set; }
 
     public Bounds GetBounds () => PositionDetails?.Count > 0 ? new Bounds (PositionDetails) : new Bounds (GeoCoordinate, GeoCoordinate);

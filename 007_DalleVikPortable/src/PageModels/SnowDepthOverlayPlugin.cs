@@ -115,6 +115,8 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        public MapOverlay SwitchableOverlay => Overlay;
+
         public int GroupSection
         {
             get

@@ -70,6 +70,8 @@ namespace DalleVik.Portable.PageModels
 
         public int GroupSection => 1;
 
+        public MapOverlay SwitchableOverlay => Overlay;
+
         /// <summary>
         /// Hiding the legend also turns the radar layer off.
         /// </summary>
