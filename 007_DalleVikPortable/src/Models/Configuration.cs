@@ -228,6 +228,8 @@ namespace DalleVik.Portable.Models
         public int VehicleLocationAlertPollingSeconds { get => _vehicleLocationAlertPollingSeconds; set => Set(ref _vehicleLocationAlertPollingSeconds, value); }
         double _trailConditionDefaultReportLifespanInHours;
         public double TrailConditionDefaultReportLifespanInHours { get => _trailConditionDefaultReportLifespanInHours; set => Set(ref _trailConditionDefaultReportLifespanInHours, value); }
+        double _selectedSnowTimeWindow;
+        public double SelectedSnowTimeWindow { get => _selectedSnowTimeWindow; set => Set(ref _selectedSnowTimeWindow, value); }
         DateTime _pointOfInterestLastUpdatedDate;
         public DateTime PointOfInterestLastUpdatedDate { get => _pointOfInterestLastUpdatedDate; set => Set(ref _pointOfInterestLastUpdatedDate, value); }
         bool _trailsAreVisible = true;

@@ -139,7 +139,7 @@ namespace DalleVik.Portable.PageModels
 
             rideTypeService.RideTypeChanged += RideTypeService_RideTypeChanged;
 
-            await this.EnablePersistedShowOnMap(configurationService, nameof(AppSettings.IsSnowDepthLayerEnabled)).ConfigureAwait(true);
+            await this.EnablePersistedShowOnMap(configurationService, "IsSnowDepthLayerEnabled").ConfigureAwait(true);
         }
 
         /// <summary>

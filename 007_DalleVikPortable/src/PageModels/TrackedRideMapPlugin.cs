@@ -135,7 +135,7 @@ namespace DalleVik.Portable.PageModels
             // A ride shown for an activity feed item opens that item's drawer. Once
             // HideActivityFeedItemContent clears the item, the same ride opens the plain ride
             // drawer.
-            if (parameter is RideRecording rr && this.activityFeedTrackedRides.Contains(rr, Extensions.ModelBaseEqualityComparer.Default) && this.activityFeedItem != null)
+            if (parameter is RideRecording rr && this.activityFeedTrackedRides.Contains(rr, ModelBaseEqualityComparer.Default) && this.activityFeedItem != null)
             {
                 this.ShowDrawer<ActivityItemDrawerViewModel>(new ActivityItemDrawerViewModelArguments(new ActivityListItem(this.activityFeedItem), null));
             }

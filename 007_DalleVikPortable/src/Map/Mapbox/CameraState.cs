@@ -180,7 +180,7 @@ namespace DalleVik.Portable.Map.Mapbox
         /// <param name="bearing">compass heading (north=0).</param>
         /// <param name="tilt">tilt angle (normal=0).</param>
         /// <returns>a camera update that encapsulates these changes.</returns>
-        public static CameraUpdate LookAt(ILatLon center, float zoom, float bearing = 0, float tilt = 0)
+        public static CameraUpdate LookAt(ILatLon center, float zoom = float.NaN, float bearing = 0, float tilt = 0)
         {
             // Bearing and tilt default to 0, so a call without them also resets rotation and tilt.
             return new CameraUpdate()
