@@ -115,6 +115,8 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        public MapOverlay SwitchableOverlay => Overlay;
+
         public int GroupSection
         {
             get
@@ -137,7 +139,7 @@ namespace DalleVik.Portable.PageModels
 
             rideTypeService.RideTypeChanged += RideTypeService_RideTypeChanged;
 
-            await this.EnablePersistedShowOnMap(configurationService, nameof(AppSettings.IsSnowDepthLayerEnabled)).ConfigureAwait(true);
+            await this.EnablePersistedShowOnMap(configurationService, "IsSnowDepthLayerEnabled").ConfigureAwait(true);
         }
 
         /// <summary>
