@@ -16,6 +16,10 @@ namespace DalleVik.Portable.Models.Community.Filters
             ContentTypes = types;
         }
 
+        public ContentTypeFilter(params EntityType[] types) : this((IEnumerable<EntityType>)types)
+        {
+        }
+
         public IEnumerable<EntityType> ContentTypes { get; set; }
 
         public string GetDisplayText()
