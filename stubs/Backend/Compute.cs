@@ -49,6 +49,7 @@ static class Compute
             (Json.Get(r.Body as JsonObject, "id") as JsonArray)?.Any(i => i?.ToString() == x.Doc.Id) == true)))),
         ("GET", "search/experience", true, r => Ok(Json.Array(Searchable(r).Where(x => Json.Has(x.Doc.Body, r.Q("name"))).Select(x => Props(x.Doc, x.Type))))),
         ("POST", "routing/api/v1/routing/route", false, Route),
+        ("PUT", "trail/v1/rides/*/images", false, RideImages),
         ("GET", "connectedvehicle/api/v1/Location", false, r => Ok(new JsonObject
             { ["vin"] = r.Q("vin"), ["locations"] = Locations(r.Q("vin"), int.TryParse(r.Q("count"), out var c) ? c : 1) })),
         ("GET", "connectedvehicle/api/v1/Location/location-history", false, History),
@@ -128,6 +129,18 @@ static class Compute
     static IEnumerable<Doc> Readings(string vin) => Db.Under("trail").Where(d => Match("trail/vehicle/*/readings", d.Coll) && !d.Deleted
         && string.Equals(Json.Str(d.Body, "vin"), vin, StringComparison.OrdinalIgnoreCase))
         .OrderBy(d => Json.Date(Json.Str(d.Body, "time") ?? "") ?? d.Received);
+
+    /// <summary>Sets a ride's images to the image Guids sent and answers with the ride's recording.</summary>
+    static IResult RideImages(Req r)
+    {
+        if (Db.Find("trail/v1/rides", r.Segs[2]) is not Doc d || d.Owner != r.User || Json.Get(d.Body, "rideRecording") is not JsonObject ride)
+        {
+            return Results.NotFound();
+        }
+        ride.Where(p => p.Key.Equals("images", StringComparison.OrdinalIgnoreCase)).Select(p => p.Key).ToList().ForEach(k => ride.Remove(k));
+        ride["Images"] = new JsonArray(((r.Body as JsonArray) ?? new JsonArray()).Select(g => (JsonNode)new JsonObject { ["Guid"] = g?.DeepClone() }).ToArray());
+        return Ok(ride);
+    }
 
     static JsonObject Location(Doc d) => new()
     {

@@ -122,9 +122,9 @@ public class PlanningJobTests
         Assert.Equal(uploaded.Guid, Assert.Single(await rides.GetAll()).Guid);
     });
 
-    /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides.</summary>
+    /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides; photos added later are attached there.</summary>
     [Fact]
-    public Task A_recorded_ride_is_processed_stored_and_uploaded() => WithSignedInRider(async auth =>
+    public Task A_recorded_ride_is_processed_stored_uploaded_and_given_photos() => WithSignedInRider(async auth =>
     {
         var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
         await users.Upsert(u => u.AccessToken = auth.CurrentAuthenticatedUser.AccessToken);
@@ -143,5 +143,10 @@ public class PlanningJobTests
         Assert.Equal((388.0, 455.0), (uploaded.MinElevation, uploaded.MaxElevation));
         Assert.Equal(("Morning ride", 1200.0), (uploaded.Name, uploaded.TotalLengthMeters));
         Assert.NotNull(uploaded.StopTime);
+
+        var photo = Guid.NewGuid();
+        var withPhoto = await client.AddImagesToRideByGuid(ride, new List<Guid> { photo });
+        Assert.Equal(photo, Assert.Single(withPhoto.Images).Guid);
+        Assert.Equal(photo, Assert.Single(Assert.Single(await client.Get(), r => r.RideRecording.Guid == ride.Guid).RideRecording.Images).Guid);
     });
 }
