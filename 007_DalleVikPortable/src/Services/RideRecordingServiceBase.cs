@@ -108,7 +108,7 @@ namespace DalleVik.Portable.Services
                 AppSku = rideTypeService.CurrentRideType,
             };
             ride.AddRideEvent(RideRecording.RideEvent.Start);
-            ride.PositionsFile = ride.GetDefaultPositionsFilename();
+            ride.PositionsFile = ride.GetDefaultPositionsFilename().EnsureLogExtension();
             await rideRepository.Upsert(ride);
             await Begin(ride, false);
         }

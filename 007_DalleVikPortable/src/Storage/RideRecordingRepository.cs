@@ -16,10 +16,12 @@ namespace DalleVik.Portable.Storage
     public class RideRecordingRepository : Repository<RideRecording>, IRideRecordingRepository
     {
         readonly IBlobCache blobCache;
+        readonly PositionDetailsParser parser;
 
-        public RideRecordingRepository(IBlobCache blobCache) : base(blobCache)
+        public RideRecordingRepository(IBlobCache blobCache, PositionDetailsParser parser = null) : base(blobCache)
         {
             this.blobCache = blobCache;
+            this.parser = parser;
         }
 
         static string PositionsKey(RideRecording ride) => "positions-" + ride.GuidKey;
@@ -63,7 +65,8 @@ namespace DalleVik.Portable.Storage
             }
             catch (KeyNotFoundException)
             {
-                return new List<PositionDetail>();
+                // A ride recorded on this phone has its positions in the recorder's file.
+                return (parser == null ? null : await parser.ParseFile(ride.PositionsFile).ConfigureAwait(false)) ?? new List<PositionDetail>();
             }
         }
 

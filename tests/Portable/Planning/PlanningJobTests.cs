@@ -129,17 +129,21 @@ public class PlanningJobTests
         var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
         await users.Upsert(u => u.AccessToken = auth.CurrentAuthenticatedUser.AccessToken);
         var client = new RideServiceClient(users, null, null);
-        var rides = new RideRecordingRepository(BlobCache.InMemory);
-        var ride = new RideRecording { Guid = Guid.NewGuid(), Name = "Morning ride", TotalLengthMeters = 1200 };
+        var rides = new RideRecordingRepository(BlobCache.InMemory, new PositionDetailsParser(new FlatFileLogRepository(new XamarinEssentialsService())));
+        var ride = new RideRecording { Guid = Guid.NewGuid(), Name = "Morning ride", TotalLengthMeters = 1200, PositionsFile = Guid.NewGuid() + ".log" };
         ride.AddRideEvent(RideRecording.RideEvent.Start);
         ride.PositionDetails = new[] { 0.5, 412, 388, 455 }.Select((e, i) => new PositionDetail { Latitude = 60 + i * 0.001, Longitude = 10, Elevation = e }).ToList();
+        // The platform recorder's file: one position a line.
+        System.IO.File.WriteAllLines(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile), ride.PositionDetails.Select(p => p.ToString()));
         new RideRecordingProcessor().ProcessInProgressRideRecording(ride);
         ride.AddRideEvent(RideRecording.RideEvent.Stop);
         await rides.Upsert(ride);
 
         await new DalleVik.Portable.Sync.RideSynchronizer(rides, client).Synchronize();
 
-        var uploaded = Assert.Single(await client.Get(), r => r.RideRecording.Guid == ride.Guid).RideRecording;
+        var upload = Assert.Single(await client.Get(), r => r.RideRecording.Guid == ride.Guid);
+        Assert.Equal(ride.PositionDetails.Select(p => p.Latitude), upload.PositionDetails.Select(p => Math.Round(p.Latitude, 6)));
+        var uploaded = upload.RideRecording;
         Assert.Equal((388.0, 455.0), (uploaded.MinElevation, uploaded.MaxElevation));
         Assert.Equal(("Morning ride", 1200.0), (uploaded.Name, uploaded.TotalLengthMeters));
         Assert.NotNull(uploaded.StopTime);
@@ -148,5 +152,6 @@ public class PlanningJobTests
         var withPhoto = await client.AddImagesToRideByGuid(ride, new List<Guid> { photo });
         Assert.Equal(photo, Assert.Single(withPhoto.Images).Guid);
         Assert.Equal(photo, Assert.Single(Assert.Single(await client.Get(), r => r.RideRecording.Guid == ride.Guid).RideRecording.Images).Guid);
+        System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile));
     });
 }
