@@ -143,6 +143,12 @@ namespace DalleVik.Portable.Models
 		public ObservableCollection<VehicleNotification> VehicleNotifications { get => vehicleNotifications; set => Set(ref vehicleNotifications, value); }
 		public System.DateTime? LastSync { get => lastSync; set => Set(ref lastSync, value); }
 
+		/// <summary>
+		/// The CMS entry the RC+ activation pages show for this vehicle: the Indian variant for that brand, else the full one.
+		/// </summary>
+		[JsonIgnore]
+		public string CmsIdToDisplay => Brand == VehicleBrand.Indian ? Cms.CmsIdConsts.RideCommandPlusActivationFullPageModelIndCmsId : Cms.CmsIdConsts.RideCommandPlusActivationFullPageModelCmsId;
+
 		[JsonIgnore]
 		public string YearMakeModelCombined => string.Join(" ", new[] { ModelYear?.ToString(), Make, Model }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
