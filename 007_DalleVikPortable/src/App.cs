@@ -52,6 +52,9 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IFeedbackService, FeedbackService>();
             TinyIoCContainer.Current.Register<IDealerRepository, DealerRepository>().AsSingleton();
             TinyIoCContainer.Current.Register<IDealerService, DealerService>();
+            TinyIoCContainer.Current.Register<IAppConfigServiceClient, AppConfigServiceClient>();
+            TinyIoCContainer.Current.Register<IRemoteAppConfigService, RemoteAppConfigService>();
+            TinyIoCContainer.Current.Register<ISingletonRepository<RemoteFeatureFlags>, RemoteFeatureFlagsRepository>();
             TinyIoCContainer.Current.Register<IRideTypeService, RideTypeService>();
             TinyIoCContainer.Current.Register<AuthenticationStateMachine>().AsSingleton();
             TinyIoCContainer.Current.Register<ILinkDataHandler, LinkDataHandler>();

@@ -28,9 +28,11 @@ namespace DalleVik.Tests.Portable.Misc
         public class Stand : DispatchProxy
         {
             public TaskCompletionSource<Type> NavigatedTo = new TaskCompletionSource<Type>();
+            public List<(string Name, object[] Args)> Calls = new List<(string, object[])>();
 
             protected override object Invoke(MethodInfo method, object[] args)
             {
+                Calls.Add((method.Name, args));
                 if (method.Name == "NavigateTo")
                     NavigatedTo.TrySetResult(method.GetGenericArguments()[0]);
                 var type = method.ReturnType;
@@ -114,6 +116,26 @@ namespace DalleVik.Tests.Portable.Misc
                 return read?.FirstName;
             });
             Assert.Equal("Ann", name);
+        }
+
+        [Fact]
+        public async Task TheServersKillSwitchesReachTheFeatureService()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+            var features = Fake<IFeatureService>();
+            await WithBackend(async root =>
+            {
+                using var http = new HttpClient();
+                http.DefaultRequestHeaders.Authorization = (await SignIn(root, "admin@example.com")).CurrentAuthenticatedUser.GetAuthorizationHeaderValue();
+                var config = new StringContent("{\"scope\":\"app_IND\",\"appconfigIsRemoteWakeDisabled\":\"true\"}", System.Text.Encoding.UTF8, "application/json");
+                (await http.PostAsync(root + "/trail/appconfig", config)).EnsureSuccessStatusCode();
+                await new RemoteAppConfigService(Fake<IConfigurationService>(), new AppConfigServiceClient(null, null), Fake<IRidingConditionsService>(),
+                    Fake<IEventHub>(), features, Fake<DalleVik.Portable.Services.Device.IDeviceInfoService>(), Fake<ISingletonRepository<RemoteFeatureFlags>>()).GetAppConfigValues();
+                return 0;
+            });
+            var flags = (RemoteFeatureFlags)((Stand)(object)features).Calls.Single(c => c.Name == nameof(IFeatureService.InitializeRemoteFeatureFlags)).Args[0];
+            Assert.True(flags.IsRemoteWakeDisabled);
+            Assert.False(flags.IsRemoteOperationsDisabled);
         }
 
         [Fact]
