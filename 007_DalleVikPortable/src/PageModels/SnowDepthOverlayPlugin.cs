@@ -88,6 +88,8 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        public MapOverlay SwitchableOverlay => Overlay;
+
         /// <summary>
         /// This reflects the overlay's visibility and reads false while there is no overlay.
         /// Setting it without an overlay only raises PropertyChanged. The legend and
@@ -137,7 +139,7 @@ namespace DalleVik.Portable.PageModels
 
             rideTypeService.RideTypeChanged += RideTypeService_RideTypeChanged;
 
-            await this.EnablePersistedShowOnMap(configurationService, nameof(AppSettings.IsSnowDepthLayerEnabled)).ConfigureAwait(true);
+            await this.EnablePersistedShowOnMap(configurationService, "IsSnowDepthLayerEnabled").ConfigureAwait(true);
         }
 
         /// <summary>

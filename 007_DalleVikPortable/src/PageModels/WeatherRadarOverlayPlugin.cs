@@ -39,6 +39,8 @@ namespace DalleVik.Portable.PageModels
             this.configurationService = configurationService;
         }
 
+        public MapOverlay SwitchableOverlay => Overlay;
+
         /// <summary>
         /// This reads false until the overlay exists.
         /// </summary>
