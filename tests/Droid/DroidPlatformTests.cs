@@ -24,6 +24,7 @@ namespace DalleVik.Tests.Droid
             Forms.Init(new Android.App.Application(), null);
             Assert.IsType<DalleVik.Droid.Effects.MaxLinesEffect>(Effect.Resolve("RideCommand.MaxLinesEffect"));
             Assert.IsType<DalleVik.Droid.Effects.EditorStyleEffect>(Effect.Resolve("RideCommand.EditorStyleEffect"));
+            Assert.IsType<DalleVik.Droid.Effects.TintColorSliderEffect>(Effect.Resolve("RideCommand.TintColorSliderEffect"));
             Assert.Equal(typeof(DalleVik.Droid.CustomRenderers.ExtendedLabelRenderer), Xamarin.Forms.Internals.Registrar.Registered.GetHandlerType(typeof(DalleVik.Portable.ExtendedLabel)));
         }
 
