@@ -92,6 +92,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IBuddyTrackRiderServiceClient, BuddyTrackRiderServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<IBuddyTrackGroupServiceClient, BuddyTrackGroupServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
+            TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>().AsSingleton();
             TinyIoCContainer.Current.Register<IRideRecordingProcessor, RideRecordingProcessor>();
             TinyIoCContainer.Current.Register<IGpsFilterProcessor, GpsFilterProcessor>();
             TinyIoCContainer.Current.Register<IRideService, RideService>().AsSingleton();
