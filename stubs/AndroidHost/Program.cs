@@ -24,9 +24,11 @@ namespace AndroidHost
         static string shown;
         static int startId;
 
-        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given.</summary>
+        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given; --user NAME (or ANDROIDHOST_USER) is the user who signs in.</summary>
         public static int Main(string[] args)
         {
+            var u = Array.IndexOf(args, "--user");
+            if (u >= 0 && u + 1 < args.Length) Environment.SetEnvironmentVariable("ANDROIDHOST_USER", args[u + 1]);
             var i = Array.IndexOf(args, "--seconds");
             var seconds = i >= 0 && i + 1 < args.Length ? double.Parse(args[i + 1]) : double.TryParse(Environment.GetEnvironmentVariable("ANDROIDHOST_SECONDS"), out var s) ? s : 0;
             Looper.PrepareMainLooper();

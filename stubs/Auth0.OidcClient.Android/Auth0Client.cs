@@ -1,4 +1,4 @@
-// Stands in for Auth0's OIDC client for Android: no browser sign-in can run, so it asks the tenant at Domain (the sign-in stand-in) for the tokens of the user given as login_hint (password grant).
+// Stands in for Auth0's OIDC client for Android: no browser sign-in can run, so it asks the tenant at Domain (the sign-in stand-in) for the tokens of the user given as login_hint, else of the user given to the host in ANDROIDHOST_USER (password grant).
 using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
@@ -38,9 +38,9 @@ namespace Auth0.OidcClient
 
         public async Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default)
         {
-            var user = LoginHint(extraParameters);
+            var user = LoginHint(extraParameters) ?? Environment.GetEnvironmentVariable("ANDROIDHOST_USER");
             if (string.IsNullOrEmpty(user))
-                return new LoginResult("login_required", "No user was given to sign in (login_hint)");
+                return new LoginResult("login_required", "No user was given to sign in (login_hint or ANDROIDHOST_USER)");
             var token = await Backchannel(options.BackchannelHandler).RequestPasswordTokenAsync(new PasswordTokenRequest
                 { Address = TokenEndpoint, ClientId = options.ClientId, UserName = user, Scope = options.Scope }, cancellationToken);
             if (token.IsError)

@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Akavache;
+using Android.OS;
+using DalleVik.Droid;
+using DalleVik.Portable;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
+using TinyIoC;
+using Xunit;
+using Xunit.Abstractions;
+using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
+
+namespace DalleVik.Tests.Droid
+{
+    [Collection("BackendVehiclesJobTests")]
+    public class SignInFromStartTests(ITestOutputHelper output)
+    {
+        /// <summary>The host's user (ANDROIDHOST_USER, set by --user) signs in through the walkthrough's sign-in of the started app, and the vehicles the backend holds for them reach the vehicles list.</summary>
+        [Fact]
+        public async Task TheHostsUserSignsInFromTheWalkthroughAndTheirVehiclesReachTheList()
+        {
+            var root = await StartBackend();
+            var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
+            (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
+            var rider = Guid.NewGuid() + "@example.com";
+            try
+            {
+                var main = new Handler(Looper.MainLooper);
+                if (Looper.MainLooper.Thread == null)
+                    new Thread(Looper.Loop) { IsBackground = true }.Start();
+                var started = new TaskCompletionSource<Exception>();
+                main.Post(() =>
+                {
+                    try { typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }); started.SetResult(null); }
+                    catch (Exception e) { started.SetResult(e); }
+                });
+                output.WriteLine("app start: " + ((await started.Task)?.GetBaseException().Message ?? "started"));
+                var container = TinyIoCContainer.Current;
+
+                var login = await container.Resolve<IOidcClient>().LoginAsync(rider);
+                Assert.False(login.IsError, login.Error);
+                var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+                await users.Upsert(u => u.AccessToken = login.AccessToken);
+                var vehicle = new Vehicle { Guid = Guid.NewGuid(), Name = "Trail sled", Vin = "1ABCD23EF4G567890" };
+                await new VehicleServiceClient(users, null, null).Create(vehicle);
+
+                var drawer = Xamarin.Forms.Application.Current?.MainPage?.BindingContext as MainDrawerPageModel ?? container.Resolve<MainDrawerPageModel>();
+                var list = container.Resolve<VehiclesListPageModel>();
+                Environment.SetEnvironmentVariable("ANDROIDHOST_USER", rider);
+                await container.Resolve<WelcomeWalkthroughPageModel>().DisplayLoginUi();
+                for (int i = 0; i < 300 && !list.Vehicles.Any(); i++)
+                    await Task.Delay(100);
+
+                Assert.Equal(rider, (await container.Resolve<UserRepository>().Get())?.Profile?.Email);
+                Assert.True(container.Resolve<AuthenticationStateMachine>().IsAuthenticated);
+                Assert.Equal((vehicle.Guid, "Trail sled"), list.Vehicles.Select(v => (v.Guid, v.Name)).Single());
+                GC.KeepAlive(drawer);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ANDROIDHOST_USER", null);
+                (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
+            }
+        }
+    }
+}
