@@ -24,7 +24,7 @@ namespace AndroidHost
         static string shown;
         static int startId;
 
-        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given; --user NAME (or ANDROIDHOST_USER) is the user who signs in.</summary>
+        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given; --user NAME (or ANDROIDHOST_USER) is the user who signs in; a line typed names a command of the page shown to run.</summary>
         public static int Main(string[] args)
         {
             var u = Array.IndexOf(args, "--user");
@@ -41,6 +41,7 @@ namespace AndroidHost
                 try { Start(Assembly.Load("DalleVik.Droid")); }
                 catch (Exception e) { Console.Error.WriteLine("The app failed to start: " + e); exit = 1; Looper.MainLooper.Quit(); }
             });
+            new Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { var name = line.Trim(); main.Post(() => Tap(name)); } }) { IsBackground = true }.Start();
             Looper.Loop();
             if (exit == 0 && foreground != null) { foreground.PerformPause(); foreground.PerformStop(); }
             return exit;
@@ -124,6 +125,17 @@ namespace AndroidHost
             foreground.PerformStart();
             foreground.PerformResume();
             previous?.PerformStop();
+        }
+
+        /// <summary>Runs the command a line of input names (e.g. SignUpSignInCommand) on the page shown, as a tap on its button would.</summary>
+        static void Tap(string name)
+        {
+            var page = FApplication.Current?.MainPage;
+            page = page?.Navigation.ModalStack.LastOrDefault() ?? page;
+            while (page is TabbedPage or NavigationPage or FlyoutPage)
+                page = page is FlyoutPage flyout ? flyout.Detail : page is TabbedPage tabs ? tabs.CurrentPage : ((NavigationPage)page).CurrentPage;
+            if (page?.BindingContext?.GetType().GetProperty(name)?.GetValue(page.BindingContext) is System.Windows.Input.ICommand command) command.Execute(null);
+            else Console.WriteLine($"[input] the page shown has no command {name}");
         }
 
         /// <summary>Prints the page shown each time it changes.</summary>
