@@ -117,8 +117,6 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
-        public MapOverlay SwitchableOverlay => Overlay;
-
         public int GroupSection
         {
             get

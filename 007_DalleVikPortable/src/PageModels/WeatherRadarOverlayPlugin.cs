@@ -72,8 +72,6 @@ namespace DalleVik.Portable.PageModels
 
         public int GroupSection => 1;
 
-        public MapOverlay SwitchableOverlay => Overlay;
-
         /// <summary>
         /// Hiding the legend also turns the radar layer off.
         /// </summary>
