@@ -117,6 +117,7 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+
         public int GroupSection
         {
             get

@@ -72,6 +72,7 @@ namespace DalleVik.Portable.PageModels
 
         public int GroupSection => 1;
 
+
         /// <summary>
         /// Hiding the legend also turns the radar layer off.
         /// </summary>
