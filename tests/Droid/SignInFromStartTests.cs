@@ -42,6 +42,8 @@ namespace DalleVik.Tests.Droid
                 });
                 output.WriteLine("app start: " + ((await started.Task)?.GetBaseException().Message ?? "started"));
                 var container = TinyIoCContainer.Current;
+                for (int i = 0; i < 100 && container.Resolve<IConfigurationService>().CurrentConfiguration == null; i++)
+                    await Task.Delay(100);
 
                 var login = await container.Resolve<IOidcClient>().LoginAsync(rider);
                 Assert.False(login.IsError, login.Error);
