@@ -112,6 +112,9 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            TinyIoCContainer.Current.Register<Bluetooth.IBluetoothDeviceSelector, Bluetooth.BluetoothDeviceSelector>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviHandler, FuriousDataHandler>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IDortabex2017IviHandler, Ivi.Dortabex.V2017.Dortabex2017IviHandler>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IGroupRideDisplayService, GroupRideDisplayService>().AsSingleton();
             TinyIoCContainer.Current.Register<IForegroundTrackerService, ForegroundTrackerService>().AsSingleton();
             TinyIoCContainer.Current.Register<IGroupListUpdater, GroupListUpdater>();
@@ -190,7 +193,6 @@ namespace DalleVik.Portable
             // Splat's ILogger.Level has no setter any more: the level goes to loggers whose own Level has one.
             logger?.GetType().GetProperty(nameof(ILogger.Level))?.SetMethod?.Invoke(logger, new object[] { Configuration.LogLevel });
 
-            TinyIoCContainer.Current.Register<FuriousDataHandler>().AsSingleton();
             // Only GEM starts the link connection at launch, which matches the tab layout: it
             // reads the link state only for GEM. The connection starts after the main page is
             // resolved.

@@ -3,6 +3,9 @@ using Newtonsoft.Json.Converters;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
+using DalleVik.Portable.Models.Units;
+using DalleVik.Portable.Services;
 using Splat;
 using System;
 using System.Collections.Generic;
@@ -11,10 +14,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using BTDevice = DalleVik.Portable.Bluetooth.BTDevice;
 using IBluetoothHandler = DalleVik.Portable.Bluetooth.IBluetoothHandler;
+using LocationUpdateMessage = DalleVik.Portable.Models.Messages.LocationUpdateMessage;
 
 namespace DalleVik.Portable.BluetoothFurious
 {
-    public class FuriousDataHandler : IBluetoothHandler, IEnableLogger
+    public class FuriousDataHandler : IBluetoothHandler, IDortabex2016IviHandler, IEnableLogger
     {
         private const string FuriousPrefix1 = "PowerVision";
         private const string FuriousPrefix2 = "Furious";
@@ -52,6 +56,10 @@ namespace DalleVik.Portable.BluetoothFurious
             this.bluetoothDevice = null;
             this.IsReady = false;
         }
+
+        public ConnectionState ConnectionState => this.connectionState;
+
+        public bool IsEnabled { get; set; } = true;
 
         public bool IsConnected
         {
@@ -124,6 +132,8 @@ namespace DalleVik.Portable.BluetoothFurious
 
             return retval;
         }
+
+        public Task<string> SeekForDeviceAndConnect() => this.IsEnabled ? Task.Run(this.Connect) : Task.FromResult(string.Empty);
 
         public bool Disconnect()
         {
@@ -260,6 +270,19 @@ namespace DalleVik.Portable.BluetoothFurious
             return retval;
         }
 
+        public async Task<LocationUpdateMessage> GetGpsUpdate()
+        {
+            try
+            {
+                var position = await this.GetPosition();
+                return new LocationUpdateMessage(LocationSensor.FuriousGPS, SyncTime.UtcNow, Distance.InMeters(0)) { Position = new Position(position.Latitude, position.Longitude) };
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
         public async Task<bool> SetPosition(GeoCoordinate location)
         {
             // Get the correct GPS command
@@ -283,7 +306,8 @@ namespace DalleVik.Portable.BluetoothFurious
         /// <summary>
         /// Replaces the list on the device with the given rows.
         /// </summary>
-        public async Task<FuriousData.SetListDataMessageReceipt> SetList<T>(IList<T> newList, ListManagerType listType) where T : new()
+        public async Task<FuriousData.SetListDataMessageReceipt> UpdateList<T>(IList<T> newList, ListManagerType listType,
+            ListUpdateType updateType, int start = 0, bool save = false) where T : new()
         {
             var info = await GetListInfo<T>(listType);
 
@@ -299,11 +323,12 @@ namespace DalleVik.Portable.BluetoothFurious
             {
                 ListType = listType,
                 ListVersion = currVersion,
-                StartRow = 0,
+                StartRow = start,
                 Count = newList.Count,
                 Compressed = compressed,
-                UpdateType = ListUpdateType.Replace,
-                ListData = bytes
+                UpdateType = updateType,
+                ListData = bytes,
+                SaveList = save
             };
 
             var setListReceipt = (FuriousData.SetListDataMessageReceipt)await this.RequestMessage(setList);
@@ -318,11 +343,31 @@ namespace DalleVik.Portable.BluetoothFurious
             }
 
             // The version from the receipt is cached on the shared item decoder, so the next
-            // SetList for this list sends it without asking the device.
+            // UpdateList for this list sends it without asking the device.
             info.LastVersion = setListReceipt.NewListVersion;
 
             return setListReceipt;
         }
+
+        public async Task<IList<Waypoint>> PullWaypoints(IList<Waypoint> phoneWaypoints, Deconflicter<Waypoint> deconflicter = null)
+        {
+            this.furiousData.Waypoints = await this.GetFreshList<FuriousPOI>(ListManagerType.WayPoints);
+            return this.furiousData.Waypoints.Select(p => new Waypoint { Name = p.Description, GeoCoordinate = new GeoCoordinate(p.Latitude ?? 0, p.Longitude ?? 0) }).ToList();
+        }
+
+        public async Task<bool> PushWaypoints(IList<Waypoint> phoneWaypoints, Deconflicter<Waypoint> deconflicter = null)
+        {
+            var points = phoneWaypoints.Select(w => new FuriousPOI { Latitude = (float)w.GeoCoordinate.Latitude, Longitude = (float)w.GeoCoordinate.Longitude, Description = w.Name }).ToList();
+            return (await this.UpdateList(points, ListManagerType.WayPoints, ListUpdateType.Replace)).Status == MessageStatus.Success;
+        }
+
+        public Task<List<string>> PullTrackNames() => throw new NotSupportedException();
+
+        public Task<IList<RideRecording>> PullTracksWithPositionDetails(IList<RideRecording> phoneTracks, IProgress<int> progress, Deconflicter<RideRecording> deconflicter = null) => throw new NotSupportedException();
+
+        public Task<bool> PushTracks(IList<RideRecording> phoneRides, IProgress<int> progress, Deconflicter<RideRecording> deconflicter = null) => throw new NotSupportedException();
+
+        public Task UpdateRideStats() => throw new NotSupportedException();
 
         private async Task<FuriousItemDecoder> GetListInfo<T>(ListManagerType listType)
         {
