@@ -112,6 +112,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            TinyIoCContainer.Current.Register<AppState.IAppInForegroundGate, AppInForegroundGate>().AsSingleton();
             TinyIoCContainer.Current.Register<Bluetooth.IBluetoothDeviceSelector, Bluetooth.BluetoothDeviceSelector>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviHandler, FuriousDataHandler>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IDortabex2017IviHandler, Ivi.Dortabex.V2017.Dortabex2017IviHandler>().AsSingleton();
