@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using DalleVik.Portable;
+using DalleVik.Portable.Bluetooth;
+using DalleVik.Portable.BluetoothFurious;
+using DalleVik.Portable.Ivi.Dortabex.V2016;
+using DalleVik.Portable.Models;
+using ProtoBuf;
+using Xunit;
+
+namespace DalleVik.Tests.Portable.Ivi
+{
+    public class FuriousDisplayTests
+    {
+        [Fact]
+        public async Task PushingWaypointsReplacesTheDisplaysWaypointList()
+        {
+            var display = new Display();
+            var handler = new FuriousDataHandler(display);
+            await handler.SeekForDeviceAndConnect();
+            for (var i = 0; i < 100 && !handler.IsReady; i++)
+                await Task.Delay(50);
+
+            var camp = new Waypoint { Name = "Camp", GeoCoordinate = new GeoCoordinate(45.5, -93.25) };
+            Assert.True(await handler.PushWaypoints(new List<Waypoint> { camp }));
+
+            var sent = display.Sent;
+            Assert.Equal((ListManagerType.WayPoints, ListUpdateType.Replace, 1), (sent.ListType.Value, sent.UpdateType.Value, sent.Count.Value));
+            var row = Assert.Single(new FuriousDecoder().DecodeListRows<FuriousPOI>(sent.ListData, 1, new FuriousItemDecoder(Display.Columns(sent.ListType), typeof(FuriousPOI)), sent.Compressed));
+            Assert.Equal((45.5f, -93.25f, "Camp"), (row.Latitude.Value, row.Longitude.Value, row.Description));
+        }
+
+        class Display : DalleVik.Portable.BluetoothLink.BluetoothService, IBluetoothStream
+        {
+            IBluetoothHandler handler;
+            public FuriousData.SetListDataMessage Sent;
+            public BTDevice Device { get; } = new BTDevice("Furious 7", "7");
+            public ConnectionState State { get; private set; }
+
+            public static FuriousData.GetListInfoMessageReceipt Columns(ListManagerType? type) => new FuriousData.GetListInfoMessageReceipt
+            {
+                Status = MessageStatus.Success, MaxRows = 20, ListType = type, ColumnData = new[]
+                {
+                    new FuriousData.ColumnInfo { ColumnName = "Latitude", DataType = ListDataType.Float, ColumnWidth = 4 },
+                    new FuriousData.ColumnInfo { ColumnName = "Longitude", DataType = ListDataType.Float, ColumnWidth = 4 },
+                    new FuriousData.ColumnInfo { ColumnName = "Description", DataType = ListDataType.CharArray, ColumnWidth = 16 },
+                },
+            };
+
+            public override BTDevice[] GetDevices() => new[] { Device };
+
+            protected override IBluetoothStream GetConnectionStream(BTDevice device, IBluetoothHandler handler)
+            {
+                this.handler = handler;
+                State = ConnectionState.Connected;
+                handler.StatusChangedHandler(ConnectionState.Connected, ConnectionState.Disconnected);
+                return this;
+            }
+
+            public bool Disconnect() => true;
+
+            public bool Write(byte[] data)
+            {
+                var body = new MemoryStream(data, 6, data.Length - 6);
+                switch ((MessageTypes)data[0])
+                {
+                    case MessageTypes.GetDeviceInfoMessage:
+                        return Reply(MessageTypes.GetDeviceInfoMessageReceipt, new FuriousData.GetDeviceInfoMessageReceipt { Status = MessageStatus.Success, VariableMap = new[]
+                        {
+                            new FuriousData.VariableInfo { Key = 1, Name = "GPS_Latitude" }, new FuriousData.VariableInfo { Key = 2, Name = "GPS_Longitude" },
+                        } });
+                    case MessageTypes.GetVariableMessage:
+                        return Reply(MessageTypes.GetVariableMessageReceipt, new FuriousData.GetVariableMessageReceipt { Status = MessageStatus.Success, CurrentValues = new[]
+                        {
+                            new FuriousData.VariableCurrentValue { Key = 1, Value = 45 }, new FuriousData.VariableCurrentValue { Key = 2, Value = -93 },
+                        } });
+                    case MessageTypes.GetListInfoMessage:
+                        return Reply(MessageTypes.GetListInfoMessageReceipt, Columns(Serializer.Deserialize<FuriousData.GetListInfoMessage>(body).ListType));
+                    case MessageTypes.GetListDataMessage:
+                        return Reply(MessageTypes.GetListDataMessageReceipt, new FuriousData.GetListDataMessageReceipt { Status = MessageStatus.Success, RowCount = 0, ListVersion = 3, ListData = new byte[0] });
+                    default:
+                        Sent = Serializer.Deserialize<FuriousData.SetListDataMessage>(body);
+                        return Reply(MessageTypes.SetListDataMessageReceipt, new FuriousData.SetListDataMessageReceipt { Status = MessageStatus.Success, NewListVersion = 4 });
+                }
+            }
+
+            bool Reply<T>(MessageTypes type, T receipt)
+            {
+                var body = new MemoryStream();
+                Serializer.Serialize(body, receipt);
+                var frame = new byte[6 + body.Length];
+                BitConverter.GetBytes((ushort)type).CopyTo(frame, 0);
+                BitConverter.GetBytes((int)body.Length).CopyTo(frame, 2);
+                body.ToArray().CopyTo(frame, 6);
+                handler.OnRead(frame);
+                return true;
+            }
+        }
+    }
+}
