@@ -97,7 +97,7 @@ namespace DalleVik.Portable.Models.Notifications.PushNotificationHandlers
             if (setLocation)
             {
                 // failure to update the vehicle would not break the flow, it would simply delay the update needling for another call
-                try { await garageService.UpsertVehicle(vehicle, fireCarLocated: true, mergeWithExisting: false, skipMerge: false); } catch { }
+                try { await garageService.UpsertVehicle(vehicle, true, false, false); } catch { }
             }
         }
     }
