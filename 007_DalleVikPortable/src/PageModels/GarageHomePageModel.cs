@@ -397,7 +397,7 @@ namespace DalleVik.Portable.PageModels
 
                 DateTime today = DateTime.Now.Date;
 
-                if(selectedVehicleWarranty.PolarisEndDate.Date != DateTime.MinValue.Date)
+                if(selectedVehicleWarranty.RensarenEndDate.Date != DateTime.MinValue.Date)
                 { return false; }
                 else if(selectedVehicleWarranty.ExpirationDate.Date == DateTime.MinValue.Date)
                 { return false; }
@@ -427,7 +427,7 @@ namespace DalleVik.Portable.PageModels
 
                 DateTime today = DateTime.Now.Date;
                 
-                if(selectedVehicleWarranty.PolarisEndDate.Date != DateTime.MinValue.Date)
+                if(selectedVehicleWarranty.RensarenEndDate.Date != DateTime.MinValue.Date)
                 { return string.Empty; }
                 else if(selectedVehicleWarranty.ExpirationDate.Date == DateTime.MinValue.Date)
                 { return string.Empty; }
@@ -2589,7 +2589,7 @@ namespace DalleVik.Portable.PageModels
                 if(vehicle != null)
                 {
                     vehiclePolicy = await rolesService.GetVehiclePolicy(vehicle.Vin);
-                    maintSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle, syncFromService: true);
+                    maintSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle, true);
                 }
                 upcomingService.SetItem((vehicle, vehiclePolicy, user?.Profile, maintSchedule));
                 UpcomingService = upcomingService;
@@ -2609,7 +2609,7 @@ namespace DalleVik.Portable.PageModels
 
             if(vehicle != null)
             {
-                maintSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle, syncFromService: true);
+                maintSchedule = await maintService.GetMaintenanceScheduleAsync(vehicle, true);
             }
 
             UpcomingService.SetItem((vehicle, vehicle?.ConnectedVehicleData?.VehiclePolicy, userProfile, maintSchedule));
