@@ -471,7 +471,7 @@ namespace DalleVik.Portable.Services
                 if (selectedGarageMember is Vehicle vehicle)
                 {
                     // VINs are compared ignoring case.
-                    selectedVehicle = connectedVehicleSummaryRequests.FirstOrDefault(x => x.Vin.Equals(vehicle.Vin, StringComparison.OrdinalIgnoreCase));
+                    selectedVehicle = connectedVehicleSummaryRequests.FirstOrDefault(x => x.Vehicle.Vin.Equals(vehicle.Vin, StringComparison.OrdinalIgnoreCase));
                     connectedVehicleSummary = vehicleSummaries.FirstOrDefault(x => x.Vin.Equals(vehicle.Vin, StringComparison.OrdinalIgnoreCase));
 
                     // Display a toast when a security setting change is pending

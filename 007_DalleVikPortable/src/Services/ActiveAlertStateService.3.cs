@@ -43,7 +43,7 @@ namespace DalleVik.Portable.Services
             {
                 return;
             }
-            if (ignitionSecurityStatus == null || ignitionSecurityStatus.Status == IgnitionSecurityStatus.None)
+            if (ignitionSecurityStatus == null || ignitionSecurityStatus.Status == IgnitionSecurityStatus.NotAvailable)
             {
                 return;
             }
@@ -151,13 +151,13 @@ namespace DalleVik.Portable.Services
             {
                 switch (status)
                 {
-                    case VehicleCommandStatuses.Canceled:
+                    case VehicleCommandStatuses.Cancelled:
                         if (commandCode == VehicleCommandCodes.RemoteWake)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             pageTitle = StringResources.RemoteOpsStatusTitleRemoteWakePreventedByConnection;
                         }
-                        else if (commandCode == VehicleCommandCodes.VehicleSecurity)
+                        else if (commandCode == VehicleCommandCodes.IgnitionSecurity)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             // A null stateModifier is formatted as an empty string in the title.
@@ -168,7 +168,7 @@ namespace DalleVik.Portable.Services
                     case VehicleCommandStatuses.VehicleNotTeleconnected:
                     case VehicleCommandStatuses.UnAcknowledged:
                     case VehicleCommandStatuses.Failed:
-                        if (commandCode == VehicleCommandCodes.VehicleSecurity)
+                        if (commandCode == VehicleCommandCodes.IgnitionSecurity)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             pageTitle = String.Format(StringResources.RemoteOpsStatusTitleIgnitionSecurityFailedFormatted, stateModifier?.ToUpper());
@@ -305,7 +305,7 @@ namespace DalleVik.Portable.Services
                         {
                             var summaryRequest = new ConnectedVehicleSummaryRequest(vehicle, includeConnectivityTelemetry: true, startProgrammableRegionLatch: true)
                             {
-                                LatchRemoteOperationCommands = new List<string>(new[] { VehicleCommandCodes.VehicleSecurity.ToString() })
+                                LatchRemoteOperationCommands = new List<string>(new[] { VehicleCommandCodes.IgnitionSecurity.ToString() })
                             };
 
                             await connectedVehicleService.GetVehicleSummariesAndUpdate(new List<ConnectedVehicleSummaryRequest>() { summaryRequest });
@@ -790,6 +790,14 @@ namespace DalleVik.Portable.Services
             return isAlertDismissed;
         }
 
+        protected void DismissCurrentAlert()
+        {
+            if (CurrentActiveAlert != null && !HasAlertBeenDismissed(CurrentActiveAlert))
+            {
+                dismissedAlerts.Add(CurrentActiveAlert);
+            }
+        }
+
         protected void TryRemoveDismissedAlert(ConnectedVehicleActiveAlert alert)
         {
             ConnectedVehicleActiveAlert alertInDismissedList = dismissedAlerts
@@ -821,8 +829,8 @@ namespace DalleVik.Portable.Services
 
                 var parameters = new Dictionary<string, IDictionary<string, object>>()
                 {
-                    { VehicleCommandCodes.VehicleSecurityMuteBumpAlert.GetNumericalCode(), bumpAlertParameters },
-                    { VehicleCommandCodes.VehicleSecurityEnableLocationAlert.GetNumericalCode(), locationAlertParameters }
+                    { VehicleCommandCodes.BumpAlert.GetNumericalCode(), bumpAlertParameters },
+                    { VehicleCommandCodes.LocationSecurity.GetNumericalCode(), locationAlertParameters }
                 };
 
                 await this.remoteOperationsServiceClient.PostRemoteOperationsAsync(securitySettings.Vin, parameters);

@@ -12,6 +12,9 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         MILStatusRed = 4,
         MILStatusYellow = 5,
         MILStatusYellowFlashing = 6,
+        Valet = 7,
+        FriendlyDrive = 8,
+        ServiceReminder = 9,
     }
 
     /// <summary>
