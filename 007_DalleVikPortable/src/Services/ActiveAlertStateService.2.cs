@@ -276,7 +276,7 @@ namespace DalleVik.Portable.Services
                     }
                     else
                     {
-                        DisplayNextActiveAlert();
+                        DisplayNextActiveAlert(null);
                     }
                 });
             }

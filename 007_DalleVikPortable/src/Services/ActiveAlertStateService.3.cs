@@ -769,7 +769,7 @@ namespace DalleVik.Portable.Services
                     && a.CreationDate == alert.CreationDate);
 
             //Check Remote Operations VSS awaiting response
-            if (alert.NotificationType.IsEqualTo(NotificationTypeEnum.SecuritySettingChangePending, StringComparison.InvariantCultureIgnoreCase))
+            if (EnumExtensions.IsEqualTo(alert.NotificationType, NotificationTypeEnum.SecuritySettingChangePending, StringComparison.InvariantCultureIgnoreCase))
             {
                 // A pending-change alert is also dismissed when the preference stored under its
                 // VIN holds the enum name SecuritySettingChangePending.
@@ -825,7 +825,7 @@ namespace DalleVik.Portable.Services
 
                 // Location alerts are enabled only when the state string equals On, ignoring case.
                 // Any other value, including Off or an unknown string, sends false.
-                Dictionary<string, object> locationAlertParameters = new Dictionary<string, object>() { { "enable", securitySettings.LocationAlertState.IsEqualTo(VehicleSecurityStateValue.On, StringComparison.InvariantCultureIgnoreCase) } };
+                Dictionary<string, object> locationAlertParameters = new Dictionary<string, object>() { { "enable", EnumExtensions.IsEqualTo(securitySettings.LocationAlertState, VehicleSecurityStateValue.On, StringComparison.InvariantCultureIgnoreCase) } };
 
                 var parameters = new Dictionary<string, IDictionary<string, object>>()
                 {
