@@ -112,6 +112,10 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            TinyIoCContainer.Current.Register<AppState.IAppInForegroundGate, AppInForegroundGate>().AsSingleton();
+            TinyIoCContainer.Current.Register<Bluetooth.IBluetoothDeviceSelector, Bluetooth.BluetoothDeviceSelector>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviHandler, FuriousDataHandler>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IDortabex2017IviHandler, Ivi.Dortabex.V2017.Dortabex2017IviHandler>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IGroupRideDisplayService, GroupRideDisplayService>().AsSingleton();
             TinyIoCContainer.Current.Register<IForegroundTrackerService, ForegroundTrackerService>().AsSingleton();
             TinyIoCContainer.Current.Register<IGroupListUpdater, GroupListUpdater>();
@@ -171,7 +175,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.ILocalNotificationHandlerFactory>((c, p) => (Models.Notifications.Factories.NotificationHandlerFactory)c.Resolve<Models.Notifications.Abstractions.IPushNotificationHandlerFactory>());
             TinyIoCContainer.Current.Register<Models.Notifications.IGenericPushNotificationHandler, Models.Notifications.PushNotificationHandlers.GenericPushNotificationHandler>();
             TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.IgnitionSecurityNotification>, Models.Notifications.PushNotificationHandlers.IgnitionSecurityPushNotificationHandler>();
-            AppIoC.RegisterSingletonMultiple<Models.Notifications.Abstractions.IPushNotificationHandler>(typeof(Models.Notifications.PushNotificationHandlers.IgnitionSecurityPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.LowBatteryPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.PreHibernationAlertNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.TalvitraDeviceUpdatePushNotificationHandler));
+            AppIoC.RegisterSingletonMultiple<Models.Notifications.Abstractions.IPushNotificationHandler>(typeof(Models.Notifications.PushNotificationHandlers.IgnitionSecurityPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.LowBatteryPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.PreHibernationAlertNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.TalvitraDeviceUpdatePushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.LocationBumpAlertPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.SOSAlertPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.PostRideReportPushNotificationHandler), typeof(Models.Notifications.PushNotificationHandlers.TalvitraDeviceRemovedNotificationHandler));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.DefaultNotificationViewModel>(nameof(Models.Notifications.Abstractions.NotificationBase));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.GenericNotificationViewModel>(nameof(Models.Notifications.GenericNotification));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.IgnitionSecurityNotificationViewModel>(nameof(Models.Notifications.IgnitionSecurityNotification));
@@ -180,6 +184,19 @@ namespace DalleVik.Portable
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.PostRideReportNotificationViewModel>(nameof(Models.Notifications.PostRideReportNotification));
             AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.SOSAlertNotificationViewModel>(nameof(Models.Notifications.SOSAlertNotification));
             TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleRemoteWakeService, Services.ConnectedVehicle.ConnectedVehicleRemoteWakeService>();
+            TinyIoCContainer.Current.Register<Models.Notifications.ILocationBumpAlertPushNotificationHandler, Models.Notifications.PushNotificationHandlers.LocationBumpAlertPushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.BumpAlertNotification>>((c, p) => c.Resolve<Models.Notifications.ILocationBumpAlertPushNotificationHandler>());
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.GeofenceBreachNotification>>((c, p) => c.Resolve<Models.Notifications.ILocationBumpAlertPushNotificationHandler>());
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.SOSAlertNotification>, Models.Notifications.PushNotificationHandlers.SOSAlertPushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.PostRideReportNotification>, Models.Notifications.PushNotificationHandlers.PostRideReportPushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.Abstractions.IPushNotificationHandler<Models.Notifications.TalvitraDeviceUpdatedNotification>, Models.Notifications.PushNotificationHandlers.TalvitraDeviceUpdatePushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.ILowBatteryPushNotificationHandler, Models.Notifications.PushNotificationHandlers.LowBatteryPushNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.IPreHibernationAlertNotificationHandler, Models.Notifications.PushNotificationHandlers.PreHibernationAlertNotificationHandler>();
+            TinyIoCContainer.Current.Register<Models.Notifications.ITalvitraDeviceRemovedNotificationHandler, Models.Notifications.PushNotificationHandlers.TalvitraDeviceRemovedNotificationHandler>();
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.LowBatteryNotificationViewModel>(nameof(Models.Notifications.LowBatteryNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.PreHibernationAlertNotificationViewModel>(nameof(Models.Notifications.PreHibernationAlertNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.TalvitraDeviceRemovedNotificationViewModel>(nameof(Models.Notifications.TalvitraDeviceRemovedNotification));
+            AppIoC.RegisterMultiInstance<PageModels.Notifications.Abstractions.NotificationViewModelBase, PageModels.Notifications.TalvitraDeviceUpdatedNotificationViewModel>(nameof(Models.Notifications.TalvitraDeviceUpdatedNotification));
             TinyIoCContainer.Current.Register<IGarageService, GarageService>();
             StartRemoteOperations();
 
@@ -190,7 +207,6 @@ namespace DalleVik.Portable
             // Splat's ILogger.Level has no setter any more: the level goes to loggers whose own Level has one.
             logger?.GetType().GetProperty(nameof(ILogger.Level))?.SetMethod?.Invoke(logger, new object[] { Configuration.LogLevel });
 
-            TinyIoCContainer.Current.Register<FuriousDataHandler>().AsSingleton();
             // Only GEM starts the link connection at launch, which matches the tab layout: it
             // reads the link state only for GEM. The connection starts after the main page is
             // resolved.

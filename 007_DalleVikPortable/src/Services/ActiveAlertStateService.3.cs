@@ -43,7 +43,7 @@ namespace DalleVik.Portable.Services
             {
                 return;
             }
-            if (ignitionSecurityStatus == null || ignitionSecurityStatus.Status == IgnitionSecurityStatus.None)
+            if (ignitionSecurityStatus == null || ignitionSecurityStatus.Status == IgnitionSecurityStatus.NotAvailable)
             {
                 return;
             }
@@ -151,13 +151,13 @@ namespace DalleVik.Portable.Services
             {
                 switch (status)
                 {
-                    case VehicleCommandStatuses.Canceled:
+                    case VehicleCommandStatuses.Cancelled:
                         if (commandCode == VehicleCommandCodes.RemoteWake)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             pageTitle = StringResources.RemoteOpsStatusTitleRemoteWakePreventedByConnection;
                         }
-                        else if (commandCode == VehicleCommandCodes.VehicleSecurity)
+                        else if (commandCode == VehicleCommandCodes.IgnitionSecurity)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             // A null stateModifier is formatted as an empty string in the title.
@@ -168,7 +168,7 @@ namespace DalleVik.Portable.Services
                     case VehicleCommandStatuses.VehicleNotTeleconnected:
                     case VehicleCommandStatuses.UnAcknowledged:
                     case VehicleCommandStatuses.Failed:
-                        if (commandCode == VehicleCommandCodes.VehicleSecurity)
+                        if (commandCode == VehicleCommandCodes.IgnitionSecurity)
                         {
                             pageText = StringResources.RemoteOpsStatusMessageOperationFailed;
                             pageTitle = String.Format(StringResources.RemoteOpsStatusTitleIgnitionSecurityFailedFormatted, stateModifier?.ToUpper());
@@ -305,7 +305,7 @@ namespace DalleVik.Portable.Services
                         {
                             var summaryRequest = new ConnectedVehicleSummaryRequest(vehicle, includeConnectivityTelemetry: true, startProgrammableRegionLatch: true)
                             {
-                                LatchRemoteOperationCommands = new List<string>(new[] { VehicleCommandCodes.VehicleSecurity.ToString() })
+                                LatchRemoteOperationCommands = new List<string>(new[] { VehicleCommandCodes.IgnitionSecurity.ToString() })
                             };
 
                             await connectedVehicleService.GetVehicleSummariesAndUpdate(new List<ConnectedVehicleSummaryRequest>() { summaryRequest });
@@ -769,7 +769,7 @@ namespace DalleVik.Portable.Services
                     && a.CreationDate == alert.CreationDate);
 
             //Check Remote Operations VSS awaiting response
-            if (alert.NotificationType.IsEqualTo(NotificationTypeEnum.SecuritySettingChangePending, StringComparison.InvariantCultureIgnoreCase))
+            if (EnumExtensions.IsEqualTo(alert.NotificationType, NotificationTypeEnum.SecuritySettingChangePending, StringComparison.InvariantCultureIgnoreCase))
             {
                 // A pending-change alert is also dismissed when the preference stored under its
                 // VIN holds the enum name SecuritySettingChangePending.
@@ -788,6 +788,14 @@ namespace DalleVik.Portable.Services
             }
 
             return isAlertDismissed;
+        }
+
+        protected void DismissCurrentAlert()
+        {
+            if (CurrentActiveAlert != null && !HasAlertBeenDismissed(CurrentActiveAlert))
+            {
+                dismissedAlerts.Add(CurrentActiveAlert);
+            }
         }
 
         protected void TryRemoveDismissedAlert(ConnectedVehicleActiveAlert alert)
@@ -817,12 +825,12 @@ namespace DalleVik.Portable.Services
 
                 // Location alerts are enabled only when the state string equals On, ignoring case.
                 // Any other value, including Off or an unknown string, sends false.
-                Dictionary<string, object> locationAlertParameters = new Dictionary<string, object>() { { "enable", securitySettings.LocationAlertState.IsEqualTo(VehicleSecurityStateValue.On, StringComparison.InvariantCultureIgnoreCase) } };
+                Dictionary<string, object> locationAlertParameters = new Dictionary<string, object>() { { "enable", EnumExtensions.IsEqualTo(securitySettings.LocationAlertState, VehicleSecurityStateValue.On, StringComparison.InvariantCultureIgnoreCase) } };
 
                 var parameters = new Dictionary<string, IDictionary<string, object>>()
                 {
-                    { VehicleCommandCodes.VehicleSecurityMuteBumpAlert.GetNumericalCode(), bumpAlertParameters },
-                    { VehicleCommandCodes.VehicleSecurityEnableLocationAlert.GetNumericalCode(), locationAlertParameters }
+                    { VehicleCommandCodes.BumpAlert.GetNumericalCode(), bumpAlertParameters },
+                    { VehicleCommandCodes.LocationSecurity.GetNumericalCode(), locationAlertParameters }
                 };
 
                 await this.remoteOperationsServiceClient.PostRemoteOperationsAsync(securitySettings.Vin, parameters);
