@@ -14,6 +14,9 @@ namespace DalleVik.Portable
         public static string GetPoPErrorText(this string failureCode, bool isTermination, string vehicleType)
             => string.Format(StringResources.ResourceManager.GetString("PoPTerminationErrorText" + failureCode) ?? StringResources.PoPTerminationErrorTextUnknownMessage, vehicleType);
 
+        public static Xamarin.Forms.FormattedString ToPrimaryColored(this string text)
+            => new Xamarin.Forms.FormattedString { Spans = { new Xamarin.Forms.Span { Text = text, TextColor = ColorPalette.PrimaryAppColor } } };
+
         public static string FirstCharToUpper(this string value) => string.IsNullOrEmpty(value) ? value : char.ToUpper(value[0]) + value.Substring(1);
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace DalleVik.Portable.Pages
     /// Guest placeholder for group rides; its page model is also the binding context, so the
     /// toolbar binding resolves against it.
     /// </summary>
-    public class GroupRideGuestPage : GuestPage
+    public class GroupRideGuestPage : Portable.GuestPage
     {
         readonly PageModels.GroupRideGuestPageModel pageModel;
 

@@ -5,7 +5,7 @@ namespace DalleVik.Portable.Pages
     /// <summary>
     /// Guest placeholder for the account; only the title is set here.
     /// </summary>
-    public class ProfileGuestPage : GuestPage
+    public class ProfileGuestPage : Portable.GuestPage
     {
         public ProfileGuestPage(
             Services.DeviceInformationServiceBase display,

@@ -3,7 +3,7 @@ using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.Pages
 {
-    public class RidesGuestPage : GuestPage
+    public class RidesGuestPage : Portable.GuestPage
     {
         public RidesGuestPage(DeviceInformationServiceBase display, IFeatureService featureService, RidesGuestPageModel pageModel)
             : base(display, featureService, pageModel)

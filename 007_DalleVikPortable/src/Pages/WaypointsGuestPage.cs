@@ -3,7 +3,7 @@ using DalleVik.Portable.Services;
 
 namespace DalleVik.Portable.Pages
 {
-    public class WaypointsGuestPage : GuestPage
+    public class WaypointsGuestPage : Portable.GuestPage
     {
         public WaypointsGuestPage(DeviceInformationServiceBase display, IFeatureService featureService, WaypointsGuestPageModel pageModel) : base(display, featureService, pageModel)
         {
