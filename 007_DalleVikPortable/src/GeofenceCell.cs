@@ -78,7 +78,7 @@ namespace DalleVik.Portable
 			}
 			else
 			{
-				_checkbox.SetBinding(IsVisibleProperty, "ShowCheckboxColumn");
+				_checkbox.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
 				_checkbox.SetBinding(Checkbox.EnableCheckboxProperty, "IsSelected");
 				// The id is built from the model's Guid with the given prefix, so each row gets
 				// its own id.
@@ -86,7 +86,7 @@ namespace DalleVik.Portable
 
 				Container.Children.Add(_checkbox, 0, 0);
 
-				checkboxBorderLine.SetBinding(IsVisibleProperty, "ShowCheckboxColumn");
+				checkboxBorderLine.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
 				Container.Children.Add(checkboxBorderLine, 1, 0);
 			}
 
@@ -111,7 +111,7 @@ namespace DalleVik.Portable
 
 			// This is added to the snapshot's cell after the image, so it draws on top of the
 			// snapshot. Grid children draw in the order they are added.
-			Container.Children.Add(ModelWithLocationViewCellsSharedUI.CreateCircleIcon("IconArea.png", Color.White, ColorPalette.PrimaryAppColor, IconSize, IconSize), 2, 0);
+			Container.Children.Add(ModelWithLocationViewCellsSharedUI.CreateCircleIcon("IconArea.png", Color.White, ColorPalette.PrimaryAppColor, IconSize, IconSize, 0), 2, 0);
 
 			// The name/date stack and the measurement stats share column 4. The stats align to the
 			// bottom of the cell.

@@ -101,7 +101,7 @@ namespace DalleVik.Portable
             }
             else
             {
-                checkbox.SetBinding(IsVisibleProperty, "ShowCheckboxColumn");
+                checkbox.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
                 checkbox.SetBinding(Checkbox.EnableCheckboxProperty, nameof(SelectableListItem<ModelBase>.IsSelected));
                 // The automation id is built from the item's Guid through the converter, with
                 // "checkboxPlannedRide" as the converter parameter.
@@ -109,7 +109,7 @@ namespace DalleVik.Portable
 
                 Container.Children.Add(checkbox, 0, 0);
                 
-                checkboxBorder.SetBinding(IsVisibleProperty, "ShowCheckboxColumn");
+                checkboxBorder.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
                 Container.Children.Add(checkboxBorder, 1, 0);
             }
 
@@ -229,7 +229,7 @@ namespace DalleVik.Portable
         View CreateNameLabel()
         {
             // Long names wrap at word boundaries and stop after two lines.
-            var label = new ExtendedLabel(maxLinesToDisplay: 2)
+            var label = new ExtendedLabel(maxRows: 2)
                      {
                          LineBreakMode = LineBreakMode.WordWrap,
                          FontAttributes = FontAttributes.Bold,
@@ -243,13 +243,13 @@ namespace DalleVik.Portable
         
         View CreateButtonBorderLine(object bindingContext)
         {
-            var view = new BorderLine(isVertical:false)
+            var view = new BorderLine(false)
             {
                 HorizontalOptions = LayoutOptions.Start,
                 BindingContext = bindingContext
             };
             // Hidden together with the sync button when the page model reports it cannot sync.
-            view.SetBinding(IsVisibleProperty, nameof(PlannedRideVM.CanSyncToVehicle));
+            view.SetBinding(VisualElement.IsVisibleProperty, "CanSyncToVehicle");
             return view;
         }
 
@@ -274,10 +274,10 @@ namespace DalleVik.Portable
                 Children = {sendToVehicleImage, }
             };
 
-            container.SetBinding(IsVisibleProperty, nameof(PlannedRideVM.CanSyncToVehicle));
+            container.SetBinding(VisualElement.IsVisibleProperty, "CanSyncToVehicle");
 
             sendToVehicleButtonTapGesture = new TapGestureRecognizer {BindingContext = bindingContext};
-            sendToVehicleButtonTapGesture.SetBinding(TapGestureRecognizer.CommandProperty, nameof(PlannedRideVM.SyncToVehicleCommand));
+            sendToVehicleButtonTapGesture.SetBinding(TapGestureRecognizer.CommandProperty, "SyncToVehicleCommand");
             container.GestureRecognizers.Add(sendToVehicleButtonTapGesture);
 
             return container;
@@ -319,7 +319,7 @@ namespace DalleVik.Portable
             hoursValue.SetBinding(Label.TextProperty, "TModelBase.TotalDurationHoursOnly");
             // Below one hour, the hours value and label are hidden. For example, 45 minutes shows
             // only "45" and the minutes unit, while 1 h 45 min shows both.
-            hoursValue.SetBinding(IsVisibleProperty,
+            hoursValue.SetBinding(VisualElement.IsVisibleProperty,
                                   "TModelBase.IsLessThanOneHour",
                                   converter: new ReverseBooleanConverter());
 
@@ -327,7 +327,7 @@ namespace DalleVik.Portable
             hoursLabel.AutomationId = "lblHoursUnit";
             // ToLower uses the current culture.
             hoursLabel.Text = StringResources.PlannedRideDetailViewHours.ToLower();
-            hoursLabel.SetBinding(IsVisibleProperty,
+            hoursLabel.SetBinding(VisualElement.IsVisibleProperty,
                                   "TModelBase.IsLessThanOneHour",
                                   converter: new ReverseBooleanConverter());
             
@@ -407,7 +407,7 @@ namespace DalleVik.Portable
             // The units label uses a smaller font than the value label, so it is shifted up to
             // line up with the value text. It moves up 2 on head and medium widths and does not
             // move on small widths.
-            var compensateForVerticalTextPadding = FontHelper.GetSizeByDeviceWidth(headHeight: 2, mediumHeight: 2, smallHeight: 0);
+            var compensateForVerticalTextPadding = FontHelper.GetSizeByDeviceWidth(2, 2, 0);
 
             return new Label
             {

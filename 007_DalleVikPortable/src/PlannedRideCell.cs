@@ -209,7 +209,7 @@ namespace DalleVik.Portable
         protected override void OnBindingContextChanged()
         {
             var item = BindingContext as SelectableListItem<ModelBase>;
-            if (!(item?.TModelBase is PlannedRide model))
+            if (!(item?.TModelBase is T model))
             {
                 return;
             }
@@ -239,7 +239,7 @@ namespace DalleVik.Portable
                 // itself as its context for IsSyncedOnBothDevices to resolve. Calling SetBinding
                 // again on reuse replaces the earlier binding.
                 sendToVehicleImage.BindingContext = model;
-                sendToVehicleImage.SetBinding(Image.SourceProperty, nameof(PlannedRide.IsSyncedOnBothDevices),
+                sendToVehicleImage.SetBinding(Image.SourceProperty, "IsSyncedOnBothDevices",
                     converter: new SourceToTargetTypeConverter<bool, ImageSource>(b => b
                         ? ImageSource.FromFile("IconSyncToVehicleDone.png")
                         : ImageSource.FromFile("IconSyncToVehicle.png")));

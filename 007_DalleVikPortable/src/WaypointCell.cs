@@ -67,7 +67,7 @@ namespace DalleVik.Portable
             } else {
                 // nameof only supplies the path string. It resolves against the checkbox's own
                 // binding context.
-                checkbox.SetBinding(IsVisibleProperty, nameof(BaseItemListPageModel.ShowCheckboxColumn));
+                checkbox.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
                 checkbox.SetBinding(Checkbox.EnableCheckboxProperty, nameof(SelectableListItem<T>.IsSelected));
                 // The automation id is built from the model Guid plus a fixed prefix, so each
                 // row's checkbox gets its own id.
@@ -75,7 +75,7 @@ namespace DalleVik.Portable
                                                                     converter: new AutomationIdGuidConverter(),
                                                                     converterParameter: "checkboxWaypoint"));
                 Container.Children.Add(checkbox, 0, 0);
-                checkboxBorderLine.SetBinding(IsVisibleProperty, nameof(BaseItemListPageModel.ShowCheckboxColumn));
+                checkboxBorderLine.SetBinding(VisualElement.IsVisibleProperty, "ShowCheckboxColumn");
                 Container.Children.Add(checkboxBorderLine, 1, 0);
             }
 
@@ -207,7 +207,7 @@ namespace DalleVik.Portable
                 HorizontalOptions = LayoutOptions.Start,
                 BindingContext = bindingContext
             };
-            lineBorder.SetBinding(IsVisibleProperty, nameof(Waypoint.CanSyncToVehicle));
+            lineBorder.SetBinding(VisualElement.IsVisibleProperty, "CanSyncToVehicle");
             return lineBorder;
         }
 
@@ -237,7 +237,7 @@ namespace DalleVik.Portable
             };
 
             sendToVehicleButton.Children.Add(sendToVehicleImage);
-            sendToVehicleButton.SetBinding(IsVisibleProperty, nameof(Waypoint.CanSyncToVehicle));
+            sendToVehicleButton.SetBinding(VisualElement.IsVisibleProperty, "CanSyncToVehicle");
 
             //tap gesture
             sendtoVehicleButtonTapGesture = new TapGestureRecognizer
@@ -305,7 +305,7 @@ namespace DalleVik.Portable
         private Label CreateUnitsLabel()
         {
             double size = 2;
-            var dynamic = FontHelper.GetSizeByDeviceWidth(size, size);
+            var dynamic = FontHelper.GetSizeByDeviceWidth(size, size, size);
             var label = new Label()
             {
                 FontSize = FontHelper.DeviceWidthSmall,

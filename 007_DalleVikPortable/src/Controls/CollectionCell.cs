@@ -123,7 +123,7 @@ namespace DalleVik.Portable.Controls
             Container.Children.Add(image, 2, 0);
 
             // Added after the snapshot in the same cell, so it is drawn on top of it.
-            Container.Children.Add(ModelWithLocationViewCellsSharedUI.CreateCircleIcon("IconCollectionEmptyState.png", Color.White, ColorPalette.PrimaryAppColor),2,0);
+            Container.Children.Add(ModelWithLocationViewCellsSharedUI.CreateCircleIcon("IconCollectionEmptyState.png", Color.White, ColorPalette.PrimaryAppColor, 20, 20, 0),2,0);
 
             Container.Children.Add(
                 ModelWithLocationViewCellsSharedUI.CreateNameAndDateStack<T>(),

@@ -24,6 +24,8 @@ namespace DalleVik.Portable.Models
 			this.ImageFiles = new List<string>();
 		}
 
+		public bool IsSyncedOnBothDevices { get; set; }
+
 		string name;
 		public string Name {
 			get { return this.name; }
