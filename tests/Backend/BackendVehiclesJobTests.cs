@@ -21,7 +21,7 @@ namespace DalleVik.Tests.Backend;
 [Collection(nameof(BackendVehiclesJobTests))]
 public class BackendVehiclesJobTests
 {
-    sealed class Localization : LocalizationServiceBase
+    internal sealed class Localization : LocalizationServiceBase
     {
         public override CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
         public override void SetLocale(CultureInfo ci) { }

@@ -24,14 +24,7 @@ namespace DalleVik.Tests.Portable.GroupRide;
 [Collection("BackendVehiclesJobTests")]
 public class GroupRideJobTests : IAsyncLifetime
 {
-    sealed class Localization : LocalizationServiceBase
-    {
-        public override CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
-        public override void SetLocale(CultureInfo ci) { }
-        public override string GetSupportedAppLanguage(string appLanguage, string appLanguageWithRegion) => "en";
-    }
-
-    sealed class Auth : IAuthStateService
+    internal sealed class Auth : IAuthStateService
     {
         public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
         public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
@@ -69,7 +62,7 @@ public class GroupRideJobTests : IAsyncLifetime
     /// <summary>A signed-in rider's group ride client, as the app builds it.</summary>
     static async Task<GroupRideServiceClient> Rider(string email)
     {
-        var login = await new DroidOidcClient(new Localization()).LoginAsync(email);
+        var login = await new DroidOidcClient(new Backend.BackendVehiclesJobTests.Localization()).LoginAsync(email);
         Assert.False(login.IsError, login.Error);
         var auth = new Auth();
         auth.CurrentAuthenticatedUser.LogIn(login.RefreshToken, login.AccessToken, "install");

@@ -25,25 +25,8 @@ namespace DalleVik.Tests.Portable.Planning;
 [Collection("BackendVehiclesJobTests")]
 public class PlanningJobTests
 {
-    sealed class Localization : LocalizationServiceBase
-    {
-        public override CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
-        public override void SetLocale(CultureInfo ci) { }
-        public override string GetSupportedAppLanguage(string appLanguage, string appLanguageWithRegion) => "en";
-    }
-
-    sealed class AuthStates : IAuthStateService
-    {
-        public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
-        public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
-        public DalleVik.Portable.Models.User CurrentUser { get; set; }
-        public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
-        public Task Upsert(Action<AuthState> upsertAction) { upsertAction(CurrentAuthenticatedUser); return Task.CompletedTask; }
-        public Task<bool> Delete() => Task.FromResult(true);
-    }
-
     /// <summary>Starts stubs/Backend on a free port, points the trail and routing APIs and sign-in at it and signs a rider in.</summary>
-    static async Task WithSignedInRider(Func<AuthStates, Task> job)
+    static async Task WithSignedInRider(Func<GroupRide.GroupRideJobTests.Auth, Task> job)
     {
         int port = FreePort();
         var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
@@ -60,8 +43,8 @@ public class PlanningJobTests
         (s.TrailApiBaseUrl, s.RoutingApiBaseUrl, s.Auth0DomainName) = (root + "/trail/", root + "/routing/", root.Replace("http://", "") + "/oidc");
         try
         {
-            var login = await new DroidOidcClient(new Localization()).LoginAsync("planner@example.com");
-            var auth = new AuthStates();
+            var login = await new DroidOidcClient(new Backend.BackendVehiclesJobTests.Localization()).LoginAsync("planner@example.com");
+            var auth = new GroupRide.GroupRideJobTests.Auth();
             auth.CurrentAuthenticatedUser.LogIn(login.RefreshToken, login.AccessToken, "install");
             await job(auth);
         }
