@@ -228,6 +228,20 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        public bool IsMapTabActive => ActiveTab == tabMap;
+
+        /// <summary>
+        /// Selects the tab of the given type; a type with no tab in this layout changes nothing.
+        /// </summary>
+        public void SetActiveTab(TabType tabType)
+        {
+            var tab = tabType switch { TabType.Map => tabMap, TabType.Rides => tabRides, TabType.Performance => tabPerformance, TabType.Battery => tabBattery, TabType.Maintenance => tabMaintenance, TabType.More => tabMore, _ => null };
+            if (tab != null)
+            {
+                ActiveTab = tab;
+            }
+        }
+
         protected override async Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs)
         {
             this.Log().Debug("MainTabsPageModel.OnNavigatedTo");
