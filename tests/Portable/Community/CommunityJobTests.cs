@@ -23,16 +23,6 @@ namespace DalleVik.Tests.Portable.Community;
 [Collection("BackendVehiclesJobTests")]
 public class CommunityJobTests
 {
-    sealed class SignedIn : IAuthStateService
-    {
-        public AuthState CurrentAuthenticatedUser { get; } = new AuthState();
-        public AuthenticationState CurrentState => CurrentAuthenticatedUser.CurrentState();
-        public User CurrentUser { get; set; }
-        public Task<AuthState> Get() => Task.FromResult(CurrentAuthenticatedUser);
-        public Task Upsert(Action<AuthState> upsertAction) { upsertAction(CurrentAuthenticatedUser); return Task.CompletedTask; }
-        public Task<bool> Delete() => Task.FromResult(true);
-    }
-
     static int FreePort()
     {
         var l = new TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -60,7 +50,7 @@ public class CommunityJobTests
         {
             var answer = await http.PostAsync(root + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = rider }));
             var token = JsonDocument.Parse(await answer.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString();
-            var auth = new SignedIn();
+            var auth = new GroupRide.GroupRideJobTests.Auth();
             auth.CurrentAuthenticatedUser.LogIn("refresh", token, "install");
             return auth;
         };
