@@ -21,6 +21,12 @@ namespace DalleVik.Portable
             MaximumRowCount = maxRows;
         }
 
+        public ExtendedLabel(Extensions.PaintTypeEnum paintType)
+        {
+            if (paintType == Extensions.PaintTypeEnum.Bold)
+                FontAttributes = FontAttributes.Bold;
+        }
+
         public static readonly BindableProperty IsUnderlineProperty =
                                     BindableProperty.Create(propertyName: "IsUnderline",
                                     returnType: typeof(bool),

@@ -13,6 +13,11 @@ namespace DalleVik.Portable
         public ExtendedSearchBar()
         {
         }
+
+        /// <summary>
+        /// Focuses on the next main-loop turn, so the call works while the page is still appearing.
+        /// </summary>
+        public void ForceFocus() => Device.BeginInvokeOnMainThread(() => Focus());
         /// <summary>
         /// Registered by literal name. The string must stay equal to the property name, because
         /// styles and XAML look the property up by that text.

@@ -11,6 +11,8 @@ namespace DalleVik.Portable
 		[System.Diagnostics.DebuggerBrowsable (System.Diagnostics.DebuggerBrowsableState.Never)]
 		private Xamarin.Forms.StackLayout layout;
 
+		private BorderLine border;
+
 		#endregion
 
 		#region Constructors
@@ -38,14 +40,6 @@ namespace DalleVik.Portable
 		#endregion
 
 		#region Properties
-		public static BindableProperty CellTitleProperty
-		{
-			get
-			{
-				return cellTitleProperty;
-			}
-		}
-
 		public static BindableProperty CellTitleBackgroundColorProperty
 		{
 			get
@@ -67,6 +61,27 @@ namespace DalleVik.Portable
 					this.title = value;
 					OnPropertyChanged ("Title");
 				}
+			}
+		}
+
+		/// <summary>
+		/// Puts a divider line under the title.
+		/// </summary>
+		public bool HasBorder
+		{
+			get => border != null;
+			set
+			{
+				if (HasBorder == value)
+					return;
+				if (value)
+					Layout.Children.Add(border = new BorderLine());
+				else
+				{
+					Layout.Children.Remove(border);
+					border = null;
+				}
+				OnPropertyChanged();
 			}
 		}
 
@@ -94,7 +109,7 @@ namespace DalleVik.Portable
 		/// Because the default is an empty string, binding an empty string never runs this
 		/// callback.
 		/// </summary>
-		static readonly BindableProperty cellTitleProperty = BindableProperty.Create <HeaderCell, string> (
+		public static readonly BindableProperty CellTitleProperty = BindableProperty.Create <HeaderCell, string> (
 	p => p.Title.Text, string.Empty, defaultBindingMode: BindingMode.OneWay, validateValue: null,
 	propertyChanged:
 			(BindableObject bindable, string oldValue, string newValue)=> {

@@ -20,15 +20,15 @@ namespace DalleVik.Portable.Pages
 
         void PushModalPage(Page page, PageModelBase model, bool requireNavigation);
 
-        void PopPage();
+        void PopPage(bool animate = true);
 
         void HandleOSBackNavigation();
 
         Task PushPageAsync(Page page, PageModelBase model);
 
-        Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation);
+        Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation, bool animate = true);
 
-        Task PopPageAsync();
+        Task PopPageAsync(bool animate = true);
 
         Task PopToRootAsync(bool animate);
 

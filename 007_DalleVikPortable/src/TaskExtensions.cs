@@ -48,6 +48,36 @@ namespace DalleVik.Portable
         }
 
         /// <summary>
+        /// The task's result, or defaultValue when the task fails.
+        /// </summary>
+        public static async Task<T> FromResultOrDefault<T>(this Task<T> task, T defaultValue)
+        {
+            try
+            {
+                return await task;
+            }
+            catch (Exception)
+            {
+                return defaultValue;
+            }
+        }
+
+        /// <summary>
+        /// Awaits the task and logs, then drops, any exception it ends with.
+        /// </summary>
+        public static async Task SwallowExceptionWithLogging(this Task task, string message, IEnableLogger logger)
+        {
+            try
+            {
+                await task;
+            }
+            catch (Exception ex)
+            {
+                logger.Log().Error(ex, message);
+            }
+        }
+
+        /// <summary>
         /// The await rethrows the unwrapped exception and also catches cancellation, so unlike
         /// LogFaulted a canceled task is logged.
         /// </summary>

@@ -147,6 +147,9 @@ namespace DalleVik.Portable
 			set { this.dataSource = value; }
 		}
 
+		public Models.V2.PlannedRideFeature ToPlannedRideFeature() =>
+			Models.V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, Models.V2.PlannedRideFeatureWaypointProperties.AdhocType);
+
 		#endregion
 
 

@@ -23,6 +23,8 @@ namespace DalleVik.Portable
 					// For example, ATV gives DalleVik.Portable.Resources.IconLegendATV.png.
 					returnable = ImageSource.FromResource("DalleVik.Portable.Resources.IconLegend" + ((TrailSystem.TrailSystemVehicleClass)value).ToString() + ".png");
 				}
+			} else if (targetType == typeof(Models.ColorableImageSource)) {
+				returnable = value == null ? null : new Models.ColorableImageSource("DalleVik.Portable.Resources.IconLegend" + ((TrailSystem.TrailSystemVehicleClass)value).ToString() + ".png");
 			} else if (targetType == typeof(string)) {
 				returnable = (((bool)value) == true) ? TrailSystem.TrailSystemAccessibility.Open.ToString() : TrailSystem.TrailSystemAccessibility.Closed.ToString();
 			}

@@ -11,8 +11,12 @@ namespace DalleVik.Tests.Droid
         [Fact]
         public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughOfferingSignIn()
         {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = AppContext.BaseDirectory };
-            foreach (var arg in new[] { Path.Combine(AppContext.BaseDirectory, "AndroidHost.dll"), "--seconds", "45" })
+            // The host runs from its own output, as the README starts it: the test output holds the backend's newer
+            // hosting assemblies in place of the ones 004 asks for.
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "DalleVik.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
+            foreach (var arg in new[] { "run", "--no-build", "--project", Path.Combine(root, "stubs", "AndroidHost"), "--", "--seconds", "45" })
                 start.ArgumentList.Add(arg);
             using var host = Process.Start(start);
             var errors = host.StandardError.ReadToEndAsync();

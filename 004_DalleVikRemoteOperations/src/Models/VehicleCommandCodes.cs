@@ -10,6 +10,7 @@ namespace DalleVik.RemoteOperations.Models
         RemoteWake = 23,
         LocationSecurity = 4001,
         BumpAlert = 4002,
-        IgnitionSecurity = 4003
+        IgnitionSecurity = 4003,
+        RemoteBlinkLights
     }
 }

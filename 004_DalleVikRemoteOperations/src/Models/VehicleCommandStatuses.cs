@@ -72,5 +72,9 @@ namespace DalleVik.RemoteOperations.Models
         /// Have been replaced with another order with the same provider reference id and VDKey.
         /// </summary>
         Cancelled,
+
+        Received,
+        VehicleNotTeleconnected,
+        UnAcknowledged,
     }
 }

@@ -815,6 +815,15 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 			}
 		}
 		/// <summary>
+		/// The fuel byte is the count of lit bars on the generator's fuel gauge; a full tank lights
+		/// FuelBarsWhenFull of them.
+		/// </summary>
+		private static double GetFuelPercentageFromFuelBars(double fuelBars)
+			=> Math.Max(0, Math.Min(100, fuelBars * 100 / FuelBarsWhenFull));
+
+		private const double FuelBarsWhenFull = 5;
+
+		/// <summary>
 		/// Copies numberOfBytes bytes starting at startIndex and reverses them on little-endian
 		/// hosts, so BitConverter reads them as big-endian. For example, bytes 0x00,0xF0 become
 		/// 0xF0,0x00 and then read as 240. Buffer.BlockCopy throws if startIndex + numberOfBytes

@@ -1,5 +1,6 @@
 using System;
 using System.Linq.Expressions;
+using DalleVik.Portable.Models;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.Controls
@@ -19,7 +20,7 @@ namespace DalleVik.Portable.Controls
 
 		static BindableProperty iconImageSourceProperty;
 		static BindableProperty iconLabelTextProperty;
-		readonly Image iconImage;
+		readonly ColorableImage iconImage;
 		readonly Label iconLabel;
 		IconCellTextAlignment textAlignment;
 		int iconSize = SmallSize;
@@ -29,7 +30,7 @@ namespace DalleVik.Portable.Controls
 			VerticalOptions = LayoutOptions.CenterAndExpand;
 			HorizontalOptions = LayoutOptions.Center;
 
-			iconImage = new Image { Aspect = Aspect.AspectFit, HeightRequest = iconSize };
+			iconImage = new ColorableImage { Aspect = Aspect.AspectFit, HeightRequest = iconSize };
 			iconLabel = new Label
 			{
 				FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
@@ -42,6 +43,24 @@ namespace DalleVik.Portable.Controls
 			// Applies the starting alignment so caption visibility and orientation hold before any
 			// property is set.
 			UpdateLayout();
+		}
+
+		public static readonly BindableProperty IconColorProperty = BindableProperty.Create(nameof(IconColor), typeof(Color), typeof(IconCell), Color.Transparent,
+			propertyChanged: (bindable, oldValue, newValue) => ((IconCell)bindable).iconImage.TintColor = (Color)newValue);
+
+		public static readonly BindableProperty IconColorableImageSourceProperty = BindableProperty.Create(nameof(IconColorableImageSource), typeof(ColorableImageSource), typeof(IconCell),
+			propertyChanged: (bindable, oldValue, newValue) => ((IconCell)bindable).iconImage.ColorableImageSource = (ColorableImageSource)newValue);
+
+		public Color IconColor
+		{
+			get => (Color)GetValue(IconColorProperty);
+			set => SetValue(IconColorProperty, value);
+		}
+
+		public ColorableImageSource IconColorableImageSource
+		{
+			get => (ColorableImageSource)GetValue(IconColorableImageSourceProperty);
+			set => SetValue(IconColorableImageSourceProperty, value);
 		}
 
 		public static BindableProperty IconImageSourceProperty

@@ -13,8 +13,8 @@ namespace DalleVik.Portable.Controls
 {
     /// <summary>
     /// Carousel card that stacks the hero image, a fallback silhouette and the model/name text in
-    /// one grid cell. The bindings use property names from Vehicle and AppThemeModifierSettings, so
-    /// the binding context must expose both.
+    /// one grid cell. The bindings use property names from Vehicle, so the binding context is a
+    /// vehicle.
     /// </summary>
     public class VehicleCarouselItem : Grid
     {
@@ -143,8 +143,8 @@ namespace DalleVik.Portable.Controls
 
             // Loading and error use the same silhouette, so a failed download looks the same as
             // one still in progress.
-            vehicleImage.SetBinding(SvgCachedImage.LoadingPlaceholderProperty, nameof(AppThemeModifierSettings.PlaceholderSilhouette));
-            vehicleImage.SetBinding(SvgCachedImage.ErrorPlaceholderProperty, nameof(AppThemeModifierSettings.PlaceholderSilhouette));
+            vehicleImage.SetBinding(SvgCachedImage.LoadingPlaceholderProperty, nameof(Vehicle.PlaceholderSilhouette));
+            vehicleImage.SetBinding(SvgCachedImage.ErrorPlaceholderProperty, nameof(Vehicle.PlaceholderSilhouette));
             // The source is the nested path ThreeQuartersViewImage.Url, and its string is
             // converted to an image source.
             vehicleImage.SetBinding(SvgCachedImage.SourceProperty, $"{nameof(Vehicle.ThreeQuartersViewImage)}.{nameof(ImageWithMetaData.Url)}",
@@ -169,7 +169,7 @@ namespace DalleVik.Portable.Controls
                 TranslationY = 15,
                 TranslationX = -display.SmallerDimension() * .2,
             };
-            carImage.SetBinding(Image.SourceProperty, nameof(AppThemeModifierSettings.PlaceholderSilhouette));
+            carImage.SetBinding(Image.SourceProperty, nameof(Vehicle.PlaceholderSilhouette));
             // Shown when there is no picture or the picture has no Url.
             carImage.SetBinding(IsVisibleProperty, nameof(Vehicle.ThreeQuartersViewImage),
                 converter: new SourceToTargetTypeConverter<ImageWithMetaData, bool>(image =>

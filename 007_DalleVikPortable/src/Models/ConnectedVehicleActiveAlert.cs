@@ -104,6 +104,15 @@ namespace DalleVik.Portable.Models
         public DateTime? LastFullLocationUpdateRequestDate { get; set; }
         public double? DistanceSinceAlert { get; set; }
         public string CustomBannerText { get; set; }
+        public string OwnerAlias { get; set; }
+        [JsonIgnore]
+        public string AlertText => CustomBannerText;
+        /// <summary>
+        /// NotificationType parsed ignoring case; Unknown when it names no type.
+        /// </summary>
+        [JsonIgnore]
+        public NotificationTypeEnum CalculatedNotificationType =>
+            Enum.TryParse<NotificationTypeEnum>(NotificationType, true, out var type) ? type : NotificationTypeEnum.Unknown;
         public List<ConnectedVehicleLocation> Locations { get; set; } = new List<ConnectedVehicleLocation>();
         [JsonIgnore]
         public Func<System.Threading.Tasks.Task> OnAlertTappedExecution { get; set; }

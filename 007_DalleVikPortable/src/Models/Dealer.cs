@@ -159,11 +159,19 @@ namespace DalleVik.Portable.Models
 
         public bool IsRelevantToSku(AppSku sku) => KnownProductLines.Any(p => p.PreferredApp == sku);
 
+        /// <summary>The display names of the dealer's product lines that the given app prefers, comma separated.</summary>
+        public string GetPrettyProductLinesFor(AppSku sku) => string.Join(", ", KnownProductLines.Where(p => p.PreferredApp == sku).Select(p => p.DisplayName));
+
         /// <summary>No code: every dealer. Else a dealer of that product line or of the app that line prefers.</summary>
         public bool IsRelevantToProductLine(VehicleClassCode? code) =>
             code == null || KnownProductLines.Any(p => p.Name == code.ToString() || p.PreferredApp.ToString() == code.ToString());
 
         public bool HasOperatingHours => Hours?.HasOperatingHours == true;
+
+        public Dealer Clone() => (Dealer)MemberwiseClone();
+
+        public V2.PlannedRideFeature ToPlannedRideFeature() =>
+            V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, Id, V2.PlannedRideFeatureWaypointProperties.DealerType);
 
         public ObservableCollection<string> ProductLines
         {

@@ -21,5 +21,7 @@ namespace DalleVik.Portable.Models
         DarkGreen = 0x009900,
         Purple = 0x9900cc,
         Gray = 0x777B82,
+        DarkWhite = 0xDDDDDD,
+        Cyan = 0x00FFFF,
     }
 }

@@ -9,12 +9,12 @@ using Newtonsoft.Json;
 namespace DalleVik.Portable.Models
 {
     /// <summary>
-    /// Base of the stored and synchronised models: identity (Guid), the create/modify/delete stamps, change tracking and
-    /// property-change notification.
+    /// Base of the stored and synchronised models: identity (a new Guid, which a stored or received copy replaces), the
+    /// create/modify/delete stamps, change tracking and property-change notification.
     /// </summary>
     public abstract class ModelBase : INotifyPropertyChanged
     {
-        Guid guid;
+        Guid guid = Guid.NewGuid();
         string name;
         DateTime? creationDate;
         DateTime? lastModifiedDate;

@@ -24,6 +24,13 @@ namespace DalleVik.Portable.Models
 		public const string VehiclePrivacySettings = "VehiclePrivacySettings";
 		public const string IsSelectedGarageMemberDeleted = "IsSelectedGarageMemberDeleted";
 
+		// For the EV battery popup
+		public const string ImageUrl = "ImageUrl";
+		public const string StatusText = "StatusText";
+		public const string SubText = "SubText";
+		public const string VehicleName = "VehicleName";
+		public const string ActionButtons = "ActionButtons";
+
 		// For Custom Dialog Page
 		public const string PageTitle = "PageTitle";
 		public const string PageText = "PageText";

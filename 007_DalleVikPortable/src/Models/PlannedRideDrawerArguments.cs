@@ -95,10 +95,12 @@ namespace DalleVik.Portable.Models
         public enum ModelTypes
         {
             None,
+            AdHoc = None,
             Dealer,
             PointOfInterest,
             RideArea,
-            Waypoint
+            Waypoint,
+            PublicWaypoint
         }
     }
 }

@@ -146,6 +146,11 @@ namespace DalleVik.Portable.Models
 		public string PremiumClubName { get; set; }
 		public string PremiumClubWebsite { get; set; }
 
+		public PointOfInterest Clone() => (PointOfInterest)MemberwiseClone();
+
+		public V2.PlannedRideFeature ToPlannedRideFeature() =>
+			V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, V2.PlannedRideFeatureWaypointProperties.PointOfInterestType);
+
 		// Read-only properties
 
 		public string CoordinateString {

@@ -59,6 +59,11 @@ namespace DalleVik.Portable.Models
         }
 
         /// <summary>
+        /// The map layers' type value: the first waypoint type's name in lower case, "unknown" when there is none.
+        /// </summary>
+        public string ToMapboxType() => (WaypointType?.Length > 0 ? WaypointType[0] : Models.WaypointType.Unknown).ToString().ToLowerInvariant();
+
+        /// <summary>
         /// Tags the feature so it can be told apart from a private waypoint. The cast requires the
         /// base feature to carry waypoint properties.
         /// </summary>

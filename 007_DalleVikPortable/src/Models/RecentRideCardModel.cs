@@ -92,7 +92,7 @@ namespace DalleVik.Portable.Models
 
         public string CardImage => RideRecording == null
             ? null
-            : RideRecording.Snapshots?.GetMajoritySnapshotByMapType().Url;
+            : RideRecording.Snapshots?.GetMajoritySnapshotByMapType()?.Url;
 
         public bool IsVisible
         {

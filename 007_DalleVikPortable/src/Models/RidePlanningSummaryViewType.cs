@@ -6,8 +6,11 @@ namespace DalleVik.Portable.Models
     public enum RidePlanningSummaryViewType
     {
         Default,
+        Standard = Default,
         AdHoc,
         ControlPoint,
         RideArea,
+        Info = Default,
+        PointOfInterest = Default,
     }
 }

@@ -7,7 +7,7 @@ namespace DalleVik.Portable.Models {
   using Newtonsoft.Json;
   using Splat;
 
-  public class RideRecording : ModelWithLocation, IShareableModel, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable {
+  public class RideRecording : ModelWithLocation, IShareableModel, IEnableLogger, INotifyPropertyChanged, Synchronizer2.ISynchronizable, Ivi.IIviSynchronizable, IModelWithSnapshot {
     public ShareRequest ToShareRequest() => new ShareRequest
     {
         Channel = Services.Share.ExternalShareService.Channel,
@@ -268,10 +268,18 @@ namespace DalleVik.Portable.Models {
 
     public List<ImageModel> Images { get; set; } = new List<ImageModel> ();
 
+    public IEnumerable<Snapshot> Snapshots { get; set; }
+
     public List<PositionDetail> PositionDetails { get; set; }
     public double MinElevation { get; set; }
     public double MaxElevation { get; set; }
     public double? AverageSpeed { get; set; }
+    public double? MaxSpeed { get; set; }
+    public AppSku RideType { get; set; }
+    public string DeviceProfileIcon { get; set; }
+    public Xamarin.Forms.Color ProfileColor { get; set; }
+    public bool IsRecordingOrPaused { get; set; }
+    public string RideSubLabelText { get; set; }
     public int? StoppedTimeInSeconds { get; set; }
     public string ActiveLengthTimeFormatted => ActiveLengthTime.ToString (@"h\:mm\:ss");
     public string FlyByUrl { get; set; }

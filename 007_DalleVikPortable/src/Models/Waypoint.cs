@@ -199,6 +199,8 @@ namespace DalleVik.Portable.Models
 
 		public Bounds GetBounds () => new Bounds (GeoCoordinate, GeoCoordinate);
 
+		public Waypoint Clone () => (Waypoint)MemberwiseClone ();
+
 		public virtual V2.PlannedRideFeature ToPlannedRideFeature()
 		{
 			return V2.PlannedRideFeatureCollection.CreateStopFeature(GeoCoordinate, null, Name, GuidKey, "waypoint");

@@ -1,6 +1,6 @@
 namespace DalleVik.Portable.PageModels
 {
-    public class DrawerViewModel : ViewModelBase
+    public class DrawerViewModel : DrawerViewModelBase
     {
         CommandEx closeDrawerCommand;
 

@@ -1513,7 +1513,7 @@ namespace DalleVik.Portable.PageModels
                     if(arg is Dealer dealer)
                     {
                         // Create wrapper around dealer object for displaying in xaml
-                        if (PreferredDealerCellViewModels.NullOrEmpty())
+                        if (PreferredDealerCellViewModels.IsNullOrEmpty())
                         {
                             DealerCellViewModel dealercellModel = new DealerCellViewModel() { Dealer = dealer, ShowInfoCommand = ShowDealerCommand };
                             PreferredDealerCellViewModels = PreferredDealerCellViewModels.Append(dealercellModel);
@@ -2156,9 +2156,9 @@ namespace DalleVik.Portable.PageModels
                     var localSelectedVehicle = new Vehicle()
                     {
                         Vin = selectedVehicle.Vin,
-                        MaintenanceRecords = updatedRecords == null ? new ObservableCollection<MaintenanceServiceRecord>() : new ObservableCollection<MaintenanceServiceRecord>(updatedRecords),
                         Guid = selectedVehicle.Guid,
                     };
+                    ((IGarageable)localSelectedVehicle).MaintenanceRecords = updatedRecords == null ? new ObservableCollection<MaintenanceServiceRecord>() : new ObservableCollection<MaintenanceServiceRecord>(updatedRecords);
 
                     var reminders = await this.maintenanceReminderService.GetAll(selectedVehicle.GuidKey);
                     vehicleMaintenanceReminderCollection = reminders == null ? new ObservableCollection<MaintenanceReminder>() : new ObservableCollection<MaintenanceReminder>(reminders);
@@ -2172,9 +2172,9 @@ namespace DalleVik.Portable.PageModels
                     LoadingServiceRecords = false;
 
                     if(localSelectedVehicle.Guid == SelectedGarageMember.Guid
-                        && localSelectedVehicle.MaintenanceRecords.Any())
+                        && ((IGarageable)localSelectedVehicle).MaintenanceRecords.Any())
                     {
-                        MaintenanceRecords = new ObservableCollectionEx<ModelBase>(localSelectedVehicle.MaintenanceRecords);
+                        MaintenanceRecords = new ObservableCollectionEx<ModelBase>(((IGarageable)localSelectedVehicle).MaintenanceRecords);
                         RaisePropertyChanged(nameof(ShowServiceNotificationsPlaceholder));
                         RaisePropertyChanged(nameof(ShowMaintenanceRecordsPlaceholder));
                         RaisePropertyChanged(nameof(HasMaintenanceRecords));
@@ -2301,7 +2301,7 @@ namespace DalleVik.Portable.PageModels
         {
             if (vehicle.ConnectedVehicleData?.HasValidRideCommandPlusSubscription ?? false)
             {
-                IsVehicleHealthVisible = await rolesService.HasPermissionAsync(vehicle.Vin, RolesService.PermissionValues.ViewTelemetry, true);
+                IsVehicleHealthVisible = await rolesService.HasPermissionAsync(vehicle.Vin, PermissionKeys.ViewTelemetryKey, true);
                 return;
             }
             IsVehicleHealthVisible = false;
@@ -2468,11 +2468,11 @@ namespace DalleVik.Portable.PageModels
             {
                 if(selectedVehicle.ConnectedVehicleData?.VehiclePolicy is VehiclePolicyContract policyContract)
                 {
-                    hasPermission = await rolesService.HasPermissionAsync(RolesService.PermissionValues.ViewVehicleDiagnostic, policyContract);
+                    hasPermission = await rolesService.HasPermissionAsync(PermissionKeys.ViewDiagnosticsKey, policyContract);
                 }
                 else
                 {
-                    hasPermission = await rolesService.HasPermissionAsync(selectedVehicle.Vin, RolesService.PermissionValues.ViewVehicleDiagnostic, false);
+                    hasPermission = await rolesService.HasPermissionAsync(selectedVehicle.Vin, PermissionKeys.ViewDiagnosticsKey, false);
                 }
                 if (hasPermission)
                 {

@@ -1,4 +1,5 @@
 using DalleVik.Portable.Extensions;
+using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
@@ -12,7 +13,7 @@ using System.Linq;
 
 namespace DalleVik.Portable.PageModels
 {
-	public class MapPageModel : PostSplashPageModel, IEnableLogger
+	public class MapPageModel : PostSplashPageModel, IEnableLogger, Pages.ILazyInitializeAsync
 	{
 		public MapPageModel(
 			AuthenticationStateMachine authenticationStateMachine,
@@ -27,9 +28,15 @@ namespace DalleVik.Portable.PageModels
 			RideAnnotationManager rideAnnotationManager,
 			TrailSystemAnnotationManager trailSystemAnnotationManager,
 			WaypointAnnotationManager waypointAnnotationManager,
-			OfflineMapManager mapManager)
+			OfflineMapManager mapManager,
+			IAuthenticationService authenticationService,
+			IRideRecordingStateService rideRecordingStateService,
+			IThreadInvocationHelper threadHelper)
 			: base(authenticationStateMachine, configRepository, loginUIService, network, userRepository)
 		{
+			AuthenticationService = authenticationService;
+			RideRecordingStateService = rideRecordingStateService;
+			Mapbox = new MapViewModel(threadHelper);
 			RideRecordingService = rideRecordingService;
 			ConfigRepository = configRepository;
 			Gauges = new GaugeClusterViewModel();
@@ -102,6 +109,23 @@ namespace DalleVik.Portable.PageModels
 		}
 
 		#region View Model Properties
+
+		/// <summary>
+		/// The camera of the map on this page, kept current from the map's view region changes.
+		/// </summary>
+		public MapViewModel Mapbox { get; }
+
+		public IAuthenticationService AuthenticationService { get; }
+
+		public IRideRecordingStateService RideRecordingStateService { get; }
+
+		public CommandEx LoginCommand => SignUpSignInCommand;
+
+		/// <summary>
+		/// Opens the issue report at the centre of the map.
+		/// </summary>
+		public CommandEx ShowSendFeedbackCommand => showSendFeedbackCommand ?? (showSendFeedbackCommand =
+			new CommandEx(async () => await NavigateToModal<ReportIssuePageModel>(Mapbox.CurrentCamera.Center, true), null, nameof(ShowSendFeedbackCommand)));
 
 		public ConfigurationRepository ConfigRepository
 		{
@@ -572,6 +596,7 @@ namespace DalleVik.Portable.PageModels
 			lastFollowMode = follow;
 			courseUpMode = courseUp;
 			viewChanged = true;
+			Mapbox.CurrentCamera = new CameraState(zoom, center);
 		}
 
 		#endregion
@@ -618,7 +643,19 @@ namespace DalleVik.Portable.PageModels
 		private CommandEx showAnnotationCommand;
 		private CommandEx showFullMapCommand;
 		private CommandEx confirmLogginCommand;
+		private CommandEx showSendFeedbackCommand;
 
 		#endregion
+
+		// The tabs' lazy-pages behavior sets the state; the main map controller waits for IsLoaded.
+		LazyInitializeState lazyInitializeState;
+		public LazyInitializeState LazyInitializeState
+		{
+			get => lazyInitializeState;
+			set { lazyInitializeState = value; RaisePropertyChanged(nameof(LazyInitializeState)); }
+		}
+		public bool IsLoaded => lazyInitializeState == LazyInitializeState.Initialized || lazyInitializeState == LazyInitializeState.InitializedWithError;
+		public int LoadPriority => 0;
+		public Task<bool> InitializeAsync() => Task.FromResult(true);
 	}
 }

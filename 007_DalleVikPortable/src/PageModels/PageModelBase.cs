@@ -310,7 +310,7 @@ namespace DalleVik.Portable.PageModels
             return Task.CompletedTask;
         }
 
-        protected async Task GoBack(bool commandBypassed = false)
+        protected async Task GoBack(bool commandBypassed = false, bool animated = true)
         {
             // OnNavigatingFrom is awaited first so that this model finishes its own leave logic
             // before the page is popped.
@@ -331,7 +331,7 @@ namespace DalleVik.Portable.PageModels
             // When commandBypassed is true, the OS back action is handed to HandleOSBackNavigation
             // and PopPage is not called.
             if (!commandBypassed)
-                this.RootNavigation.PopPage();
+                this.RootNavigation.PopPage(animated);
 
             else
                 this.RootNavigation.HandleOSBackNavigation();

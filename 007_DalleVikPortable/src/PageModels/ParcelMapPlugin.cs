@@ -102,7 +102,7 @@ namespace DalleVik.Portable.PageModels
         {
             await base.Initialize(map);
 
-            await this.EnableSelection(layers: new[] { RootPrivateLandLayerName, RootMixedLandLayerName });
+            await this.EnableSelection(null, RootPrivateLandLayerName, RootMixedLandLayerName);
 
             this.persistedSwitchState = await this.configurationService.GetPersistedProperty<bool>("IsParcelLayerEnabled");
 

@@ -7,6 +7,7 @@ using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Models.V2;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Share;
 using Splat;
@@ -238,7 +239,7 @@ namespace DalleVik.Portable.PageModels
 		/// OnNavigatedToExceptionCheck. This returns null when the factory gives none.
 		/// </summary>
 		public T GetDetailsDrawerViewModel<T>()
-			where T : TopDrawerViewModel
+			where T : DrawerViewModelBase
 		{
 			var viewModelType = typeof(T);
 			var model = this.viewModelFactory.CreateViewModel<T>(viewModelType);

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Mapbox;
+using Units = DalleVik.Portable.Models.Units;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
@@ -158,7 +159,7 @@ namespace DalleVik.Portable.PageModels
             var distance = bounds.TopLeft.DistanceTo(bounds.TopRight);
             var padding = distance * 0.1;
             var boundsWithPadding = new Bounds(bounds, (Units.Distance)padding);
-            return publicWaypoints.Where(x => boundsWithPadding.Contains(x.GeoCoordinate));
+            return publicWaypoints.Where(x => boundsWithPadding.Contains(new Position(x.GeoCoordinate)));
         }
 
         #region Event Handlers
@@ -172,7 +173,7 @@ namespace DalleVik.Portable.PageModels
         void Map_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Animated camera moves are skipped; only settled positions reach the debouncer.
-            if (e.PropertyName == nameof(Map.CurrentCamera) && !Mapbox.CurrentCamera.IsAnimating)
+            if (e.PropertyName == nameof(MapViewModel.CurrentCamera) && !Mapbox.CurrentCamera.IsAnimating)
                 debounceMapUpdate.Invoke(Mapbox.CurrentCamera);
         }
 

@@ -359,7 +359,7 @@ namespace DalleVik.Portable.PageModels
         /// none.
         /// </summary>
         public T GetDetailsDrawerViewModel<T>()
-            where T : TopDrawerViewModel
+            where T : DrawerViewModelBase
         {
             Type viewModelType = typeof(T);
             T viewModel = viewModelFactory.CreateViewModel<T>(viewModelType);
@@ -368,7 +368,7 @@ namespace DalleVik.Portable.PageModels
                 viewModel.Parameter = Model;
                 viewModel.OnNavigatedToStatus = viewModel.OnNavigatedTo(Model);
                 viewModel.OnNavigatedToStatus.ContinueWith(completed =>
-                    OnNavigatedToExceptionCheck(completed, viewModelType)).Forget();
+                    PageModelBase.OnNavigatedToExceptionCheck(completed, viewModelType)).Forget();
             }
 
             return viewModel;
@@ -393,7 +393,7 @@ namespace DalleVik.Portable.PageModels
                 // The exit is paused before publishing so that a Done or unsubscribe does not tear
                 // the drawer down while the control point is being placed.
                 PauseExitSequence();
-                eventHub.Publish(new AddControlPointMessage(CurrentPointOnPlannedRide, addAsNewStop: false));
+                eventHub.Publish(new AddControlPointMessage(CurrentPointOnPlannedRide, convertToWaypoint: false));
             },
             () => CanAddStopToInProgressPlannedRide);
 
@@ -426,7 +426,7 @@ namespace DalleVik.Portable.PageModels
             () =>
             {
                 PauseExitSequence();
-                eventHub.Publish(new AddControlPointMessage(CurrentPointOnPlannedRide, addAsNewStop: true));
+                eventHub.Publish(new AddControlPointMessage(CurrentPointOnPlannedRide, convertToWaypoint: true));
             },
             () => CanAddStopToInProgressPlannedRide);
 
@@ -688,7 +688,7 @@ namespace DalleVik.Portable.PageModels
 
         /// <summary>
         /// Generated waypoints show their coordinates as the ad hoc label. A Waypoint model is also
-        /// passed as poi. Other non-ad-hoc models pass only their Name. Ad hoc models otherwise
+        /// passed as the waypoint. Other non-ad-hoc models pass only their Name. Ad hoc models otherwise
         /// keep their previous labels.
         /// </summary>
         private void AssignLabels()
@@ -702,21 +702,21 @@ namespace DalleVik.Portable.PageModels
                     labelsMatch.FeatureType == "Waypoint")
                 {
                     FeatureLabels = new PlannedRideWaypointFeatureLabels(
-                        poi: null,
-                        waypoint: labelsMatch,
-                        adhoc: latLongForDisplay);
+                        waypoint: null,
+                        properties: labelsMatch,
+                        modelName: latLongForDisplay);
                 }
                 else if (ModelType is not PlannedRideDrawerArguments.ModelTypes.AdHoc)
                 {
                     FeatureLabels = ModelType == PlannedRideDrawerArguments.ModelTypes.Waypoint
                         ? new PlannedRideWaypointFeatureLabels(
-                            poi: (Waypoint)Model,
-                            waypoint: labelsMatch,
-                            adhoc: ((ModelBase)Model).Name)
+                            waypoint: (Waypoint)Model,
+                            properties: labelsMatch,
+                            modelName: ((ModelBase)Model).Name)
                         : new PlannedRideWaypointFeatureLabels(
-                            poi: null,
-                            waypoint: labelsMatch,
-                            adhoc: ((ModelBase)Model).Name);
+                            waypoint: null,
+                            properties: labelsMatch,
+                            modelName: ((ModelBase)Model).Name);
                 }
             }
         }
@@ -1128,8 +1128,8 @@ namespace DalleVik.Portable.PageModels
                         ridePlanningService.CurrentPointOnPlannedRide = PlannedRideFeatureCollection.CreateStopFeature(
                             new GeoCoordinate(arguments.Position),
                             null,
-                            displayName: labelName,
-                            category: "adhocWaypoint");
+                            name: labelName,
+                            originalType: "adhocWaypoint");
                     }
                     else if (SummaryViewType is RidePlanningSummaryViewType.ControlPoint)
                     {

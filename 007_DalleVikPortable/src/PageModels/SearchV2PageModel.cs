@@ -314,7 +314,7 @@ namespace DalleVik.Portable.PageModels
             searchCancellationTokenSource.Token.Register(() => cancelledSource.TrySetCanceled());
 
             var t = HandleSearchTask(query);
-            await Task.WhenAny<Task>(t, cancelledSource.Task);
+            await Task.WhenAny(t, cancelledSource.Task);
         }
 
         private async Task HandleSearchTask(string searchKey)
@@ -391,7 +391,7 @@ namespace DalleVik.Portable.PageModels
                 
                 foreach(RecentSearch recentSearch in recentSearches)
                 {
-                    if (recentSearch.RecentSearchType == RecentSearchType.Query)
+                    if (recentSearch.RecentSearchType == RecentSearchType.Atomic)
                     {
                         // A recent plain query becomes a name-only result with a clock icon.
                         recentSearchList.Add(new SearchResult() { Name = recentSearch.Query, ImageIconSource = "IconClock.png" });

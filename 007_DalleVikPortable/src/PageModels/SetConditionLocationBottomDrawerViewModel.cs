@@ -188,6 +188,24 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        /// <summary>
+        /// The pin is drawn PinTranslation above the map's centre; null until the map can convert screen points.
+        /// </summary>
+        private ILatLon CalculateLocationOfPin() =>
+            this.mapViewModel?.GetLatLonFunc?.Invoke(this.mapViewBounds.Width / 2, this.mapViewBounds.Height / 2 + PinTranslation);
+
+        /// <summary>
+        /// Centres the camera so the pin, not the centre, lands on the location.
+        /// </summary>
+        private void MovePinToLocation(ILatLon location)
+        {
+            var center = this.mapViewModel.GetLatLonFunc?.Invoke(this.mapViewBounds.Width / 2, this.mapViewBounds.Height / 2);
+            var pin = this.CalculateLocationOfPin();
+            this.mapViewModel.KeyTargetCamera = Map.Mapbox.CameraUpdate.LookAt(center == null || pin == null
+                ? location
+                : new GeoCoordinate(location.Latitude + center.Latitude - pin.Latitude, location.Longitude + center.Longitude - pin.Longitude));
+        }
+
         public override async Task OnNavigatedTo(object parameter)
         {
             // A parameter of any other type throws InvalidCastException here.

@@ -160,7 +160,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // Order matters: the modal is popped, then planning mode starts, then the trails
                 // layer page opens with PlanRide.
-                await this.navigationService.PopModal(animated: true);
+                await this.navigationService.PopModal(animate: true);
                 await this.ridePlanningService.StartRidePlanningMode(null);
 
                 App.Localytics.TagEvent(

@@ -55,7 +55,7 @@ namespace DalleVik.Portable.PageModels
             return ride;
         }
 
-        protected override bool IsThisPluginOverlay(string overlayName) => base.IsThisPluginOverlay(overlayName) || overlayName == nameof(TrackRideSearch);
+        protected override bool IsThisPluginOverlay(string overlayName) => base.IsThisPluginOverlay(overlayName) || overlayName == nameof(Models.Search.TrackRideSearch);
 
         #endregion Functions to be overridden by children
 

@@ -91,6 +91,7 @@ namespace DalleVik.Portable.PageModels
         public GroupRideStatus Tracker { get; set; }
         public GroupMember TrackerMember { get; set; }
         public string DisplayName => this.Tracker?.GetDescription() ?? string.Empty;
+        public DateTime? LastModifiedDate => this.Tracker?.LocationTimestamp;
 
         /// <summary>
         /// Taken from the group member, which is kept even when no live status is found for it.

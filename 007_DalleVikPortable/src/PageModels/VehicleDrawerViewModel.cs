@@ -87,6 +87,7 @@ namespace DalleVik.Portable.PageModels
         public GroupRideStatus Tracker { get; set; }
 
         public string DisplayName => this.Tracker?.GetDescription() ?? string.Empty;
+        public DateTime? LastModifiedDate => this.Tracker?.LocationTimestamp;
 
         /// <summary>
         /// True only when SetContactTrackerPhone stored a shared, non-empty phone.

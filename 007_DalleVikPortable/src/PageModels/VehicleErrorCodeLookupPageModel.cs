@@ -310,7 +310,7 @@ namespace DalleVik.Portable.PageModels
                     return distanceConverter.Convert(
                         NearbyDealers.FirstOrDefault()?.GeoCoordinate,
                         typeof(string),
-                        new UserUnitsConverter(UserUnits.MiKm, format:"F1", appendUnits: UserUnitsDisplay.NumberAndUnits),
+                        new UserUnitsConverter(UserUnits.MiKm, format:"F1", displayOption: UserUnitsDisplay.NumberAndUnits),
                         System.Globalization.CultureInfo.InvariantCulture).ToString();
                 }
 

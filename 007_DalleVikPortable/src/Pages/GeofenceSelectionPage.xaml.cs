@@ -24,7 +24,7 @@ namespace DalleVik.Portable.Pages
             clearButton.SetBinding(Button.CommandProperty, nameof(viewModel.ClearCommand));
             saveButton.SetBinding(Button.CommandProperty, nameof(viewModel.SaveCommand));
             // TwoWay lets the map write its top margin back to the source.
-            mapBox.SetBinding(MapView.TopMarginProperty, nameof(viewModel.CompassY), BindingMode.TwoWay);
+            mapBox.SetBinding(Map.Mapbox.MapView.TopMarginProperty, nameof(viewModel.CompassY), BindingMode.TwoWay);
 
             var backItem = new BackToolbarItem(Device.RuntimePlatform == Device.iOS);
             backItem.SetBinding(MenuItem.CommandProperty, nameof(viewModel.BackCommand));

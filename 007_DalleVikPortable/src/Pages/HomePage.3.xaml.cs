@@ -70,8 +70,8 @@ namespace DalleVik.Portable.Pages
             // CreateContent returns.
             HomeIgSecOnOffButton = new IgnitionSecurityButton();
             HomeIgSecOnOffButton.SetBinding(VisualElement.IsVisibleProperty, nameof(HomePageModel.IsRemoteEnabled));
-            HomeIgSecOnOffButton.SetBinding(IgnitionSecurityButton.StatusProperty, nameof(HomePageModel.VehicleIgnitionSecurityStatus));
-            HomeIgSecOnOffButton.SetBinding(IgnitionSecurityButton.ShowIgnitionSecurityCommandProperty, nameof(HomePageModel.ShowIgnitionSecurityCommand));
+            HomeIgSecOnOffButton.SetBinding(IgnitionSecurityButton.VehicleIgnitionSecurityStatusProperty, nameof(HomePageModel.VehicleIgnitionSecurityStatus));
+            HomeIgSecOnOffButton.SetBinding(IgnitionSecurityButton.CommandProperty, nameof(HomePageModel.ShowIgnitionSecurityCommand));
 
             var powerToggleTapGestureRecognizer = new TapGestureRecognizer();
             // The command receives whatever CurrentGarageMember holds when the tap happens, not
@@ -177,7 +177,7 @@ namespace DalleVik.Portable.Pages
             gauges = new GaugesView();
             gauges.SetBinding(GaugesView.GaugeConfigurationProperty, nameof(HomePageModel.GaugeConfiguration));
             gauges.SetBinding(GaugesView.GaugeTappedCommandProperty, nameof(HomePageModel.GaugeTappedCommand));
-            gauges.SetBinding(GaugesView.MoreGaugeTappedCommandProperty, nameof(HomePageModel.MoreGaugeTappedCommand));
+            gauges.SetBinding(GaugesView.MoreButtonTappedCommandProperty, nameof(HomePageModel.MoreGaugeTappedCommand));
 
             // Child order sets the top-to-bottom order on screen. In the shared Grid, the arc is
             // added first, so the vehicle image draws over it in the same cell.

@@ -26,12 +26,12 @@ namespace DalleVik.Portable.Pages
 		    }
 			
 			// Setup the 'Rides' tab.
-		    var ridesListPage = PageModelBase.ResolveToPage(typeof(RidesListPageModel));
+		    var ridesListPage = PageModelBase.ResolveToPage(typeof(RidesListPageModel), null);
 		    ridesListPage.Title = StringResources.TrackedRidesText;
 		    ridesListPage.IconImageSource = "IconTabsRides.png";
 		    Children.Add(ridesListPage);
 
-            var waypointsListPage = PageModelBase.ResolveToPage(typeof(WaypointsListPageModel));
+            var waypointsListPage = PageModelBase.ResolveToPage(typeof(WaypointsListPageModel), null);
             waypointsListPage.Title = pageModel.FeatureService.IsMotorcycleEnabled() ? StringResources.SavedPlacesText : StringResources.WaypointsText;
             waypointsListPage.IconImageSource = "IconTabsPlaces.png";
             Children.Add(waypointsListPage);
@@ -43,13 +43,13 @@ namespace DalleVik.Portable.Pages
 
 			if (this.pageModel.FeatureService.IsAreaFeatureEnabled())
 			{
-				var geofenceListPage = PageModelBase.ResolveToPage(typeof(GeofenceListPageModel));
+				var geofenceListPage = PageModelBase.ResolveToPage(typeof(GeofenceListPageModel), null);
 				geofenceListPage.Title = StringResources.AreasTabTitle;
 				geofenceListPage.IconImageSource = "IconTabsAreas.png";
 				Children.Add(geofenceListPage);
 			}
 
-            var collectionListPage = PageModelBase.ResolveToPage(typeof(CollectionsListPageModel));
+            var collectionListPage = PageModelBase.ResolveToPage(typeof(CollectionsListPageModel), null);
             collectionListPage.Title = StringResources.CollectionsText;
             collectionListPage.IconImageSource = "IconTabsCollections.png";
             Children.Add(collectionListPage);
@@ -74,7 +74,7 @@ namespace DalleVik.Portable.Pages
 		Page CreatedPlannedRoutesPage()
 		{
 			// Create the Plan routes page
-		    var plannedRoutesListPage = PageModelBase.ResolveToPage(typeof(RoutesListPageModel));
+		    var plannedRoutesListPage = PageModelBase.ResolveToPage(typeof(RoutesListPageModel), null);
 		    plannedRoutesListPage.Title = StringResources.RoutesText;
 		    plannedRoutesListPage.IconImageSource = "IconTabsRoutes.png";
 			return plannedRoutesListPage;

@@ -135,12 +135,11 @@ namespace DalleVik.Portable.Pages
                 CurrentPage.Navigation.PushModalAsync(page, withAnimation);
         }
 
-        public void PopPage()
+        public void PopPage(bool animate = true)
         {
             if (ModalPresent)
             {
                 // there is a modal on top, need to pop that first
-                bool animate = true;
 				var mapToPop = CurrentPage.Navigation.ModalStack.Last();
                 if (mapToPop is INoAnimationOnTransition)
                     animate = false;
@@ -158,7 +157,6 @@ namespace DalleVik.Portable.Pages
             }
             else if (CurrentPage.Navigation.NavigationStack.Count > 1)
             {
-                bool animate = true;
                 if (CurrentPage.Navigation.NavigationStack.Last() is INoAnimationOnTransition)
                     animate = false;
                 ((NavigationPage)CurrentPage).PopAsync(animate);
@@ -215,19 +213,19 @@ namespace DalleVik.Portable.Pages
             return ((NavigationPage)CurrentPage).PushAsync(page, !(page is INoAnimationOnTransition));
         }
 
-        public Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation)
+        public Task PushModalPageAsync(Page page, PageModelBase model, bool requireNavigation, bool animate = true)
         {
-            bool withAnimation = !(page is INoAnimationOnTransition);
+            bool withAnimation = animate && !(page is INoAnimationOnTransition);
             if (!requireNavigation)
                 return CurrentPage.Navigation.PushModalAsync(page, withAnimation);
             return CurrentPage.Navigation.PushModalAsync(new NavigationPage(page) { BarBackgroundColor = ColorPalette.NavBarBackground }, withAnimation);
         }
 
-        public Task PopPageAsync()
+        public Task PopPageAsync(bool animate = true)
         {
             if (CurrentPage.Navigation.NavigationStack.Count <= 1)
                 return Task.CompletedTask;
-            return ((NavigationPage)CurrentPage).PopAsync(!(CurrentPage.Navigation.NavigationStack.Last() is INoAnimationOnTransition));
+            return ((NavigationPage)CurrentPage).PopAsync(animate && !(CurrentPage.Navigation.NavigationStack.Last() is INoAnimationOnTransition));
         }
 
         public Task PopToRootAsync(bool animate) => CurrentPage.Navigation.PopToRootAsync(animate);

@@ -1,6 +1,7 @@
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
+using XLabs.Platform.Device;
 
 namespace DalleVik.Portable.Pages
 {
@@ -17,18 +18,16 @@ namespace DalleVik.Portable.Pages
                 case PlannedRideStopViewModelArguments.ModelTypeValue.PointOfInterest:
                     // The requested view-model type has to match the stop's model type.
                     var poiVM = viewModel.GetDetailsDrawerViewModel<PointOfInterestDrawerViewModel>();
-                    return new PointOfInterestDetailsView(poiVM);
+                    return new PointOfInterestDetailsView(AppIoC.Resolve<IDisplay>()) { BindingContext = poiVM };
                 case PlannedRideStopViewModelArguments.ModelTypeValue.Waypoint:
                     var wayVM = viewModel.GetDetailsDrawerViewModel<WaypointDrawerViewModel>();
-                    return new WaypointDetailsView(wayVM);
+                    return new WaypointDetailsView(AppIoC.Resolve<IDisplay>(), wayVM) { BindingContext = wayVM };
                 case PlannedRideStopViewModelArguments.ModelTypeValue.Dealer:
                     var dealerVM = viewModel.GetDetailsDrawerViewModel<DealerDrawerViewModel>();
                     return new DealerDetailsView(dealerVM);
                 case PlannedRideStopViewModelArguments.ModelTypeValue.RideArea:
                     var trailVM = viewModel.GetDetailsDrawerViewModel<TrailSystemDrawerViewModel>();
-                    // Only the ride-area view sets BindingContext here, and it uses the stop's
-                    // feature and messaging services.
-                    return new TrailSystemDetailsView(viewModel.FeatureService, viewModel.MessagingService, trailVM)
+                    return new TrailSystemDetailsView(AppIoC.Resolve<IDisplay>(), trailVM)
                     {
                         BindingContext = trailVM
                     };

@@ -2,6 +2,7 @@ using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
+using XLabs.Platform.Device;
 
 namespace DalleVik.Portable.Pages
 {
@@ -15,17 +16,17 @@ namespace DalleVik.Portable.Pages
             switch (viewModel.ModelType)
             {
                 case PlannedRideDrawerArguments.ModelTypes.PointOfInterest:
-                    return new PointOfInterestDetailsView(viewModel.GetDetailsDrawerViewModel<PointOfInterestDrawerViewModel>());
+                    var poiVM = viewModel.GetDetailsDrawerViewModel<PointOfInterestDrawerViewModel>();
+                    return new PointOfInterestDetailsView(AppIoC.Resolve<IDisplay>()) { BindingContext = poiVM };
                 case PlannedRideDrawerArguments.ModelTypes.Waypoint:
-                    return new WaypointDetailsView(viewModel.GetDetailsDrawerViewModel<WaypointDrawerViewModel>());
+                    var wayVM = viewModel.GetDetailsDrawerViewModel<WaypointDrawerViewModel>();
+                    return new WaypointDetailsView(AppIoC.Resolve<IDisplay>(), wayVM) { BindingContext = wayVM };
                 case PlannedRideDrawerArguments.ModelTypes.Dealer:
                     return new DealerDetailsView(viewModel.GetDetailsDrawerViewModel<DealerDrawerViewModel>());
                 case PlannedRideDrawerArguments.ModelTypes.RideArea:
                     var vm = viewModel.GetDetailsDrawerViewModel<TrailSystemDrawerViewModel>();
-                    // Only the ride-area view also gets the feature and messaging services, and
-                    // only here is its BindingContext set explicitly. Any other model type returns
-                    // null.
-                    return new TrailSystemDetailsView(viewModel.FeatureService, viewModel.MessagingService, vm) { BindingContext = vm };
+                    // Any other model type returns null.
+                    return new TrailSystemDetailsView(AppIoC.Resolve<IDisplay>(), vm) { BindingContext = vm };
                 default:
                     break;
             }

@@ -100,7 +100,7 @@ namespace DalleVik.Portable.Pages
             };
             // nameof gives only "DisplayName", so this resolves against the inherited binding
             // context, not against the interface.
-            nameLabel.SetBinding(Label.TextProperty, nameof(IGroupRideContactLocationViewModel.DisplayName));
+            nameLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.DisplayName));
 
             var nameStack = new StackLayout
             {
@@ -126,7 +126,7 @@ namespace DalleVik.Portable.Pages
 
             // This label shows the time elapsed since Tracker.LocationTimestamp. The label bound
             // to Speed is the one below.
-            speedLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(TrackerViewModel.LocationTimestamp), converter: new TimeElapsedConverter(string.Empty, ""));
+            speedLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(GroupRideStatus.LocationTimestamp), converter: new TimeElapsedConverter(string.Empty, ""));
 
             var unitOfTimeLabel = new Label
             {
@@ -137,7 +137,7 @@ namespace DalleVik.Portable.Pages
                 FontAttributes = FontAttributes.Bold
             };
 
-            unitOfTimeLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(TrackerViewModel.Speed), converter: new SpeedConverter());
+            unitOfTimeLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(GroupRideStatus.Speed), converter: new SpeedConverter());
 
             var speedAndTimeStack = new StackLayout
             {
@@ -158,7 +158,7 @@ namespace DalleVik.Portable.Pages
             };
             // The converter also uses locationService, but the binding re-runs it only when
             // Tracker.GeoCoordinate changes.
-            distanceTextLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(TrackerViewModel.GeoCoordinate), converter: new DistanceToConverter(locationService));
+            distanceTextLabel.SetBinding(Label.TextProperty, nameof(VehicleDrawerViewModel.Tracker) + "." + nameof(GroupRideStatus.GeoCoordinate), converter: new DistanceToConverter(locationService));
 
             var distanceTextLabel2 = new Label
             {

@@ -31,7 +31,7 @@ namespace DalleVik.Portable.Pages
                 };
 
                 dealerInfo.SetBinding(BindingContextProperty, nameof(PageModel.PreferredDealerCellViewModel));
-                dealerInfo.SetBinding(IsVisibleProperty, nameof(PageModel.Dealer), converter: new ObjectHasValueConverter());
+                dealerInfo.SetBinding(IsVisibleProperty, nameof(PageModel.PreferredDealer), converter: new ObjectHasValueConverter());
 
                 // Index 0 puts the preferred dealer above the nearby-dealers row.
                 dealerStack.Children.Insert(0, dealerInfo);

@@ -324,7 +324,9 @@ namespace DalleVik.Portable.Services
             //Load vehicles to be used for fetching location alerts in the background.
             List<ConnectedVehicleSummaryRequest> summaryRequests = await connectedVehicleService.GetVehicleSummaryRequestsBasedOnPersistedAndCachedData();
 
-            await connectedVehicleService.GetVehicleSummariesAndUpdate(summaryRequests);
+            // The summary service refuses an empty batch.
+            if (summaryRequests.Any())
+                await connectedVehicleService.GetVehicleSummariesAndUpdate(summaryRequests);
         }
 
         /// <summary>
@@ -343,7 +345,7 @@ namespace DalleVik.Portable.Services
 
                 Func<Task> providerTask = async () =>
                 {
-                    await this.GetActiveAlertsForConnectedVehicles(new List<string>() { vehicle.Vin });
+                    await this.GetActiveAlertsForConnectedVehicles(vehicle);
                 };
 
                 ///queue watch for this vin
@@ -358,7 +360,7 @@ namespace DalleVik.Portable.Services
 
                     //return false to stop the timer
                     return false;
-                }).Forget();
+                });
             }
             catch (Exceptions.SafeMutexDeadlockException deadlockEx)
             {
@@ -697,7 +699,7 @@ namespace DalleVik.Portable.Services
                     {
                         // With no alert left, the banner falls back to connectivity text, which
                         // also clears CurrentActiveAlert.
-                        this.SetActiveAlertNotificationText(NetworkConnectivityService.CurrentConnectivityStatus);
+                        this.SetActiveAlertNotificationText(networkConnectivityService.InternetAccess);
                         return;
                     }
 
@@ -745,6 +747,28 @@ namespace DalleVik.Portable.Services
                 }
             }));
         }
+
+        /// <summary>
+        /// The first alert, by priority and then newest, that has not been dismissed.
+        /// </summary>
+        protected ConnectedVehicleActiveAlert NextActiveAlert =>
+            ActiveAlerts.OrderBy(a => a.Priority).ThenByDescending(a => a.CreationDate).FirstOrDefault(a => !HasAlertBeenDismissed(a));
+
+        protected void DeleteActiveAlert(ConnectedVehicleActiveAlert alert) => ClearActiveAlertNotification(alert, null, true);
+
+        /// <summary>
+        /// No banner text for an alert without text or for a vehicle whose summary data is being skipped.
+        /// </summary>
+        protected bool IgnoreAlertNotificationText(ConnectedVehicleActiveAlert alert) =>
+            string.IsNullOrEmpty(alert.AlertText) || connectedVehicleSecuritySettingsService.IsVehicleIgnoringSummaryData(alert.Vin);
+
+        /// <summary>
+        /// The vehicle's name for geofence and bump alerts; empty for the other types.
+        /// </summary>
+        protected string GetLocationAlertNotificationHeaderString(ConnectedVehicleActiveAlert alert) =>
+            alert.CalculatedNotificationType == NotificationTypeEnum.GeofenceBreach || alert.CalculatedNotificationType == NotificationTypeEnum.BumpAlert
+                ? ConnectedVehiclesWithLocationAlertsEnabled.FirstOrDefault(v => v.Vin == alert.Vin)?.Name ?? string.Empty
+                : string.Empty;
 
         /// <summary>
         /// Deleted alerts, and expired ones compared against UtcNow, count as dismissed. Otherwise

@@ -379,8 +379,8 @@ namespace DalleVik.Portable.Services
                     { "Text", StringResources.OkButtonText },
                     {"Command",  goToGarageCommand},
                     {"IsLastButton", true },
-                    {"TextColor", AppThemeResources.PrimaryColor },
-                    {"FontSize", ScreenResources.FontSizeToggleButton },
+                    {"TextColor", ColorPalette.PrimaryAppColor },
+                    {"FontSize", FontHelper.BodyText },
                 };
                 var buttonActions = new List<NavigationParameters>() { buttonAction };
 
@@ -389,14 +389,14 @@ namespace DalleVik.Portable.Services
                 var backgroundImage = (notificationType == NotificationTypeEnum.EvLowBattery) ? StringResources.LowBatteryPopupIconImage : StringResources.VeryLowBatteryPopupIconImage;
                 var pageStatusText = (notificationType == NotificationTypeEnum.EvLowBattery) ? StringResources.EVLowBatteryBannerText : StringResources.EVVeryLowBatteryBannerText;
                 var pageSubText = (notificationType == NotificationTypeEnum.EvLowBattery) ? StringResources.EVLowBatteryPopupBodyText : StringResources.EVVeryLowBatteryPopupBodyText;
-                var vehicleName = vehicle.MakeYear + " " + vehicle.Name;
+                var vehicleName = vehicle.ModelYear + " " + vehicle.Name;
 
                 var navigationParameter = new NavigationParameters {
-                    {NavigationKeys.ImageUrl, backgroundImage},
-                    {NavigationKeys.StatusText, pageStatusText},
-                    {NavigationKeys.SubText, pageSubText},
-                    {NavigationKeys.VehicleName, vehicleName},
-                    {NavigationKeys.ActionButtons, buttonActions}
+                    {NavParamKeys.ImageUrl, backgroundImage},
+                    {NavParamKeys.StatusText, pageStatusText},
+                    {NavParamKeys.SubText, pageSubText},
+                    {NavParamKeys.VehicleName, vehicleName},
+                    {NavParamKeys.ActionButtons, buttonActions}
                 };
 
                 await navigationService.NavigateToPopup<EVBatteryPopupPageModel>(navigationParameter);

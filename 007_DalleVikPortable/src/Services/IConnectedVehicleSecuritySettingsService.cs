@@ -31,5 +31,6 @@ namespace DalleVik.Portable.Services
 
         IEnumerable<string> GetVehiclesIgnoringSummaryData();
         bool IsVehicleIgnoringSummaryData(string vin);
+        void ReplaceDismissedAlert(Vehicle vehicle);
     }
 }

@@ -88,7 +88,7 @@ namespace DalleVik.Portable.Services
             where TPageModel : PageModelBase;
 
         /// <inheritdoc cref="NavigateToModal{TPageModel}(bool)"/>
-        Task<INavigationResult> NavigateToModal<TPageModel>(object parameter, bool requireNavigation = false)
+        Task<INavigationResult> NavigateToModal<TPageModel>(object parameter, bool requireNavigation = false, bool animated = true)
             where TPageModel : PageModelBase;
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace DalleVik.Portable.Services
         /// <summary>
         /// Navigate to the previous page using the navigation service.
         /// </summary>
-        Task GoBack(object parameter = null, bool commandBypassed = false);
+        Task GoBack(object parameter = null, bool commandBypassed = false, bool animated = true);
 
         /// <summary>
         /// Navigate to the previous page using the navigation service.

@@ -4,10 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
+using DalleVik.Portable.Synchronizer2;
 
 namespace DalleVik.Portable.Services
 {
-    public interface IVehicleServiceClient
+    public interface IVehicleServiceClient : ISynchronizableSource<Vehicle>
     {
         Task<IEnumerable<Vehicle>> Get();
         Task Create(Vehicle vehicle);
@@ -15,7 +16,7 @@ namespace DalleVik.Portable.Services
         Task Delete(Vehicle vehicle);
     }
 
-    public interface IMaintenanceRecordServiceClient
+    public interface IMaintenanceRecordServiceClient : ISynchronizableSource<MaintenanceServiceRecord>
     {
         Task<IEnumerable<MaintenanceRecord>> GetByVehicleId(Guid vehicleId);
         Task Insert(MaintenanceRecord record);
@@ -28,7 +29,7 @@ namespace DalleVik.Portable.Services
         Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes();
     }
 
-    public interface IRideServiceClient
+    public interface IRideServiceClient : ISynchronizableSource<RideRecording>
     {
         Task<IEnumerable<RideRecordingWithPositionDetails>> Get();
         Task Save(RideRecordingWithPositionDetails ride);
@@ -90,6 +91,12 @@ namespace DalleVik.Portable.Services
         public Task Create(Vehicle vehicle) => Post(Route, vehicle);
         public Task Update(Vehicle vehicle) => Put($"{Route}/{vehicle.Guid}", vehicle);
         public Task Delete(Vehicle vehicle) => Remove($"{Route}/{vehicle.Guid}");
+
+        public SyncType SyncType => SyncType.CVC;
+        public async Task<Vehicle> GetModel(Guid id, bool summaryDataOnly = false) => (await Get()).FirstOrDefault(v => v.Guid == id);
+        public Task<IEnumerable<Vehicle>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null) => Get();
+        public Task StoreModel(Vehicle vehicle) => vehicle.ExistsOnServer ? Update(vehicle) : Create(vehicle);
+        public Task DeleteModel(Vehicle vehicle) => Delete(vehicle);
     }
 
     /// <summary>
@@ -110,6 +117,12 @@ namespace DalleVik.Portable.Services
         public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
         public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
         public Task Delete(MaintenanceServiceRecord record) => Remove($"{Route}/{record.Guid}");
+
+        public SyncType SyncType => SyncType.CVC;
+        public async Task<MaintenanceServiceRecord> GetModel(Guid id, bool summaryDataOnly = false) => (await GetModels()).FirstOrDefault(r => r.Guid == id);
+        public Task<IEnumerable<MaintenanceServiceRecord>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null) => GetList<MaintenanceServiceRecord>(Route);
+        public Task StoreModel(MaintenanceServiceRecord record) => record.ExistsOnServer ? Put($"{Route}/{record.Guid}", record) : Post(Route, record);
+        public Task DeleteModel(MaintenanceServiceRecord record) => Delete(record);
         public async Task<List<MaintenanceVehicleCategory>> GetMaintenanceVehicleCategories() => (await GetList<MaintenanceVehicleCategory>("v1/maintenance-vehicle-categories")).ToList();
         public async Task<List<MaintenanceProviderType>> GetMaintenanceProviderTypes() => (await GetList<MaintenanceProviderType>("v1/maintenance-provider-types")).ToList();
         public async Task<List<MaintenanceServiceCategory>> GetMaintenanceServiceTypes() => (await GetList<MaintenanceServiceCategory>("v1/maintenance-service-types")).ToList();
@@ -132,6 +145,13 @@ namespace DalleVik.Portable.Services
         public Task Delete(RideRecordingWithPositionDetails ride) => Remove($"{Route}/{ride.RideRecording.Guid}");
         public Task Put(RideRecording ride, List<PositionDetail> positionDetails) => Put($"{Route}/{ride.Guid}", new RideRecordingWithPositionDetails(ride, positionDetails));
         public Task Delete(RideRecording ride, List<PositionDetail> positionDetails) => Remove($"{Route}/{ride.Guid}");
+
+        public SyncType SyncType => SyncType.CVC;
+        public async Task<RideRecording> GetModel(Guid id, bool summaryDataOnly = false) => (await GetModels()).FirstOrDefault(r => r.Guid == id);
+        public async Task<IEnumerable<RideRecording>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null) =>
+            (await Get()).Select(r => { r.RideRecording.PositionDetails = r.PositionDetails; return r.RideRecording; });
+        public Task StoreModel(RideRecording ride) => Put(ride, ride.PositionDetails);
+        public Task DeleteModel(RideRecording ride) => Delete(ride, ride.PositionDetails);
 
         public async Task<string> GetFlyBy(Guid rideGuid)
         {

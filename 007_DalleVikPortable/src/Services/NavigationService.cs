@@ -110,10 +110,10 @@ namespace DalleVik.Portable.Services
 			if (!typeof(PageModelBase).IsAssignableFrom(pageModelType))
 				throw new ArgumentException("The type " + pageModelType.FullName + " is not assignable from " + typeof(PageModelBase).FullName);
 
-			// Arity 1 with (object, bool) selects NavigateToModal<TPageModel>(object, bool), not
+			// Arity 1 with (object, bool, bool) selects NavigateToModal<TPageModel>(object, bool, bool), not
 			// the (bool) overload.
 			if (navigateToModalAsyncMethodTypeInfo == null)
-				navigateToModalAsyncMethodTypeInfo = GetType().GetMethod(nameof(NavigateToModal), 1, new[] { typeof(object), typeof(bool) });
+				navigateToModalAsyncMethodTypeInfo = GetType().GetMethod(nameof(NavigateToModal), 1, new[] { typeof(object), typeof(bool), typeof(bool) });
 
 			// Throw exception in case the method is not found.
 			if (navigateToModalAsyncMethodTypeInfo == null)
@@ -123,7 +123,7 @@ namespace DalleVik.Portable.Services
 
 			return (Task<INavigationResult>)navigateToModalAsyncMethodTypeInfo
 				.MakeGenericMethod(pageModelType)
-				.Invoke(this, new object[] { parameter, requireNavigation });
+				.Invoke(this, new object[] { parameter, requireNavigation, true });
 		}
 
 		public async Task<INavigationResult> NavigateTo<TPageModel>(object parameter = null)
@@ -183,7 +183,7 @@ namespace DalleVik.Portable.Services
 			return this.NavigateToModal<TPageModel>(null, requireNavigation);
 		}
 
-		public async Task<INavigationResult> NavigateToModal<TPageModel>(object parameter, bool requireNavigation = false)
+		public async Task<INavigationResult> NavigateToModal<TPageModel>(object parameter, bool requireNavigation = false, bool animated = true)
 			where TPageModel : PageModelBase
 		{
 			var page = pageResolver.ResolveToPage<TPageModel>();
@@ -198,7 +198,7 @@ namespace DalleVik.Portable.Services
 			try
 			{
 				await pageModel.OnNavigatingTo(parameter);
-				await rootNavigation.PushModalPageAsync(page, pageModel, requireNavigation);
+				await rootNavigation.PushModalPageAsync(page, pageModel, requireNavigation, animated);
 				await pageModel.OnLoading(parameter);
 				return new NavigationResult
 				{
@@ -306,7 +306,7 @@ namespace DalleVik.Portable.Services
 		/// beneath, then hears OnNavigatingBackTo, and only then is the page popped. With
 		/// commandBypassed the pop is left to HandleOSBackNavigation.
 		/// </summary>
-		public async Task GoBack(object parameter = null, bool commandBypassed = false)
+		public async Task GoBack(object parameter = null, bool commandBypassed = false, bool animated = true)
 		{
 			var currentPageModel = GetLastPageModel();
 			await currentPageModel.OnClosing();
@@ -315,7 +315,7 @@ namespace DalleVik.Portable.Services
 				await previousPageModel.OnNavigatingBackTo(parameter);
 
 			if (!commandBypassed)
-				await rootNavigation.PopPageAsync();
+				await rootNavigation.PopPageAsync(animated);
 			else
 				rootNavigation.HandleOSBackNavigation();
 		}

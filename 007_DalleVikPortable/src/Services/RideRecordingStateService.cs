@@ -105,7 +105,7 @@ namespace DalleVik.Portable.Services
 
                     if (rideRecordingService.ActiveRide == null || string.IsNullOrEmpty(rideRecordingService.ActiveRide.Name))
                     {
-                        rideRecordingService.RepairAbortedRecording(selectedCurrentRide.Guid);
+                        rideRecordingService.RepairAbortedRecording(selectedCurrentRide.Guid, false);
                     }
                 }
 
@@ -341,7 +341,7 @@ namespace DalleVik.Portable.Services
 
         private async void RideRecordingService_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(RideRecordingService.ActiveRide))
+            if (e.PropertyName == nameof(IRideRecordingService.ActiveRide))
             {
                 // The refresh runs first so the new active ride is in CurrentRides before it is
                 // selected.
@@ -349,7 +349,7 @@ namespace DalleVik.Portable.Services
 
                 SelectedCurrentRide = rideRecordingService.ActiveRide;
             }
-            else if (e.PropertyName == nameof(RideRecordingService.IsRecording))
+            else if (e.PropertyName == nameof(IRideRecordingService.IsRecording))
             {
                 // Stopping the phone recording clears any selection, including a connected-vehicle
                 // ride.
@@ -360,7 +360,7 @@ namespace DalleVik.Portable.Services
 
                 RaisePropertyChanged(nameof(ActiveRecordingDeviceType));
             }
-            else if (e.PropertyName == nameof(RideRecordingService.IsPaused))
+            else if (e.PropertyName == nameof(IRideRecordingService.IsPaused))
             {
                 RaisePropertyChanged(nameof(IsPaused));
             }

@@ -2,7 +2,7 @@ using DalleVik.Portable.Models;
 
 namespace DalleVik.Portable.Storage
 {
-    public interface ICollectionRepository : IRepository<Collection>
+    public interface ICollectionRepository : IRepository<Collection>, Synchronizer2.ISynchronizableSource<Collection>
     {
     }
 }

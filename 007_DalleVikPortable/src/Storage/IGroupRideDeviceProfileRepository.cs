@@ -2,7 +2,7 @@ using DalleVik.Portable.Models.GroupRide;
 
 namespace DalleVik.Portable.Storage
 {
-    public interface IGroupRideDeviceProfileRepository : IRepository<GroupRideDeviceProfile>
+    public interface IGroupRideDeviceProfileRepository : IRepository<GroupRideDeviceProfile>, Synchronizer2.ISynchronizableSource<GroupRideDeviceProfile>
     {
     }
 }

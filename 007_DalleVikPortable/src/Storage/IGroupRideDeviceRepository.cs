@@ -2,7 +2,7 @@ using DalleVik.Portable.Models.GroupRide;
 
 namespace DalleVik.Portable.Storage
 {
-    public interface IGroupRideDeviceRepository : IRepository<GroupRideDevice>
+    public interface IGroupRideDeviceRepository : IRepository<GroupRideDevice>, Synchronizer2.ISynchronizableSource<GroupRideDevice>
     {
     }
 }

@@ -362,7 +362,7 @@ namespace DalleVik.Portable.Synchronizer2
                 return;
             }
 
-            var messageType = report.Failures.Any() ? SyncStatusMessageType.Failed : SyncStatusMessageType.Success;
+            var messageType = report.Failures.Any() ? SyncStatusMessageType.Failed : SyncStatusMessageType.Succeeded;
             eventHub.Publish(new IndividualSyncStatusMessage(messageType, typeof(T)));
         }
 
@@ -653,7 +653,7 @@ namespace DalleVik.Portable.Synchronizer2
             finally
             {
                 eventHub.Publish(new IndividualSyncStatusMessage(
-                    finishedExecuting ? SyncStatusMessageType.Success : SyncStatusMessageType.Failed, typeof(T)));
+                    finishedExecuting ? SyncStatusMessageType.Succeeded : SyncStatusMessageType.Failed, typeof(T)));
 
                 if (finishedExecuting)
                 {

@@ -11,11 +11,15 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         PreventedByBattery = 3,
         PreventedByConnection = 4,
         Failure = 5,
+        LowBattery = 6,
+        SessionOpen = 7,
+        Ineligible = 8,
     }
 
     public enum RemoteWakeEligibleModifiers
     {
         None = 0,
-        TooManyRequests = 1
+        TooManyRequests = 1,
+        TcuAwakeTooManyTimes = 2
     }
 }

@@ -9,5 +9,8 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         Asleep = 1,
         Waking = 2,
         Awake = 3,
+        Enabled = 4,
+        Processing = 5,
+        Unavailable = 6,
     }
 }

@@ -23,10 +23,12 @@ namespace DalleVik.Portable.Models.Parameters
         public enum ModelTypeValue
         {
             None,
+            Unknown = None,
             Dealer,
             PointOfInterest,
             RideArea,
-            Waypoint
+            Waypoint,
+            PublicWaypoint
         }
 
         private ModelTypeValue modelType;

@@ -16,6 +16,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
         NoRide,
         NoLocations,
         SourceSystemFailed,
+        UpdatedRideDetails,
         /// <summary>
         /// Unknown is the catch-all status.
         /// </summary>

@@ -426,6 +426,11 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
             }
         }
 
+        /// <summary>
+        /// Drops the VIN's record of a dismissed pending-setting alert, so the alert shows again.
+        /// </summary>
+        public void ReplaceDismissedAlert(Vehicle vehicle) => Xamarin.Essentials.Preferences.Remove(vehicle.Vin);
+
         /// <inheritdoc />
         public void RemoveVehicleFromIgnoreSummaryData(string vin)
         {

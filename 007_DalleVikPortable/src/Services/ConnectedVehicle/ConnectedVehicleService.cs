@@ -209,6 +209,13 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
         }
 
 
+        /// <summary>
+        /// One request per connected vehicle in the garage, for its active alerts and location security settings.
+        /// </summary>
+        public Task<List<ConnectedVehicleSummaryRequest>> GetVehicleSummaryRequestsBasedOnPersistedAndCachedData() =>
+            Task.FromResult(garageService.SkuGarageMembers.OfType<Vehicle>().Where(v => v.ConnectedDataProperties != null)
+                .Select(v => new ConnectedVehicleSummaryRequest(v, Equals(garageService.SelectedGarageMember, v), getActiveAlerts: true, getLocationSecurity: true)).ToList());
+
         public async Task<IEnumerable<ConnectedVehicleSummary>> GetVehicleSummariesAndUpdate(List<ConnectedVehicleSummaryRequest> vehicleSummaryRequests)
         {
             if (vehicleSummaryRequests?.Any() == false)

@@ -55,5 +55,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
         /// </summary>
         Task<IEnumerable<ConnectedVehicleSummary>> GetVehicleSummariesAndUpdate(
             List<ConnectedVehicleSummaryRequest> vehicleSummaryRequests);
+
+        Task<List<ConnectedVehicleSummaryRequest>> GetVehicleSummaryRequestsBasedOnPersistedAndCachedData();
     }
 }

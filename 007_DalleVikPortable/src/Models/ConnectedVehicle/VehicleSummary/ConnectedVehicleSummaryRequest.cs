@@ -28,13 +28,17 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary
         /// 5.
         /// </summary>
         public int LocationHistorySize { get; set; } = 5;
+        public bool LocationAlertStateIgnored { get; set; }
+        public bool IncludeConnectivityTelemetry { get; set; }
+        public bool StartProgrammableRegionLatch { get; set; }
+        public List<string> LatchRemoteOperationCommands { get; set; } = new List<string>();
 
         /// <summary>
         /// Only the latest location defaults to true; pass false or null to leave it out.
         /// </summary>
         public ConnectedVehicleSummaryRequest(
             Vehicle vehicle, 
-            bool isSelectedGarageMember, 
+            bool isSelectedGarageMember = false, 
             DateTime? dateSinceLastRequest = null, 
             bool? getActiveAlerts = null, 
             bool? getLocationSecurity = null, 
@@ -45,8 +49,14 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary
             bool? getTelemetry = null, 
             bool? getLocationHistory = null, 
             bool? getLatestLocation = true,
-            IEnumerable<string> remoteOperationCodes = null )
+            IEnumerable<string> remoteOperationCodes = null,
+            bool locationAlertStateIgnored = false,
+            bool includeConnectivityTelemetry = false,
+            bool startProgrammableRegionLatch = false)
         {
+            LocationAlertStateIgnored = locationAlertStateIgnored;
+            IncludeConnectivityTelemetry = includeConnectivityTelemetry;
+            StartProgrammableRegionLatch = startProgrammableRegionLatch;
             Vehicle = vehicle;
             IsSelectedGarageMember = isSelectedGarageMember;
             DateSinceLastRequest = dateSinceLastRequest;
