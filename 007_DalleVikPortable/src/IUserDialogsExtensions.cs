@@ -37,6 +37,20 @@ namespace DalleVik.Portable
             return targetPath;
         }
 
+        public static async Task<string> PickOrTakePhotoAsync(this IUserDialogs dialogService, string targetFileName,
+            Services.Camera.ICameraRollService cameraRollService, FileHelpers fileHelpers, Graphics.GraphicsService graphicsService)
+        {
+            string result = await dialogService.ActionSheetAsync("Add a Photo", "Cancel", null, "Photo Library", "Camera");
+            if (result != "Photo Library" && result != "Camera")
+                return null;
+            var image = result == "Camera" ? await cameraRollService.TakeImageAsync() : await cameraRollService.SelectImageAsync();
+            if (string.IsNullOrEmpty(image?.ImagePath))
+                return null;
+            var targetPath = fileHelpers.GetCachePath(targetFileName);
+            graphicsService.DownsampleImage(image.ImagePath, targetPath, 1024);
+            return targetPath;
+        }
+
         public static async Task ShowAndLogErrorMessage(this IUserDialogs dialogService, string message, IEnableLogger logger)
         {
             // The warning is logged only after the awaited alert completes.

@@ -246,6 +246,8 @@ namespace DalleVik.Portable.Models
         public bool UnmaintainedVisible { get => _unmaintainedVisible; set => Set(ref _unmaintainedVisible, value); }
         bool _isTrackerOn;
         public bool IsTrackerOn { get => _isTrackerOn; set => Set(ref _isTrackerOn, value); }
+        bool _redirectOnAppLaunch;
+        public bool RedirectOnAppLaunch { get => _redirectOnAppLaunch; set => Set(ref _redirectOnAppLaunch, value); }
         GroupRide.Group _activeGroup;
         public GroupRide.Group ActiveGroup { get => _activeGroup; set => Set(ref _activeGroup, value); }
         Guid? _pendingTrackerInviteCode;

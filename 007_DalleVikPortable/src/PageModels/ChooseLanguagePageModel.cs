@@ -93,7 +93,7 @@ namespace DalleVik.Portable.PageModels
                     threadInvocationHelper.BeginInvoke(() =>
                     {
                         // Posted to the thread helper instead of being called inline.
-                        App.Current.Start(); // call app's start method to start it again from the running session.
+                        App.Current.MainPage = PageModelBase.ResolveToPage<MainDrawerPageModel>(); // start the app again from its main page in the running session.
                     });
                 }
 

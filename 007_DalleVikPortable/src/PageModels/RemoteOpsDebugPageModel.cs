@@ -188,7 +188,7 @@ namespace DalleVik.Portable.PageModels
         }
 
         public bool ShowRemoteCommandEligibilityFields =>
-            SelectedOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.CommandEligibilityUpdates;
+            SelectedOperation == TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility;
 
         bool isCommandEligible;
         public bool IsCommandEligible
@@ -345,14 +345,14 @@ namespace DalleVik.Portable.PageModels
             SelectedVin = !string.IsNullOrEmpty(selectedVin) ? selectedVin : VehicleVinList.FirstOrDefault();
             // If this already equals the field's default, the setter returns early, but later
             // setters still rebuild the message.
-            SelectedOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.AlertNotificationUpdates;
+            SelectedOperation = TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts;
 
-            SelectedVehicleCommandCode = RemoteOperations.Models.VehicleCommandCodes.DL;
+            SelectedVehicleCommandCode = RemoteOperations.Models.VehicleCommandCodes.IgnitionSecurity;
             SelectedCommandStatus = RemoteOperations.Models.VehicleCommandStatuses.Success;
-            SelectedCommandFailureReason = RemoteOperations.Models.VehicleCommandFailureReasons.Default;
+            SelectedCommandFailureReason = RemoteOperations.Models.VehicleCommandFailureReasons.None;
 
             IsCommandEligible = true;
-            SelectedVehicleCommandIneligibleReason = RemoteOperations.Models.VehicleCommandIneligibleReasons.Default;
+            SelectedVehicleCommandIneligibleReason = RemoteOperations.Models.VehicleCommandIneligibleReasons.None;
             // Defaults to five minutes before now, in UTC.
             ThresholdDate = DateTime.UtcNow.AddMinutes(-5);
         }
@@ -379,16 +379,16 @@ namespace DalleVik.Portable.PageModels
             // Operations without a case leave RemoteMessage as it was.
             switch (SelectedOperation)
             {
-                case TcuSubscriptionArgs.TcuSubscriptionOperations.AlertNotificationUpdates:
+                case TcuSubscriptionArgs.TcuSubscriptionOperations.Alerts:
                     // Fixed sample values; only the VIN comes from the page.
                     RemoteMessage = TcuOperationMessages.GetForAlertNotificationForVin(SelectedVin,
-                        RemoteOperations.Models.TcuPlatform.AlertNotificationTypes.LowBattery.ToString(),
+                        RemoteOperations.Models.TcuPlatform.AlertNotificationTypes.EvLowBattery.ToString(),
                         "20", "20", "Created", "EvStoredEnergySourceLevel");
                     break;
-                case TcuSubscriptionArgs.TcuSubscriptionOperations.TelemetryUpdates:
+                case TcuSubscriptionArgs.TcuSubscriptionOperations.Telemetry:
                     RemoteMessage = TcuOperationMessages.GetForTelemetryUpdatesOnVin(SelectedVin, "Battery", 20d, "BatteryVoltage");
                     break;
-                case TcuSubscriptionArgs.TcuSubscriptionOperations.CommandEligibilityUpdates:
+                case TcuSubscriptionArgs.TcuSubscriptionOperations.RemoteCommandEligibility:
                     RemoteMessage = TcuOperationMessages.GetForCommandEligibilityUpdatesOnVin(SelectedVin,
                         SelectedVehicleCommandCode, IsCommandEligible, SelectedVehicleCommandIneligibleReason,
                         ThresholdDate);

@@ -294,7 +294,7 @@ namespace DalleVik.Portable.PageModels
         public CommandEx ShowShoppingCommand => this.showShoppingCommand ?? (this.showShoppingCommand = new CommandEx(async () =>
         {
             App.Localytics.TagEvent(AnalyticsEventTags.SideMenu.TapSideMenuItem, new Dictionary<string, string> { { "Item", StringResources.SideDrawerPageListItemShopping } });
-            await this.NavigateToExternalUri(AppConfig.ShoppingUrl);
+            await this.navigationService.NavigateToExternalUri(AppConfig.ShoppingUrl);
         }));
 
         public CommandEx ShowRentalsCommand => this.showRentalsCommand ?? (this.showRentalsCommand = new CommandEx(async () =>
@@ -307,19 +307,19 @@ namespace DalleVik.Portable.PageModels
         public CommandEx ShowSyroVioRidersGroupCommand => this.showSyroVioRidersGroupCommand ?? (this.showSyroVioRidersGroupCommand = new CommandEx(async () =>
         {
             App.Localytics.TagEvent(AnalyticsEventTags.SideMenu.TapSideMenuItem, new Dictionary<string, string> { { "Item", StringResources.SideDrawerPageListItemSyroVioRidersGroup } });
-            await this.NavigateToExternalUri(AppConfig.SyroViosRidersGroupUrl);
+            await this.navigationService.NavigateToExternalUri(AppConfig.SyroViosRidersGroupUrl);
         }));
 
         public CommandEx ShowFinanceCommand => this.showFinanceCommand ?? (this.showFinanceCommand = new CommandEx(async () =>
         {
             App.Localytics.TagEvent(AnalyticsEventTags.SideMenu.TapSideMenuItem, new Dictionary<string, string> { { "Item", StringResources.SideDrawerPageListItemFinance } });
-            await this.NavigateToExternalUri(AppConfig.FinanceUrl);
+            await this.navigationService.NavigateToExternalUri(AppConfig.FinanceUrl);
         }));
 
         public CommandEx ShowInsuranceCommand => this.showInsuranceCommand ?? (this.showInsuranceCommand = new CommandEx(async () =>
         {
             App.Localytics.TagEvent(AnalyticsEventTags.SideMenu.TapSideMenuItem, new Dictionary<string, string> { { "Item", StringResources.SideDrawerPageListItemInsurance } });
-            await this.NavigateToExternalUri(AppConfig.InsuranceUrl);
+            await this.navigationService.NavigateToExternalUri(AppConfig.InsuranceUrl);
         }));
 
         public CommandEx AddVehicleCommand => this.addVehicleCommand ?? (this.addVehicleCommand = new CommandEx(async () =>

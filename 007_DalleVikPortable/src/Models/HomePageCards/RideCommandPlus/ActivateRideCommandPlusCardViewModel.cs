@@ -16,7 +16,7 @@ namespace DalleVik.Portable.Models.HomePageCards.RideCommandPlus
     /// Home card showing either an activation prompt or the selected vehicle's subscription state,
     /// chosen by ShouldShowSubscriptionStatus.
     /// </summary>
-    public class ActivateRideCommandPlusCardViewModel : RideCommandCardViewModelBase, IActivateRideCommandPlusCardViewModel
+    public class ActivateRideCommandPlusCardViewModel : RideCommandCardViewModelBase, IActivateRideCommandPlusCardViewModel, IEnableLogger
     {
         /// <summary>
         /// Window in days before expiry for the renew text. It is inclusive at both ends, 0 to 14.
