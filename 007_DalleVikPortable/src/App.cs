@@ -266,6 +266,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Bluetooth.IWinchCommunicationController, Bluetooth.WinchCommunicationController>();
             TinyIoCContainer.Current.Register<Services.IYouthService, Services.YouthService>();
             TinyIoCContainer.Current.Register<IMultiSelectService, MultiSelectService>().AsSingleton();
+            TinyIoCContainer.Current.Register<Plugin.Fingerprint.Abstractions.IFingerprint>((c, p) => Plugin.Fingerprint.CrossFingerprint.Current);
 
             // Anything logged while the main page is resolved uses the level in effect before the
             // next lines apply Configuration.LogLevel.
