@@ -14,6 +14,8 @@ namespace Naxam.Controls.Forms
         public static readonly BindableProperty QuickZoomEnabledProperty = BindableProperty.Create(nameof(QuickZoomEnabled), typeof(bool), typeof(MapView), true);
         public static readonly BindableProperty DidFinishLoadingStyleCommandProperty = BindableProperty.Create(nameof(DidFinishLoadingStyleCommand), typeof(ICommand), typeof(MapView));
         public static readonly BindableProperty DidFinishRenderingCommandProperty = BindableProperty.Create(nameof(DidFinishRenderingCommand), typeof(ICommand), typeof(MapView));
+        public static readonly BindableProperty CenterProperty = BindableProperty.Create(nameof(Center), typeof(object), typeof(MapView));
+        public static readonly BindableProperty RegionDidChangeCommandProperty = BindableProperty.Create(nameof(RegionDidChangeCommand), typeof(ICommand), typeof(MapView));
 
         public MapStyle MapStyle { get => (MapStyle)GetValue(MapStyleProperty); set => SetValue(MapStyleProperty, value); }
         public IMapFunctions Functions { get => (IMapFunctions)GetValue(FunctionsProperty); set => SetValue(FunctionsProperty, value); }
@@ -23,5 +25,7 @@ namespace Naxam.Controls.Forms
         public bool QuickZoomEnabled { get => (bool)GetValue(QuickZoomEnabledProperty); set => SetValue(QuickZoomEnabledProperty, value); }
         public ICommand DidFinishLoadingStyleCommand { get => (ICommand)GetValue(DidFinishLoadingStyleCommandProperty); set => SetValue(DidFinishLoadingStyleCommandProperty, value); }
         public ICommand DidFinishRenderingCommand { get => (ICommand)GetValue(DidFinishRenderingCommandProperty); set => SetValue(DidFinishRenderingCommandProperty, value); }
+        public object Center { get => GetValue(CenterProperty); set => SetValue(CenterProperty, value); }
+        public ICommand RegionDidChangeCommand { get => (ICommand)GetValue(RegionDidChangeCommandProperty); set => SetValue(RegionDidChangeCommandProperty, value); }
     }
 }

@@ -44,14 +44,21 @@ namespace DalleVik.Portable.Map
             }
         }
 
-        public bool Enabled { get; private set; }
+        private bool enabled;
+
+        // Setting it enables or disables the mirror.
+        public bool Enabled
+        {
+            get => enabled;
+            set { if (value) Enable(); else Disable(); }
+        }
 
         public void Enable()
         {
             active = true;
             if (Enabled || subject == null)
                 return;
-            Enabled = true;
+            enabled = true;
             OnEnablingMirror();
         }
 
@@ -61,7 +68,7 @@ namespace DalleVik.Portable.Map
             if (!Enabled)
                 return;
             OnDisablingMirror();
-            Enabled = false;
+            enabled = false;
         }
 
         protected virtual void OnEnablingMirror()

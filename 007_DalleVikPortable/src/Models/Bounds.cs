@@ -232,7 +232,7 @@ namespace DalleVik.Portable.Models
         /// <param name="bottom">Bottom value for <see cref="Bounds"/>.</param>
         /// <param name="left">Left value for <see cref="Bounds"/>.</param>
         /// <param name="right">Right value for <see cref="Bounds"/>.</param>
-        internal Bounds(double top, double bottom, double left, double right)
+        public Bounds(double top, double bottom, double left, double right)
         {
             // Values are stored as given, with no reordering or range checks. Callers must pass
             // top >= bottom and left <= right.

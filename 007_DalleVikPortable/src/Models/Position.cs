@@ -19,6 +19,11 @@ namespace DalleVik.Portable.Models
             Longitude = longitude;
         }
 
+        public Position(double latitude, double longitude, double elevation) : this(latitude, longitude)
+        {
+            Elevation = elevation;
+        }
+
         public Position(ILatLon other) : this(other.Latitude, other.Longitude)
         {
             Elevation = other.Elevation;
