@@ -219,6 +219,10 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IEntityTypeProcessorService, EntityTypeProcessorService>();
             TinyIoCContainer.Current.Register<Controllers.IMainMapController, Controllers.MainMapController>();
             TinyIoCContainer.Current.Register<IUnfinishedTrackedRideNotification, UnfinishedTrackedRideNotification>();
+            AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalListViewModel, PageModels.Maintenance.ServiceIntervalListViewModel>();
+            AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalTaskListViewModel, PageModels.Maintenance.ServiceIntervalTaskListViewModel>();
+            AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusSubscriptionCmsContentViewModel, PageModels.Cms.RideCommandPlusSubscriptionCmsContentViewModel>();
+            AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusActivationSuccessCmsContentViewModel, PageModels.Cms.RideCommandPlusActivationSuccessCmsContentViewModel>();
             TinyIoCContainer.Current.Register<IRideRecordingStateService, RideRecordingStateService>();
             TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleCurrentRidesServiceClient, Services.ConnectedVehicle.ConnectedVehicleCurrentRidesServiceClient>();
             TinyIoCContainer.Current.Register<Services.ConnectedVehicle.IConnectedVehicleCurrentRidesService, Services.ConnectedVehicle.ConnectedVehicleCurrentRidesService>();
