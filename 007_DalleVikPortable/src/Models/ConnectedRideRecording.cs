@@ -174,6 +174,9 @@ namespace DalleVik.Portable.Models
             }
         }
 
+        public int ActiveTimeTotalHoursOnly => (int)ActiveLengthTime.TotalHours;
+        public int ActiveTimeMinutesOnly => ActiveLengthTime.Minutes;
+
         /// <summary>
         /// Stops any running timer first, so repeated calls never leave two timers ticking against
         /// this ride.

@@ -78,8 +78,7 @@ namespace DalleVik.Portable.Services
             await this.plannedRideRepository.Upsert(
                 plannedRide,
                 setLastModifiedDate,
-                skipRequestorDataUpserting: false,
-                itemDeleted: true);
+                includeSoftDeleted: true);
         }
 
         public async Task<Bounds> GetBounds(Guid id)

@@ -1,5 +1,6 @@
 using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.PageModels.Notifications;
 using DalleVik.Portable.Services;
 using System.Threading.Tasks;
 
