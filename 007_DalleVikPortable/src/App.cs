@@ -69,6 +69,8 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IWaypointServiceClient, WaypointServiceClient>();
             TinyIoCContainer.Current.Register<IRideServiceClient, RideServiceClient>();
             TinyIoCContainer.Current.Register<IPlaceServiceClient, PlaceServiceClient>();
+            TinyIoCContainer.Current.Register<IPOIService, POIService>();
+            TinyIoCContainer.Current.Register<ITrailSystemService, TrailSystemService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IRepository<ActivityFeedItem>, ActivityFeedItemRepository>();

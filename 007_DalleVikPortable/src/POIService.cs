@@ -32,8 +32,6 @@ namespace DalleVik.Portable
 
         public async Task<PointOfInterest> Get(string id)
         {
-            // Reads from the non-favourites set, because the second argument of Get is
-            // isFavorites.
             return await this.pointOfInterestRepository.Get(id, false);
         }
     }

@@ -63,15 +63,15 @@ namespace DalleVik.Portable
                 {
                     if ((PointOfInterestStatus)poi.POIStatus == PointOfInterestStatus.Active && !poi.IsSoftDeleted)
                     {
-                        await this.pointOfInterestRepository.Upsert(poi, shouldUpdateTimestamp: true, sponsorUpsert: true, approvedUpsert: true);
+                        await this.pointOfInterestRepository.Upsert(poi, setLastModifiedDate: true);
                     }
                     else
                     {
-                        var isPOIFavorites = await this.pointOfInterestRepository.Get(poi.GuidKey, isFavorites: true);
+                        var isPOIFavorites = await this.pointOfInterestRepository.Get(poi.GuidKey);
 
                         if (isPOIFavorites != null)
                         {
-                            await this.pointOfInterestRepository.Delete(poi.GuidKey, shouldUpdateTimestamp: false, isFavorites: true);
+                            await this.pointOfInterestRepository.Delete(poi.GuidKey, setLastModifiedDate: false);
                         }
                     }
                 }

@@ -9,6 +9,7 @@ using DalleVik.Portable.Storage;
 using SearchResultModel = DalleVik.Portable.Models.Search.SearchResponse;
 using DalleVik.Portable.Storage.V2;
 using IPlannedRideRepository = DalleVik.Portable.Storage.V2.IPlannedRideRepository;
+using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 using DalleVik.Portable.Models.V2;
 using Xamarin.Essentials;
 using System;
@@ -568,7 +569,7 @@ namespace DalleVik.Portable
                 foreach (var recentSearch in rencentSearches)
                 {
                     // For rencent search text
-                    if (recentSearch.RecentSearchType == RecentSearchType.Text)
+                    if (recentSearch.RecentSearchType == RecentSearchType.Atomic)
                     {
                         searches.Add(new SearchResult
                         {

@@ -88,9 +88,9 @@ namespace DalleVik.Portable.PageModels
             this.PopupState = RidingConditionsPopupState.Submitting;
 
 #pragma warning disable AZC0107 // DO NOT call public async methods within using Polly.
-            var riderProfileRetrieved = await this.riderProfileServiceClient.GetRiderProfile(throwOnError: false);
+            var riderProfileRetrieved = await this.riderProfileServiceClient.GetRiderProfile();
 #pragma warning restore AZC0107 // DO NOT call public async methods within using Polly.
-            // The profile call is asked not to throw, so a null result is the only failure signal
+            // The profile call does not throw, so a null result is the only failure signal
             // here.
             if (riderProfileRetrieved == null)
             {

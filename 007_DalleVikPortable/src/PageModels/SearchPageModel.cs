@@ -201,7 +201,7 @@ namespace DalleVik.Portable.PageModels
             var t = HandleSearchTask(query);
             // Returns when either this search finishes or a newer search cancels this token.
             // WhenAny does not rethrow faults, and HandleSearchTask catches its own.
-            await Task.WhenAny<Task>(t, cancelledSource.Task);
+            await Task.WhenAny(t, cancelledSource.Task);
         }
 
         private async Task HandleSearchTask(string query)

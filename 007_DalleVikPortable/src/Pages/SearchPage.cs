@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Pages
     public class SearchPage : PageBase
     {
         private readonly SearchPageModel pageModel;
-        private SearchBar searchBar;
+        private ExtendedSearchBar searchBar;
 
         public SearchPage(SearchPageModel pageModel) : base(pageModel)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -28,5 +29,16 @@ namespace DalleVik.Portable.Models.DTOs.Search
 
         [JsonProperty("properties")]
         public IDictionary<string, object> AdditionalProperties { get; set; }
+
+        public SearchResult ConvertToSearchResult()
+        {
+            Enum.TryParse(ResultType, true, out SearchTypeEnum type);
+            Guid.TryParse(Id, out var id);
+            object lat = null, lon = null;
+            var coordinate = AdditionalProperties != null && AdditionalProperties.TryGetValue("latitude", out lat) && AdditionalProperties.TryGetValue("longitude", out lon)
+                ? new GeoCoordinate(Convert.ToDouble(lat, System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(lon, System.Globalization.CultureInfo.InvariantCulture))
+                : default(GeoCoordinate);
+            return new SearchResult(type, MacthingName ?? Name, coordinate) { Name = Name, Address = Address, Id = id };
+        }
     }
 }
