@@ -71,6 +71,9 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IPlaceServiceClient, PlaceServiceClient>();
             TinyIoCContainer.Current.Register<IPOIService, POIService>();
             TinyIoCContainer.Current.Register<ITrailSystemService, TrailSystemService>().AsSingleton();
+            TinyIoCContainer.Current.Register<ISearchServiceClient, SearchServiceClient>();
+            TinyIoCContainer.Current.Register<ISearchService, SearchService>();
+            TinyIoCContainer.Current.Register<IRepository<Dealer>>((c, _) => c.Resolve<IDealerRepository>());
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IRepository<ActivityFeedItem>, ActivityFeedItemRepository>();
