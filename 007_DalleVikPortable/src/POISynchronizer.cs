@@ -33,8 +33,8 @@ namespace DalleVik.Portable
         }
 
         /// <summary>
-        /// Pulls sponsors changed since the last sync. Active ones are upserted, and the rest are
-        /// removed only from favourites. The stored sync date moves forward only after a successful
+        /// Pulls sponsors changed since the last sync. Active ones are upserted, and the rest that are
+        /// stored are removed. The stored sync date moves forward only after a successful
         /// download, so a failure makes the next call retry the same window.
         /// </summary>
         public async Task Synchronize()
