@@ -85,7 +85,10 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.Events.IEventService, Services.Events.EventService>();
             TinyIoCContainer.Current.Register<Services.Share.IShareServiceClient, Services.Share.ShareServiceClient>();
             TinyIoCContainer.Current.Register<Services.Events.IReshareServiceClient, Services.Share.ShareServiceClient>();
+            TinyIoCContainer.Current.Register<Services.Events.IReshareService<Event>, Services.Events.EventReshareService>();
+            TinyIoCContainer.Current.Register<Services.Events.IReshareService<ActivityFeedItem>, Services.Share.ActivityFeedItemReshareService>();
             TinyIoCContainer.Current.Register<Services.Share.IExternalShareService, Services.Share.ExternalShareService>();
+            TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
             TinyIoCContainer.Current.Register<IImageServiceClient, ImageServiceClient>();
             TinyIoCContainer.Current.Register<IImageService, ImageService>();
             TinyIoCContainer.Current.Register(typeof(IRepositoryFeed<>), typeof(RepositoryFeed<>));
@@ -93,6 +96,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IBuddyTrackGroupServiceClient, BuddyTrackGroupServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
             TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>().AsSingleton();
+            TinyIoCContainer.Current.Register<IRepository<RideRecording>>((c, _) => c.Resolve<IRideRecordingRepository>());
             TinyIoCContainer.Current.Register<IRideRecordingProcessor, RideRecordingProcessor>();
             TinyIoCContainer.Current.Register<IGpsFilterProcessor, GpsFilterProcessor>();
             TinyIoCContainer.Current.Register<IRideService, RideService>().AsSingleton();
@@ -102,6 +106,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IPublicWaypointsServiceClient, PublicWaypointsServiceClient>();
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideFileRepository, Storage.V2.PlannedRideFileRepository>();
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideRepository, Storage.V2.PlannedRideRepository>().AsSingleton();
+            TinyIoCContainer.Current.Register<IRepository<Models.V2.PlannedRide>>((c, _) => c.Resolve<Storage.V2.IPlannedRideRepository>());
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideServiceClient, Services.V2.PlannedRideServiceClient>();
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideService, Services.V2.PlannedRideService>();
             TinyIoCContainer.Current.Register<Services.IPlannedRideService, Services.PlannedRideService>();

@@ -7,9 +7,12 @@ namespace DalleVik.Portable.Converters
 {
     public class EntityTypeToMarketingNameConverter : IValueConverter
     {
+        public bool UseLowerCase { get; set; }
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is EntityType type ? AppIoC.Resolve<IEntityTypeProcessorService>().GetMarketingName(type) : string.Empty;
+            var name = value is EntityType type ? AppIoC.Resolve<IEntityTypeProcessorService>().GetMarketingName(type) : string.Empty;
+            return UseLowerCase ? name?.ToLower(culture) : name;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
