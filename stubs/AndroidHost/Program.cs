@@ -49,6 +49,7 @@ namespace AndroidHost
 
         static void Start(Assembly app)
         {
+            main ??= new Handler(Looper.MainLooper);
             Install(main);
             var application = app.GetTypes().FirstOrDefault(t => typeof(AApplication).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
             ((AApplication)(application != null ? Create(application) : new AApplication())).OnCreate();
