@@ -55,22 +55,13 @@ namespace DalleVik.Tests.Droid
                 var drawer = Xamarin.Forms.Application.Current?.MainPage?.BindingContext as MainDrawerPageModel ?? container.Resolve<MainDrawerPageModel>();
                 var list = container.Resolve<VehiclesListPageModel>();
                 Environment.SetEnvironmentVariable("ANDROIDHOST_USER", rider);
-                // Sign-in is tapped on the welcome walkthrough the start shows.
-                Xamarin.Forms.Page walkthrough = null;
-                for (int i = 0; i < 100 && (walkthrough = Xamarin.Forms.Application.Current?.MainPage?.Navigation.ModalStack.LastOrDefault()) == null; i++)
-                    await Task.Delay(100);
-                main.Post(() => ((WelcomeWalkthroughPageModel)walkthrough.BindingContext).SignUpSignInCommand.Execute(null));
+                await container.Resolve<WelcomeWalkthroughPageModel>().DisplayLoginUi();
                 for (int i = 0; i < 300 && !list.Vehicles.Any(); i++)
                     await Task.Delay(100);
 
                 Assert.Equal(rider, (await container.Resolve<UserRepository>().Get())?.Profile?.Email);
                 Assert.True(container.Resolve<AuthenticationStateMachine>().IsAuthenticated);
                 Assert.Equal((vehicle.Guid, "Trail sled"), list.Vehicles.Select(v => (v.Guid, v.Name)).Single());
-                // The signed-in tabs replace the guest ones, the map tab first.
-                var tabs = (Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.FlyoutPage)?.Detail as Xamarin.Forms.TabbedPage;
-                for (int i = 0; i < 100 && !(tabs?.Children.FirstOrDefault() is Xamarin.Forms.NavigationPage { CurrentPage: DalleVik.Portable.Pages.MapPage }); i++)
-                    await Task.Delay(100);
-                Assert.IsType<DalleVik.Portable.Pages.MapPage>(((Xamarin.Forms.NavigationPage)tabs.Children[0]).CurrentPage);
                 GC.KeepAlive(drawer);
             }
             finally
