@@ -84,6 +84,21 @@ namespace DalleVik.Tests.Portable.Start
         }
     }
 
+    public class SingletonStoreTests
+    {
+        [Fact]
+        public async System.Threading.Tasks.Task The_configuration_and_the_signed_in_user_each_keep_their_own_entry_in_one_cache()
+        {
+            var cache = Akavache.BlobCache.InMemory;
+            var configurations = new DalleVik.Portable.Storage.ConfigurationRepository(cache);
+            var device = Guid.NewGuid();
+            await configurations.Upsert(c => c.DeviceGuid = device);
+            await new DalleVik.Portable.Storage.UserRepository(cache, configurations).Upsert(u => u.AccessToken = "token");
+
+            Assert.Equal(device, (await configurations.Get())?.DeviceGuid);
+        }
+    }
+
     public class UserUnitsConverterTests
     {
         [Fact]
