@@ -33,8 +33,8 @@ namespace DalleVik.Portable
         }
 
         /// <summary>
-        /// Pulls sponsors changed since the last sync. Active ones are upserted, and the rest are
-        /// removed only from favourites. The stored sync date moves forward only after a successful
+        /// Pulls sponsors changed since the last sync. Active ones are upserted, and the rest that are
+        /// stored are removed. The stored sync date moves forward only after a successful
         /// download, so a failure makes the next call retry the same window.
         /// </summary>
         public async Task Synchronize()
@@ -63,15 +63,15 @@ namespace DalleVik.Portable
                 {
                     if ((PointOfInterestStatus)poi.POIStatus == PointOfInterestStatus.Active && !poi.IsSoftDeleted)
                     {
-                        await this.pointOfInterestRepository.Upsert(poi, shouldUpdateTimestamp: true, sponsorUpsert: true, approvedUpsert: true);
+                        await this.pointOfInterestRepository.Upsert(poi, setLastModifiedDate: true);
                     }
                     else
                     {
-                        var isPOIFavorites = await this.pointOfInterestRepository.Get(poi.GuidKey, isFavorites: true);
+                        var isPOIFavorites = await this.pointOfInterestRepository.Get(poi.GuidKey);
 
                         if (isPOIFavorites != null)
                         {
-                            await this.pointOfInterestRepository.Delete(poi.GuidKey, shouldUpdateTimestamp: false, isFavorites: true);
+                            await this.pointOfInterestRepository.Delete(poi.GuidKey, setLastModifiedDate: false);
                         }
                     }
                 }
