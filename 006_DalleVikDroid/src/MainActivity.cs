@@ -127,6 +127,8 @@ namespace DalleVik.Droid
 			container.Register<Naxam.Controls.Forms.IOfflineStorageService, Naxam.Controls.Mapbox.Platform.Droid.OfflineStorageService>().AsSingleton();
 			container.Register<IOfflineMapService, DroidOfflineMapService>().AsSingleton();
 			container.Register<IMapSnapshotService, DroidMapSnapshotService>().AsSingleton();
+			container.Register<IScreenLocker, LocalServices.DroidScreenLocker>().AsSingleton();
+			container.Register<ISpeechToTextService, LocalServices.DroidSpeechToTextService>();
 		}
 
 		partial void LoadApp();

@@ -151,6 +151,7 @@ namespace Android.Content
 
         public bool HasExtra(string name) => Extras.ContainsKey(name);
         public string GetStringExtra(string name) => Extras.GetString(name);
+        public System.Collections.Generic.IList<string> GetStringArrayListExtra(string name) => Extras.Get(name) as System.Collections.Generic.IList<string>;
         public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
         public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => Extras.Get(name) as Java.Lang.Object;

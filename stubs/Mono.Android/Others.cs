@@ -1,4 +1,4 @@
-// Stands in for the rest of Mono.Android that the app calls (Java.Util, Java.Lang extras, Android.Text, Database, Media, Bluetooth, Telephony, Webkit, Locations, Xamarin.Android.Net): a phone's hardware is absent, so radios report nothing found and GPS fixes come only from the test provider.
+// Stands in for the rest of Mono.Android that the app calls (Java.Util, Java.Lang extras, Android.Text, Database, Media, Bluetooth, Telephony, Webkit, Locations, Speech, Xamarin.Android.Net): a phone's hardware is absent, so radios report nothing found and GPS fixes come only from the test provider.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -531,4 +531,15 @@ namespace Android.Locations
 namespace Xamarin.Android.Net
 {
     public class AndroidMessageHandler : System.Net.Http.HttpClientHandler { }
+}
+
+namespace Android.Speech
+{
+    public static class RecognizerIntent
+    {
+        public const string ActionRecognizeSpeech = "android.speech.action.RECOGNIZE_SPEECH";
+        public const string ExtraLanguageModel = "android.speech.extra.LANGUAGE_MODEL";
+        public const string LanguageModelFreeForm = "free_form";
+        public const string ExtraResults = "android.speech.extra.RESULTS";
+    }
 }

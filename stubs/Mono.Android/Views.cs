@@ -269,6 +269,7 @@ namespace Android.Views
         public View DecorView { get; } = new Android.Widget.FrameLayout(null);
         public View CurrentFocus => null;
         public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
     }
 
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
