@@ -9,13 +9,14 @@ namespace DalleVik.Tests.Droid
     public class AndroidHostTests
     {
         [Fact]
-        public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughOfferingSignIn()
+        public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughAndAGuestGoesOnToTheMapTab()
         {
             // The host runs from its own output, as the README starts it: the test output holds the backend's newer
             // hosting assemblies in place of the ones 004 asks for.
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "DalleVik.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = root };
+            start.Environment["DALLEVIK_DATA"] = Directory.CreateTempSubdirectory().FullName; // a first start
             foreach (var arg in new[] { "run", "--no-build", "--project", Path.Combine(root, "stubs", "AndroidHost"), "--", "--seconds", "45" })
                 start.ArgumentList.Add(arg);
             using var host = Process.Start(start);
@@ -32,6 +33,18 @@ namespace DalleVik.Tests.Droid
                 });
                 var shown = await read.WaitAsync(TimeSpan.FromSeconds(60));
                 Assert.True(shown != null, "no main tabs under the welcome walkthrough; stderr: " + (host.HasExited ? await errors : ""));
+
+                // Going on as a guest closes the walkthrough on the four tabs, the map tab's page shown.
+                host.StandardInput.WriteLine("SkipSignInCommand");
+                var guest = await Task.Run(async () =>
+                {
+                    for (string line; (line = await host.StandardOutput.ReadLineAsync()) != null;)
+                        if (line.StartsWith("[screen] ") && line.Contains(" tabs: [*NavigationPage, NavigationPage, NavigationPage, NavigationPage] ")
+                            && line.Contains("> DalleVik.Portable.Pages.MapPage") && !line.Contains("| modal:"))
+                            return line;
+                    return null;
+                }).WaitAsync(TimeSpan.FromSeconds(40));
+                Assert.True(guest != null, "no guest tabs after the walkthrough; stderr: " + (host.HasExited ? await errors : ""));
             }
             finally
             {
