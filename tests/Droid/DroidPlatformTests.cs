@@ -240,6 +240,19 @@ namespace DalleVik.Tests.Droid
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
         };
 
+        [Fact]
+        public void KeepingThePhoneAwakeSetsAndClearsTheActivityWindowsKeepScreenOnFlag()
+        {
+            var activity = new DalleVik.Droid.MainActivity();
+            typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, activity);
+            var locker = new DalleVik.Droid.LocalServices.DroidScreenLocker();
+
+            locker.LockScreen(true);
+            Assert.True(locker.IsScreenLockedOn && activity.Window.Attributes.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn));
+            locker.LockScreen(false);
+            Assert.False(locker.IsScreenLockedOn || activity.Window.Attributes.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn));
+        }
+
         static void Battery(Context context, int level, Android.OS.BatteryStatus status, Android.OS.BatteryPlugged plugged) =>
             context.SendStickyBroadcast(new Intent(Intent.ActionBatteryChanged).PutExtra(Android.OS.BatteryManager.ExtraLevel, level).PutExtra(Android.OS.BatteryManager.ExtraScale, 100)
                 .PutExtra(Android.OS.BatteryManager.ExtraStatus, (int)status).PutExtra(Android.OS.BatteryManager.ExtraPlugged, (int)plugged));
