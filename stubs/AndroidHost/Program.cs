@@ -150,6 +150,17 @@ namespace AndroidHost
             main.PostDelayed(Watch, 250);
         }
 
+        /// <summary>The rows of the lists a page shows, by their Name where they have one.</summary>
+        static string Rows(Element element) => element switch
+        {
+            ListView list => " list: [" + string.Join(", ", (list.ItemsSource ?? Array.Empty<object>()).Cast<object>().Select(i => i?.GetType().GetProperty("Name")?.GetValue(i) ?? i)) + "]",
+            ContentPage page => Rows(page.Content),
+            ContentView view => Rows(view.Content),
+            ScrollView scroll => Rows(scroll.Content),
+            Layout<View> layout => string.Concat(layout.Children.Select(Rows)),
+            _ => "",
+        };
+
         static string Describe(Page page)
         {
             if (page == null) return "(no page)";
@@ -161,7 +172,7 @@ namespace AndroidHost
                 case NavigationPage navigation:
                     return text + " > " + Describe(navigation.CurrentPage);
                 case FlyoutPage flyout:
-                    return text + " detail: " + Describe(flyout.Detail);
+                    return text + " drawer: " + Describe(flyout.Flyout) + Rows(flyout.Flyout) + " detail: " + Describe(flyout.Detail);
                 default:
                     return text;
             }
