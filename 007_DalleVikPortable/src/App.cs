@@ -260,7 +260,6 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.Equipments.IEquipmentSpecificationsServiceClient, Services.Equipments.EquipmentSpecificationsServiceClient>();
             TinyIoCContainer.Current.Register<Services.IEulaServiceClient, Services.EulaServiceClient>();
             TinyIoCContainer.Current.Register<Services.IEulaService, Services.EulaService>();
-            TinyIoCContainer.Current.Register<Services.IGeofenceServiceClient, Services.GeofenceServiceClient>();
             TinyIoCContainer.Current.Register<Services.ILiveRampServiceClient, Services.LiveRampServiceClient>();
             TinyIoCContainer.Current.Register<Storage.ILocalBlobCache, Storage.LocalBlobCache>();
             TinyIoCContainer.Current.Register<Services.IMaintenanceReminderService, Services.MaintenanceReminderService>();

@@ -22,7 +22,7 @@ namespace DalleVik.Portable.Map.Animations
 
     public class LayerAnimator : ILayerAnimator
     {
-        public LayerAnimator(string name, LayerSelector layerSelector, uint rate, uint duration, ILayerAnimation animation, Func<bool> repeat = null)
+        public LayerAnimator(string name, LayerSelector layerSelector, uint rate, uint duration, ILayerAnimation animation, Func<bool> repeat)
         {
             Name = name;
             LayerSelector = layerSelector;
@@ -52,20 +52,18 @@ namespace DalleVik.Portable.Map.Animations
     {
         readonly List<ILayerAnimation> children = new List<ILayerAnimation>();
 
-        public LayerAnimation(LayerAnimationType? type, double start, double end, LayerAnimationEasing easing = LayerAnimationEasing.Linear, bool setOriginalOnCompleted = false)
+        public LayerAnimation(LayerAnimationType? type, double start, double end)
         {
             Type = type;
             Start = start;
             End = end;
-            Easing = easing;
-            SetOriginalOnCompleted = setOriginalOnCompleted;
         }
 
         public double Start { get; }
         public double End { get; }
-        public bool SetOriginalOnCompleted { get; }
+        public bool SetOriginalOnCompleted => false;
         public Func<double, double> CompletionTransform { get; set; }
-        public LayerAnimationEasing Easing { get; }
+        public LayerAnimationEasing Easing => LayerAnimationEasing.Linear;
         public LayerAnimationType? Type { get; }
         public double BeginAt { get; set; }
         public double FinishAt { get; set; } = 1;
