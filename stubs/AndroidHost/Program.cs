@@ -31,6 +31,7 @@ namespace AndroidHost
             if (u >= 0 && u + 1 < args.Length) Environment.SetEnvironmentVariable("ANDROIDHOST_USER", args[u + 1]);
             var i = Array.IndexOf(args, "--seconds");
             var seconds = i >= 0 && i + 1 < args.Length ? double.Parse(args[i + 1]) : double.TryParse(Environment.GetEnvironmentVariable("ANDROIDHOST_SECONDS"), out var s) ? s : 0;
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener(true)); // Android's log: Xamarin.Forms' warnings go to stderr
             Looper.PrepareMainLooper();
             main = new Handler(Looper.MainLooper);
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; Looper.MainLooper.Quit(); };
@@ -168,7 +169,7 @@ namespace AndroidHost
             switch (page)
             {
                 case TabbedPage tabs:
-                    return text + " tabs: [" + string.Join(", ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (string.IsNullOrEmpty(c.Title) ? c.GetType().Name : c.Title))) + "] > " + Describe(tabs.CurrentPage);
+                    return text + " tabs: [" + string.Join(", ", tabs.Children.Select(c => (c == tabs.CurrentPage ? "*" : "") + (string.IsNullOrEmpty(c.Title) ? (c as NavigationPage)?.RootPage.GetType().Name ?? c.GetType().Name : c.Title))) + "] > " + Describe(tabs.CurrentPage);
                 case NavigationPage navigation:
                     return text + " > " + Describe(navigation.CurrentPage);
                 case FlyoutPage flyout:

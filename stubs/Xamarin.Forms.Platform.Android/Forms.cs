@@ -28,6 +28,7 @@ namespace Xamarin.Forms
             context = activity;
             if (IsInitialized)
                 return;
+            Log.Listeners.Add(new DelegateLogListener((c, m) => System.Diagnostics.Trace.WriteLine(m, c)));
             Device.PlatformServices = new AndroidPlatformServices(activity);
             Device.Info = new AndroidDeviceInfo(activity);
             Device.SetIdiom(TargetIdiom.Phone);

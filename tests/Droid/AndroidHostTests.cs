@@ -9,7 +9,7 @@ namespace DalleVik.Tests.Droid
     public class AndroidHostTests
     {
         [Fact]
-        public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughAndAGuestGoesOnToTheMapTab()
+        public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughAndAGuestGoesOnToTheGuestTabsPages()
         {
             // The host runs from its own output, as the README starts it: the test output holds the backend's newer
             // hosting assemblies in place of the ones 004 asks for.
@@ -34,17 +34,20 @@ namespace DalleVik.Tests.Droid
                 var shown = await read.WaitAsync(TimeSpan.FromSeconds(60));
                 Assert.True(shown != null, "no main tabs under the welcome walkthrough; stderr: " + (host.HasExited ? await errors : ""));
 
-                // Going on as a guest closes the walkthrough on the four tabs, the map tab's page shown.
+                // Going on as a guest closes the walkthrough on the four guest tabs, the map tab's page shown.
                 host.StandardInput.WriteLine("SkipSignInCommand");
                 var guest = await Task.Run(async () =>
                 {
                     for (string line; (line = await host.StandardOutput.ReadLineAsync()) != null;)
-                        if (line.StartsWith("[screen] ") && line.Contains(" tabs: [*NavigationPage, NavigationPage, NavigationPage, NavigationPage] ")
+                        if (line.StartsWith("[screen] ") && line.Contains(" tabs: [*MapPage, RecordingsGuestPropPage, VehicleGuestPropPage, MoreTabPage] ")
                             && line.Contains("> DalleVik.Portable.Pages.MapPage") && !line.Contains("| modal:"))
                             return line;
                     return null;
                 }).WaitAsync(TimeSpan.FromSeconds(40));
                 Assert.True(guest != null, "no guest tabs after the walkthrough; stderr: " + (host.HasExited ? await errors : ""));
+                host.Kill(true);
+                // Their pages' bindings found their page models' members: Xamarin.Forms logs each binding that fails.
+                Assert.DoesNotContain("Binding: ", await errors);
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -9,9 +10,12 @@ using DalleVik.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Pages;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using TinyIoC;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml.Diagnostics;
 using Xunit;
 using Xunit.Abstractions;
 using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
@@ -29,6 +33,10 @@ namespace DalleVik.Tests.Droid
             var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
             (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
             var rider = Guid.NewGuid() + "@example.com";
+            Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName); // a first start
+            var bound = new List<(Element Target, string Failure)>();
+            EventHandler<BindingBaseErrorEventArgs> failed = (_, e) => { if (e is BindingErrorEventArgs b && b.Target is Element t) lock (bound) bound.Add((t, string.Format(e.Message, e.MessageArgs))); };
+            BindingDiagnostics.BindingFailed += failed;
             try
             {
                 var main = new Handler(Looper.MainLooper);
@@ -42,7 +50,7 @@ namespace DalleVik.Tests.Droid
                 });
                 output.WriteLine("app start: " + ((await started.Task)?.GetBaseException().Message ?? "started"));
                 var container = TinyIoCContainer.Current;
-                for (int i = 0; i < 100 && container.Resolve<IConfigurationService>().CurrentConfiguration == null; i++)
+                for (int i = 0; i < 100 && !(Application.Current?.MainPage?.Navigation.ModalStack.Any() ?? false); i++)
                     await Task.Delay(100);
 
                 var login = await container.Resolve<IOidcClient>().LoginAsync(rider);
@@ -55,7 +63,8 @@ namespace DalleVik.Tests.Droid
                 var drawer = Xamarin.Forms.Application.Current?.MainPage?.BindingContext as MainDrawerPageModel ?? container.Resolve<MainDrawerPageModel>();
                 var list = container.Resolve<VehiclesListPageModel>();
                 Environment.SetEnvironmentVariable("ANDROIDHOST_USER", rider);
-                await container.Resolve<WelcomeWalkthroughPageModel>().DisplayLoginUi();
+                var walkthrough = Application.Current.MainPage.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().Single();
+                main.Post(() => ((WelcomeWalkthroughPageModel)walkthrough.BindingContext).SignUpSignInCommand.Execute(null));
                 for (int i = 0; i < 300 && !list.Vehicles.Any(); i++)
                     await Task.Delay(100);
 
@@ -63,9 +72,19 @@ namespace DalleVik.Tests.Droid
                 Assert.True(container.Resolve<AuthenticationStateMachine>().IsAuthenticated);
                 Assert.Equal((vehicle.Guid, "Trail sled"), list.Vehicles.Select(v => (v.Guid, v.Name)).Single());
                 GC.KeepAlive(drawer);
+
+                // The signed-in tabs' pages load, and no binding of the pages shown misses its page model's member.
+                var tabs = (TabbedPage)((FlyoutPage)Application.Current.MainPage).Detail;
+                Type[] Roots() => tabs.Children.OfType<NavigationPage>().Select(n => n.RootPage.GetType()).ToArray();
+                for (int i = 0; i < 100 && !Roots().Contains(typeof(VehicleReadPage)); i++)
+                    await Task.Delay(100);
+                Assert.Equal(new[] { typeof(MapPage), typeof(RecordingsPage), typeof(VehicleReadPage), typeof(MoreTabPage) }, Roots());
+                static bool Shown(Element e) => e == Application.Current || e != null && Shown(e.Parent);
+                lock (bound) Assert.Empty(bound.Where(b => Shown(b.Target)).Select(b => b.Failure));
             }
             finally
             {
+                BindingDiagnostics.BindingFailed -= failed;
                 Environment.SetEnvironmentVariable("ANDROIDHOST_USER", null);
                 (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
             }

@@ -48,7 +48,7 @@ namespace DalleVik.Portable.PageModels
         public bool IsRefreshing
         {
             get => isRefreshing;
-            private set { isRefreshing = value; RaisePropertyChanged(); }
+            set { isRefreshing = value; RaisePropertyChanged(); }
         }
 
         public Command RefreshList => new Command(async () => await Load());
