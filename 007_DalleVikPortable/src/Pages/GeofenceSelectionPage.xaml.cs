@@ -17,14 +17,15 @@ namespace DalleVik.Portable.Pages
             InitializeComponent();
 
             BindingContext = viewModel = pageModel;
+            // TwoWay lets the map write its top margin back to the source. CompassY is the page
+            // model's, so the binding names it as source and is set before the map's own context.
+            mapBox.SetBinding(Map.Mapbox.MapView.TopMarginProperty, new Binding(nameof(viewModel.CompassY), BindingMode.TwoWay, source: viewModel));
             // The map gets its own binding context, so bindings set on mapBox resolve their paths
             // against MapViewModel, not the page model.
             mapBox.BindingContext = viewModel.MapViewModel;
 
             clearButton.SetBinding(Button.CommandProperty, nameof(viewModel.ClearCommand));
             saveButton.SetBinding(Button.CommandProperty, nameof(viewModel.SaveCommand));
-            // TwoWay lets the map write its top margin back to the source.
-            mapBox.SetBinding(Map.Mapbox.MapView.TopMarginProperty, nameof(viewModel.CompassY), BindingMode.TwoWay);
 
             var backItem = new BackToolbarItem(Device.RuntimePlatform == Device.iOS);
             backItem.SetBinding(MenuItem.CommandProperty, nameof(viewModel.BackCommand));

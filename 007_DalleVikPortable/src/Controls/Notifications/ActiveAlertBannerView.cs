@@ -1,4 +1,3 @@
-using DalleVik.Portable.Converters;
 using DalleVik.Portable.Services;
 using Xamarin.Forms;
 
@@ -13,6 +12,9 @@ namespace DalleVik.Portable.Controls.Notifications
     {
         public static readonly BindableProperty ViewHeightProperty =
             BindableProperty.Create(nameof(ViewHeight), typeof(double), typeof(ActiveAlertBannerView), 0d, BindingMode.OneWayToSource);
+
+        static readonly BindableProperty AlertTextProperty = BindableProperty.Create("AlertText", typeof(string), typeof(ActiveAlertBannerView), null,
+            propertyChanged: (b, o, n) => ((ActiveAlertBannerView)b).IsVisible = !string.IsNullOrEmpty((string)n));
 
         public double ViewHeight
         {
@@ -33,9 +35,12 @@ namespace DalleVik.Portable.Controls.Notifications
             tap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(IActiveAlertStateService.ActiveAlertTappedCommand));
             layout.GestureRecognizers.Add(tap);
             Content = layout;
-            SetBinding(IsVisibleProperty, new Binding(nameof(IActiveAlertStateService.ActiveAlertNotificationText), converter: new StringHasValueConverter()));
+            // The view's own IsVisible and ViewHeight stay free for a page to bind OneWayToSource
+            // against its page model, so only the content takes the service as its context.
+            layout.BindingContext = alertState;
+            IsVisible = false;
+            SetBinding(AlertTextProperty, new Binding(nameof(IActiveAlertStateService.ActiveAlertNotificationText), source: alertState));
             SizeChanged += (s, e) => ViewHeight = Height;
-            BindingContext = alertState;
         }
     }
 }
