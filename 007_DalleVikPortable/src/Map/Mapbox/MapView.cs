@@ -70,12 +70,12 @@ namespace DalleVik.Portable.Map.Mapbox
 			
 			// Binding paths are plain strings, so renaming a context property silently breaks its
 			// binding.
-			mapbox.SetBinding(MapboxView.MapTouchesMovedCommandProperty, "MapTouchesMovedCommand", BindingMode.OneWay);
-			mapbox.SetBinding(MapboxView.MapTappedCommandProperty, "MapTappedCommand", BindingMode.OneWay);
-			mapbox.SetBinding(MapboxView.MapLongTappedCommandProperty, "MapLongTappedCommand", BindingMode.OneWay);
-			mapbox.SetBinding(MapboxView.MapRotatedCommandProperty, "MapRotatedCommand", BindingMode.OneWay);
-			mapbox.SetBinding(MapboxView.MapPannedCommandProperty, "MapPannedCommand", BindingMode.OneWay);
-			mapbox.SetBinding(MapboxView.CompassTappedCommandProperty, "CompassTappedCommand", BindingMode.OneWay);
+			mapbox.SetBinding(MapboxView.MapTouchesMovedCommandProperty, "MapTouchesMovedCommand");
+			mapbox.SetBinding(MapboxView.MapTappedCommandProperty, "MapTappedCommand");
+			mapbox.SetBinding(MapboxView.MapLongTappedCommandProperty, "MapLongTappedCommand");
+			mapbox.SetBinding(MapboxView.MapRotatedCommandProperty, "MapRotatedCommand");
+			mapbox.SetBinding(MapboxView.MapPannedCommandProperty, "MapPannedCommand");
+			mapbox.SetBinding(MapboxView.CompassTappedCommandProperty, "CompassTappedCommand");
 
 			mapbox.SetBinding(MapboxView.ShowCalloutFuncProperty, "ShowCallout");
 			mapbox.SetBinding(MapboxView.HideCalloutFuncProperty, "HideCallout");
