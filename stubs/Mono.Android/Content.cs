@@ -35,7 +35,7 @@ namespace Android.Content
         {
             lock (systemServices)
             {
-                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name)) != null)
+                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name) ?? (name == WindowService ? new Android.Views.WindowManager() : null)) != null)
                     systemServices[name] = service;
                 return service;
             }

@@ -287,7 +287,17 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public SurfaceOrientation Rotation => SurfaceOrientation.Rotation0;
-        public void GetRealMetrics(Android.Util.DisplayMetrics outMetrics) { }
+        public void GetRealMetrics(Android.Util.DisplayMetrics outMetrics)
+        {
+            var screen = Android.Content.Res.Resources.System.DisplayMetrics;
+            outMetrics.WidthPixels = screen.WidthPixels;
+            outMetrics.HeightPixels = screen.HeightPixels;
+        }
+    }
+
+    sealed class WindowManager : Java.Lang.Object, IWindowManager
+    {
+        public Display DefaultDisplay { get; } = new Display();
     }
 
     public enum SurfaceOrientation { Rotation0 = 0, Rotation90 = 1, Rotation180 = 2, Rotation270 = 3 }
