@@ -13,7 +13,7 @@ namespace DalleVik.Portable.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            return Equals(value, StringResources.On);
         }
     }
 }

@@ -16,9 +16,10 @@ namespace DalleVik.Portable.Converters
             return index < text.Length ? text[index].ToString() : string.Empty;
         }
 
+        // The targets bind TwoWay by default, so Xamarin.Forms calls this after each Convert; the source is left as it is.
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            return Binding.DoNothing;
         }
     }
 }
