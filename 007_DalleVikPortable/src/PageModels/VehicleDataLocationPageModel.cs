@@ -38,6 +38,9 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        // The page shows its web view only while this holds content; nothing loads any for this page.
+        public Cms.IHtmlCmsContentViewModel HtmlContent { get; }
+
         public CommandEx BackCommand => backCommand ?? (backCommand = new CommandEx(OnBackAsync));
 
         public CommandEx RequestAccessCommand => requestAccessCommand ?? (requestAccessCommand = new CommandEx(OnRequestAccessAsync));
