@@ -71,6 +71,11 @@ namespace DalleVik.Portable.PageModels
 
         public bool IsListEmpty => !Items.Any();
 
+        /// <summary>
+        /// Only signed-in users reach this page, so the empty list always gets the empty-rides text.
+        /// </summary>
+        public string EmptyStateOrGuestModeMessage => StringResources.EmptyRidesViewTitle;
+
         public CommandEx CancelCommand => cancelCommand ??= new CommandEx(() => PopModal(true));
 
         public CommandEx RefreshListCommand => new CommandEx(async () => await GetRecentRidesAndPlaces());

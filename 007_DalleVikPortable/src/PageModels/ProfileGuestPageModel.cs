@@ -19,5 +19,7 @@ namespace DalleVik.Portable.PageModels
             ExternalContactViewModel externalContactViewModel) : base(authenticationService, featureService, messagingService, rideTypeService, navigationService, eventHub, networkConnectivityService, externalContactViewModel, GuestPageType.Profile)
         {
         }
+
+        public string IconPath => "IconYou.png";
     }
 }

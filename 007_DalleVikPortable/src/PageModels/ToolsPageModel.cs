@@ -89,6 +89,15 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
+        /// <summary>
+        /// Rows act through their own tap commands; the getter is null so no row stays selected.
+        /// </summary>
+        public MapPlugin SelectedItem
+        {
+            get => null;
+            set => this.RaisePropertyChanged();
+        }
+
         public bool IsSnowMode => this.rideTypeService.CurrentRideType == AppSku.SNO;
 
         /// <summary>

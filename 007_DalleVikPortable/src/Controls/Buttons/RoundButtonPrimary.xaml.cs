@@ -12,7 +12,7 @@ namespace DalleVik.Portable.Controls.Buttons
             // 20.
             SetBinding(Button.CornerRadiusProperty, new Binding(
                 HeightRequestProperty.PropertyName, BindingMode.Default,
-                new SourceToTargetTypeConverter<double, double>(h => h / 2)));
+                new SourceToTargetTypeConverter<double, double>(h => h / 2), source: this));
         }
     }
 }
