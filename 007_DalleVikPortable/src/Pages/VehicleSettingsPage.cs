@@ -243,9 +243,9 @@ namespace DalleVik.Portable.Pages
                 StyleId = "RestartLockDelayCell"
             };
             
-            // SliderValue is two-way and follows the thumb while it moves; the command fires when a
-            // drag completes.
-            sliderRow.SetBinding(SliderRow.DragCompletedCommandProperty, "RestartLockCommand");
+            // Both bindings are two-way. SliderValue follows the thumb while it moves, and the
+            // command is bound to fire when a drag completes.
+            sliderRow.SetBinding(SliderRow.DragCompletedCommandProperty, "RestartLockCommand", mode: BindingMode.TwoWay);
             sliderRow.SetBinding(SliderRow.SliderValueProperty, "RestartLockValue", mode: BindingMode.TwoWay);
             sliderRow.SetBinding(SliderRow.MaxValueProperty, "RestartLockMaxValue");
             sliderRow.SetBinding(VisualElement.IsVisibleProperty, "IsPincodeRequired");
@@ -305,7 +305,7 @@ namespace DalleVik.Portable.Pages
                 StyleId = "MaxSpeed"
             };
             sliderRow.SetBinding(VisualElement.IsVisibleProperty, "IsMaxSpeedSet");
-            sliderRow.SetBinding(SliderRow.DragCompletedCommandProperty, "MaxSpeedCommand");
+            sliderRow.SetBinding(SliderRow.DragCompletedCommandProperty, "MaxSpeedCommand", mode: BindingMode.TwoWay);
             sliderRow.SetBinding(SliderRow.MaxValueProperty, "MaxSpeedMaxValue");
             sliderRow.SetBinding(SliderRow.MinValueProperty, "MaxSpeedMinValue");
             sliderRow.SetBinding(SliderRow.MaxValueTextProperty, "MaxSpeedMaxText");
