@@ -75,6 +75,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ISearchService, SearchService>();
             TinyIoCContainer.Current.Register<IRepository<Dealer>>((c, _) => c.Resolve<IDealerRepository>());
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
+            TinyIoCContainer.Current.Register<IMapOperations, NullIMapOperations>().AsSingleton();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IRepository<ActivityFeedItem>, ActivityFeedItemRepository>();
             TinyIoCContainer.Current.Register<ICommunityServiceClient, CommunityServiceClient>();
@@ -123,6 +124,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            AppIoC.RegisterMultiInstance<Extensions.ISafeMutex, Extensions.SafeMutex>();
             TinyIoCContainer.Current.Register<AppState.IAppInForegroundGate, AppInForegroundGate>().AsSingleton();
             TinyIoCContainer.Current.Register<Bluetooth.IBluetoothDeviceSelector, Bluetooth.BluetoothDeviceSelector>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviHandler, FuriousDataHandler>().AsSingleton();
@@ -242,6 +244,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IUnfinishedTrackedRideNotification, UnfinishedTrackedRideNotification>();
             AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalListViewModel, PageModels.Maintenance.ServiceIntervalListViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalTaskListViewModel, PageModels.Maintenance.ServiceIntervalTaskListViewModel>();
+            AppIoC.RegisterMultiInstance<PageModels.Maintenance.IUpcomingServiceWidgetViewModel, PageModels.Maintenance.UpcomingServiceWidgetViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusSubscriptionCmsContentViewModel, PageModels.Cms.RideCommandPlusSubscriptionCmsContentViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusActivationSuccessCmsContentViewModel, PageModels.Cms.RideCommandPlusActivationSuccessCmsContentViewModel>();
             TinyIoCContainer.Current.Register<IRideRecordingStateService, RideRecordingStateService>();
@@ -286,7 +289,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.IVehicleSettingsService, Services.VehicleSettingsService>();
             TinyIoCContainer.Current.Register<Services.IVehicleSpecsServiceClient, Services.VehicleSpecsServiceClient>();
             TinyIoCContainer.Current.Register<Services.IVehicleSpecsService, Services.VehicleSpecsService>();
-            TinyIoCContainer.Current.Register<PageModels.IViewModelFactory, PageModels.ViewModelFactory>();
+            TinyIoCContainer.Current.Register<PageModels.IViewModelFactory>((c, _) => new PageModels.ViewModelFactory(c.Resolve));
             TinyIoCContainer.Current.Register<Bluetooth.IWinchCommunicationController, Bluetooth.WinchCommunicationController>();
             TinyIoCContainer.Current.Register<Services.IYouthService, Services.YouthService>();
             TinyIoCContainer.Current.Register<IMultiSelectService, MultiSelectService>().AsSingleton();
