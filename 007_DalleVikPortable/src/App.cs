@@ -273,6 +273,15 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.NADA.INADAService, Services.NADA.NADAService>();
             TinyIoCContainer.Current.Register<Services.INFCService, Services.NFCService>();
             TinyIoCContainer.Current.Register<Ivi.Polaris.IPolarisIviAdapter, Ivi.Polaris.PolarisIviAdapter>();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IDortabex2017IviAdapter, Ivi.Dortabex.DortabexIviAdapter>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.OnRoad2018.IDortabexOnRoad2018IviAdapter>((c, _) => (Ivi.Dortabex.DortabexIviAdapter)c.Resolve<Ivi.Dortabex.V2017.IDortabex2017IviAdapter>());
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviAdapter, Ivi.Dortabex.V2016.Dortabex2016IviAdapter>().AsSingleton();
+            TinyIoCContainer.Current.Register(typeof(Ivi.Polaris.IIviSynchronizer<>), typeof(Ivi.IviSynchronizer<>));
+            TinyIoCContainer.Current.Register<ILocalyticsBluetoothLogService, LocalyticsBluetoothLogService>();
+            TinyIoCContainer.Current.Register<IAddNewVehicleWizard, AddNewVehicleWizard>().AsSingleton();
+            TinyIoCContainer.Current.Register<OnRoadVehicleDisplayService>().AsSingleton();
+            TinyIoCContainer.Current.Register<OffRoadVehicleDisplayService>().AsSingleton();
+            TinyIoCContainer.Current.Register<IVehicleDisplayService>((c, _) => AppConfig.AppSku == AppSku.IND || AppConfig.AppSku == AppSku.SLG ? c.Resolve<OnRoadVehicleDisplayService>() : (IVehicleDisplayService)c.Resolve<OffRoadVehicleDisplayService>());
             TinyIoCContainer.Current.Register<Bluetooth.IProxyConnectionManager, Bluetooth.FakeConnectionManager>();
             TinyIoCContainer.Current.Register<DalleVik.Portable.IPublicWaypointService, DalleVik.Portable.PublicWaypointsService>();
             TinyIoCContainer.Current.Register<Services.RideCommandPlus.IRcpSubscriptionServiceClient, Services.RideCommandPlus.RcpSubscriptionServiceClient>();
