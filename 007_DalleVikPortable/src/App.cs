@@ -113,6 +113,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideFileRepository, Storage.V2.PlannedRideFileRepository>();
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideRepository, Storage.V2.PlannedRideRepository>().AsSingleton();
             TinyIoCContainer.Current.Register<IRepository<Models.V2.PlannedRide>>((c, _) => c.Resolve<Storage.V2.IPlannedRideRepository>());
+            TinyIoCContainer.Current.Register<IRepository<PlannedRide>, Storage.PlannedRideRepository>();
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideServiceClient, Services.V2.PlannedRideServiceClient>();
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideService, Services.V2.PlannedRideService>();
             TinyIoCContainer.Current.Register<Services.IPlannedRideService, Services.PlannedRideService>();

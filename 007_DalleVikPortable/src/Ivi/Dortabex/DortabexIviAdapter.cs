@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
@@ -5,6 +6,7 @@ using DalleVik.Portable.Ivi.Dortabex.OnRoad2018;
 using DalleVik.Portable.Ivi.Dortabex.V2017;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Messages;
+using Splat;
 
 namespace DalleVik.Portable.Ivi.Dortabex
 {
@@ -12,7 +14,7 @@ namespace DalleVik.Portable.Ivi.Dortabex
     /// The 2017-protocol display handler (off-road 2017 and on-road 2018 displays) as an IVI adapter: the
     /// connection follows the handler's RideCommandDisplayMessage, and the VIN is read from the display on connect.
     /// </summary>
-    public class DortabexIviAdapter : IDortabex2017IviAdapter, IDortabexOnRoad2018IviAdapter, IIviWithVin, IIviWithGaugeData
+    public class DortabexIviAdapter : IDortabex2017IviAdapter, IDortabexOnRoad2018IviAdapter, IIviWithVin, IIviWithGaugeData, IEnableLogger
     {
         private readonly IDortabex2017IviHandler handler;
 
@@ -21,9 +23,17 @@ namespace DalleVik.Portable.Ivi.Dortabex
         public DortabexIviAdapter(IDortabex2017IviHandler handler, IEventHub eventHub)
         {
             this.handler = handler;
-            eventHub.Subscribe<RideCommandDisplayMessage>(async message =>
+            eventHub.SubscribeWithKeepAlive<RideCommandDisplayMessage>(async message =>
             {
-                DisplayVin = handler.IsConnected ? await handler.GetVehicleVIN() : null;
+                try
+                {
+                    DisplayVin = handler.IsConnected ? await handler.GetVehicleVIN() : null;
+                }
+                catch (Exception e)
+                {
+                    this.Log().Error(e, "Reading the display's VIN failed");
+                }
+
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsConnected)));
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DisplayVin)));
             });
