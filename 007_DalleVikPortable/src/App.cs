@@ -75,6 +75,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<ISearchService, SearchService>();
             TinyIoCContainer.Current.Register<IRepository<Dealer>>((c, _) => c.Resolve<IDealerRepository>());
             TinyIoCContainer.Current.Register<Services.Map.ITrailVisibilityService, Services.Map.TrailVisibilityService>();
+            TinyIoCContainer.Current.Register<IMapOperations, NullIMapOperations>().AsSingleton();
             TinyIoCContainer.Current.Register<IGeocodeService>((c, _) => new MapboxGeocodeService(new System.Net.Http.HttpClient(), new MapboxConfiguration(c.Resolve<IRideTypeService>().CurrentRideType, AppConfig.Environment)));
             TinyIoCContainer.Current.Register<IRepository<ActivityFeedItem>, ActivityFeedItemRepository>();
             TinyIoCContainer.Current.Register<ICommunityServiceClient, CommunityServiceClient>();
@@ -112,6 +113,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideFileRepository, Storage.V2.PlannedRideFileRepository>();
             TinyIoCContainer.Current.Register<Storage.V2.IPlannedRideRepository, Storage.V2.PlannedRideRepository>().AsSingleton();
             TinyIoCContainer.Current.Register<IRepository<Models.V2.PlannedRide>>((c, _) => c.Resolve<Storage.V2.IPlannedRideRepository>());
+            TinyIoCContainer.Current.Register<IRepository<PlannedRide>, Storage.PlannedRideRepository>();
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideServiceClient, Services.V2.PlannedRideServiceClient>();
             TinyIoCContainer.Current.Register<Services.V2.IPlannedRideService, Services.V2.PlannedRideService>();
             TinyIoCContainer.Current.Register<Services.IPlannedRideService, Services.PlannedRideService>();
@@ -123,6 +125,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideDeviceProfileServiceClient, Services.GroupRide.GroupRideDeviceProfileServiceClient>();
             TinyIoCContainer.Current.Register<Services.GroupRide.IGroupRideStateService, Services.GroupRide.GroupRideStateService>().AsSingleton();
             TinyIoCContainer.Current.Register<Services.GroupRide.GroupRideUpdateRegulator>().AsSingleton();
+            AppIoC.RegisterMultiInstance<Extensions.ISafeMutex, Extensions.SafeMutex>();
             TinyIoCContainer.Current.Register<AppState.IAppInForegroundGate, AppInForegroundGate>().AsSingleton();
             TinyIoCContainer.Current.Register<Bluetooth.IBluetoothDeviceSelector, Bluetooth.BluetoothDeviceSelector>().AsSingleton();
             TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviHandler, FuriousDataHandler>().AsSingleton();
@@ -242,6 +245,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IUnfinishedTrackedRideNotification, UnfinishedTrackedRideNotification>();
             AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalListViewModel, PageModels.Maintenance.ServiceIntervalListViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Maintenance.IServiceIntervalTaskListViewModel, PageModels.Maintenance.ServiceIntervalTaskListViewModel>();
+            AppIoC.RegisterMultiInstance<PageModels.Maintenance.IUpcomingServiceWidgetViewModel, PageModels.Maintenance.UpcomingServiceWidgetViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusSubscriptionCmsContentViewModel, PageModels.Cms.RideCommandPlusSubscriptionCmsContentViewModel>();
             AppIoC.RegisterMultiInstance<PageModels.Cms.IRideCommandPlusActivationSuccessCmsContentViewModel, PageModels.Cms.RideCommandPlusActivationSuccessCmsContentViewModel>();
             TinyIoCContainer.Current.Register<IRideRecordingStateService, RideRecordingStateService>();
@@ -270,6 +274,15 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.NADA.INADAService, Services.NADA.NADAService>();
             TinyIoCContainer.Current.Register<Services.INFCService, Services.NFCService>();
             TinyIoCContainer.Current.Register<Ivi.Polaris.IPolarisIviAdapter, Ivi.Polaris.PolarisIviAdapter>();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2017.IDortabex2017IviAdapter, Ivi.Dortabex.DortabexIviAdapter>().AsSingleton();
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.OnRoad2018.IDortabexOnRoad2018IviAdapter>((c, _) => (Ivi.Dortabex.DortabexIviAdapter)c.Resolve<Ivi.Dortabex.V2017.IDortabex2017IviAdapter>());
+            TinyIoCContainer.Current.Register<Ivi.Dortabex.V2016.IDortabex2016IviAdapter, Ivi.Dortabex.V2016.Dortabex2016IviAdapter>().AsSingleton();
+            TinyIoCContainer.Current.Register(typeof(Ivi.Polaris.IIviSynchronizer<>), typeof(Ivi.IviSynchronizer<>));
+            TinyIoCContainer.Current.Register<ILocalyticsBluetoothLogService, LocalyticsBluetoothLogService>();
+            TinyIoCContainer.Current.Register<IAddNewVehicleWizard, AddNewVehicleWizard>().AsSingleton();
+            TinyIoCContainer.Current.Register<OnRoadVehicleDisplayService>().AsSingleton();
+            TinyIoCContainer.Current.Register<OffRoadVehicleDisplayService>().AsSingleton();
+            TinyIoCContainer.Current.Register<IVehicleDisplayService>((c, _) => AppConfig.AppSku == AppSku.IND || AppConfig.AppSku == AppSku.SLG ? c.Resolve<OnRoadVehicleDisplayService>() : (IVehicleDisplayService)c.Resolve<OffRoadVehicleDisplayService>());
             TinyIoCContainer.Current.Register<Bluetooth.IProxyConnectionManager, Bluetooth.FakeConnectionManager>();
             TinyIoCContainer.Current.Register<DalleVik.Portable.IPublicWaypointService, DalleVik.Portable.PublicWaypointsService>();
             TinyIoCContainer.Current.Register<Services.RideCommandPlus.IRcpSubscriptionServiceClient, Services.RideCommandPlus.RcpSubscriptionServiceClient>();
@@ -286,7 +299,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<Services.IVehicleSettingsService, Services.VehicleSettingsService>();
             TinyIoCContainer.Current.Register<Services.IVehicleSpecsServiceClient, Services.VehicleSpecsServiceClient>();
             TinyIoCContainer.Current.Register<Services.IVehicleSpecsService, Services.VehicleSpecsService>();
-            TinyIoCContainer.Current.Register<PageModels.IViewModelFactory, PageModels.ViewModelFactory>();
+            TinyIoCContainer.Current.Register<PageModels.IViewModelFactory>((c, _) => new PageModels.ViewModelFactory(c.Resolve));
             TinyIoCContainer.Current.Register<Bluetooth.IWinchCommunicationController, Bluetooth.WinchCommunicationController>();
             TinyIoCContainer.Current.Register<Services.IYouthService, Services.YouthService>();
             TinyIoCContainer.Current.Register<IMultiSelectService, MultiSelectService>().AsSingleton();
