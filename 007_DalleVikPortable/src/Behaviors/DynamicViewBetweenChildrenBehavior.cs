@@ -55,7 +55,7 @@ namespace DalleVik.Portable.Behaviors
 
         private void Update(StackLayout layout)
         {
-            if (updating || ItemTemplate == null)
+            if (updating || ((Xamarin.Forms.Internals.IDataTemplate)ItemTemplate)?.LoadTemplate == null) // none, or an empty <DataTemplate />
                 return;
             updating = true;
             foreach (var separator in separators)
