@@ -50,7 +50,7 @@ namespace DalleVik.Tests.Droid
                 });
                 output.WriteLine("app start: " + ((await started.Task)?.GetBaseException().Message ?? "started"));
                 var container = TinyIoCContainer.Current;
-                for (int i = 0; i < 100 && !(Application.Current?.MainPage?.Navigation.ModalStack.Any() ?? false); i++)
+                for (int i = 0; i < 100 && !(Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().Any() ?? false); i++)
                     await Task.Delay(100);
 
                 var login = await container.Resolve<IOidcClient>().LoginAsync(rider);
