@@ -29,7 +29,8 @@ namespace Android.Content
         public virtual AssetManager Assets { get; } = new AssetManager();
         public virtual string PackageName => "com.dallevik.app";
         public virtual PM.PackageManager PackageManager { get; } = new PM.PackageManager();
-        public virtual Java.IO.File FilesDir => new Java.IO.File(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        // The app's files: DALLEVIK_DATA when set, as Xamarin.Essentials' AppDataDirectory and Akavache take it.
+        public virtual Java.IO.File FilesDir => new Java.IO.File(Environment.GetEnvironmentVariable("DALLEVIK_DATA") ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {

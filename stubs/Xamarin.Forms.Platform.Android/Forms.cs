@@ -33,6 +33,7 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo(activity);
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            DependencyService.Register<IDeserializer, Deserializer>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
             IsInitialized = true;
         }
@@ -44,6 +45,28 @@ namespace Xamarin.Forms
             public override Size PixelScreenSize => new Size(metrics.WidthPixels, metrics.HeightPixels);
             public override Size ScaledScreenSize => new Size(metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density);
             public override double ScalingFactor => metrics.Density;
+        }
+
+        /// <summary>Keeps Application.Properties in the app's isolated storage between starts.</summary>
+        sealed class Deserializer : IDeserializer
+        {
+            const string PropertyStore = "PropertyStore.forms";
+            static readonly System.Runtime.Serialization.DataContractSerializer serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(Dictionary<string, object>));
+
+            public async Task<IDictionary<string, object>> DeserializePropertiesAsync()
+            {
+                var store = Device.PlatformServices.GetUserStoreForApplication();
+                if (!await store.GetFileExistsAsync(PropertyStore))
+                    return null;
+                using var stream = await store.OpenFileAsync(PropertyStore, FileMode.Open, FileAccess.Read);
+                return (IDictionary<string, object>)serializer.ReadObject(stream);
+            }
+
+            public async Task SerializePropertiesAsync(IDictionary<string, object> properties)
+            {
+                using var stream = await Device.PlatformServices.GetUserStoreForApplication().OpenFileAsync(PropertyStore, FileMode.Create, FileAccess.Write);
+                serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+            }
         }
 
         sealed class ResourcesProvider : ISystemResourcesProvider
