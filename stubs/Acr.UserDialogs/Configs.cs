@@ -58,6 +58,29 @@ namespace Acr.UserDialogs
         }
     }
 
+    public enum InputType { Default, Password }
+
+    public class PromptConfig
+    {
+        public string Title { get; set; }
+        public string Message { get; set; }
+        public InputType InputType { get; set; }
+    }
+
+    public class LoginResult
+    {
+        public LoginResult(bool ok, string loginText, string password)
+        {
+            Ok = ok;
+            LoginText = loginText;
+            Password = password;
+        }
+
+        public bool Ok { get; }
+        public string LoginText { get; }
+        public string Password { get; }
+    }
+
     public class PromptResult
     {
         public PromptResult(bool ok, string text)

@@ -24,6 +24,8 @@ namespace Acr.UserDialogs
         IDisposable ActionSheet(ActionSheetConfig config);
         Task<string> ActionSheetAsync(string title, string cancel, string destructive, params string[] buttons);
         Task<PromptResult> PromptAsync(string message, string text = null);
+        Task<PromptResult> PromptAsync(PromptConfig config, CancellationToken? cancelToken = null);
+        Task<LoginResult> LoginAsync(string title = null, string message = null, CancellationToken? cancelToken = null);
         IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, object maskType = null);
         void ShowLoading(string title = null);
         void HideLoading();
@@ -130,6 +132,18 @@ namespace Acr.UserDialogs
         {
             Write("PROMPT", $"{message} -> Ok \"{text}\"");
             return Task.FromResult(new PromptResult(true, text ?? string.Empty));
+        }
+
+        public Task<PromptResult> PromptAsync(PromptConfig config, CancellationToken? cancelToken = null)
+        {
+            Write("PROMPT", $"{config.Title}: {config.Message} ({config.InputType}) -> Cancel");
+            return Task.FromResult(new PromptResult(false, string.Empty));
+        }
+
+        public Task<LoginResult> LoginAsync(string title = null, string message = null, CancellationToken? cancelToken = null)
+        {
+            Write("LOGIN", $"{title}: {message} -> Cancel");
+            return Task.FromResult(new LoginResult(false, string.Empty, string.Empty));
         }
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, object maskType = null)

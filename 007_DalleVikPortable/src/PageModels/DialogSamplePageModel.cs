@@ -19,6 +19,8 @@ namespace DalleVik.Portable.PageModels
         public CommandEx Alert => new CommandEx(() => dialogs.AlertAsync("Alert", "Alert", "OK"));
         public CommandEx Confirm => new CommandEx(async () => Result((await dialogs.ConfirmAsync("Confirm?", "Confirm", "Yes", "No")).ToString()));
         public CommandEx GetPhoto => new CommandEx(async () => Result(await dialogs.PickOrTakePhotoAsync("DialogSample.jpg", this)));
+        public CommandEx Login => new CommandEx(async () => { var r = await dialogs.LoginAsync("Login", "User name and password"); Result(r.Ok ? r.LoginText : "Cancelled"); });
+        public CommandEx PromptSecure => new CommandEx(async () => { var r = await dialogs.PromptAsync(new PromptConfig { Title = "PromptSecure", Message = "Password", InputType = InputType.Password }); Result(r.Ok ? new string('*', r.Text.Length) : "Cancelled"); });
         public CommandEx Prompt => new CommandEx(async () => { var r = await dialogs.PromptAsync("Prompt"); Result(r.Ok ? r.Text : "Cancelled"); });
         public CommandEx Toast => new CommandEx(() => Result("Toast"));
         public CommandEx Loading => new CommandEx(() => ShowLoading(true));
