@@ -8,6 +8,7 @@ using Akavache;
 using Android.OS;
 using DalleVik.Droid;
 using DalleVik.Portable;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Pages;
@@ -81,6 +82,12 @@ namespace DalleVik.Tests.Droid
                 Assert.Equal(new[] { typeof(MapPage), typeof(RecordingsPage), typeof(VehicleReadPage), typeof(MoreTabPage) }, Roots());
                 static bool Shown(Element e) => e == Application.Current || e != null && Shown(e.Parent);
                 lock (bound) Assert.Empty(bound.Where(b => Shown(b.Target)).Select(b => b.Failure));
+
+                // A message naming a tab (as the rides card and the unfinished-ride notification send) shows that tab.
+                PageNavigationHelper.NavigateToRidesTab(container.Resolve<IEventHub>(), RidesTabs.RideRecordings);
+                for (int i = 0; i < 50 && !(((NavigationPage)tabs.CurrentPage).RootPage is RecordingsPage); i++)
+                    await Task.Delay(100);
+                Assert.IsType<RecordingsPage>(((NavigationPage)tabs.CurrentPage).RootPage);
             }
             finally
             {

@@ -143,6 +143,8 @@ namespace DalleVik.Portable.PageModels
                 {
                     this.ActiveTab = this.tabRides;
                 });
+
+            AppIoC.Resolve<Common.Events.IEventHub>().SubscribeOnUiThread<NavigateToTabMessage>(msg => this.SetActiveTab(msg.TabType));
         }
 
         /// <summary>
