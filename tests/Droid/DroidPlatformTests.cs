@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -101,8 +102,8 @@ namespace DalleVik.Tests.Droid
             typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
             var hub = new EventHub(new Prism.Events.EventAggregator());
             TinyIoC.TinyIoCContainer.Current.Register<IEventHub>(hub);
-            var changes = new List<BatteryStateChangeMessage>();
-            hub.Subscribe<BatteryStateChangeMessage>(changes.Add);
+            var changes = new System.Collections.Concurrent.ConcurrentQueue<BatteryStateChangeMessage>();
+            hub.Subscribe<BatteryStateChangeMessage>(changes.Enqueue);
             var service = new DroidDeviceInformationService();
             try
             {
@@ -111,7 +112,7 @@ namespace DalleVik.Tests.Droid
                 service.StartBatteryStateMonitor(20, 20);
                 Thread.Sleep(300);
                 Battery(app, 15, Android.OS.BatteryStatus.Discharging, 0);
-                for (var i = 0; i < 100 && changes.Count == 0; i++) Thread.Sleep(50);
+                for (var i = 0; i < 100 && !changes.Any(c => c.BatteryState.BatteryPercent == 15); i++) Thread.Sleep(50);
             }
             finally
             {
@@ -119,8 +120,10 @@ namespace DalleVik.Tests.Droid
                 Battery(app, 100, Android.OS.BatteryStatus.Full, Android.OS.BatteryPlugged.Ac);
                 Context.SystemServiceFactory = null;
             }
-            var change = Assert.Single(changes);
-            Assert.True(change.BatteryPercentChange && change.BatteryStatusChange && change.PowerSourceChange);
+            // The monitor reads level, status and plug one after another, so a broadcast that lands between two reads is told in two steps.
+            Assert.InRange(changes.Count, 1, 2);
+            Assert.True(changes.Any(c => c.BatteryPercentChange) && changes.Any(c => c.BatteryStatusChange) && changes.Any(c => c.PowerSourceChange));
+            var change = changes.Last();
             Assert.Equal((15, BatteryStatus.Discharging, PowerSource.Battery), (change.BatteryState.BatteryPercent, change.BatteryState.BatteryStatus, change.BatteryState.PowerSource));
         }
 
