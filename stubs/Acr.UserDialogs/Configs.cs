@@ -69,16 +69,14 @@ namespace Acr.UserDialogs
 
     public class LoginResult
     {
-        public LoginResult(bool ok, string loginText, string password)
+        public LoginResult(bool ok, string loginText)
         {
             Ok = ok;
             LoginText = loginText;
-            Password = password;
         }
 
         public bool Ok { get; }
         public string LoginText { get; }
-        public string Password { get; }
     }
 
     public class PromptResult

@@ -143,7 +143,7 @@ namespace Acr.UserDialogs
         public Task<LoginResult> LoginAsync(string title = null, string message = null, CancellationToken? cancelToken = null)
         {
             Write("LOGIN", $"{title}: {message} -> Cancel");
-            return Task.FromResult(new LoginResult(false, string.Empty, string.Empty));
+            return Task.FromResult(new LoginResult(false, string.Empty));
         }
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, object maskType = null)

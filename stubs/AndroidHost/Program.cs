@@ -71,6 +71,7 @@ namespace AndroidHost
                 Context.TelephonyService => new TelephonyManager(),
                 Context.InputMethodService => new InputMethodManager(),
                 Context.LocationService => new Android.Locations.LocationManager(),
+                Context.WindowService => new Android.Views.WindowManager(),
                 _ => null,
             };
             Context.ActivityStarter = (_, intent) =>

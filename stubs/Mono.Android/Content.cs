@@ -36,7 +36,7 @@ namespace Android.Content
         {
             lock (systemServices)
             {
-                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name) ?? (name == WindowService ? new Android.Views.WindowManager() : null)) != null)
+                if (!systemServices.TryGetValue(name, out var service) && (service = SystemServiceFactory?.Invoke(name)) != null)
                     systemServices[name] = service;
                 return service;
             }

@@ -295,7 +295,7 @@ namespace Android.Views
         }
     }
 
-    sealed class WindowManager : Java.Lang.Object, IWindowManager
+    public sealed class WindowManager : Java.Lang.Object, IWindowManager
     {
         public Display DefaultDisplay { get; } = new Display();
     }
