@@ -15,7 +15,7 @@ using FApplication = Xamarin.Forms.Application;
 
 namespace AndroidHost
 {
-    public static class Program
+    public static partial class Program
     {
         static readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
         static readonly Dictionary<IServiceConnection, (Service Service, Intent Intent)> bindings = new Dictionary<IServiceConnection, (Service, Intent)>();
@@ -29,6 +29,8 @@ namespace AndroidHost
         {
             var u = Array.IndexOf(args, "--user");
             if (u >= 0 && u + 1 < args.Length) Environment.SetEnvironmentVariable("ANDROIDHOST_USER", args[u + 1]);
+            var l = Array.IndexOf(args, "--link");
+            if (l >= 0 && l + 1 < args.Length) Environment.SetEnvironmentVariable("ANDROIDHOST_LINK", args[l + 1]);
             var i = Array.IndexOf(args, "--seconds");
             var seconds = i >= 0 && i + 1 < args.Length ? double.Parse(args[i + 1]) : double.TryParse(Environment.GetEnvironmentVariable("ANDROIDHOST_SECONDS"), out var s) ? s : 0;
             System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener(true)); // Android's log: Xamarin.Forms' warnings go to stderr
@@ -140,6 +142,12 @@ namespace AndroidHost
             if (page?.BindingContext?.GetType().GetProperty(name)?.GetValue(page.BindingContext) is System.Windows.Input.ICommand command) command.Execute(null);
             else Console.WriteLine($"[input] the page shown has no command {name}");
         }
+
+        /// <summary>A `map …` line (tap, longtap, select) on the map of the page shown; MapInput.cs gives it.</summary>
+        static partial void Map(string[] words, Page page);
+
+        /// <summary>What `show` lists of the map on the page shown (its annotations); MapInput.cs gives it.</summary>
+        static partial void ShowMap(Page page, List<string> lines);
 
         /// <summary>Prints the page shown each time it changes.</summary>
         static void Watch()
