@@ -59,6 +59,12 @@ namespace DalleVik.Portable
         public static string ElevationApiBaseUrl => Settings.ElevationApiBaseUrl;
         public static string RideCommandPlusSubscriptionApiBaseUrl => Settings.RideCommandPlusSubscriptionApiBaseUrl;
         public static string EtcApiBaseUrl => Settings.EtcApiBaseUrl;
+        public static string FactualApiBaseUrl => Settings.FactualApiBaseUrl;
+        public static string YelpApiBaseUrl => Settings.YelpApiBaseUrl;
+        public static string MapboxApiBaseUrl => Settings.MapboxApiBaseUrl;
+        public static string AerisApiBaseUrl => Settings.AerisApiBaseUrl;
+        public static string NtpHost => Settings.NtpHost;
+        public static int NtpPort => Settings.NtpPort;
         public static string EulaBaseUrl => Settings.EulaBaseUrl;
         public static string EulaController => Settings.EulaController;
         public static string EulaAccessToken => Settings.EulaAccessToken;

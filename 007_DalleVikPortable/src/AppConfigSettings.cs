@@ -94,6 +94,22 @@ namespace DalleVik.Portable
 
         public string RideCommandPlusSubscriptionApiBaseUrl { get; set; }
 
+        /// <summary>
+        /// The outside servers the app calls by host: points of interest (Factual, Yelp), Mapbox (geocoding and map
+        /// styles), the Aeris weather API, and the network time server (host and UDP port).
+        /// </summary>
+        public string FactualApiBaseUrl { get; set; }
+
+        public string YelpApiBaseUrl { get; set; }
+
+        public string MapboxApiBaseUrl { get; set; }
+
+        public string AerisApiBaseUrl { get; set; }
+
+        public string NtpHost { get; set; }
+
+        public int NtpPort { get; set; }
+
         public string DefaultMapVersion { get; set; }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace DalleVik.Portable
 	/// </summary>
 	public class YelpServiceClient : Splat.IEnableLogger
 	{
-		public const string YelpApiBase = "https://api.yelp.com";
+		public static string YelpApiBase => AppConfig.YelpApiBaseUrl;
 		private const string YelpSearchPath = "/v2/search/";
 		private const string YelpBusinessPath = "/v2/business/";
 

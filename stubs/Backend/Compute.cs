@@ -30,6 +30,10 @@ static class Compute
         ("PUT", "trail/notification/*/notification/*", false, r => Db.Find("trail/notification", r.Segs[1]) is Doc d
             ? Ok(Db.Put(d.Coll, d.Id, new JsonObject { ["notificationStatus"] = r.Segs[3] }, r.User, true).Body) : Results.NotFound()),
         ("GET", "trail/place", true, Places), ("GET", "trail/place/standard", true, Places), ("GET", "search/place", true, Places),
+        ("GET", "factual/t/places", true, Backend.Places.Factual), ("GET", "yelp/v2/search", true, Backend.Places.Yelp),
+        ("GET", "mapbox/geocoding/v5/mapbox.places/*", true, Backend.Places.Geocode),
+        ("GET", "aeris/observations/*", true, Weather.Latest), ("GET", "aeris/observations/archive/*", true, Weather.Archive),
+        ("GET", "aeris/observations/summary/*", true, Weather.Summary),
         ("POST", "trail/v2/waypoints/public", true, r => Ok(Json.Array(Db.In("trail/v2/waypoints").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("POST", "trail/geofeatures/ride-condition/multiple", true,
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
@@ -189,7 +193,7 @@ static class Compute
     }
 
     /// <summary>A document's position: a GeoJSON point geometry, or latitude/longitude fields.</summary>
-    static (double, double)? Point(JsonObject o)
+    internal static (double, double)? Point(JsonObject o)
     {
         if (Json.Get(o, "geometry") is JsonObject g && Json.Get(g, "coordinates") is JsonArray c && c.Count >= 2 && c[0] is JsonValue)
         {
@@ -200,7 +204,7 @@ static class Compute
         return lat != null && lon != null ? (lat.Value, lon.Value) : null;
     }
 
-    static double Meters(double lat1, double lon1, double lat2, double lon2)
+    internal static double Meters(double lat1, double lon1, double lat2, double lon2)
     {
         double R(double d) => d * Math.PI / 180;
         var h = Math.Pow(Math.Sin(R(lat2 - lat1) / 2), 2) + Math.Cos(R(lat1)) * Math.Cos(R(lat2)) * Math.Pow(Math.Sin(R(lon2 - lon1) / 2), 2);

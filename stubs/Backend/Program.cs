@@ -35,7 +35,7 @@ static class Program
     internal static Broker Mqtt;
 
     static readonly string[] Prefixes = { "trail", "search", "maint", "connectedvehicle", "messaging", "remoteoperations", "roles",
-        "fcs", "routing", "elevation", "rcpsubscription", "etc", "eula" };
+        "fcs", "routing", "elevation", "rcpsubscription", "etc", "eula", "factual", "yelp", "mapbox", "aeris" };
 
     /// <summary>The paths that differ from the default (a private collection); the first match wins.</summary>
     static readonly Shape[] Shapes =
@@ -87,6 +87,7 @@ static class Program
         var app = builder.Build();
         Mqtt = new Broker(app.Configuration.GetValue("Mqtt:Port", 1883));
         await Mqtt.StartAsync();
+        _ = Ntp.Serve(app.Configuration.GetValue("Ntp:Port", 1123));
         Oidc.Map(app);
         app.Map("/{prefix}/{**path}", Handle);
         await app.RunAsync();

@@ -200,7 +200,7 @@ namespace DalleVik.Portable.PageModels
             if (navEventArgs.Forward)
             {
                 
-                var uri = new Uri("http://api.yelp.com");
+                var uri = new Uri(AppConfig.YelpApiBaseUrl);
                 // Only the host name is probed, and the probe is allowed three seconds. An
                 // unreachable host stops before any dealers are built.
                 var reachable = await this.network.IsReachable(uri.DnsSafeHost, TimeSpan.FromSeconds(3));

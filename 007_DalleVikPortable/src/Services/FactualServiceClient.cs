@@ -259,7 +259,7 @@ namespace DalleVik.Portable.Services
 
             HttpResponseMessage response;
 
-            var url = "https://api.v3.factual.com/t/places" +
+            var url = AppConfig.FactualApiBaseUrl + "t/places" +
                       "?q=" + 
                       "&geo={\"$rect\":[" + south + ","+ west + "," + north + "," + east + "]}" + 
                       filter + 

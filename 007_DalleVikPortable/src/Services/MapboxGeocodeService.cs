@@ -18,7 +18,7 @@ namespace DalleVik.Portable.Services
     /// </summary>
     public class MapboxGeocodeService : IGeocodeService
     {
-        private const string MapboxBaseUrl = "https://api.mapbox.com/geocoding/v5/mapbox.places/";
+        private static string MapboxBaseUrl => AppConfig.MapboxApiBaseUrl + "geocoding/v5/mapbox.places/";
 
         private readonly string mapBoxClientKey;
         private HttpClient httpClient;

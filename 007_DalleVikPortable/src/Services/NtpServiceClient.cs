@@ -34,7 +34,7 @@ namespace DalleVik.Portable.Services
 			var data = new byte[48];
 			data[0] = 0x1B;
 
-			var networkEndpoint = new IPEndPoint(Dns.GetHostEntry("pool.ntp.org").AddressList[0], 123);
+			var networkEndpoint = new IPEndPoint(Dns.GetHostEntry(AppConfig.NtpHost).AddressList[0], AppConfig.NtpPort);
 
 			using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
 			using (var ct = new CancellationTokenSource(timeout))

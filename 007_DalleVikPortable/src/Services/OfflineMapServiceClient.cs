@@ -13,7 +13,7 @@ namespace DalleVik.Portable.Services
 		private static string accessToken = "YOUR_MAPBOX_ACCESS_TOKEN";
 		private static string owner = "example-map-owner";
 
-		private static string baseUrl = "https://api.mapbox.com/";
+		private static string baseUrl => AppConfig.MapboxApiBaseUrl;
 
 		public OfflineMapServiceClient(HttpClient httpClient, IAuthStateService authStateService) : base(httpClient, authStateService)
 		{ }

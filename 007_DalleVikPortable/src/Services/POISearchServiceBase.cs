@@ -46,7 +46,7 @@ namespace DalleVik.Portable.Services
                 throw new UserReadyException(GlobalAlert.PointOfInterestSearchTooLarge);
 
             //Check if we can reach the online endpoint
-            var uri = new uri("http://factual.com");
+            var uri = new uri(AppConfig.FactualApiBaseUrl);
             // Only the host's reachability is checked, with a 3 second limit. A reachable host can
             // still fail the actual search, and that failure is not turned into an offline
             // fallback.

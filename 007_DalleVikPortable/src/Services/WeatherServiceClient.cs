@@ -10,7 +10,7 @@ namespace DalleVik.Portable.Services
     /// <summary>The trail system drawer's weather: current observation, the last day's rainfall and the snow depth, from the Aeris API.</summary>
     public class WeatherServiceClient
     {
-        const string BaseUrl = "https://api.aerisapi.com/";
+        static string BaseUrl => AppConfig.AerisApiBaseUrl;
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         public async Task<Tuple<AerisApiObservationsDto, AerisApiRainFallDto, AerisApiSnowDepthDto>> Get(double latitude, double longitude)
