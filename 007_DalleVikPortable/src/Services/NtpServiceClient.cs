@@ -45,7 +45,9 @@ namespace DalleVik.Portable.Services
 				var connectArgs = new SocketAsyncEventArgs { RemoteEndPoint = networkEndpoint };
 				connectArgs.SetBuffer(data, 0, data.Length);
 				connectArgs.Completed += ConnectArgs_Completed;
-				socket.SendToAsync(connectArgs);
+				// A send that completes at once raises no Completed event, so the reply is then awaited here.
+				if (!socket.SendToAsync(connectArgs))
+					_ = Task.Run(() => ConnectArgs_Completed(socket, connectArgs));
 
 				var result = await resultCompletionSource.Task;
 				return result;
@@ -70,10 +72,10 @@ namespace DalleVik.Portable.Services
 		{
 			try
 			{
-				if (e.ConnectSocket != null)
+				if (sender is Socket socket)
 				{
 					byte[] receivedBytes = new byte[48];
-					e.ConnectSocket.Receive(receivedBytes);
+					socket.Receive(receivedBytes);
 
 					resultCompletionSource.TrySetResult(ParseNetworkTime(receivedBytes));
 				}
