@@ -187,10 +187,12 @@ static class Compute
     {
         double? Q(string k) => double.TryParse(r.Q(k), NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : null;
         var (lat, lon, radius) = (Q("latitude"), Q("longitude"), Q("metersRadius") ?? double.MaxValue);
-        var found = Db.In("trail/place").Where(d => !d.Deleted && (lat == null || lon == null
-            || (Point(d.Body) is (double y, double x) && Meters(lat.Value, lon.Value, y, x) <= radius)));
-        return Ok(new JsonObject { ["type"] = "FeatureCollection", ["features"] = Json.Array(found.Select(d => d.Body)) });
+        return Ok(new JsonObject { ["type"] = "FeatureCollection", ["features"] = Json.Array(StoredPlaces(lat, lon, radius).Select(d => d.Body)) });
     }
+
+    /// <summary>The places stored (trail/place) within the radius of a position, or all of them where no position is given.</summary>
+    internal static IEnumerable<Doc> StoredPlaces(double? lat, double? lon, double radius) => Db.In("trail/place").Where(d => !d.Deleted && (lat == null || lon == null
+        || (Point(d.Body) is (double y, double x) && Meters(lat.Value, lon.Value, y, x) <= radius)));
 
     /// <summary>A document's position: a GeoJSON point geometry, or latitude/longitude fields.</summary>
     internal static (double, double)? Point(JsonObject o)

@@ -29,11 +29,15 @@ static class Places
         return Categories.Where(c => own.Contains(c.Category, StringComparer.OrdinalIgnoreCase));
     }
 
-    /// <summary>The stored places inside the box between two corners (given in any order).</summary>
-    static IEnumerable<(Doc Doc, double Lat, double Lon)> InBox(double lat1, double lon1, double lat2, double lon2) =>
-        Db.In("trail/place").Where(d => !d.Deleted).Select(d => (Doc: d, At: Compute.Point(d.Body)))
-            .Where(x => x.At is (double y, double x2) && y >= Math.Min(lat1, lat2) && y <= Math.Max(lat1, lat2) && x2 >= Math.Min(lon1, lon2) && x2 <= Math.Max(lon1, lon2))
-            .Select(x => (x.Doc, x.At.Value.Item1, x.At.Value.Item2));
+    /// <summary>The stored places inside the box between two corners (given in any order): those within the radius of its
+    /// middle that reaches its corners, and inside its edges.</summary>
+    static IEnumerable<(Doc Doc, double Lat, double Lon)> InBox(double lat1, double lon1, double lat2, double lon2)
+    {
+        var (midLat, midLon) = ((lat1 + lat2) / 2, (lon1 + lon2) / 2);
+        return Compute.StoredPlaces(midLat, midLon, Math.Max(Compute.Meters(midLat, midLon, lat1, lon1), Compute.Meters(midLat, midLon, lat2, lon1))).Select(d => (Doc: d, At: Compute.Point(d.Body).Value))
+            .Where(x => x.At.Item1 >= Math.Min(lat1, lat2) && x.At.Item1 <= Math.Max(lat1, lat2) && x.At.Item2 >= Math.Min(lon1, lon2) && x.At.Item2 <= Math.Max(lon1, lon2))
+            .Select(x => (x.Doc, x.At.Item1, x.At.Item2));
+    }
 
     static double[] Numbers(string text) => (text ?? "").Split(',', '|')
         .Select(t => double.TryParse(t, NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : double.NaN).ToArray();
@@ -113,7 +117,7 @@ static class Places
     internal static IResult Geocode(Req r)
     {
         var text = Uri.UnescapeDataString(r.Segs[^1][..^".json".Length]);
-        var features = Db.In("trail/place").Where(d => !d.Deleted && text.Trim().Length > 0 && Json.Str(Props(d), "name")?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true
+        var features = Compute.StoredPlaces(null, null, 0).Where(d => text.Trim().Length > 0 && Json.Str(Props(d), "name")?.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) == true
             && Compute.Point(d.Body) != null).Select(d =>
         {
             var (lat, lon) = Compute.Point(d.Body).Value;
@@ -123,7 +127,7 @@ static class Places
             return (JsonNode)new JsonObject
             {
                 ["id"] = "poi." + d.Id, ["type"] = "Feature", ["place_type"] = new JsonArray("poi"), ["text"] = name,
-                ["place_name"] = string.Join(", ", new[] { name, Address(d, "street") }.Concat(context.Select(c => Json.Str(c as JsonObject, "text"))).Where(s => s != null)),
+                ["place_name"] = string.Join(", ", new[] { name, Address(d, "street"), Address(d, "city"), Address(d, "state"), Address(d, "postalCode"), Address(d, "country") }.Where(s => s != null)),
                 ["center"] = new JsonArray(lon, lat), ["geometry"] = new JsonObject { ["type"] = "Point", ["coordinates"] = new JsonArray(lon, lat) },
                 ["context"] = new JsonArray(context),
             };
