@@ -33,7 +33,7 @@ public class BackendVehiclesJobTests
     {
         int port = FreePort();
         var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}" } });
+        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}", $"--Ntp:Port={FreePort()}" } });
         var root = $"http://127.0.0.1:{port}";
         using var http = new HttpClient();
         for (int i = 0; !run.IsCompleted; i++)
