@@ -341,7 +341,10 @@ namespace Android.Bluetooth
     public enum ProfileState { Disconnected = 0, Connecting = 1, Connected = 2, Disconnecting = 3 }
     public enum Bond { None = 10, Bonding = 11, Bonded = 12 }
 
-    /// <summary>This machine has no Bluetooth radio: the adapter is off and finds nothing.</summary>
+    /// <summary>
+    /// This machine has no Bluetooth radio: the adapter is off and finds nothing, unless the host is told of a Link
+    /// (ANDROIDHOST_LINK names a file): then it is on, with that Link paired.
+    /// </summary>
     [Register("android/bluetooth/BluetoothAdapter", DoNotGenerateAcw = true)]
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
@@ -350,42 +353,102 @@ namespace Android.Bluetooth
             ExtraState = "android.bluetooth.adapter.extra.STATE", ExtraPreviousState = "android.bluetooth.adapter.extra.PREVIOUS_STATE";
         BluetoothAdapter() { }
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
-        public bool IsEnabled => false;
-        public State State => State.Off;
+        public bool IsEnabled => BluetoothDevice.LinkFile != null;
+        public State State => IsEnabled ? State.On : State.Off;
         public string Name => Environment.MachineName;
-        public ICollection<BluetoothDevice> BondedDevices => new List<BluetoothDevice>();
+        public ICollection<BluetoothDevice> BondedDevices => IsEnabled ? new List<BluetoothDevice> { new BluetoothDevice(BluetoothDevice.LinkAddress) } : new List<BluetoothDevice>();
         public bool CancelDiscovery() => true;
-        public bool Enable() => false;
+        public bool Enable() => IsEnabled;
         public bool Disable() => true;
         public ProfileState GetProfileConnectionState(ProfileType profile) => ProfileState.Disconnected;
         public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address);
     }
 
+    /// <summary>A device at an address; the paired Link (named as the app looks for it) when the host was told of one.</summary>
     [Register("android/bluetooth/BluetoothDevice", DoNotGenerateAcw = true)]
     public sealed class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND", ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED",
             ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED", ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED",
             ExtraDevice = "android.bluetooth.device.extra.DEVICE", ExtraBondState = "android.bluetooth.device.extra.BOND_STATE", ExtraName = "android.bluetooth.device.extra.NAME";
+        internal const string LinkAddress = "00:11:22:33:44:55";
+        internal static string LinkFile => Environment.GetEnvironmentVariable("ANDROIDHOST_LINK");
         internal BluetoothDevice(string address) { Address = address; }
         public string Address { get; }
-        public string Name => null;
+        internal bool IsLink => LinkFile != null && Address == LinkAddress;
+        public string Name => IsLink ? "AlbeTia Link" : null;
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
         public BluetoothSocket CreateRfcommSocket(int channel) => new BluetoothSocket(this);
         public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
     }
 
+    /// <summary>
+    /// A serial link: only the Link connects. It sends its file's bytes, then sends them again every second as a Link
+    /// repeats its broadcast (the file is read each time); what the app writes to it is printed as "[link] wrote …".
+    /// </summary>
     [Register("android/bluetooth/BluetoothSocket", DoNotGenerateAcw = true)]
     public sealed class BluetoothSocket : Java.Lang.Object
     {
+        LinkStream link;
         internal BluetoothSocket(BluetoothDevice device) { RemoteDevice = device; }
         public BluetoothDevice RemoteDevice { get; }
-        public bool IsConnected => false;
-        public Stream InputStream => Stream.Null;
-        public Stream OutputStream => Stream.Null;
-        public void Connect() => throw new Java.IO.IOException("Bluetooth is not available: no radio on this machine");
+        public bool IsConnected => link != null && !link.Closed;
+        public Stream InputStream => link ?? Stream.Null;
+        public Stream OutputStream => link ?? Stream.Null;
+        public void Connect()
+        {
+            if (!RemoteDevice.IsLink)
+                throw new Java.IO.IOException("Bluetooth is not available: no radio on this machine");
+            link = new LinkStream(BluetoothDevice.LinkFile);
+        }
         public Task ConnectAsync() => Task.Run(Connect);
-        public void Close() { }
+        public void Close() => link?.Close();
+
+        sealed class LinkStream : Stream
+        {
+            readonly string file;
+            readonly System.Threading.ManualResetEventSlim closed = new System.Threading.ManualResetEventSlim();
+            byte[] pending = new byte[0];
+            int sent;
+            bool first = true;
+
+            public LinkStream(string file) { this.file = file; }
+            public bool Closed => closed.IsSet;
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                while (sent == pending.Length)
+                {
+                    if (!first && closed.Wait(1000) || Closed)
+                        throw new Java.IO.IOException("The socket is closed");
+                    first = false;
+                    try { pending = File.ReadAllBytes(file); }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { throw new Java.IO.IOException("The Link's file can't be read: " + e.Message); }
+                    sent = 0;
+                }
+                var n = Math.Min(count, pending.Length - sent);
+                Array.Copy(pending, sent, buffer, offset, n);
+                sent += n;
+                return n;
+            }
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                if (Closed)
+                    throw new Java.IO.IOException("The socket is closed");
+                Console.WriteLine("[link] wrote " + BitConverter.ToString(buffer, offset, count).Replace('-', ' '));
+            }
+
+            public override void Close() => closed.Set();
+            public override bool CanRead => true;
+            public override bool CanWrite => true;
+            public override bool CanSeek => false;
+            public override long Length => throw new NotSupportedException();
+            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
+            public override void Flush() { }
+            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
+            public override void SetLength(long value) => throw new NotSupportedException();
+        }
     }
 }
 
