@@ -17,7 +17,7 @@ namespace DalleVik.Portable.PageModels
         readonly ConfigurationRepository configurationRepository;
         readonly TroubleCodeService troubleCodeService;
         Vehicle vehicle;
-        List<LinkTroubleCode> troubleCodes = new List<LinkTroubleCode>();
+        List<TroubleCode> troubleCodes = new List<TroubleCode>();
         int troubleCodeCount;
 
         public VehicleReadPageModel(UserRepository userRepository, ConfigurationRepository configurationRepository, TroubleCodeService troubleCodeService)
@@ -58,7 +58,7 @@ namespace DalleVik.Portable.PageModels
         /// </summary>
         public bool ShowVehicleDetailsDisclaimerText => !string.IsNullOrEmpty(Vehicle?.Vin);
 
-        public List<LinkTroubleCode> TroubleCodes
+        public List<TroubleCode> TroubleCodes
         {
             get => troubleCodes;
             private set { troubleCodes = value; RaisePropertyChanged(); }
@@ -71,7 +71,7 @@ namespace DalleVik.Portable.PageModels
         }
 
         /// <summary>
-        /// Reads the link's trouble codes; with true (the codes are being shown) they count as seen.
+        /// Reads the link's trouble codes; with true (the codes are being shown) they are no longer active.
         /// </summary>
         public Command<bool> UpdateTroubleCodesCommand => new Command<bool>(markSeen =>
         {
