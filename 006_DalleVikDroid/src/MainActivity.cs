@@ -35,6 +35,7 @@ namespace DalleVik.Droid
 	public partial class MainActivity : FormsAppCompatActivity
 	{
 		readonly Dictionary<int, Action<int, Result, Intent>> resultCallbacks = new Dictionary<int, Action<int, Result, Intent>>();
+		readonly DroidRemoteNotificationExecutor notificationExecutor = new DroidRemoteNotificationExecutor();
 
 		public static MainActivity Activity { get; private set; }
 
@@ -59,6 +60,13 @@ namespace DalleVik.Droid
 			Forms.Init(this, savedInstanceState);
 			RegisterPlatformServices();
 			LoadApp();
+			notificationExecutor.HandleRemoteNotification(Intent, true);
+		}
+
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			notificationExecutor.HandleRemoteNotification(intent, false);
 		}
 
 		protected override void OnResume()

@@ -305,6 +305,9 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register<IMultiSelectService, MultiSelectService>().AsSingleton();
             TinyIoCContainer.Current.Register<Plugin.Fingerprint.Abstractions.IFingerprint>((c, p) => Plugin.Fingerprint.CrossFingerprint.Current);
 
+            AuthenticationStateMachine.Initialize(TinyIoCContainer.Current.Resolve<Storage.UserRepository>(), TinyIoCContainer.Current.Resolve<ILoginUIService>());
+            ModelBase.StaticUseMetricUnits = TinyIoCContainer.Current.Resolve<ConfigurationRepository>().Get().Result?.UseMetricUnits ?? false;
+
             // Anything logged while the main page is resolved uses the level in effect before the
             // next lines apply Configuration.LogLevel.
             Page mainPage = PageModelBase.ResolveToPage<MainDrawerPageModel>();

@@ -32,25 +32,11 @@ namespace DalleVik.Portable.Models
 
         static string _logFileSpec;
 
-		/// <summary>
-        /// Historical note:
-        /// Preferential change of units should be igloo-side setting. 
-        /// Probably shouldn't to let WinMo mobile settings control measurement units in a home secure perimeter wireless environment
-        /// But for simplicity of single source management, allow WinMO global regional use metric
-        /// </summary>
-		static bool _staticUseMetricUnits; 
-
-
         /// <summary>
         /// This is static so IGuiSettingsService SPanel can know about this, and can respond to categorized log events
         /// </summary>
         [JsonIgnore]
         public static string LogFileSpec { get { return _logFileSpec; } set { _logFileSpec = value; } }
-
-        /// <summary>
-        /// Kept apart from the instance UseMetricUnits. Setting one does not change the other.
-        /// </summary>
-        public static bool StaticUseMetricUnits { get { return _staticUseMetricUnits; } set { _staticUseMetricUnits = value; } }
 
         /// <summary>
         /// Fixed at Warn; there is no setter.
@@ -269,7 +255,7 @@ namespace DalleVik.Portable.Models
             get {
                 // A new Uri is built on each read. The query ends at "returnTo=", so the caller
                 // appends the return address.
-                return new Uri("https://" + AppConfig.Auth0DomainName + "/logout?returnTo=");
+                return AppConfig.Auth0Logout;
             }
         }
 

@@ -401,7 +401,7 @@ namespace DalleVik.Portable.PageModels
                     // Persisted first, then the static copy is updated, then the message is
                     // published, so subscribers reading StaticUseMetricUnits see the new value.
                     await this.configurationRepository.Upsert(config => config.UseMetricUnits = useMetric);
-                    Configuration.StaticUseMetricUnits = useMetric;
+                    ModelBase.StaticUseMetricUnits = useMetric;
                     this.Publish<UseMetricChangedMessage>(new UseMetricChangedMessage(useMetric));
                 }, null, "UpdateUseMetricUnitsCommand");
             }
@@ -555,9 +555,15 @@ namespace DalleVik.Portable.PageModels
                     await this.authenticationStateMachine.GenerateBearerAuthenticationHeader();
 
                 // issue a request to the logout URL to destroy any cached cookies on the device
-                // that auth0 has provided.  Don't care if it fails - we are going to log the user
-                // out anyway.
-                await client.GetAsync (config.Auth0Logout, HttpCompletionOption.ResponseHeadersRead);
+                // that auth0 has provided.
+                try
+                {
+                    await client.GetAsync (config.Auth0Logout, HttpCompletionOption.ResponseHeadersRead);
+                }
+                catch (Exception ex)
+                {
+                    this.Log().Warn(ex, "The sign-in service's logout request failed.");
+                }
             }
         }
     }

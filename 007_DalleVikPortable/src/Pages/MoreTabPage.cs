@@ -116,7 +116,7 @@ namespace DalleVik.Portable.Pages
             // value does not fire UpdateUseMetricUnitsCommand.
             pageModel.OnNavigatedToStatus.ContinueWith((_) =>
             {
-                unitsSwitch.IsToggled = Configuration.StaticUseMetricUnits;
+                unitsSwitch.IsToggled = ModelBase.StaticUseMetricUnits;
                 // Every OnAppearing builds a new switch, so each handler is attached to its own
                 // switch only; a handler never runs twice for one toggle.
                 unitsSwitch.Toggled += (sender, e) =>

@@ -31,7 +31,7 @@ namespace DalleVik.Portable.Pages
 				if (map != null && map.Status == OfflineMapDownloadStatus.AvailableForDownload)
 				{
 					map.Status = OfflineMapDownloadStatus.Selected;
-					this.pageModel.DoneCommand.Execute(null);
+					this.pageModel.DoneCommand.Execute(false);
 				}
 			};
 
