@@ -1,4 +1,4 @@
-// Stand-in for the app's servers: the OIDC sign-in service; it signs in whatever user name it is given, with no password check.
+// Stand-in for the app's servers: the OIDC sign-in service; it signs in whatever user name it is given, with no password check, and gives each user the roles its settings name ("Roles": { "user": [ "ROLE_…" ] }).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 
 namespace Backend;
 
@@ -18,6 +19,7 @@ static class Oidc
     sealed record Grant(string User, string Client, string RedirectUri, string Nonce, string Challenge, string Scope);
 
     static readonly RSA Key = RSA.Create(2048);
+    static IConfiguration settings;
     static readonly ConcurrentDictionary<string, Grant> Codes = new(), Refresh = new();
     const int Lifetime = 24 * 3600;
 
@@ -28,6 +30,7 @@ static class Oidc
 
     public static void Map(WebApplication app)
     {
+        settings = app.Configuration;
         app.MapGet("/oidc/.well-known/openid-configuration", (HttpContext h) =>
         {
             var a = Authority(h);
@@ -125,7 +128,7 @@ static class Oidc
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-    /// <summary>The identity claims of a user, with the rider id (stable per name) under both claim namespaces the app reads.</summary>
+    /// <summary>The identity claims of a user, with the rider id (stable per name) under both claim namespaces the app reads, and the roles that the settings' "Roles" section gives that user.</summary>
     static JsonObject Claims(HttpContext h, string user)
     {
         var rider = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(user))).ToString();
@@ -138,6 +141,11 @@ static class Oidc
         {
             o["email"] = user;
             o["email_verified"] = true;
+        }
+        var roles = settings?.GetSection("Roles:" + user).GetChildren().Select(r => (JsonNode)r.Value).ToArray() ?? Array.Empty<JsonNode>();
+        if (roles.Length > 0)
+        {
+            o["https://api.lantedor.com/roles"] = new JsonArray(roles);
         }
         return o;
     }

@@ -69,6 +69,7 @@ static class Program
         new("maint/api/v4/maintenance-schedules/*", Kind.Doc, true), new("maint/api/v4/maintenance-schedules/*/intervals/*", Kind.Doc, true),
         new("rcpsubscription/v1/subscriptions", Kind.Wrap, Wrap: "items"),
         new("etc/api/v1/wholegoods", Kind.One, true), new("etc/api/v1/errorcodes/**", Kind.Doc, true),
+        new("trail/log", Kind.Coll, true),
     };
 
     /// <summary>Query keys that steer a list rather than name a field to match.</summary>
@@ -88,6 +89,7 @@ static class Program
         Mqtt = new Broker(app.Configuration.GetValue("Mqtt:Port", 1883));
         await Mqtt.StartAsync();
         Oidc.Map(app);
+        Maps.Map(app);
         app.Map("/{prefix}/{**path}", Handle);
         await app.RunAsync();
     }
