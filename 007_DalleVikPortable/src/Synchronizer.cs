@@ -12,11 +12,13 @@ namespace DalleVik.Portable
         private readonly WaypointSynchronizer waypointSynchronizer;
         private readonly Sync.VehicleSynchronizer vehicleSynchronizer;
         private readonly Sync.RideSynchronizer rideSynchronizer;
+        private readonly Synchronizer2.ISynchronizer modelSynchronizer;
 
         private readonly AuthenticationStateMachine authenticationStateMachine;
 
-        public Synchronizer(WaypointSynchronizer waypointSynchronizer, Sync.VehicleSynchronizer vehicleSynchronizer, Sync.RideSynchronizer rideSynchronizer, AuthenticationStateMachine authenticationStateMachine)
+        public Synchronizer(WaypointSynchronizer waypointSynchronizer, Sync.VehicleSynchronizer vehicleSynchronizer, Sync.RideSynchronizer rideSynchronizer, AuthenticationStateMachine authenticationStateMachine, Synchronizer2.ISynchronizer modelSynchronizer)
         {
+            this.modelSynchronizer = modelSynchronizer;
             this.waypointSynchronizer = waypointSynchronizer;
             this.vehicleSynchronizer = vehicleSynchronizer;
             this.rideSynchronizer = rideSynchronizer;
@@ -27,7 +29,7 @@ namespace DalleVik.Portable
 
         /// <summary>
         /// Returns false if the user is not signed in, a run is already in progress, or any of the
-        /// three steps failed.
+        /// four steps failed.
         /// </summary>
         public async Task<bool> SynchronizeAll()
         {
@@ -71,6 +73,17 @@ namespace DalleVik.Portable
                 catch (Exception ex)
                 {
                     this.Log().ErrorException("Error in synchronization of rides", ex);
+                    returnValue = false;
+                }
+
+                // The later synchronizer fills the stores that the garage and the newer services read.
+                try
+                {
+                    await modelSynchronizer.Synchronize().ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    this.Log().ErrorException("Error in synchronization of the stored models", ex);
                     returnValue = false;
                 }
                 
