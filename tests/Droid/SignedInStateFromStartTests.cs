@@ -75,10 +75,12 @@ namespace DalleVik.Tests.Droid
                 return page;
             });
             File.WriteAllText(Path.Combine(Maps, "USMN.zip"), "Minnesota's pack");
+            await SignedOut(); // the app's store outlives an earlier start in this process
             Main = new Handler(Looper.MainLooper);
             if (Looper.MainLooper.Thread == null)
                 new System.Threading.Thread(Looper.Loop) { IsBackground = true }.Start();
             await Start();
+            await ((DalleVik.Portable.Storage.Repository<Vehicle>)App.IoCContainer.Resolve<IRepository<Vehicle>>()).Wipe(); // an earlier start's, in this process
             await SignIn();
         }
 
@@ -145,11 +147,13 @@ namespace DalleVik.Tests.Droid
 
         static System.Collections.Generic.KeyValuePair<string, string> KeyValuePair(string k, string v) => new(k, v);
 
-        public Task DisposeAsync()
+        static Task SignedOut() => new UserRepository(Akavache.BlobCache.LocalMachine, new ConfigurationRepository(Akavache.BlobCache.LocalMachine)).Delete();
+
+        public async Task DisposeAsync()
         {
             Environment.SetEnvironmentVariable("ANDROIDHOST_USER", null);
             (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = settings;
-            return Task.CompletedTask;
+            await SignedOut();
         }
     }
 
