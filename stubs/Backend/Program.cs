@@ -46,7 +46,6 @@ static class Program
         new("trail/community-policies/current", Kind.One, true, Alias: "trail/community-policies"),
         new("trail/model-health-specifications", Kind.One, true), new("trail/v3/vehicle-telemetry", Kind.One, true),
         new("trail/v1/vehicles/vin/*", Kind.Doc, true), new("trail/v1/servicebulletins/*", Kind.Doc, true), new("trail/v1/vehicles/*/warranty", Kind.Doc, true),
-        new("trail/notification", Kind.Wrap, Wrap: "notifications"),
         new("trail/geofeatures/ride-condition", Kind.Coll, true), new("trail/v2/waypoints", Kind.Coll, true),
         new("trail/v1/trailsystems", Kind.Coll, true), new("trail/group-ride/group", Kind.Coll, true), new("trail/rider_group", Kind.Coll, true),
         new("trail/community-items", Kind.Coll, true, Alias: "trail/my-community-items"),
