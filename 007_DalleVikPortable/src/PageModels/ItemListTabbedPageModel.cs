@@ -121,6 +121,11 @@ namespace DalleVik.Portable.PageModels
 
         public bool ShowDoneButton => this.isModalMode;
 
+        /// <summary>
+        /// The page model type of the list to show, when opened on one list (its tab is selected).
+        /// </summary>
+        public Type ShownList { get; private set; }
+
         public bool ShowLogo => !this.isModalMode;
 
         public CommandEx DoneCommand => new CommandEx(item =>
@@ -212,6 +217,13 @@ namespace DalleVik.Portable.PageModels
         /// </summary>
         public override Task OnNavigatingTo(object parameter)
         {
+            if (parameter is Type shownList)
+            {
+                this.ShownList = shownList;
+                this.RaisePropertyChanged(nameof(this.ShownList));
+                return base.OnNavigatingTo(null);
+            }
+
             if (parameter != null)
             {
                 this.isModalMode = true;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Threading.Tasks;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Parameters;
 using DalleVik.Portable.Storage;
@@ -12,12 +13,14 @@ namespace DalleVik.Portable.PageModels
     public class MaintenanceRecordEditPageModel : PageModelBase
     {
         readonly UserRepository userRepository;
+        readonly ISynchronizer synchronizer;
         Vehicle vehicle;
         MaintenanceRecord record;
 
-        public MaintenanceRecordEditPageModel(UserRepository userRepository)
+        public MaintenanceRecordEditPageModel(UserRepository userRepository, ISynchronizer synchronizer)
         {
             this.userRepository = userRepository;
+            this.synchronizer = synchronizer;
         }
 
         public string Title { get; set; } = "Add Record";
@@ -43,8 +46,10 @@ namespace DalleVik.Portable.PageModels
             edited.EngineTime = float.TryParse(EngineHours, NumberStyles.Float, CultureInfo.CurrentCulture, out float hours) ? Time.InHours(hours) : new Time();
             if (record == null)
                 vehicle.MaintenanceRecords.Add(edited);
-            await userRepository.UpsertVehicle(vehicle);
+            await userRepository.UpsertMaintenanceRecord(vehicle, edited);
+            this.Publish(new VehiclesChangedMesssage());
             await GoBack();
+            await synchronizer.SynchronizeAll();
         }, null, "DoneCommand");
 
         protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs)

@@ -63,11 +63,15 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx TrackedRideRecordStopCommand => new CommandEx(() => rideRecordingService.StopRecording(), null, "TrackedRideRecordStopCommand");
 
-        public CommandEx AddWaypointCommand => new CommandEx(() => this.Publish(new NavigateToMapItemDetailMessage(new NoDrawerViewModel())), "AddWaypointCommand");
+        public CommandEx AddWaypointCommand => new CommandEx(() =>
+        {
+            this.Publish(new NavigateToMapItemDetailMessage(new NoDrawerViewModel()));
+            this.Publish(new AddWaypointMessage());
+        }, "AddWaypointCommand");
 
-        public CommandEx ShowTrackedRideCommand => new CommandEx(() => NavigateTo<ItemListTabbedPageModel>(), "ShowTrackedRideCommand");
+        public CommandEx ShowTrackedRideCommand => new CommandEx(() => NavigateTo<ItemListTabbedPageModel>(typeof(RidesListPageModel)), "ShowTrackedRideCommand");
 
-        public CommandEx ShowWaypointListCommand => new CommandEx(() => NavigateTo<ItemListTabbedPageModel>(), "ShowWaypointListCommand");
+        public CommandEx ShowWaypointListCommand => new CommandEx(() => NavigateTo<ItemListTabbedPageModel>(typeof(WaypointsListPageModel)), "ShowWaypointListCommand");
 
         protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs) => LoadTotals();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
@@ -13,12 +14,14 @@ namespace DalleVik.Portable.PageModels
     {
         readonly UserRepository userRepository;
         readonly IVinService vinService;
+        readonly ISynchronizer synchronizer;
         bool isNew = true;
 
-        public VehicleEditPageModel(UserRepository userRepository, IVinService vinService)
+        public VehicleEditPageModel(UserRepository userRepository, IVinService vinService, ISynchronizer synchronizer)
         {
             this.userRepository = userRepository;
             this.vinService = vinService;
+            this.synchronizer = synchronizer;
         }
 
         public Vehicle Vehicle { get; private set; } = new Vehicle();
@@ -54,7 +57,9 @@ namespace DalleVik.Portable.PageModels
         public CommandEx SaveVehicleCommand => new CommandEx(async () =>
         {
             await userRepository.UpsertVehicle(Vehicle);
+            this.Publish(new VehiclesChangedMesssage());
             await GoBack();
+            await synchronizer.SynchronizeAll();
         }, null, "SaveVehicleCommand");
 
         public CommandEx DeleteVehicleCommand => new CommandEx(async () =>

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.BluetoothLink;
+using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Storage;
 using Xamarin.Forms;
@@ -16,15 +17,17 @@ namespace DalleVik.Portable.PageModels
         readonly UserRepository userRepository;
         readonly ConfigurationRepository configurationRepository;
         readonly TroubleCodeService troubleCodeService;
+        readonly ISynchronizer synchronizer;
         Vehicle vehicle;
         List<LinkTroubleCode> troubleCodes = new List<LinkTroubleCode>();
         int troubleCodeCount;
 
-        public VehicleReadPageModel(UserRepository userRepository, ConfigurationRepository configurationRepository, TroubleCodeService troubleCodeService)
+        public VehicleReadPageModel(UserRepository userRepository, ConfigurationRepository configurationRepository, TroubleCodeService troubleCodeService, ISynchronizer synchronizer)
         {
             this.userRepository = userRepository;
             this.configurationRepository = configurationRepository;
             this.troubleCodeService = troubleCodeService;
+            this.synchronizer = synchronizer;
             this.SubscribeOnMainThread<VehiclesChangedMesssage>(async _ => await Load());
             this.SubscribeOnMainThread<SelectedVehicleChangedMessage>(async _ => await Load());
         }
@@ -93,7 +96,7 @@ namespace DalleVik.Portable.PageModels
         public CommandEx ShowMaintenanceRecordCommand => new CommandEx(record => NavigateTo<MaintenanceRecordReadPageModel>(new object[] { Vehicle, record }), "ShowMaintenanceRecordCommand");
 
         /// <summary>
-        /// Soft-deletes the record on the vehicle; the next sync removes it on the server.
+        /// Soft-deletes the record on the vehicle, then syncs, which removes it on the server.
         /// </summary>
         public CommandEx DeleteMaintenanceRecordCommand => new CommandEx(async record =>
         {
@@ -101,7 +104,8 @@ namespace DalleVik.Portable.PageModels
                 return;
             maintenanceRecord.DeletionDate = System.DateTime.Now;
             await userRepository.UpsertVehicle(Vehicle);
-            await Load();
+            this.Publish(new VehiclesChangedMesssage());
+            await synchronizer.SynchronizeAll();
         }, null, "DeleteMaintenanceRecordCommand");
 
         protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs) => Load();

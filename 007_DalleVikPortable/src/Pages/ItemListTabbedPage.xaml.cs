@@ -1,3 +1,4 @@
+using System.Linq;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.PageModels;
 using Xamarin.Forms;
@@ -53,6 +54,12 @@ namespace DalleVik.Portable.Pages
             collectionListPage.Title = StringResources.CollectionsText;
             collectionListPage.IconImageSource = "IconTabsCollections.png";
             Children.Add(collectionListPage);
+
+            pageModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(pageModel.ShownList))
+                    CurrentPage = Children.FirstOrDefault(c => c.BindingContext?.GetType() == pageModel.ShownList) ?? CurrentPage;
+            };
         }
 
         /// <summary>

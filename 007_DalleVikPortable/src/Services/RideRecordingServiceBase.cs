@@ -100,6 +100,7 @@ namespace DalleVik.Portable.Services
         {
             if (IsRecording)
                 return;
+            await EnsureRecordingAvailable();
             var user = await userRepository.Get();
             var ride = new RideRecording
             {

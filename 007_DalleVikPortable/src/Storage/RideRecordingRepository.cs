@@ -31,7 +31,12 @@ namespace DalleVik.Portable.Storage
         public Task<RideRecording> GetModel(Guid id, bool summaryDataOnly = false) => Get(id.ToString(), true);
 
         public async Task<IEnumerable<RideRecording>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null)
-            => (await GetAll(true).ConfigureAwait(false)).Where(r => receivedAfter == null || r.LastModifiedDate > receivedAfter);
+        {
+            var rides = (await GetAll(true).ConfigureAwait(false)).Where(r => receivedAfter == null || r.LastModifiedDate > receivedAfter).ToList();
+            foreach (var ride in rides)
+                ride.PositionDetails = await GetPositionDetails(ride).ConfigureAwait(false);
+            return rides;
+        }
 
         public Task StoreModel(RideRecording model) => Upsert(model, false, true, true);
 

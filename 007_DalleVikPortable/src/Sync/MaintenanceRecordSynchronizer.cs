@@ -32,9 +32,9 @@ namespace DalleVik.Portable.Sync
 
 		public override async Task Synchronize()
 		{
-			var user = await this.userRepository.Get();
+			var user = await this.userRepository.Get(true);
 
-			foreach (var vehicle in user.Vehicles)
+			foreach (var vehicle in user.Vehicles.Where(v => !v.IsSoftDeleted))
 			{
 				// Must be set before base.Synchronize, since every override reads this field;
 				// vehicles are awaited one at a time, so the field never changes during a pass.
