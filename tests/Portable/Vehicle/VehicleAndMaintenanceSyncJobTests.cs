@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using DalleVik.Droid;
+using DalleVik.Portable;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
+using DalleVik.Portable.Sync;
+using Xunit;
+using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
+using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
+using AppConfig = DalleVik.Portable.AppConfig;
+
+namespace DalleVik.Tests.Portable.Vehicle
+{
+    /// <summary>What the rider saves about their vehicles reaches the drawer and the server at once; they point AppConfig's shared URLs at their backend, so they run with the backend tests.</summary>
+    [Collection("BackendVehiclesJobTests")]
+    public class VehicleAndMaintenanceSyncJobTests
+    {
+        sealed record Phone(UserRepository Users, ConfigurationRepository Configs, Synchronizer Sync, VehicleServiceClient Vehicles, MaintenanceRecordServiceClient Records);
+
+        /// <summary>Starts the backend, signs a new rider in and gives the app's stores and its synchroniser (as it runs at sign-in) for them; pages go back to nothing.</summary>
+        static async Task WithSignedInRider(Func<Phone, Task> job)
+        {
+            MainLoop();
+            TinyIoC.TinyIoCContainer.Current.Register(Fake<DalleVik.Portable.Pages.IRootNavigation>());
+            var root = await StartBackend();
+            var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
+            (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
+            try
+            {
+                var login = await new DroidOidcClient(new Localization()).LoginAsync(Guid.NewGuid() + "@example.com");
+                var store = Store(":memory:");
+                var configs = new ConfigurationRepository(store);
+                var users = new UserRepository(store, configs);
+                await users.Upsert(u => u.AccessToken = login.AccessToken);
+                var (vehicles, records) = (new VehicleServiceClient(users, null, null), new MaintenanceRecordServiceClient(users, null, null));
+                var sync = new Synchronizer(new WaypointSynchronizer(new WaypointRepository(store), new WaypointServiceClient(users, null, null)),
+                    new VehicleSynchronizer(users, vehicles, records), new RideSynchronizer(new RideRecordingRepository(store), new RideServiceClient(users, null, null)),
+                    new AuthenticationStateMachine(AuthenticationState.Authenticated));
+                await job(new Phone(users, configs, sync, vehicles, records));
+            }
+            finally
+            {
+                (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
+            }
+        }
+
+        /// <summary>Runs a tap on the main loop, where the app runs taps and the page models' message handlers.</summary>
+        static Task OnMain(Func<Task> tap)
+        {
+            var done = new TaskCompletionSource();
+            new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(async () =>
+            {
+                try { await tap(); done.SetResult(); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task;
+        }
+
+        /// <summary>Navigates to the page model with the parameter its callers pass.</summary>
+        static Task Open(PageModelBase model, object parameter) => (Task)typeof(PageModelBase).GetMethod("OnNavigatedTo", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(model, new object[] { new PageModelNavigationEventArgs(parameter, PageModelNavigationMode.Forward) });
+
+        [Fact]
+        public Task AVehicleAddedAndRenamedShowsItsNewNameInTheDrawerAndOnTheServer() => WithSignedInRider(async phone =>
+        {
+            var drawer = new VehiclesListPageModel(phone.Users, phone.Configs);
+            var add = new VehicleEditPageModel(phone.Users, null, phone.Sync);
+            (add.Vehicle.Name, add.Vehicle.Vin) = ("Trail sled", "1ABCD23EF4G567890");
+            await add.SaveVehicleCommand.ExecuteAsync();
+            Assert.Equal("Trail sled", Assert.Single(await phone.Vehicles.Get()).Name);
+
+            var edit = new VehicleEditPageModel(phone.Users, null, phone.Sync);
+            await Open(edit, (await phone.Users.Get()).Vehicles.Single());
+            edit.Vehicle.Name = "Race sled";
+            await edit.SaveVehicleCommand.ExecuteAsync();
+
+            for (int i = 0; i < 100 && drawer.Vehicles.SingleOrDefault()?.Name != "Race sled"; i++)
+                await Task.Delay(50);
+            Assert.Equal((add.Vehicle.Guid, "Race sled"), drawer.Vehicles.Select(v => (v.Guid, v.Name)).Single());
+            var listed = Assert.Single(await phone.Vehicles.Get());
+            Assert.Equal((add.Vehicle.Guid, "Race sled", "1ABCD23EF4G567890"), (listed.Guid, listed.Name, listed.Vin));
+        });
+
+        /// <summary>Of two records added on the maintenance tab one is edited and one deleted: the server keeps the edited one, and the deleted one stays deleted after the next sync.</summary>
+        [Fact]
+        public Task OfTwoMaintenanceRecordsTheDeletedOneStaysDeletedAndTheEditedOneIsKept() => WithSignedInRider(async phone =>
+        {
+            var vehicle = new DalleVik.Portable.Models.Vehicle { Name = "Trail sled" };
+            await phone.Users.UpsertVehicle(vehicle);
+            var tab = new VehicleReadPageModel(phone.Users, phone.Configs, null, phone.Sync);
+            await Open(tab, null);
+            foreach (var description in new[] { "Oil change", "New belt" })
+            {
+                var add = new MaintenanceRecordEditPageModel(phone.Users, phone.Sync) { Description = description };
+                await OnMain(async () => { await Open(add, new object[] { tab.Vehicle }); await add.DoneCommand.ExecuteAsync(); });
+            }
+            Assert.Equal(2, (await phone.Records.GetByVehicleId(vehicle.Guid)).Count());
+            for (int i = 0; i < 100 && tab.Vehicle.MaintenanceRecords.Count != 2; i++)
+                await Task.Delay(50);
+
+            var edit = new MaintenanceRecordEditPageModel(phone.Users, phone.Sync);
+            await OnMain(() => Open(edit, new object[] { tab.Vehicle, tab.Vehicle.MaintenanceRecords.Single(r => r.Description == "New belt") }));
+            edit.Description = "New belt and clutch";
+            await OnMain(() => edit.DoneCommand.ExecuteAsync());
+            await OnMain(() => tab.DeleteMaintenanceRecordCommand.ExecuteAsync(tab.Vehicle.MaintenanceRecords.Single(r => r.Description == "Oil change")));
+            Assert.Equal("New belt and clutch", Assert.Single(await phone.Records.GetByVehicleId(vehicle.Guid), r => !r.IsSoftDeleted).Description);
+
+            await phone.Sync.SynchronizeAll();
+            Assert.Equal("New belt and clutch", Assert.Single(await phone.Records.GetByVehicleId(vehicle.Guid), r => !r.IsSoftDeleted).Description);
+            Assert.Equal("New belt and clutch", Assert.Single(Assert.Single((await phone.Users.Get()).Vehicles).MaintenanceRecords).Description);
+        });
+    }
+}
