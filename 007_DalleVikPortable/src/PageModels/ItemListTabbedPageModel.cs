@@ -122,7 +122,7 @@ namespace DalleVik.Portable.PageModels
         public bool ShowDoneButton => this.isModalMode;
 
         /// <summary>
-        /// The page model type of the list to show, when opened on one list (its tab is selected).
+        /// The page model type of the list to show when opened on one list (navigated to with that type); the page selects its tab.
         /// </summary>
         public Type ShownList { get; private set; }
 
@@ -217,13 +217,6 @@ namespace DalleVik.Portable.PageModels
         /// </summary>
         public override Task OnNavigatingTo(object parameter)
         {
-            if (parameter is Type shownList)
-            {
-                this.ShownList = shownList;
-                this.RaisePropertyChanged(nameof(this.ShownList));
-                return base.OnNavigatingTo(null);
-            }
-
             if (parameter != null)
             {
                 this.isModalMode = true;
@@ -236,6 +229,16 @@ namespace DalleVik.Portable.PageModels
             }
 
             return base.OnNavigatingTo(parameter);
+        }
+
+        protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs)
+        {
+            if (navEventArgs.Parameter is Type shownList)
+            {
+                this.ShownList = shownList;
+            }
+
+            return base.OnNavigatedTo(navEventArgs);
         }
 
         private void MultiSelectService_MultiSelectModeChanged(object sender, bool isInMultiSelect)

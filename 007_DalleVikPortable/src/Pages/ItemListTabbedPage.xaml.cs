@@ -55,11 +55,7 @@ namespace DalleVik.Portable.Pages
             collectionListPage.IconImageSource = "IconTabsCollections.png";
             Children.Add(collectionListPage);
 
-            pageModel.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName == nameof(pageModel.ShownList))
-                    CurrentPage = Children.FirstOrDefault(c => c.BindingContext?.GetType() == pageModel.ShownList) ?? CurrentPage;
-            };
+            CurrentPage = Children.FirstOrDefault(c => c.BindingContext?.GetType() == pageModel.ShownList) ?? CurrentPage;
         }
 
         /// <summary>
