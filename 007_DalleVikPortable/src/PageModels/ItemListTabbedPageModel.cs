@@ -121,6 +121,11 @@ namespace DalleVik.Portable.PageModels
 
         public bool ShowDoneButton => this.isModalMode;
 
+        /// <summary>
+        /// The page model type of the list to show when opened on one list (navigated to with that type); the page selects its tab.
+        /// </summary>
+        public Type ShownList { get; private set; }
+
         public bool ShowLogo => !this.isModalMode;
 
         public CommandEx DoneCommand => new CommandEx(item =>
@@ -224,6 +229,16 @@ namespace DalleVik.Portable.PageModels
             }
 
             return base.OnNavigatingTo(parameter);
+        }
+
+        protected override Task OnNavigatedTo(PageModelNavigationEventArgs navEventArgs)
+        {
+            if (navEventArgs.Parameter is Type shownList)
+            {
+                this.ShownList = shownList;
+            }
+
+            return base.OnNavigatedTo(navEventArgs);
         }
 
         private void MultiSelectService_MultiSelectModeChanged(object sender, bool isInMultiSelect)
