@@ -125,7 +125,8 @@ sealed class Store
     /// <summary>Soft delete: the document stays, marked with its deletion date.</summary>
     public Doc Delete(Doc doc, string deletionDate)
     {
-        doc.Body["deletionDate"] = deletionDate ?? Json.Now();
+        // The app's own DeletionDate (null until now) is the field marked, in whatever casing it came.
+        doc.Body[doc.Body.FirstOrDefault(p => string.Equals(p.Key, "deletionDate", StringComparison.OrdinalIgnoreCase)).Key ?? "deletionDate"] = deletionDate ?? Json.Now();
         doc.Received = DateTime.UtcNow;
         return doc;
     }

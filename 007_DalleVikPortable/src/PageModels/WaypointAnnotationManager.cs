@@ -159,7 +159,7 @@ namespace DalleVik.Portable.PageModels
 
             // This goes through the command, so the user still confirms and IsExecuting covers the
             // add.
-            this.AddWaypointCommand.Execute(currentLocation);
+            this.AddWaypointCommand.Execute((GeoCoordinate)currentLocation);
         }
 
         private async Task HandleWaypointRepoUpdates(RepositoryUpdatedMessage<Waypoint> msg)

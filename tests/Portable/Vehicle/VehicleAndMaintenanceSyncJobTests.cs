@@ -40,7 +40,7 @@ namespace DalleVik.Tests.Portable.Vehicle
                 var (vehicles, records) = (new VehicleServiceClient(users, null, null), new MaintenanceRecordServiceClient(users, null, null));
                 var sync = new Synchronizer(new WaypointSynchronizer(new WaypointRepository(store), new WaypointServiceClient(users, null, null)),
                     new VehicleSynchronizer(users, vehicles, records), new RideSynchronizer(new RideRecordingRepository(store), new RideServiceClient(users, null, null)),
-                    new AuthenticationStateMachine(AuthenticationState.Authenticated));
+                    new AuthenticationStateMachine(AuthenticationState.Authenticated), Fake<DalleVik.Portable.Synchronizer2.ISynchronizer>());
                 await job(new Phone(users, configs, sync, vehicles, records));
             }
             finally
