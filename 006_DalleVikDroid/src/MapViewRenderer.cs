@@ -11,6 +11,7 @@ using Android.Views;
 using Android.Widget;
 using DalleVik.Portable;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Skobbler.Ngx;
@@ -24,7 +25,9 @@ using SKCategories = Skobbler.Ngx.SKCategories;
 using SKPOICategory = Skobbler.Ngx.SKCategories.SKPOICategory;
 using SKDistanceUnitType = Skobbler.Ngx.SKMaps.SKDistanceUnitType;
 using TinyIoC;
-using DalleVik.Portable.TrailSystem;
+using static DalleVik.Portable.TrailSystem;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(DalleVik.Portable.MapView), typeof(DalleVik.Droid.MapViewRenderer))]
 
 namespace DalleVik.Droid
 {
@@ -70,12 +73,12 @@ namespace DalleVik.Droid
 
         public Task InitializationStatus { get; set; }
 
-        public MapViewRenderer(IntPtr pointer, Android.Runtime.JniHandleOwnership handle)
+        public MapViewRenderer(IntPtr pointer, Android.Runtime.JniHandleOwnership handle) : base(Xamarin.Forms.Forms.Context)
         {
             this.Log().Debug("MapViewRenderer IntPtr constructor");
         }
 
-        public MapViewRenderer()
+        public MapViewRenderer() : base(Xamarin.Forms.Forms.Context)
         {
             this.Log().Info("DalleVik.Droid.MapViewRenderer constructor");
             TinyIoCContainer.Current.Register<IMapOperations>(this);
@@ -120,8 +123,8 @@ namespace DalleVik.Droid
                         }
 
                         // Update the current heading
-                        if (message.Angle != null)
-                            nativeMapView.ReportNewHeading(message.Angle.Value.Degrees);
+                        if (message.Heading != null)
+                            nativeMapView.ReportNewHeading(message.Heading.Value.Degrees);
                     }
                 });
 
@@ -206,11 +209,11 @@ namespace DalleVik.Droid
                     return SKCategories.SKPOICategory.SkpoiCategoryRestaurant;
                 case POIType.Lodging:
                     return SKCategories.SKPOICategory.SkpoiCategoryLodging;
-                case POIType.Gas:
+                case POIType.Fuel:
                     return SKCategories.SKPOICategory.SkpoiCategoryFuel;
                 case POIType.Medical:
                     return SKCategories.SKPOICategory.SkpoiCategoryHospital;
-                case POIType.Business:
+                case POIType.Other:
                 default:
                     return SKCategories.SKPOICategory.SkpoiCategoryOffice;
             }
@@ -220,21 +223,21 @@ namespace DalleVik.Droid
         {
             switch (type)
             {
-                case TrailSystemType.Botanical:
+                case TrailSystemType.TrailSystem:
                     return SKCategories.SKPOICategory.SkpoiCategoryGarden;
-                case TrailSystemType.Movie:
+                case TrailSystemType.PrivateRidePark:
                     return SKCategories.SKPOICategory.SkpoiCategoryMovieRental;
-                case TrailSystemType.Zoo:
+                case TrailSystemType.RoadRunner:
                     return SKCategories.SKPOICategory.SkpoiCategoryZoo;
-                case TrailSystemType.Sweet:
+                case TrailSystemType.Funtreks:
                     return SKCategories.SKPOICategory.SkpoiCategoryConfectionary;
-                case TrailSystemType.Timepiece:
+                case TrailSystemType.RzrDemoTour:
                     return SKCategories.SKPOICategory.SkpoiCategoryClocks;
-                case TrailSystemType.Butchery:
+                case TrailSystemType.SnowDemoTour:
                     return SKCategories.SKPOICategory.SkpoiCategoryButcher;
-                case TrailSystemType.Pharmacy:
+                case TrailSystemType.RzrEvent:
                     return SKCategories.SKPOICategory.SkpoiCategoryChemist;
-                case TrailSystemType.ListeningDevice:
+                case TrailSystemType.SnowEvent:
                     return SKCategories.SKPOICategory.SkpoiCategoryHearingAids;
             }
             return SKCategories.SKPOICategory.SkpoiCategoryChemist;

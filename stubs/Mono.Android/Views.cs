@@ -1,6 +1,8 @@
 // Stands in for Mono.Android's Android.Views and Android.Widget: no screen, views keep their state and children, events fire when raised.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -89,9 +91,11 @@ namespace Android.Views
         public bool HasFocus { get; private set; }
         public Android.OS.IBinder WindowToken => IsAttachedToWindow ? new Android.OS.Binder() : null;
         public View RootView => (Parent as View)?.RootView ?? this;
-        public T FindViewById<T>(int id) where T : View => Id == id ? this as T : null;
+        public T FindViewById<T>(int id) where T : View => Find(id) as T;
+        internal virtual View Find(int id) => Id == id ? this : null;
         public View FindViewById(int id) => FindViewById<View>(id);
         public void SetElevation(float elevation) => Elevation = elevation;
+        public void AddChildrenForAccessibility(IList<View> outChildren) { }
         public void SetBackground(Drawable background) => Background = background;
         public Java.Lang.Object StateListAnimator { get; set; }
         protected virtual Android.OS.IParcelable OnSaveInstanceState() => null;
@@ -204,6 +208,7 @@ namespace Android.Views
         public event EventHandler<ChildViewAddedEventArgs> ChildViewAdded;
 
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        internal override View Find(int id) => base.Find(id) ?? children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
         {
@@ -355,13 +360,43 @@ namespace Android.Views
         readonly Context context;
         LayoutInflater(Context context) { this.context = context; }
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
-        /// <summary>No layout files here: inflating gives an empty frame.</summary>
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        /// <summary>Builds the views of the layout the app ships for that id; a layout it does not ship gives an empty frame.</summary>
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var v = new Android.Widget.FrameLayout(context);
+            var v = Read(resource) ?? new Android.Widget.FrameLayout(context);
             if (attachToRoot) root?.AddView(v);
             return v;
+        }
+
+        /// <summary>The layout is the embedded Resources/layout/NAME.axml of the assembly whose Resource.Layout.NAME is that id.</summary>
+        View Read(int resource)
+        {
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && a.GetManifestResourceNames().Any(n => n.StartsWith("Resources/layout/"))))
+            {
+                var layout = assembly.GetTypes().FirstOrDefault(t => t.Name == "Layout" && t.DeclaringType?.Name == "Resource");
+                var name = layout?.GetFields().FirstOrDefault(f => f.IsLiteral && Equals(f.GetRawConstantValue(), resource))?.Name;
+                using var stream = name == null ? null : assembly.GetManifestResourceStream($"Resources/layout/{name}.axml");
+                if (stream != null)
+                    return Create(XElement.Load(stream), layout.DeclaringType.GetNestedType("Id"));
+            }
+            return null;
+        }
+
+        /// <summary>An element names an android.widget/android.view class, or a class by its registered Java name; android:id="@+id/NAME" is Resource.Id.NAME.</summary>
+        View Create(XElement element, Type ids)
+        {
+            var tag = element.Name.LocalName;
+            var type = tag.Contains('.')
+                ? AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetTypes()).First(t => t.GetCustomAttributes(typeof(RegisterAttribute), false).OfType<RegisterAttribute>().Any(r => r.Name == tag.Replace('.', '/')))
+                : Type.GetType("Android.Widget." + tag) ?? Type.GetType("Android.Views." + tag);
+            var view = (View)type.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) }).Invoke(new object[] { context, null });
+            var id = (string)element.Attribute(XName.Get("id", "http://schemas.android.com/apk/res/android"));
+            if (id != null)
+                view.Id = (int)ids.GetField(id.Substring(id.IndexOf('/') + 1)).GetRawConstantValue();
+            foreach (var child in element.Elements())
+                ((ViewGroup)view).AddView(Create(child, ids));
+            return view;
         }
     }
 }

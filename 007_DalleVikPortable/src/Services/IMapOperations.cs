@@ -19,6 +19,7 @@ namespace DalleVik.Portable.Services
         void SetZoomAndCenter(float zoomLevel, GeoCoordinate mapCenterCoordinate);
         void GetBoundingBoxForVisibleMap(out GeoCoordinate southWest, out GeoCoordinate northEast);
         void AddPolyLine(PolyLine polyLine);
+        void AddCallout(string callout, GeoCoordinate coordinate);
         void RemoveLineType(LineType lineType);
         void StartBreadcrumb();
         void StopBreadcrumb();

@@ -11,7 +11,7 @@ namespace DalleVik.Portable.Services
     /// Tracks the best position and the best heading separately with two LocationFilter instances.
     /// Subclasses supply the enablement checks and feed fixes through ReportGpsUpdate.
     /// </summary>
-    public abstract class LocationServiceBase : ILocationService, ILocationReporter, IEnableLogger, IDebugAttributes
+    public abstract class LocationServiceBase : ILocationService, ILocationReporter, IEnableLogger, IDebugAttributes, IMessenger
     {
         private readonly LocationFilter positionFilter;
         private readonly LocationFilter headingFilter;
@@ -97,6 +97,7 @@ namespace DalleVik.Portable.Services
                 if (updateDelta != null && updateDelta.HasPosition)
                 {
                     this.eventHub?.Publish(updateDelta);
+                    this.Publish(updateDelta);
                 }
             }
         }
