@@ -191,7 +191,7 @@ namespace DalleVik.Portable
             var trailSystems = await trailSystemService.Get (lastUpdated).ConfigureAwait (false);
 
             foreach (var ts in trailSystems) {
-                await this.trailSystemRepository.Update(ts).ConfigureAwait (false);
+                await this.trailSystemRepository.Upsert(ts).ConfigureAwait (false);
             }
 
             await this.configRepository.Upsert (c => c.TrailSystemsLastUpdated = DateTime.UtcNow).ConfigureAwait (false);

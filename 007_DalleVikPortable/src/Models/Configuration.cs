@@ -59,7 +59,11 @@ namespace DalleVik.Portable.Models
 
 
         public Configuration() {
-            BaseLayers = new ObservableCollection<BaseLayer>();
+            // The map's base layers: the base and satellite styles of this SKU and environment; the first is the default.
+            var styles = new MapboxConfiguration(AppConfig.AppSku, AppConfig.Environment);
+            BaseLayers = new ObservableCollection<BaseLayer> {
+                new BaseLayer { Name = "Map", Path = styles.MapboxBaseStyleId },
+                new BaseLayer { Name = "Satellite", Path = styles.MapboxSatelliteStyleId } };
             ServerEnvironment = new ServerEnvironmentInfo();
             // The defaults are assigned through the property setters, so a freshly built instance
             // already has IsChanged set. No handler can be attached yet, so no events are raised.
@@ -98,6 +102,7 @@ namespace DalleVik.Portable.Models
         /// Only replacing the whole collection flags a change. Adding or removing layers inside it
         /// does not pass through this setter.
         /// </summary>
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public ObservableCollection<BaseLayer> BaseLayers { get { return _baseLayers; } set { if (this._baseLayers != value) { _baseLayers = value; IsChanged = true; OnPropertyChanged("BaseLayers"); }}}
 
 

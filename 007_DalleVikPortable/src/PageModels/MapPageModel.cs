@@ -50,6 +50,16 @@ namespace DalleVik.Portable.PageModels
 
 			viewChanged = false;
 
+			// The main map controller opens its drawers here (a model's drawer takes its Guid, as the map's own drawers do)
+			// and stops group zoom, with the plugins the controller looks for.
+			var drawers = TinyIoC.TinyIoCContainer.Current.Resolve<DrawerMapPlugin>();
+			drawers.ShowDrawerRequested += (drawerType, parameter, addAsChild) => typeof(PageModelBaseExtension).GetMethods()
+				.First(m => m.GetParameters()[0].ParameterType == typeof(PageModelBase)).MakeGenericMethod(drawerType)
+				.Invoke(null, new[] { this, parameter is ModelBase model && !(model is Annotation) ? model.Guid : parameter, true });
+			MapPlugins = new MapPlugin[] { drawers, TinyIoC.TinyIoCContainer.Current.Resolve<MapTab.MapPlugins.GroupRideZoomToGroupMapPlugin>() };
+			foreach (var plugin in MapPlugins)
+				plugin.Initialize(Mapbox);
+
 			this.SubscribeOnMainThread<NavigateToMapItemDetailMessage>(msg =>
 			{
 				// ShowFullMapCommand sets IsClosing before running DoneCommand, so this check
@@ -114,6 +124,11 @@ namespace DalleVik.Portable.PageModels
 		/// The camera of the map on this page, kept current from the map's view region changes.
 		/// </summary>
 		public MapViewModel Mapbox { get; }
+
+		/// <summary>
+		/// The plugins the main map controller uses on this map.
+		/// </summary>
+		public IEnumerable<MapPlugin> MapPlugins { get; }
 
 		public IAuthenticationService AuthenticationService { get; }
 

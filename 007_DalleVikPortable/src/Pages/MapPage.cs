@@ -12,7 +12,7 @@ using Splat;
 
 namespace DalleVik.Portable.Pages
 {
-	public class MapPage : ContentPageBase, IEnableLogger, IMessenger
+	public class MapPage : ContentPageBase, IEnableLogger, IMessenger, MapTab.IMapPage
 	{
 		private readonly IDevice device;
 		private readonly IDisplay display;
@@ -26,6 +26,7 @@ namespace DalleVik.Portable.Pages
 		private Image crossHairsImage;
 		private GaugeClusterView gaugesLeft;
 		private GaugeClusterView gaugesRight;
+		private readonly Controllers.IMainMapController mapController;
 
 		private double lastWidth;
 		private double lastHeight;
@@ -35,6 +36,10 @@ namespace DalleVik.Portable.Pages
 			this.device = device;
 			this.display = device.Display;
 			this.pageModel = pageModel;
+			mapController = TinyIoC.TinyIoCContainer.Current.Resolve<Controllers.IMainMapController> ();
+			mapController.MapPlugins = pageModel.MapPlugins;
+			mapController.SetMapPage (this);
+			mapController.SetMapPageModel (pageModel);
 			var defaultTitle = StringResources.MapTabTitle.SkuCasing ();
 			var gemTitle = StringResources.MapTabTitleGEM.SkuCasing ();
 			Title = SkuData.OnSku (() => defaultTitle, () => gemTitle);
@@ -62,6 +67,8 @@ namespace DalleVik.Portable.Pages
 			if (firstOnAppearing) {
 				firstOnAppearing = false;
 				NavigationPage.SetHasNavigationBar (this, device.IsInPortrait ());
+				if (Parent?.Parent?.BindingContext is MainTabsPageModel tabs)
+					mapController.MainTabsPageModel = tabs;
 
 				pageModel.PropertyChanged += PageModelPropertyChanged;
 				var config = await pageModel.ConfigRepository.Get ();
@@ -198,6 +205,9 @@ namespace DalleVik.Portable.Pages
 				mapView.MapOperations.SetZoomAndCenter (config.LastMapZoomLevel, config.LastMapCenterCoordinate);
 				if (config.LastCourseUpMode)
 					mapView.MapOperations.ToggleHeadingMode ();
+				// The map is ready: the main map controller may show items on it.
+				LazyInitializeState = LazyInitializeState.Initialized;
+				pageModel.LazyInitializeState = LazyInitializeState.Initialized;
 			}
 
 			// Set on every appearance; on the first one only after the map is ready.
@@ -224,6 +234,15 @@ namespace DalleVik.Portable.Pages
 
 			LayoutGauges (width, height);
 		}
+
+		LazyInitializeState lazyInitializeState;
+		public LazyInitializeState LazyInitializeState {
+			get => lazyInitializeState;
+			set { lazyInitializeState = value; OnPropertyChanged (nameof (LazyInitializeState)); }
+		}
+		public bool IsLoaded => lazyInitializeState == LazyInitializeState.Initialized || lazyInitializeState == LazyInitializeState.InitializedWithError;
+		public int LoadPriority => 0;
+		public System.Threading.Tasks.Task<bool> InitializeAsync () => System.Threading.Tasks.Task.FromResult (true);
 
 		#region Private Methods
 
