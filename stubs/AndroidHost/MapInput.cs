@@ -41,7 +41,7 @@ namespace AndroidHost
             var map = MapHolder(page)?.MapSurfaceView;
             if (map == null) return;
             var settings = map.MapSettings;
-            lines.Add(FormattableString.Invariant($"map: centre {map.MapCenter}, zoom {map.ZoomLevel:0.#}, heading {map.MapBearing:0}, {settings.MapDisplayMode}, follow {settings.FollowerMode}"));
+            lines.Add(FormattableString.Invariant($"map: centre {map.MapCenter}, zoom {map.ZoomLevel:0.#}, heading {map.MapBearing:0}, {settings.MapDisplayMode}, follow {settings.FollowerMode}, {map.Polylines.Count} line(s)"));
             var i = 0;
             foreach (var item in Shown(map))
                 lines.Add(++i + ". " + (item is SKMapCustomPOI poi

@@ -105,7 +105,7 @@ namespace DalleVik.Portable.PageModels
 
                 await this.RefreshAnnotations();
             }
-            else if (msg.RepositoryOperation == RepositoryOperation.Insert)
+            else if (msg.RepositoryOperation == RepositoryOperation.Create)
             {
                 // A newly inserted ride that is the one being recorded closes any open drawer.
                 if (rideRecordingService.IsRecording && rideRecordingService.ActiveRide.Guid == msg.Guid)

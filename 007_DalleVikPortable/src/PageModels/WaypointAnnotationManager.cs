@@ -164,9 +164,9 @@ namespace DalleVik.Portable.PageModels
 
         private async Task HandleWaypointRepoUpdates(RepositoryUpdatedMessage<Waypoint> msg)
         {
-            if (msg.RepositoryOperation == RepositoryOperation.Insert || msg.RepositoryOperation == RepositoryOperation.Delete)
+            if (msg.RepositoryOperation == RepositoryOperation.Create || msg.RepositoryOperation == RepositoryOperation.Delete)
             {
-                // Insert/Delete refresh is skipped while the add command runs, because AddWaypoint
+                // Create/Delete refresh is skipped while the add command runs, because AddWaypoint
                 // already adds its own pin; a full refresh then would race with it. It also stays
                 // off until the command has been created once.
                 if (this.addWaypointCommand != null && !this.addWaypointCommand.IsExecuting)

@@ -102,7 +102,7 @@ namespace DalleVik.Tests.Portable.Map
                 Assert.Equal(waypoint.Guid, ((WaypointDrawerViewModel)model.CurrentDrawerViewModel).Waypoint.Guid);
                 var lines = new List<string>();
                 await OnMain(() => host.GetMethod("ShowMap", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { page, lines }));
-                Assert.Contains(lines, l => l.StartsWith("map: centre 45.002 -93.004") && l.EndsWith("follow Position"));
+                Assert.Contains(lines, l => l.StartsWith("map: centre 45.002 -93.004") && l.Contains("follow Position,"));
                 Assert.Contains(lines, l => l.Contains(". Wine "));
                 using var http = new HttpClient();
                 http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (await container.Resolve<UserRepository>().Get()).AccessToken);
