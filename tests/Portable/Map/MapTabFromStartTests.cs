@@ -14,7 +14,6 @@ using DalleVik.Portable;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Pages;
-using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using TinyIoC;
 using Xamarin.Forms;
@@ -46,14 +45,21 @@ namespace DalleVik.Tests.Portable.Map
             var container = TinyIoCContainer.Current;
             try
             {
-                // The app starts once in this process: a first start here, else the one another test made (its rider still signed in).
-                if (!(Application.Current?.MainPage is FlyoutPage))
+                // The app starts as in a new process: no page models of an earlier start in this one listen to its messages (its store stays:
+                // a rider signed in there still is).
+                typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+                // The platform's part where its stand-in does not do it: the map's exported renderer is made as the MapView is added to its page.
+                container.Register<MapPage>((c, p) =>
                 {
-                    Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
-                    if (Looper.MainLooper.Thread == null)
-                        new Thread(Looper.Loop) { IsBackground = true }.Start();
-                    await OnMain(() => typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }));
-                }
+                    var ctor = typeof(MapPage).GetConstructors().Single();
+                    var made = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
+                    made.DescendantAdded += (_, e) => { if (e.Element is MapView map && Platform.GetRenderer(map) == null) Platform.CreateRendererWithContext(map, MainActivity.Activity); };
+                    return made;
+                });
+                Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
+                if (Looper.MainLooper.Thread == null)
+                    new Thread(Looper.Loop) { IsBackground = true }.Start();
+                await OnMain(() => typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }));
                 WelcomeWalkthroughPage Walkthrough() => Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().FirstOrDefault();
                 MapPage Shown() => ((Application.Current?.MainPage as FlyoutPage)?.Detail as TabbedPage)?.Children.OfType<NavigationPage>().Select(n => n.RootPage).OfType<MapPage>().FirstOrDefault();
                 bool SignedIn() => container.Resolve<AuthenticationStateMachine>().IsAuthenticated && Shown() != null && Walkthrough() == null;
@@ -72,14 +78,10 @@ namespace DalleVik.Tests.Portable.Map
                 ((ConfirmsWaypoints)(object)confirms).Screen = (IUserDialogs)dialogs.GetValue(waypoints);
                 dialogs.SetValue(waypoints, confirms);
 
-                // The map tab is shown first. Where the platform stand-in sends it no Appearing and makes no renderer for its map, do its part.
+                // The map tab is shown first; where the platform stand-in sends it no Appearing, do its part.
                 await Until(() => page.Content != null, 3);
                 if (page.Content == null)
-                    await OnMain(() =>
-                    {
-                        page.DescendantAdded += (_, e) => { if (e.Element is MapView map && Platform.GetRenderer(map) == null) Platform.CreateRendererWithContext(map, MainActivity.Activity); };
-                        page.SendAppearing();
-                    });
+                    await OnMain(page.SendAppearing);
                 await Until(() => model.MapOperations != null, 10);
                 var map = model.MapOperations;
                 Assert.NotNull(map);
@@ -97,9 +99,8 @@ namespace DalleVik.Tests.Portable.Map
                 var host = typeof(AndroidHost.Program);
                 await OnMain(() => host.GetMethod("Map", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new[] { "map", "longtap", "45.003", "-93.002" }, page }));
                 await Until(() => (model.CurrentDrawerViewModel as WaypointDrawerViewModel)?.Waypoint != null, 10);
-                var waypoint = Assert.Single(await container.Resolve<WaypointRepository>().GetAll());
+                var waypoint = await container.Resolve<WaypointRepository>().Get(((WaypointDrawerViewModel)model.CurrentDrawerViewModel).Waypoint.GuidKey);
                 Assert.Equal((45.003, -93.002), (Math.Round(waypoint.GeoCoordinate.Latitude, 4), Math.Round(waypoint.GeoCoordinate.Longitude, 4)));
-                Assert.Equal(waypoint.Guid, ((WaypointDrawerViewModel)model.CurrentDrawerViewModel).Waypoint.Guid);
                 var lines = new List<string>();
                 await OnMain(() => host.GetMethod("ShowMap", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { page, lines }));
                 Assert.Contains(lines, l => l.StartsWith("map: centre 45.002 -93.004") && l.Contains("follow Position,"));
@@ -113,8 +114,8 @@ namespace DalleVik.Tests.Portable.Map
             }
             finally
             {
-                // Leaves the next start signed out, as a first start is.
-                await OnMain(() => container.Resolve<IAuthenticationService>().Logout(false, false, true)).ContinueWith(_ => { });
+                // Leaves the next start in this process signed out, as a first start is.
+                await new UserRepository(Akavache.BlobCache.LocalMachine, new ConfigurationRepository(Akavache.BlobCache.LocalMachine)).Delete();
                 Environment.SetEnvironmentVariable("ANDROIDHOST_USER", null);
                 (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
             }
