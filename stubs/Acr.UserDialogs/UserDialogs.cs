@@ -1,4 +1,4 @@
-// Stand-in for Acr.UserDialogs' IUserDialogs and UserDialogs.Instance: each dialog is written to the console and answered with its default (cancel/ok) button.
+// Stand-in for Acr.UserDialogs' IUserDialogs and UserDialogs.Instance: each dialog is written to the console; alerts and toasts only so, the others wait for the user's answer (Answers), else take their default (cancel) button.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -101,49 +101,82 @@ namespace Acr.UserDialogs
 
         public IDisposable Confirm(ConfirmConfig config)
         {
-            Write("CONFIRM", $"{config.Title}: {config.Message} [{config.OkText}/{config.CancelText}] -> {config.CancelText}");
-            config.OnAction?.Invoke(false);
+            Write("CONFIRM", $"{config.Title}: {config.Message} [{config.OkText}/{config.CancelText}]");
+            _ = Choose(new[] { config.OkText, config.CancelText }, config.CancelText).ContinueWith(t => config.OnAction?.Invoke(t.Result == config.OkText), TaskContinuationOptions.ExecuteSynchronously);
             return new Shown();
         }
 
         public Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null)
             => ConfirmAsync(new ConfirmConfig { Message = message, Title = title, OkText = okText ?? "Ok", CancelText = cancelText ?? "Cancel" }, cancelToken);
 
-        public Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null)
+        public async Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null)
         {
-            Confirm(config);
-            return Task.FromResult(false);
+            Write("CONFIRM", $"{config.Title}: {config.Message} [{config.OkText}/{config.CancelText}]");
+            return await Choose(new[] { config.OkText, config.CancelText }, config.CancelText) == config.OkText;
         }
 
         public IDisposable ActionSheet(ActionSheetConfig config)
         {
-            Write("ACTION SHEET", $"{config.Title}: {string.Join(" | ", System.Linq.Enumerable.Select(config.Options, o => o.Text))} -> {config.Cancel?.Text}");
-            config.Cancel?.Action?.Invoke();
+            var options = System.Linq.Enumerable.ToList(config.Options);
+            if (config.Destructive != null) options.Add(config.Destructive);
+            if (config.Cancel != null) options.Add(config.Cancel);
+            Write("ACTION SHEET", $"{config.Title}: {string.Join(" | ", System.Linq.Enumerable.Select(options, o => o.Text))}");
+            _ = Choose(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(options, o => o.Text)), config.Cancel?.Text)
+                .ContinueWith(t => options.Find(o => o.Text == t.Result)?.Action?.Invoke(), TaskContinuationOptions.ExecuteSynchronously);
             return new Shown();
         }
 
         public Task<string> ActionSheetAsync(string title, string cancel, string destructive, params string[] buttons)
         {
-            Write("ACTION SHEET", $"{title}: {string.Join(" | ", buttons)} -> {cancel}");
-            return Task.FromResult(cancel);
+            var choices = new System.Collections.Generic.List<string>(buttons);
+            if (destructive != null) choices.Add(destructive);
+            if (cancel != null) choices.Add(cancel);
+            Write("ACTION SHEET", $"{title}: {string.Join(" | ", choices)}");
+            return Choose(choices.ToArray(), cancel);
         }
 
-        public Task<PromptResult> PromptAsync(string message, string text = null)
+        public async Task<PromptResult> PromptAsync(string message, string text = null)
         {
-            Write("PROMPT", $"{message} -> Ok \"{text}\"");
-            return Task.FromResult(new PromptResult(true, text ?? string.Empty));
+            Write("PROMPT", $"{message} \"{text}\" [ok/cancel/your text]");
+            var answer = await Ask("ok");
+            return answer == "cancel" ? new PromptResult(false, string.Empty) : new PromptResult(true, answer == "ok" ? text ?? string.Empty : answer);
         }
 
-        public Task<PromptResult> PromptAsync(PromptConfig config, CancellationToken? cancelToken = null)
+        public async Task<PromptResult> PromptAsync(PromptConfig config, CancellationToken? cancelToken = null)
         {
-            Write("PROMPT", $"{config.Title}: {config.Message} ({config.InputType}) -> Cancel");
-            return Task.FromResult(new PromptResult(false, string.Empty));
+            Write("PROMPT", $"{config.Title}: {config.Message} ({config.InputType}) [your text/cancel]");
+            var answer = await Ask("cancel");
+            return answer == "cancel" ? new PromptResult(false, string.Empty) : new PromptResult(true, answer);
         }
 
-        public Task<LoginResult> LoginAsync(string title = null, string message = null, CancellationToken? cancelToken = null)
+        public async Task<LoginResult> LoginAsync(string title = null, string message = null, CancellationToken? cancelToken = null)
         {
-            Write("LOGIN", $"{title}: {message} -> Cancel");
-            return Task.FromResult(new LoginResult(false, string.Empty));
+            Write("LOGIN", $"{title}: {message} [your user name/cancel]");
+            var answer = await Ask("cancel");
+            return answer == "cancel" ? new LoginResult(false, string.Empty) : new LoginResult(true, answer);
+        }
+
+        /// <summary>Where a dialog that waits gets the user's answer, as a line (the host gives it the next line typed); unset, each dialog takes its default button at once.</summary>
+        public static Func<Task<string>> Answers { get; set; }
+
+        private static async Task<string> Ask(string byDefault)
+        {
+            var answer = Answers == null ? byDefault : (await Answers())?.Trim() ?? byDefault;
+            Write("ANSWER", answer);
+            return answer;
+        }
+
+        /// <summary>One of the dialog's buttons: `ok` is the first, `cancel` the default, else the one whose text is given.</summary>
+        private static async Task<string> Choose(string[] choices, string byDefault)
+        {
+            for (;;)
+            {
+                var answer = await Ask("cancel");
+                if (answer == "cancel") return byDefault;
+                var chosen = answer == "ok" && choices.Length > 0 ? choices[0] : Array.Find(choices, c => string.Equals(c, answer, StringComparison.OrdinalIgnoreCase));
+                if (chosen != null) return chosen;
+                Write("ANSWER", "one of: ok, cancel, " + string.Join(", ", choices));
+            }
         }
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, object maskType = null)

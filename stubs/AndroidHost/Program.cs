@@ -1,15 +1,18 @@
-// Stands in for the Android OS running the app: creates the [Application] and the launcher activity, starts the activities and services the app asks for, runs the main loop, and prints the page shown in place of a screen.
+// Stands in for the Android OS running the app: creates the [Application] and the launcher activity, starts the activities and services the app asks for, runs the main loop, prints the page shown in place of a screen, and takes the user's input to the phone as lines (README "Start the app").
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Telephony;
 using Android.Views.InputMethods;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using AApplication = Android.App.Application;
 using FApplication = Xamarin.Forms.Application;
 
@@ -20,11 +23,13 @@ namespace AndroidHost
         static readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
         static readonly Dictionary<IServiceConnection, (Service Service, Intent Intent)> bindings = new Dictionary<IServiceConnection, (Service, Intent)>();
         static Handler main;
+        static readonly Queue<TaskCompletionSource<string>> asked = new Queue<TaskCompletionSource<string>>();
+        static Assembly app;
         static Activity foreground;
         static string shown;
         static int startId;
 
-        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given; --user NAME (or ANDROIDHOST_USER) is the user who signs in; a line typed names a command of the page shown to run.</summary>
+        /// <summary>Runs the app until Ctrl+C, or for --seconds N (or ANDROIDHOST_SECONDS) when given; --user NAME (or ANDROIDHOST_USER) is the user who signs in; each line typed is the user's input (Input).</summary>
         public static int Main(string[] args)
         {
             var u = Array.IndexOf(args, "--user");
@@ -44,7 +49,7 @@ namespace AndroidHost
                 try { Start(Assembly.Load("DalleVik.Droid")); }
                 catch (Exception e) { Console.Error.WriteLine("The app failed to start: " + e); exit = 1; Looper.MainLooper.Quit(); }
             });
-            new Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { var name = line.Trim(); main.Post(() => Tap(name)); } }) { IsBackground = true }.Start();
+            new Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { var input = line.Trim(); main.Post(() => Input(input)); } }) { IsBackground = true }.Start();
             Looper.Loop();
             if (exit == 0 && foreground != null) { foreground.PerformPause(); foreground.PerformStop(); }
             return exit;
@@ -52,6 +57,11 @@ namespace AndroidHost
 
         static void Start(Assembly app)
         {
+            Program.app = app;
+            // ANDROIDHOST_BACKEND (HOST:PORT) names where the servers' stand-in listens when not where the app's settings say (a test's free port).
+            if (Environment.GetEnvironmentVariable("ANDROIDHOST_BACKEND") is string backend)
+                foreach (var setting in typeof(DalleVik.Portable.AppConfigSettings).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite))
+                    if (setting.GetValue(DalleVik.Portable.AppConfig.Settings) is string value) setting.SetValue(DalleVik.Portable.AppConfig.Settings, value.Replace("127.0.0.1:5080", backend));
             main ??= new Handler(Looper.MainLooper);
             Install(main);
             var application = app.GetTypes().FirstOrDefault(t => typeof(AApplication).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
@@ -80,6 +90,12 @@ namespace AndroidHost
             {
                 if (intent.Component?.Type is Type t && typeof(Activity).IsAssignableFrom(t)) main.Post(() => Launch(t, intent));
                 else Console.WriteLine($"[activity] {intent.Action} {intent.Data}");
+            };
+            Acr.UserDialogs.UserDialogs.Answers = () =>
+            {
+                var answer = new TaskCompletionSource<string>();
+                lock (asked) asked.Enqueue(answer);
+                return answer.Task;
             };
             Context.ServiceStarter = (_, intent) =>
             {
@@ -120,8 +136,16 @@ namespace AndroidHost
             ? Activator.CreateInstance(type, true)
             : Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null);
 
+        /// <summary>Starts the activity, or hands the intent to the one shown as OnNewIntent when it is of that type and single-top (by its launch mode or the intent's flag).</summary>
         static void Launch(Type type, Intent intent)
         {
+            if (foreground?.GetType() == type && (type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode > LaunchMode.Multiple || intent.Flags.HasFlag(ActivityFlags.SingleTop)))
+            {
+                foreground.PerformPause();
+                foreground.PerformNewIntent(intent);
+                foreground.PerformResume();
+                return;
+            }
             var previous = foreground;
             previous?.PerformPause();
             foreground = (Activity)Create(type);
@@ -132,15 +156,183 @@ namespace AndroidHost
             previous?.PerformStop();
         }
 
-        /// <summary>Runs the command a line of input names (e.g. SignUpSignInCommand) on the page shown, as a tap on its button would.</summary>
-        static void Tap(string name)
+        /// <summary>A line of the user's input, as a finger on the phone: a dialog waiting takes it as its answer; else `tab NAME`, `back`, `drawer`, `row N`,
+        /// `type NAME TEXT`, `show`, `location LAT LON`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
+        static void Input(string line)
         {
-            var page = FApplication.Current?.MainPage;
-            page = page?.Navigation.ModalStack.LastOrDefault() ?? page;
-            while (page is TabbedPage or NavigationPage or FlyoutPage)
-                page = page is FlyoutPage flyout ? flyout.Detail : page is TabbedPage tabs ? tabs.CurrentPage : ((NavigationPage)page).CurrentPage;
-            if (page?.BindingContext?.GetType().GetProperty(name)?.GetValue(page.BindingContext) is System.Windows.Input.ICommand command) command.Execute(null);
-            else Console.WriteLine($"[input] the page shown has no command {name}");
+            TaskCompletionSource<string> dialog = null;
+            lock (asked) if (asked.Count > 0) dialog = asked.Dequeue();
+            if (dialog != null) { dialog.SetResult(line); return; }
+            var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return;
+            var pages = Shown();
+            var page = pages.LastOrDefault();
+            switch (words[0])
+            {
+                case "tab" when pages.OfType<TabbedPage>().LastOrDefault() is TabbedPage tabs:
+                    var name = line.Substring(3).Trim();
+                    var tab = tabs.Children.FirstOrDefault(c => string.Equals(c.Title, name, StringComparison.OrdinalIgnoreCase) || Root(c).GetType().Name == name);
+                    if (tab != null) tabs.CurrentPage = tab;
+                    else Console.WriteLine($"[input] no tab {name}");
+                    break;
+                case "back":
+                    foreground?.OnBackPressed();
+                    if (foreground?.IsFinishing == true) { Console.WriteLine("[activity] finished"); Looper.MainLooper.Quit(); }
+                    break;
+                case "drawer" when pages.OfType<FlyoutPage>().LastOrDefault() is FlyoutPage flyout:
+                    flyout.IsPresented = !flyout.IsPresented;
+                    break;
+                case "row" when words.Length == 2 && int.TryParse(words[1], out var n):
+                    var rows = new List<Action>();
+                    Texts(page, new List<string>(), rows);
+                    if (n >= 1 && n <= rows.Count) rows[n - 1]();
+                    else Console.WriteLine($"[input] the page shown has {rows.Count} rows");
+                    break;
+                case "type" when words.Length >= 2:
+                    var entry = Descendants(page).OfType<InputView>().FirstOrDefault(v => v is Entry or Editor && BoundNames(v).Any(b => b == words[1] || b.EndsWith("." + words[1])));
+                    if (entry == null) { Console.WriteLine($"[input] the page shown has no entry bound to {words[1]}"); break; }
+                    entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                    entry.Text = words.Length > 2 ? line.Substring(line.IndexOf(words[1], 4) + words[1].Length).Trim() : "";
+                    entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                    break;
+                case "show":
+                    var lines = new List<string> { Describe(page) };
+                    Texts(page, lines, new List<Action>());
+                    ShowMap(page, lines);
+                    Console.WriteLine(string.Join(Environment.NewLine, lines.Select(l => "[show] " + l)));
+                    break;
+                case "location" when words.Length == 3 && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                    && double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude):
+                    var gps = (Android.Locations.LocationManager)AApplication.Context.GetSystemService(Context.LocationService);
+                    gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
+                        { Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+                    break;
+                case "push":
+                    var messaging = app.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Firebase.Messaging.FirebaseMessagingService.MessagingEvent)));
+                    var push = new Intent(AApplication.Context, messaging).SetAction(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
+                    string key = null; // a word without '=' goes on with the value before it
+                    foreach (var word in words.Skip(1))
+                        if (word.Contains('=') || key == null) push.PutExtra(key = word.Split('=', 2)[0], word.Contains('=') ? word.Split('=', 2)[1] : "");
+                        else push.PutExtra(key, push.GetStringExtra(key) + " " + word);
+                    AApplication.Context.StartService(push);
+                    break;
+                case "notification":
+                    if (NotificationManager.Last?.ContentIntent is PendingIntent tapped) tapped.Send();
+                    else Console.WriteLine("[input] no notification to tap");
+                    break;
+                case "map":
+                    Map(words, page);
+                    break;
+                default:
+                    // A button or toolbar item bound to that command is tapped (its Clicked handlers run too); else the page model's command runs.
+                    if (Descendants(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && Path(b, Button.CommandProperty) == line) is Button button) ((IButtonController)button).SendClicked();
+                    else if (page?.ToolbarItems.FirstOrDefault(i => Path(i, MenuItem.CommandProperty) == line) is ToolbarItem item) ((IMenuItemController)item).Activate();
+                    else if (page?.BindingContext?.GetType().GetProperty(line)?.GetValue(page.BindingContext) is System.Windows.Input.ICommand command) command.Execute(null);
+                    else Console.WriteLine($"[input] the page shown has no command {line}");
+                    break;
+            }
+        }
+
+        /// <summary>The pages shown, outermost first: the top of the modal stack, then the current page of each tabbed and navigation page, and the drawer's page while it is open (else the flyout's detail).</summary>
+        static List<Page> Shown()
+        {
+            var pages = new List<Page>();
+            for (var page = FApplication.Current?.MainPage?.Navigation.ModalStack.LastOrDefault(); page != null;
+                page = page switch { FlyoutPage f => f.IsPresented ? f.Flyout : f.Detail, TabbedPage t => t.CurrentPage, NavigationPage n => n.CurrentPage, _ => null })
+                pages.Add(page);
+            return pages;
+        }
+
+        static Page Root(Page page) => page is NavigationPage navigation ? navigation.RootPage : page;
+
+        /// <summary>The elements under one, in order, with the views of a table's cells.</summary>
+        static IEnumerable<Element> Descendants(Element element) => (element is TableView table ? table.Root.SelectMany(s => s).OfType<ViewCell>().Select(c => (Element)c.View) : element?.LogicalChildren ?? Enumerable.Empty<Element>())
+            .Where(e => e != null).SelectMany(e => Enumerable.Prepend(Descendants(e), e));
+
+        /// <summary>What the page shows, in order: texts of labels, buttons and toolbar items (in brackets, with the command a line runs), entries and editors (with the name that `type` takes), switches, and
+        /// the rows of its lists and tables (numbered as `row` takes them, each with its tap).</summary>
+        static void Texts(Element element, List<string> lines, List<Action> rows)
+        {
+            switch (element)
+            {
+                case null:
+                case VisualElement { IsVisible: false }:
+                    return;
+                case Page page when page.ToolbarItems.Count > 0 && lines.Count > 0:
+                    lines.Add(string.Join(" ", page.ToolbarItems.Select(i => $"[{i.Text}] {Path(i, MenuItem.CommandProperty)}")));
+                    break;
+                case Label label:
+                    if (!string.IsNullOrWhiteSpace(label.FormattedText?.ToString() ?? label.Text)) lines.Add((label.FormattedText?.ToString() ?? label.Text).Replace("\n", " "));
+                    return;
+                case Button button:
+                    if (!string.IsNullOrEmpty(button.Text) || Path(button, Button.CommandProperty) != null) lines.Add($"[{button.Text}] {Path(button, Button.CommandProperty)}".TrimEnd());
+                    return;
+                case InputView input when input is Entry or Editor:
+                    var text = input is Entry entry ? entry.Text : ((Editor)input).Text;
+                    lines.Add($"{BoundNames(input).FirstOrDefault() ?? "entry"}: {(string.IsNullOrEmpty(text) ? $"({input.Placeholder})" : text)}");
+                    return;
+                case Switch toggle:
+                    lines.Add(toggle.IsToggled ? "(on)" : "(off)");
+                    return;
+                case ListView list:
+                    ITemplatedItemsList<Cell> items = list.TemplatedItems;
+                    for (var g = 0; g < (list.IsGroupingEnabled ? items.Count : 1); g++)
+                    {
+                        var group = list.IsGroupingEnabled ? items.GetGroup(g) : items;
+                        for (var i = 0; i < group.Count; i++)
+                        {
+                            var (groupIndex, index) = (g, i);
+                            Row(group[i], list.IsGroupingEnabled ? () => list.NotifyRowTapped(groupIndex, index, null) : () => list.NotifyRowTapped(index, null), lines, rows);
+                        }
+                    }
+                    return;
+                case TableView table:
+                    for (var s = 0; s < table.Root.Count; s++)
+                        for (var r = 0; r < table.Root[s].Count; r++)
+                        {
+                            var (section, row) = (s, r);
+                            Row(table.Root[s][r], () => table.Model.RowSelected(section, row), lines, rows);
+                        }
+                    return;
+            }
+            if (element is View view) // the commands a tap on another view runs (a custom button's, a tap gesture's)
+                lines.AddRange(Bound(view).Concat(view.GestureRecognizers.OfType<BindableObject>().SelectMany(Bound)).Where(b => b.Property.ReturnType == typeof(System.Windows.Input.ICommand)).Select(b => $"[] {b.Path}"));
+            foreach (var child in element.LogicalChildren)
+                Texts(child, lines, rows);
+        }
+
+        static void Row(Cell cell, Action tap, List<string> lines, List<Action> rows)
+        {
+            rows.Add(tap);
+            var texts = new List<string>();
+            if (cell is TextCell textCell) texts.AddRange(new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)));
+            else if (cell is ViewCell viewCell) Texts(viewCell.View, texts, new List<Action>());
+            if (texts.Count == 0) texts.Add(cell.BindingContext?.GetType().GetProperty("Name")?.GetValue(cell.BindingContext)?.ToString() ?? cell.BindingContext?.ToString());
+            lines.Add($"row {rows.Count}: {string.Join(" | ", texts)}");
+        }
+
+        /// <summary>The page model members an entry's text is bound to: by its own Text binding, or by the cell or composite view that holds it.</summary>
+        static IEnumerable<string> BoundNames(InputView input)
+        {
+            var names = new List<string> { Path(input, input is Entry ? Entry.TextProperty : Editor.TextProperty) };
+            var holder = input.Parent;
+            while (holder != null && !(holder is Cell or ContentView or Page)) holder = holder.Parent;
+            if (holder is Cell or ContentView)
+                names.AddRange(Bound(holder).Select(b => b.Path));
+            return names.Where(n => n != null);
+        }
+
+        /// <summary>The bindable properties of an object that are bound, with their binding's path.</summary>
+        static IEnumerable<(BindableProperty Property, string Path)> Bound(BindableObject target) =>
+            target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(p => p.PropertyType == typeof(BindableProperty)).Select(p => p.GetValue(null))
+                .Concat(target.GetType().GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Where(f => f.FieldType == typeof(BindableProperty)).Select(f => f.GetValue(null)))
+                .Cast<BindableProperty>().Distinct().Select(p => (p, Path(target, p))).Where(b => b.Item2 != null);
+
+        /// <summary>The path of the binding set on a property (Xamarin.Forms keeps it internal).</summary>
+        static string Path(BindableObject target, BindableProperty property)
+        {
+            var context = typeof(BindableObject).GetMethod("GetContext", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { property });
+            return (context?.GetType().GetField("Binding")?.GetValue(context) as Binding)?.Path;
         }
 
         /// <summary>A `map …` line (tap, longtap, select) on the map of the page shown; MapInput.cs gives it.</summary>
@@ -182,7 +374,7 @@ namespace AndroidHost
                 case NavigationPage navigation:
                     return text + " > " + Describe(navigation.CurrentPage);
                 case FlyoutPage flyout:
-                    return text + " drawer: " + Describe(flyout.Flyout) + Rows(flyout.Flyout) + " detail: " + Describe(flyout.Detail);
+                    return text + " drawer: " + Describe(flyout.Flyout) + Rows(flyout.Flyout) + (flyout.IsPresented ? " (open)" : "") + " detail: " + Describe(flyout.Detail);
                 default:
                     return text;
             }

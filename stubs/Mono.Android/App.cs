@@ -102,6 +102,7 @@ namespace Android.App
         public void PerformPause() => OnPause();
         public void PerformStop() => OnStop();
         public void PerformDestroy() => OnDestroy();
+        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         public void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         public virtual void SetContentView(int layoutResID) { }
@@ -222,26 +223,42 @@ namespace Android.App
         public string Description { get; set; }
     }
 
-    /// <summary>Keeps the posted notifications, so the host can show what a status bar would.</summary>
+    /// <summary>Keeps the posted notifications, so the host can show what a status bar would (each new text is written out) and tap the last one posted.</summary>
     [Register("android/app/NotificationManager", DoNotGenerateAcw = true)]
     public class NotificationManager : Java.Lang.Object
     {
         public static readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
+        public static Notification Last { get; private set; }
         readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
         public void CreateNotificationChannel(NotificationChannel channel) => channels[channel.Id] = channel;
-        public void Notify(int id, Notification notification) { lock (Posted) Posted[id] = notification; }
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (Posted)
+            {
+                if (!Posted.TryGetValue(id, out var shown) || (shown.Title, shown.Text) != (notification.Title, notification.Text))
+                    Console.WriteLine($"[notification] {notification.Title}: {notification.Text}");
+                Posted[id] = Last = notification;
+            }
+        }
+
         public void Notify(string tag, int id, Notification notification) => Notify(id, notification);
-        public void Cancel(int id) { lock (Posted) Posted.Remove(id); }
+        public void Cancel(int id) { lock (Posted) if (Posted.Remove(id, out var n) && n == Last) Last = null; }
         public bool AreNotificationsEnabled() => true;
     }
 
     [Register("android/app/PendingIntent", DoNotGenerateAcw = true)]
     public sealed class PendingIntent : Java.Lang.Object, IParcelable
     {
-        PendingIntent(Intent intent) { Intent = intent; }
+        readonly Context context;
+        readonly Action<Context, Intent> send;
+        PendingIntent(Context context, Intent intent, Action<Context, Intent> send) { this.context = context; Intent = intent; this.send = send; }
         public Intent Intent { get; }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(intent);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent, (c, i) => c.StartActivity(new Intent(i).AddFlags(ActivityFlags.NewTask)));
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent, (c, i) => c.SendBroadcast(i));
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent, (c, i) => c.StartService(i));
+
+        /// <summary>Does what the intent was made for, as the app that made it (a tap on its notification).</summary>
+        public void Send() => send(context, Intent);
     }
 }

@@ -162,6 +162,7 @@ namespace Xamarin.Forms.Platform.Android
     public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
     {
         Xamarin.Forms.Application application;
+        PlatformNavigation navigation;
 
         public FormsAppCompatActivity() { }
 
@@ -169,19 +170,17 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.application = application ?? throw new ArgumentNullException(nameof(application));
             Xamarin.Forms.Application.Current = application;
-            application.NavigationProxy.Inner = new PlatformNavigation(application);
-            // The page shown appears once the activity's view is up, and so does each later main page.
-            application.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage)) Appear(application.MainPage); };
-            new Handler(Looper.MainLooper).Post(() => Appear(application.MainPage));
+            application.NavigationProxy.Inner = navigation = new PlatformNavigation(application);
+            Screen.Start(application, navigation, this);
+            // The page shown appears once the activity's view is up.
+            new Handler(Looper.MainLooper).Post(() => Screen.Appear(application.MainPage));
         }
 
-        static void Appear(Page page)
+        /// <summary>The back button goes to Xamarin.Forms first (an open drawer closes, then the pages' OnBackButtonPressed and pops); else the activity's own.</summary>
+        public override void OnBackPressed()
         {
-            if (page == null)
-                return;
-            ((IPageController)page).SendAppearing();
-            if (page is FlyoutPage flyout)
-                Appear(flyout.Detail);
+            if (navigation?.SendBackButtonPressed() != true)
+                base.OnBackPressed();
         }
 
         protected override void OnStart() { base.OnStart(); application?.SendStart(); }

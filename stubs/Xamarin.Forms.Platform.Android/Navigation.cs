@@ -19,9 +19,10 @@ namespace Xamarin.Forms.Platform.Android
         public Task PushModalAsync(Page modal) => PushModalAsync(modal, true);
         public Task PushModalAsync(Page modal, bool animated)
         {
-            ((IPageController)ModalStack.Last()).SendDisappearing();
+            Screen.Disappear(ModalStack.Last());
             modals.Add(modal);
-            ((IPageController)modal).SendAppearing();
+            Screen.Modal(modal);
+            Screen.Appear(modal);
             return Task.CompletedTask;
         }
 
@@ -32,9 +33,24 @@ namespace Xamarin.Forms.Platform.Android
                 return Task.FromResult<Page>(null);
             var modal = modals[modals.Count - 1];
             modals.RemoveAt(modals.Count - 1);
-            ((IPageController)modal).SendDisappearing();
-            ((IPageController)ModalStack.Last()).SendAppearing();
+            Screen.Disappear(modal);
+            Screen.Appear(ModalStack.Last());
             return Task.FromResult(modal);
+        }
+
+        /// <summary>The back button: an open drawer closes; else the top page handles it (a navigation page pops), else the top modal page is popped.</summary>
+        public bool SendBackButtonPressed()
+        {
+            var top = ModalStack.Last();
+            if (top is FlyoutPage flyout && flyout.IsPresented)
+                flyout.IsPresented = false;
+            else if (!top.SendBackButtonPressed())
+            {
+                if (modals.Count == 0)
+                    return false;
+                PopModalAsync();
+            }
+            return true;
         }
 
         static Exception Unsupported(string name) => new InvalidOperationException(name + " is not supported globally on Android, please use a NavigationPage.");
