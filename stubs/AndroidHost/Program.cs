@@ -43,6 +43,12 @@ namespace AndroidHost
             main = new Handler(Looper.MainLooper);
             Console.CancelKeyPress += (_, e) => { e.Cancel = true; Looper.MainLooper.Quit(); };
             using var stop = seconds > 0 ? new Timer(_ => Looper.MainLooper.Quit(), null, TimeSpan.FromSeconds(seconds), Timeout.InfiniteTimeSpan) : null;
+            Acr.UserDialogs.UserDialogs.Answers = () => // a dialog waits for the next line typed
+            {
+                var answer = new TaskCompletionSource<string>();
+                lock (asked) asked.Enqueue(answer);
+                return answer.Task;
+            };
             var exit = 0;
             main.Post(() =>
             {
@@ -91,12 +97,14 @@ namespace AndroidHost
                 if (intent.Component?.Type is Type t && typeof(Activity).IsAssignableFrom(t)) main.Post(() => Launch(t, intent));
                 else Console.WriteLine($"[activity] {intent.Action} {intent.Data}");
             };
-            Acr.UserDialogs.UserDialogs.Answers = () =>
-            {
-                var answer = new TaskCompletionSource<string>();
-                lock (asked) asked.Enqueue(answer);
-                return answer.Task;
-            };
+            // Xamarin.Forms' page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) are shown as the dialogs stand-in's.
+            var dialogs = Acr.UserDialogs.UserDialogs.Instance;
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(typeof(Program), "Xamarin.SendAlert", async (_, a) =>
+                a.SetResult(a.Accept == null ? await dialogs.AlertAsync(a.Message, a.Title, a.Cancel).ContinueWith(_ => false) : await dialogs.ConfirmAsync(a.Message, a.Title, a.Accept, a.Cancel)));
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.ActionSheetArguments>(typeof(Program), "Xamarin.SendActionSheet", async (_, a) =>
+                a.SetResult(await dialogs.ActionSheetAsync(a.Title, a.Cancel, a.Destruction, a.Buttons.ToArray())));
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.PromptArguments>(typeof(Program), "Xamarin.SendPrompt", async (_, a) =>
+                a.SetResult(await dialogs.PromptAsync(a.Message, a.InitialValue) is { Ok: true } r ? r.Text : null));
             Context.ServiceStarter = (_, intent) =>
             {
                 if (intent.Component?.Type is Type t && typeof(Service).IsAssignableFrom(t))

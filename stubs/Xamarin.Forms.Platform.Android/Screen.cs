@@ -125,9 +125,12 @@ namespace Xamarin.Forms.Platform.Android
             return stack != null && (onTop ? stack.LastOrDefault() == element : stack.Contains(element));
         }
 
-        /// <summary>Creates the exported renderer of each view under the element that has none yet, on the pages it shows.</summary>
+        /// <summary>Creates the exported renderer of each view under the element that has none yet, on the pages it shows; each of those pages is
+        /// platform-enabled, as its renderer makes it (the page dialogs it asked for till then are shown).</summary>
         static void Render(Element element)
         {
+            if (element is Page shown)
+                ((IVisualElementController)shown).IsPlatformEnabled = true;
             if (element is View view && Platform.GetRenderer(view) == null && Registrar.Registered.GetHandlerType(view.GetType()) != null)
                 Platform.CreateRendererWithContext(view, context);
             foreach (var child in element.LogicalChildren.ToList())
