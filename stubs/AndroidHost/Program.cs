@@ -304,7 +304,7 @@ namespace AndroidHost
                     return;
             }
             if (element is View view) // the commands a tap on another view runs (a custom button's, a tap gesture's)
-                lines.AddRange(Bound(view).Concat(view.GestureRecognizers.OfType<BindableObject>().SelectMany(Bound)).Where(b => b.Property.ReturnType == typeof(System.Windows.Input.ICommand)).Select(b => $"[] {b.Path}"));
+                lines.AddRange(Bound(view).Concat(view.GestureRecognizers.OfType<BindableObject>().SelectMany(Bound)).Where(b => typeof(System.Windows.Input.ICommand).IsAssignableFrom(b.Property.ReturnType)).Select(b => $"[] {b.Path}"));
             foreach (var child in element.LogicalChildren)
                 Texts(child, lines, rows);
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -46,8 +48,11 @@ namespace DalleVik.Tests.Droid
                 }).WaitAsync(TimeSpan.FromSeconds(40));
                 Assert.True(guest != null, "no guest tabs after the walkthrough; stderr: " + (host.HasExited ? await errors : ""));
                 host.Kill(true);
-                // Their pages' bindings found their page models' members: Xamarin.Forms logs each binding that fails.
-                Assert.DoesNotContain("Binding: ", await errors);
+                // Their pages' bindings found their page models' members: Xamarin.Forms logs each binding that fails. It logs the same for a two-way
+                // binding to a read-only member, whose value still reaches the view (README): those members are there.
+                static bool Missing(Match m) => AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(m.Groups[2].Value)).FirstOrDefault(t => t != null)?.GetProperty(m.Groups[1].Value) == null;
+                Assert.Empty(Regex.Matches(await errors, @"Binding: '(\w+)' property not found on '([\w.+]+)'").Where(Missing).Select(m => m.Value));
+                Assert.DoesNotContain("Binding: ", Regex.Replace(await errors, @"Binding: '\w+' property not found on .*", ""));
             }
             finally
             {
