@@ -31,7 +31,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace DalleVik.Droid
 {
-	[Activity(MainLauncher = true)]
+	[Activity(MainLauncher = true, LaunchMode = LaunchMode.SingleTop)]
 	public partial class MainActivity : FormsAppCompatActivity
 	{
 		readonly Dictionary<int, Action<int, Result, Intent>> resultCallbacks = new Dictionary<int, Action<int, Result, Intent>>();

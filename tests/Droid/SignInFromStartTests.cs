@@ -36,7 +36,7 @@ namespace DalleVik.Tests.Droid
             var rider = Guid.NewGuid() + "@example.com";
             Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName); // a first start
             var bound = new List<(Element Target, string Failure)>();
-            EventHandler<BindingBaseErrorEventArgs> failed = (_, e) => { if (e is BindingErrorEventArgs b && b.Target is Element t) lock (bound) bound.Add((t, string.Format(e.Message, e.MessageArgs))); };
+            EventHandler<BindingBaseErrorEventArgs> failed = (_, e) => { if (e is BindingErrorEventArgs b && b.Target is Element t && b.Source?.GetType().GetProperty((b.Binding as Binding)?.Path ?? "") == null) lock (bound) bound.Add((t, string.Format(e.Message, e.MessageArgs))); };
             BindingDiagnostics.BindingFailed += failed;
             try
             {

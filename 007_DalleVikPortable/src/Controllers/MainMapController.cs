@@ -292,14 +292,14 @@ namespace DalleVik.Portable.Controllers
                     {
                         if (showDebugInfo) Log($"\n\tMap Page now loaded ... notifying completion source");
 
-                        mapPageInitializationCompletionSource.SetResult(true);
+                        mapPageInitializationCompletionSource.TrySetResult(true);
                     }
 
                     if (showDebugInfo) Log($"\n\tMap Page No Longer Needed ... unsubscribing from property changed event completely ...");
 
                     // Unsubscribing and clearing the page after the first loaded notification
-                    // means SetResult runs at most once per SetMapPage call. A second SetResult on
-                    // the same source would throw.
+                    // means SetResult runs at most once per SetMapPage call; a map page built
+                    // later (the tabs are built again at sign-in) finds the source already set.
                     mapPage.PropertyChanged -= MapPage_PropertyChanged;
                     mapPage = null;
                 }
@@ -319,12 +319,12 @@ namespace DalleVik.Portable.Controllers
                 {
                     if (showDebugInfo) Log($"\n\tMap Page Model now initalized ... notifying completion source");
 
-                    mapPageModelInitializationCompletionSource.SetResult(true);
+                    mapPageModelInitializationCompletionSource.TrySetResult(true);
 
                     if (showDebugInfo) Log($"\n\tMap Page Model No Longer Needed ... unsubscribing from property changed event completely ...");
 
                     // Unsubscribing after the first loaded notification keeps SetResult from
-                    // running a second time on this source.
+                    // running a second time for this page model.
                     mapPageModel.PropertyChanged -= MapPageModel_PropertyChanged;
                     mapPageModel = null;
                 }
