@@ -177,9 +177,10 @@ namespace AndroidHost
             var page = pages.LastOrDefault();
             switch (words[0])
             {
-                case "tab" when pages.OfType<TabbedPage>().LastOrDefault() is TabbedPage tabs:
+                case "tab" when pages.OfType<TabbedPage>().Any():
                     var name = line.Substring(3).Trim();
-                    var tab = tabs.Children.FirstOrDefault(c => string.Equals(c.Title, name, StringComparison.OrdinalIgnoreCase) || Root(c).GetType().Name == name);
+                    // The innermost tabs shown that have it: the app's main tabs stay on screen under a tabbed page pushed in one of them.
+                    var (tabs, tab) = pages.OfType<TabbedPage>().Reverse().Select(t => (t, t.Children.FirstOrDefault(c => string.Equals(c.Title, name, StringComparison.OrdinalIgnoreCase) || Root(c).GetType().Name == name))).FirstOrDefault(p => p.Item2 != null);
                     if (tab != null) tabs.CurrentPage = tab;
                     else Console.WriteLine($"[input] no tab {name}");
                     break;
