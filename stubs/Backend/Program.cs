@@ -50,7 +50,7 @@ static class Program
         new("trail/v1/trailsystems", Kind.Coll, true), new("trail/group-ride/group", Kind.Coll, true), new("trail/rider_group", Kind.Coll, true),
         new("trail/community-items", Kind.Coll, true, Alias: "trail/my-community-items"),
         new("trail/community-items/*/*", Kind.Doc), new("trail/group-ride/group/*/member", Kind.Doc), new("trail/group-ride/group/device-sharing", Kind.Doc),
-        new("trail/group-ride/devices", Kind.Wrap, true, "devices"), new("trail/group-ride/device-profiles", Kind.Wrap, Wrap: "profiles"),
+        new("trail/group-ride/devices", Kind.Wrap, true, "devices"),
         new("trail/group-ride/device-profile", Kind.One, Alias: "trail/group-ride/device-profiles"),
         new("trail/equipment/specifications", Kind.Coll, true), new("trail/shares/reshare", Kind.Coll, Alias: "trail/shares"),
         new("trail/**/contents", Kind.Doc, true),

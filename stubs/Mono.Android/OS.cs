@@ -80,11 +80,28 @@ namespace Android.OS
             var looper = MyLooper() ?? MainLooper;
             looper.thread = Thread.CurrentThread;
             current.Value = looper;
+            // As on Android, code awaited on the looper's thread goes on there.
+            SynchronizationContext.SetSynchronizationContext(new LooperContext(looper));
             foreach (var action in looper.queue.GetConsumingEnumerable())
             {
                 try { action(); }
                 catch (Exception e) { Console.Error.WriteLine("Uncaught exception on main loop: " + e); }
             }
+        }
+
+        sealed class LooperContext : SynchronizationContext
+        {
+            readonly Looper looper;
+            public LooperContext(Looper looper) => this.looper = looper;
+            public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (looper.IsCurrentThread) { d(state); return; }
+                using var done = new ManualResetEventSlim();
+                looper.Post(() => { try { d(state); } finally { done.Set(); } });
+                done.Wait();
+            }
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         public static void Prepare() { if (current.Value == null) current.Value = new Looper { thread = Thread.CurrentThread }; }
