@@ -40,16 +40,8 @@ namespace DalleVik.Tests.Droid
             BindingDiagnostics.BindingFailed += failed;
             try
             {
-                var main = new Handler(Looper.MainLooper);
-                if (Looper.MainLooper.Thread == null)
-                    new Thread(Looper.Loop) { IsBackground = true }.Start();
-                var started = new TaskCompletionSource<Exception>();
-                main.Post(() =>
-                {
-                    try { typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }); started.SetResult(null); }
-                    catch (Exception e) { started.SetResult(e); }
-                });
-                output.WriteLine("app start: " + ((await started.Task)?.GetBaseException().Message ?? "started"));
+                var main = InProcessApp.Main;
+                output.WriteLine("app start: " + ((await InProcessApp.Start())?.GetBaseException().Message ?? "started"));
                 var container = TinyIoCContainer.Current;
                 for (int i = 0; i < 100 && !(Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().Any() ?? false); i++)
                     await Task.Delay(100);

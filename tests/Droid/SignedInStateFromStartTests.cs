@@ -66,34 +66,25 @@ namespace DalleVik.Tests.Droid
             RemoteOperationsHost.CurrentHost = await RemoteOps.StartHost(new RemoteOps.User(true, "app"), $"tcp://127.0.0.1:{mqtt}");
             await Send(HttpMethod.Post, "/trail/v1/vehicles", new { Guid = VehicleGuid, Name = "Trail sled", Vin, ConnectedVehicleData = new { } });
 
-            // What the map renderer does on a device (the host runs none): the map tab's MapView gets its map operations, whose map never reports ready.
-            App.IoCContainer.Register<MapPage>((c, p) =>
-            {
-                var ctor = typeof(MapPage).GetConstructors().Single();
-                var page = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
-                page.DescendantAdded += (_, e) => { if (e.Element is MapView map) map.MapOperations ??= DispatchProxy.Create<IMapOperations, UnreadyMap>(); };
-                return page;
-            });
             File.WriteAllText(Path.Combine(Maps, "USMN.zip"), "Minnesota's pack");
             await SignedOut(); // the app's store outlives an earlier start in this process
-            Main = new Handler(Looper.MainLooper);
-            if (Looper.MainLooper.Thread == null)
-                new System.Threading.Thread(Looper.Loop) { IsBackground = true }.Start();
+            Main = InProcessApp.Main;
             await Start();
             await ((DalleVik.Portable.Storage.Repository<Vehicle>)App.IoCContainer.Resolve<IRepository<Vehicle>>()).Wipe(); // an earlier start's, in this process
             await SignIn();
         }
 
-        /// <summary>Starts the app as the host does (a new Application and launcher activity); the container keeps what the app stored.</summary>
+        /// <summary>Starts the app as the host does in a new process (a new Application and launcher activity); the app's store keeps what it stored.</summary>
         public async Task Start()
         {
-            var started = new TaskCompletionSource<Exception>();
-            Main.Post(() =>
+            // What the map renderer does on a device: the map tab's MapView gets its map operations, whose map never reports ready.
+            Assert.Null(await InProcessApp.Start(c => c.Register<MapPage>((c, p) =>
             {
-                try { typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }); started.SetResult(null); }
-                catch (Exception e) { started.SetResult(e); }
-            });
-            Assert.Null(await started.Task);
+                var ctor = typeof(MapPage).GetConstructors().Single();
+                var page = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
+                page.DescendantAdded += (_, e) => { if (e.Element is MapView map) map.MapOperations ??= DispatchProxy.Create<IMapOperations, UnreadyMap>(); };
+                return page;
+            })));
             App.IoCContainer.Register(ConfirmingDialogs.Create());
         }
 

@@ -10,6 +10,7 @@ using Acr.UserDialogs;
 using Android.Locations;
 using Android.OS;
 using DalleVik.Droid;
+using DalleVik.Tests.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.PageModels;
@@ -45,21 +46,16 @@ namespace DalleVik.Tests.Portable.Map
             var container = TinyIoCContainer.Current;
             try
             {
-                // The app starts as in a new process: no page models of an earlier start in this one listen to its messages (its store stays:
-                // a rider signed in there still is).
-                typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+                // The app starts as in a new process (its store stays: a rider signed in there still is).
+                Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
                 // The platform's part where its stand-in does not do it: the map's exported renderer is made as the MapView is added to its page.
-                container.Register<MapPage>((c, p) =>
+                Assert.Null(await InProcessApp.Start(c => c.Register<MapPage>((c, p) =>
                 {
                     var ctor = typeof(MapPage).GetConstructors().Single();
                     var made = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
                     made.DescendantAdded += (_, e) => { if (e.Element is MapView map && Platform.GetRenderer(map) == null) Platform.CreateRendererWithContext(map, MainActivity.Activity); };
                     return made;
-                });
-                Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
-                if (Looper.MainLooper.Thread == null)
-                    new Thread(Looper.Loop) { IsBackground = true }.Start();
-                await OnMain(() => typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }));
+                })));
                 WelcomeWalkthroughPage Walkthrough() => Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().FirstOrDefault();
                 MapPage Shown() => ((Application.Current?.MainPage as FlyoutPage)?.Detail as TabbedPage)?.Children.OfType<NavigationPage>().Select(n => n.RootPage).OfType<MapPage>().FirstOrDefault();
                 bool SignedIn() => container.Resolve<AuthenticationStateMachine>().IsAuthenticated && Shown() != null && Walkthrough() == null;

@@ -119,9 +119,9 @@ namespace DalleVik.Tests.Portable.Rides
         [Fact]
         public async Task AddWaypointOnTheRidesTabAsksToAddAWaypointWhereTheRiderIs()
         {
-            MainLoop();
             // The map here is the only one listening: no map of an app started by an earlier test in this process takes the message.
-            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            await DalleVik.Tests.Droid.InProcessApp.Stop();
+            MainLoop();
             var store = Store(":memory:");
             var waypoints = new WaypointRepository(store);
             var dialogs = Fake<IUserDialogs>(("ConfirmAsync", Task.FromResult(false)));

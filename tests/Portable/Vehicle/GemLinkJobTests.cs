@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Akavache;
 using Android.OS;
 using DalleVik.Droid;
+using DalleVik.Tests.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
 using DalleVik.Portable.Models;
@@ -59,16 +60,8 @@ namespace DalleVik.Tests.Portable.Vehicle
             ILinkDataHandler handler = null;
             try
             {
-                var main = new Handler(Looper.MainLooper);
-                if (Looper.MainLooper.Thread == null)
-                    new Thread(Looper.Loop) { IsBackground = true }.Start();
-                var started = new TaskCompletionSource<Exception>();
-                main.Post(() =>
-                {
-                    try { typeof(AndroidHost.Program).GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly }); started.SetResult(null); }
-                    catch (Exception e) { started.SetResult(e); }
-                });
-                Assert.Null(await started.Task);
+                var main = InProcessApp.Main;
+                Assert.Null(await InProcessApp.Start());
                 var container = TinyIoCContainer.Current;
                 handler = container.Resolve<ILinkDataHandler>();
                 for (int i = 0; i < 100 && !(Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().Any() ?? false); i++)
