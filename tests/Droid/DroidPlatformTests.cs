@@ -188,6 +188,8 @@ namespace DalleVik.Tests.Droid
         [Fact]
         public void AGpsFixBecomesTheRidersCurrentLocationAndIsPublished()
         {
+            // A fix is stamped by SyncTime, whose calibration goes on in the background: an async void, which xunit would wait for on its context.
+            SynchronizationContext.SetSynchronizationContext(null);
             var app = new Android.App.Application();
             Context.SystemServiceFactory = name => name == Context.LocationService ? new Android.Locations.LocationManager() : null;
             var hub = new EventHub(new Prism.Events.EventAggregator());
