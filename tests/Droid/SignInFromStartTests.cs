@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
-using Android.OS;
-using DalleVik.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;

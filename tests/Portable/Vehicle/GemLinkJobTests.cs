@@ -1,12 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
-using Android.OS;
-using DalleVik.Droid;
 using DalleVik.Tests.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.BluetoothLink;
