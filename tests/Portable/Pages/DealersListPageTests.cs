@@ -25,7 +25,14 @@ namespace DalleVik.Tests.Portable.Pages
         [Fact]
         public async Task ContactDealerOpensThePageListingTheDealersNearTheRider()
         {
-            MainLoop();
+            var main = MainLoop();
+            // The list is read on the main loop, where the page model's changes reach it (reading it elsewhere may catch it amid a reset).
+            Task<T> OnMain<T>(Func<T> read)
+            {
+                var done = new TaskCompletionSource<T>();
+                main.Post(() => { try { done.SetResult(read()); } catch (Exception e) { done.SetException(e); } });
+                return done.Task;
+            }
             var failures = new List<(Element Target, string Failure)>();
             EventHandler<BindingBaseErrorEventArgs> failed = (_, e) => { if (e is BindingErrorEventArgs b && b.Target is Element t) lock (failures) failures.Add((t, string.Format(e.Message, e.MessageArgs))); };
             BindingDiagnostics.BindingFailed += failed;
@@ -41,10 +48,9 @@ namespace DalleVik.Tests.Portable.Pages
 
                 var list = Assert.IsType<ListView>(((ContentPage)page).Content);
                 var groups = (ITemplatedItemsList<Cell>)list.TemplatedItems;
-                for (int i = 0; i < 100 && groups.Count < 2; i++)
+                for (int i = 0; i < 100 && await OnMain(() => groups.Count) < 2; i++)
                     await Task.Delay(50);
-                var dealers = groups.GetGroup(1);
-                var rows = Enumerable.Range(0, dealers.Count).Select(i => (TextCell)dealers[i]).ToList();
+                var rows = await OnMain(() => { var dealers = groups.GetGroup(1); return Enumerable.Range(0, dealers.Count).Select(i => (TextCell)dealers[i]).ToList(); });
                 Assert.Equal(model.Dealers.Select(d => d.Name), rows.Select(r => r.Text));
                 Assert.Equal(8, rows.Count);
                 Assert.All(rows, r => Assert.Same(model.ShowDealerRecordCommand, r.Command));
