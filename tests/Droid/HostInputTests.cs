@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -63,6 +64,14 @@ namespace DalleVik.Tests.Droid
                 // The typed name reaches the vehicle the edit page saves.
                 host.StandardInput.WriteLine("EditVehicleCommand");
                 await Until(l => l.StartsWith("[screen] ") && l.EndsWith("| modal: Xamarin.Forms.NavigationPage > DalleVik.Portable.Pages.VehicleEditPage \"EDIT VEHICLE\""), "no vehicle edit page");
+                // The page builds its fields as it appears: the name is typed once `show` lists them, filled in.
+                using (var listed = new CancellationTokenSource())
+                {
+                    var asking = Task.Run(async () => { while (!listed.IsCancellationRequested) { host.StandardInput.WriteLine("show"); await Task.Delay(200); } });
+                    await Until(l => l.StartsWith("[show] ") && l.Contains("Name: Trail sled"), "the edit page's fields not shown");
+                    listed.Cancel();
+                    await asking;
+                }
                 host.StandardInput.WriteLine("type Name Ridge sled");
                 host.StandardInput.WriteLine("SaveVehicleCommand");
                 await Until(l => l.StartsWith("[screen] ") && l.EndsWith("> DalleVik.Portable.Pages.VehicleReadPage \"Ridge sled\""), "the typed name not saved");
