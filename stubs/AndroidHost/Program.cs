@@ -283,14 +283,21 @@ namespace AndroidHost
                     lines.Add(toggle.IsToggled ? "(on)" : "(off)");
                     return;
                 case ListView list:
+                    // A row's tap goes to the first view in its native row (at its position, a group's header counting as one) with a click listener, else to the list.
                     ITemplatedItemsList<Cell> items = list.TemplatedItems;
-                    for (var g = 0; g < (list.IsGroupingEnabled ? items.Count : 1); g++)
+                    var native = Natives(Xamarin.Forms.Platform.Android.Platform.GetRenderer(list)?.View).OfType<Android.Widget.ListView>().FirstOrDefault();
+                    for (int g = 0, position = 0; g < (list.IsGroupingEnabled ? items.Count : 1); g++)
                     {
                         var group = list.IsGroupingEnabled ? items.GetGroup(g) : items;
+                        position += list.IsGroupingEnabled ? 1 : 0;
                         for (var i = 0; i < group.Count; i++)
                         {
-                            var (groupIndex, index) = (g, i);
-                            Row(group[i], list.IsGroupingEnabled ? () => list.NotifyRowTapped(groupIndex, index, null) : () => list.NotifyRowTapped(index, null), lines, rows);
+                            var (groupIndex, index, nativeRow) = (g, i, native?.GetChildAt(position++));
+                            Row(group[i], () =>
+                            {
+                                if (Natives(nativeRow).Any(v => v.PerformClick())) return;
+                                if (list.IsGroupingEnabled) list.NotifyRowTapped(groupIndex, index, null); else list.NotifyRowTapped(index, null);
+                            }, lines, rows);
                         }
                     }
                     return;
@@ -308,6 +315,10 @@ namespace AndroidHost
             foreach (var child in element.LogicalChildren)
                 Texts(child, lines, rows);
         }
+
+        /// <summary>A native view and the views under it, in order.</summary>
+        static IEnumerable<Android.Views.View> Natives(Android.Views.View view) => view == null ? Enumerable.Empty<Android.Views.View>()
+            : Enumerable.Prepend(view is Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Natives(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>(), view);
 
         static void Row(Cell cell, Action tap, List<string> lines, List<Action> rows)
         {

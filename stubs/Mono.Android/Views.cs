@@ -108,6 +108,8 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
+        /// <summary>Calls the click listeners, as a tap does; false when there are none.</summary>
+        public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) { }
@@ -221,6 +223,7 @@ namespace Android.Views
         public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
         public virtual void RemoveView(View view) { if (children.Remove(view)) { view.Parent = null; OnViewRemoved(view); } }
         public void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
+        public void RemoveAllViews() { while (ChildCount > 0) RemoveViewAt(0); }
         public virtual void OnViewAdded(View child) { }
         public virtual void OnViewRemoved(View child) { }
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Xamarin.Forms.Internals;
@@ -194,6 +195,41 @@ namespace Xamarin.Forms.Platform.Android
     {
         public ListViewRenderer(Context context) : base(context) { }
         protected override global::Android.Widget.ListView CreateNativeControl() => new global::Android.Widget.ListView(Context);
+
+        /// <summary>Realizes every row as the list's adapter does the rows it shows, each time they change: the native list holds a view per row (a group's
+        /// header being one), holding the native views of its cell's views, which get their renderers and platform effects.</summary>
+        protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement is not ITemplatedItemsView<Cell> list)
+                return;
+            void Realize()
+            {
+                Control.RemoveAllViews();
+                var items = list.TemplatedItems;
+                foreach (var cell in e.NewElement.IsGroupingEnabled ? Enumerable.Range(0, items.Count).Select(items.GetGroup).SelectMany(g => Enumerable.Prepend(g, g.HeaderContent)).ToList() : items.ToList())
+                {
+                    var row = new global::Android.Widget.FrameLayout(Context);
+                    Screen.Render(cell);
+                    Pack(cell, row);
+                    Control.AddView(row);
+                }
+            }
+            list.TemplatedItems.CollectionChanged += (_, _) => Realize();
+            list.TemplatedItems.GroupedCollectionChanged += (_, _) => Realize();
+            Realize();
+        }
+
+        static void Pack(Element element, AViewGroup parent)
+        {
+            if (element is VisualElement view && Platform.GetRenderer(view) is IVisualElementRenderer renderer)
+            {
+                parent.AddView(renderer.View);
+                parent = renderer.View as AViewGroup ?? parent;
+            }
+            foreach (var child in element.LogicalChildren)
+                Pack(child, parent);
+        }
     }
 
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>

@@ -125,13 +125,14 @@ namespace Xamarin.Forms.Platform.Android
             return stack != null && (onTop ? stack.LastOrDefault() == element : stack.Contains(element));
         }
 
-        /// <summary>Creates the exported renderer of each view under the element that has none yet, on the pages it shows; each of those pages is
-        /// platform-enabled, as its renderer makes it (the page dialogs it asked for till then are shown).</summary>
-        static void Render(Element element)
+        /// <summary>Creates the exported renderer of each view under the element that has none yet, on the pages it shows (a layout with effects gets
+        /// the default one, its native view being the container its platform effects attach to); each of those pages is platform-enabled, as its
+        /// renderer makes it (the page dialogs it asked for till then are shown).</summary>
+        internal static void Render(Element element)
         {
             if (element is Page shown)
                 ((IVisualElementController)shown).IsPlatformEnabled = true;
-            if (element is View view && Platform.GetRenderer(view) == null && Registrar.Registered.GetHandlerType(view.GetType()) != null)
+            if (element is View view && Platform.GetRenderer(view) == null && (Registrar.Registered.GetHandlerType(view.GetType()) != null || view is Layout && view.Effects.Count > 0))
                 Platform.CreateRendererWithContext(view, context);
             foreach (var child in element.LogicalChildren.ToList())
                 if (!(child is Page page) || element is Page container && Shown(container).Contains(page))
