@@ -164,7 +164,7 @@ namespace AndroidHost
             previous?.PerformStop();
         }
 
-        /// <summary>A line of the user's input, as a finger on the phone: a dialog waiting takes it as its answer; else `tab NAME`, `back`, `drawer`, `row N`,
+        /// <summary>A line of the user's input, as a finger on the phone: a dialog waiting takes it as its answer; else `tab NAME`, `back`, `drawer`, `row N`, `hold N`,
         /// `type NAME TEXT`, `show`, `location LAT LON`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
         static void Input(string line)
         {
@@ -192,10 +192,16 @@ namespace AndroidHost
                     flyout.IsPresented = !flyout.IsPresented;
                     break;
                 case "row" when words.Length == 2 && int.TryParse(words[1], out var n):
-                    var rows = new List<Action>();
+                    var rows = new List<(Action Tap, Action Hold)>();
                     Texts(page, new List<string>(), rows);
-                    if (n >= 1 && n <= rows.Count) rows[n - 1]();
+                    if (n >= 1 && n <= rows.Count) rows[n - 1].Tap();
                     else Console.WriteLine($"[input] the page shown has {rows.Count} rows");
+                    break;
+                case "hold" when words.Length == 2 && int.TryParse(words[1], out var held):
+                    var holds = new List<(Action Tap, Action Hold)>();
+                    Texts(page, new List<string>(), holds);
+                    if (held >= 1 && held <= holds.Count) holds[held - 1].Hold();
+                    else Console.WriteLine($"[input] the page shown has {holds.Count} rows");
                     break;
                 case "type" when words.Length >= 2:
                     var entry = Descendants(page).OfType<InputView>().FirstOrDefault(v => v is Entry or Editor && BoundNames(v).Any(b => b == words[1] || b.EndsWith("." + words[1])));
@@ -206,7 +212,7 @@ namespace AndroidHost
                     break;
                 case "show":
                     var lines = new List<string> { Describe(page) };
-                    Texts(page, lines, new List<Action>());
+                    Texts(page, lines, new List<(Action, Action)>());
                     ShowMap(page, lines);
                     Console.WriteLine(string.Join(Environment.NewLine, lines.Select(l => "[show] " + l)));
                     break;
@@ -260,7 +266,7 @@ namespace AndroidHost
 
         /// <summary>What the page shows, in order: texts of labels, buttons and toolbar items (in brackets, with the command a line runs), entries and editors (with the name that `type` takes), switches, and
         /// the rows of its lists and tables (numbered as `row` takes them, each with its tap).</summary>
-        static void Texts(Element element, List<string> lines, List<Action> rows)
+        static void Texts(Element element, List<string> lines, List<(Action Tap, Action Hold)> rows)
         {
             switch (element)
             {
@@ -294,11 +300,12 @@ namespace AndroidHost
                         for (var i = 0; i < group.Count; i++)
                         {
                             var (groupIndex, index, nativeRow) = (g, i, native?.GetChildAt(position++));
-                            Row(group[i], () =>
+                            var cell = group[i];
+                            Row(cell, () =>
                             {
                                 if (Natives(nativeRow).Any(v => v.PerformClick())) return;
                                 if (list.IsGroupingEnabled) list.NotifyRowTapped(groupIndex, index, null); else list.NotifyRowTapped(index, null);
-                            }, lines, rows);
+                            }, () => { if (!Natives(nativeRow).Any(v => v.PerformLongClick())) ContextMenu(cell); }, lines, rows);
                         }
                     }
                     return;
@@ -307,7 +314,8 @@ namespace AndroidHost
                         for (var r = 0; r < table.Root[s].Count; r++)
                         {
                             var (section, row) = (s, r);
-                            Row(table.Root[s][r], () => table.Model.RowSelected(section, row), lines, rows);
+                            var cell = table.Root[s][r];
+                            Row(cell, () => table.Model.RowSelected(section, row), () => ContextMenu(cell), lines, rows);
                         }
                     return;
             }
@@ -317,16 +325,26 @@ namespace AndroidHost
                 Texts(child, lines, rows);
         }
 
+        /// <summary>A row held down: its cell's context actions are printed as a menu, and the next line typed chooses one (another line closes it).</summary>
+        static void ContextMenu(Cell cell)
+        {
+            if (cell.ContextActions.Count == 0) { Console.WriteLine("[input] the row has no menu"); return; }
+            Console.WriteLine("[MENU] " + string.Join(" | ", cell.ContextActions.Select(a => a.Text)));
+            var answer = new TaskCompletionSource<string>();
+            lock (asked) asked.Enqueue(answer);
+            answer.Task.ContinueWith(t => main.Post(() => (cell.ContextActions.FirstOrDefault(a => string.Equals(a.Text, t.Result.Trim(), StringComparison.OrdinalIgnoreCase)) as IMenuItemController)?.Activate()));
+        }
+
         /// <summary>A native view and the views under it, in order.</summary>
         static IEnumerable<Android.Views.View> Natives(Android.Views.View view) => view == null ? Enumerable.Empty<Android.Views.View>()
             : Enumerable.Prepend(view is Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Natives(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>(), view);
 
-        static void Row(Cell cell, Action tap, List<string> lines, List<Action> rows)
+        static void Row(Cell cell, Action tap, Action hold, List<string> lines, List<(Action Tap, Action Hold)> rows)
         {
-            rows.Add(tap);
+            rows.Add((tap, hold));
             var texts = new List<string>();
             if (cell is TextCell textCell) texts.AddRange(new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)));
-            else if (cell is ViewCell viewCell) Texts(viewCell.View, texts, new List<Action>());
+            else if (cell is ViewCell viewCell) Texts(viewCell.View, texts, new List<(Action, Action)>());
             if (texts.Count == 0) texts.Add(cell.BindingContext?.GetType().GetProperty("Name")?.GetValue(cell.BindingContext)?.ToString() ?? cell.BindingContext?.ToString());
             lines.Add($"row {rows.Count}: {string.Join(" | ", texts)}");
         }

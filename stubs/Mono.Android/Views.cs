@@ -110,6 +110,7 @@ namespace Android.Views
         public virtual bool OnTouchEvent(MotionEvent e) => false;
         /// <summary>Calls the click listeners, as a tap does; false when there are none.</summary>
         public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
+        public bool PerformLongClick() { var e = new LongClickEventArgs(true); LongClick?.Invoke(this, e); return LongClick != null && e.Handled; }
 
         public void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
         public void SetBackgroundResource(int resid) { }
