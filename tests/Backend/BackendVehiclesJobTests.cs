@@ -28,12 +28,12 @@ public class BackendVehiclesJobTests
         public override string GetSupportedAppLanguage(string appLanguage, string appLanguageWithRegion) => "en";
     }
 
-    /// <summary>The backend program (stubs/Backend) started in this process on free ports of 127.0.0.1.</summary>
-    internal static async Task<string> StartBackend()
+    /// <summary>The backend program (stubs/Backend) started in this process on free ports of 127.0.0.1, with the settings given (a later one wins).</summary>
+    internal static async Task<string> StartBackend(params string[] args)
     {
         int port = FreePort();
         var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}", $"--Ntp:Port={FreePort()}" } });
+        var run = (Task)main.Invoke(null, new object[] { new[] { $"--Port={port}", $"--Mqtt:Port={FreePort()}", $"--Ntp:Port={FreePort()}" }.Concat(args).ToArray() });
         var root = $"http://127.0.0.1:{port}";
         using var http = new HttpClient();
         for (int i = 0; !run.IsCompleted; i++)

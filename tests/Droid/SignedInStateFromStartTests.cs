@@ -37,27 +37,10 @@ namespace DalleVik.Tests.Droid
         public Handler Main;
         (string, string) settings;
 
-        /// <summary>The backend program started in this process on free ports, with the settings given.</summary>
-        public static async Task<string> StartBackend(params string[] args)
-        {
-            int port = RemoteOps.FreePort();
-            var main = Assembly.Load("Backend").GetType("Backend.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            var run = (Task)main.Invoke(null, new object[] { args.Append($"--Port={port}").ToArray() });
-            var root = $"http://127.0.0.1:{port}";
-            using var http = new HttpClient();
-            for (int i = 0; !run.IsCompleted; i++)
-            {
-                try { (await http.GetAsync(root + "/oidc/.well-known/openid-configuration")).EnsureSuccessStatusCode(); return root; }
-                catch (HttpRequestException) when (i < 100) { await Task.Delay(100); }
-            }
-            await run;
-            return root;
-        }
-
         public async Task InitializeAsync()
         {
             var mqtt = RemoteOps.FreePort();
-            Root = await StartBackend($"--Mqtt:Port={mqtt}", $"--Maps={Maps}", $"--Roles:{Rider}:0=ROLE_PreviewFeatureUser");
+            Root = await DalleVik.Tests.Backend.BackendVehiclesJobTests.StartBackend($"--Mqtt:Port={mqtt}", $"--Maps={Maps}", $"--Roles:{Rider}:0=ROLE_PreviewFeatureUser");
             settings = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
             (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (Root + "/trail/", Root.Replace("http://", "") + "/oidc");
             Environment.SetEnvironmentVariable("DALLEVIK_DATA", Data);
