@@ -31,8 +31,8 @@ namespace DalleVik.Tests.Droid
             }
         }
 
-        /// <summary>Ends the earlier app, lets <paramref name="register"/> put what stands in for the platform in the new container, and starts the app; gives what the start threw, else null.</summary>
-        public static Task<Exception> Start(Action<TinyIoCContainer> register = null)
+        /// <summary>Ends the earlier app and starts the app; gives what the start threw, else null.</summary>
+        public static Task<Exception> Start()
         {
             var started = new TaskCompletionSource<Exception>();
             Main.Post(() =>
@@ -40,7 +40,6 @@ namespace DalleVik.Tests.Droid
                 try
                 {
                     End();
-                    register?.Invoke(TinyIoCContainer.Current);
                     host.GetMethod("Start", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { typeof(MainActivity).Assembly });
                     started.SetResult(null);
                 }

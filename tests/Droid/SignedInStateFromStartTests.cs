@@ -60,14 +60,7 @@ namespace DalleVik.Tests.Droid
         /// <summary>Starts the app as the host does in a new process (a new Application and launcher activity); the app's store keeps what it stored.</summary>
         public async Task Start()
         {
-            // What the map renderer does on a device: the map tab's MapView gets its map operations, whose map never reports ready.
-            Assert.Null(await InProcessApp.Start(c => c.Register<MapPage>((c, p) =>
-            {
-                var ctor = typeof(MapPage).GetConstructors().Single();
-                var page = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
-                page.DescendantAdded += (_, e) => { if (e.Element is MapView map) map.MapOperations ??= DispatchProxy.Create<IMapOperations, UnreadyMap>(); };
-                return page;
-            })));
+            Assert.Null(await InProcessApp.Start());
             App.IoCContainer.Register(ConfirmingDialogs.Create());
         }
 
@@ -146,12 +139,6 @@ namespace DalleVik.Tests.Droid
                 Alerts.Enqueue(string.Join(" | ", args.Take(2)));
             return method.Invoke(UserDialogs.Instance, args);
         }
-    }
-
-    public class UnreadyMap : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) => method.ReturnType == typeof(Task) ? new TaskCompletionSource().Task
-            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
     }
 
     [Collection("BackendVehiclesJobTests")]

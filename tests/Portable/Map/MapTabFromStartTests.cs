@@ -47,14 +47,7 @@ namespace DalleVik.Tests.Portable.Map
             {
                 // The app starts as in a new process (its store stays: a rider signed in there still is).
                 Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
-                // The platform's part where its stand-in does not do it: the map's exported renderer is made as the MapView is added to its page.
-                Assert.Null(await InProcessApp.Start(c => c.Register<MapPage>((c, p) =>
-                {
-                    var ctor = typeof(MapPage).GetConstructors().Single();
-                    var made = (MapPage)ctor.Invoke(ctor.GetParameters().Select(x => x.Name == "pageModel" ? p["pageModel"] : c.Resolve(x.ParameterType)).ToArray());
-                    made.DescendantAdded += (_, e) => { if (e.Element is MapView map && Platform.GetRenderer(map) == null) Platform.CreateRendererWithContext(map, MainActivity.Activity); };
-                    return made;
-                })));
+                Assert.Null(await InProcessApp.Start());
                 WelcomeWalkthroughPage Walkthrough() => Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().FirstOrDefault();
                 MapPage Shown() => ((Application.Current?.MainPage as FlyoutPage)?.Detail as TabbedPage)?.Children.OfType<NavigationPage>().Select(n => n.RootPage).OfType<MapPage>().FirstOrDefault();
                 bool SignedIn() => container.Resolve<AuthenticationStateMachine>().IsAuthenticated && Shown() != null && Walkthrough() == null;
