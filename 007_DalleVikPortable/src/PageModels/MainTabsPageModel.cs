@@ -145,6 +145,8 @@ namespace DalleVik.Portable.PageModels
                 });
 
             AppIoC.Resolve<Common.Events.IEventHub>().SubscribeOnUiThread<NavigateToTabMessage>(msg => this.SetActiveTab(msg.TabType));
+            // The map controller shows the map tab through these tabs.
+            AppIoC.Resolve<Controllers.IMainMapController>().MainTabsPageModel = this;
         }
 
         /// <summary>

@@ -67,8 +67,6 @@ namespace DalleVik.Portable.Pages
 			if (firstOnAppearing) {
 				firstOnAppearing = false;
 				NavigationPage.SetHasNavigationBar (this, device.IsInPortrait ());
-				if (Parent?.Parent?.BindingContext is MainTabsPageModel tabs)
-					mapController.MainTabsPageModel = tabs;
 
 				pageModel.PropertyChanged += PageModelPropertyChanged;
 				var config = await pageModel.ConfigRepository.Get ();
