@@ -73,12 +73,12 @@ namespace DalleVik.Droid
 
         public Task InitializationStatus { get; set; }
 
-        public MapViewRenderer(IntPtr pointer, Android.Runtime.JniHandleOwnership handle) : base(Xamarin.Forms.Forms.Context)
+        public MapViewRenderer(IntPtr pointer, Android.Runtime.JniHandleOwnership handle)
         {
             this.Log().Debug("MapViewRenderer IntPtr constructor");
         }
 
-        public MapViewRenderer() : base(Xamarin.Forms.Forms.Context)
+        public MapViewRenderer()
         {
             this.Log().Info("DalleVik.Droid.MapViewRenderer constructor");
             TinyIoCContainer.Current.Register<IMapOperations>(this);

@@ -101,6 +101,8 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView> where TView : View where TNativeView : AView
     {
         protected ViewRenderer(Context context) : base(context) { }
+        [Obsolete("The renderer takes the context of Forms.Init, as Xamarin.Forms' does.")]
+        protected ViewRenderer() : this(Forms.Context) { }
 
         public TNativeView Control { get; private set; }
 
