@@ -325,14 +325,12 @@ namespace AndroidHost
                 Texts(child, lines, rows);
         }
 
-        /// <summary>A row held down: its cell's context actions are printed as a menu, and the next line typed chooses one (another line closes it).</summary>
-        static void ContextMenu(Cell cell)
+        /// <summary>A row held down: its cell's context actions are offered as the dialogs' action sheet, which waits for the user's choice.</summary>
+        static async void ContextMenu(Cell cell)
         {
             if (cell.ContextActions.Count == 0) { Console.WriteLine("[input] the row has no menu"); return; }
-            Console.WriteLine("[MENU] " + string.Join(" | ", cell.ContextActions.Select(a => a.Text)));
-            var answer = new TaskCompletionSource<string>();
-            lock (asked) asked.Enqueue(answer);
-            answer.Task.ContinueWith(t => main.Post(() => (cell.ContextActions.FirstOrDefault(a => string.Equals(a.Text, t.Result.Trim(), StringComparison.OrdinalIgnoreCase)) as IMenuItemController)?.Activate()));
+            var chosen = await Acr.UserDialogs.UserDialogs.Instance.ActionSheetAsync(null, null, null, cell.ContextActions.Select(a => a.Text).ToArray());
+            (cell.ContextActions.FirstOrDefault(a => a.Text == chosen) as IMenuItemController)?.Activate();
         }
 
         /// <summary>A native view and the views under it, in order.</summary>

@@ -116,7 +116,7 @@ namespace DalleVik.Tests.Droid
             await host.Until("the record not listed", l => l.StartsWith("[show] row 1: "), "show");
             Assert.Equal(1, await Records(1));
             await host.Type("hold 1");
-            await host.Until("no menu", l => l == "[MENU] Delete");
+            await host.Until("no menu", l => l.StartsWith("[ACTION SHEET]") && l.EndsWith(": Delete"));
             await host.Type("Delete");
             Assert.Equal(0, await Records(0));
         }
