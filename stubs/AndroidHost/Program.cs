@@ -238,6 +238,12 @@ namespace AndroidHost
                 case "map":
                     Map(words, page);
                     break;
+                case "rotate": // the phone turns, to landscape and back: the screen's size and orientation turn, and the activity is told
+                    var screen = AApplication.Context.Resources;
+                    (screen.DisplayMetrics.WidthPixels, screen.DisplayMetrics.HeightPixels) = (screen.DisplayMetrics.HeightPixels, screen.DisplayMetrics.WidthPixels);
+                    screen.Configuration.Orientation = screen.Configuration.Orientation == Android.Content.Res.Orientation.Landscape ? Android.Content.Res.Orientation.Portrait : Android.Content.Res.Orientation.Landscape;
+                    foreground?.OnConfigurationChanged(screen.Configuration);
+                    break;
                 default:
                     // A button or toolbar item bound to that command is tapped (its Clicked handlers run too); else the page model's command runs.
                     if (Descendants(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && Path(b, Button.CommandProperty) == line) is Button button) ((IButtonController)button).SendClicked();

@@ -1,4 +1,4 @@
-// Stand-in for XLabs.Platform's device and display services: this machine, with a portrait phone screen (1080 x 2340 pixels at 440 dpi).
+// Stand-in for XLabs.Platform's device and display services: this machine, with a phone screen of 1080 x 2340 pixels at 440 dpi, whose orientation is the one Xamarin.Forms' device info follows as the phone turns.
 using System;
 using System.Runtime.InteropServices;
 using XLabs.Enums;
@@ -54,7 +54,7 @@ namespace XLabs.Platform.Device
         public static IDevice CurrentDevice { get; } = new AndroidDevice();
 
         public IDisplay Display { get; } = new Display();
-        public Orientation Orientation => Orientation.Portrait;
+        public Orientation Orientation => Xamarin.Forms.Device.Info.CurrentOrientation == Xamarin.Forms.Internals.DeviceOrientation.Landscape ? Orientation.Landscape : Orientation.Portrait;
         public string Manufacturer => Environment.MachineName;
         public string HardwareVersion => RuntimeInformation.OSArchitecture.ToString();
         public string FirmwareVersion => Environment.OSVersion.Version.ToString();

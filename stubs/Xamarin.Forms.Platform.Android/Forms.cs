@@ -183,6 +183,15 @@ namespace Xamarin.Forms.Platform.Android
                 base.OnBackPressed();
         }
 
+        /// <summary>The phone turned: Xamarin.Forms' orientation follows and the pages on screen are laid out at the turned size.</summary>
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            Device.Info.CurrentOrientation = newConfig.Orientation == global::Android.Content.Res.Orientation.Landscape ? DeviceOrientation.Landscape : DeviceOrientation.Portrait;
+            foreach (var page in navigation?.ModalStack ?? new Page[0])
+                Screen.Layout(page);
+        }
+
         protected override void OnStart() { base.OnStart(); application?.SendStart(); }
         protected override void OnResume() { base.OnResume(); if (wasPaused) application?.SendResume(); wasPaused = false; }
         protected override void OnPause() { base.OnPause(); wasPaused = true; }

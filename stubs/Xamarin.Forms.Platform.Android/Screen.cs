@@ -1,4 +1,4 @@
-// Stands in for what Xamarin.Forms' Android renderers do as pages come and go on screen: the tabbed renderer sends Disappearing to the tab it leaves and Appearing to the tab it shows, the navigation renderer does the same on each push and pop, the flyout renderer for its two pages, and each view with an exported renderer gets it (SetElement) when it is added to a page on screen.
+// Stands in for what Xamarin.Forms' Android renderers do as pages come and go on screen: each page shown is laid out at the screen's size, the tabbed renderer sends Disappearing to the tab it leaves and Appearing to the tab it shows, the navigation renderer does the same on each push and pop, the flyout renderer for its two pages, and each view with an exported renderer gets it (SetElement) when it is added to a page on screen.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -32,12 +32,13 @@ namespace Xamarin.Forms.Platform.Android
             Follow(modal);
         }
 
-        /// <summary>The page shown: renderers for its views, then Appearing (Xamarin.Forms passes it on to the current page of a tabbed or navigation page; the flyout renderer sends it to both of its pages).</summary>
+        /// <summary>The page shown: renderers for its views, its layout at the screen's size, then Appearing (Xamarin.Forms passes it on to the current page of a tabbed or navigation page; the flyout renderer sends it to both of its pages).</summary>
         internal static void Appear(Page page)
         {
             if (page == null)
                 return;
             Render(page);
+            Layout(page);
             ((IPageController)page).SendAppearing();
             if (page is FlyoutPage flyout)
             {
@@ -56,6 +57,17 @@ namespace Xamarin.Forms.Platform.Android
                 Disappear(flyout.Flyout);
                 Disappear(flyout.Detail);
             }
+        }
+
+        /// <summary>Lays the page and the pages it shows out at the screen's size in device-independent units, as their renderers do (a flyout page's gives it to both of its pages).</summary>
+        internal static void Layout(Page page)
+        {
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            if (page is FlyoutPage flyout)
+                flyout.FlyoutBounds = flyout.DetailBounds = screen;
+            page.Layout(screen);
+            foreach (var shown in Shown(page))
+                Layout(shown);
         }
 
         static void Added(Element element)
