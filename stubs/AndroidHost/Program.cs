@@ -56,7 +56,8 @@ namespace AndroidHost
                 catch (Exception e) { Console.Error.WriteLine("The app failed to start: " + e); exit = 1; Looper.MainLooper.Quit(); }
             });
             new Thread(() => { for (string line; (line = Console.ReadLine()) != null;) { var input = line.Trim(); main.Post(() => Input(input)); } }) { IsBackground = true }.Start();
-            Looper.Loop();
+            try { Looper.Loop(); }
+            catch (Exception e) { Console.Error.WriteLine("The app ended on an uncaught exception: " + e); return 1; } // as Android ends it
             if (exit == 0 && foreground != null) { foreground.PerformPause(); foreground.PerformStop(); }
             return exit;
         }

@@ -74,7 +74,7 @@ namespace Android.OS
 
         internal void Post(Action action) { if (!queue.IsAddingCompleted) queue.Add(action); }
 
-        /// <summary>Runs the main loop on the calling thread until Quit.</summary>
+        /// <summary>Runs the main loop on the calling thread until Quit; as on Android, an exception that escapes a message ends it (and the app) by escaping Loop.</summary>
         public static void Loop()
         {
             var looper = MyLooper() ?? MainLooper;
@@ -83,10 +83,7 @@ namespace Android.OS
             // As on Android, code awaited on the looper's thread goes on there.
             SynchronizationContext.SetSynchronizationContext(new LooperContext(looper));
             foreach (var action in looper.queue.GetConsumingEnumerable())
-            {
-                try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("Uncaught exception on main loop: " + e); }
-            }
+                action();
         }
 
         sealed class LooperContext : SynchronizationContext

@@ -19,7 +19,7 @@ namespace DalleVik.Tests.Droid
         static readonly Type host = typeof(AndroidHost.Program);
         static readonly object loop = new object();
 
-        /// <summary>The host's main loop, running.</summary>
+        /// <summary>The host's main loop, running. An exception that escapes a message there ends the app as on Android, with its process: the test run stops on it.</summary>
         public static Handler Main
         {
             get
