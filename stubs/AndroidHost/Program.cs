@@ -165,7 +165,7 @@ namespace AndroidHost
         }
 
         /// <summary>A line of the user's input, as a finger on the phone: a dialog waiting takes it as its answer; else `tab NAME`, `back`, `drawer`, `row N`, `hold N`,
-        /// `type NAME TEXT`, `show`, `location LAT LON`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
+        /// `tap TEXT`, `toggle N`, `type NAME TEXT`, `show`, `location LAT LON`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
         static void Input(string line)
         {
             TaskCompletionSource<string> dialog = null;
@@ -203,6 +203,20 @@ namespace AndroidHost
                     if (held >= 1 && held <= holds.Count) holds[held - 1].Hold();
                     else Console.WriteLine($"[input] the page shown has {holds.Count} rows");
                     break;
+                case "tap" when words.Length >= 2:
+                    // The visible button with that text, else the topmost (last added) one with none laid over a label with it (a SkuButton's, a SegmentControl's segment): its Clicked handlers and its command run.
+                    var label = line.Substring(4).Trim();
+                    bool Named(string text) => string.Equals(text?.Trim(), label, StringComparison.OrdinalIgnoreCase);
+                    var buttons = Descendants(page).OfType<Button>().Where(Visible).ToList();
+                    if ((buttons.FirstOrDefault(b => Named(b.Text)) ?? buttons.LastOrDefault(b => string.IsNullOrEmpty(b.Text) && Descendants(b.Parent).OfType<Label>().Any(l => Visible(l) && Named(l.Text)))) is Button target) ((IButtonController)target).SendClicked();
+                    else Console.WriteLine($"[input] the page shown has no button {label}");
+                    break;
+                case "toggle" when words.Length == 2 && int.TryParse(words[1], out var flipped):
+                    var switches = new List<Switch>();
+                    Texts(page, new List<string>(), new List<(Action, Action)>(), switches);
+                    if (flipped >= 1 && flipped <= switches.Count) switches[flipped - 1].IsToggled = !switches[flipped - 1].IsToggled;
+                    else Console.WriteLine($"[input] the page shown has {switches.Count} switches");
+                    break;
                 case "type" when words.Length >= 2:
                     var entry = Descendants(page).OfType<InputView>().FirstOrDefault(v => v is Entry or Editor && BoundNames(v).Any(b => b == words[1] || b.EndsWith("." + words[1])));
                     if (entry == null) { Console.WriteLine($"[input] the page shown has no entry bound to {words[1]}"); break; }
@@ -213,6 +227,7 @@ namespace AndroidHost
                 case "show":
                     var lines = new List<string> { Describe(page) };
                     Texts(page, lines, new List<(Action, Action)>());
+                    lines.AddRange(pages.AsEnumerable().Reverse().Skip(1).Where(p => p.ToolbarItems.Count > 0).Select(Toolbar)); // the outer pages' toolbars, in the action bar too
                     ShowMap(page, lines);
                     Console.WriteLine(string.Join(Environment.NewLine, lines.Select(l => "[show] " + l)));
                     break;
@@ -239,9 +254,9 @@ namespace AndroidHost
                     Map(words, page);
                     break;
                 default:
-                    // A button or toolbar item bound to that command is tapped (its Clicked handlers run too); else the page model's command runs.
+                    // A button or toolbar item (of the page shown, else of the outer pages shown, innermost first) bound to that command is tapped (its Clicked handlers run too); else the page model's command runs.
                     if (Descendants(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && Path(b, Button.CommandProperty) == line) is Button button) ((IButtonController)button).SendClicked();
-                    else if (page?.ToolbarItems.FirstOrDefault(i => Path(i, MenuItem.CommandProperty) == line) is ToolbarItem item) ((IMenuItemController)item).Activate();
+                    else if (pages.AsEnumerable().Reverse().SelectMany(p => p.ToolbarItems).FirstOrDefault(i => Path(i, MenuItem.CommandProperty) == line) is ToolbarItem item) ((IMenuItemController)item).Activate();
                     else if (page?.BindingContext?.GetType().GetProperty(line)?.GetValue(page.BindingContext) is System.Windows.Input.ICommand command) command.Execute(null);
                     else Console.WriteLine($"[input] the page shown has no command {line}");
                     break;
@@ -265,8 +280,8 @@ namespace AndroidHost
             .Where(e => e != null).SelectMany(e => Enumerable.Prepend(Descendants(e), e));
 
         /// <summary>What the page shows, in order: texts of labels, buttons and toolbar items (in brackets, with the command a line runs), entries and editors (with the name that `type` takes), switches, and
-        /// the rows of its lists and tables (numbered as `row` takes them, each with its tap).</summary>
-        static void Texts(Element element, List<string> lines, List<(Action Tap, Action Hold)> rows)
+        /// the rows of its lists and tables (numbered as `row` takes them, each with its tap); its switches are gathered in that order, as `toggle` numbers them.</summary>
+        static void Texts(Element element, List<string> lines, List<(Action Tap, Action Hold)> rows, List<Switch> switches = null)
         {
             switch (element)
             {
@@ -274,7 +289,7 @@ namespace AndroidHost
                 case VisualElement { IsVisible: false }:
                     return;
                 case Page page when page.ToolbarItems.Count > 0 && lines.Count > 0:
-                    lines.Add(string.Join(" ", page.ToolbarItems.Select(i => $"[{i.Text}] {Path(i, MenuItem.CommandProperty)}")));
+                    lines.Add(Toolbar(page));
                     break;
                 case Label label:
                     if (!string.IsNullOrWhiteSpace(label.FormattedText?.ToString() ?? label.Text)) lines.Add((label.FormattedText?.ToString() ?? label.Text).Replace("\n", " "));
@@ -288,6 +303,7 @@ namespace AndroidHost
                     return;
                 case Switch toggle:
                     lines.Add(toggle.IsToggled ? "(on)" : "(off)");
+                    switches?.Add(toggle);
                     return;
                 case ListView list:
                     // A row's tap goes to the first view in its native row (at its position, a group's header counting as one) with a click listener, else to the list.
@@ -305,7 +321,7 @@ namespace AndroidHost
                             {
                                 if (Natives(nativeRow).Any(v => v.PerformClick())) return;
                                 if (list.IsGroupingEnabled) list.NotifyRowTapped(groupIndex, index, null); else list.NotifyRowTapped(index, null);
-                            }, () => { if (!Natives(nativeRow).Any(v => v.PerformLongClick())) ContextMenu(cell); }, lines, rows);
+                            }, () => { if (!Natives(nativeRow).Any(v => v.PerformLongClick())) ContextMenu(cell); }, lines, rows, switches);
                         }
                     }
                     return;
@@ -315,14 +331,14 @@ namespace AndroidHost
                         {
                             var (section, row) = (s, r);
                             var cell = table.Root[s][r];
-                            Row(cell, () => table.Model.RowSelected(section, row), () => ContextMenu(cell), lines, rows);
+                            Row(cell, () => table.Model.RowSelected(section, row), () => ContextMenu(cell), lines, rows, switches);
                         }
                     return;
             }
             if (element is View view) // the commands a tap on another view runs (a custom button's, a tap gesture's)
                 lines.AddRange(Bound(view).Concat(view.GestureRecognizers.OfType<BindableObject>().SelectMany(Bound)).Where(b => typeof(System.Windows.Input.ICommand).IsAssignableFrom(b.Property.ReturnType)).Select(b => $"[] {b.Path}"));
             foreach (var child in element.LogicalChildren)
-                Texts(child, lines, rows);
+                Texts(child, lines, rows, switches);
         }
 
         /// <summary>A row held down: its cell's context actions are offered as the dialogs' action sheet, which waits for the user's choice.</summary>
@@ -333,16 +349,21 @@ namespace AndroidHost
             (cell.ContextActions.FirstOrDefault(a => a.Text == chosen) as IMenuItemController)?.Activate();
         }
 
+        static string Toolbar(Page page) => string.Join(" ", page.ToolbarItems.Select(i => $"[{i.Text}] {Path(i, MenuItem.CommandProperty)}"));
+
+        /// <summary>Whether the element and those it is in are visible.</summary>
+        static bool Visible(Element element) => element is not VisualElement { IsVisible: false } && (element.Parent is not Element parent || Visible(parent));
+
         /// <summary>A native view and the views under it, in order.</summary>
         static IEnumerable<Android.Views.View> Natives(Android.Views.View view) => view == null ? Enumerable.Empty<Android.Views.View>()
             : Enumerable.Prepend(view is Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Natives(group.GetChildAt(i))) : Enumerable.Empty<Android.Views.View>(), view);
 
-        static void Row(Cell cell, Action tap, Action hold, List<string> lines, List<(Action Tap, Action Hold)> rows)
+        static void Row(Cell cell, Action tap, Action hold, List<string> lines, List<(Action Tap, Action Hold)> rows, List<Switch> switches)
         {
             rows.Add((tap, hold));
             var texts = new List<string>();
             if (cell is TextCell textCell) texts.AddRange(new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrEmpty(t)));
-            else if (cell is ViewCell viewCell) Texts(viewCell.View, texts, new List<(Action, Action)>());
+            else if (cell is ViewCell viewCell) Texts(viewCell.View, texts, new List<(Action, Action)>(), switches);
             if (texts.Count == 0) texts.Add(cell.BindingContext?.GetType().GetProperty("Name")?.GetValue(cell.BindingContext)?.ToString() ?? cell.BindingContext?.ToString());
             lines.Add($"row {rows.Count}: {string.Join(" | ", texts)}");
         }

@@ -18,7 +18,7 @@ namespace DalleVik.Tests.Droid
     {
         /// <summary>The host started out of process as the README starts it, on a backend of this test's, with a new user; Until waits for a line
         /// (typing `again` every half second meanwhile, when given).</summary>
-        sealed class Host : IDisposable
+        internal sealed class Host : IDisposable
         {
             readonly Process process;
             readonly Task<string> errors;

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
+
+namespace DalleVik.Tests.Droid
+{
+    [Collection("BackendVehiclesJobTests")]
+    public class HostGestureTests
+    {
+        /// <summary>A finger on the host's lines: a segment tapped by its text shows its view, and the units switch flipped on the More tab turns the rides tab's totals to km.</summary>
+        [Fact]
+        public async Task TheUserTapsASegmentByItsTextAndFlipsTheUnitsSwitch()
+        {
+            var (backend, user) = (await StartBackend(), Guid.NewGuid() + "@example.com");
+            using (var http = new HttpClient())
+            {
+                var token = await (await http.PostAsync(backend + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = user }))).Content.ReadAsStringAsync();
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JsonDocument.Parse(token).RootElement.GetProperty("access_token").GetString());
+                (await http.PostAsync(backend + "/trail/v1/vehicles", new StringContent($"{{\"Guid\":\"{Guid.NewGuid()}\",\"Name\":\"Trail sled\",\"Vin\":\"1ABCD23EF4G567890\"}}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            }
+
+            using var host = new HostRowTapTests.Host(backend, user);
+            await host.SignIn();
+            await host.Type("tab VehicleReadPage", "tap details");
+            await host.Until("the details segment not shown", l => l == "[show] row 1: VIN | 1ABCD23EF4G567890", "show");
+            await host.Type("tab MoreTabPage", "toggle 1", "tab RecordingsPage");
+            await host.Until("the rides tab's totals not in km", l => l == "[show] km", "show");
+        }
+    }
+}
