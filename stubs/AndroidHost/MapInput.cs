@@ -1,4 +1,4 @@
-// Stands in for a finger on the legacy map (the Skobbler stand-in's view): the `map tap|longtap LAT LON` and `map select N` lines through the map's listener, and the map's part of `show`.
+// Stands in for a finger on the legacy map (the Skobbler stand-in's view): the `map tap|longtap LAT LON` and `map select N` lines through the map's listener, and the map's part of `show` (with the breadcrumb trail while it is logged).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,6 +42,7 @@ namespace AndroidHost
             if (map == null) return;
             var settings = map.MapSettings;
             lines.Add(FormattableString.Invariant($"map: centre {map.MapCenter}, zoom {map.ZoomLevel:0.#}, heading {map.MapBearing:0}, {settings.MapDisplayMode}, follow {settings.FollowerMode}, {map.Polylines.Count} line(s)"));
+            if (Skobbler.Ngx.Trail.SKTrailManager.Instance.LogTrail) lines.Add($"breadcrumb: {Skobbler.Ngx.Trail.SKTrailManager.Instance.Points.Count} points");
             var i = 0;
             foreach (var item in Shown(map))
                 lines.Add(++i + ". " + (item is SKMapCustomPOI poi

@@ -66,15 +66,15 @@ namespace Skobbler.Ngx.Trail
     {
         public static SKTrailManager Instance { get; } = new SKTrailManager();
         readonly List<SKCoordinate> points = new List<SKCoordinate>();
-        bool log;
 
-        SKTrailManager() { Positioner.SKPositionerManager.Instance.PositionReported += p => { if (log) points.Add(p.Coordinate); }; }
+        SKTrailManager() { Positioner.SKPositionerManager.Instance.PositionReported += p => { if (LogTrail) points.Add(p.Coordinate); }; }
 
         public IReadOnlyList<SKCoordinate> Points => points;
         public bool ShowTrail { get; private set; }
+        public bool LogTrail { get; private set; }
         public SKTrailType TrailType { get; set; }
         public void ClearTrail() => points.Clear();
         public void SetShowTrail(bool show) => ShowTrail = show;
-        public void SetLogTrail(bool logTrail) => log = logTrail;
+        public void SetLogTrail(bool logTrail) => LogTrail = logTrail;
     }
 }
