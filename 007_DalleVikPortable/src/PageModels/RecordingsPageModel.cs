@@ -15,16 +15,16 @@ namespace DalleVik.Portable.PageModels
     public class RecordingsPageModel : PageModelBase
     {
         readonly IRideRecordingService rideRecordingService;
-        readonly RideRecordingRepository rideRepository;
+        readonly IRideService rideService;
         readonly WaypointRepository waypointRepository;
         int totalRideCount, totalWaypointCount;
         double totalMeters;
         TimeSpan totalTime;
 
-        public RecordingsPageModel(IRideRecordingService rideRecordingService, RideRecordingRepository rideRepository, WaypointRepository waypointRepository, IDisplay display)
+        public RecordingsPageModel(IRideRecordingService rideRecordingService, IRideService rideService, WaypointRepository waypointRepository, IDisplay display)
         {
             this.rideRecordingService = rideRecordingService;
-            this.rideRepository = rideRepository;
+            this.rideService = rideService;
             this.waypointRepository = waypointRepository;
             Display = display;
             rideRecordingService.PropertyChanged += OnRecordingChanged;
@@ -82,7 +82,7 @@ namespace DalleVik.Portable.PageModels
 
         async Task LoadTotals()
         {
-            var rides = (await rideRepository.GetAll()).Where(r => r.StopTime != null).ToList();
+            var rides = (await rideService.Get()).Where(r => r.StopTime != null).ToList();
             totalRideCount = rides.Count;
             totalMeters = rides.Sum(r => r.TotalLengthMeters);
             totalTime = new TimeSpan(rides.Sum(r => r.ActiveLengthTime.Ticks));

@@ -30,8 +30,9 @@ namespace DalleVik.Portable.Services
         private readonly IPermissionService permissionService;
         private readonly IGpsFilterProcessor gpsFilterProcessor;
         private readonly IRideRecordingProcessor rideRecordingProcessor;
+        private readonly IThreadInvocationHelper uiThreadInvocation;
         private PositionDetail lastPosition;
-        private bool liveUpdates;
+        private bool liveUpdates = true;
         private RideRecording activeRide;
         private bool isRecording;
         private bool isPaused;
@@ -64,6 +65,7 @@ namespace DalleVik.Portable.Services
             this.permissionService = permissionService;
             this.gpsFilterProcessor = gpsFilterProcessor;
             this.rideRecordingProcessor = rideRecordingProcessor;
+            this.uiThreadInvocation = uiThreadInvocation;
             gpsRecorderService.OnGpsUpdate += OnGpsUpdate;
             eventHub.SubscribeWithKeepAlive<RideRecordingStopFromNotificationMessage>(_ => StopRecordingFromBackground().Forget());
         }
@@ -160,6 +162,7 @@ namespace DalleVik.Portable.Services
                 return;
             var positions = await rideRepository.GetRidePositionLogs(ride) ?? new List<PositionDetail>();
             ride.TotalLengthMeters = Math.Max(ride.TotalLengthMeters, PathLength(positions));
+            ride.GeoCoordinate = positions.FirstOrDefault();
             if (shouldResumeRide)
             {
                 lastPosition = positions.LastOrDefault();
@@ -185,23 +188,33 @@ namespace DalleVik.Portable.Services
             ActiveRide = ride;
             IsPaused = false;
             IsRecording = true;
+            // The ride's duration follows the clock and never notifies on its own: raised each second while it is recorded.
+            uiThreadInvocation.StartTimer(TimeSpan.FromSeconds(1), () =>
+            {
+                if (liveUpdates && ActiveRide == ride)
+                    ride.RaiseRidePropertyChanges();
+                return ActiveRide == ride;
+            });
             eventHub.Publish(new RideRecordingStartMessage(isResume));
             eventHub.Publish(new RideRecordingMessage(true));
         }
 
         /// <summary>
-        /// Adds the distance of each kept position while recording and not paused.
+        /// Adds the distance of each kept position while recording and not paused; each update holds the last few fixes,
+        /// of which only those newer than the last one counted are new. The first kept position places the ride.
         /// </summary>
         private void OnGpsUpdate(IList<PositionDetail> recent)
         {
             var ride = ActiveRide;
             if (ride == null || IsPaused || recent == null)
                 return;
-            foreach (var position in recent)
+            foreach (var position in recent.Where(p => lastPosition == null || p.DateTime > lastPosition.DateTime))
             {
                 var delta = lastPosition == null ? 0 : Distance(lastPosition, position);
                 if (lastPosition != null && !gpsFilterProcessor.ProcessGpsUpdate(position, lastPosition, delta))
                     continue;
+                if (lastPosition == null)
+                    ride.GeoCoordinate = position;
                 ride.TotalLengthMeters += delta;
                 lastPosition = position;
             }

@@ -65,7 +65,8 @@ namespace DalleVik.Tests.Portable.Rides
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = time,
         };
 
-        /// <summary>A ride started, paused, resumed and stopped on the rides tab records its positions through the recorder service and is in the tracked-rides list, also after a restart, where a sync reads it with its positions.</summary>
+        /// <summary>A ride started, paused, resumed and stopped on the rides tab records its positions through the recorder service and is in the tracked-rides list, also after a restart, where a sync reads it with its positions.
+        /// Its duration is raised as the clock goes, each fix adds its distance once though the recorder's updates repeat the last fixes, and the ride is placed at its first fix.</summary>
         [Fact]
         public async Task ARideRecordedOnTheRidesTabIsListedWithItsPositionsAlsoAfterARestart()
         {
@@ -84,19 +85,25 @@ namespace DalleVik.Tests.Portable.Rides
             while (await config.GetPersistedProperty<bool>("IsImprovedGpsFilteringOn") == null)
                 await Task.Delay(10);
             var rides = new RideRecordingRepository(store, parser);
+            // Made on the main loop, as the app makes it: its listener takes the looper of the thread that makes it.
+            var sub = await threads.InvokeOnMainThreadAsync(() => Task.FromResult(new SubRideRecordingService(null, parser)));
             var recorder = new DroidRideRecordingService(config, rides, null, new UserRepository(store, configs), null, threads, null,
-                new SubRideRecordingService(null, parser), Fake<IRideTypeService>(), hub, new DroidPermissionService(UserDialogs.Instance, threads), null,
+                sub, Fake<IRideTypeService>(), hub, new DroidPermissionService(UserDialogs.Instance, threads), null,
                 UserDialogs.Instance, new GpsFilterProcessor(config), new RideRecordingProcessor(), null);
-            var tab = new RecordingsPageModel(recorder, rides, new WaypointRepository(store), null);
+            var tab = new RecordingsPageModel(recorder, List(store, recorder), new WaypointRepository(store), null);
 
             await tab.TrackedRideRecordStartCommand.ExecuteAsync();
             var ride = recorder.ActiveRide;
             Assert.True(tab.IsRecording);
+            var ticked = new TaskCompletionSource<bool>();
+            ride.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(RideRecording.ActiveLengthTime)) ticked.TrySetResult(true); };
+            await ticked.Task.WaitAsync(TimeSpan.FromSeconds(3));
             var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
             var fixed2 = new TaskCompletionSource<bool>();
             main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33, now)));
             main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.62, -122.33, now + 1000)));
-            main.Post(() => fixed2.SetResult(true));
+            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.63, -122.33, now + 2000)));
+            main.Post(() => main.Post(() => fixed2.SetResult(true))); // the recorder hears of each fix in a message the fix posts
             await fixed2.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await tab.TrackedRideRecordPauseCommand.ExecuteAsync();
             await tab.TrackedRideRecordUnpauseCommand.ExecuteAsync();
@@ -105,12 +112,14 @@ namespace DalleVik.Tests.Portable.Rides
 
             var listed = Assert.Single(await List(store, recorder).Get());
             Assert.Equal(ride.Guid, listed.Guid);
-            Assert.Equal(new[] { 47.61, 47.62 }, listed.PositionDetails.Select(p => Math.Round(p.Latitude, 2)));
+            Assert.Equal(new[] { 47.61, 47.62, 47.63 }, listed.PositionDetails.Select(p => Math.Round(p.Latitude, 2)));
+            Assert.Equal(2224, listed.TotalLengthMeters, 0);
+            Assert.Equal((47.61, -122.33), (listed.GeoCoordinate.Latitude, listed.GeoCoordinate.Longitude));
             Assert.NotNull(listed.StopTime);
 
             var restarted = Store(file);
             Assert.Equal(ride.Guid, Assert.Single(await List(restarted, Fake<IRideRecordingService>()).Get()).Guid);
-            Assert.Equal(2, Assert.Single(await new RideRecordingRepository(restarted, parser).GetModels()).PositionDetails.Count);
+            Assert.Equal(3, Assert.Single(await new RideRecordingRepository(restarted, parser).GetModels()).PositionDetails.Count);
             System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile));
             System.IO.File.Delete(file);
         }
@@ -128,7 +137,7 @@ namespace DalleVik.Tests.Portable.Rides
             var map = new WaypointAnnotationManager(dialogs,
                 Fake<ILocationService>(("IsLocationServiceEnabled", true), ("HasValidCurrentLocation", true), ("GetCurrentLocation", new PositionDetail { Latitude = 47.61, Longitude = -122.33 })),
                 waypoints, Fake<IWaypointServiceClient>());
-            var tab = new RecordingsPageModel(Fake<IRideRecordingService>(), new RideRecordingRepository(store), waypoints, null);
+            var tab = new RecordingsPageModel(Fake<IRideRecordingService>(), Fake<IRideService>(("Get", Task.FromResult(Enumerable.Empty<RideRecording>()))), waypoints, null);
 
             tab.AddWaypointCommand.Execute(null);
             var calls = ((Stand)(object)dialogs).Calls;
