@@ -11,8 +11,7 @@ namespace Backend;
 
 static class Compute
 {
-    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes",
-        Records = "trail/v1/vehicles/*/maintenance-records";
+    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes";
     static readonly string[] Pending = { "Pending", "PendingKeyOn", "SentToVehicle", "Processing", "ProcessedOnDevice" };
     static readonly int[] KnownCodes = { 23, 4001, 4002, 4003 };
 
@@ -79,14 +78,10 @@ static class Compute
                 && (string.Equals(r.Q("viewRead"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "readDate") == null))
             .Select(d => d.Body)))),
         ("PUT", Dtc, false, r => Mark(r, "readDate")), ("PUT", Dtc + "/dismiss", false, r => Mark(r, "dismissedDate")),
-        ("GET", Records, false, r => Ok(Json.Array(VehicleRecords(r).Select(d => d.Body)))),
-        ("DELETE", Records, false, r => { VehicleRecords(r).ToList().ForEach(d => Db.Delete(d, r.Q("deletionDate"))); return Results.NoContent(); }),
+        ("DELETE", "trail/v1/maintenance-records/*", false, r => (Db.Find("trail/v1/maintenance-records", r.Segs[2])
+            ?? Db.Under("trail/v1/vehicles").FirstOrDefault(d => d.Id == r.Segs[2])) is Doc d && !d.Deleted ? Ok(Db.Delete(d, r.Q("deletionDate")).Body) : Results.NotFound()),
         ("POST", "messaging/contacts", false, r => Contact(r, null)), ("PUT", "messaging/contacts/*", false, r => Contact(r, r.Segs[1])),
     };
-
-    /// <summary>A vehicle's maintenance records: those the user keeps under v1/maintenance-records with its vehicleId.</summary>
-    static IEnumerable<Doc> VehicleRecords(Req r) => Db.In("trail/v1/maintenance-records")
-        .Where(d => !d.Deleted && d.Owner == r.User && string.Equals(Json.Str(d.Body, "vehicleId"), r.Segs[2], StringComparison.OrdinalIgnoreCase));
 
     /// <summary>Marks a vehicle's trouble codes (or the one named by id) read or dismissed now.</summary>
     static IResult Mark(Req r, string field)

@@ -100,7 +100,8 @@ namespace DalleVik.Portable.Services
     }
 
     /// <summary>
-    /// The records of a vehicle live under v1/vehicles/{vehicleId}/maintenance-records; one record also at v1/maintenance-records/{id}.
+    /// A vehicle's records (MaintenanceRecord) live under v1/vehicles/{vehicleId}/maintenance-records, the stored service records
+    /// (MaintenanceServiceRecord) under v1/maintenance-records; a record of either is deleted at v1/maintenance-records/{id}.
     /// </summary>
     public class MaintenanceRecordServiceClient : ModelServiceClient, IMaintenanceRecordServiceClient
     {
@@ -112,8 +113,8 @@ namespace DalleVik.Portable.Services
         }
 
         public Task<IEnumerable<MaintenanceRecord>> GetByVehicleId(Guid vehicleId) => GetList<MaintenanceRecord>($"v1/vehicles/{vehicleId}/maintenance-records");
-        public Task Insert(MaintenanceRecord record) => Post(Route, record);
-        public Task Update(MaintenanceRecord record) => Put($"{Route}/{record.Guid}", record);
+        public Task Insert(MaintenanceRecord record) => Post($"v1/vehicles/{record.VehicleId}/maintenance-records", record);
+        public Task Update(MaintenanceRecord record) => Put($"v1/vehicles/{record.VehicleId}/maintenance-records/{record.Guid}", record);
         public Task Delete(Guid recordId) => Remove($"{Route}/{recordId}");
         public Task DeleteForVehicle(Guid vehicleId) => Remove($"v1/vehicles/{vehicleId}/maintenance-records");
         public Task Delete(MaintenanceServiceRecord record) => Remove($"{Route}/{record.Guid}");

@@ -5,10 +5,14 @@ using System.Threading.Tasks;
 using DalleVik.Droid;
 using DalleVik.Portable;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Policies;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Sync;
+using DalleVik.Portable.Synchronizer2.ExtendedDataResolvers;
 using Xunit;
 using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
 using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
@@ -38,9 +42,16 @@ namespace DalleVik.Tests.Portable.Vehicle
                 var users = new UserRepository(store, configs);
                 await users.Upsert(u => u.AccessToken = login.AccessToken);
                 var (vehicles, records) = (new VehicleServiceClient(users, null, null), new MaintenanceRecordServiceClient(users, null, null));
+                // The later synchroniser as the full sync runs it, with the stored maintenance records (MaintenanceRecordRepository's) as its only models.
+                var hub = new EventHub(new Prism.Events.EventAggregator());
+                var later = new DalleVik.Portable.Synchronizer2.Synchronizer(Fake<IReadOnlyDynamicPolicyRegistry>(("GetDynamicAsyncPolicy", Polly.Policy.NoOpAsync())),
+                    new ISynchronizableWithExtendedDataResolver[0], Fake<IConfigurationService>(), Fake<IAuthStateService>(("Get", Task.FromResult(new AuthState { RefreshToken = "signed in" }))),
+                    null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, hub, null, null,
+                    records, new MaintenanceRecordRepository(store, hub, new InMemoryDataCache<MaintenanceServiceRecord>()), null, null, null, null, null, null, null, null, null, null, null, null, null,
+                    new ThreadInvocationHelper());
                 var sync = new Synchronizer(new WaypointSynchronizer(new WaypointRepository(store), new WaypointServiceClient(users, null, null)),
                     new VehicleSynchronizer(users, vehicles, records), new RideSynchronizer(new RideRecordingRepository(store), new RideServiceClient(users, null, null)),
-                    new AuthenticationStateMachine(AuthenticationState.Authenticated), Fake<DalleVik.Portable.Synchronizer2.ISynchronizer>());
+                    new AuthenticationStateMachine(AuthenticationState.Authenticated), later);
                 await job(new Phone(users, configs, sync, vehicles, records));
             }
             finally
@@ -86,7 +97,8 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal((add.Vehicle.Guid, "Race sled", "1ABCD23EF4G567890"), (listed.Guid, listed.Name, listed.Vin));
         });
 
-        /// <summary>Of two records added on the maintenance tab one is edited and one deleted: the server keeps the edited one, and the deleted one stays deleted after the next sync.</summary>
+        /// <summary>Of two records added on the maintenance tab one is edited and one deleted: the server keeps the edited one, and after full syncs (the later
+        /// synchroniser's stored records too) it keeps its vehicle, description and odometer, and the deleted one stays deleted.</summary>
         [Fact]
         public Task OfTwoMaintenanceRecordsTheDeletedOneStaysDeletedAndTheEditedOneIsKept() => WithSignedInRider(async phone =>
         {
@@ -96,7 +108,7 @@ namespace DalleVik.Tests.Portable.Vehicle
             await Open(tab, null);
             foreach (var description in new[] { "Oil change", "New belt" })
             {
-                var add = new MaintenanceRecordEditPageModel(phone.Users, phone.Sync) { Description = description };
+                var add = new MaintenanceRecordEditPageModel(phone.Users, phone.Sync) { Description = description, Odometer = "1500" };
                 await OnMain(async () => { await Open(add, new object[] { tab.Vehicle }); await add.DoneCommand.ExecuteAsync(); });
             }
             Assert.Equal(2, (await phone.Records.GetByVehicleId(vehicle.Guid)).Count());
@@ -110,9 +122,12 @@ namespace DalleVik.Tests.Portable.Vehicle
             await OnMain(() => tab.DeleteMaintenanceRecordCommand.ExecuteAsync(tab.Vehicle.MaintenanceRecords.Single(r => r.Description == "Oil change")));
             Assert.Equal("New belt and clutch", Assert.Single(await phone.Records.GetByVehicleId(vehicle.Guid), r => !r.IsSoftDeleted).Description);
 
-            await phone.Sync.SynchronizeAll();
-            Assert.Equal("New belt and clutch", Assert.Single(await phone.Records.GetByVehicleId(vehicle.Guid), r => !r.IsSoftDeleted).Description);
-            Assert.Equal("New belt and clutch", Assert.Single(Assert.Single((await phone.Users.Get()).Vehicles).MaintenanceRecords).Description);
+            for (int i = 0; i < 3; i++)
+                await phone.Sync.SynchronizeAll();
+            var local = Assert.Single(Assert.Single((await phone.Users.Get()).Vehicles).MaintenanceRecords);
+            var kept = Assert.Single(await phone.Records.GetByVehicleId(vehicle.Guid));
+            Assert.Equal(("New belt and clutch", local.Odometer.Meters, vehicle.Guid), (kept.Description, kept.Odometer.Meters, kept.VehicleId));
+            Assert.Equal("New belt and clutch", local.Description);
         });
     }
 }
