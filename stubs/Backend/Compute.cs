@@ -38,6 +38,7 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/rider", false, Rider),
         ("PUT", "trail/group-ride/group/*/member", false, Join),
         ("POST", "trail/group-ride/messages", false, Send),
         ("DELETE", "trail/group-ride/group/*/member", false, r => Db.Find("#" + r.Full, r.User + "@") is Doc m && !m.Deleted
@@ -237,6 +238,19 @@ static class Compute
         var body = r.Body as JsonObject ?? new JsonObject();
         var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
+    }
+
+    /// <summary>Keeps the rider's position (one per user) and answers it with the other riders' last ones as NearbyRiders, within radius metres when above 0.</summary>
+    static IResult Rider(Req r)
+    {
+        var mine = Db.Put("#trail/rider", r.User + "@", r.Body as JsonObject ?? new JsonObject(), r.User);
+        var radius = double.TryParse(r.Q("radius"), NumberStyles.Float, CultureInfo.InvariantCulture, out var m) ? m : 0;
+        var here = Point(Json.Get(mine.Body, "location") as JsonObject);
+        var near = Db.In(mine.Coll).Where(d => d != mine && !d.Deleted && (radius <= 0
+            || here is (double lat, double lon) && Point(Json.Get(d.Body, "location") as JsonObject) is (double y, double x) && Meters(lat, lon, y, x) <= radius));
+        var answer = mine.Body.DeepClone().AsObject();
+        answer["NearbyRiders"] = Json.Array(near.Select(d => d.Body));
+        return Ok(answer);
     }
 
     static readonly Dictionary<string, byte[]> Images = new();

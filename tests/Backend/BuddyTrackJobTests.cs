@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using DalleVik.Droid;
+using DalleVik.Portable;
+using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.Messages;
+using DalleVik.Portable.Models.Units;
+using DalleVik.Portable.PageModels;
+using DalleVik.Portable.Services;
+using DalleVik.Portable.Storage;
+using Xunit;
+using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
+using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
+using AppConfig = DalleVik.Portable.AppConfig;
+using Stand = DalleVik.Tests.Portable.Misc.MiscJobTests.Stand;
+
+namespace DalleVik.Tests.Backend;
+
+/// <summary>BuddyTrack: each rider's position put through the app's rider client comes back to the others as a nearby rider.
+/// The backends started in one process share their store, so each test keeps its riders far from the other's.</summary>
+[Collection(nameof(BackendVehiclesJobTests))]
+public class BuddyTrackJobTests
+{
+    /// <summary>Starts a backend and gives the job a way to sign riders in (each with stores of their own), pointing the app's settings at it meanwhile.</summary>
+    static async Task WithBackend(Func<Func<string, Task<UserRepository>>, Task> job)
+    {
+        var root = await StartBackend();
+        var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
+        (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
+        try
+        {
+            await job(async name =>
+            {
+                var login = await new DroidOidcClient(new Localization()).LoginAsync(Guid.NewGuid() + "@example.com");
+                var store = Store(":memory:");
+                var users = new UserRepository(store, new ConfigurationRepository(store));
+                await users.Upsert(u => (u.AccessToken, u.Username) = (login.AccessToken, name));
+                return users;
+            });
+        }
+        finally
+        {
+            (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
+        }
+    }
+
+    static Task<BuddyTrackRiderDto> Put(UserRepository rider, double latitude, int radius = 0) => new BuddyTrackRiderServiceClient(rider, null, null).Put(new BuddyTrackRiderDto
+        { Location = new GeoCoordinate(latitude, -93.0), LocationTimestamp = DateTime.UtcNow, Speed = 0, Heading = 90 }, radius);
+
+    /// <summary>With group tracking on, the rider's position goes up and the other rider who put theirs comes back and is put on the map.</summary>
+    [Fact]
+    public Task WithGroupTrackingOnTheOtherRiderIsPutOnTheMap() => WithBackend(async signIn =>
+    {
+        MainLoop();
+        await Put(await signIn("Ann"), 60.003);
+        var map = Fake<IMapOperations>();
+        var pins = new BuddyTrackAnnotationManager { MapOperations = map };
+        var bob = await signIn("Bob");
+        var tracking = new BuddyTrackServiceBase(bob, Fake<ILocationService>(), new BuddyTrackRiderServiceClient(bob, null, null), Fake<IBuddyTrackGroupServiceClient>())
+            { MapOperations = map };
+        await tracking.StartGroupRideTracking();
+        try
+        {
+            tracking.Publish(new LocationUpdateMessage(LocationSensor.PhoneGPS, DateTime.UtcNow, Distance.InMeters(5))
+                { Position = new Position(60.0, -93.0), Speed = Speed.InKilometersPerHour(0), Heading = Angle.InDegrees(0) });
+            bool Shown() => ((Stand)(object)map).Calls.ToArray().Where(c => c.Name == "AddAnnotations")
+                .SelectMany(c => (IEnumerable<Annotation>)c.Args[0]).Any(a => Math.Round(a.GeoCoordinate.Latitude, 4) == 60.003);
+            for (int i = 0; i < 100 && !Shown(); i++)
+                await Task.Delay(50);
+            Assert.True(Shown());
+        }
+        finally
+        {
+            tracking.StopGroupRideTracking();
+            GC.KeepAlive(pins);
+        }
+    });
+
+    /// <summary>A radius above 0 leaves out the riders farther than that many metres; 0 sets no limit; the rider is not among their own nearby riders.</summary>
+    [Fact]
+    public Task NearbyRidersAreThoseWithinTheRadiusAndAllForNone() => WithBackend(async signIn =>
+    {
+        var me = await signIn("Me");
+        await Put(await signIn("Near"), 45.003);
+        await Put(await signIn("Far"), 45.5);
+        Assert.Equal(new[] { 45.003 }, (await Put(me, 45.0, 1000)).NearbyRiders.Select(r => r.Location.Latitude));
+        var all = (await Put(me, 45.0)).NearbyRiders.Select(r => r.Location.Latitude).ToList();
+        Assert.True(all.Contains(45.003) && all.Contains(45.5) && !all.Contains(45.0), string.Join(", ", all));
+    });
+}
