@@ -463,7 +463,7 @@ static class Compute
 
     static IResult UpdateCommand(Req r)
     {
-        if (Db.Find(Commands, r.Segs[4]) is not Doc d || r.Body is not JsonObject body)
+        if (Db.Find(Commands, r.Segs[3]) is not Doc d || r.Body is not JsonObject body)
         {
             return Results.NotFound();
         }

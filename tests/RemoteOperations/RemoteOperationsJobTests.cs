@@ -25,6 +25,7 @@ using Ops = DalleVik.RemoteOperations.Services.Platforms.TcuSubscriptionArgs.Tcu
 
 namespace DalleVik.Tests.RemoteOperations;
 
+[Collection(nameof(DalleVik.Tests.Backend.BackendVehiclesJobTests))]
 public class RemoteOperationsJobTests
 {
     const string Vin = "1ABCD23EF4G567890";
@@ -119,6 +120,29 @@ public class RemoteOperationsJobTests
         var result = (await connection.SubscribeToTopics(new[] { $"vin/{Vin}/alr" }))[$"vin/{Vin}/alr"];
         Assert.NotNull(result.Exception);
         await Assert.ThrowsAnyAsync<Exception>(() => connection.Connect());
+    }
+
+    /// <summary>A command posted to the backend reaches the vehicle's subscribers as pending, and the status the vehicle answers with (a PATCH of it) after it.</summary>
+    [Fact]
+    public async Task ACommandsStatusAnsweredOnTheBackendReachesTheSubscribers()
+    {
+        int mqtt = FreePort();
+        var root = await DalleVik.Tests.Backend.BackendVehiclesJobTests.StartBackend($"--Mqtt:Port={mqtt}");
+        using var host = await StartHost(new User(true, "user-token"), $"tcp://127.0.0.1:{mqtt}");
+        var handler = new Handler();
+        await host.Services.GetRequiredService<IRemoteOperationsService>().SubscribeToOperations(new TcuSubscriptionArgs(Ops.RemoteCommandUpdates, new[] { Vin }, handler));
+        using var http = new HttpClient();
+        var login = await http.PostAsync(root + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "rider@example.com" }));
+        http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer",
+            System.Text.Json.Nodes.JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString());
+        var posted = await http.PostAsync(root + "/remoteoperations/api/v2/remote-operations", Json(new[] { new { vin = Vin, code = 23 } }));
+        var id = System.Text.Json.Nodes.JsonNode.Parse(await posted.Content.ReadAsStringAsync())[0]["id"].ToString();
+        var answered = await http.PatchAsync($"{root}/remoteoperations/api/v1/remote-operations/{id}", Json(new { status = "Success" }));
+
+        Assert.Equal(HttpStatusCode.OK, answered.StatusCode);
+        var statuses = Enumerable.Range(0, 2).Select(_ => Assert.IsType<VehicleCommandUpdateContract>(
+            handler.Received.TryTake(out var item, TimeSpan.FromSeconds(10)) ? item.Message.ResponseDto : null)).Select(c => (c.Id, c.Status));
+        Assert.Equal(new[] { (id, "Pending"), (id, "Success") }, statuses);
     }
 
     static StringContent Json(object value) => new(JsonConvert.SerializeObject(value), Encoding.UTF8, "application/json");
