@@ -11,8 +11,7 @@ namespace Backend;
 
 static class Compute
 {
-    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes",
-        Records = "trail/v1/vehicles/*/maintenance-records";
+    const string Commands = "remoteoperations/api/v1/remote-operations", Dtc = "trail/v1/vehicle-diagnostic-trouble-codes";
     static readonly string[] Pending = { "Pending", "PendingKeyOn", "SentToVehicle", "Processing", "ProcessedOnDevice" };
     static readonly int[] KnownCodes = { 23, 4001, 4002, 4003 };
 
@@ -39,6 +38,7 @@ static class Compute
             r => Ok(Json.Array(Db.In("trail/geofeatures/ride-condition").Where(d => !d.Deleted).Select(d => d.Body)))),
         ("GET", "trail/shares/*/*/*", true, r => Db.FindAnywhere("trail", r.Segs[3]) is Doc d && !d.Deleted ? Ok(d.Body) : Results.NotFound()),
         ("POST", "trail/group-ride/status-item", false, Status),
+        ("PUT", "trail/rider", false, Rider),
         ("PUT", "trail/group-ride/group/*/member", false, Join),
         ("POST", "trail/group-ride/messages", false, Send),
         ("DELETE", "trail/group-ride/group/*/member", false, r => Db.Find("#" + r.Full, r.User + "@") is Doc m && !m.Deleted
@@ -79,14 +79,10 @@ static class Compute
                 && (string.Equals(r.Q("viewRead"), "true", StringComparison.OrdinalIgnoreCase) || Json.Str(d.Body, "readDate") == null))
             .Select(d => d.Body)))),
         ("PUT", Dtc, false, r => Mark(r, "readDate")), ("PUT", Dtc + "/dismiss", false, r => Mark(r, "dismissedDate")),
-        ("GET", Records, false, r => Ok(Json.Array(VehicleRecords(r).Select(d => d.Body)))),
-        ("DELETE", Records, false, r => { VehicleRecords(r).ToList().ForEach(d => Db.Delete(d, r.Q("deletionDate"))); return Results.NoContent(); }),
+        ("DELETE", "trail/v1/maintenance-records/*", false, r => (Db.Find("trail/v1/maintenance-records", r.Segs[2])
+            ?? Db.Under("trail/v1/vehicles").FirstOrDefault(d => d.Id == r.Segs[2])) is Doc d && !d.Deleted ? Ok(Db.Delete(d, r.Q("deletionDate")).Body) : Results.NotFound()),
         ("POST", "messaging/contacts", false, r => Contact(r, null)), ("PUT", "messaging/contacts/*", false, r => Contact(r, r.Segs[1])),
     };
-
-    /// <summary>A vehicle's maintenance records: those the user keeps under v1/maintenance-records with its vehicleId.</summary>
-    static IEnumerable<Doc> VehicleRecords(Req r) => Db.In("trail/v1/maintenance-records")
-        .Where(d => !d.Deleted && d.Owner == r.User && string.Equals(Json.Str(d.Body, "vehicleId"), r.Segs[2], StringComparison.OrdinalIgnoreCase));
 
     /// <summary>Marks a vehicle's trouble codes (or the one named by id) read or dismissed now.</summary>
     static IResult Mark(Req r, string field)
@@ -242,6 +238,19 @@ static class Compute
         var body = r.Body as JsonObject ?? new JsonObject();
         var mine = Db.Put(coll, Json.Str(body, "deviceId") ?? r.User, body, r.User);
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
+    }
+
+    /// <summary>Keeps the rider's position (one per user) and answers it with the other riders' last ones as NearbyRiders, within radius metres when above 0.</summary>
+    static IResult Rider(Req r)
+    {
+        var mine = Db.Put("#trail/rider", r.User + "@", r.Body as JsonObject ?? new JsonObject(), r.User);
+        var radius = double.TryParse(r.Q("radius"), NumberStyles.Float, CultureInfo.InvariantCulture, out var m) ? m : 0;
+        var here = Point(Json.Get(mine.Body, "location") as JsonObject);
+        var near = Db.In(mine.Coll).Where(d => d != mine && !d.Deleted && (radius <= 0
+            || here is (double lat, double lon) && Point(Json.Get(d.Body, "location") as JsonObject) is (double y, double x) && Meters(lat, lon, y, x) <= radius));
+        var answer = mine.Body.DeepClone().AsObject();
+        answer["NearbyRiders"] = Json.Array(near.Select(d => d.Body));
+        return Ok(answer);
     }
 
     static readonly Dictionary<string, byte[]> Images = new();
@@ -454,7 +463,7 @@ static class Compute
 
     static IResult UpdateCommand(Req r)
     {
-        if (Db.Find(Commands, r.Segs[4]) is not Doc d || r.Body is not JsonObject body)
+        if (Db.Find(Commands, r.Segs[3]) is not Doc d || r.Body is not JsonObject body)
         {
             return Results.NotFound();
         }
