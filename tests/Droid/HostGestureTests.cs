@@ -28,7 +28,8 @@ namespace DalleVik.Tests.Droid
 
             using var host = new HostRowTapTests.Host(backend, user);
             await host.SignIn();
-            await host.Type("tab VehicleReadPage", "tap details");
+            await host.Until("no vehicle tab", l => l.StartsWith("[screen] ") && l.Contains("*VehicleReadPage"), "tab VehicleReadPage"); // once the vehicle is synced
+            await host.Type("tap details");
             await host.Until("the details segment not shown", l => l == "[show] row 1: VIN | 1ABCD23EF4G567890", "show");
             await host.Type("tab MapPage", "rotate");
             await host.Until("no gauges in landscape", l => l == "[show] mph", "show");

@@ -112,7 +112,8 @@ namespace DalleVik.Tests.Droid
 
             using var host = new Host(backend, user);
             await host.SignIn();
-            await host.Type("tab VehicleReadPage", "AddMaintenanceRecordCommand", "type Description Oil change", "DoneCommand");
+            await host.Until("no vehicle tab", l => l.StartsWith("[screen] ") && l.Contains("*VehicleReadPage"), "tab VehicleReadPage"); // once the vehicle is synced
+            await host.Type("AddMaintenanceRecordCommand", "type Description Oil change", "DoneCommand");
             await host.Until("the record not listed", l => l.StartsWith("[show] row 1: "), "show");
             Assert.Equal(1, await Records(1));
             await host.Type("hold 1");

@@ -85,11 +85,18 @@ namespace DalleVik.Tests.Droid
         /// <summary>The root page of the signed-in tab whose root is a T.</summary>
         public static T Tab<T>() where T : Page => Application.Current.MainPage is FlyoutPage { Detail: TabbedPage } && ((TabbedPage)((FlyoutPage)Application.Current.MainPage).Detail).Children.OfType<NavigationPage>().Select(n => n.RootPage).OfType<T>().FirstOrDefault() is T page ? page : null;
 
+        /// <summary>Waits for the condition, read on the main loop, where the app changes its pages (read elsewhere it could catch a page list amid a change).</summary>
         public static async Task Until(Func<bool> done, int tenths = 100)
         {
-            for (int i = 0; i < tenths && !done(); i++)
+            async Task<bool> Done()
+            {
+                var result = new TaskCompletionSource<bool>();
+                InProcessApp.Main.Post(() => { try { result.SetResult(done()); } catch (Exception e) { result.SetException(e); } });
+                return await result.Task;
+            }
+            for (int i = 0; i < tenths && !await Done(); i++)
                 await Task.Delay(100);
-            Assert.True(done());
+            Assert.True(await Done());
         }
 
         /// <summary>Runs on the main loop, as a tap would, and waits for it.</summary>
