@@ -1,9 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Xunit;
 using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
@@ -19,12 +14,7 @@ namespace DalleVik.Tests.Droid
         public async Task TheUserTapsASegmentByItsTextTurnsThePhoneAndFlipsTheUnitsSwitch()
         {
             var (backend, user) = (await StartBackend(), Guid.NewGuid() + "@example.com");
-            using (var http = new HttpClient())
-            {
-                var token = await (await http.PostAsync(backend + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = user }))).Content.ReadAsStringAsync();
-                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JsonDocument.Parse(token).RootElement.GetProperty("access_token").GetString());
-                (await http.PostAsync(backend + "/trail/v1/vehicles", new StringContent($"{{\"Guid\":\"{Guid.NewGuid()}\",\"Name\":\"Trail sled\",\"Vin\":\"1ABCD23EF4G567890\"}}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
-            }
+            (await HostRowTapTests.Host.WithVehicle(backend, user, Guid.NewGuid())).Dispose();
 
             using var host = new HostRowTapTests.Host(backend, user);
             await host.SignIn();

@@ -65,6 +65,16 @@ namespace DalleVik.Tests.Droid
                 Assert.True(done, what + "; last shown: " + screen + "; stderr: " + (process.HasExited ? await errors : ""));
             }
 
+            /// <summary>The user's client of the backend, signed in, with a vehicle (Trail sled) stored for them as the README's curl stores it.</summary>
+            public static async Task<HttpClient> WithVehicle(string backend, string user, Guid vehicle)
+            {
+                var http = new HttpClient();
+                var token = await (await http.PostAsync(backend + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = user }))).Content.ReadAsStringAsync();
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JsonDocument.Parse(token).RootElement.GetProperty("access_token").GetString());
+                (await http.PostAsync(backend + "/trail/v1/vehicles", new StringContent($"{{\"Guid\":\"{vehicle}\",\"Name\":\"Trail sled\",\"Vin\":\"1ABCD23EF4G567890\"}}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                return http;
+            }
+
             public async Task SignIn()
             {
                 await Until("no welcome walkthrough", l => l.EndsWith("| modal: DalleVik.Portable.Pages.WelcomeWalkthroughPage"));
@@ -98,10 +108,7 @@ namespace DalleVik.Tests.Droid
         {
             var backend = await StartBackend();
             var (user, vehicle) = (Guid.NewGuid() + "@example.com", Guid.NewGuid());
-            using var http = new HttpClient();
-            var token = await (await http.PostAsync(backend + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = user }))).Content.ReadAsStringAsync();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", JsonDocument.Parse(token).RootElement.GetProperty("access_token").GetString());
-            (await http.PostAsync(backend + "/trail/v1/vehicles", new StringContent($"{{\"Guid\":\"{vehicle}\",\"Name\":\"Trail sled\",\"Vin\":\"1ABCD23EF4G567890\"}}", Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            using var http = await Host.WithVehicle(backend, user, vehicle);
             async Task<int> Records(int expected)
             {
                 int count = -1;
