@@ -32,6 +32,7 @@ namespace DalleVik.Portable.Services
         private readonly IRideRecordingProcessor rideRecordingProcessor;
         private readonly IThreadInvocationHelper uiThreadInvocation;
         private PositionDetail lastPosition;
+        private DateTime countFrom;
         private bool liveUpdates = true;
         private RideRecording activeRide;
         private bool isRecording;
@@ -183,7 +184,7 @@ namespace DalleVik.Portable.Services
         {
             await gpsFilterProcessor.Reset();
             if (!isResume)
-                lastPosition = null;
+                (lastPosition, countFrom) = (null, new DateTime(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond)); // fix times travel as whole seconds
             await gpsRecorderService.StartRecording(ride);
             ActiveRide = ride;
             IsPaused = false;
@@ -200,15 +201,25 @@ namespace DalleVik.Portable.Services
         }
 
         /// <summary>
-        /// Adds the distance of each kept position while recording and not paused; each update holds the last few fixes,
-        /// of which only those newer than the last one counted are new. The first kept position places the ride.
+        /// Adds the distance of each kept position while recording and not paused; each update holds the last few fixes (also
+        /// those of the ride before), of which only those given since the ride started and newer than the last one counted
+        /// are new. The first kept position places the ride. Fixes given while paused are passed over for good: the first one
+        /// after resume counts from the last of them.
         /// </summary>
         private void OnGpsUpdate(IList<PositionDetail> recent)
         {
             var ride = ActiveRide;
-            if (ride == null || IsPaused || recent == null)
+            if (ride == null || recent == null)
                 return;
-            foreach (var position in recent.Where(p => lastPosition == null || p.DateTime > lastPosition.DateTime))
+            var given = recent.Where(p => p.DateTime >= countFrom && (lastPosition == null || p.DateTime > lastPosition.DateTime)).ToList();
+            if (IsPaused)
+            {
+                if (lastPosition == null && given.Count > 0)
+                    ride.GeoCoordinate = given[0];
+                lastPosition = given.LastOrDefault() ?? lastPosition;
+                return;
+            }
+            foreach (var position in given)
             {
                 var delta = lastPosition == null ? 0 : Distance(lastPosition, position);
                 if (lastPosition != null && !gpsFilterProcessor.ProcessGpsUpdate(position, lastPosition, delta))

@@ -65,32 +65,52 @@ namespace DalleVik.Tests.Portable.Rides
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = time,
         };
 
-        /// <summary>A ride started, paused, resumed and stopped on the rides tab records its positions through the recorder service and is in the tracked-rides list, also after a restart, where a sync reads it with its positions.
-        /// Its duration is raised as the clock goes, each fix adds its distance once though the recorder's updates repeat the last fixes, and the ride is placed at its first fix.</summary>
-        [Fact]
-        public async Task ARideRecordedOnTheRidesTabIsListedWithItsPositionsAlsoAfterARestart()
+        static readonly PositionDetailsParser Parser = new PositionDetailsParser(new FlatFileLogRepository(new XamarinEssentialsService()));
+
+        /// <summary>The rides tab and the Android head's recorder over the store given, made as the app makes them, and the tracked-rides list over a store and recorder.</summary>
+        static async Task<(RecordingsPageModel Tab, DroidRideRecordingService Recorder, Func<IBlobCache, IRideRecordingService, RideService> List)> RidesTab(IBlobCache store)
         {
-            var main = MainLoop();
-            var gps = (Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
-            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".db");
+            MainLoop();
             var threads = new ThreadInvocationHelper();
             var hub = new EventHub(new Prism.Events.EventAggregator());
-            var parser = new PositionDetailsParser(new FlatFileLogRepository(new XamarinEssentialsService()));
-            RideService List(IBlobCache store, IRideRecordingService recorder) => new RideService(null, recorder, new RideRecordingRepository(store, parser), null, hub, threads);
-
-            var store = Store(file);
+            RideService List(IBlobCache rideStore, IRideRecordingService rideRecorder) => new RideService(null, rideRecorder, new RideRecordingRepository(rideStore, Parser), null, hub, threads);
             var configs = new ConfigurationRepository(store);
             await configs.Upsert(c => { });
             var config = new ConfigurationService(configs, threads);
             while (await config.GetPersistedProperty<bool>("IsImprovedGpsFilteringOn") == null)
                 await Task.Delay(10);
-            var rides = new RideRecordingRepository(store, parser);
             // Made on the main loop, as the app makes it: its listener takes the looper of the thread that makes it.
-            var sub = await threads.InvokeOnMainThreadAsync(() => Task.FromResult(new SubRideRecordingService(null, parser)));
-            var recorder = new DroidRideRecordingService(config, rides, null, new UserRepository(store, configs), null, threads, null,
+            var sub = await threads.InvokeOnMainThreadAsync(() => Task.FromResult(new SubRideRecordingService(null, Parser)));
+            var recorder = new DroidRideRecordingService(config, new RideRecordingRepository(store, Parser), null, new UserRepository(store, configs), null, threads, null,
                 sub, Fake<IRideTypeService>(), hub, new DroidPermissionService(UserDialogs.Instance, threads), null,
                 UserDialogs.Instance, new GpsFilterProcessor(config), new RideRecordingProcessor(), null);
-            var tab = new RecordingsPageModel(recorder, List(store, recorder), new WaypointRepository(store), null);
+            return (new RecordingsPageModel(recorder, List(store, recorder), new WaypointRepository(store), null), recorder, List);
+        }
+
+        /// <summary>Gives GPS fixes at the latitudes given on -122.33, a second apart from now, and returns once the recorder has heard them.</summary>
+        static async Task Give(params double[] latitudes)
+        {
+            var main = new Handler(Looper.MainLooper);
+            var gps = (Android.Locations.LocationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.LocationService);
+            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var heard = new TaskCompletionSource<bool>();
+            for (int i = 0; i < latitudes.Length; i++)
+            {
+                var fix = Fix(latitudes[i], -122.33, now + 1000 * i);
+                main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, fix));
+            }
+            main.Post(() => main.Post(() => heard.SetResult(true))); // the recorder hears of each fix in a message the fix posts
+            await heard.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+
+        /// <summary>A ride started, paused, resumed and stopped on the rides tab records its positions through the recorder service and is in the tracked-rides list, also after a restart, where a sync reads it with its positions.
+        /// Its duration is raised as the clock goes, each fix adds its distance once though the recorder's updates repeat the last fixes, and the ride is placed at its first fix.</summary>
+        [Fact]
+        public async Task ARideRecordedOnTheRidesTabIsListedWithItsPositionsAlsoAfterARestart()
+        {
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".db");
+            var store = Store(file);
+            var (tab, recorder, List) = await RidesTab(store);
 
             await tab.TrackedRideRecordStartCommand.ExecuteAsync();
             var ride = recorder.ActiveRide;
@@ -98,13 +118,7 @@ namespace DalleVik.Tests.Portable.Rides
             var ticked = new TaskCompletionSource<bool>();
             ride.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(RideRecording.ActiveLengthTime)) ticked.TrySetResult(true); };
             await ticked.Task.WaitAsync(TimeSpan.FromSeconds(3));
-            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-            var fixed2 = new TaskCompletionSource<bool>();
-            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33, now)));
-            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.62, -122.33, now + 1000)));
-            main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.63, -122.33, now + 2000)));
-            main.Post(() => main.Post(() => fixed2.SetResult(true))); // the recorder hears of each fix in a message the fix posts
-            await fixed2.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            await Give(47.61, 47.62, 47.63);
             await tab.TrackedRideRecordPauseCommand.ExecuteAsync();
             await tab.TrackedRideRecordUnpauseCommand.ExecuteAsync();
             await tab.TrackedRideRecordStopCommand.ExecuteAsync();
@@ -119,9 +133,52 @@ namespace DalleVik.Tests.Portable.Rides
 
             var restarted = Store(file);
             Assert.Equal(ride.Guid, Assert.Single(await List(restarted, Fake<IRideRecordingService>()).Get()).Guid);
-            Assert.Equal(3, Assert.Single(await new RideRecordingRepository(restarted, parser).GetModels()).PositionDetails.Count);
+            Assert.Equal(3, Assert.Single(await new RideRecordingRepository(restarted, Parser).GetModels()).PositionDetails.Count);
             System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile));
             System.IO.File.Delete(file);
+        }
+
+        /// <summary>A ride started after another counts and is placed by the fixes given since it started: the recorder's updates still hold the fixes of the ride before, which don't count.</summary>
+        [Fact]
+        public async Task ARideStartedAfterAnotherCountsOnlyItsOwnFixes()
+        {
+            var (tab, recorder, _) = await RidesTab(Store(":memory:"));
+            await tab.TrackedRideRecordStartCommand.ExecuteAsync();
+            var first = recorder.ActiveRide;
+            await Give(47.61, 47.62);
+            await tab.TrackedRideRecordStopCommand.ExecuteAsync();
+            await Task.Delay(2000); // the first ride's fixes are of seconds before the next ride starts
+
+            await tab.TrackedRideRecordStartCommand.ExecuteAsync();
+            var ride = recorder.ActiveRide;
+            await Give(47.70, 47.71);
+            await tab.TrackedRideRecordStopCommand.ExecuteAsync();
+
+            Assert.Equal(1112, ride.TotalLengthMeters, 0);
+            Assert.Equal((47.70, -122.33), (ride.GeoCoordinate.Latitude, ride.GeoCoordinate.Longitude));
+            foreach (var recorded in new[] { first, ride })
+                System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, recorded.PositionsFile));
+        }
+
+        /// <summary>The fixes given while a ride is paused are passed over for good: after resume the ride counts on from the last of them.</summary>
+        [Fact]
+        public async Task TheFixesGivenWhileARideIsPausedDontCountAfterResume()
+        {
+            var (tab, recorder, _) = await RidesTab(Store(":memory:"));
+            await tab.TrackedRideRecordStartCommand.ExecuteAsync();
+            var ride = recorder.ActiveRide;
+            await Give(47.61);
+            await tab.TrackedRideRecordPauseCommand.ExecuteAsync();
+            await Task.Delay(1000);
+            await Give(47.63);
+            await tab.TrackedRideRecordUnpauseCommand.ExecuteAsync();
+            await Task.Delay(1000);
+            await Give(47.64);
+            await tab.TrackedRideRecordStopCommand.ExecuteAsync();
+
+            Assert.Equal(1112, ride.TotalLengthMeters, 0);
+            Assert.Equal((47.61, -122.33), (ride.GeoCoordinate.Latitude, ride.GeoCoordinate.Longitude));
+            System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile));
         }
 
         /// <summary>Add waypoint on the rides tab has the map's waypoint manager centre the map where the rider is and ask to add a waypoint there (answered Cancel, as the host's dialogs answer).</summary>
