@@ -100,6 +100,7 @@ namespace DalleVik.Portable
             TinyIoCContainer.Current.Register(typeof(IRepositoryFeed<>), typeof(RepositoryFeed<>));
             TinyIoCContainer.Current.Register<IBuddyTrackRiderServiceClient, BuddyTrackRiderServiceClient>().AsSingleton();
             TinyIoCContainer.Current.Register<IBuddyTrackGroupServiceClient, BuddyTrackGroupServiceClient>().AsSingleton();
+            TinyIoCContainer.Current.Register<BuddyTrackServiceBase>().AsSingleton();
             TinyIoCContainer.Current.Register<ISynchronizer, Synchronizer>();
             TinyIoCContainer.Current.Register<IRideRecordingRepository, RideRecordingRepository>().AsSingleton();
             TinyIoCContainer.Current.Register<IRepository<RideRecording>>((c, _) => c.Resolve<IRideRecordingRepository>());

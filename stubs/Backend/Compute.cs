@@ -240,10 +240,16 @@ static class Compute
         return Ok(new JsonObject { ["updates"] = Json.Array(Db.In(coll).Where(d => d != mine && !d.Deleted && d.Received > since).Select(d => d.Body)) });
     }
 
-    /// <summary>Keeps the rider's position (one per user) and answers it with the other riders' last ones as NearbyRiders, within radius metres when above 0.</summary>
+    /// <summary>Keeps the rider's position (one per user) with the rider's id and e-mail as the sign-in service knows them, and answers it with the other
+    /// riders' last ones as NearbyRiders, within radius metres when above 0.</summary>
     static IResult Rider(Req r)
     {
-        var mine = Db.Put("#trail/rider", r.User + "@", r.Body as JsonObject ?? new JsonObject(), r.User);
+        var body = r.Body as JsonObject ?? new JsonObject();
+        foreach (var (key, value) in new[] { ("Id", Oidc.RiderId(r.User)), ("Guid", Oidc.RiderId(r.User)), ("Email", Oidc.Email(r.User)) })
+        {
+            body[body.FirstOrDefault(p => string.Equals(p.Key, key, StringComparison.OrdinalIgnoreCase)).Key ?? key] = value;
+        }
+        var mine = Db.Put("#trail/rider", r.User + "@", body, r.User);
         var radius = double.TryParse(r.Q("radius"), NumberStyles.Float, CultureInfo.InvariantCulture, out var m) ? m : 0;
         var here = Point(Json.Get(mine.Body, "location") as JsonObject);
         var near = Db.In(mine.Coll).Where(d => d != mine && !d.Deleted && (radius <= 0

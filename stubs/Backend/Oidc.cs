@@ -131,15 +131,15 @@ static class Oidc
     /// <summary>The identity claims of a user, with the rider id (stable per name) under both claim namespaces the app reads, and the roles that the settings' "Roles" section gives that user.</summary>
     static JsonObject Claims(HttpContext h, string user)
     {
-        var rider = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(user))).ToString();
+        var rider = RiderId(user);
         var o = new JsonObject
         {
             ["iss"] = Authority(h), ["sub"] = user, ["name"] = user, ["nickname"] = user.Split('@')[0], ["iat"] = Now(), ["exp"] = Now() + Lifetime,
             ["https://api.lantedor.com/riderId"] = rider, ["https://api.rensarencvc.com/riderId"] = rider,
         };
-        if (user.Contains('@'))
+        if (Email(user) is string email)
         {
-            o["email"] = user;
+            o["email"] = email;
             o["email_verified"] = true;
         }
         var roles = settings?.GetSection("Roles:" + user).GetChildren().Select(r => (JsonNode)r.Value).ToArray() ?? Array.Empty<JsonNode>();
@@ -149,6 +149,12 @@ static class Oidc
         }
         return o;
     }
+
+    /// <summary>A user's rider id, the same at each sign-in.</summary>
+    public static string RiderId(string user) => new Guid(MD5.HashData(Encoding.UTF8.GetBytes(user))).ToString();
+
+    /// <summary>A user's e-mail: the user name when it is an address, else none.</summary>
+    public static string Email(string user) => user.Contains('@') ? user : null;
 
     static string Jwt(JsonObject payload)
     {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DalleVik.Droid;
 using DalleVik.Portable;
@@ -14,6 +15,7 @@ using Xunit;
 using static DalleVik.Tests.Backend.BackendVehiclesJobTests;
 using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
 using AppConfig = DalleVik.Portable.AppConfig;
+using Host = DalleVik.Tests.Droid.HostRowTapTests.Host;
 using Stand = DalleVik.Tests.Portable.Misc.MiscJobTests.Stand;
 
 namespace DalleVik.Tests.Backend;
@@ -23,10 +25,10 @@ namespace DalleVik.Tests.Backend;
 [Collection(nameof(BackendVehiclesJobTests))]
 public class BuddyTrackJobTests
 {
-    /// <summary>Starts a backend and gives the job a way to sign riders in (each with stores of their own), pointing the app's settings at it meanwhile.</summary>
-    static async Task WithBackend(Func<Func<string, Task<UserRepository>>, Task> job)
+    /// <summary>Starts a backend (with the settings given) and gives the job a way to sign riders in (each with stores of their own), pointing the app's settings at it meanwhile.</summary>
+    static async Task WithBackend(Func<Func<string, Task<UserRepository>>, Task> job, params string[] args)
     {
-        var root = await StartBackend();
+        var root = await StartBackend(args);
         var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
         (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
         try
@@ -77,6 +79,41 @@ public class BuddyTrackJobTests
             GC.KeepAlive(pins);
         }
     });
+
+    /// <summary>Two riders' apps (the host as the README starts it) with Group Tracking on: each map shows the other rider's pin, which keeps its number over
+    /// the other's updates; Group Tracking off on one stops its updates.</summary>
+    [Fact]
+    public Task TwoRidersKeepEachOthersPinOverUpdatesAndGroupTrackingOffStopsThem()
+    {
+        var users = new[] { Guid.NewGuid() + "@example.com", Guid.NewGuid() + "@example.com" };
+        return WithBackend(async signIn =>
+        {
+            using var first = new Host(AppConfig.Settings.TrailApiBaseUrl, users[0]);
+            using var second = new Host(AppConfig.Settings.TrailApiBaseUrl, users[1]);
+            await Task.WhenAll(first.SignIn(), second.SignIn());
+            foreach (var (host, latitude) in new[] { (first, "50"), (second, "50.003") })
+                await host.Type($"location {latitude} -93.0", "ShowBuddyTrackCommand", "toggle 1", "DoneCommand");
+            async Task<string> Pin(Host host, string at)
+            {
+                string pin = "";
+                await host.Until("no pin at " + at, l => (pin = Regex.Match(l, $@"^\[show\] \d+\. annotation (\d+) at {Regex.Escape(at)} -93$").Groups[1].Value) != "", "show");
+                return pin;
+            }
+            var watcher = await signIn("Watcher");
+            async Task<DateTime?> SecondsTime() => (await Put(watcher, 10.0)).NearbyRiders.SingleOrDefault(r => r.Location.Latitude == 50.003)?.LocationTimestamp;
+
+            var (onFirst, onSecond) = (await Pin(first, "50.003"), await Pin(second, "50"));
+            var times = new HashSet<DateTime?> { await SecondsTime() };
+            for (int i = 0; i < 100 && times.Count < 3; i++, await Task.Delay(200))
+                times.Add(await SecondsTime());
+            Assert.Equal((3, onFirst, onSecond), (times.Count, await Pin(first, "50.003"), await Pin(second, "50")));
+
+            await second.Type("ShowBuddyTrackCommand", "toggle 1", "DoneCommand");
+            var stopped = await SecondsTime();
+            await Task.Delay(6000);
+            Assert.Equal(stopped, await SecondsTime());
+        }, users.Select(u => $"--Roles:{u}:0=ROLE_PreviewFeatureUser").ToArray());
+    }
 
     /// <summary>A radius above 0 leaves out the riders farther than that many metres; 0 sets no limit; the rider is not among their own nearby riders.</summary>
     [Fact]
