@@ -166,7 +166,7 @@ namespace AndroidHost
         }
 
         /// <summary>A line of the user's input, as a finger on the phone: a dialog waiting takes it as its answer; else `tab NAME`, `back`, `drawer`, `row N`, `hold N`,
-        /// `tap TEXT`, `toggle N`, `type NAME TEXT`, `show`, `location LAT LON`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
+        /// `tap TEXT`, `toggle N`, `type NAME TEXT`, `show`, `location LAT LON [SPEED BEARING]`, `push KEY=VALUE …`, `notification`, `map …`, or the name of a command of the page shown to run.</summary>
         static void Input(string line)
         {
             TaskCompletionSource<string> dialog = null;
@@ -232,11 +232,14 @@ namespace AndroidHost
                     ShowMap(page, lines);
                     Console.WriteLine(string.Join(Environment.NewLine, lines.Select(l => "[show] " + l)));
                     break;
-                case "location" when words.Length == 3 && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                case "location" when (words.Length == 3 || words.Length == 5 && words.Skip(3).All(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _))) && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
                     && double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude):
                     var gps = (Android.Locations.LocationManager)AApplication.Context.GetSystemService(Context.LocationService);
-                    gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
-                        { Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+                    var fix = new Android.Locations.Location(Android.Locations.LocationManager.GpsProvider)
+                        { Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+                    if (words.Length == 5) // speed in metres per second and bearing in degrees, as a GPS fix carries them
+                        (fix.Speed, fix.Bearing) = (float.Parse(words[3], CultureInfo.InvariantCulture), float.Parse(words[4], CultureInfo.InvariantCulture));
+                    gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, fix);
                     break;
                 case "push":
                     var messaging = app.GetTypes().FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Firebase.Messaging.FirebaseMessagingService.MessagingEvent)));

@@ -531,7 +531,7 @@ namespace Android.Locations
         public double Altitude { get; set; }
         public float Accuracy { get; set; }
         public float Speed { get => speed; set { speed = value; HasSpeed = true; } }
-        public float Bearing { get => bearing; set { bearing = value; HasBearing = true; } }
+        public float Bearing { get => bearing; set { bearing = (value % 360 + 360) % 360; HasBearing = true; } } // Android keeps it in [0, 360)
         public bool HasSpeed { get; private set; }
         public bool HasBearing { get; private set; }
         public long Time { get; set; }
