@@ -383,13 +383,14 @@ namespace Android.Bluetooth
     }
 
     /// <summary>
-    /// A serial link: only the Link connects. It sends its file's bytes, then sends them again every second as a Link
+    /// A serial link: only the Link connects, while its file is there. It sends its file's bytes, then sends them again every second as a Link
     /// repeats its broadcast (the file is read each time); what the app writes to it is printed as "[link] wrote …".
     /// </summary>
     [Register("android/bluetooth/BluetoothSocket", DoNotGenerateAcw = true)]
     public sealed class BluetoothSocket : Java.Lang.Object
     {
         LinkStream link;
+        readonly System.Threading.ManualResetEventSlim closing = new System.Threading.ManualResetEventSlim();
         internal BluetoothSocket(BluetoothDevice device) { RemoteDevice = device; }
         public BluetoothDevice RemoteDevice { get; }
         public bool IsConnected => link != null && !link.Closed;
@@ -399,10 +400,14 @@ namespace Android.Bluetooth
         {
             if (!RemoteDevice.IsLink)
                 throw new Java.IO.IOException("Bluetooth is not available: no radio on this machine");
+            // While its file is away the Link is off or out of range: as on Android, the connect fails once the page goes
+            // unanswered (the Bluetooth spec's default page timeout, 5.12 s), or at once when the socket is closed meanwhile.
+            if (!File.Exists(BluetoothDevice.LinkFile))
+                throw new Java.IO.IOException(closing.Wait(5120) ? "socket closed" : "read failed, socket might closed or timeout, read ret: -1");
             link = new LinkStream(BluetoothDevice.LinkFile);
         }
         public Task ConnectAsync() => Task.Run(Connect);
-        public void Close() => link?.Close();
+        public void Close() { closing.Set(); link?.Close(); }
 
         sealed class LinkStream : Stream
         {

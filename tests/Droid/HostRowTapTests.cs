@@ -16,7 +16,7 @@ namespace DalleVik.Tests.Droid
     [Collection("BackendVehiclesJobTests")]
     public class HostRowTapTests
     {
-        /// <summary>The host started out of process as the README starts it, on a backend of this test's, with a new user; Until waits for a line
+        /// <summary>The host started out of process as the README starts it, on a backend of this test's, with a new user (and a Link's file when given); Until waits for a line
         /// (typing `again` every half second meanwhile, when given).</summary>
         internal sealed class Host : IDisposable
         {
@@ -24,7 +24,7 @@ namespace DalleVik.Tests.Droid
             readonly Task<string> errors;
             string screen = "";
 
-            public Host(string backend, string user)
+            public Host(string backend, string user, string link = null)
             {
                 var root = AppContext.BaseDirectory;
                 while (!File.Exists(Path.Combine(root, "DalleVik.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
@@ -33,6 +33,7 @@ namespace DalleVik.Tests.Droid
                 start.Environment["ANDROIDHOST_BACKEND"] = new Uri(backend).Authority;
                 foreach (var arg in new[] { "run", "--no-build", "--project", Path.Combine(root, "stubs", "AndroidHost"), "--", "--user", user, "--seconds", "90" })
                     start.ArgumentList.Add(arg);
+                if (link != null) { start.ArgumentList.Add("--link"); start.ArgumentList.Add(link); }
                 process = Process.Start(start);
                 errors = process.StandardError.ReadToEndAsync();
             }
