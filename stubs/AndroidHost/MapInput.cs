@@ -47,8 +47,12 @@ namespace AndroidHost
             foreach (var item in Shown(map))
                 lines.Add(++i + ". " + (item is SKMapCustomPOI poi
                     ? $"{poi.Category.ToString().Replace("SkpoiCategory", "")} {poi.UniqueID} at {poi.Location}"
-                    : $"annotation {((SKAnnotation)item).UniqueID} at {((SKAnnotation)item).Location}"));
+                    : $"annotation {((SKAnnotation)item).UniqueID}{Text(((SKAnnotation)item).AnnotationView?.View)} at {((SKAnnotation)item).Location}"));
         }
+
+        /// <summary>The texts an annotation's view shows over its pin (a BuddyTrack rider's letter), each after a space.</summary>
+        static string Text(AView view) => view is Android.Widget.TextView text ? " " + text.Text
+            : view is AViewGroup group ? string.Concat(Enumerable.Range(0, group.ChildCount).Select(i => Text(group.GetChildAt(i)))) : "";
 
         /// <summary>The custom POIs, then the annotations, as `show` numbers them.</summary>
         static List<object> Shown(SKMapSurfaceView map) => map.CustomPOIs.Cast<object>().Concat(map.Annotations).ToList();

@@ -80,8 +80,8 @@ public class BuddyTrackJobTests
         }
     });
 
-    /// <summary>Two riders' apps (the host as the README starts it) with Group Tracking on: each map shows the other rider's pin, which keeps its number over
-    /// the other's updates; Group Tracking off on one stops its updates.</summary>
+    /// <summary>Two riders' apps (the host as the README starts it) with Group Tracking on: each map shows the other rider's pin with the other's initial,
+    /// which keeps its number over the other's updates; Group Tracking off on one stops its updates.</summary>
     [Fact]
     public Task TwoRidersKeepEachOthersPinOverUpdatesAndGroupTrackingOffStopsThem()
     {
@@ -93,20 +93,20 @@ public class BuddyTrackJobTests
             await Task.WhenAll(first.SignIn(), second.SignIn());
             foreach (var (host, latitude) in new[] { (first, "50"), (second, "50.003") })
                 await host.Type($"location {latitude} -93.0", "ShowBuddyTrackCommand", "toggle 1", "DoneCommand");
-            async Task<string> Pin(Host host, string at)
+            async Task<string> Pin(Host host, string at, string rider)
             {
                 string pin = "";
-                await host.Until("no pin at " + at, l => (pin = Regex.Match(l, $@"^\[show\] \d+\. annotation (\d+) at {Regex.Escape(at)} -93$").Groups[1].Value) != "", "show");
+                await host.Until("no pin at " + at, l => (pin = Regex.Match(l, $@"^\[show\] \d+\. annotation (\d+) {char.ToUpperInvariant(rider[0])} at {Regex.Escape(at)} -93$").Groups[1].Value) != "", "show");
                 return pin;
             }
             var watcher = await signIn("Watcher");
             async Task<DateTime?> SecondsTime() => (await Put(watcher, 10.0)).NearbyRiders.SingleOrDefault(r => r.Location.Latitude == 50.003)?.LocationTimestamp;
 
-            var (onFirst, onSecond) = (await Pin(first, "50.003"), await Pin(second, "50"));
+            var (onFirst, onSecond) = (await Pin(first, "50.003", users[1]), await Pin(second, "50", users[0]));
             var times = new HashSet<DateTime?> { await SecondsTime() };
             for (int i = 0; i < 100 && times.Count < 3; i++, await Task.Delay(200))
                 times.Add(await SecondsTime());
-            Assert.Equal((3, onFirst, onSecond), (times.Count, await Pin(first, "50.003"), await Pin(second, "50")));
+            Assert.Equal((3, onFirst, onSecond), (times.Count, await Pin(first, "50.003", users[1]), await Pin(second, "50", users[0])));
 
             await second.Type("ShowBuddyTrackCommand", "toggle 1", "DoneCommand");
             var stopped = await SecondsTime();
