@@ -25,7 +25,7 @@ namespace DalleVik.Tests.Droid
             {
                 var token = JObject.Parse(await (await http.PostAsync(backend + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = rider }))).Content.ReadAsStringAsync())["access_token"];
                 http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)token);
-                foreach (var (name, vin) in new[] { ("Trail sled", "1ABCD23EF4G567890"), ("Ranger", "2BCDE34FG5H678901") })
+                foreach (var (name, vin) in new[] { ("Ranger", "2BCDE34FG5H678901"), ("Trail sled", "1ABCD23EF4G567890") })
                     (await http.PostAsync(backend + "/trail/v1/vehicles", new StringContent($"{{\"Guid\":\"{Guid.NewGuid()}\",\"Name\":\"{name}\",\"Vin\":\"{vin}\"}}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
             }
 

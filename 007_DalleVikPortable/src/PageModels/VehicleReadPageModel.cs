@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.BluetoothLink;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Entities;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Xamarin.Forms;
 
@@ -15,21 +17,21 @@ namespace DalleVik.Portable.PageModels
     public class VehicleReadPageModel : PageModelBase
     {
         readonly UserRepository userRepository;
-        readonly ConfigurationRepository configurationRepository;
+        readonly IGarageService garageService;
         readonly TroubleCodeService troubleCodeService;
         readonly ISynchronizer synchronizer;
         Vehicle vehicle;
         List<TroubleCode> troubleCodes = new List<TroubleCode>();
         int troubleCodeCount;
 
-        public VehicleReadPageModel(UserRepository userRepository, ConfigurationRepository configurationRepository, TroubleCodeService troubleCodeService, ISynchronizer synchronizer)
+        public VehicleReadPageModel(UserRepository userRepository, IGarageService garageService, IEventHub eventHub, TroubleCodeService troubleCodeService, ISynchronizer synchronizer)
         {
             this.userRepository = userRepository;
-            this.configurationRepository = configurationRepository;
+            this.garageService = garageService;
             this.troubleCodeService = troubleCodeService;
             this.synchronizer = synchronizer;
             this.SubscribeOnMainThread<VehiclesChangedMesssage>(async _ => await Load());
-            this.SubscribeOnMainThread<SelectedVehicleChangedMessage>(async _ => await Load());
+            eventHub.SubscribeOnUiThread<SelectedVehicleChangedMessage>(async _ => await Load());
         }
 
         public Vehicle Vehicle
@@ -113,8 +115,7 @@ namespace DalleVik.Portable.PageModels
         async Task Load()
         {
             var user = await userRepository.Get();
-            var configuration = await configurationRepository.Get();
-            Vehicle = user?.Vehicles?.FirstOrDefault(v => v.Guid == configuration?.SelectedVehicleGuid) ?? user?.Vehicles?.FirstOrDefault();
+            Vehicle = user?.Vehicles?.FirstOrDefault(v => v.Guid == garageService.SelectedGarageMember?.Guid) ?? user?.Vehicles?.FirstOrDefault();
         }
 
         public class VehicleViewModel

@@ -1,28 +1,31 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using Xamarin.Forms;
 
 namespace DalleVik.Portable.PageModels
 {
     /// <summary>
-    /// The drawer's list of the user's vehicles; picking one makes it the selected vehicle.
+    /// The drawer's list of the user's vehicles; picking one makes it GarageService's selected vehicle.
     /// </summary>
     public class VehiclesListPageModel : PageModelBase
     {
         readonly UserRepository userRepository;
-        readonly ConfigurationRepository configurationRepository;
+        readonly IGarageService garageService;
         ObservableCollection<Vehicle> vehicles = new ObservableCollection<Vehicle>();
         Vehicle selectedVehicle;
         bool isRefreshing;
 
-        public VehiclesListPageModel(UserRepository userRepository, ConfigurationRepository configurationRepository)
+        public VehiclesListPageModel(UserRepository userRepository, IGarageService garageService, IEventHub eventHub)
         {
             this.userRepository = userRepository;
-            this.configurationRepository = configurationRepository;
+            this.garageService = garageService;
             this.SubscribeOnMainThread<VehiclesChangedMesssage>(async _ => await Load());
+            eventHub.SubscribeOnUiThread<SelectedVehicleChangedMessage>(async _ => await Load());
         }
 
         public ObservableCollection<Vehicle> Vehicles
@@ -41,7 +44,7 @@ namespace DalleVik.Portable.PageModels
                 selectedVehicle = value;
                 RaisePropertyChanged();
                 if (value != null)
-                    SaveSelection(value).Forget();
+                    garageService.SetSelectedGarageMember(garageService.GarageMembers.FirstOrDefault(m => m.Guid == value.Guid) ?? value).Forget();
             }
         }
 
@@ -61,17 +64,10 @@ namespace DalleVik.Portable.PageModels
         {
             IsRefreshing = true;
             var user = await userRepository.Get();
-            var configuration = await configurationRepository.Get();
             Vehicles = new ObservableCollection<Vehicle>(user?.Vehicles ?? Enumerable.Empty<Vehicle>());
-            selectedVehicle = Vehicles.FirstOrDefault(v => v.Guid == configuration?.SelectedVehicleGuid) ?? Vehicles.FirstOrDefault();
+            selectedVehicle = Vehicles.FirstOrDefault(v => v.Guid == garageService.SelectedGarageMember?.Guid) ?? Vehicles.FirstOrDefault();
             RaisePropertyChanged(nameof(SelectedVehicle));
             IsRefreshing = false;
-        }
-
-        async Task SaveSelection(Vehicle vehicle)
-        {
-            await configurationRepository.Upsert(c => c.SelectedVehicleGuid = vehicle.Guid);
-            this.Publish(new SelectedVehicleChangedMessage());
         }
     }
 }

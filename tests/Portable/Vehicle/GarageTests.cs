@@ -12,6 +12,7 @@ using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.Models.Notifications.Factories;
 using DalleVik.Portable.Models.Notifications.PushNotificationHandlers;
+using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
@@ -110,6 +111,27 @@ namespace DalleVik.Tests.Portable.Vehicle
 
             Assert.Equal("Trail", garage.SelectedGarageMember.Name);
             Assert.Equal(new[] { nameof(INavigationService.GoBack) }, ((Navigation)(object)navigation).Calls);
+        }
+
+        [Fact]
+        public async Task A_vehicle_chosen_in_the_drawer_is_the_garages_selected_member()
+        {
+            var vehicles = new[] { new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail" }, new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Tourer" } };
+            await Store(vehicles);
+            var users = new UserRepository(cache, new ConfigurationRepository(cache));
+            foreach (var vehicle in vehicles)
+                await users.UpsertVehicle(vehicle);
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var drawer = new VehiclesListPageModel(users, garage, new EventHub(new Prism.Events.EventAggregator()));
+            await (Task)typeof(PageModelBase).GetMethod("OnNavigatedTo", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(drawer, new object[] { new PageModelNavigationEventArgs(null, PageModelNavigationMode.Forward) });
+
+            var chosen = drawer.Vehicles.First(v => v != drawer.SelectedVehicle);
+            drawer.SelectedVehicle = chosen;
+
+            Assert.Equal(chosen.Guid, garage.SelectedGarageMember?.Guid);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace DalleVik.Tests.Portable.Vehicle
         [Fact]
         public Task AVehicleAddedAndRenamedShowsItsNewNameInTheDrawerAndOnTheServer() => WithSignedInRider(async phone =>
         {
-            var drawer = new VehiclesListPageModel(phone.Users, phone.Configs);
+            var drawer = new VehiclesListPageModel(phone.Users, Fake<IGarageService>(), Fake<IEventHub>());
             var add = new VehicleEditPageModel(phone.Users, null, phone.Sync);
             (add.Vehicle.Name, add.Vehicle.Vin) = ("Trail sled", "1ABCD23EF4G567890");
             await add.SaveVehicleCommand.ExecuteAsync();
@@ -104,7 +104,7 @@ namespace DalleVik.Tests.Portable.Vehicle
         {
             var vehicle = new DalleVik.Portable.Models.Vehicle { Name = "Trail sled" };
             await phone.Users.UpsertVehicle(vehicle);
-            var tab = new VehicleReadPageModel(phone.Users, phone.Configs, null, phone.Sync);
+            var tab = new VehicleReadPageModel(phone.Users, Fake<IGarageService>(), Fake<IEventHub>(), null, phone.Sync);
             await Open(tab, null);
             foreach (var description in new[] { "Oil change", "New belt" })
             {
