@@ -86,8 +86,8 @@ public class RemoteOperationsProvider : IRemoteOperationsProvider
 
         try
         {
-            // Any exception from building or starting is caught and dropped, and the caller sees
-            // only a null host.
+            // Any exception from building or starting is caught and reported to the console when
+            // debug info is enabled, and the caller sees only a null host.
             host = builder.Build();
             await host.StartAsync(this.providerCancellationTokenSource.Token);
             // Published only after a successful start, so CurrentHost is never set to a host that
@@ -96,6 +96,10 @@ public class RemoteOperationsProvider : IRemoteOperationsProvider
         }
         catch (Exception exc)
         {
+            if (this.showDebugInfo)
+            {
+                Console.WriteLine(exc);
+            }
         }
 
         return host;
