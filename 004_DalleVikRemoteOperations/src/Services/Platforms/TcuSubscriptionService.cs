@@ -174,7 +174,7 @@ public class TcuSubscriptionService : RemoteOpsSubscriptionServiceBase, IAws4Sup
                 break;
         }
 
-        if (args != null)
+        if (args != null && result != null)
             args.AdditionalProperties.Add(result);
 
         return result;
