@@ -54,7 +54,7 @@ namespace DalleVik.RemoteOperations.Services
             // When the user is already signed in, the constructor blocks until every connection
             // has been attempted, so the service is connected before it is handed out.
             if (isUserAuthenticated)
-                InitializeConnections().GetAwaiter().GetResult();
+                Task.Run(() => InitializeConnections()).GetAwaiter().GetResult();
         }
 
         protected async Task InitializeConnections()
@@ -74,6 +74,8 @@ namespace DalleVik.RemoteOperations.Services
                     // The handler is attached before Connect, so messages that arrive during or
                     // right after connecting are still relayed. Connections that fail keep the
                     // handler too.
+                    connection.OnMessageReceived -=
+                        Handle_RemoteConnectionOnMessageReceived;
                     connection.OnMessageReceived +=
                         Handle_RemoteConnectionOnMessageReceived;
                     try
