@@ -50,7 +50,7 @@ namespace RoleService.Contracts
 
             return IsVehicleOwner(riderId) 
             ? OwnerGrant 
-            : OwnerGrant.UserGrants?.FirstOrDefault(userGrant => userGrant.RiderId.Equals(riderId.ToString(), StringComparison.OrdinalIgnoreCase));
+            : OwnerGrant.UserGrants?.FirstOrDefault(userGrant => string.Equals(userGrant.RiderId, riderId.ToString(), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
