@@ -206,9 +206,9 @@ namespace DalleVik.Droid.BackgroundProcess
                 {
                     using(var sw = new StreamWriter(Path.Combine(documentsPath, filename), true))
                     {
-                        // Not awaited: the writer can be disposed while this write is still
-                        // pending.
-                        sw.WriteLineAsync(pd.ToString());
+                        // Written synchronously, so the line is complete before the writer is
+                        // disposed.
+                        sw.WriteLine(pd.ToString());
                     }
                 }
                 else
