@@ -49,6 +49,8 @@ namespace DalleVik.Droid.Bluetooth
         {
             //Register intent receivers for discoveries and changes to the discovery process in bluetooth
 
+            if (receiver != null)
+                mainContext.UnregisterReceiver(receiver);
             receiver = new Receiver();
             var filter = new IntentFilter(BluetoothDevice.ActionFound);
             mainContext.RegisterReceiver(receiver, filter);
