@@ -429,9 +429,8 @@ namespace DalleVik.Droid.Bluetooth
             try
             {
                 var len = readStream.Read(readBuffer, 0, readBuffer.Length);
-                // A negative count means the stream has ended. A count of zero still gives an
-                // empty array, which is forwarded as a Read message.
-                if (len < 0)
+                // A count of zero or less means the stream has ended.
+                if (len <= 0)
                 {
                     return false;
                 }
