@@ -216,12 +216,12 @@ namespace DalleVik.Droid.Bluetooth.Dortabex
                                 // pending when the delay wins is abandoned by closing the socket.
                                 await Task.WhenAny(timeoutTask, socketTask);
 
-                                if (socketTask.IsCompleted)
+                                if (socketTask.Status == TaskStatus.RanToCompletion)
                                 {
                                     PrintDebugOutput("socket Task Finished");
                                     socketConnectSuccess = true;
                                 }
-                                else if (timeoutTask.IsCompleted)
+                                else if (timeoutTask.IsCompleted || socketTask.IsCompleted)
                                 {
                                     PrintDebugOutput("socket timed out");
                                     socketConnectSuccess = false;
@@ -346,23 +346,23 @@ namespace DalleVik.Droid.Bluetooth.Dortabex
                 return;
             }
 
+            var haveAccessPermission = true;
+            if ((int) Build.VERSION.SdkInt >= 31)
+            {
+                var bluetoothPermissionsResult = await threadHelper.InvokeOnMainThreadAsync(async () =>
+                {
+                    return await permissionService
+                        .RequestBluetoothPermissions();
+                });
+                haveAccessPermission = bluetoothPermissionsResult.IsGranted();
+
+            }
+
+            if (!haveAccessPermission) return;
+
             var profileConnectionState = bluetoothAdapter.GetProfileConnectionState(ProfileType.Headset);
             if (profileConnectionState == ProfileState.Connected)
             {
-                var haveAccessPermission = true;
-                if ((int) Build.VERSION.SdkInt >= 31)
-                {
-                    var bluetoothPermissionsResult = await threadHelper.InvokeOnMainThreadAsync(async () =>
-                    {
-                        return await permissionService
-                            .RequestBluetoothPermissions();
-                    });
-                    haveAccessPermission = bluetoothPermissionsResult.IsGranted();
-
-                }
-
-                if (!haveAccessPermission) return;
-
                 var bondedDevices = bluetoothAdapter.BondedDevices;
                 if (bondedDevices.Count > 0)
                 {
@@ -460,7 +460,7 @@ namespace DalleVik.Droid.Bluetooth.Dortabex
 
         /// <summary>
         /// Receive counterpart: reads up to maxDataSize bytes per pass into inputDataStream until
-        /// inputBytesRequested reaches zero. A return of -1 (end of stream) or a read exception
+        /// inputBytesRequested reaches zero. A return of 0 or less (end of stream) or a read exception
         /// stops the current request.
         /// </summary>
         private void ReceiveData()
@@ -491,7 +491,7 @@ namespace DalleVik.Droid.Bluetooth.Dortabex
                                 break;
                             }
 
-                            if (bytesReceived == -1)
+                            if (bytesReceived <= 0)
                             {
                                 break;
                             }
