@@ -294,6 +294,11 @@ namespace DalleVik.Droid.Bluetooth
 
                     this.Log().Error(ex, $"Failed to connect RF communication socket due to IOException - attempt was made on a '{sockType}' connection.");
 
+                    if (!retryInsecureSocket)
+                    {
+                        throw;
+                    }
+
                 }
                 catch (Exception ex)
                 {
