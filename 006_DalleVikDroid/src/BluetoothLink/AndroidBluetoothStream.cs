@@ -346,9 +346,8 @@ namespace DalleVik.Droid.BluetoothLink
             try
             {
                 var count = readStream.Read(readBuffer, 0, readBuffer.Length);
-                // A negative count means end of stream and ends the connection; a zero-byte read
-                // is still posted as an empty array.
-                if (count < 0)
+                // A count of zero or less means end of stream and ends the connection.
+                if (count <= 0)
                     return false;
 
                 data = new byte[count];
