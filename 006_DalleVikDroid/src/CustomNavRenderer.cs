@@ -26,6 +26,7 @@ namespace DalleVik.Droid
 	{
 		private bool shouldShowLogo = false;
 		private string originalPageTitle;
+		private Page originalTitlePage;
 		private bool hasRequestedLayout = false;
 		private Toolbar toolbar;
 		private Page currentPage;
@@ -282,14 +283,17 @@ namespace DalleVik.Droid
 				if (currentAsIPageWithLogo.ShowLogo)
 				{
 					originalPageTitle = current.Title;
+					originalTitlePage = current;
 					current.Title = string.Empty;
 				}
 				else
 				{
-					// On hide, the stored title is restored; if none was stored the current title
-					// is kept.
-					originalPageTitle = originalPageTitle ?? current.Title;
+					// On hide, the stored title is restored; if none was stored for this page the
+					// current title is kept.
+					originalPageTitle = originalTitlePage == current ? (originalPageTitle ?? current.Title) : current.Title;
 					current.Title = originalPageTitle;
+					originalPageTitle = null;
+					originalTitlePage = null;
 				}
 
 				shouldShowLogo = currentAsIPageWithLogo.ShowLogo;
