@@ -17,14 +17,14 @@ namespace DalleVik.Droid.CustomRenderers
 				Pressed(true);
 				return true;
 			}
-			else if (e.Action == MotionEventActions.Up)
+			else if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel)
 			{
 				Pressed(false);
 				return true;
 			}
 
-			// Other actions such as Move or Cancel fall through unconsumed, so Cancel never
-			// reports a release.
+			// Other actions such as Move fall through unconsumed; Cancel reports a release
+			// like Up.
 			return false;
 		}
 	}
