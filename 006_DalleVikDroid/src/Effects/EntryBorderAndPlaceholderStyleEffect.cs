@@ -42,6 +42,10 @@ namespace DalleVik.Droid.Effects
         protected override void OnElementPropertyChanged(System.ComponentModel.PropertyChangedEventArgs args)
         {
             EditText edit = Control as EditText;
+            if (edit == null)
+            {
+                return;
+            }
             if (string.IsNullOrEmpty(edit.Text))
             {
                 edit.SetTypeface(null, TypefaceStyle.Italic);
