@@ -20,10 +20,9 @@ namespace DalleVik.Droid.Effects
 
                 if (editText.GetCompoundDrawables()[2] != null)
                 {
-                    // RawX is in screen coordinates while Right is relative to the parent, so this
-                    // hit test is only exact when the field's parent starts at the screen's left
-                    // edge.
-                    if (e.RawX >= (editText.Right - editText.GetCompoundDrawables()[2].Bounds.Width()))
+                    // The touch X and the width are both relative to the field itself, so this
+                    // hit test does not depend on where the field sits on the screen.
+                    if (e.GetX() >= (editText.Width - editText.GetCompoundDrawables()[2].Bounds.Width()))
                     {
                         editText.Text = string.Empty;
                         // Returning true consumes the tap so the field does not also move its
