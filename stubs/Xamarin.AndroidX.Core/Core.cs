@@ -94,6 +94,7 @@ namespace AndroidX.Core.Widget
 {
     public class TextViewCompat : Java.Lang.Object
     {
+        public const int AutoSizeTextTypeUniform = 1;
         public static void SetAutoSizeTextTypeUniformWithConfiguration(TextView textView, int autoSizeMinTextSize, int autoSizeMaxTextSize, int autoSizeStepGranularity, int unit) =>
             textView.SetAutoSizeTextTypeUniformWithConfiguration(autoSizeMinTextSize, autoSizeMaxTextSize, autoSizeStepGranularity, unit);
         public static void SetAutoSizeTextTypeWithDefaults(TextView textView, int autoSizeTextType) { }

@@ -64,7 +64,7 @@ namespace DalleVik.Droid.Effects
                     // Without a font size the text is held to one line and uses the platform's
                     // default size range.
                     textView.SetMaxLines(1);
-                    textView.SetAutoSizeTextTypeWithDefaults(AutoSizeTextType.Uniform);
+                    TextViewCompat.SetAutoSizeTextTypeWithDefaults(textView, TextViewCompat.AutoSizeTextTypeUniform);
                 }
             }
         }
