@@ -290,7 +290,14 @@ namespace DalleVik.Droid
             Android.Util.Log.Info(ServiceLogTag, "Calling StartForeground");
             // The location type here must agree with the ForegroundServiceType declared on the
             // concrete service's Service attribute.
-            StartForeground(GetNotificationId(), notification, Android.Content.PM.ForegroundService.TypeLocation);
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            {
+                StartForeground(GetNotificationId(), notification, Android.Content.PM.ForegroundService.TypeLocation);
+            }
+            else
+            {
+                StartForeground(GetNotificationId(), notification);
+            }
 
             var powerManager = (PowerManager)GetSystemService(Context.PowerService);
             // A partial wake lock keeps the CPU running with the screen off so the worker keeps
