@@ -28,7 +28,7 @@ namespace DalleVik.Droid
 			// stop the ride
 			if (rideService.IsRecording)
 			{
-				try{ rideService.StopRecording().Wait(); }
+				try{ rideService.StopRecording().GetAwaiter().GetResult(); }
 				catch(UserReadyException){}
 			}
 
