@@ -81,10 +81,13 @@ namespace DalleVik.Droid.LocalServices.Camera
 
             MainActivity.Activity.StartActivity(imageCaptureIntent, requestCode, (code, result, intent) =>
             {
-                // The task is never completed on cancel or on a different request code, so an
-                // awaiting caller would wait indefinitely.
+                // A different request code is ignored; a cancelled capture cancels the task.
                 if (code != requestCode || result != Result.Ok)
                 {
+                    if (code == requestCode)
+                    {
+                        tcs.TrySetCanceled();
+                    }
                     return;
                 }
 
@@ -160,7 +163,6 @@ namespace DalleVik.Droid.LocalServices.Camera
                     var geoCoordinates = GeoCoordinates(uriPath);
 
                     var dateTakenMilliseconds = cursor.GetLong(dateTakenColumnIndex);
-                    // lat and lon are read but never put on the model in this path.
                     var lat = geoCoordinates[0];
                     var lon = geoCoordinates[1];
                     var imageOrientationInDegrees = cursor.GetInt(orientationColumnIndex);
@@ -184,6 +186,7 @@ namespace DalleVik.Droid.LocalServices.Camera
 
                     var model = new ImageModel
                     {
+                        GeoCoordinate = new GeoCoordinate(lat, lon),
                         CreationDate = SyncTime.FromUnixMilliseconds(dateTakenMilliseconds),
                         TimeStamp = SyncTime.FromUnixMilliseconds(dateTakenMilliseconds),
                         ImageAsByteArray = bitmapData,
