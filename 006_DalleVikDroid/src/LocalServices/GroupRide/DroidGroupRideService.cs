@@ -197,12 +197,11 @@ namespace DalleVik.Droid.LocalServices.GroupRide
                 ? PendingIntentFlags.Immutable
                 : PendingIntentFlags.OneShot;
 
-            // Request code 0 and the same target activity mean every notification shares one
-            // PendingIntent. With UpdateCurrent, the extras from the newest notification replace
-            // earlier ones.
+            // The request code is the id of the notification being built, so every notification
+            // gets its own PendingIntent with its own extras.
             return PendingIntent.GetActivity(
                 Application.Context,
-                0,
+                this.notifyIndex,
                 intent,
                 pendingIntentFlag | PendingIntentFlags.UpdateCurrent);
         }
