@@ -55,19 +55,19 @@ namespace DalleVik.Droid.LocalServices.Medallia
 
         public void SetCustomParameter(string key, object obj)
         {
-            // The SDK receives a Java wrapper object that holds the .NET value, not a converted
-            // Java value.
-            MedalliaDigital.SetCustomParameter(key, new JavaObject<object>(obj));
+            // Strings, numbers and booleans are converted to Java values; other values are passed
+            // in a Java wrapper object that holds the .NET value.
+            MedalliaDigital.SetCustomParameter(key, ToJavaValue(obj));
         }
 
         public void SetCustomParameters(Dictionary<string, object> parameters)
         {
             var newDic = new Dictionary<string, Java.Lang.Object>();
-            // A null dictionary throws here. Each value is wrapped the same way as in
+            // A null dictionary throws here. Each value is converted the same way as in
             // SetCustomParameter.
             foreach (var item in parameters)
             {
-                newDic.Add(item.Key, new JavaObject<object>(item.Value));
+                newDic.Add(item.Key, ToJavaValue(item.Value));
             }
             MedalliaDigital.SetCustomParameters(newDic);
         }
@@ -80,6 +80,21 @@ namespace DalleVik.Droid.LocalServices.Medallia
         public void DisableIntercept()
         {
             MedalliaDigital.DisableIntercept();
+        }
+
+        private static Java.Lang.Object ToJavaValue(object obj)
+        {
+            switch (obj)
+            {
+                case Java.Lang.Object j: return j;
+                case string s: return new Java.Lang.String(s);
+                case bool b: return new Java.Lang.Boolean(b);
+                case int i: return new Java.Lang.Integer(i);
+                case long l: return new Java.Lang.Long(l);
+                case float f: return new Java.Lang.Float(f);
+                case double d: return new Java.Lang.Double(d);
+                default: return new JavaObject<object>(obj);
+            }
         }
 
         /// <summary>
