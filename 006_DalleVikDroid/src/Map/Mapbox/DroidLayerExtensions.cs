@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -596,11 +597,11 @@ namespace DalleVik.Droid.Map.Mapbox
                             // number is read through its text form, so it goes back in as a C#
                             // float.
                             Java.Lang.Object jsonInfo1 = ((Java.Lang.Object[])testArr[2])[1];
-                            var float1 = float.Parse(((Java.Lang.Object[])jsonInfo1)[0].ToString());
+                            var float1 = float.Parse(((Java.Lang.Object[])jsonInfo1)[0].ToString(), CultureInfo.InvariantCulture);
                             var color1 = ((Java.Lang.Object[])jsonInfo1)[1];
 
                             Java.Lang.Object jsonInfo2 = ((Java.Lang.Object[])testArr[3])[1];
-                            var float2 = float.Parse(((Java.Lang.Object[])jsonInfo2)[0].ToString());
+                            var float2 = float.Parse(((Java.Lang.Object[])jsonInfo2)[0].ToString(), CultureInfo.InvariantCulture);
                             var color2 = ((Java.Lang.Object[])jsonInfo2)[1];
 
                             // The number and color are wrapped again as fresh literal arrays, so
@@ -608,12 +609,12 @@ namespace DalleVik.Droid.Map.Mapbox
                             var exp1 = Expression.Literal(new Java.Lang.Object[] { float1, color1 });
                             var exp2 = Expression.Literal(new Java.Lang.Object[] { float2, color2 });
 
-                            // The condition is always rebuilt as ["has", "stop"], whatever key the
-                            // source expression tested. The two literals keep their order: the
+                            // The condition is rebuilt as ["has", key], using the key the source
+                            // expression tested. The two literals keep their order: the
                             // first is the result when true and the second is the fallback.
                             var exp = Expression.SwitchCase
                             (
-                                new Expression("has", Expression.Literal("stop")),
+                                new Expression("has", Expression.Literal((string)((Java.Lang.Object[])testArr[1])[1])),
                                 exp1,
                                 exp2
                             );
