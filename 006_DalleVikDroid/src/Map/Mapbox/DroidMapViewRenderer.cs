@@ -185,12 +185,12 @@ namespace DalleVik.Droid.Map.Mapbox
                         {
                             // A press that starts on a feature turns off map scrolling. The drag
                             // is then reported through MapTouchesMovedCommand instead of panning
-                            // the map. Scrolling is turned back on at Up.
+                            // the map. Scrolling is turned back on at Up or Cancel.
                             this.nativeMap.UiSettings.ScrollGesturesEnabled = false;
                         }
                     }
 
-                    if (ev.Action == MotionEventActions.Up)
+                    if (ev.Action == MotionEventActions.Up || ev.Action == MotionEventActions.Cancel)
                     {
                         this.panStartX = null;
                         this.panStartY = null;
@@ -500,14 +500,26 @@ namespace DalleVik.Droid.Map.Mapbox
             var regex = new Regex("[^a-zA-Z0-9]");
             var newTitle = regex.Replace(title, string.Empty);
             var emptySourceId = "popupSource";
-            // The source, image and layer are only created when this style has no "popupSource"
-            // yet. After that, each call just replaces the single feature.
+            // The source and layer are only created when this style has no "popupSource"
+            // yet. After that, each call adds the title's image if needed and replaces the single feature.
             var geoJsonSource = map.Style.GetSource(emptySourceId) as GeoJsonSource;
+            var imageName = $"popup{newTitle}Image";
 
-            if (geoJsonSource == null)
+            if (geoJsonSource != null)
             {
-                var imageName = $"popup{newTitle}Image";
+                try
+                {
+                    if (map.Style.GetImage(imageName) == null)
+                    {
+                        map.Style.AddImage(imageName, new MapCalloutImageGeneratorService().GetImagePopup(newTitle));
+                    }
 
+                    (map.Style.GetLayer("popupLayer") as SymbolLayer)?.SetProperties(PropertyFactory.IconImage(imageName));
+                }
+                catch { }
+            }
+            else
+            {
                 // Any failure while creating the image, source or layer is ignored. The pop-up is
                 // then skipped or shown without those parts.
                 try
@@ -817,14 +829,14 @@ namespace DalleVik.Droid.Map.Mapbox
         private void OnLongTap(object sender, MapboxMap.MapLongClickEventArgs args)
         {
             Position coordinate = new Position(args.P0.Latitude, args.P0.Longitude);
-            (this.Element as MapboxView)?.MapLongTappedCommand.Execute(coordinate);
+            (this.Element as MapboxView)?.MapLongTappedCommand?.Execute(coordinate);
                 
             this.HideCallout();
         }
 
         private void OnUserRotate(object sender, MapboxMap.RotateBeginEventArgs e)
         {
-            (this.Element as MapboxView)?.MapRotatedCommand.Execute(this);
+            (this.Element as MapboxView)?.MapRotatedCommand?.Execute(this);
         }
 
         private void OnUserPan(object sender, MapboxMap.MoveEventArgs e)
@@ -856,7 +868,7 @@ namespace DalleVik.Droid.Map.Mapbox
             if (directDistance / scale > PanThreshold)
             {
                 this.panStarted = true;
-                (this.Element as MapboxView)?.MapPannedCommand.Execute(null);
+                (this.Element as MapboxView)?.MapPannedCommand?.Execute(null);
             }
         }
 
