@@ -530,7 +530,7 @@ namespace DalleVik.Droid
 
         public void RefreshLayer()
         {
-            this.Log().Debug("Refresh Layer: " + SelectedLayer.Path);
+            this.Log().Debug("Refresh Layer: " + SelectedLayer?.Path);
 
             // Don't block on initialization, just execute in the UI thread.
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
@@ -859,7 +859,7 @@ namespace DalleVik.Droid
             }
 
             // Need to count how many times this cluster has been selected to keep track of which POI should be shown.
-            if (activeCluster != null && poiCluster.Class.Handle == activeCluster.Class.Handle)
+            if (activeCluster != null && poiCluster.CustomPOIsList.Select(p => p.IntValue()).SequenceEqual(activeCluster.CustomPOIsList.Select(p => p.IntValue())))
             {
                 // The +1 is tested before incrementing, so the index always stays inside
                 // CustomPOIsList even when the list is shorter than on the last click.
