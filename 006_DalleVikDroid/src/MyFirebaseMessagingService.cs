@@ -58,7 +58,7 @@ namespace DalleVik.Droid
 
                 // Request code 0 and OneShot mean a newer notification's intent stands in for an
                 // older pending one, and each can be used once.
-                PendingIntent pIntent = PendingIntent.GetActivity(ApplicationContext, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Mutable);
+                PendingIntent pIntent = PendingIntent.GetActivity(ApplicationContext, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable);
 
                 var builder = LocalServices.NotificationHelpers.BuildNotification(this, pIntent, message, attachment, channelId);
 
