@@ -13,7 +13,7 @@ namespace DalleVik.Droid
 	{
 		protected override Android.Views.View GetCellCore(Cell item, Android.Views.View convertView, Android.Views.ViewGroup parent, Context context)
 		{
-			var view = base.GetCellCore(item, convertView, parent, context) as ViewGroup;
+			var view = base.GetCellCore(item, convertView != null && convertView.Visibility == ViewStates.Gone ? null : convertView, parent, context) as ViewGroup;
 			// Sections with empty text are collapsed to zero height, with no children, so they
 			// take no space in the table.
 			if (String.IsNullOrEmpty((item as TextCell).Text))
