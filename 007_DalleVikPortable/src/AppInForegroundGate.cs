@@ -1,7 +1,7 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using DalleVik.Portable.AppState;
-using DalleVik.Portable.Extensions;
 
 namespace DalleVik.Portable
 {
@@ -11,7 +11,7 @@ namespace DalleVik.Portable
     public class AppInForegroundGate : IAppInForegroundGate
     {
         private readonly IBackgroundService backgroundService;
-        private SafeMutex foregroundSemaphore = new SafeMutex();
+        private SemaphoreSlim foregroundSemaphore = new SemaphoreSlim(0, 1);
         private bool waitPending = false;
 
         public AppInForegroundGate(IBackgroundService backgroundService)
@@ -21,7 +21,7 @@ namespace DalleVik.Portable
 
         public async Task<bool> EnsureInForeground(TimeSpan timeout)
         {
-            // Already in front, so this returns at once without subscribing or touching the mutex.
+            // Already in front, so this returns at once without subscribing or touching the semaphore.
             if (backgroundService.Foreground)
             {
                 return true;
@@ -34,8 +34,9 @@ namespace DalleVik.Portable
 
             try
             {
+                waitPending = true;
                 backgroundService.ForegroundChanged += BackgroundService_ForegroundChanged;
-                waitPending = await this.foregroundSemaphore.WaitAsync(timeout);
+                await this.foregroundSemaphore.WaitAsync(timeout);
                 // Returns the foreground state after the wait ends, so a timed-out wait still
                 // reports true if the app came forward meanwhile.
                 return backgroundService.Foreground;
@@ -45,11 +46,7 @@ namespace DalleVik.Portable
                 // Unsubscribed on every exit, including exceptions, so the handler never outlives
                 // the call.
                 backgroundService.ForegroundChanged -= BackgroundService_ForegroundChanged;
-                if (waitPending)
-                {
-                    waitPending = false;
-                    foregroundSemaphore.Release();
-                }
+                waitPending = false;
             }
         }
 

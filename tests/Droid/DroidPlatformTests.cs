@@ -143,6 +143,20 @@ namespace DalleVik.Tests.Droid
         }
 
         [Fact]
+        public async Task AWaitForTheForegroundEndsWithTrueWhenTheActivityResumes()
+        {
+            var background = new DalleVik.Droid.DroidBackgroundService(null);
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.IBackgroundService>(background);
+            var gate = new DalleVik.Portable.AppInForegroundGate(background);
+
+            var waiting = gate.EnsureInForeground(System.TimeSpan.FromSeconds(30));
+            await Task.Delay(200);
+            new DalleVik.Droid.MainActivity().PerformResume();
+
+            Assert.True(await waiting.WaitAsync(System.TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
         public async Task ARideRecordsGpsFixesThroughTheBoundRideRecordingServiceUntilItStops()
         {
             var app = new Android.App.Application();
