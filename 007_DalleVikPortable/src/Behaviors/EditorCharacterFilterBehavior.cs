@@ -57,7 +57,7 @@ namespace DalleVik.Portable.Behaviors
                         {
                             // Drops the last two characters, the newline among them.
                             newText = args.NewTextValue.Remove(args.NewTextValue.Length - 2);
-                            isValid = false;
+                            isValid = String.IsNullOrWhiteSpace(newText);
                         }
                     }
 
