@@ -30,6 +30,7 @@ namespace DalleVik.Portable.Behaviors
 
         protected override void OnDetachingFrom(View bindable)
         {
+            DeviceDisplay.MainDisplayInfoChanged -= DeviceDisplay_MainDisplayInfoChanged;
             AssociatedObject.RemoveEffect<RemoveMarginOnNotchSideEffect>();
             base.OnDetachingFrom(bindable);
         }
