@@ -76,12 +76,17 @@ namespace DalleVik.Portable.Behaviors
             for (int i = 0; i < lazyItems.Count; i++)
             {
                 var lazy = lazyItems[i];
+                // Only the call that starts a load records its outcome.
+                var startsLoad = lazy.LazyInitializeState == LazyInitializeState.Uninitialized;
                 // ContinueWith runs whether the initialization succeeded or faulted. Unwrap makes
                 // WhenAll wait for the inner async continuation.
                 tasks[i] = InvokeLazyInitialize(lazy)
                                 .ContinueWith(async t =>
                                 {
-                                    await AsynchronousLazyInitializeContinuationAsync(t, lazy);
+                                    if (startsLoad)
+                                    {
+                                        await AsynchronousLazyInitializeContinuationAsync(t, lazy);
+                                    }
                                 })
                                 .Unwrap();
             }
@@ -98,7 +103,11 @@ namespace DalleVik.Portable.Behaviors
             try
             {
                 await t;
-                SetLazyInitializeState(lazy, LazyInitializeState.Initialized);
+                // Uninitialized here means InitializeAsync returned false and may be retried.
+                if (lazy?.LazyInitializeState != LazyInitializeState.Uninitialized)
+                {
+                    SetLazyInitializeState(lazy, LazyInitializeState.Initialized);
+                }
             }
             catch
             {
