@@ -53,7 +53,14 @@ namespace DalleVik.Portable.Behaviors
         {
             // Null is checked as empty, which never matches, so an empty field turns red. The 200
             // ms limit makes IsMatch throw RegexMatchTimeoutException on overlong matching.
-            isValid = Regex.IsMatch(entry.Text ?? string.Empty, UrlRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(200));
+            try
+            {
+                isValid = Regex.IsMatch(entry.Text ?? string.Empty, UrlRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(200));
+            }
+            catch (RegexMatchTimeoutException)
+            {
+                isValid = false;
+            }
             entry.TextColor = isValid ? Color.Default : Color.Red;
         }
     }
