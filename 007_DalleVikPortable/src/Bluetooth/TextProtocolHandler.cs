@@ -247,27 +247,31 @@ namespace DalleVik.Portable.Bluetooth
         }
 
         /// <summary>
-        /// The loop is only entered if data is already waiting when it starts. A read error waits
-        /// one second and then retries.
+        /// The loop runs while connected and until disposed. A read error waits one second and
+        /// then retries.
         /// </summary>
         async Task InputStreamLoop()
         {
-            while (connectionManager != null && connectionManager.IsConnected() && connectionManager.IsDataAvailableOnInputStream())
+            while (connectionManager != null && !readCancellation.IsCancellationRequested && connectionManager.IsConnected())
             {
                 using (var input = connectionManager.GetInputStream())
                 {
-                    while (true)
+                    var pending = string.Empty;
+                    while (!readCancellation.IsCancellationRequested)
                     {
                         try
                         {
                             byte[] buffer = new byte[1024];
-                            var bytes = await input.ReadAsync(buffer, 0, buffer.Length).ConfigureAwait(false);
+                            var bytes = await input.ReadAsync(buffer, 0, buffer.Length, readCancellation.Token).ConfigureAwait(false);
                             if (bytes > 0)
                             {
                                 var data = new byte[bytes];
                                 Array.Copy(buffer, data, bytes);
 
-                                var response = Encoding.UTF8.GetString(data, 0, data.Length);
+                                var response = pending + Encoding.UTF8.GetString(data, 0, data.Length);
+                                var lastEnd = response.LastIndexOf(End, StringComparison.Ordinal);
+                                pending = lastEnd < 0 ? response : response.Substring(lastEnd + End.Length);
+                                response = lastEnd < 0 ? string.Empty : response.Substring(0, lastEnd + End.Length);
                                 var responses = ParseRawResponse(response);
                                 foreach (var resp in responses)
                                 {
@@ -280,11 +284,11 @@ namespace DalleVik.Portable.Bluetooth
                                     }
                                 }
 
-                                if (readReceipt != null)
+                                if (readReceipt != null && responses.Count > 0)
                                 {
                                     // The pending query gets the first line of the chunk, even if
-                                    // it parsed as Unknown. When a chunk is nothing but CRLFs,
-                                    // First() throws and the catch below handles it.
+                                    // it parsed as Unknown. A chunk with no complete line leaves
+                                    // the query pending.
                                     var message = BuildMessage(responses.First());
                                     readReceipt.TrySetResult(message);
                                 }
