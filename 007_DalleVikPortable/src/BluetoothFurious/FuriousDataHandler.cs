@@ -183,7 +183,10 @@ namespace DalleVik.Portable.BluetoothFurious
                     this.Log().Info("FuriousBT: Connected");
 
                     // initial message can be sent now that we are connected
-                    this.signalRequest.Release();
+                    if (this.signalRequest.CurrentCount == 0)
+                    {
+                        this.signalRequest.Release();
+                    }
 
                     // The device info receipt is expected to fill furiousData.DeviceInfo through
                     // the decoder; GetPosition looks up variable keys in DeviceInfo.VariableMap

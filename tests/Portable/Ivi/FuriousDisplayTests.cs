@@ -32,10 +32,29 @@ namespace DalleVik.Tests.Portable.Ivi
             Assert.Equal((45.5f, -93.25f, "Camp"), (row.Latitude.Value, row.Longitude.Value, row.Description));
         }
 
+        [Fact]
+        public async Task AfterTheDisplayReconnectsItsDeviceInfoAndListsAreReadAgain()
+        {
+            var display = new Display();
+            var handler = new FuriousDataHandler(display);
+            await handler.SeekForDeviceAndConnect();
+            for (var i = 0; i < 100 && !handler.IsReady; i++)
+                await Task.Delay(50);
+            Assert.True(handler.IsReady);
+
+            handler.StatusChangedHandler(ConnectionState.Disconnected, ConnectionState.Connected);
+            handler.StatusChangedHandler(ConnectionState.Connected, ConnectionState.Disconnected);
+            for (var i = 0; i < 100 && display.ListReads < 4; i++)
+                await Task.Delay(50);
+
+            Assert.Equal((2, 4), (display.DeviceInfoReads, display.ListReads));
+        }
+
         class Display : DalleVik.Portable.BluetoothLink.BluetoothService, IBluetoothStream
         {
             IBluetoothHandler handler;
             public FuriousData.SetListDataMessage Sent;
+            public int DeviceInfoReads, ListReads;
             public BTDevice Device { get; } = new BTDevice("Furious 7", "7");
             public ConnectionState State { get; private set; }
 
@@ -67,6 +86,7 @@ namespace DalleVik.Tests.Portable.Ivi
                 switch ((MessageTypes)data[0])
                 {
                     case MessageTypes.GetDeviceInfoMessage:
+                        DeviceInfoReads++;
                         return Reply(MessageTypes.GetDeviceInfoMessageReceipt, new FuriousData.GetDeviceInfoMessageReceipt { Status = MessageStatus.Success, VariableMap = new[]
                         {
                             new FuriousData.VariableInfo { Key = 1, Name = "GPS_Latitude" }, new FuriousData.VariableInfo { Key = 2, Name = "GPS_Longitude" },
@@ -79,6 +99,7 @@ namespace DalleVik.Tests.Portable.Ivi
                     case MessageTypes.GetListInfoMessage:
                         return Reply(MessageTypes.GetListInfoMessageReceipt, Columns(Serializer.Deserialize<FuriousData.GetListInfoMessage>(body).ListType));
                     case MessageTypes.GetListDataMessage:
+                        ListReads++;
                         return Reply(MessageTypes.GetListDataMessageReceipt, new FuriousData.GetListDataMessageReceipt { Status = MessageStatus.Success, RowCount = 0, ListVersion = 3, ListData = new byte[0] });
                     default:
                         Sent = Serializer.Deserialize<FuriousData.SetListDataMessage>(body);
