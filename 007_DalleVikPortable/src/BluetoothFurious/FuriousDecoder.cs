@@ -69,24 +69,22 @@ namespace DalleVik.Portable.BluetoothFurious
             int start = 0;
 
             FuriousPacket packet;
-            // Only one packet is decoded per call, even when several complete ones are buffered;
-            // any others stay until the next call appends more bytes, so a burst that ends with no
-            // further data leaves replies unread.
-            if(this.TryGetPacket(start, ref furiousData, out packet))
+            // Every complete packet buffered is decoded; a partial one stays until the next call
+            // appends more bytes.
+            var packets = new List<FuriousPacket>();
+            while(this.TryGetPacket(start, ref furiousData, out packet))
             {
-                int end = start + packet.Length;
-                // Move the buffer down
-                for (int i = end; i < this.bufferCursor; i++)
-                {
-                    this.buffer[i - packet.Length] = this.buffer[i];
-                }
-                this.bufferCursor -= packet.Length;
-                return new[] { packet };
+                start += packet.Length;
+                packets.Add(packet);
             }
-            else
+
+            // Move the buffer down
+            for (int i = start; i < this.bufferCursor; i++)
             {
-                return new FuriousPacket[0];
+                this.buffer[i - start] = this.buffer[i];
             }
+            this.bufferCursor -= start;
+            return packets.ToArray();
         }
 
 		public byte[] EncodeListRows<T>(IList<T> items, FuriousItemDecoder itemDecoder, bool compressed) where T : new()

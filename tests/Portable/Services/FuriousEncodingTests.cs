@@ -81,5 +81,26 @@ namespace DalleVik.Tests.Portable.Services
             Assert.Equal(50, receipt.MaxRows);
             Assert.Empty(decoder.ProcessData(new byte[0], ref data));
         }
+
+        [Fact]
+        public void Two_replies_that_arrive_in_one_read_are_both_decoded()
+        {
+            static byte[] Frame<T>(MessageTypes type, T receipt)
+            {
+                var body = new MemoryStream();
+                Serializer.Serialize(body, receipt);
+                return new byte[] { (byte)type, 0 }.Concat(BitConverter.GetBytes((int)body.Length)).Concat(body.ToArray()).ToArray();
+            }
+            var listInfo = Frame(MessageTypes.GetListInfoMessageReceipt, new FuriousData.GetListInfoMessageReceipt { ListType = ListManagerType.WayPoints, MaxRows = 50 });
+            var listData = Frame(MessageTypes.GetListDataMessageReceipt, new FuriousData.GetListDataMessageReceipt { RowCount = 0, ListVersion = 3, ListData = new byte[0] });
+            var decoder = new FuriousDecoder();
+            var data = new FuriousData();
+
+            var packets = decoder.ProcessData(listInfo.Concat(listData).ToArray(), ref data);
+
+            Assert.Equal(new[] { MessageTypes.GetListInfoMessageReceipt, MessageTypes.GetListDataMessageReceipt }, packets.Select(p => p.Type));
+            Assert.Equal(3, Assert.IsType<FuriousData.GetListDataMessageReceipt>(packets[1].Argument).ListVersion);
+            Assert.Empty(decoder.ProcessData(new byte[0], ref data));
+        }
     }
 }
