@@ -45,6 +45,7 @@ namespace DalleVik.Portable.BluetoothLE
         public List<BleDevice> ConnectedDevices { get; protected set; }
 
         int secondsScanning = 0;
+        int scanGeneration = 0;
         object mutex = new object();
 
         /// <summary>
@@ -58,6 +59,7 @@ namespace DalleVik.Portable.BluetoothLE
             // discovered and announced again.
             this.DiscoveredDevices = new List<BleDevice>();
 
+            int generation;
             lock (mutex)
             {
                 // A second call only resets the countdown to 120 and returns, so one loop ever
@@ -67,6 +69,7 @@ namespace DalleVik.Portable.BluetoothLE
                 if (wasScanning)
                     return;
 
+                generation = ++this.scanGeneration;
                 this.StartLeScan();
             }
 
@@ -81,6 +84,8 @@ namespace DalleVik.Portable.BluetoothLE
 
                 lock (mutex)
                 {
+                    if (generation != this.scanGeneration)
+                        return;
                     this.secondsScanning--;
                     // Starting from 120, restarts happen at 90, 60 and 30; at 0 IsScanning is
                     // false, so no restart.
