@@ -647,6 +647,12 @@ namespace DalleVik.Portable.BluetoothLE
 					}
 				}
 				
+				if (foundDevice == null)
+				{
+					this.PrintDebugOutput($"device '{bleDeviceIdentifier}' not found in known devices - nothing to disconnect");
+					return;
+				}
+
 				foundDevice.CancelConnection();
 				this.PrintDebugOutput($"has completed. bleDeviceIdentifier: {bleDeviceIdentifier}, Device.Status={foundDevice.Status}");
 
