@@ -248,7 +248,17 @@ namespace DalleVik.Portable.BluetoothLE
 					if (existingSubscription.Key != null)
 					{
 						this.PrintDebugOutput($"A subscription already exists for characteristic identifier '{characteristic.Uuid}'. Disposing of it to replace with incoming value.");
-						this.RemoveSubscriptionFromDictionaryAndStopTimer(existingSubscription);
+						if (ReferenceEquals(existingSubscription.Key, subscriptionParameter))
+						{
+							existingSubscription.Value?.Dispose();
+							subscriptionParameter.WaitTimer?.Dispose();
+							subscriptionParameter.WaitTimer = null;
+							this.characteristicSubscriptions.Remove(subscriptionParameter);
+						}
+						else
+						{
+							this.RemoveSubscriptionFromDictionaryAndStopTimer(existingSubscription);
+						}
 					}
 				}
 
@@ -397,6 +407,10 @@ namespace DalleVik.Portable.BluetoothLE
                             stringBuilder.AppendLine(this.ParseDiagnostics(notify.Data));
                             
                             this.PrintDebugOutput(stringBuilder.ToString());
+                        }, ex =>
+                        {
+                            this.Log().Error(ex);
+                            this.PrintDebugOutput($"{ex.Message}");
                         });
                 }
                 else
