@@ -920,7 +920,16 @@ namespace DalleVik.Portable.BluetoothLEMiniZeus
                         advertisesHelmetService = true;
                     }
                 });
-                var vin = await ReadVINFromConnectedGauge(connectedGauge);
+                string vin;
+                try
+                {
+                    vin = await ReadVINFromConnectedGauge(connectedGauge);
+                }
+                catch (Exception ex)
+                {
+                    this.Log().Error(ex, "Failed to read VIN from connected gauge.");
+                    vin = $"Unable to read VIN from {connectedGauge.Name}".ToUpper();
+                }
                 this.WriteBLEMessagesToOutput($"VIN read: {vin}");
 
                 connectedGauge.CancelConnection();
@@ -975,7 +984,16 @@ namespace DalleVik.Portable.BluetoothLEMiniZeus
                 var connectedGauge = device;
                 this.WriteBLEMessagesToOutput($"Connected to device: {connectedGauge.Name}");
 
-                var gaugeVin = await this.ReadVINFromConnectedGauge(connectedGauge);
+                string gaugeVin = null;
+                try
+                {
+                    gaugeVin = await this.ReadVINFromConnectedGauge(connectedGauge);
+                }
+                catch (Exception ex)
+                {
+                    // A gauge whose VIN can't be read does not match, so it is disconnected below.
+                    this.Log().Error(ex, "Failed to read VIN from connected gauge.");
+                }
 
                 this.WriteBLEMessagesToOutput($"VIN read: {gaugeVin}");
 
@@ -989,17 +1007,17 @@ namespace DalleVik.Portable.BluetoothLEMiniZeus
 
                     this.OnConnectionStatusChanged(ConnectionStatus.Connected);
 
-                    this.DiscoverServicesAndCharacteristicsWhenConnected();
-
-                    // On Android the discovery subscriptions are disposed right after discovery
+                    // On Android any earlier discovery subscriptions are disposed before discovery
                     // starts.
                     if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
                     {
-                        this.serviceDiscoveredSubscription.Dispose();
-                        this.characteristicDiscoveredSubscription.Dispose();
+                        this.serviceDiscoveredSubscription?.Dispose();
+                        this.characteristicDiscoveredSubscription?.Dispose();
 
                         this.WriteBLEMessagesToOutput("Service & characteristic discovery subscriptions disposed");
                     }
+
+                    this.DiscoverServicesAndCharacteristicsWhenConnected();
 
                     this.connectedDevice.WhenStatusChanged().Subscribe(this.OnConnectionStatusChanged);
                 }
