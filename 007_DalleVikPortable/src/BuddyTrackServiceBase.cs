@@ -157,7 +157,7 @@ namespace DalleVik.Portable
 		    lock (lastRiderDtoResponse) {
 		        foreach (var rider in lastRiderDtoResponse.NearbyRiders) {
                     // Extrapolating locations beyond a pause causes wild behavior
-		            if (rider.LikelyDisconnected) {
+		            if (!rider.LocationTimestamp.HasValue || rider.LikelyDisconnected) {
 		                continue;
 		            }
 
