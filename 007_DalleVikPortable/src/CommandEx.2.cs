@@ -120,7 +120,14 @@ namespace DalleVik.Portable
                         HandleException(LastExecutionException, parameter);
                 });
 
-                await LastExecutionStatus.ConfigureAwait(false);
+                try
+                {
+                    await LastExecutionStatus.ConfigureAwait(false);
+                }
+                catch (Exception)
+                {
+                    // Faults are logged and alerted by the continuation above.
+                }
             }
             else
                 execute(parameter);
