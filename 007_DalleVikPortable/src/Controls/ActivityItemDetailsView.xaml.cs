@@ -224,6 +224,8 @@ namespace DalleVik.Portable.Controls
 		{
 			var view = bindable as ActivityItemDetailsView;
 			var item = (ActivityListItem)newValue;
+			if (item == null)
+				return;
 
 			ActivityPageDetailsViewBase detailsView = null;
 
