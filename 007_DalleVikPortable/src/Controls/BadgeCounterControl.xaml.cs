@@ -97,7 +97,7 @@ namespace DalleVik.Portable.Controls
                 return;
             }
 
-            if (!PlayCounterAnimation && this.AnimationIsRunning(badgeAnimationId))
+            if (!PlayCounterAnimation)
             {
                 this.AbortAnimation(badgeAnimationId);
                 return;
