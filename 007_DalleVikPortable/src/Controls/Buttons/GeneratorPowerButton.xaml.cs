@@ -137,10 +137,9 @@ namespace DalleVik.Portable.Controls.Buttons
                             powerButtonRotationCancellationSource?.Cancel();
                             powerButtonRotationCancellationSource = new System.Threading.CancellationTokenSource();
 
-                            // This awaits until a later update cancels the token, so for powering
-                            // states the IsConnected handling below runs only after the spin
-                            // stops.
-                            await RotateElement(btnGeneratorPowerStatus, powerButtonRotationCancellationSource.Token);
+                            // The spin runs until a later update cancels the token; it is not
+                            // awaited, so the IsConnected handling below runs straight away.
+                            _ = RotateElement(btnGeneratorPowerStatus, powerButtonRotationCancellationSource.Token);
 
                             break;
 
@@ -155,6 +154,7 @@ namespace DalleVik.Portable.Controls.Buttons
                     else
                     {
                         btnGeneratorPowerStatus.IsEnabled = false;
+                        powerButtonRotationCancellationSource?.Cancel();
 
                         btnGeneratorPowerStatus.Source = "GenDisabled.png";
                         lblGeneratorPowerStatus.Text = string.Empty;
@@ -181,6 +181,8 @@ namespace DalleVik.Portable.Controls.Buttons
                 // more step up to 200 ms later.
                 await Task.Delay(200);
             }
+
+            element.Rotation = 0;
         }
     }
 }
