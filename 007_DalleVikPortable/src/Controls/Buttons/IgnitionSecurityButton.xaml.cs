@@ -323,14 +323,19 @@ namespace DalleVik.Portable.Controls.Buttons
 			}
 		}
 		
-		public string StatusText { get; protected set; }
-		public bool IsLoading { get; protected set; }
+		private string statusText;
+		public string StatusText { get => statusText; protected set { statusText = value; OnPropertyChanged(nameof(StatusText)); } }
+		private bool isLoading;
+		public bool IsLoading { get => isLoading; protected set { isLoading = value; OnPropertyChanged(nameof(IsLoading)); } }
 		
-		public bool IsPending { get; protected set; }
+		private bool isPending;
+		public bool IsPending { get => isPending; protected set { isPending = value; OnPropertyChanged(nameof(IsPending)); } }
 		
-		public string ColorableImageSourceName { get; protected set; }
+		private string colorableImageSourceName;
+		public string ColorableImageSourceName { get => colorableImageSourceName; protected set { colorableImageSourceName = value; OnPropertyChanged(nameof(ColorableImageSourceName)); } }
 		
-		public Color TintColor { get; protected set; }
+		private Color tintColor;
+		public Color TintColor { get => tintColor; protected set { tintColor = value; OnPropertyChanged(nameof(TintColor)); } }
 		
 		#endregion Property's
 		#region Data member's
@@ -392,15 +397,15 @@ namespace DalleVik.Portable.Controls.Buttons
 		protected void Handle_StatusPropertyChanges(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// A replaced Summary is a new object, so it is subscribed here to keep its own changes
-			// flowing in. This branch updates only IsLoading and leaves the icon and text as they
-			// were.
+			// flowing in. This branch then redraws the icon, text and loading state from the
+			// current status.
 			if (e.PropertyName == nameof(VehicleIgnitionSecurityStatus.Summary))
 			{
 				if (VehicleIgnitionSecurityStatus?.Summary != null)
 				{
 					VehicleIgnitionSecurityStatus.Summary.PropertyChanged += Handle_StatusPropertyChanges;
 				}
-				IsLoading = VehicleIgnitionSecurityStatus?.Summary?.IsLoading == true;
+				UpdatePropertiesWithNewStatus(VehicleIgnitionSecurityStatus);
 				return;
 			}
 			// A change inside the status or its Summary leaves the bound object the same, so a
