@@ -66,6 +66,8 @@ namespace DalleVik.Portable.Controls
             string dayCodeText = string.Empty;
             string hourText = string.Empty;
 
+            Children.Clear();
+
             // This runs before HasOperatingHours and HoursByDay are read, so both lookups below
             // see its result.
             WeekHours.InitializeHoursByDay();
