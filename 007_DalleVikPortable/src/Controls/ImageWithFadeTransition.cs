@@ -114,6 +114,7 @@ namespace DalleVik.Portable.Controls
             var newAspectRatio = (Aspect)newValue;
             var imageWithFadeTransition = (ImageWithFadeTransition)bindable;
             imageWithFadeTransition.AspectRatio = newAspectRatio;
+            imageWithFadeTransition.currentImage.Aspect = newAspectRatio;
         });
 
 
