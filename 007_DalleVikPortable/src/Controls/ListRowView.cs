@@ -77,7 +77,7 @@ namespace DalleVik.Portable.Controls
         private Label _detailsLabel;
         private ColorableImage _icon;
         private ColorableImage _lockIcon;
-        private bool _displayChevron;
+        private bool _displayChevron = true;
 
         #endregion
 
