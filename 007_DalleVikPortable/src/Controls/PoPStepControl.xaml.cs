@@ -58,8 +58,8 @@ namespace DalleVik.Portable.Controls
            BindableProperty.Create(nameof(IsError), typeof(bool), typeof(PoPStepControl), propertyChanged: (bindable, oldValue, newValue) => ((PoPStepControl)bindable).UpdateError(bindable, newValue), defaultBindingMode: BindingMode.TwoWay);
 
         /// <summary>
-        /// This has no callback and binds one-way by default. It changes when UpdateError runs or
-        /// when a caller sets it directly.
+        /// This has no callback and binds one-way by default. It changes when UpdateError or
+        /// UpdateActive runs or when a caller sets it directly.
         /// </summary>
         public static readonly BindableProperty DisplayErrorIndicatorProperty =
            BindableProperty.Create(nameof(DisplayErrorIndicator), typeof(bool), typeof(PoPStepControl));
@@ -311,6 +311,8 @@ namespace DalleVik.Portable.Controls
         {
             var controlBindable = (PoPStepControl)bindable;
             controlBindable.IsActive = (bool)newValue;
+
+            controlBindable.DisplayErrorIndicator = IsError && IsActive;
         }
 
         /// <summary>
