@@ -50,14 +50,18 @@ namespace DalleVik.Portable.Controls
             }
         }
 
+        public static readonly BindableProperty DeleteCommandParameterProperty =
+            BindableProperty.Create(nameof(DeleteCommandParameter), typeof(object), typeof(RouteStopCell), null,
+                BindingMode.OneWay);
+
         public object DeleteCommandParameter
         {
-            get => GetValue(DeleteCommandProperty);
+            get => GetValue(DeleteCommandParameterProperty);
             set
             {
                 if (Equals(DeleteCommandParameter, value))
                     return;
-                SetValue(DeleteCommandProperty, value);
+                SetValue(DeleteCommandParameterProperty, value);
                 OnPropertyChanged();
             }
         }
