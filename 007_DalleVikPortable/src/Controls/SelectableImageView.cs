@@ -57,7 +57,7 @@ namespace DalleVik.Portable.Controls
 
             // Proportional x of 1 and y of 0 pin the checkbox to the top-right corner.
             AbsoluteLayout.SetLayoutBounds(checkbox, new Rectangle(1, 0, 20, 20));
-            AbsoluteLayout.SetLayoutFlags(checkbox, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(checkbox, AbsoluteLayoutFlags.PositionProportional);
 
             HorizontalOptions = LayoutOptions.FillAndExpand;
             VerticalOptions = LayoutOptions.FillAndExpand;
