@@ -23,6 +23,7 @@ namespace DalleVik.Portable.Controls
         /// </summary>
         private float translation;
         private Stopwatch stopwatch = new Stopwatch();
+        private bool timerRunning;
 
         public static readonly BindableProperty IsLoadingProperty =
                   BindableProperty.Create(nameof(IsLoading), typeof(bool), typeof(SkiaFrameWithShadow), default(bool), BindingMode.OneWay, propertyChanged: OnIsLoadingChanged);
@@ -48,10 +49,11 @@ namespace DalleVik.Portable.Controls
 
         /// <summary>
         /// Starts the stopwatch and a 12 ms redraw timer, roughly 83 ticks per second. The
-        /// constructor is the only caller.
+        /// constructor calls it, and OnIsLoadingChanged calls it again when no timer is running.
         /// </summary>
         void AnimateBackground()
         {
+            timerRunning = true;
             stopwatch.Start();
 
             // Continually invalidate the surface
@@ -75,11 +77,13 @@ namespace DalleVik.Portable.Controls
 
                 if (IsLoading) return true;
                 stopwatch.Stop();
+                timerRunning = false;
                 return false;
             }
             catch (Exception e)
             {
                 this.Log().Error(e, "Handled exception on timer tick (SKCanvasView.InvalidateSurface?).");
+                timerRunning = false;
                 // Returning false after logging ends the timer, so no further shimmer frames are
                 // driven from here.
                 return false; //on error nothing we can do here - most probably not visible.
@@ -95,6 +99,8 @@ namespace DalleVik.Portable.Controls
             var skiaFrameWithShadow = bindable as SkiaFrameWithShadow;
             try
             {
+                if (skiaFrameWithShadow != null && (bool)newValue && !skiaFrameWithShadow.timerRunning)
+                    skiaFrameWithShadow.AnimateBackground();
                 skiaFrameWithShadow?.SkiaFrame.InvalidateSurface();
             }
             catch (Exception e)
