@@ -203,7 +203,7 @@ namespace DalleVik.Portable.Controls
                 SkuButtonIconSize.Default,
                 BindingMode.OneWay,
                 null,
-                (bindable, oldValue, newValue) => { ((SkuButton) bindable).IconSize = (SkuButtonIconSize) newValue; });
+                (bindable, oldValue, newValue) => { ((SkuButton) bindable).SetIconSize((SkuButtonIconSize) newValue); });
 
         /// <summary>
         /// Xamarin.Forms calls this only when the value changes. A button that is never disabled
@@ -343,7 +343,7 @@ namespace DalleVik.Portable.Controls
                 true,
                 BindingMode.OneWay,
                 null,
-                (bindable, oldValue, newValue) => { ((SkuButton)bindable).TextUppercase = (bool)newValue; });
+                (bindable, oldValue, newValue) => { ((SkuButton)bindable).SetIsTextUppercase((bool)newValue); });
 
         public static BindableProperty TextBoldProperty =
             BindableProperty.Create(
@@ -353,7 +353,7 @@ namespace DalleVik.Portable.Controls
                 true,
                 BindingMode.OneWay,
                 null,
-                (bindable, oldValue, newValue) => { ((SkuButton)bindable).TextBold = (bool)newValue; });
+                (bindable, oldValue, newValue) => { ((SkuButton)bindable).SetIsBold((bool)newValue); });
 
         public static BindableProperty BackgroundImageProperty =
            BindableProperty.Create(
@@ -543,7 +543,7 @@ namespace DalleVik.Portable.Controls
                 OnPropertyChanged();
 
                 if (backgroundDefault != null)
-                    backgroundDefault.CornerRadius = value;
+                    backgroundDefault.BorderWidth = value;
             }
         }
 
@@ -559,7 +559,7 @@ namespace DalleVik.Portable.Controls
                 OnPropertyChanged();
 
                 if (backgroundSelected != null)
-                    backgroundSelected.CornerRadius = value;
+                    backgroundSelected.BorderWidth = value;
             }
         }
 
@@ -1668,6 +1668,15 @@ namespace DalleVik.Portable.Controls
         /// </summary>
         private void SetIsBold(bool isBold)
         {
+            if (useSystemFont)
+            {
+                if (labelDefault != null)
+                    labelDefault.FontAttributes = isBold ? FontAttributes.Bold : FontAttributes.None;
+
+                if (labelSelected != null)
+                    labelSelected.FontAttributes = isBold ? FontAttributes.Bold : FontAttributes.None;
+            }
+
             if (isBold)
             {
                 if (iconType == SkuButtonIconType.TopLargeIcon)
