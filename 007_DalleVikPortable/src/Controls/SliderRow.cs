@@ -232,7 +232,7 @@ namespace DalleVik.Portable.Controls
 			sliderValue.Text = $"{(int)e.NewValue} {unitValue}";
 
 			// Update slider value
-			SetValue(SliderValueProperty, e.NewValue);
+			SetValue(SliderValueProperty, (int)e.NewValue);
 		}
 	}
 }

@@ -133,5 +133,21 @@ namespace DalleVik.Tests.Portable.Vehicle
 
             Assert.Equal(chosen.Guid, garage.SelectedGarageMember?.Guid);
         }
+
+        /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
+        /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
+        [Fact]
+        public void A_vehicle_settings_slider_hands_its_page_model_the_whole_value_its_label_shows()
+        {
+            Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+            var row = new DalleVik.Portable.Controls.SliderRow("Restart lock delay", "min") { MaxValue = 30 };
+            static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
+                new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
+
+            All(row).OfType<Xamarin.Forms.Slider>().Single().Value = 7.8;
+
+            Assert.Contains("7 min", All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
+            Assert.Equal(7, row.SliderValue);
+        }
     }
 }
