@@ -225,11 +225,14 @@ namespace DalleVik.Portable.Controls
                 validateValue: null,
                 propertyChanged: (bindable, oldValue, newValue) =>
                 {
-                    // Only true recolours the spinner red. False leaves the current colour
-                    // unchanged.
+                    // True recolours the spinner red. False restores the normal green.
                     if ((bool)newValue)
                     {
                         (bindable as VehicleGauge).spinner.Color = ColorPalette.VehicleNotificationRed;
+                    }
+                    else
+                    {
+                        (bindable as VehicleGauge).spinner.Color = ColorPalette.VehicleNotificationGreen;
                     }
                 });
 
