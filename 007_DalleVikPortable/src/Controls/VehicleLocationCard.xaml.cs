@@ -35,11 +35,21 @@ namespace DalleVik.Portable.Controls
             parentAnimation.Add(0, 1, scaleAnimation);
             parentAnimation.Add(0, 1, fadeAnimation);
 
-            // The pulse repeats for as long as the card lives.
+            // The pulse repeats while the card has a parent.
             parentAnimation.Commit(this, badgeAnimationId, length: 1500, repeat:() => true, finished: (v, c) => {
                 ControlAnimatedBackground.Opacity = 0.5;
                 ControlAnimatedBackground.Scale = 1;
             });
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+
+            if (Parent == null)
+                this.AbortAnimation(badgeAnimationId);
+            else if (!this.AnimationIsRunning(badgeAnimationId))
+                UpdatePlayCounterAnimation();
         }
 
         void VehicleLocationImage_Error(object sender, FFImageLoading.Forms.CachedImageEvents.ErrorEventArgs e)
