@@ -30,8 +30,8 @@ namespace DalleVik.Portable
 
             var dateTimeValue = (DateTime)value;
             // Treats default(DateTime) as no value by comparing formatted text. The match depends
-            // on the current culture naming the month "January".
-            if (dateTimeValue.ToString(defaultDateFormat) == defaultDateValue)
+            // on the invariant culture naming the month "January".
+            if (dateTimeValue.ToString(defaultDateFormat, CultureInfo.InvariantCulture) == defaultDateValue)
             {
                 return string.Empty;
             }
