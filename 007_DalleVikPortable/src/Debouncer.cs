@@ -64,6 +64,8 @@ namespace DalleVik.Portable
         /// </summary>
         private async Task OnStateSettled()
         {
+            bool taken = false;
+
             try
             {
                 await Task.Delay(milliseconds).ConfigureAwait(true); // Wait after the most recent update
@@ -73,6 +75,8 @@ namespace DalleVik.Portable
                 lock (mutex)
                 {
                     pending = pendingState;
+                    pendingUpdate = false; // Invoke calls from here on schedule a new run
+                    taken = true;
                 }
 
                 // Only one of operation and operationAsync is set, depending on which constructor
@@ -89,8 +93,14 @@ namespace DalleVik.Portable
             }
             finally
             {
-                // Cleared even if the operation throws, so the next Invoke can schedule again.
-                pendingUpdate = false;
+                // Cleared here too if the delay fails, so the next Invoke can schedule again.
+                lock (mutex)
+                {
+                    if (!taken)
+                    {
+                        pendingUpdate = false;
+                    }
+                }
             }
         }
     }
