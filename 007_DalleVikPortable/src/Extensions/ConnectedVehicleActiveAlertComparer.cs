@@ -21,7 +21,9 @@ namespace DalleVik.Portable.Extensions
 
         public int GetHashCode(ConnectedVehicleActiveAlert obj)
         {
-            return obj.GetHashCode();
+            int vinHash = obj.Vin == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj.Vin);
+            int typeHash = obj.NotificationType == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj.NotificationType);
+            return (vinHash * 397) ^ typeHash;
         }
     }
 }
