@@ -134,7 +134,7 @@ namespace DalleVik.Portable
 				} else {
 					// Five decimals, e.g. latitude 51.5 and longitude -0.12 give
 					// "51.50000,-0.12000".
-					var locationString = string.Format("{0:f5},{1:f5}", Coordinate.Latitude, Coordinate.Longitude);
+					var locationString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:f5},{1:f5}", Coordinate.Latitude, Coordinate.Longitude);
 
 					// Arguments are iOS, Android, then Windows Phone, which gets an empty request.
 					request = Device.OnPlatform<string>(
