@@ -282,7 +282,8 @@ namespace DalleVik.Portable
             {
                 if (latitude < greatLakesLatitudeMin)
                 {
-                    break;
+                    latitude = latitude + latitudeStep;
+                    continue;
                 }
 
                 var longitude = startingLongitude;
@@ -370,7 +371,7 @@ namespace DalleVik.Portable
             // under 1. That keeps the time between fromTime and one second before now. For
             // example, condition 50 over one day gives 75π % 50 = 35.62, so 0.3562 × 86399 is
             // about 30774 seconds.
-            var randomTime = (int)(((condition + 25) * Math.PI) % condition / 100 * seconds);
+            var randomTime = condition == 0 ? 0 : (int)(((condition + 25) * Math.PI) % condition / 100 * seconds);
             // Roughly half the reports get a description. The modifier shifts the test so
             // clustered reports vary.
             var additionalText = ((randomTime + 10 * randomModifier) % 100 > 50) ? CreateReportText(condition, randomModifier) : string.Empty;
