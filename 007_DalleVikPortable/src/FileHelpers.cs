@@ -62,6 +62,8 @@ namespace DalleVik.Portable
 			// Move it into the cache directory.
 			string fileSpecDestination = Path.Combine(destinationDirectory.FullName, Path.GetFileName(tempFile.FullName));
 			IFile destinationTempFile = fileSystem.GetFile(fileSpecDestination);
+			if (String.Equals(tempFile.FullName, destinationTempFile.FullName))
+			    return fileSpecDestination;
 			// Deleting first lets the move replace a cached file with the same name.
 			if (destinationTempFile.Exists)
 			    destinationTempFile.Delete();
