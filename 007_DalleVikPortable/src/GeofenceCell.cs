@@ -179,6 +179,7 @@ namespace DalleVik.Portable
 
 			if (item?.TModelBase is Geofence == false)
 			{
+				base.OnBindingContextChanged();
 				return;
 			}
 

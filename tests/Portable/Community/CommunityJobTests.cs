@@ -175,6 +175,27 @@ public class CommunityJobTests
         }
     }
 
+    /// <summary>The favorites list (FavoritesPage, through ModelToCellDataTemplateSelector) gives a favorited geofence the geofence's row, which shows its name.</summary>
+    [Fact]
+    public void AFavoritedGeofencesRowInTheFavoritesListShowsItsName()
+    {
+        Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+        var container = TinyIoC.TinyIoCContainer.Current;
+        container.Register<Android.Content.Context>(new Android.App.Application());
+        container.Register<IThreadInvocationHelper, ThreadInvocationHelper>();
+        container.Register<IXamarinEssentialsService, XamarinEssentialsService>();
+        container.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
+        container.Register<DalleVik.Portable.Graphics.GraphicsService, DalleVik.Droid.DroidGraphicsService>();
+        var favorite = new FavoritedItem(new Geofence { Name = "Home field" });
+
+        var row = (Xamarin.Forms.ViewCell)new DalleVik.Portable.Converters.ModelToCellDataTemplateSelector().SelectTemplate(favorite, null).CreateContent();
+        row.BindingContext = favorite;
+
+        static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
+            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
+        Assert.Contains("Home field", All(row.View).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
+    }
+
     static CommunityService Community(IAuthStateService auth) =>
         new(new CommunityServiceClient(null, new UserProfileDetail(), null, auth), null, null, null);
 }
