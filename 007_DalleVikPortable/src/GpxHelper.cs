@@ -54,9 +54,9 @@ namespace DalleVik.Portable
 
             foreach (XElement xWaypoint in document.Descendants().Where(x => x.Name.LocalName.Equals(GpxHelper.GpxRoutePoint)).ToList())
             {
-                // Value joins the text of every descendant, so an rtept with <name> and
-                // <extensions> children yields the name text followed by the extension text.
-                string name = xWaypoint.Value;
+                // Only the text of the <name> child is used; an rtept without one gets an empty
+                // name.
+                string name = xWaypoint.Elements().FirstOrDefault(x => x.Name.LocalName.Equals("name"))?.Value ?? string.Empty;
                 // decimal.Parse with the invariant culture expects "." as the separator on any
                 // device culture. It accepts no exponent form such as "1E-05". A missing lat or
                 // lon attribute throws.
@@ -75,10 +75,10 @@ namespace DalleVik.Portable
                 RawBIKEDetail.Waypoints.Add(waypoint);
             }
 
-            // The first route point sets the ride's own coordinate, so the document needs at least
-            // one rtept.
+            // The first route point, when there is one, sets the ride's own coordinate.
             var lastWaypoint = RawBIKEDetail.Waypoints.FirstOrDefault();
-            RawBIKEDetail.GeoCoordinate = lastWaypoint.GeoCoordinate;
+            if (lastWaypoint != null)
+                RawBIKEDetail.GeoCoordinate = lastWaypoint.GeoCoordinate;
             // Now get the route track points
             var resultTrackPoints = document.Descendants().Where(x => x.Name.LocalName.Equals(GpxHelper.GpxTrackPoint)).ToList();
 
@@ -114,7 +114,7 @@ namespace DalleVik.Portable
 
             foreach (XElement xWaypoint in document.Descendants().Where(x => x.Name.LocalName.Equals(GpxHelper.GpxRoutePoint)).ToList())
             {
-                string name = xWaypoint.Value;
+                string name = xWaypoint.Elements().FirstOrDefault(x => x.Name.LocalName.Equals("name"))?.Value ?? string.Empty;
                 RawBIKEDetail.FeatureCollection.AddStopFeature(
                     (double)decimal.Parse(xWaypoint.Attribute(GpxLat).Value, CultureInfo.InvariantCulture),
                     (double)decimal.Parse(xWaypoint.Attribute(GpxLon).Value, CultureInfo.InvariantCulture),
@@ -124,7 +124,8 @@ namespace DalleVik.Portable
             // The first waypoint sets the ride coordinate. Its geometry must be a
             // PlannedRidePointGeometry or the cast throws.
             var lastWaypoint = RawBIKEDetail.FeatureCollection.Waypoints.FirstOrDefault();
-            RawBIKEDetail.GeoCoordinate = ((PlannedRidePointGeometry)lastWaypoint.Geometry).Coordinate;
+            if (lastWaypoint != null)
+                RawBIKEDetail.GeoCoordinate = ((PlannedRidePointGeometry)lastWaypoint.Geometry).Coordinate;
             // Now get the route track points
             var resultTrackPoints = document.Descendants().Where(x => x.Name.LocalName.Equals(GpxHelper.GpxTrackPoint)).ToList();
 
