@@ -35,6 +35,7 @@ namespace DalleVik.Portable
         {
             this.LeaderId = leaderGuid;
             this.LeaderLine.Clear();
+            this.lastLeaderLineFilterPosition = null;
         }
 
         public void ClearLeader()
@@ -92,7 +93,7 @@ namespace DalleVik.Portable
 
         public IEnumerable<TimedPosition> FilterOldPositions()
         {
-            var now = SyncTime.Now;
+            var now = SyncTime.UtcNow;
             DateTime leaderLineCutoffTime = now - this.maxLeaderHistory;
             // Keeps only points strictly newer than now minus maxLeaderHistory.
             return this.LeaderLine.Where(position => position.Time > leaderLineCutoffTime).ToList();
