@@ -800,9 +800,9 @@ namespace DalleVik.Portable
             // Copied even when null or blank, so a rider can stop sharing a phone number.
             Phone = statusUpdate.Phone;
 
-            if (statusUpdate.Color != null)
+            if (statusUpdate.color != null)
             {
-                Color = statusUpdate.Color;
+                Color = statusUpdate.color;
             }
 
             Heading = statusUpdate.Heading;

@@ -99,6 +99,21 @@ public class GroupRideJobTests : IAsyncLifetime
         Assert.Equal("Follow", Assert.Single((await Post(leader, "Lead", At(61.1, 10.5), leaderDevice)).NearbyRiders).Handle);
     }
 
+    /// <summary>A rider whose updates paused shows gray while out of touch, and their own colour again once fresh positions come (updates carry no colour).</summary>
+    [Fact]
+    public void A_rider_back_in_touch_gets_their_colour_back()
+    {
+        var rider = Guid.NewGuid();
+        var me = new GroupRideStatus { NearbyRiders = { new GroupStatusUpdate { Id = rider, Color = EntityColor.Red, Time = DateTime.UtcNow }.ToGroupRideStatus() } };
+        GroupRideStatus Update(DateTime time) => new GroupRideStatus { NearbyRiders = { new GroupStatusUpdate { Id = rider, Time = time }.ToGroupRideStatus() } };
+
+        me.UpdateStatus(Update(DateTime.UtcNow.AddMinutes(-30)));
+        Assert.Equal(EntityColor.Gray, me.NearbyRiders.Single().Color);
+        me.UpdateStatus(Update(DateTime.UtcNow));
+
+        Assert.Equal(EntityColor.Red, me.NearbyRiders.Single().Color);
+    }
+
     /// <summary>A message sent to the group reaches another member's room, marked as from the sending device.</summary>
     [Fact]
     public async Task A_group_message_reaches_the_other_members()
