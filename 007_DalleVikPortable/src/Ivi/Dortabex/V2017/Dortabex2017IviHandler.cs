@@ -265,7 +265,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
             SendProtoMessage(hardwareMessage);
             MemoryStream decompressedFile = new MemoryStream();
             XDocument routeInfo;
-            if (hardwareMessage.ReceiptMessage != null)
+            if (hardwareMessage.ReceiptMessage != null && hardwareMessage.ReceiptMessage.Status == MessageStatus.Success)
             {
                 if (hardwareMessage.ReceiptMessage.Compressed)
                 {
@@ -644,9 +644,9 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
             SendProtoMessage(hardwareMessage);
             var result = new T();
 
-            // Any non-null receipt is deserialized, whatever its Status. A null receipt returns a
+            // Only a Success receipt is deserialized. Any other receipt, or none, returns a
             // fresh T.
-            if (hardwareMessage.ReceiptMessage != null)
+            if (hardwareMessage.ReceiptMessage != null && hardwareMessage.ReceiptMessage.Status == MessageStatus.Success)
             {
                 if (!hardwareMessage.ReceiptMessage.Compressed)
                 {
@@ -796,13 +796,16 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
                 {
                     // After a Success receipt, the file bytes follow on the link in chunks of up
                     // to 2048. Example: 5000 bytes are read as 2048, 2048 and 904. The first
-                    // failed read stops the loop and keeps whatever arrived.
+                    // failed read stops the loop and discards whatever arrived.
                     while (getFileMessageHandler.FileData.Position < getFileMessageHandler.ReceiptMessage.FileSize)
                     {
                         int readLength = Math.Min(2048, getFileMessageHandler.ReceiptMessage.FileSize - (int)getFileMessageHandler.FileData.Position);
                         var successfulRead = nativeConduit.Read(getFileMessageHandler.FileData as MemoryStream, readLength, getFileMessageHandler.ReceiptTimeout);
                         if (!successfulRead)
+                        {
+                            getFileMessageHandler.FileData = new MemoryStream();
                             break;
+                        }
                     }
                 }
                 catch (Exception ex)
