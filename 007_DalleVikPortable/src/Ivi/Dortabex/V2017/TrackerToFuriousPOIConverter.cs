@@ -179,7 +179,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
 
         private static bool RiderIsMoving(GroupRideStatus rider)
         {
-            return rider.Speed.KilometersPerHour < 1;
+            return rider.Speed.KilometersPerHour >= 1;
         }
 
         private static bool RiderIsAnonymous(GroupRideStatus rider)
