@@ -28,6 +28,7 @@ namespace DalleVik.Portable.Models
 			Description = model?.Description;
 			SharedByName = model?.SharedByName;
 			RideType = model?.RideType;
+			FavoritesCollectionId = model?.FavoritesCollectionId;
 
 			// Latitude and Longitude are filled together or not at all. Without a coordinate, both
 			// stay null.
