@@ -12,16 +12,16 @@ namespace DalleVik.Portable.Models
                 return;
             }
 
-            // Each child DTO is built even when the matching model member is null. In that case
-            // the child constructor receives null.
-            Waypoint = new Dto.V2.WaypointDto(model.Waypoint);
+            // Each child DTO is built only when the matching model member is set; otherwise the
+            // member stays null.
+            Waypoint = model.Waypoint == null ? null : new Dto.V2.WaypointDto(model.Waypoint);
             // The null-conditional stops a missing TrackedRide from being dereferenced for its
             // PositionDetails.
-            TrackedRide = new RideRecordingDto(model.TrackedRide, model.TrackedRide?.PositionDetails);
-            PlannedRide = new V2.PlannedRideDto(model.PlannedRide);
-            Geofence = new GeofenceContainerDto(model.Geofence);
-            Collection = new DTOs.TrailApi.CollectionDto(model.Collection);
-            Event = new DTOs.TrailApi.EventDto(model.Event);
+            TrackedRide = model.TrackedRide == null ? null : new RideRecordingDto(model.TrackedRide, model.TrackedRide?.PositionDetails);
+            PlannedRide = model.PlannedRide == null ? null : new V2.PlannedRideDto(model.PlannedRide);
+            Geofence = model.Geofence == null ? null : new GeofenceContainerDto(model.Geofence);
+            Collection = model.Collection == null ? null : new DTOs.TrailApi.CollectionDto(model.Collection);
+            Event = model.Event == null ? null : new DTOs.TrailApi.EventDto(model.Event);
         }
 
         [Newtonsoft.Json.JsonProperty("waypoint", NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
