@@ -121,7 +121,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
 
         private void ParseBuffer()
         {
-            while (currentReadIndex <= numberOfBytesReadOffReadStream && currentParserState != ParsingState.Complete)
+            while (currentReadIndex < numberOfBytesReadOffReadStream && currentParserState != ParsingState.Complete)
             {
                 switch (currentParserState)
                 {
@@ -253,7 +253,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
                     if (request.BodySize > 0)
                         request.BodyData = new byte[Math.Min(request.BodySize, readBuffer.Length)];
 
-                    currentParserState = ParsingState.Body;
+                    currentParserState = request.BodySize > 0 ? ParsingState.Body : ParsingState.Complete;
                 }
 
                     //Deal with chunked data
@@ -472,7 +472,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
             Status = (int) response.StatusCode;
             foreach (var header in response.Headers)
             {
-                Headers.Add(header.Key, header.Value.First());
+                Headers[header.Key] = string.Join(", ", header.Value);
             }
 
             var content = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
@@ -504,7 +504,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
                 if (Status == 0)
                     Status = (int) HttpStatusCode.BadGateway;
 
-                StringBuilder builder = new StringBuilder("HTTP/" + Version + " " + responseStatus[Status] + "\r\n");
+                StringBuilder builder = new StringBuilder("HTTP/" + Version + " " + (responseStatus.ContainsKey(Status) ? responseStatus[Status] : Status + " ") + "\r\n");
 
                 foreach (string key in Headers.Keys)
                 {
