@@ -119,7 +119,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
         {
             foreach (var headerName in Headers.Keys)
             {
-                if (!headerName.StartsWith("Content-", StringComparison.Ordinal) && headerName != CorrelationIdHeader)
+                if (!headerName.StartsWith("Content-", StringComparison.OrdinalIgnoreCase) && !string.Equals(headerName, CorrelationIdHeader, StringComparison.OrdinalIgnoreCase))
                     headers.Add(headerName, Headers[headerName]);
             }
         }
@@ -128,7 +128,7 @@ namespace DalleVik.Portable.Models.BluetoothNetworkProxy
         {
             foreach (var headerName in Headers.Keys)
             {
-                if (headerName.StartsWith("Content-", StringComparison.Ordinal))
+                if (headerName.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
                     headers.Add(headerName, Headers[headerName]);
             }
         }
