@@ -147,10 +147,10 @@ namespace DalleVik.Portable.Models
             clone.Description = Description;
 	        clone.RiderId = RiderId;
 	        clone.AppSku = AppSku;
-            // Select is deferred, so item clones are made on each enumeration of clone.Items, not
-            // here. A null Items stays null.
-            clone.Items = Items?.Select(a => a.Clone());
-            clone.Snapshots = Snapshots?.Select(s => s.Clone());
+            // Item and snapshot clones are made here, once, so edits on them persist across
+            // enumerations of the clone's lists. A null list stays null.
+            clone.Items = Items?.Select(a => a.Clone()).ToList();
+            clone.Snapshots = Snapshots?.Select(s => s.Clone()).ToList();
             base.PopulateClone(clone);
         }
     }
