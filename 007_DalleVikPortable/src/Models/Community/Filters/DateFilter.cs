@@ -86,7 +86,7 @@ namespace DalleVik.Portable.Models.Community.Filters
                 if (AppliedFilter == DateType.ThisMonth)
                 {
                     fromValue = DateTime.Now;
-                    oneYearFromNow = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
+                    oneYearFromNow = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1);
                 }
                 else if (AppliedFilter == DateType.ThisWeek)
                 {
