@@ -21,6 +21,7 @@ namespace DalleVik.Portable.Models
 
 			ParentId = model.ParentId;
 			RiderId = model.RiderId.ToString();
+			UserName = model.UserName;
 			CreationDate = model.CreationDate;
 			Comment = model.Comment;
 
