@@ -143,7 +143,12 @@ namespace DalleVik.Portable.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = Vin == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Vin);
+                hash = (hash * 397) ^ (NotificationType == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(NotificationType));
+                return (hash * 397) ^ CreationDate.GetHashCode();
+            }
         }
     }
 }
