@@ -62,6 +62,10 @@ namespace DalleVik.Portable.Models.DTOs.Search
             }
             // Populate reads from a fresh reader over the loaded object, because JObject.Load has
             // already consumed the input reader.
+            if (target == null)
+            {
+                return null;
+            }
             serializer.Populate(jsonObject.CreateReader(), target);
 
             return target;
