@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace DalleVik.Portable.Models.DTOs.Search
@@ -29,7 +30,7 @@ namespace DalleVik.Portable.Models.DTOs.Search
                 return false;
             }
 
-            return Coordinates.Equals(geometry.Coordinates);
+            return geometry.Coordinates != null && Coordinates.SequenceEqual(geometry.Coordinates);
         }
     }
 }
