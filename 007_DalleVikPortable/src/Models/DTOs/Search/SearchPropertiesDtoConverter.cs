@@ -47,9 +47,13 @@ namespace DalleVik.Portable.Models.DTOs.Search
             {
                 return new PoiSearchDto();
             }
-            // The name match ignores case. An unrecognised name throws instead of reaching the
-            // default branch, while numeric text parses to any value and may fall to default.
-            var searchType = (SearchTypeEnum)Enum.Parse(typeof(SearchTypeEnum), jsonObject["resultType"].Value<string>(), true);
+            // The name match ignores case. An unrecognised name is treated as Unknown, while
+            // numeric text parses to any value and may fall to default.
+            SearchTypeEnum searchType;
+            if (!Enum.TryParse(jsonObject["resultType"].Value<string>(), true, out searchType))
+            {
+                searchType = SearchTypeEnum.Unknown;
+            }
             switch (searchType)
             {
                 case SearchTypeEnum.Area:
