@@ -233,7 +233,7 @@ namespace DalleVik.Portable.Models.Dto.V2
             // An empty or badly formed URL leaves ImageUrl unset on the waypoint.
             if (!String.IsNullOrEmpty(ImageUrl) && Uri.IsWellFormedUriString(ImageUrl, UriKind.RelativeOrAbsolute))
             {
-                waypoint.ImageUrl = new Uri(ImageUrl);                
+                waypoint.ImageUrl = new Uri(ImageUrl, UriKind.RelativeOrAbsolute);
             }
 
             waypoint.Guid = Guid;
