@@ -375,7 +375,7 @@ namespace DalleVik.Portable.Models
             // Shallow array copy. The clone gets its own array holding the same elements.
             clone.RideTypes = (AppSku[])this.RideTypes?.Clone();
             clone.CoverImage = this.CoverImage?.Clone();
-            clone.Images = this.Images?.Select(a => a.Clone());
+            clone.Images = this.Images?.Select(a => a.Clone()).ToList();
             clone.TotalDistanceInMeters = this.TotalDistanceInMeters;
             clone.AssociatedCommunityPostId = this.AssociatedCommunityPostId;
             // Base fields are copied last, after this class's own properties are set.
