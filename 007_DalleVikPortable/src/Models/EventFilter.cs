@@ -40,7 +40,7 @@ namespace DalleVik.Portable.Models
             // Example: "Bike, night!" gives the pattern (\bbike|\bnight). Against "night ride for
             // bikers bike night" it finds 4 matches, "bikers" included, because only the start of
             // each word is anchored.
-            var pattern = @"(\b" + Regex.Replace(strippedString, @"[\s]+", @"|\b") + @")";
+            var pattern = @"(\b" + Regex.Replace(strippedString.Trim(), @"[\s]+", @"|\b") + @")";
 
             var str = ((e.Description ?? string.Empty) + " " + (e.Name ?? string.Empty)).Trim().ToLowerInvariant();
             return Regex.Matches(str, pattern).Count;
