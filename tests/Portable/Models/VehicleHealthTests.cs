@@ -57,6 +57,29 @@ public class VehicleHealthTests
         Assert.Null(Assert.Single(gauges.OfType<GaugeValues>(), g => g.DisplayName == "Oil").Value);
     }
 
+    // The health page shows the newest readings under their time, and older readings apart under theirs.
+    [Fact]
+    public void OlderReadingsAreGroupedApartFromTheNewest()
+    {
+        var data = new ConnectedVehicleData
+        {
+            ModelHealthSet = new ModelHealthSet
+            {
+                EquipmentHealthValues = new List<VehicleHealthValue> { Health("fuelLevel", "Fuel"), Health("engineOilLevel", "Oil") }
+            },
+            Telemetry = new VehicleTelemetry
+            {
+                FuelLevel = new ValueTelemetry<double> { Value = 15, TimestampSeconds = 1700000000 },
+                EngineOilLevel = new ValueTelemetry<double> { Value = 50, TimestampSeconds = 1600000000 },
+            }
+        };
+
+        var configuration = new OrvGaugeConfiguration(data, null);
+
+        Assert.Equal("Fuel", Assert.Single(configuration.GroupByTimestampLatest.GaugeValues).DisplayName);
+        Assert.Equal("Oil", Assert.Single(configuration.GroupByTimestampOther.GaugeValues).DisplayName);
+    }
+
     // A reading on a band's bound takes that band's colour; beyond two bounds the outer band wins.
     [Fact]
     public void ThresholdBandsIncludeTheirBoundAndTheOuterBandWins()

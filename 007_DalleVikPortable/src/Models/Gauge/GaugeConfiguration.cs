@@ -792,7 +792,7 @@ namespace DalleVik.Portable.Models.Gauge
                 delegate(IGaugeValues g1, IGaugeValues g2)
                 {
                     if (g1.GaugeType == GaugeType.DtcCode)
-                        return -1;
+                        return g2.GaugeType == GaugeType.DtcCode ? 0 : -1;
 
                     if (g2.GaugeType == GaugeType.DtcCode)
                         return 1;
@@ -809,6 +809,13 @@ namespace DalleVik.Portable.Models.Gauge
                                 if (g2DisplayName == GaugeConfiguration.BATTERY)
                                     return -1;
                             }
+                        }
+                        else if (g1DisplayName == GaugeConfiguration.BATTERY && g2.IsDefault)
+                        {
+                            var g2DisplayName = g2.DisplayName?.ToUpper();
+                            if (g2DisplayName == GaugeConfiguration.CHARGE ||
+                                g2DisplayName == GaugeConfiguration.RANGE)
+                                return 1;
                         }
                     }
 
@@ -864,13 +871,16 @@ namespace DalleVik.Portable.Models.Gauge
                      );
             }
 
-            // Every distinct text is added to GroupByTimestampLatest in turn: all gauges of the
-            // first text, then all gauges of the next, and so on.
+            // Gauges whose text matches the latest text go to GroupByTimestampLatest; gauges of
+            // every other text go to GroupByTimestampOther.
             foreach (var timestampDisplay in timestampGroupings)
             {
                 var gaugeValues = this.Gauges.Where(
                     a => a.TimestampDisplayValue == timestampDisplay);
-                this.GroupByTimestampLatest.AddRange(gaugeValues);
+                if (timestampDisplay == lastUpdated)
+                    this.GroupByTimestampLatest.AddRange(gaugeValues);
+                else
+                    this.GroupByTimestampOther.AddRange(gaugeValues);
             }
 
             this.GroupByTimestampLatest.Name = lastUpdated;
