@@ -53,7 +53,8 @@ public class VehicleHealthTests
         Assert.Equal(Color.FromHex(Yellow), fuel.Color);
         var tires = Assert.Single(gauges.OfType<TirePressureGaugeValues>());
         Assert.Equal(210f, tires.Value);
-        Assert.Equal(210, tires.Front);
+        Assert.Equal(200, tires.FrontLeft);
+        Assert.Equal(210, tires.FrontRight);
         Assert.Null(Assert.Single(gauges.OfType<GaugeValues>(), g => g.DisplayName == "Oil").Value);
     }
 

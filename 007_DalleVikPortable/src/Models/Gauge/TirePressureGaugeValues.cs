@@ -242,18 +242,18 @@ namespace DalleVik.Portable.Models.Gauge
             }
 
             var key = modelHealthValue.Thresholds.HealthValueKey;
-            // Every front key writes Front, so a later front reading replaces an earlier one. Rear
-            // left and right stay separate. Unknown keys set no side.
+            // Keys that set the single front reading write Front, so a later one replaces an
+            // earlier one. Front and rear left and right stay separate. Unknown keys set no side.
             switch (key)
             {
                 case "tirePressuresFrontRight":
                     Front = telemetryValue.Value;
                     break;
                 case "frontLeft":
-                    Front = telemetryValue.Value;
+                    FrontLeft = telemetryValue.Value;
                     break;
                 case "frontRight":
-                    Front = telemetryValue.Value;
+                    FrontRight = telemetryValue.Value;
                     break;
                 case "rear":
                     Rear = telemetryValue.Value;
