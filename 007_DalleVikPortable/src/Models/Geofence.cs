@@ -205,6 +205,8 @@ namespace DalleVik.Portable.Models
             geofence.AutomationId       = AutomationId;
             geofence.AppSku             = AppSku;
             geofence.RiderId            = RiderId;
+            geofence.Description        = Description;
+            geofence.Area               = Area;
             base.PopulateClone(geofence);
         }
 
