@@ -43,9 +43,9 @@ public class MessageTemplate: ModelBase, ICloneable<MessageTemplate>
 	{
 		get
 		{
-			// Type must be set before this is read. Any Type not containing the check-in marker
+			// A null Type counts as not containing the marker. Any Type not containing the check-in marker
 			// shows the help-alert title.
-			if (Type.Contains(StringResources.MessageTemplateCheckInType))
+			if (Type?.Contains(StringResources.MessageTemplateCheckInType) == true)
 			{
 				return StringResources.CheckInContactsCheckInTitle;
 			}
