@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Models
                     this.Remove(item => !resetKeepItems.Contains(item, ModelBaseEqualityComparer.Default));
                     if (mergedSource != null)
                     {
-                        AddRange(mergedSource.ToList());
+                        AddAndOrUpdateItems(mergedSource.ToList());
                     }
                     break;
                 case NotifyCollectionChangedAction.Add:
@@ -47,6 +47,11 @@ namespace DalleVik.Portable.Models
 				    // Add and Replace both go through add-or-update, so an item equal to an
 				    // existing entry updates it instead of being duplicated.
 				    var newItems = e.NewItems?.Cast<T>().ToList();
+                    if (e.Action == NotifyCollectionChangedAction.Replace && e.OldItems != null)
+                    {
+                        var staleItems = e.OldItems.Cast<T>().Except(newItems ?? new List<T>(), ModelBaseEqualityComparer.Default).ToList();
+                        this.Remove(item => staleItems.Contains(item, ModelBaseEqualityComparer.Default));
+                    }
                     AddAndOrUpdateItems(newItems);
                     break;
                 case NotifyCollectionChangedAction.Remove:
