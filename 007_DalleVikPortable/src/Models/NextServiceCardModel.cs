@@ -153,7 +153,7 @@ namespace DalleVik.Portable.Models
             this.threadHelper = threadHelper ?? throw new ArgumentNullException(nameof(threadHelper));
             this.xamarinEssentialsService = xamarinEssentialsService;
             // Subscribed in the constructor, so selection changes are handled even before
-            // InitializeAsync. DismissCard removes this handler.
+            // InitializeAsync.
             garageService.OnSelectedGarageMemberChanged += GarageService_OnSelectedGarageMemberChanged;
             // Gives bindings a widget instance before any schedule data is loaded.
             UpcomingService = upcomingServiceWidgetViewModelFactory();
@@ -161,7 +161,7 @@ namespace DalleVik.Portable.Models
             // Rebuilds the widget when the metric setting changes.
             eventHub.SubscribeOnUiThread<UseMetricChangedMessage>(msg =>
             {
-                UpdateWidgetData();
+                GarageService_OnSelectedGarageMemberChanged(this, garageService.SelectedGarageMember);
             });
         }
 
@@ -350,14 +350,13 @@ namespace DalleVik.Portable.Models
         }
 
         /// <summary>
-        /// The key uses the VIN and interval key current at tap time. After unsubscribing, this
-        /// instance no longer reacts to garage selection changes.
+        /// The key uses the VIN and interval key current at tap time. This instance keeps
+        /// reacting to garage selection changes.
         /// </summary>
         private void DismissCard()
         {
             IsVisible = false;
             xamarinEssentialsService.PreferencesSet(IsNextServiceCardDismissedKey + "+" + selectedVehicle?.Vin + "+" + UpcomingService?.SelectedService?.IntervalKey, true);
-            garageService.OnSelectedGarageMemberChanged -= GarageService_OnSelectedGarageMemberChanged;
         }
     }
 }
