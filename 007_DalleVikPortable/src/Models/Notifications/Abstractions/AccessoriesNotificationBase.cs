@@ -69,9 +69,9 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
                 return;
             }
 
-            Parameter = accessoriesNotificationPropertiesDto.Location;
-            Imei = accessoriesNotificationPropertiesDto.Imei;
-            VIN = accessoriesNotificationPropertiesDto.VIN;
+            accessoriesNotificationPropertiesDto.Parameter = Parameter;
+            accessoriesNotificationPropertiesDto.Imei = Imei;
+            accessoriesNotificationPropertiesDto.VIN = VIN;
         }
     }
 }
