@@ -42,13 +42,13 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
             }
 
             // Only a BatteryNotificationPropertiesDto carries a voltage. Any other type leaves
-            // BatteryVoltage unchanged.
+            // the DTO without a voltage.
             if(!(notificationDto.Properties is BatteryNotificationPropertiesDto batteryNotificationPropertiesDto))
             {
                 return;
             }
 
-            BatteryVoltage = batteryNotificationPropertiesDto.BatteryVoltage;
+            batteryNotificationPropertiesDto.BatteryVoltage = BatteryVoltage;
         }
     }
 }
