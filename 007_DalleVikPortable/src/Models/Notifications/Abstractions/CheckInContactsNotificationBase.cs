@@ -46,7 +46,7 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
                 return;
             }
 
-            Parameter = btNotificationPropertiesDto.Parameter;
+            btNotificationPropertiesDto.Parameter = Parameter;
         }
     }
 }
