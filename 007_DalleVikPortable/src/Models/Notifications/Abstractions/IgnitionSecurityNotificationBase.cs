@@ -47,7 +47,7 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
                 return;
             }
 
-            LockState = ignitionSecurityNotificationPropertiesDto.LockState;
+            ignitionSecurityNotificationPropertiesDto.LockState = LockState;
         }
     }
 }
