@@ -1,5 +1,6 @@
 using DalleVik.Portable.Models.DTOs.TrailApi.Notifications;
 using DalleVik.Portable.Models.DTOs.TrailApi.Notifications.Abstractions;
+using DalleVik.Portable.Models.DTOs.TrailApi.Notifications.Properties;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 
 namespace DalleVik.Portable.Models.Notifications
@@ -112,17 +113,13 @@ namespace DalleVik.Portable.Models.Notifications
                 return;
             }
 
-            BreachType = casted.Properties.BreachType;
+            casted.Properties.BreachType = BreachType;
 
-            // A missing GeofenceInformation leaves name, type and id at their earlier values while
-            // BreachType is still assigned.
-            if (casted.Properties.GeofenceInformation != null)
-            {
-                var info = casted.Properties.GeofenceInformation;
-                GeofenceName = info.Name;
-                GeofenceType = info.Type;
-                GeofenceId = info.Id;
-            }
+            // A new DTO has no GeofenceInformation yet, so it is created to carry name, type and id.
+            var info = casted.Properties.GeofenceInformation ?? (casted.Properties.GeofenceInformation = new GeofenceInformationDto());
+            info.Name = GeofenceName;
+            info.Type = GeofenceType;
+            info.Id = GeofenceId;
         }
     }
 }
