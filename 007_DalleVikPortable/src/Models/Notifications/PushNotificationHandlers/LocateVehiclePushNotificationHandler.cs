@@ -84,7 +84,7 @@ namespace DalleVik.Portable.Models.Notifications.PushNotificationHandlers
                 };
                 setLocation = true;
             }
-            else if (notification.TimeStamp > vehicle?.VehicleData?.Timestamp)
+            else if (notification.Location.HasValue && notification.TimeStamp > vehicle?.VehicleData?.Timestamp)
             {
                 // The comparison is strict. Stored data stamped T keeps its location for a push
                 // stamped T, and is replaced by a push stamped T plus one second.
