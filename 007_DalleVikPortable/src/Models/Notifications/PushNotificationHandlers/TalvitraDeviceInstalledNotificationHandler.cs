@@ -71,6 +71,8 @@ namespace DalleVik.Portable.Models.Notifications.PushNotificationHandlers
             var isOwner = false;
             var noOwner = false;
 
+            vehiclePolicy = null;
+
             // If vehiclePolicy == null, make role service call
             if (vehiclePolicy == null)
             {
