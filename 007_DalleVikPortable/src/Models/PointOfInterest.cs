@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using TinyIoC;
 namespace DalleVik.Portable.Models
 {
@@ -158,7 +159,7 @@ namespace DalleVik.Portable.Models
 				// Latitude comes first, then longitude, each with five fixed decimals and joined
 				// by a comma with no space. For example, 52.520008 and 13.404954 give
 				// "52.52001,13.40495".
-				return string.Format("{0:f5},{1:f5}", this.GeoCoordinate.Latitude, this.GeoCoordinate.Longitude);
+				return string.Format(CultureInfo.InvariantCulture, "{0:f5},{1:f5}", this.GeoCoordinate.Latitude, this.GeoCoordinate.Longitude);
 			}
 		}
 
