@@ -82,11 +82,12 @@ namespace DalleVik.Portable.Models
             for (var i = 0; i < Geometry.Coordinates.Count; i++)
             {
                 var position = new PositionDetail();
-                // The axis order is decided per point from the sign of the first value alone. For
-                // example, [-97.7, 30.2] reads as latitude 30.2, longitude -97.7, while [30.2,
-                // -97.7] is taken as written. Every coordinate needs at least two entries or
-                // indexing throws.
-                if (Geometry.Coordinates[i][0] < 0.0)
+                // The axis order is decided per point: the first value is read as longitude when
+                // it lies outside the latitude range, or when it is negative and the second value
+                // could be a latitude. For example, [-97.7, 30.2] and [-85.6, 42.3] read as
+                // longitude first, while [30.2, -97.7] and [-33.9, 151.2] are taken as written.
+                // Every coordinate needs at least two entries or indexing throws.
+                if (Math.Abs(Geometry.Coordinates[i][0]) > 90.0 || (Geometry.Coordinates[i][0] < 0.0 && Math.Abs(Geometry.Coordinates[i][1]) <= 90.0))
                 {
                     position.Latitude = Geometry.Coordinates[i][1];
                     position.Longitude = Geometry.Coordinates[i][0];

@@ -181,6 +181,19 @@ namespace DalleVik.Tests.Portable.Rides
             System.IO.File.Delete(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, ride.PositionsFile));
         }
 
+        /// <summary>A ride recorded south of the equator, sent as the app sends it (GeoJSON) and read back, keeps its positions and its place.</summary>
+        [Fact]
+        public void ARideRecordedSouthOfTheEquatorIsReadBackWhereItWasRecorded()
+        {
+            var ride = new RideRecording { Guid = Guid.NewGuid(), Name = "Harbour loop" };
+            ride.PositionDetails = new List<PositionDetail> { new PositionDetail { Latitude = -33.87, Longitude = 151.21 }, new PositionDetail { Latitude = -33.86, Longitude = 151.22 } };
+
+            var read = ride.ToGeoJson().ToObject<RideRecordingDto>().ConvertToRideRecording();
+
+            Assert.Equal(new[] { (-33.87, 151.21), (-33.86, 151.22) }, read.PositionDetails.Select(p => (p.Latitude, p.Longitude)));
+            Assert.Equal((-33.87, 151.21), (read.GeoCoordinate.Latitude, read.GeoCoordinate.Longitude));
+        }
+
         /// <summary>Add waypoint on the rides tab has the map's waypoint manager centre the map where the rider is and ask to add a waypoint there (answered Cancel, as the host's dialogs answer).</summary>
         [Fact]
         public async Task AddWaypointOnTheRidesTabAsksToAddAWaypointWhereTheRiderIs()
