@@ -14,8 +14,8 @@ namespace DalleVik.Portable.Models
                 return;
             }
             // Drops the query string, e.g. "maps/a.png?w=1" is sent as "maps/a.png"; a null Url
-            // throws here.
-            Url = snapshot.Url.Split('?')[0];
+            // stays null.
+            Url = snapshot.Url?.Split('?')[0];
             // A 640 by 480 snapshot becomes "640x480", which ToSnapshot splits back into width and
             // height.
             Size = $"{snapshot.Width}x{snapshot.Height}";
