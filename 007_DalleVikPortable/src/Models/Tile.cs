@@ -201,7 +201,7 @@ namespace DalleVik.Portable.Models
                 {
                     // A tile covers 1/2^Zoom of the normalized world on each axis. Example: Zoom 2
                     // gives 4 tiles, so X = 1 spans 0.25 to 0.5.
-                    double tileCount = 1 << Zoom;
+                    double tileCount = 1L << Zoom;
 
                     Position topLeft = Position.Denormalize(X / tileCount, Y / tileCount);
                     Position bottomRight = Position.Denormalize((X + 1) / tileCount, (Y + 1) / tileCount);
@@ -363,10 +363,10 @@ namespace DalleVik.Portable.Models
         /// zoom level. The value is always a power of two.
         /// </para>
         /// </summary>
-        internal static int WorldTileCount(int zoom)
+        internal static long WorldTileCount(int zoom)
         {
             // Example: zoom 3 gives 8 tiles per axis.
-            return 1 << zoom;
+            return 1L << zoom;
         }
 
         /// <summary>
@@ -518,7 +518,7 @@ namespace DalleVik.Portable.Models
             PointD normalPosition = Position.Normalize(position);
 
             // count per zoom and scale of a single pixel in both dimensions
-            double count = 1 << zoom;
+            double count = 1L << zoom;
             // One pixel in normalized units. Example: zoom 0 gives 1/256.
             double tileScale = 1.0 / count / PixelsPerTile;
             
