@@ -75,6 +75,11 @@ namespace DalleVik.Portable.Models.Units
 
         public override bool Equals(object obj)
         {
+            if (obj == null)
+            {
+                return false;
+            }
+
             try
             {
                 // Unboxing needs the exact Area type, so a boxed double ends up in the catch and
