@@ -144,6 +144,10 @@ namespace DalleVik.Portable.Models.Units
             {
                 return false;
             }
+            catch (NullReferenceException)
+            {
+                return false;
+            }
         }
 
         public override int GetHashCode()
