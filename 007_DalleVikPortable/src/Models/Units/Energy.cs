@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Models.Units
 
         public static Energy InKiloWatthourPerMile(float quantity)
         {
-            return new Energy((WatthoursPerMile * quantity) / KiloWatthoursPerKilometerMile);
+            return new Energy((quantity / WatthoursPerMile) / KiloWatthoursPerKilometerMile);
         }
 
         public static Energy InKiloWatthourPerKilometer(float quantity)
@@ -61,7 +61,7 @@ namespace DalleVik.Portable.Models.Units
         {
             try
             {
-                return (Energy)obj == this;
+                return obj is Energy && (Energy)obj == this;
             }
             catch (InvalidCastException)
             {
