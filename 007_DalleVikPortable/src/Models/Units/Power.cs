@@ -53,7 +53,7 @@ namespace DalleVik.Portable.Models.Units
             try
             {
                 // Unboxing needs the exact Power type, so any other boxed type compares unequal.
-                return (Power)obj == this;
+                return obj is Power && (Power)obj == this;
             }
             catch (InvalidCastException)
             {
