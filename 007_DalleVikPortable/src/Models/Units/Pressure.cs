@@ -58,7 +58,7 @@ namespace DalleVik.Portable.Models.Units
         {
             try
             {
-                return (Pressure)obj == this;
+                return obj is Pressure other && other == this;
             }
             catch (InvalidCastException)
             {
