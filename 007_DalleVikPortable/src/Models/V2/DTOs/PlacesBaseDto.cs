@@ -57,8 +57,7 @@ namespace DalleVik.Portable.Models.V2.DTOs
 		public DateTime? LastModifiedDate { get; set; }
 
 		/// <summary>
-		/// Address must be non-null, because each of its fields is read without a check. A record
-		/// with no "address" throws NullReferenceException here.
+		/// A record with no "address" leaves Address as CreatePoi set it.
 		/// </summary>
 		public virtual PointOfInterest ToPointOfInterest()
 		{
@@ -70,7 +69,7 @@ namespace DalleVik.Portable.Models.V2.DTOs
 			poi.Phone = this.Phone;
 			// A new Address is built field by field, so the point of interest does not share the
 			// DTO's Address instance.
-			poi.Address = new Address()
+			poi.Address = this.Address == null ? poi.Address : new Address()
 			{
 				State = this.Address.State,
 				City = this.Address.City,
