@@ -43,7 +43,10 @@ namespace DalleVik.Portable
            propertyChanged: (bindable, oldValue, newValue) =>
            {
                ((NotificationListCell)bindable).Status = (NotificationStatus?)newValue;
-               ((NotificationListCell)bindable).SetNotificationFontStyle((NotificationStatus)newValue);
+               if (newValue != null)
+               {
+                   ((NotificationListCell)bindable).SetNotificationFontStyle((NotificationStatus)newValue);
+               }
            }
        );
 
