@@ -117,7 +117,7 @@ namespace DalleVik.Portable
         /// <summary>Downloads and installs package simultaneously.</summary>
         public async Task<Result> DownloadAndInstallPackage(string package, Action<int> onProgressUpdate, bool wifiOnlyDownload)
         {
-            string error;
+            string error = null;
 
             Action<XLabs.Platform.Services.NetworkStatus> networkHandler = (XLabs.Platform.Services.NetworkStatus status) =>
             {
@@ -139,9 +139,19 @@ namespace DalleVik.Portable
                 }
             };
 
-            var result = await DownloadAndInstallPackageHelper(package, onProgressUpdate);
+            network.ReachabilityChanged += networkHandler;
+            Result result;
+            try
+            {
+                result = await DownloadAndInstallPackageHelper(package, onProgressUpdate);
+            }
+            finally
+            {
+                network.ReachabilityChanged -= networkHandler;
+            }
 
-            return result;
+            // A download the handler cancelled reports why.
+            return error != null && !result.Completed ? new Result(false, error) : result;
         }
 
         public async Task<Tuple<MapCatalog, MapCatalog>> DownloadMapCatalog()

@@ -9,11 +9,16 @@ namespace XLabs.Platform.Services
 
     public interface INetwork
     {
+        event Action<NetworkStatus> ReachabilityChanged;
+
         Task<bool> IsReachable(string host, TimeSpan timeout);
     }
 
     public class Network : INetwork
     {
+        // This machine's connection does not change while the app runs, so nothing raises it.
+        public event Action<NetworkStatus> ReachabilityChanged;
+
         public async Task<bool> IsReachable(string host, TimeSpan timeout)
         {
             if (string.IsNullOrEmpty(host))

@@ -15,6 +15,7 @@ namespace DalleVik.Tests.Portable.Map
     {
         class NoConnection : INetwork
         {
+            public event Action<NetworkStatus> ReachabilityChanged { add { } remove { } }
             public Task<bool> IsReachable(string host, TimeSpan timeout) => Task.FromResult(false);
         }
 
