@@ -155,6 +155,7 @@ namespace DalleVik.Portable.PageModels
                         {
                             //If not found, go back to the root page
                             await NavigationService.PopToRootAsync();
+                            navResult = null;
                         }
                     }
 
