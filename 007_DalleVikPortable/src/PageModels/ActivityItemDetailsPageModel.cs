@@ -787,7 +787,17 @@ namespace DalleVik.Portable.PageModels
                             likeTypeForClient = LikeType.Unknown;
                         }
 
-                        await this.communityService.LikeCommunityItem(this.Item, likeTypeForClient);
+                        try
+                        {
+                            await this.communityService.LikeCommunityItem(this.Item, likeTypeForClient);
+                        }
+                        catch (Exception)
+                        {
+                            // The server did not take it, so the flag and count go back.
+                            this.Item.IsLikedByUser = likeTypeForClient != LikeType.Like;
+                            this.Item.Likes += likeTypeForClient == LikeType.Like ? -1 : 1;
+                            throw;
+                        }
 
                         // A favorited item keeps a stored copy. UpdateFeedItem refreshes the feed
                         // item first so the upsert carries the new like count.
@@ -931,7 +941,22 @@ namespace DalleVik.Portable.PageModels
                 StringResources.ConfirmPostDeletionMsg,
                 async () =>
                 {
-                    await this.communityService.DeleteCommunityPost(this.Item.Guid.ToString());
+                    try
+                    {
+                        await this.communityService.DeleteCommunityPost(this.Item.Guid.ToString());
+                    }
+                    catch (NetworkUnreachableException)
+                    {
+                        await this.userDialogs.ShowAlertMessage(StringResources.TryAgainWithBetterConnectivity, StringResources.UnableToDeleteCommunityPost, StringResources.OkButtonText);
+                        return;
+                    }
+                    catch (Exception ex)
+                    {
+                        await this.userDialogs.ShowAlertMessage(StringResources.TryAgainLater, StringResources.UnableToDeleteCommunityPost, StringResources.OkButtonText);
+                        this.Log().Error(ex, "Unable to delete community post");
+                        return;
+                    }
+
                     var result = new PostDeletedResult()
                     {
                         CommunityItemId = this.Item.Guid,
