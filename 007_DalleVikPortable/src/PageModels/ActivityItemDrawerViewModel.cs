@@ -237,6 +237,12 @@ namespace DalleVik.Portable.PageModels
                     }
                     catch (Exception ex)
                     {
+                        ActivityListItem.IsLikedByUser = likeType != LikeType.Like;
+                        if (likeType == LikeType.Like)
+                            ActivityListItem.Likes--;
+                        else
+                            ActivityListItem.Likes++;
+
                         if (!ex.IsNetworkException())
                             this.Log().Warn(ex, "Error liking community item.");
                     }
