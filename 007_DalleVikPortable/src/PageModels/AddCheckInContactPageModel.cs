@@ -884,8 +884,23 @@ namespace DalleVik.Portable.PageModels
                 {
                     { "RiderId", riderId },
                 };
-                // The update result is not inspected; navigation back follows the update call.
-                await checkInContactService.UpdateCheckInContact(contactResult);
+                // Navigation back follows only a successful update.
+                var checkInContactResult = await checkInContactService.UpdateCheckInContact(contactResult);
+                if (!checkInContactResult.Succeeded)
+                {
+                    if (checkInContactResult.IsEmailUsed)
+                    {
+                        EmailError = StringResources.CheckInContactDupeEmail;
+                    }
+
+                    if (checkInContactResult.IsPhoneUsed)
+                    {
+                        PhoneNumberError = StringResources.CheckInContactDupePhone;
+                    }
+
+                    return;
+                }
+
                 await navigationService.PopModal();
                 await navigationService.GoBackTo<CheckInContactsPageModel>(navigationParameters, false);
             }
@@ -1303,7 +1318,7 @@ namespace DalleVik.Portable.PageModels
             // from the stored one marks the contact updated and withdraws consent, so the rider
             // must confirm charges for the new number. It then records the new number as current
             // so this happens once per change.
-            if (IsEditContact && PhoneNumber != CurrentPhoneNumber.FormatPhoneNumberForContactsDisplay())
+            if (!IsAddContact && PhoneNumber != CurrentPhoneNumber.FormatPhoneNumberForContactsDisplay())
             {
                 ContactUpdated = true;
                 IsSMSChargesConfirmed = false;
