@@ -1063,11 +1063,11 @@ namespace DalleVik.Portable.PageModels
             {
                 if (rideTypeService.CurrentRideType == RideType.UTV)
                 {
-                    vehicle.VehicleType = VehicleType.Snow;
+                    vehicle.VehicleType = VehicleType.ORV;
                 }
                 else
                 {
-                    vehicle.VehicleType = VehicleType.ORV;
+                    vehicle.VehicleType = VehicleType.Snow;
                 }
             }
         }
