@@ -244,7 +244,7 @@ namespace DalleVik.Portable.PageModels
                         // is consistent duriing this function execution.
                         var garageMembers = vehiclesInGarage;
                         // look in the garage for the vehicle with a matching VIN. 
-                        var existingVehicle = garageMembers?.FirstOrDefault(v => v.Vin == scannedBLEVehicle.Vin);
+                        var existingVehicle = garageMembers?.FirstOrDefault(v => v.Vin != null && v.Vin == scannedBLEVehicle.Vin);
                         if (existingVehicle != null)
                         {
                             await AssociateNewB1AccessoryWithVehicle(existingVehicle);
