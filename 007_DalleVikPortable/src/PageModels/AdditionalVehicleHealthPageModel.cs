@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -365,31 +366,55 @@ namespace DalleVik.Portable.PageModels
 
             if (gaugeGrouping != null && IsRemoteWakeVisible)
             {
+                var latestGroup = GaugeConfiguration?.GroupByTimestampLatest;
+                var latestName = latestGroup?.Name;
+                var otherGroup = GaugeConfiguration?.GroupByTimestampOther;
+                var otherName = otherGroup?.Name;
+
                 // Set before any await so the header shows the in-progress text and repeated taps
                 // return early.
                 IsRemoteWakeInProgress = true;
 
-                // Reference comparison picks the tapped header; any grouping other than the latest
-                // dims the other group's icon.
-                if (gaugeGrouping == GaugeConfiguration?.GroupByTimestampLatest)
+                try
                 {
-                    GaugeConfiguration.GroupByTimestampLatest.ImageOpacity = 0.5;
-                }
-                else
-                {
-                    GaugeConfiguration.GroupByTimestampOther.ImageOpacity = 0.5;
-                }
+                    // Reference comparison picks the tapped header; any grouping other than the latest
+                    // dims the other group's icon.
+                    if (gaugeGrouping == GaugeConfiguration?.GroupByTimestampLatest)
+                    {
+                        GaugeConfiguration.GroupByTimestampLatest.ImageOpacity = 0.5;
+                    }
+                    else
+                    {
+                        GaugeConfiguration.GroupByTimestampOther.ImageOpacity = 0.5;
+                    }
 
-                // Non-vehicle members send no wake request but still clear the flag and reload.
-                if (SelectedGarageMember is Vehicle selectedVehicle)
-                {
-                    var remoteWakeOperationResult = await remoteWakeService.RequestRemoteWakeAsync(selectedVehicle.Vin, default(CancellationToken));
-                    await activeAlertStateService.ShowRemoteOperationsStatusDialog(remoteWakeOperationResult, null);
+                    // Non-vehicle members send no wake request but still clear the flag and reload.
+                    if (SelectedGarageMember is Vehicle selectedVehicle)
+                    {
+                        var remoteWakeOperationResult = await remoteWakeService.RequestRemoteWakeAsync(selectedVehicle.Vin, default(CancellationToken));
+                        await activeAlertStateService.ShowRemoteOperationsStatusDialog(remoteWakeOperationResult, null);
+                    }
                 }
+                catch (Exception ex)
+                {
+                    this.Log().Warn(ex.ToString());
+                }
+                finally
+                {
+                    if (latestGroup != null)
+                    {
+                        latestGroup.Name = latestName;
+                    }
 
-                // Cleared before the reload, so header taps are accepted again while the reload
-                // runs.
-                IsRemoteWakeInProgress = false;
+                    if (otherGroup != null)
+                    {
+                        otherGroup.Name = otherName;
+                    }
+
+                    // Cleared before the reload, so header taps are accepted again while the reload
+                    // runs.
+                    IsRemoteWakeInProgress = false;
+                }
 
                 await GetLatestAndUpdate();
             }
