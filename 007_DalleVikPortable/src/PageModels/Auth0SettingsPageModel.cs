@@ -94,7 +94,10 @@ namespace DalleVik.Portable.PageModels
                 // The field is set and the change raised before the value is persisted.
                 this.hasAccessTokenExpired = value;
                 this.RaisePropertyChanged();
-                this.persistedHasAccessTokenExpiredSetting.Value = value;
+                if (this.persistedHasAccessTokenExpiredSetting != null)
+                {
+                    this.persistedHasAccessTokenExpiredSetting.Value = value;
+                }
             }
         }
 
