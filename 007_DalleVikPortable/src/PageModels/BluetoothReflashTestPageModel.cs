@@ -383,6 +383,7 @@ namespace DalleVik.Portable.PageModels
                 chunkProgress = (double)chunkCounter / counter;
                 ReflashPercentComplete = chunkProgress;
                 counter++;
+                chunkCounter++;
             }
 
             return true;
@@ -426,6 +427,8 @@ namespace DalleVik.Portable.PageModels
                 {
                     // read a chunk
                     int chunkLength = reader.Read(chunkBuffer, 0, chunkSize);
+                    if (chunkLength == 0)
+                        yield break;
 
                     // short block ? resize!
                     if (chunkLength != chunkSize)
