@@ -68,8 +68,8 @@ namespace DalleVik.Portable.PageModels.Cells
         {
             get
             {
-                // Reads Dealer without a null check.
-                if (!Dealer.HasOperatingHours)
+                // Reads Dealer only when one is set.
+                if (Dealer == null || !Dealer.HasOperatingHours)
                     return false;
                 else
                    return TodaysHours != null && !TodaysHours.Equals(StringResources.TopDrawerClosedText);
@@ -80,7 +80,7 @@ namespace DalleVik.Portable.PageModels.Cells
         {
             get
             {
-                if (!Dealer.HasOperatingHours)
+                if (Dealer == null || !Dealer.HasOperatingHours)
                     return string.Empty;
                 else
                     return IsOpenToday ? StringResources.TopDrawerOpenTodayText : StringResources.TopDrawerClosedTodayText;
