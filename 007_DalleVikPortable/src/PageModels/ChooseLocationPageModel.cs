@@ -348,6 +348,7 @@ namespace DalleVik.Portable.PageModels
 
         private async Task HandleSearchTask(string searchKey)
         {
+            var token = searchCancellationTokenSource.Token;
             try 
             {
                 IEnumerable<SearchResult> results = Enumerable.Empty<SearchResult>();
@@ -369,12 +370,22 @@ namespace DalleVik.Portable.PageModels
                     var vehicleClasses = searchService.GetVehicleClasses();
                     var dealerProductLines = searchService.GetDealerProductLines();
                     results = await searchService.SearchSuggest(searchKey, types, isUserAuthenticated, 0, dealerProductLines, vehicleClasses, false, proximity);
+                    if (token.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
                     SearchResults = results;
                 }
             }
             catch (Exception exception)
             {
                 this.Log().Warn(exception, "Unable to get search results -- SearchV2PageModel.HandleSearch");
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 SearchResults = new ObservableCollection<SearchResult>(new List<SearchResult>());
             }
         }
