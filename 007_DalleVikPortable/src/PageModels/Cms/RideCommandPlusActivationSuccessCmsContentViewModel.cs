@@ -29,7 +29,7 @@ namespace DalleVik.Portable.PageModels.Cms
             var headContent = await base.CreateHeadContentAsync();
             var styleContent = StaticHtmlContentFactory();
             styleContent.Value =
-                "<style>img{{max-width: 100%}} html,body{{background: transparent;margin:0px; padding:0px;}} body{{font-family: Helvetica; background: transparent;}}</style>";
+                "<style>img{max-width: 100%} html,body{background: transparent;margin:0px; padding:0px;} body{font-family: Helvetica; background: transparent;}</style>";
             headContent.Add(styleContent);
 
             return headContent;
