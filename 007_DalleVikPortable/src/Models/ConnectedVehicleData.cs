@@ -670,7 +670,7 @@ namespace DalleVik.Portable.Models
 
                 // Else look through the UserGrants
                 return VehiclePolicy.OwnerGrant.UserGrants?
-                    .FirstOrDefault(userGrant => userGrant.RiderId.Equals(riderId, StringComparison.OrdinalIgnoreCase));
+                    .FirstOrDefault(userGrant => userGrant.RiderId?.Equals(riderId, StringComparison.OrdinalIgnoreCase) == true);
             }
             /// <summary>
             /// CallerMemberName fills in the calling property's name when no name is passed.
