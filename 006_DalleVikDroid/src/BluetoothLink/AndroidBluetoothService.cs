@@ -24,11 +24,13 @@ namespace DalleVik.Droid.BluetoothLink
         }
 
         /// <summary>
-        /// Returns paired devices only; the discovery receiver is registered again on every call
-        /// and its results are not used here.
+        /// Returns paired devices only; the discovery receiver of the previous call is unregistered
+        /// before a new one is registered, and its results are not used here.
         /// </summary>
         public override BTDevice[] GetDevices()
         {
+            if (receiver != null)
+                mainContext.UnregisterReceiver(receiver);
             receiver = new Receiver();
 
             var filter = new IntentFilter(BluetoothDevice.ActionFound);
