@@ -51,12 +51,17 @@ public class BuddyTrackJobTests
     static Task<BuddyTrackRiderDto> Put(UserRepository rider, double latitude, int radius = 0) => new BuddyTrackRiderServiceClient(rider, null, null).Put(new BuddyTrackRiderDto
         { Location = new GeoCoordinate(latitude, -93.0), LocationTimestamp = DateTime.UtcNow, Speed = 0, Heading = 90 }, radius);
 
-    /// <summary>With group tracking on, the rider's position goes up and the other rider who put theirs comes back and is put on the map.</summary>
-    [Fact]
-    public Task WithGroupTrackingOnTheOtherRiderIsPutOnTheMap() => WithBackend(async signIn =>
+    /// <summary>With group tracking on, the rider's position goes up and the other rider who put theirs comes back and is put on the map,
+    /// also one whose position went up without a time (LocationTimestamp null), who comes back without one.</summary>
+    [Theory]
+    [InlineData(60.003, true)]
+    [InlineData(61.003, false)]
+    public Task WithGroupTrackingOnTheOtherRiderIsPutOnTheMap(double other, bool timed) => WithBackend(async signIn =>
     {
         MainLoop();
-        await Put(await signIn("Ann"), 60.003);
+        var ann = await signIn("Ann");
+        await (timed ? Put(ann, other)
+            : new BuddyTrackRiderServiceClient(ann, null, null).Put(new BuddyTrackRiderDto { Location = new GeoCoordinate(other, -93.0) }));
         var map = Fake<IMapOperations>();
         var pins = new BuddyTrackAnnotationManager { MapOperations = map };
         var bob = await signIn("Bob");
@@ -66,9 +71,9 @@ public class BuddyTrackJobTests
         try
         {
             tracking.Publish(new LocationUpdateMessage(LocationSensor.PhoneGPS, DateTime.UtcNow, Distance.InMeters(5))
-                { Position = new Position(60.0, -93.0), Speed = Speed.InKilometersPerHour(0), Heading = Angle.InDegrees(0) });
+                { Position = new Position(other - 0.003, -93.0), Speed = Speed.InKilometersPerHour(0), Heading = Angle.InDegrees(0) });
             bool Shown() => ((Stand)(object)map).Calls.ToArray().Where(c => c.Name == "AddAnnotations")
-                .SelectMany(c => (IEnumerable<Annotation>)c.Args[0]).Any(a => Math.Round(a.GeoCoordinate.Latitude, 4) == 60.003);
+                .SelectMany(c => (IEnumerable<Annotation>)c.Args[0]).Any(a => Math.Round(a.GeoCoordinate.Latitude, 4) == other);
             for (int i = 0; i < 100 && !Shown(); i++)
                 await Task.Delay(50);
             Assert.True(Shown());

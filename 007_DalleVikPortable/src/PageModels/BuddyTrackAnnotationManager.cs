@@ -33,8 +33,9 @@ namespace DalleVik.Portable.PageModels
 
         protected override void DecorateAnnotation(BuddyTrackAnnotation annotation, BuddyTrackRiderDto entity, bool isSelected)
         {
-            // A likely disconnected rider is drawn grey whatever colour it has.
-            if (entity.LikelyDisconnected)
+            // A likely disconnected rider, or one with no fix time, is drawn grey whatever colour
+            // it has.
+            if (!entity.LocationTimestamp.HasValue || entity.LikelyDisconnected)
             {
                 annotation.PinImageName = "UserLocationGray";
             }
