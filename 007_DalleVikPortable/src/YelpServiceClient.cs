@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
@@ -41,7 +42,7 @@ namespace DalleVik.Portable
 			var queryParams = new Dictionary<string, string>();
 
 			// South west corner first, then north east corner
-			queryParams.Add("bounds", string.Format("{0},{1}|{2},{3}", southWest.Latitude, southWest.Longitude,
+			queryParams.Add("bounds", string.Format(CultureInfo.InvariantCulture, "{0},{1}|{2},{3}", southWest.Latitude, southWest.Longitude,
 				northEast.Latitude, northEast.Longitude));
 
 			// Get as many as the API will give us
