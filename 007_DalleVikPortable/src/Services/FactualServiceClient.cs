@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Splat;
 using DalleVik.Portable.Models;
@@ -261,7 +262,7 @@ namespace DalleVik.Portable.Services
 
             var url = AppConfig.FactualApiBaseUrl + "t/places" +
                       "?q=" + 
-                      "&geo={\"$rect\":[" + south + ","+ west + "," + north + "," + east + "]}" + 
+                      "&geo={\"$rect\":[" + string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", south, west, north, east) + "]}" + 
                       filter + 
                       "&include_count=false&limit=50";
 
