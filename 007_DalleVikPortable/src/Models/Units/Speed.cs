@@ -68,7 +68,7 @@ namespace DalleVik.Portable.Models.Units
         {
             try
             {
-                return (Speed)obj == this;
+                return obj is Speed && (Speed)obj == this;
             }
             catch (InvalidCastException)
             {
