@@ -48,7 +48,7 @@ namespace DalleVik.Portable.Models.Units
 {
             try
             {
-                return (Temperature)obj == this;
+                return obj is Temperature && (Temperature)obj == this;
             }
             catch (InvalidCastException)
             {
