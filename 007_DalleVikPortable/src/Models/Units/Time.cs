@@ -73,7 +73,7 @@ namespace DalleVik.Portable.Models.Units
         {
             try
             {
-                return (Time)obj == this;
+                return obj is Time && (Time)obj == this;
             }
             catch (InvalidCastException)
             {
