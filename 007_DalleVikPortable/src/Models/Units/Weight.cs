@@ -62,7 +62,7 @@ namespace DalleVik.Portable.Models.Units
         {
             try
             {
-                return (Weight)obj == this;
+                return obj is Weight && (Weight)obj == this;
             }
             catch (InvalidCastException)
             {
