@@ -319,6 +319,7 @@ namespace DalleVik.Portable.PageModels
 
         private async Task HandleSearchTask(string searchKey)
         {
+            var token = searchCancellationTokenSource.Token;
             try
             {
                 var searchResults = Enumerable.Empty<SearchResult>();
@@ -348,12 +349,22 @@ namespace DalleVik.Portable.PageModels
                     List<string> dealerProductLineTypeIds = searchService.GetDealerProductLines();
 
                     searchResults = await searchService.SearchSuggest(searchKey, filterTypes, isUserAuthenticated, 0, dealerProductLineTypeIds, vehicleClassTypeIds, false, proximity);
+                    if (token.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
                     SearchResults = searchResults;
                 }
             }
             catch (Exception ex)
             {
                 this.Log().Warn(ex, "Unable to get search results -- SearchV2PageModel.HandleSearch");
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 SearchResults = new ObservableCollection<SearchResult>(new List<SearchResult>());
             }
         }
