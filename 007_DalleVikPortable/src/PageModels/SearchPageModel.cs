@@ -188,7 +188,7 @@ namespace DalleVik.Portable.PageModels
         private async Task HandleSearch(string query)
         {
             // Cancelling the previous source completes the earlier caller's wait early. The
-            // earlier HandleSearchTask itself is not stopped by this.
+            // earlier HandleSearchTask runs on but drops its results.
             searchCancellationTokenSource.Cancel();
             searchCancellationTokenSource.Dispose();
             searchCancellationTokenSource = new CancellationTokenSource();
@@ -206,6 +206,7 @@ namespace DalleVik.Portable.PageModels
 
         private async Task HandleSearchTask(string query)
         {
+            var token = searchCancellationTokenSource.Token;
             try
             {
                 var searchResults = Enumerable.Empty<SearchResult>();
@@ -234,11 +235,21 @@ namespace DalleVik.Portable.PageModels
                     }
                 }
 
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 SearchResults = searchResults;
             }
             catch (Exception ex)
             {
                 this.Log().Warn(ex, "Unable to get search results -- SearchPageModel.HandleSearch");
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+
                 // A new empty collection always differs by reference, so the view is refreshed
                 // even when the previous results were already empty.
                 SearchResults = new ObservableCollection<SearchResult>(new List<SearchResult>());
