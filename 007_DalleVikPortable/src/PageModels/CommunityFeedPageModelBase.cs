@@ -309,7 +309,18 @@ namespace DalleVik.Portable.PageModels
             try
             {
                 await communityService.LikeCommunityItem(activityListItem, typeOfLike);
+            }
+            catch (Exception e)
+            {
+                // The server did not take it, so the flag and count go back.
+                activityListItem.IsLikedByUser = typeOfLike != LikeType.Like;
+                activityListItem.Likes += typeOfLike == LikeType.Like ? -1 : 1;
+                this.Log().Warn("Failed to like feed item: " + e.Message);
+                return;
+            }
 
+            try
+            {
                 // Only a favourited item has a stored copy to refresh.
                 if (activityListItem.IsFavoritedByUser)
                 {
