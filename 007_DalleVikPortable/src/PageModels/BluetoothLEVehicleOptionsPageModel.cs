@@ -141,7 +141,8 @@ namespace DalleVik.Portable.PageModels
                 RaisePropertyChanged(nameof(VehicleAddedViaBleIsRZR200Command));
                 RaisePropertyChanged(nameof(SpoofedVIN));
                 // Persists on every real change, including changes made by the default logic.
-                persistedSpoofedVINSetting.Value = value;
+                if (persistedSpoofedVINSetting != null)
+                    persistedSpoofedVINSetting.Value = value;
             }
         }
 
@@ -157,30 +158,35 @@ namespace DalleVik.Portable.PageModels
                 RaisePropertyChanged(nameof(VehicleAddedViaBleIsRanger150Command));
                 RaisePropertyChanged(nameof(VehicleAddedViaBleIsRZR200Command));
                 RaisePropertyChanged(nameof(SpoofedModelYear));
-                persistedSpoofedModelYearSetting.Value = value;
+                if (persistedSpoofedModelYearSetting != null)
+                    persistedSpoofedModelYearSetting.Value = value;
             }
         }
 
         public CommandEx SpoofValuesCommand => new CommandEx(() =>
         {
-            persistedSpoofB1GaugeValuesSetting.Value = SpoofB1GaugeValues;
+            if (persistedSpoofB1GaugeValuesSetting != null)
+                persistedSpoofB1GaugeValuesSetting.Value = SpoofB1GaugeValues;
         });
 
         public CommandEx VehicleAddedViaBleIsRanger150Command => new CommandEx(() =>
         {
-            persistedRanger150BleSetting.Value = IsVehicleAddedViaBleRanger150;
+            if (persistedRanger150BleSetting != null)
+                persistedRanger150BleSetting.Value = IsVehicleAddedViaBleRanger150;
             SetDefaultVINsAndModelYear();
         });
         
         public CommandEx VehicleAddedViaBleIsRZR200Command => new CommandEx(() =>
         {
-            persistedRZR200BleSetting.Value = IsVehicleAddedViaBleRZR200;
+            if (persistedRZR200BleSetting != null)
+                persistedRZR200BleSetting.Value = IsVehicleAddedViaBleRZR200;
             SetDefaultVINsAndModelYear();
         });
         
         public CommandEx VehicleIsHelmetAwareCommand => new CommandEx(() =>
         {
-            persistedIsVehicleHelmetAwareSetting.Value = IsVehicleHelmetAware;
+            if (persistedIsVehicleHelmetAwareSetting != null)
+                persistedIsVehicleHelmetAwareSetting.Value = IsVehicleHelmetAware;
         });
         
         /// <summary>
