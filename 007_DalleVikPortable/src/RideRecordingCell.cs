@@ -210,12 +210,13 @@ namespace DalleVik.Portable
 
         protected override void OnBindingContextChanged()
         {
-            // The cast uses ModelBase, not T. Any other context returns here, before the steps
-            // below and before the base call.
+            // The cast uses ModelBase, not T. Any other context returns here, after the base call
+            // and before the steps below.
             var selectedItem = BindingContext as SelectableListItem<ModelBase>;
             var rideRecording = selectedItem?.TModelBase as RideRecording;
             if (selectedItem == null || rideRecording == null)
             {
+                base.OnBindingContextChanged();
                 return;
             }
 
