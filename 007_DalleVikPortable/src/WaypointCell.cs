@@ -146,6 +146,7 @@ namespace DalleVik.Portable
             // Items that are not waypoints return here, leaving the previous parameters in place.
             if (!(sli?.TModelBase is Waypoint wp))
             {
+                base.OnBindingContextChanged();
                 return;
             }
 
