@@ -179,6 +179,7 @@ namespace DalleVik.Portable.Controls
             if (!(BindingContext is SelectableListItem<ModelBase> item)
                 || !(item.TModelBase is Collection))
             {
+                base.OnBindingContextChanged();
                 return;
             }
 
