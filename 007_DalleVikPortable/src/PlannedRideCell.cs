@@ -211,6 +211,7 @@ namespace DalleVik.Portable
             var item = BindingContext as SelectableListItem<ModelBase>;
             if (!(item?.TModelBase is T model))
             {
+                base.OnBindingContextChanged();
                 return;
             }
 
