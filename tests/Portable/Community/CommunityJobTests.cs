@@ -191,9 +191,7 @@ public class CommunityJobTests
         var row = (Xamarin.Forms.ViewCell)new DalleVik.Portable.Converters.ModelToCellDataTemplateSelector().SelectTemplate(favorite, null).CreateContent();
         row.BindingContext = favorite;
 
-        static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
-            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
-        Assert.Contains("Home field", All(row.View).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
+        Assert.Contains("Home field", DalleVik.Tests.Portable.Vehicle.GarageTests.All(row.View).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
     }
 
     static CommunityService Community(IAuthStateService auth) =>

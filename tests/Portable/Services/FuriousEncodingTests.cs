@@ -65,9 +65,7 @@ namespace DalleVik.Tests.Portable.Services
             Assert.Equal(request.Length - 6, BitConverter.ToInt32(request, 2));
             Assert.Equal(ListManagerType.BuddyList, Serializer.Deserialize<FuriousData.GetListInfoMessage>(new MemoryStream(request, 6, request.Length - 6)).ListType);
 
-            var body = new MemoryStream();
-            Serializer.Serialize(body, new FuriousData.GetListInfoMessageReceipt { ListType = ListManagerType.WayPoints, MaxRows = 50 });
-            var reply = new byte[] { (byte)MessageTypes.GetListInfoMessageReceipt, 0 }.Concat(BitConverter.GetBytes((int)body.Length)).Concat(body.ToArray()).ToArray();
+            var reply = Frame(MessageTypes.GetListInfoMessageReceipt, new FuriousData.GetListInfoMessageReceipt { ListType = ListManagerType.WayPoints, MaxRows = 50 });
             var decoder = new FuriousDecoder();
             var data = new FuriousData();
 
@@ -85,12 +83,6 @@ namespace DalleVik.Tests.Portable.Services
         [Fact]
         public void Two_replies_that_arrive_in_one_read_are_both_decoded()
         {
-            static byte[] Frame<T>(MessageTypes type, T receipt)
-            {
-                var body = new MemoryStream();
-                Serializer.Serialize(body, receipt);
-                return new byte[] { (byte)type, 0 }.Concat(BitConverter.GetBytes((int)body.Length)).Concat(body.ToArray()).ToArray();
-            }
             var listInfo = Frame(MessageTypes.GetListInfoMessageReceipt, new FuriousData.GetListInfoMessageReceipt { ListType = ListManagerType.WayPoints, MaxRows = 50 });
             var listData = Frame(MessageTypes.GetListDataMessageReceipt, new FuriousData.GetListDataMessageReceipt { RowCount = 0, ListVersion = 3, ListData = new byte[0] });
             var decoder = new FuriousDecoder();
@@ -101,6 +93,14 @@ namespace DalleVik.Tests.Portable.Services
             Assert.Equal(new[] { MessageTypes.GetListInfoMessageReceipt, MessageTypes.GetListDataMessageReceipt }, packets.Select(p => p.Type));
             Assert.Equal(3, Assert.IsType<FuriousData.GetListDataMessageReceipt>(packets[1].Argument).ListVersion);
             Assert.Empty(decoder.ProcessData(new byte[0], ref data));
+        }
+
+        /// <summary>A reply as the display sends it: its type, then the body's length, then the body.</summary>
+        static byte[] Frame<T>(MessageTypes type, T receipt)
+        {
+            var body = new MemoryStream();
+            Serializer.Serialize(body, receipt);
+            return new byte[] { (byte)type, 0 }.Concat(BitConverter.GetBytes((int)body.Length)).Concat(body.ToArray()).ToArray();
         }
     }
 }

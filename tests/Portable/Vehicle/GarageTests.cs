@@ -141,13 +141,15 @@ namespace DalleVik.Tests.Portable.Vehicle
         {
             Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
             var row = new DalleVik.Portable.Controls.SliderRow("Restart lock delay", "min") { MaxValue = 30 };
-            static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
-                new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
 
             All(row).OfType<Xamarin.Forms.Slider>().Single().Value = 7.8;
 
             Assert.Contains("7 min", All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
             Assert.Equal(7, row.SliderValue);
         }
+
+        /// <summary>A view and every element under it.</summary>
+        internal static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
+            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
     }
 }
