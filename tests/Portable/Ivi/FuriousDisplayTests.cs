@@ -18,10 +18,7 @@ namespace DalleVik.Tests.Portable.Ivi
         public async Task PushingWaypointsReplacesTheDisplaysWaypointList()
         {
             var display = new Display();
-            var handler = new FuriousDataHandler(display);
-            await handler.SeekForDeviceAndConnect();
-            for (var i = 0; i < 100 && !handler.IsReady; i++)
-                await Task.Delay(50);
+            var handler = await Connected(display);
 
             var camp = new Waypoint { Name = "Camp", GeoCoordinate = new GeoCoordinate(45.5, -93.25) };
             Assert.True(await handler.PushWaypoints(new List<Waypoint> { camp }));
@@ -36,10 +33,7 @@ namespace DalleVik.Tests.Portable.Ivi
         public async Task AfterTheDisplayReconnectsItsDeviceInfoAndListsAreReadAgain()
         {
             var display = new Display();
-            var handler = new FuriousDataHandler(display);
-            await handler.SeekForDeviceAndConnect();
-            for (var i = 0; i < 100 && !handler.IsReady; i++)
-                await Task.Delay(50);
+            var handler = await Connected(display);
             Assert.True(handler.IsReady);
 
             handler.StatusChangedHandler(ConnectionState.Disconnected, ConnectionState.Connected);
@@ -48,6 +42,16 @@ namespace DalleVik.Tests.Portable.Ivi
                 await Task.Delay(50);
 
             Assert.Equal((2, 4), (display.DeviceInfoReads, display.ListReads));
+        }
+
+        /// <summary>A data handler connected to the display, once it has read what it reads at connect (or after 5 s).</summary>
+        static async Task<FuriousDataHandler> Connected(Display display)
+        {
+            var handler = new FuriousDataHandler(display);
+            await handler.SeekForDeviceAndConnect();
+            for (var i = 0; i < 100 && !handler.IsReady; i++)
+                await Task.Delay(50);
+            return handler;
         }
 
         class Display : DalleVik.Portable.BluetoothLink.BluetoothService, IBluetoothStream
