@@ -187,10 +187,10 @@ namespace DalleVik.Portable.PageModels
             // Saving requires the provider page to have been opened at least once.
             if (!await Validate ()) return;
             App.Localytics.TagEvent(AnalyticsEventTags.MaintentanceReminders.MaintSchedulesIntervalCompleted);
-            await UpdateAndSave();
+            try { await UpdateAndSave(); } catch (Exception) { return; }
             // Runs after UpdateAndSave so the record's Guid, odometer and engine time are the
-            // saved values. UpdateAndSave logs and swallows its own exceptions, so this call still
-            // runs when the upsert throws. The int casts truncate, e.g. 12345.9 m gives 12345 and
+            // saved values. UpdateAndSave logs and rethrows its own exceptions, so this call does
+            // not run when the upsert throws. The int casts truncate, e.g. 12345.9 m gives 12345 and
             // 3.75 h gives 3.
             await maintService.MarkIntervalAsCompletedAsync(vehicle.Guid, NextService.IntervalKey, MaintRecord.Guid, (int)MaintRecord.Odometer.Meters, (int)MaintRecord.EngineTime.Hours);
 
@@ -246,6 +246,7 @@ namespace DalleVik.Portable.PageModels
                 await garageService.UpsertMaintenanceRecord(MaintRecord);
             } catch (Exception e) {
                 this.Log().Warn(e, "Failed to update and save maintenance record.");
+                throw;
             }
         }
 
