@@ -319,6 +319,10 @@ namespace DalleVik.Portable.PageModels
                     if(Event != null && EndTime != null)
                         Event.EndDate = EndDate.Value.ToUniversalTime().Add(EndTime.Value);
                 }
+                else if (Event != null)
+                {
+                    Event.EndDate = null;
+                }
 
                 RaisePropertyChanged(() => EndDate);
             }
@@ -338,7 +342,7 @@ namespace DalleVik.Portable.PageModels
                 // endTime is stored before EndDate is defaulted, so the EndDate setter sees an end
                 // time and does not replace it with start time plus one hour. Through that setter
                 // Event.EndDate is written too.
-                if (EndDate == null && StartDate != null)
+                if (EndTime != null && EndDate == null && StartDate != null)
                     EndDate = StartDate;
 
                 if (EndTime != null && Event != null && EndDate != null)
