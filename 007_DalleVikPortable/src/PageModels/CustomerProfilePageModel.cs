@@ -398,9 +398,9 @@ namespace DalleVik.Portable.PageModels
             }
             catch (Exception ex)
             {
-                // A failed load leaves no profile and shows no alert. Commands then take their
-                // null-profile paths, and Done simply goes back.
-                CustomerProfile = null;
+                // A failed load keeps any profile already loaded and shows the load alert. With no
+                // profile, commands take their null-profile paths, and Done simply goes back.
+                ShowLoadError();
                 this.Log().Warn(ex, "Could not get Customer profile -- CustomerProfilePageModel.InitProfileWithLocalProfile");
             }
         }
