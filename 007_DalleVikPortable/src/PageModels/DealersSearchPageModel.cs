@@ -127,13 +127,14 @@ namespace DalleVik.Portable.PageModels
 
         public CommandEx SearchCommand => new CommandEx(() =>
         {
-            // SearchText and each dealer Name must be non-null, because ToLower on null throws.
+            // Each dealer Name must be non-null, because ToLower on null throws. A null SearchText
+            // is treated as empty.
             // Matching ignores case by lower-casing both sides with the current culture.
-            var nameResults = dealerService.AllDealers.Where(d => d.Name.ToLower().Contains(SearchText.ToLower()));
+            var nameResults = dealerService.AllDealers.Where(d => d.Name.ToLower().Contains((SearchText ?? string.Empty).ToLower()));
 
             // Prefix matches are a subset of nameResults, so every dealer in this set also appears
             // in the full set.
-            var startsWithResults = nameResults.Where(d => d.Name.ToLower().StartsWith(SearchText.ToLower()));
+            var startsWithResults = nameResults.Where(d => d.Name.ToLower().StartsWith((SearchText ?? string.Empty).ToLower()));
 
             if (HasLocationEnabled)
             {
