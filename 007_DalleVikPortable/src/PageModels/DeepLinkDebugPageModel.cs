@@ -72,7 +72,7 @@ namespace DalleVik.Portable.PageModels
                 // rows.
                 list.Insert(0, new KeyValPair("KEYS", "VALUES")); //Header rows
 
-                keyValueCollection = new ObservableCollection<KeyValPair>(list);
+                KeyValueList = new ObservableCollection<KeyValPair>(list);
 
             }
         }
