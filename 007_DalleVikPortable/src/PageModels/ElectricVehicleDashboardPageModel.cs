@@ -421,21 +421,21 @@ namespace DalleVik.Portable.PageModels
 
 					// Range calculation
 					var efficiency = GetVehicleEfficiencyStats(this.ConnectedVehicle);
-					if (efficiency != null && linkArgs.LinkData.GemBatteryCapacity.HasValue)
+					if (efficiency != null && linkArgs.LinkData.GemBatteryCapacity.HasValue && this.EfficiencyRaw != 0f)
 					{
 						var eCap = linkArgs.LinkData.GemBatteryCapacity.Value;
 						// Range is capacity divided by efficiency. With a capacity of 10000 and
 						// MinEfficiency of 85, the best-case range is about 117.6.
-						var absMinRan = eCap / efficiency.MinEfficiency;
-						var absMaxRan = eCap / efficiency.MaxEfficiency;
-						// If EfficiencyRaw is 0, which is also what a missing reading gives, this
-						// float division yields Infinity rather than throwing.
+						var absMinRan = eCap / efficiency.MaxEfficiency;
+						var absMaxRan = eCap / efficiency.MinEfficiency;
+						// EfficiencyRaw is never 0 here, since a missing reading gives 0 and that
+						// case takes the else branch below.
 						var curRan = eCap / this.EfficiencyRaw;
 
 						this.RangeRaw = Distance.InKilometers(curRan);
 						// The displayed band is narrowed toward the current estimate: 40% of the
-						// way to the best case and 50% of the way to the worst case. With curRan
-						// 100 and absMinRan 120, RangeMin is 108.
+						// way to the worst case and 50% of the way to the best case. With curRan
+						// 100 and absMinRan 80, RangeMin is 92.
 						this.RangeMinRaw = Distance.InKilometers(curRan + 0.4f * (absMinRan - curRan));
 						this.RangeMaxRaw = Distance.InKilometers(curRan + 0.5f * (absMaxRan - curRan));
 
@@ -449,7 +449,7 @@ namespace DalleVik.Portable.PageModels
 					}
 
 					// Because MinEfficiency is smaller than MaxEfficiency, RangeMin is normally
-					// the larger bound here and the spread is negative.
+					// the smaller bound here and the spread is positive.
 					var rangeSpread = (float)((double)this.RangeMaxRaw - (double)this.RangeMinRaw);
 					// A spread below 0.001, including a negative one, gives 0.5. Otherwise the
 					// position of the current range within the band is clamped to the range 0 to
