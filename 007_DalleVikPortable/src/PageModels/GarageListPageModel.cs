@@ -509,7 +509,11 @@ namespace DalleVik.Portable.PageModels
 
         void UpdateVehicleCollectionProperties()
         {
+            this.RaisePropertyChanged("SkuVehicles");
+            this.RaisePropertyChanged("HasSkuVehicles");
             this.RaisePropertyChanged("OffBrandVehicles");
+            this.RaisePropertyChanged("OffBrandVehiclesCount");
+            this.RaisePropertyChanged("OffBrandVehicleText");
         }
 
         void UpdateSelectedGarageMemberProperties()
