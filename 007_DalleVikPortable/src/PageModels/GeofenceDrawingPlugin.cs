@@ -178,7 +178,7 @@ namespace DalleVik.Portable.PageModels
             }
            
             var features = new List<MapFeature>();
-            var coordinates = geofence.Points.Cast<ILatLon>().ToList();
+            var coordinates = geofence?.Points?.Cast<ILatLon>().ToList();
             if (coordinates == null || coordinates.Count == 0)
             {
                 return Task.FromResult(features.AsEnumerable());
