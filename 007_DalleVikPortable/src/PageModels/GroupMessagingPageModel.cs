@@ -336,6 +336,7 @@ namespace DalleVik.Portable.PageModels
             this.workPoller = workPoller;
 
             BackCommand = new CommandEx(PopModal);
+            SendMessageCommand = new CommandEx(() => SendMessage(ActiveMessage));
             HelpAlertCommand = new CommandEx(OnHelpAlertTapped);
             MessageTappedCommand = new CommandEx<GroupMessage>(OnMessageTapped);
             LoadMoreMessagesCommand = new CommandEx(LoadMoreMessages);
