@@ -93,7 +93,7 @@ namespace DalleVik.Portable.PageModels.GroupRide
         {
             // The previous item loses IsSelected before the new one gains it, so through this
             // method only one item carries the flag at a time.
-            if (SelectedItem == null || !selectItem.Equals(SelectedItem))
+            if (SelectedItem == null || !Equals(selectItem, SelectedItem))
             {
                 if (SelectedItem != null)
                     SelectedItem.IsSelected = false;
