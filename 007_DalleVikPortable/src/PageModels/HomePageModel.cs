@@ -583,10 +583,10 @@ namespace DalleVik.Portable.PageModels
 
                     var timeElapsedConverter = new TimeElapsedConverter(StringResources.UpdatedText, "");
 
-                    // Requires ConnectedVehicleData, Telemetry and IgnitionStatus to be present;
-                    // if any is null this line throws. Both branches display the newest reading's
+                    // If ConnectedVehicleData, Telemetry or IgnitionStatus is missing, the
+                    // ignition counts as not on. Both branches display the newest reading's
                     // time.
-                    if (vehicle.ConnectedVehicleData.Telemetry.IgnitionStatus.Value != HomePageModel.On
+                    if (vehicle.ConnectedVehicleData?.Telemetry?.IgnitionStatus?.Value != HomePageModel.On
                         && (newestGaugeValue?.Timestamp == oldestGaugeValue?.Timestamp || oldestGaugeValue is null))
                     {
                         return (string)timeElapsedConverter.Convert(newestGaugeValue?.Timestamp, typeof(string), null, null);
@@ -1317,6 +1317,16 @@ namespace DalleVik.Portable.PageModels
                             if (this._lastCurrentGarageMember is Vehicle previousVehicle && previousVehicle.ConnectedVehicleData is ConnectedVehicleData previousCvd)
                             {
                                 previousCvd.PropertyChanged -= this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
+                                if (this.prevIgnitionSecurityStatus != null)
+                                {
+                                    this.prevIgnitionSecurityStatus.PropertyChanged -= this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
+                                }
+
+                                // A replacement with an unchanged status is hooked but not recorded.
+                                if (previousCvd.IgnitionSecurityStatus != null)
+                                {
+                                    previousCvd.IgnitionSecurityStatus.PropertyChanged -= this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
+                                }
                             }
                         }
 
@@ -1396,6 +1406,12 @@ namespace DalleVik.Portable.PageModels
                     {
                         // Status objects can be replaced. Hooking the new instance lets its Status
                         // changes reach this handler too.
+                        if (this.prevIgnitionSecurityStatus != null)
+                        {
+                            this.prevIgnitionSecurityStatus.PropertyChanged -= this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
+                        }
+
+                        incomingSecurityStatus.PropertyChanged -= this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
                         incomingSecurityStatus.PropertyChanged += this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
                     }
 
