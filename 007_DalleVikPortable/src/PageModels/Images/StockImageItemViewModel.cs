@@ -80,14 +80,14 @@ namespace DalleVik.Portable.PageModels.Images
         /// </summary>
         public override bool Equals(StockImage item)
             => Title == item.Title &&
-               Description == item.Title &&
+               Description == item.Description &&
                ImageStyle == item.ImageStyle &&
                Url == item.Url &&
                Scenery == item.Scenery;
 
         public bool Equals(IStockImageItemViewModel other)
             => Title == other.Title &&
-               Description == other.Title &&
+               Description == other.Description &&
                ImageStyle == other.ImageStyle &&
                Url == other.Url &&
                Scenery == other.Scenery;
@@ -99,7 +99,7 @@ namespace DalleVik.Portable.PageModels.Images
         public override void SetItem(StockImage item)
         {
             Title = item.Title;
-            Description = item.Title;
+            Description = item.Description;
             ImageStyle = item.ImageStyle;
             Url = item.Url;
             Scenery = item.Scenery;
