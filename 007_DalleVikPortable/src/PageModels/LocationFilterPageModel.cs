@@ -44,7 +44,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // The radius is stored as whole metres, so the slider always works in metres and
                 // only the labels convert to miles or kilometres.
-                SliderValue = filter.RadiusInMeters ?? filter.RadiusInMeters.Value;
+                SliderValue = filter.RadiusInMeters ?? SliderMinDistance;
                 IsCurrentLocationSelected = filter.UseCurrentLocation;
 
                 // A stored place and its name are restored only when the filter was not using the
