@@ -123,7 +123,7 @@ namespace DalleVik.Portable.PageModels
                     // A change to None leaves the current tabs in place.
                     if (msg.NewAuthenticationState != AuthenticationState.None)
                     {
-                        await this.PopulateAllTabs();
+                        await this.OnNavigatedTo(null);
                     }
                 });
 
