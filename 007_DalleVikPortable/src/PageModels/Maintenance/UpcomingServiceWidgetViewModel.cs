@@ -230,6 +230,8 @@ namespace DalleVik.Portable.PageModels.Maintenance
         /// </summary>
         private bool IsVehicleOwner()
         {
+            if (InternalItem.User?.RiderId is null)
+                return false;
             var riderId = new ObjectId(InternalItem.User?.RiderId);
             var isOwner = InternalItem.Policy?.IsVehicleOwner(riderId) ?? false;
             var iscanviewtelemetry = InternalItem.Policy?.HasPermission(riderId, "view_telemetry") ?? false;
@@ -251,7 +253,7 @@ namespace DalleVik.Portable.PageModels.Maintenance
                  SelectedService.IsUnknown ||
                   (SelectedService.IsFuture &&
                   (Odometer.Kilometers > SelectedService.ScheduledKilometers ||
-                   SelectedService.ScheduledKilometers > CurrentService.ScheduledKilometers)))
+                   (CurrentService != null && SelectedService.ScheduledKilometers > CurrentService.ScheduledKilometers))))
                 return false;
             return true;
         }
