@@ -55,7 +55,8 @@ namespace DalleVik.Portable.PageModels
 
             private void OnShowOnMapSwitchChanged(object sender, bool value)
             {
-                persistedSwitchState.Value = value;
+                if (persistedSwitchState != null)
+                    persistedSwitchState.Value = value;
             }
         }
     }
