@@ -565,7 +565,10 @@ namespace DalleVik.Portable.PageModels
                 }
 
                 SelectedVehicle.PropertyChanged += SelectedVehicle_PropertyChanged;
-                SelectedVehicle.ConnectedVehicleData.PropertyChanged += ConnectedVehicleData_PropertyChanged;
+                if (SelectedVehicle.ConnectedVehicleData != null)
+                {
+                    SelectedVehicle.ConnectedVehicleData.PropertyChanged += ConnectedVehicleData_PropertyChanged;
+                }
             }
 
             // This is evaluated after the refresh above, so the permission check reads the freshly
