@@ -157,7 +157,7 @@ namespace DalleVik.Portable.PageModels
 
         protected override Task<IEnumerable<MapFeature>> EntityToFeatures(Parcel entity)
         {
-            return this.EntityToFeatures(entity);
+            return Task.FromResult<IEnumerable<MapFeature>>(new List<MapFeature>());
         }
 
         /// <summary>
