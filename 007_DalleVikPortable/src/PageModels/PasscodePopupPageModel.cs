@@ -232,7 +232,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // Counts as locked when the status is On or a lock is still pending, e.g. status
                 // Off with pending-on true is still locked.
-                this.IsIgnitionLocked = (vehicle.ConnectedVehicleData?.IgnitionSecurityStatus.Status == IgnitionSecurityStatus.On) || isIgnitionSecurityPendingOn;
+                this.IsIgnitionLocked = (vehicle.ConnectedVehicleData?.IgnitionSecurityStatus?.Status == IgnitionSecurityStatus.On) || isIgnitionSecurityPendingOn;
             }
 
             await base.OnNavigatingTo(parameter);
