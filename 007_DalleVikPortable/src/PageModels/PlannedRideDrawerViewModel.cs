@@ -267,10 +267,9 @@ namespace DalleVik.Portable.PageModels
             // The route stops are rebuilt on each tap, so they reflect the current waypoints.
             GetRouteStops();
             var stop = selectedPoint as Tuple<int, string, Xamarin.Forms.Color>;
-            // A stop matches only when both its number and its name agree with the tapped row,
-            // because the two lists number waypoints differently (see PlannedRideStops and
-            // GetRouteStops).
-            var selectedStop = RouteStops.Where(x => x.StopNumberText == stop.Item1.ToString() && ((PlannedRideFeatureWaypointProperties)x.CurrentWaypoint.Properties).Name == stop.Item2).FirstOrDefault();
+            // The tapped row number counts only named waypoints, so the stop is found by its
+            // position among the named route stops (see PlannedRideStops and GetRouteStops).
+            var selectedStop = RouteStops.Where(x => ((PlannedRideFeatureWaypointProperties)x.CurrentWaypoint.Properties).Name != null).ElementAtOrDefault(stop.Item1 - 1);
             var wp = (PlannedRideFeatureWaypointProperties)selectedStop.CurrentWaypoint.Properties;
             ModelWithLocation wpModel = null;
 
@@ -323,10 +322,6 @@ namespace DalleVik.Portable.PageModels
         {
             await Task.Delay(0);
             IsClosing = true;
-            // A read-only drawer or one with no model stops here, so the unsubscribes and the save
-            // below run only for an editable ride.
-            if (Model == null || IsReadOnly) return;
-
             if (metricsSubToken != null)
             {
                 eventHub.Unsubscribe<UseMetricChangedMessage>(metricsSubToken);
@@ -338,6 +333,10 @@ namespace DalleVik.Portable.PageModels
                 eventHub.Unsubscribe<RepositoryUpdatedMessage<PlannedRide>>(repoSubToken);
                 repoSubToken = null;
             }
+
+            // A read-only drawer or one with no model stops here, so the save below runs only for
+            // an editable ride.
+            if (Model == null || IsReadOnly) return;
 
             if (PlannedRide != null && PlannedRide.IsChanged)
             {
