@@ -565,7 +565,7 @@ namespace DalleVik.Portable.PageModels
             // total coordinate count of the cached polylines. Any other count rebuilds them from
             // the ride's feature collection.
             if (!(this.cachedRideDetails.TryGetValue(ride.Guid, out var polyLineFeatures) &&
-                ride.FeatureCollection.AllLatLons.Count() == polyLineFeatures.SelectMany(a => a.Coordinates).Count()))
+                ride.FeatureCollection?.AllLatLons.Count() == polyLineFeatures.SelectMany(a => a.Coordinates).Count()))
             {
                 polyLineFeatures = new List<PolylineFeature>();
                 this.cachedRideDetails[ride.Guid] = polyLineFeatures;
@@ -985,7 +985,7 @@ namespace DalleVik.Portable.PageModels
 
             // The ground-guidance route is only requested once the in-progress ride has at least
             // one waypoint. The request uses the settled camera centre.
-            if (this.RidePlanningService.InProgressPlannedRide.FeatureCollection.Waypoints.Any())
+            if (this.RidePlanningService.InProgressPlannedRide.FeatureCollection?.Waypoints.Any() == true)
             {
                 this.EventHub.Publish(new UpdateGroundGuidanceRouteMessage(camera.Center));
             }
