@@ -181,10 +181,15 @@ namespace DalleVik.Portable.PageModels
             }
 
             userDialogs.ShowLoading();
-            await GetPrivacySettings();
-            userDialogs.HideLoading();
-
-            needsComeBackRefresh = false;
+            try
+            {
+                await GetPrivacySettings();
+            }
+            finally
+            {
+                userDialogs.HideLoading();
+                needsComeBackRefresh = false;
+            }
 
             await base.OnAppearing();
         }
@@ -212,7 +217,16 @@ namespace DalleVik.Portable.PageModels
             GetPendingStatus(privacySettings);
 
             LocationServicesForNavigationOn = !privacySettings.NavigationServicesDisabled;
-            ShowOwnersNameOnOtherAccounts = !privacySettings.OwnerInformationHidden;
+            var wasInitializing = initializing;
+            initializing = true;
+            try
+            {
+                ShowOwnersNameOnOtherAccounts = !privacySettings.OwnerInformationHidden;
+            }
+            finally
+            {
+                initializing = wasInitializing;
+            }
         }
 
         private async Task NavigateToPrivacySettingsPageAsync(string serviceType)
