@@ -324,14 +324,7 @@ namespace DalleVik.Portable.PageModels
             {
                 // GetCountry reads the code from SelectedCountry, so the returned code must be
                 // stored there first.
-                if (SelectedCountry == null)
-                {
-                    SelectedCountry = new CountryModel { CountryCode = args.CurrentSelection };
-                }
-                else
-                {
-                    SelectedCountry.CountryCode = args.CurrentSelection;
-                }
+                SelectedCountry = new CountryModel { CountryCode = args.CurrentSelection };
 
                 var country = GetCountry();
                 // GetCountry returns null for a code that is not in the list. This clears the
@@ -465,6 +458,11 @@ namespace DalleVik.Portable.PageModels
 
         private async Task SaveUpdatedValues()
         {
+            if (riderProfile == null)
+            {
+                return;
+            }
+
             var cancellationTokenSource = new CancellationTokenSource();
             if (FirstName != riderProfile.FirstName)
             {
@@ -480,13 +478,16 @@ namespace DalleVik.Portable.PageModels
             // are written together when any one of them differs.
             if (customerAddress != null)
             {
+                var countryCode = string.Equals(SelectedCountry.CountryCode, CountryRegionHelper.UnitedStatesKey, StringComparison.OrdinalIgnoreCase)
+                    ? CountryRegionHelper.UnitedStatesKeyRiderProfile
+                    : SelectedCountry.CountryCode;
                 if (Email != customerAddress.Email ||
                     PostalCode != customerAddress.PostalCode ||
-                    SelectedCountry.CountryCode != customerAddress.CountryCode)
+                    countryCode != customerAddress.CountryCode)
                 {
                     riderProfile.Email = Email;
                     riderProfile.PostalCode = PostalCode;
-                    riderProfile.Country = SelectedCountry.CountryCode;
+                    riderProfile.Country = countryCode;
                 }
             }
 
