@@ -239,7 +239,15 @@ namespace DalleVik.Portable.PageModels
                         throw new MissingNavParamException(nameof(ReauthPageModel) + ": Expected ReauthContentTypeContext navigation parameters to contains a string for having cms id.");
 
                     var cmsHtml = htmlContentFactory();
-                    await cmsHtml.LoadByCmsIdAsync(cmsId);
+                    try
+                    {
+                        await cmsHtml.LoadByCmsIdAsync(cmsId);
+                    }
+                    catch
+                    {
+                        userDialogs.HideLoading();
+                        throw;
+                    }
                     reauthContentContext = cmsHtml;
                     break;
             }
