@@ -91,7 +91,7 @@ namespace DalleVik.Portable.PageModels
                 NotificationTypeEnum notificationTypeEnum = (NotificationTypeEnum)parameter;
                 NotificationType = notificationTypeEnum;
             }
-            else if(Enum.TryParse(parameter.ToString(), out NotificationTypeEnum notificationTypeEnum))
+            else if(parameter != null && Enum.TryParse(parameter.ToString(), out NotificationTypeEnum notificationTypeEnum))
             {
                 NotificationType = notificationTypeEnum;
             }
