@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
@@ -188,19 +189,19 @@ namespace DalleVik.Portable.PageModels
             }
             else
             {
-                // Both bounds fall in one month, e.g. Jun 5–Jun 20. This branch compares whole
-                // dates, so the year of the end bound matters.
-                if (startDate.Date < endDate.Date)
+                // Both bounds fall in one month, e.g. Jun 5–Jun 20. This branch compares days
+                // only, so the year of either bound does not matter.
+                if (startDate.Day < endDate.Day)
                 {
                     monthResult = currentDate.Month == startDate.Month;
-                    dayResult = currentDate.Day >= startDate.Day && currentDate.Date <= endDate.Date;
+                    dayResult = currentDate.Day >= startDate.Day && currentDate.Day <= endDate.Day;
                 }
                 else
                 {
                     // The start falls on or after the end in the same month. Every month
-                    // qualifies, and the day test decides.
+                    // qualifies, and the day test decides only within that month.
                     monthResult = true;
-                    dayResult = currentDate.Day >= startDate.Day || currentDate.Date <= endDate.Date;
+                    dayResult = currentDate.Month != startDate.Month || currentDate.Day >= startDate.Day || currentDate.Day <= endDate.Day;
                 }
             }
 
@@ -259,7 +260,7 @@ namespace DalleVik.Portable.PageModels
 
         public static bool IsDefaultDate(DateTime date)
         {
-            return date.ToString(defaultDateFormat) == defaultDateValue;
+            return date.ToString(defaultDateFormat, CultureInfo.InvariantCulture) == defaultDateValue;
         }
     }
 }
