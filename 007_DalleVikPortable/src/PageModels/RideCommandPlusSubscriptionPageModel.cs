@@ -129,7 +129,7 @@ namespace DalleVik.Portable.PageModels
         public bool IsSubscribedToRCPlus => (garageService.SelectedGarageMember as Vehicle)?.ConnectedVehicleData?.HasValidRideCommandPlusSubscription ?? false;
 
         public string SubscriptionDate => garageService.SelectedGarageMember is Vehicle vehicle
-            ? vehicle.ConnectedVehicleData?.RideCommandPlusSubscriptions.FirstOrDefault()?.CurrentPeriodEndDate.Value.ToString("MMMM dd, yyyy") + "."
+            ? vehicle.ConnectedVehicleData?.RideCommandPlusSubscriptions?.FirstOrDefault()?.CurrentPeriodEndDate?.ToString("MMMM dd, yyyy") + "."
             : null;
 
         string vehicleImage;
