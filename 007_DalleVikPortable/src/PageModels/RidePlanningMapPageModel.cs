@@ -680,10 +680,13 @@ namespace DalleVik.Portable.PageModels
         {
             SubscribeToMessages();
 
+            ridePlanningService.PropertyChanged -= RidePlanningService_PropertyChanged;
             ridePlanningService.PropertyChanged += RidePlanningService_PropertyChanged;
+            PlannedRide.PropertyChanged -= PlannedRide_PropertyChanged;
             PlannedRide.PropertyChanged += PlannedRide_PropertyChanged;
             foreach (var mapPlugin in MapViewModel.Plugins.OfType<IMapPluginWithDrawer>())
             {
+                mapPlugin.ShowDrawerRequested -= MapDrawerHandler.DrawerPlugins_ShowDrawerRequested;
                 mapPlugin.ShowDrawerRequested += MapDrawerHandler.DrawerPlugins_ShowDrawerRequested;
             }
 
