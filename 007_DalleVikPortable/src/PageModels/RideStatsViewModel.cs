@@ -35,6 +35,8 @@ namespace DalleVik.Portable.PageModels
             this.eventHub.SubscribeOnUiThread<UseMetricChangedMessage>(msg =>
                 {
                     RaisePropertyChanged("RideDistance");
+                    RaisePropertyChanged("RideDistanceAsString");
+                    RaisePropertyChanged("LargestCharacterCount");
                 }
             );
 
@@ -129,7 +131,11 @@ namespace DalleVik.Portable.PageModels
         {
             RaisePropertyChanged("RideCount");
             RaisePropertyChanged("RideDistance");
+            RaisePropertyChanged("RideDistanceAsString");
+            RaisePropertyChanged("LargestCharacterCount");
             RaisePropertyChanged("RideTimeFormatted");
+            RaisePropertyChanged("HasOnlyZeroTimeRides");
+            RaisePropertyChanged("RideTimeSpan");
         }
     }
 }
