@@ -157,6 +157,7 @@ namespace DalleVik.Portable.PageModels
 
             // Read again here because the auth event may have fired while the panel was not shown.
             profile = authenticationService.CurrentAuthenticatedUserProfile;
+            RaisePropertyChanged(nameof(ShouldShowAbuseReportLink));
         }
 
         /// <summary>
