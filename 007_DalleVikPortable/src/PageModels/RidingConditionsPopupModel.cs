@@ -138,7 +138,10 @@ namespace DalleVik.Portable.PageModels
             else
             {
                 riderPosition.ReportedByRider = this.riderProfile.Nickname;
-                riderPosition.ReportedByRiderId = currentUser.RiderId;
+                if (currentUser != null)
+                {
+                    riderPosition.ReportedByRiderId = currentUser.RiderId;
+                }
             }
 
             // Rejection and rate-limit exceptions are caught before the general Exception, so each
