@@ -84,12 +84,12 @@ namespace DalleVik.Portable.PageModels
 
         protected override async Task OnNavigatingFrom(PageModelNavigationMode navMode)
         {
-            if (navMode == PageModelNavigationMode.Back)
+            if (navMode == PageModelNavigationMode.Back && selectedServer != null)
             {
                 await configRepository.Upsert((config) =>
                 {
-                    // This runs on every back navigation. If nothing was picked, selectedServer is
-                    // still null and that null is written over the stored environment.
+                    // This runs on back navigation only when a server was picked, so the stored
+                    // environment is kept when nothing was chosen.
                     config.ServerEnvironment = selectedServer;
                 });
             }
