@@ -85,7 +85,7 @@ namespace DalleVik.Portable.PageModels
             });
 
             // Dealers load once, at construction, on a background thread and without being
-            // awaited. The collections are replaced from that thread.
+            // awaited. The collections are replaced on the main thread.
             this.threadHelper.InvokeOnBackgroundThread(async () =>
             {
                 //preferred dealers
@@ -95,21 +95,25 @@ namespace DalleVik.Portable.PageModels
                 if (isCurrentLocationSet)
                 {
                     var dealers = await this.dealerService.GetPreferredDealers(default);
-                    PreferredDealers = new ObservableCollection<Dealer>(dealers);
+                    await Device.InvokeOnMainThreadAsync(() => { PreferredDealers = new ObservableCollection<Dealer>(dealers); });
                 }
                 else
                 {
-                    var dealers = await this.dealerService.GetPreferredDealers(this.mapPageModel.Mapbox.CurrentCamera.Center);
-                    PreferredDealers = new ObservableCollection<Dealer>(dealers);
+                    var center = await Device.InvokeOnMainThreadAsync(() => this.mapPageModel.Mapbox.CurrentCamera.Center);
+                    var dealers = await this.dealerService.GetPreferredDealers(center);
+                    await Device.InvokeOnMainThreadAsync(() => { PreferredDealers = new ObservableCollection<Dealer>(dealers); });
                 }
 
                 // ShowDealerCommand builds a new command on each read, so every cell holds its own
                 // instance.
-                PreferredDealerViewModels = new ObservableCollection<DealerCellViewModel>(PreferredDealers.Select(d => new DealerCellViewModel()
+                await Device.InvokeOnMainThreadAsync(() =>
                 {
-                    Dealer = d,
-                    ShowInfoCommand = ShowDealerCommand
-                }));
+                    PreferredDealerViewModels = new ObservableCollection<DealerCellViewModel>(PreferredDealers.Select(d => new DealerCellViewModel()
+                    {
+                        Dealer = d,
+                        ShowInfoCommand = ShowDealerCommand
+                    }));
+                });
             }).Forget();
         }
 
