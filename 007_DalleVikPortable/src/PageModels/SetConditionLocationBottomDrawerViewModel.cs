@@ -250,6 +250,8 @@ namespace DalleVik.Portable.PageModels
             {
                 this.ErrorText = StringResources.RidingConditionsPopupErrorSubmitting;
                 this.PopupState = RidingConditionsPopupState.Error;
+                this.eventHub.Publish(new SetLocationMarkerMessage(SetLocationMarkerType.ConditionMarkerUnknown, SetLocationMarkerMessageType.Reset));
+                this.eventHub.Publish(new TabBarMessage(TabBarMessageType.EnableButton));
                 return;
             }
             else if (!this.Rating.HasValue)
@@ -259,6 +261,7 @@ namespace DalleVik.Portable.PageModels
                 // Resets the marker that SetRatingCommand set animating, so the user can pick a
                 // rating and try again.
                 this.eventHub.Publish(new SetLocationMarkerMessage(SetLocationMarkerType.ConditionMarkerUnknown, SetLocationMarkerMessageType.Reset));
+                this.eventHub.Publish(new TabBarMessage(TabBarMessageType.EnableButton));
                 return;
             }
 
@@ -271,6 +274,8 @@ namespace DalleVik.Portable.PageModels
             {
                 this.ErrorText = StringResources.RidingConditionsPopupErrorSubmitting;
                 this.PopupState = RidingConditionsPopupState.Error;
+                this.eventHub.Publish(new SetLocationMarkerMessage(SetLocationMarkerType.ConditionMarkerUnknown, SetLocationMarkerMessageType.Reset));
+                this.eventHub.Publish(new TabBarMessage(TabBarMessageType.EnableButton));
                 return;
             }
 
@@ -299,7 +304,8 @@ namespace DalleVik.Portable.PageModels
             else
             {
                 condition.ReportedByRider = riderProfile.Nickname;
-                condition.ReportedByRiderId = details.RiderId;
+                if (details != null)
+                    condition.ReportedByRiderId = details.RiderId;
             }
 
             try
