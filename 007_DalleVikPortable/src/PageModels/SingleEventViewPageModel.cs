@@ -327,10 +327,13 @@ namespace DalleVik.Portable.PageModels
                     eventHub.Publish(new NavigateToTabMessage(TabType.Map));
 
                     // Also, show the tapped item's drawer on the map
-                    var message = new ShowMapDrawerMessage(
-                        entityTypeProcessorService.GetMapDrawerType(collectionItem.CollectionItem.EntityType),
-                        new ShowNavigationDrawerArguments(collectionItem.Model, Event.TModelBase));
-                    eventHub.Publish(message);
+                    if (collectionItem.CollectionItem != null)
+                    {
+                        var message = new ShowMapDrawerMessage(
+                            entityTypeProcessorService.GetMapDrawerType(collectionItem.CollectionItem.EntityType),
+                            new ShowNavigationDrawerArguments(collectionItem.Model, Event.TModelBase));
+                        eventHub.Publish(message);
+                    }
 
                     // This message ensures the tapped item is shown on the map
                     eventHub.Publish(new ShowEntitiesMessage(new[] { (IShareableModel)(object)model }));
@@ -409,6 +412,7 @@ namespace DalleVik.Portable.PageModels
 
         private void SubscribeToMessages()
         {
+            UnsubscribeFromMessages();
             authStateChangedMessageToken = eventHub.SubscribeOnUiThread<AuthenticationStateChangedMessage>(msg =>
             {
                 profile = authService.CurrentAuthenticatedUserProfile;
