@@ -107,8 +107,8 @@ namespace DalleVik.Portable.PageModels
 
         public override async Task OnNavigatingTo(object parameter)
         {
-            // Cached for IsPageVisible, which starts BLE scans only if Bluetooth was on when
-            // navigation began.
+            // Cached for IsPageVisible, which starts BLE scans only while Bluetooth is on. The
+            // Bluetooth message keeps it current.
             isBluetoothEnabled = await bluetoothService.GetIsEnabled();
             // Any other parameter leaves the flag as it was; this class never resets it to false.
             if (parameter != null && (string)parameter == AddB1GaugeNavParam)
@@ -362,6 +362,7 @@ namespace DalleVik.Portable.PageModels
                         IsEnablingBluetooth = false;
                     }
 
+                    isBluetoothEnabled = msg.IsBluetoothOn;
                     foreach (var bluetoothLEService in bluetoothLEServices)
                     {
                         if (!isBluetoothEnabled)
