@@ -333,8 +333,6 @@ namespace DalleVik.Portable.PageModels
             {
                 App.Localytics.TagEvent(AnalyticsEventTags.RecordingsPage.TapTrackRide);
 
-                await this.GoBack(animated: false);
-
                 try
                 {
                     await this.GoBack(animated: false);
