@@ -184,11 +184,14 @@ namespace DalleVik.Portable.PageModels
 
             this.IsUserFollowingRider = this.GetIsUserFollowingThisRider();
 
-            // Only the Follow label is set here. When already following, the text keeps its
-            // earlier value.
+            // The label is set from the current following state.
             if (!this.IsUserFollowingRider)
             {
                 this.ImageButtonText = StringResources.TrackerDrawerFollowText.SkuCasing();
+            }
+            else
+            {
+                this.ImageButtonText = StringResources.TrackerDrawerFollowingText.SkuCasing();
             }
 
             return base.OnNavigatedTo(parameter);
