@@ -88,15 +88,6 @@ namespace DalleVik.Portable.PageModels
                 if (this.TrackerGroup != null)
                 {
                     this.TrackerGroup.Name = value;
-                    // A name containing "invited" in any casing stores this group's Id as the
-                    // pending invite code in configuration.
-                    if(value.ToLower().Contains("invited"))
-                    {
-                        this.configService.ApplyChanges((config) =>
-                        {
-                            config.PendingTrackerInviteCode = TrackerGroup.Id;
-                        });
-                    }
                 }
 
                 // Raised so bindings that use the command as a change trigger re-run validation.
@@ -357,7 +348,7 @@ namespace DalleVik.Portable.PageModels
             // The loading text distinguishes creating from updating.
             if (GroupIsNew) message = StringResources.GroupRideCreateGroupSaveMessage;
             dialogService.ShowLoading(message);
-            CreateGroupResult result = CreateGroupResult.Created;
+            CreateGroupResult? result = null;
             try
             {
                 // Joined is set on the same instance that is sent to the service and later passed
