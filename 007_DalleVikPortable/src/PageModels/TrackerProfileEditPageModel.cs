@@ -280,7 +280,7 @@ namespace DalleVik.Portable.PageModels
                     // Stores the converted number only when it is 10 characters or fewer. A longer
                     // entry is dropped, and the notification below makes the view fall back to the
                     // stored number.
-                    if (val.Length <= 10)
+                    if (val.Length <= 10 && this.DeviceProfile != null)
                     {
                         this.DeviceProfile.PhoneNumber = val;
                     }
