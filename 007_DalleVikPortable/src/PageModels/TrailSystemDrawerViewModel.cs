@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Storage;
@@ -441,6 +442,10 @@ namespace DalleVik.Portable.PageModels
 			}
 
 			configuration = await configRepository.Get ();
+			RaisePropertyChanged ("Area");
+			RaisePropertyChanged ("AreaVisible");
+			RaisePropertyChanged ("Length");
+			RaisePropertyChanged ("LengthVisible");
 
 			// Make slim line...
 			SnowDepth = string.Empty;
@@ -584,7 +589,7 @@ namespace DalleVik.Portable.PageModels
 		/// <summary>
 		/// Null trail system or a Closed override means closed. A missing season or a missing bound
 		/// means open. A bound on the year-1 placeholder means closed. Only month and day of
-		/// CurrentDate are compared, except in the same-month branch.
+		/// CurrentDate are compared.
 		/// </summary>
 		bool GetTrailSystemIsOpen ()
 		{
@@ -656,7 +661,7 @@ namespace DalleVik.Portable.PageModels
 					dayCheck =
 						end.Day >= currentDate.Day;
 				}
-			} else if (begin.Date < end.Date) {
+			} else if (begin.Day < end.Day) {
 				// check if we're in the same month that the range takes place...
 				// (e.g. July 10 - July 20) where current date should be it July 10-20
 				monthCheck =
@@ -665,7 +670,7 @@ namespace DalleVik.Portable.PageModels
 				// check the day we're on but on or after the beginning date and on or before the ending date
 				dayCheck =
 					currentDate.Day >= begin.Day &&
-					currentDate.Date <= end.Date;
+					currentDate.Day <= end.Day;
 			} else {
 				// there is no effecitve range (open any time of the year)
 				// just check the day range
@@ -674,7 +679,7 @@ namespace DalleVik.Portable.PageModels
 				// check the day we're on but on or after the beginning date and on or before the ending date
 				dayCheck =
 					currentDate.Day >= begin.Day ||
-					currentDate.Date <= end.Date;
+					currentDate.Day <= end.Day;
 			}
 
 			return monthCheck && dayCheck;
@@ -685,7 +690,7 @@ namespace DalleVik.Portable.PageModels
 		/// year 1 counts as an unset date.
 		/// </summary>
 		bool IsDefaultDate(DateTime date) {
-			return date.ToString (defaultDateFormat) == defaultDateValue;
+			return date.ToString (defaultDateFormat, CultureInfo.InvariantCulture) == defaultDateValue;
 		}
 
 		#endregion
