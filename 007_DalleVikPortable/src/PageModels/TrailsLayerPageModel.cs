@@ -426,6 +426,15 @@ namespace DalleVik.Portable.PageModels
                     }
                 }
 
+                if (SelectedTrail.AppSku == AppSku.SNO && VehicleClassTrails != null)
+                {
+                    foreach (var trl in VehicleClassTrails.Where(a => a.AppSku == AppSku.SNO))
+                    {
+                        trl.IsSelected = false;
+                        trl.OpacityValue = Trail.TrailOpacityValue.Default;
+                    }
+                }
+
                 SelectedTrail = null;
             }
 
@@ -583,10 +592,13 @@ namespace DalleVik.Portable.PageModels
             var trailSatellitePref = await configurationService.GetPersistedProperty<bool>(nameof(configurationService.CurrentConfiguration.IsSatelliteLayerEnabled));
 
             // Rebuilds only when the stored satellite preference differs from the current one, or
-            // on the first call.
+            // on the first call. The selection goes with the old instances; the restore that
+            // follows in OnAppearing selects the new one.
             if (IsSatelliteEnabled != trailSatellitePref.Value || intitalize)
             {
                 IsSatelliteEnabled = trailSatellitePref.Value;
+                SelectedTrail = null;
+                VehicleClassTrails.Clear();
                 VehicleClassTrails.AddRange(TrailSystemExtensions.GetOffRoadTrails(true, IsSatelliteEnabled));
                 VehicleClassTrails.AddRange(TrailSystemExtensions.GetSnowTrails(satelliteEnabled: IsSatelliteEnabled));
 
