@@ -213,9 +213,13 @@ namespace DalleVik.Portable.PageModels
 
             if (!this.IsUserFollowingRider)
             {
-                // Only the Follow label is set here. When already following, the text keeps its
-                // earlier value.
+                // The Follow label is set here. When already following, the Following label is set
+                // below.
                 this.ImageButtonText = StringResources.TrackerDrawerFollowText.SkuCasing();
+            }
+            else
+            {
+                this.ImageButtonText = StringResources.TrackerDrawerFollowingText.SkuCasing();
             }
         }
 
