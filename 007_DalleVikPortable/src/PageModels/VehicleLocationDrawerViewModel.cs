@@ -178,12 +178,11 @@ namespace DalleVik.Portable.PageModels
                 : $"{location.Latitude:N5}, {location.Longitude:N5}";
 
         /// <summary>
-        /// Every "is var" pattern always matches, so the text is empty only when there is no
-        /// SelectedVehicle.
+        /// The text is empty when there is no SelectedVehicle or it has no recorded location.
         /// </summary>
         public string DistanceToVehicle => SelectedVehicle is null
             ? string.Empty
-            : SelectedVehicle.GetLastRecordedLocationIfExists() is var vehicleLocation
+            : SelectedVehicle.GetLastRecordedLocationIfExists() is { } vehicleLocation
               && locationService.GetCurrentLocation() is var phoneLocation
               && vehicleLocation.DistanceTo(phoneLocation) is var distance
               && User.StaticUseMetricUnits is var useMetricUnits
@@ -910,9 +909,8 @@ namespace DalleVik.Portable.PageModels
                     if (navigationParameters != null)
                     {
                         // A non-bump alert whose dismissal changes settings gets confirm and
-                        // cancel commands. Confirm toggles location alerts for the garage's
-                        // selected member, not for SelectedVehicle. Any other non-bump alert opens
-                        // the popup without these commands.
+                        // cancel commands. Confirm toggles location alerts for SelectedVehicle.
+                        // Any other non-bump alert opens the popup without these commands.
                         if (CurrentLocationAlert.WillDismissalTriggerSettingChange && !CurrentLocationAlert.NotificationType.IsEqualTo(NotificationTypeEnum.BumpAlert,
                                 StringComparison.InvariantCultureIgnoreCase))
                         {
@@ -922,7 +920,7 @@ namespace DalleVik.Portable.PageModels
                                 {
                                     await navigationService.PopPopupAsync();
 
-                                    await activeAlertStateService.ToggleLocationAlerts(garageService.SelectedGarageMember);
+                                    await activeAlertStateService.ToggleLocationAlerts(SelectedVehicle);
 
                                     await ValidateAndSetCurrentLocationAlert(null);
                                 });
@@ -1005,6 +1003,9 @@ namespace DalleVik.Portable.PageModels
             RaisePropertyChanged(nameof(VehicleIgnitionSecurityStatus));
             RaisePropertyChanged(nameof(IsPluginDeviceDisconnected));
             RaisePropertyChanged(nameof(CurrentLocationAlert));
+            RaisePropertyChanged(nameof(CurrentLocationAlertText));
+            RaisePropertyChanged(nameof(ShouldShowAlertActionButton));
+            RaisePropertyChanged(nameof(LocationAlertImageAutomationName));
             RaisePropertyChanged(nameof(GeoCode));
             RaisePropertyChanged(nameof(DistanceToVehicle));
             RaisePropertyChanged(nameof(DistanceTimeUpdate));
