@@ -577,7 +577,7 @@ namespace DalleVik.Portable.PageModels
                     // (lowest Priority, then newest event), else the last recorded location.
                     var activeAlert = entity.Item1?.ConnectedVehicleData?.ActiveAlerts
                         //loctions are active alerts.  Order them by Priority asc and then event date descending then gind first
-                        .OrderBy(a => a.Priority)
+                        ?.OrderBy(a => a.Priority)
                         .ThenByDescending(a => a.EventDate).FirstOrDefault();
 
                     List<ConnectedVehicleLocation> list = activeAlert?.Locations
