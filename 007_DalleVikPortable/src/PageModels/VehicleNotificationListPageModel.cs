@@ -89,7 +89,8 @@ namespace DalleVik.Portable.PageModels
                 }
                 catch (System.Exception e)
                 {
-                    this.Log().Debug("Exception trying to set service notifications: " + e.Message);
+                    this.Log().Error("Exception trying to set service notifications: " + e.Message);
+                    VehicleNotifications = new ObservableCollection<VehicleNotification>();
                 }
                 finally
                 {
@@ -141,6 +142,8 @@ namespace DalleVik.Portable.PageModels
         private void ShowProgressDialog()
         {
             // A new source for each check. The dialog's cancel action cancels this source.
+            HideProgressDialog();
+            this.cancellationTokenSource?.Dispose();
             this.cancellationTokenSource = new CancellationTokenSource();
             this.progressDialog = this.dialogService.Loading(StringResources.GlobalAlertVehicleNotificationChecking, this.cancellationTokenSource.Cancel);
         }
