@@ -255,6 +255,11 @@ namespace DalleVik.Portable.PageModels
         {
             await base.OnNavigatedTo(navEventArgs);
 
+            if (this.InButtonPressedCommand == null)
+            {
+                await this.InitCommands();
+            }
+
             // The warning is shown only until the flag is saved. The flag is saved after the alert
             // is dismissed, so closing the app before dismissal shows it again next time.
             if (!this.configService.CurrentConfiguration.HasSeenWinchControlWarning)
@@ -308,8 +313,11 @@ namespace DalleVik.Portable.PageModels
 
         private async Task HandleConnect()
         {
-            this.eventHub.SubscribeOnUiThread<TextProtocolMessage>(
+            if (this.textSubToken == null)
+            {
+                this.textSubToken = this.eventHub.SubscribeOnUiThread<TextProtocolMessage>(
                         async msg => { await ControlMessage(msg); });
+            }
             // A fresh set of commands gets fresh pressed flags, so nothing carries over from
             // before the disconnect.
             await this.InitCommands();
@@ -389,17 +397,19 @@ namespace DalleVik.Portable.PageModels
                 await this.winchController.SendWinchStopCommand().ConfigureAwait(false);
             });
 
-            OutButtonPressedCommand = new CommandEx(async () =>
+            CommandEx outPressedCommand = null;
+            outPressedCommand = new CommandEx(async () =>
             {
                 outButtonIsPressed = true;
-                // Unlike the in loop, this one checks only the local flag, so only
-                // OutButtonReleasedCommand ends it.
-                while (outButtonIsPressed)
+                // The loop ends when OutButtonReleasedCommand clears the local flag or when this
+                // command is cleared or replaced.
+                while (outButtonIsPressed && ReferenceEquals(OutButtonPressedCommand, outPressedCommand))
                 {
                     await this.winchController.SendWinchOutCommand();
                     await Task.Delay(delay);
                 }
             });
+            OutButtonPressedCommand = outPressedCommand;
 
             OutButtonReleasedCommand = new CommandEx(async () =>
             {
