@@ -6,6 +6,7 @@ namespace DalleVik.Portable.Pages.CommunityTab
     {
         public RatingFilterPage()
         {
+            InitializeComponent();
         }
     }
 }
