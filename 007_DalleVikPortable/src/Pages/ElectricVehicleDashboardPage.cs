@@ -223,6 +223,7 @@ namespace DalleVik.Portable.Pages
 			}
 			catch (Exception e)
 			{
+				greenBox = null;
 				this.Log ().Debug (e);
 			}
 
@@ -279,8 +280,8 @@ namespace DalleVik.Portable.Pages
 			efficiencyPct = pageModel.EfficiencyPct;
 			// Miles are truncated to an int, whatever the metric setting.
 			rangeRaw = (int)pageModel.RangeRaw.Miles;
-			// These controls are null until the first successful build, and stay null if that
-			// build threw before creating them.
+			// These controls are null until the first successful build. greenBox is also cleared
+			// whenever a build throws.
 			if (imgSlider != null)
 			{
 				PositionSliderArrow();
@@ -304,7 +305,7 @@ namespace DalleVik.Portable.Pages
 				updateView = true;
 			}
 
-			if (updateView) 
+			if (updateView && greenBox != null) 
 			{
 				DisplayCurrentPage ();
 			}
