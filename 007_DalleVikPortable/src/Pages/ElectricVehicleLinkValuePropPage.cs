@@ -113,9 +113,9 @@ namespace DalleVik.Portable.Pages
                 Padding = new Thickness(0)
             };
 
-            // With All flags, position and size are proportions of the root layout; the image
-            // block is placed at 80% across and half way down.
-            AbsoluteLayout.SetLayoutFlags(imgLayout, AbsoluteLayoutFlags.All);
+            // With PositionProportional flags, position is a proportion of the root layout; the
+            // image block is placed at 80% across and half way down.
+            AbsoluteLayout.SetLayoutFlags(imgLayout, AbsoluteLayoutFlags.PositionProportional);
             // AutoSize width and height keep the image at its own size while the X and Y stay
             // proportional.
             AbsoluteLayout.SetLayoutBounds(imgLayout, new Rectangle(
@@ -124,7 +124,7 @@ namespace DalleVik.Portable.Pages
                     AbsoluteLayout.AutoSize,
                     AbsoluteLayout.AutoSize));
 
-            AbsoluteLayout.SetLayoutFlags(titleLayout, AbsoluteLayoutFlags.All);
+            AbsoluteLayout.SetLayoutFlags(titleLayout, AbsoluteLayoutFlags.PositionProportional);
             // Centered horizontally at 20% of the height, above the image block.
             AbsoluteLayout.SetLayoutBounds(titleLayout, new Rectangle(
                     0.5,
