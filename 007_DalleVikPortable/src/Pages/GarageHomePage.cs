@@ -282,7 +282,7 @@ namespace DalleVik.Portable.Pages
 				{
 					AddActiveAlertBanner(),
 					vehicleSelectorGrid,
-					segmentControl,
+					headerView,
 					CreateOptionsTable(),
 					maintenanceCarousel
 				}
