@@ -23,6 +23,7 @@ namespace DalleVik.Portable.Pages
             table.Add(cell);
             var msg = new TextCell();
             msg.SetBinding(TextCell.TextProperty, "DoHealthCheckCommand.Execution.ErrorMessage");
+            table.Add(msg);
             // The prefix ends with a dot so each generated cell's path continues into a member of
             // the result.
             List<TextCell> listcells = TypeToUI.GetListTextCell<HealthCheck>("DoHealthCheckCommand.Execution.Result.");
