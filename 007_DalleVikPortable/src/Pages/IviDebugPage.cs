@@ -61,6 +61,7 @@ namespace DalleVik.Portable.Pages
 
             layout.Children.Add(labelSection);
             layout.Children.Add(btnConnect);
+            layout.Children.Add(list);
             return layout;
         }
     }
