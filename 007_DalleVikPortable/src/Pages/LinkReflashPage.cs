@@ -110,9 +110,9 @@ namespace DalleVik.Portable.Pages
                 HorizontalOptions = Xamarin.Forms.LayoutOptions.FillAndExpand,
                 Children = { indicatorUpdating, lblUpdating }
             };
-            // The updating row's container is bound to IsDisconnecting while its label and spinner
-            // are bound to IsUpdating, so the row shows only while both flags are true.
-            spUpdating.SetBinding(Xamarin.Forms.StackLayout.IsVisibleProperty, new Binding("IsDisconnecting"));
+            // The updating row's container is bound to IsUpdating like its label and spinner,
+            // so the row shows while the upload runs.
+            spUpdating.SetBinding(Xamarin.Forms.StackLayout.IsVisibleProperty, new Binding("IsUpdating"));
 
             //firmware updated disconnecting from link
            var lblExitingProgrammingMode = new Label(){ Text = "Exiting Programming Mode..." };
@@ -161,8 +161,8 @@ namespace DalleVik.Portable.Pages
                 },
                 HeightRequest = 48
             };
-            // The progress table is tied to IsUpdating only, so it can show while the updating
-            // label row is still hidden.
+            // The progress table is tied to IsUpdating, the same flag as the updating
+            // label row.
             tvUpdateProgress.SetBinding(Xamarin.Forms.TableView.IsVisibleProperty, new Binding("IsUpdating"));
             var stackUpdateProgress = new StackLayout { 
                 HorizontalOptions = Xamarin.Forms.LayoutOptions.FillAndExpand, 
