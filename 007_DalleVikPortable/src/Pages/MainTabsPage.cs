@@ -79,7 +79,7 @@ namespace DalleVik.Portable.Pages
                 {
                     // Setting CurrentPage raises CurrentPageChanged, which writes ActiveTab again.
                     // This icon comparison stops that from looping.
-                    if ((string)CurrentPage.Icon != pageModel.ActiveTab.Icon)
+                    if (pageModel.ActiveTab != null && (string)CurrentPage.Icon != pageModel.ActiveTab.Icon)
                     {
                         Page toPage = this.Children.FirstOrDefault(p => ((string)p.Icon) == pageModel.ActiveTab.Icon);
                         if (toPage != null)
