@@ -67,14 +67,14 @@ namespace DalleVik.Portable.Pages
             seeAllButton.SetBinding(Button.CommandProperty, "SeeAllCommand");
             seeAllButton.SetBinding(ScrollView.IsVisibleProperty, "FinishedLoadingImages");
 
-            // Both rows keep the default star height, so each gets half. In a 600-point grid, the
-            // gallery gets 300 and the see-all row gets 300.
+            // The gallery row keeps the default star height and takes all the space left once the
+            // see-all row is sized to its button.
             var galleryGrid = new Grid
             {
                 RowDefinitions = new RowDefinitionCollection
                 {
                     new RowDefinition(),
-                    new RowDefinition()
+                    new RowDefinition { Height = GridLength.Auto }
                 },
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
