@@ -136,6 +136,7 @@ namespace DalleVik.Portable.Pages
 
             detailsStack.Children.Add(vehicleClassBadge);
 
+            Children.Clear();
             Children.Add(titleView);
             Children.Add(vehicleStack);
             Children.Add(detailsStack);
