@@ -138,8 +138,11 @@ namespace DalleVik.Portable.Pages
             // page is shown.
             this.eventHub.Publish(new LockOrientationMessage(DisplayOrientation.Portrait));
 
-            // These handlers are attached on every appearance and removed only in CleanUp.
+            // These handlers are attached on every appearance, detached first so only one copy is
+            // held, and removed in CleanUp.
+            this.PageModel.OnPlannedRideNameChanged -= this.PageModelOnOnPlannedRideNameChanged;
             this.PageModel.OnPlannedRideNameChanged += this.PageModelOnOnPlannedRideNameChanged;
+            this.PageModel.MapDrawerHandler.PropertyChanged -= this.PageModelMapDrawerHandlerPropertyChanged;
             this.PageModel.MapDrawerHandler.PropertyChanged += this.PageModelMapDrawerHandlerPropertyChanged;
 
             threadHelper.BeginInvoke(() =>
