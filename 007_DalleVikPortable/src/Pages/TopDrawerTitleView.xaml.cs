@@ -44,6 +44,8 @@ namespace DalleVik.Portable.Pages
         public static readonly BindableProperty SubtextVisibilityProperty = BindableProperty.Create(nameof(SubtextVisible), // Type must be specific
             typeof(bool), typeof(TopDrawerTitleView), null, BindingMode.OneWay,
             propertyChanged: SubtextVisibilePropertyChanged);
+
+        public static readonly BindableProperty SubtextVisibleProperty = SubtextVisibilityProperty;
         
         public static readonly BindableProperty MoreMenuTappedCommandProperty = BindableProperty.Create(nameof(MoreMenuTappedCommand), typeof(ICommand), typeof(TopDrawerTitleView), null, BindingMode.TwoWay);
 
