@@ -26,8 +26,7 @@ namespace DalleVik.Portable.Pages
 			Padding = 0;
 			BackgroundColor = ColorPalette.PageBackgroundColorGray;
 			// ShowDetails follows the binding context's "ShowingDetailsView". Its change callback
-			// uses detailsArrow and detailsView, so the value must not change before
-			// LayoutDrawerView has built the details row.
+			// uses detailsArrow and detailsView and skips either one that has not been built.
 			this.SetBinding(ShowDetailsProperty, "ShowingDetailsView");
 
 			RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
@@ -329,12 +328,25 @@ namespace DalleVik.Portable.Pages
 		{
 			if (updateDetails)
 			{
+				var previousDetailsView = detailsView;
 				DrawDetailsView();
+				if (previousDetailsView != null && innerGrid != null && innerGrid.Children.Remove(previousDetailsView))
+				{
+					innerGrid.Children.Add(detailsView, 0, 2);
+				}
 			}
 
 			if (updateInternalButtons)
 			{
-				CreateInternalButtons();
+				internalButtons = CreateInternalButtons();
+				if (internalButtonContainer != null)
+				{
+					internalButtonContainer.Children.Clear();
+					foreach (var internalButton in internalButtons)
+					{
+						internalButtonContainer.Children.Add(internalButton);
+					}
+				}
 			}
 		}
 
@@ -342,14 +354,20 @@ namespace DalleVik.Portable.Pages
 		{
 			// RotateTo is not awaited, so IsShowing changes as the 150 ms turn begins. The arrow
 			// turns from -90 to 90 when showing and back to -90 for the map.
-			detailsArrow.RotateTo(90, 150);
-			detailsView.IsShowing = true;
+			detailsArrow?.RotateTo(90, 150);
+			if (detailsView != null)
+			{
+				detailsView.IsShowing = true;
+			}
 		}
 
 		void ShowMapView()
 		{
-			detailsArrow.RotateTo(-90, 150);
-			detailsView.IsShowing = false;
+			detailsArrow?.RotateTo(-90, 150);
+			if (detailsView != null)
+			{
+				detailsView.IsShowing = false;
+			}
 		}
 
 		private static View CreateCloseButton(TopDrawerView topDrawerViewInstance)
@@ -404,10 +422,11 @@ namespace DalleVik.Portable.Pages
 			// ReverseBooleanConverter hides this stack for externally shared content.
 			internalButtonView.SetBinding(IsVisibleProperty, "IsExternallySharedContent",
 					converter: new ReverseBooleanConverter());
+			internalButtonContainer = internalButtonView;
 			internalButtons = CreateInternalButtons();
 			foreach (var internalButton in internalButtons)
 			{
-				buttonView.Children.Add(internalButton);
+				internalButtonView.Children.Add(internalButton);
 			}
 
 			buttonView.Children.Add(internalButtonView);
@@ -600,6 +619,7 @@ namespace DalleVik.Portable.Pages
 		private IActiveAlertStateService _activeAlertStateService;
 		private View detailsArrow;
 		private Grid innerGrid;
+		private StackLayout internalButtonContainer;
 
 		/// <summary>
 		/// The constructor ignores its argument and never calls LayoutDrawerView, so only the base
