@@ -83,13 +83,13 @@ namespace DalleVik.Portable.Pages
 
         void CreateContent()
         {
-            // 64 per row gives a height of 128 without a passcode and 192 with one.
+            // 64 per row gives a height of 192 without a passcode and 256 with one.
             int rowHeight = 64;
-            int tableHeight = rowHeight * 2;
+            int tableHeight = rowHeight * 3;
 
             if (pageModel.IsPasscodeRequired)
             {
-                tableHeight = rowHeight * 3;
+                tableHeight = rowHeight * 4;
             }
 
             var nameCell = new ProfileInputCell
