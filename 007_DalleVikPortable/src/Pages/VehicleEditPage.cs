@@ -10,6 +10,7 @@ using XLabs.Platform.Services;
 using XLabs.Platform.Device;
 using DalleVik.Portable.PageModels;
 using System.Linq.Expressions;
+using System.Threading.Tasks;
 
 namespace DalleVik.Portable.Pages
 {
@@ -165,8 +166,8 @@ namespace DalleVik.Portable.Pages
                 pageModel.OnNavigatedToStatus.ContinueWith(_ =>
                 {
                     // Runs once page-model navigation has finished, so the vehicle's type is known
-                    // before the picker is set. The continuation is not given a scheduler, so this
-                    // may run off the UI thread.
+                    // before the picker is set. The continuation is given the UI thread's scheduler,
+                    // so the picker is changed on the UI thread.
                     if (pageModel.Vehicle.VehicleType.HasValue)
                     {
                         // Compares a nullable VehicleType with an enum value, so a null type never
@@ -180,7 +181,7 @@ namespace DalleVik.Portable.Pages
                             vehicleImagePicker.SelectedIndex = vehicleTypeIndex;
                         }
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
 
                 vehicleImagePicker.SelectedIndexChanged += (sender, args) =>
                 {
