@@ -24,7 +24,7 @@ namespace DalleVik.Portable.Pages
             BackgroundColor = ColorPalette.LightBackground;
 
             this.SetBinding(TitleProperty, "IsPlowMode", 
-                converter: new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? StringResources.WinchControlPageModelPlowTitle : StringResources.WinchControlPageModelTitle));
+                converter: new SourceToTargetTypeConverter<bool, string>(plowMode => plowMode ? StringResources.WinchControlPageModelPlowTitle : StringResources.WinchControlPageModelTitle));
 
             var backButton = new BackToolbarItem(Device.RuntimePlatform == Device.iOS);
             backButton.SetBinding(MenuItem.CommandProperty, "BackCommand");
@@ -197,7 +197,7 @@ namespace DalleVik.Portable.Pages
             // In plow mode the text is null, so only the up/down image shows. Winch mode adds IN
             // beside its image.
             button.SetBinding(HoldButton.TextProperty, "IsPlowMode", converter:
-                new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? null : "IN"));
+                new SourceToTargetTypeConverter<bool, string>(plowMode => plowMode ? null : "IN"));
             button.SetBinding(HoldButton.ImageProperty, "IsPlowMode", converter:
                 new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? "plowUp.png" : "winchIn.png"));
             button.SetBinding(IsVisibleProperty, "IsBluetoothConnected");
@@ -220,7 +220,7 @@ namespace DalleVik.Portable.Pages
             // In plow mode the text is null, so only the down image shows. Winch mode labels this
             // button OUT.
             button.SetBinding(HoldButton.TextProperty, "IsPlowMode", converter:
-                new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? null : "OUT"));
+                new SourceToTargetTypeConverter<bool, string>(plowMode => plowMode ? null : "OUT"));
             button.SetBinding(HoldButton.ImageProperty, "IsPlowMode", converter:
                 new SourceToTargetTypeConverter<bool, ImageSource>(plowMode => plowMode ? "plowDown.png" : "winchOut.png"));
             button.SetBinding(IsVisibleProperty, "IsBluetoothConnected");
