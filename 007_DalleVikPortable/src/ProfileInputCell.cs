@@ -49,7 +49,11 @@ namespace DalleVik.Portable
         public static BindableProperty ErrorTextProperty = BindableProperty.CreateAttached("Text", typeof(string),
             typeof(ProfileInputCell), string.Empty, BindingMode.OneWay,
             propertyChanged: (bindable, oldValue, newValue) =>
-                ((ProfileInputCell) bindable).labelError.Text = (string) newValue);
+            {
+                var cell = (ProfileInputCell) bindable;
+                cell.labelError.Text = (string) newValue;
+                cell.OnPropertyChanged(nameof(ShouldShowError));
+            });
 
         public static BindableProperty ReadOnlyInputProperty = BindableProperty.CreateAttached("Text", typeof(string),
             typeof(ProfileInputCell), string.Empty, BindingMode.OneWay,
@@ -135,7 +139,9 @@ namespace DalleVik.Portable
             typeof(bool),
             typeof(ProfileInputCell),
             default(bool),
-            BindingMode.TwoWay);
+            BindingMode.TwoWay,
+            propertyChanged: (bindable, _, __) =>
+                ((ProfileInputCell) bindable).OnPropertyChanged(nameof(ShouldShowError)));
 
         public static string GetErrorText(ProfileInputCell bindable)
         {
@@ -332,7 +338,7 @@ namespace DalleVik.Portable
 
             // gridLengthTitle is a share out of ConstGridLengthAuto (100). The input column takes
             // the rest as star units, so the default 40 gives the input 60*.
-            GridLength titleWidth = new GridLength(gridLengthTitle, GridUnitType.Auto);
+            GridLength titleWidth = new GridLength(gridLengthTitle, GridUnitType.Star);
             GridLength inputWidth = new GridLength(ConstGridLengthAuto - gridLengthTitle, GridUnitType.Star);
 
             // At 100 the input share would be 0*, which collapses the input column. Instead, the
@@ -525,7 +531,7 @@ namespace DalleVik.Portable
                 // CellType must be Picker before this is set.
                 if (cellPicker != null && !string.IsNullOrEmpty(PickerItemDisplayBindingPath))
                 {
-                    cellPicker.ItemDisplayBinding = new Binding(value, BindingMode.Default, source: PickerItemSource);
+                    cellPicker.ItemDisplayBinding = new Binding(value, BindingMode.Default);
                 }
             }
         }
