@@ -192,6 +192,10 @@ namespace DalleVik.Portable
                     View = Container;
                 }
             }
+            else
+            {
+                View = Container;
+            }
 
             if (parentPageModel != null)
             {
