@@ -139,7 +139,7 @@ namespace DalleVik.Portable.Service
 
                 // Order of preference is the schedule's own key, then the first InProgress
                 // interval, then the first Overdue one, then the first non-Completed interval
-                // after the first Completed one. States compare ignoring case.
+                // after the last Completed one. States compare ignoring case.
                 if (!string.IsNullOrEmpty(maintenanceSchedule.CurrentIntervalKey))
                 {
                     return maintenanceSchedule.CurrentIntervalKey;
@@ -161,13 +161,13 @@ namespace DalleVik.Portable.Service
                     }
 
                     // If there is data but no InProgress or Overdue, identify last maintenance and return next one
-                    serviceInterval = maintenanceSchedule.Intervals.FirstOrDefault(i => string.Compare(i.IntervalState, "Completed", StringComparison.InvariantCultureIgnoreCase) == 0);
+                    serviceInterval = maintenanceSchedule.Intervals.LastOrDefault(i => string.Compare(i.IntervalState, "Completed", StringComparison.InvariantCultureIgnoreCase) == 0);
                     if (!string.IsNullOrEmpty(serviceInterval?.IntervalKey))
                     {
                         var index = maintenanceSchedule.Intervals.IndexOf(serviceInterval);
                         // Skip(index) keeps the Completed interval itself, which the state test
                         // then passes over. Example: Completed, Completed, Upcoming gives the
-                        // third key; Completed, Upcoming, Completed, Upcoming gives the second.
+                        // third key; Completed, Upcoming, Completed, Upcoming gives the fourth.
                         var lastIntervalCustomButtonData = maintenanceSchedule.Intervals.Skip(index).FirstOrDefault(i => string.Compare(i.IntervalState, "Completed", StringComparison.InvariantCultureIgnoreCase) != 0);
                         if (lastIntervalCustomButtonData != null)
                         {
