@@ -123,7 +123,7 @@ namespace DalleVik.Portable
 
 		private void FireCellTappedCommand(object sender, EventArgs e)
 		{
-			CellTappedCommand.Execute(this);
+			if(CellTappedCommand != null) CellTappedCommand.Execute(this);
 		}
 
 		#region ImageSourceProperty
