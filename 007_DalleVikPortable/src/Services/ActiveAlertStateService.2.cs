@@ -232,7 +232,7 @@ namespace DalleVik.Portable.Services
                         allActiveAlerts.AddRange(activeAlerts);
 
                         // If no settings were fetched from summary data while the vehicle was pending, check for updates.
-                        if (connectedVehicle.ConnectedVehicleData.SecuritySettings is null || EnumExtensions.IsEqualTo(connectedVehicle.ConnectedVehicleData.SecuritySettings.Status, VehicleSecurityStatusValue.Pending))
+                        if (connectedVehicle.ConnectedVehicleData != null && (connectedVehicle.ConnectedVehicleData.SecuritySettings is null || EnumExtensions.IsEqualTo(connectedVehicle.ConnectedVehicleData.SecuritySettings.Status, VehicleSecurityStatusValue.Pending)))
                         {
                             // Get fresh copy of security settings since the alert data had none.
                             connectedVehicle.ConnectedVehicleData.SecuritySettings = await GetSecuritySettingsForGarageMember(connectedVehicle);
