@@ -28,16 +28,22 @@ namespace DalleVik.Portable.Services
             if (connectedVehicleActiveAlert == null)
             {
                 ClearActiveAlertNotification(null, connectedVehicle);
+                CurrentActiveAlert = null;
+                ActiveAlertNotificationType = null;
+                ActiveAlertNotificationText = string.Empty;
+                IsActiveAlertDismissable = false;
+                IsActiveAlertTappable = false;
+                RaisePropertyChanged(nameof(IsActiveAlertDismissable));
+                RaisePropertyChanged(nameof(IsActiveAlertTappable));
                 return;
             }
 
             try
             {
-                // CurrentActiveAlert is assigned before parsing. Enum.Parse throws for a null or
-                // unrecognised NotificationType, and in that case the alert stays current while
-                // the text, dismissable and tappable values keep their old state.
+                // CurrentActiveAlert is assigned before parsing. A null or unrecognised
+                // NotificationType leaves the type unset, so the custom banner text path applies.
                 CurrentActiveAlert = connectedVehicleActiveAlert;
-                ActiveAlertNotificationType = Enum.Parse<NotificationTypeEnum>(connectedVehicleActiveAlert.NotificationType, true);
+                ActiveAlertNotificationType = Enum.TryParse<NotificationTypeEnum>(connectedVehicleActiveAlert.NotificationType, true, out var parsedNotificationType) ? parsedNotificationType : (NotificationTypeEnum?)null;
                 var hasAlertBeenDismissed = HasAlertBeenDismissed(connectedVehicleActiveAlert);
 
                 if (ActiveAlertNotificationType.HasValue)
