@@ -19,14 +19,14 @@ namespace DalleVik.Portable.Services
     public partial class ActiveAlertStateService : BindableBase, IActiveAlertStateService, IConnectedVehicleSummaryDataHandler, IEnableLogger
     {
         /// <summary>
-        /// Every existing remote wake alert of a known type is removed, whatever its Vin, before
+        /// Every existing remote wake alert of a known type for this Vin is removed before
         /// one alert is built from the current state. The returned alert has an empty
         /// NotificationType when no banner applies.
         /// </summary>
         protected ConnectedVehicleActiveAlert CreateAlertForRemoteWake(string vin, ConnectedVehicleData connectedVehicleData)
         {
             // Clear all Alerts for vehicle that are Remote Wake Alerts (all statuses)
-            foreach (var temp in ActiveAlerts.Where(a => knownRemoteWakeTypes.Contains(a.NotificationType)).ToList())
+            foreach (var temp in ActiveAlerts.Where(a => a.Vin == vin && knownRemoteWakeTypes.Contains(a.NotificationType)).ToList())
                 ActiveAlerts.Remove(temp);
 
             // Only the limited, low-battery, open-session and too-many-requests alerts get a tap
