@@ -218,7 +218,11 @@ namespace DalleVik.Portable.Services
                         return;
                     }
 
-                    var locations = member.ConnectedVehicleData?.Locations.ToList();
+                    var locations = member.ConnectedVehicleData?.Locations?.ToList();
+                    if (locations == null)
+                    {
+                        return;
+                    }
 
                     foreach (var vehicleLocation in locations)
                     {
