@@ -28,6 +28,7 @@ namespace DalleVik.Portable.Services
             ConnectedVehicleActiveAlert alertToShow = null;
             ConnectedVehicleActiveAlert selectedVehicleAlert = null;
             Vehicle vehicle = null;
+            Vehicle alertVehicle = null;
 
             try
             {
@@ -174,6 +175,11 @@ namespace DalleVik.Portable.Services
 
                         alertToShow = alert;
                     }
+
+                    if (alertToShow == alert)
+                    {
+                        alertVehicle = vehicle;
+                    }
                 }
             }
             catch (Exception ex)
@@ -189,9 +195,9 @@ namespace DalleVik.Portable.Services
             }
 
             // show alert notification
-            if (alertToShow != null && vehicle != null)
+            if (alertToShow != null && alertVehicle != null)
             {
-                SetActiveAlertNotificationText(alertToShow, vehicle);
+                SetActiveAlertNotificationText(alertToShow, alertVehicle);
             }
             else if (alertToShow == null && SelectedVehicleActiveAlert == null)
             {
