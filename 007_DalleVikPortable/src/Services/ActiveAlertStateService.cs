@@ -497,11 +497,11 @@ namespace DalleVik.Portable.Services
                 {
                     // Ordered by Priority ascending, then newest first within the same priority,
                     // and kept only for the matching VIN.
-                    currentSkuActiveAlert = vehicle.ConnectedVehicleData.ActiveAlerts
+                    currentSkuActiveAlert.AddRange(vehicle.ConnectedVehicleData.ActiveAlerts
                         .OrderBy(a => a.Priority)
                         .ThenByDescending(a => a.CreationDate)
                         .Where(a => a.Vin == skuVehicle.Vin)
-                        .ToList();
+                        .ToList());
                 }
 
                 ConnectedVehiclesWithLocationAlertsEnabled.Add(vehicle);
@@ -576,7 +576,11 @@ namespace DalleVik.Portable.Services
             {
                 return result;
             }
-            VehicleSecuritySettings securitySettings = vehicle.ConnectedVehicleData.SecuritySettings;
+            VehicleSecuritySettings securitySettings = vehicle.ConnectedVehicleData?.SecuritySettings;
+            if (securitySettings == null)
+            {
+                return result;
+            }
 
             // Only Off, in any casing, flips to On. Every other stored value flips to Off.
             VehicleSecurityStateValue newToggleValue = securitySettings.LocationAlertState.IsEqualTo(VehicleSecurityStateValue.Off, StringComparison.InvariantCultureIgnoreCase) ? VehicleSecurityStateValue.On : VehicleSecurityStateValue.Off;
@@ -634,7 +638,7 @@ namespace DalleVik.Portable.Services
 
                 }
 
-                await ApplyNewLocationAlertStateValue(vehicle, newToggleValue);
+                result = await ApplyNewLocationAlertStateValue(vehicle, newToggleValue);
             }
             catch (SafeMutexDeadlockException deadlock)
             {
