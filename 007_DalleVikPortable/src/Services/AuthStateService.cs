@@ -66,11 +66,9 @@ namespace DalleVik.Portable.Services
                         {
                             try
                             {
-                                Get().GetAwaiter().OnCompleted(() =>
-                                {
-                                    if (currentAuthState != null)
-                                        state = currentAuthState.CurrentState();
-                                });
+                                state = currentAuthState.CurrentState();
+                                Get().ContinueWith(t => this.Log().Error(t.Exception, "Failed to reauthenticate user."),
+                                                   TaskContinuationOptions.OnlyOnFaulted);
                             }
                             catch (Exception ex)
                             {
