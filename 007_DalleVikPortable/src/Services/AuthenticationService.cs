@@ -667,6 +667,7 @@ namespace DalleVik.Portable.Services
 				return false;
 
 			var progressDialog = dialogService.Loading(StringResources.LoginPageModelSyncing);
+			var userCancelled = false;
 
 			try
 			{
@@ -691,6 +692,7 @@ namespace DalleVik.Portable.Services
 				if(!result)
 				{
 					this.Log().Warn(ex, "Sync failed during logout attempt - user bailed.");
+					userCancelled = true;
 					return false;
 				}
 
@@ -698,9 +700,12 @@ namespace DalleVik.Portable.Services
 			}
 			finally
 			{
-				// Cleared on every path once the first prompt is accepted, including when the user
-				// cancels after a failed sync.
-				this.authService.CurrentUser = null;
+				// Cleared once the first prompt is accepted, unless the user cancels after a
+				// failed sync.
+				if(!userCancelled)
+				{
+					this.authService.CurrentUser = null;
+				}
 
 				RaiseAuthenticationPropertyChanges();
 			}
