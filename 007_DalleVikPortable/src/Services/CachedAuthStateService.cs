@@ -24,6 +24,8 @@ namespace DalleVik.Portable.Services
         readonly SafeMutex mutex = new SafeMutex();
         AuthState cachedAuthState;
         DateTime cacheExpiration;
+        readonly object cacheSync = new object();
+        int cacheVersion;
         bool showDebugInfo = false;
 
         private TimeSpan cacheAge = TimeSpan.FromMinutes(1);
@@ -65,9 +67,17 @@ namespace DalleVik.Portable.Services
             {
                 if (showDebugInfo)
                     System.Diagnostics.Debug.WriteLine("CachedAuthStateService.Get() getting new cached value");
+                int version;
+                lock (cacheSync)
+                    version = cacheVersion;
                 returnAuth = await base.Get();
-                // Caches the result even when base.Get took an error path, for the full CacheAge.
-                Refresh(returnAuth);
+                // Caches the result even when base.Get took an error path, for the full CacheAge,
+                // unless the cache was invalidated while reading.
+                lock (cacheSync)
+                {
+                    if (version == cacheVersion)
+                        Refresh(returnAuth);
+                }
             }
 
             if (showDebugInfo)
@@ -92,6 +102,7 @@ namespace DalleVik.Portable.Services
                 // instead of the old value.
                 InvalidateCache();
                 await base.Upsert(upsertAction);
+                InvalidateCache();
 
             }
             finally
@@ -121,6 +132,7 @@ namespace DalleVik.Portable.Services
                 // base.Delete catches its own errors and returns false. The cache stays
                 // invalidated either way.
                 result = await base.Delete();
+                InvalidateCache();
 
             }
             finally
@@ -137,7 +149,11 @@ namespace DalleVik.Portable.Services
 
         void InvalidateCache()
         {
-            cacheExpiration = DateTime.MinValue;
+            lock (cacheSync)
+            {
+                cacheVersion++;
+                cacheExpiration = DateTime.MinValue;
+            }
         }
 
         void Refresh(AuthState newState)
