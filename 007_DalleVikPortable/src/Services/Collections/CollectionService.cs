@@ -107,7 +107,7 @@ namespace DalleVik.Portable.Services.Collections
             // Items whose type has no matching service are skipped. Items whose lookup throws are
             // logged at Debug and skipped. The result is built from whatever bounds were found,
             // even when that is none.
-            foreach (CollectionItem collectionItem in collection.Items)
+            foreach (CollectionItem collectionItem in collection.Items ?? Enumerable.Empty<CollectionItem>())
             {
                 IEntityService service = this.entityServices.FirstOrDefault(service => service.EntityType == collectionItem.EntityType);
                 try
