@@ -50,7 +50,7 @@ namespace DalleVik.Portable.Services
 				throw new ArgumentNullException();
 			}
 
-			string url = string.Format(CultureInfo.InvariantCulture, "{0}/{1}?deletionDate={2}", "my-community-items", communityPostId, DateTime.UtcNow.ToString());
+			string url = string.Format(CultureInfo.InvariantCulture, "{0}/{1}?deletionDate={2}", "my-community-items", communityPostId, Uri.EscapeDataString(DateTime.UtcNow.ToString("O")));
 			using var response = await MakeDeleteRequest(url, tokenSource).ConfigureAwait(false);
 			// An item that is already gone or missing counts as deleted, so deleting it again does
 			// not throw.
