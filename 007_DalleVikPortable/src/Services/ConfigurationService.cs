@@ -171,6 +171,9 @@ namespace DalleVik.Portable.Services
 
 		public async Task ResetLastSynchronizedIndividualDates()
 		{
+			await EnsureInitialized(false);
+			if (configuration == null)
+				return;
 			List<string> keys = configuration.LastSynchronizedIndividual.Keys.ToList();
 			await ResetLastSynchronizedIndividualDates(keys);
 		}
@@ -245,7 +248,7 @@ namespace DalleVik.Portable.Services
 			foreach (var propertyName in pendingUpserts.Keys.ToList())
 			{
 				PropertyInfo fieldInfo = typeof(Configuration).GetProperty(propertyName);
-				if (pendingUpserts.TryGetValue(propertyName, out var value))
+				if (pendingUpserts.TryRemove(propertyName, out var value))
 				{
 					fieldInfo.SetValue(config, value);
 				}
@@ -254,7 +257,6 @@ namespace DalleVik.Portable.Services
 					this.Log().Warn($"Failed retrieving configuration value for the '{propertyName}' property.  No upsert performed.");
 				}
 			}
-			pendingUpserts.Clear();
 		}
 
 		private void HandleConfigurationChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
