@@ -322,9 +322,10 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
             }
             catch (SafeMutexDeadlockException deadlockException )
             {
-                // After a deadlock the snapshot stays empty, so no vehicle is skipped as pending.
+                // After a deadlock the summaries are not applied.
                 this.Log().Debug(deadlockException,
                     "[SafeMutex] Deadlock encountered applying new summary data - this occurs during the wait time for the remote toggle. This update will be ignored.");
+                return;
             }
             finally
             {
@@ -365,8 +366,8 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
         {
             // Lock since we don't want the below call executing while we're wanting to put and applying new summary data.
             var isLocked = false;
-            // Same snapshot-under-lock pattern as the batch overload; after a deadlock the vehicle
-            // is not treated as pending.
+            // Same snapshot-under-lock pattern as the batch overload; after a deadlock the summary
+            // is not applied.
             var vehiclesPendingUpdates = new List<string>();
 
             try
@@ -380,6 +381,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
             {
                 this.Log().Debug(deadlockException,
                     "[SafeMutex] Deadlock encountered applying new summary data - this occurs during the wait time for the remote toggle. This update will be ignored.");
+                return;
             }
             finally
             {
