@@ -216,10 +216,8 @@ namespace DalleVik.Portable.Services
                             geofenceBreachLocations = (await connectedVehicleLocationService.GetVehicleLocations(vehicle.Vin, fetchLocationsStartTime)).ToList();
                         }
 
-                        // The list is replaced by only the fetched points, in time order. If the
-                        // fetch returns nothing, the list ends up empty.
-                        alert.Locations.Clear();
-                        alert.Locations.AddRange(geofenceBreachLocations.OrderBy(l => l.Time));
+                        // The fetched points are added to the list, which is kept in time order.
+                        alert.Locations = (alert.Locations ?? new List<ConnectedVehicleLocation>()).Concat(geofenceBreachLocations).OrderBy(l => l.Time).ToList();
                     }
                 }
 
