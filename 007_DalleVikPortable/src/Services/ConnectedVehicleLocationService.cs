@@ -92,7 +92,7 @@ namespace DalleVik.Portable.Services
             {
                 // Returns a new list, so callers can change it without touching the stored
                 // locations.
-                return Task.FromResult((v.ConnectedDataProperties as ConnectedVehicleData).Locations.ToList());
+                return Task.FromResult((v.ConnectedDataProperties as ConnectedVehicleData)?.Locations?.ToList() ?? new List<ConnectedVehicleLocation>());
             }
 
             // Non-vehicle members always get an empty list.
@@ -165,7 +165,7 @@ namespace DalleVik.Portable.Services
         {
             return (await GetLocationsAndUpdateSnapshot(vehicles, getDelta, createMapSnapshotFile))
                 .ToDictionary(uv => uv.Guid,
-                              uv => (uv.ConnectedDataProperties as ConnectedVehicleData).Locations.ToList());
+                              uv => (uv.ConnectedDataProperties as ConnectedVehicleData)?.Locations?.ToList() ?? new List<ConnectedVehicleLocation>());
 
         }
 
