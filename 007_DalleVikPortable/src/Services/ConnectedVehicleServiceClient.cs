@@ -176,10 +176,10 @@ namespace DalleVik.Portable.Services
                     // Records above Size means more points exist than this response held. The next
                     // window starts 1 ms after the last returned point so it is not fetched twice,
                     // e.g. a last point at 10:00:00.000 gives a start of 10:00:00.001. The
-                    // recursive call uses the default stop and size, not the caller's.
+                    // recursive call keeps the caller's stop but uses the default size.
                     if (locations.Records > locations.Size)
                     {
-                        result.AddRange(await GetVehicleLocations(vin, result.Last().Time.AddMilliseconds(1)));
+                        result.AddRange(await GetVehicleLocations(vin, result.Last().Time.AddMilliseconds(1), stop));
                     }
                 }
             }
@@ -206,7 +206,7 @@ namespace DalleVik.Portable.Services
             parameters["cached"] = request.Cached ? "true" : "false";
             if (request.Since.HasValue)
             {
-                parameters["since"] = request.Since.Value.ToString();
+                parameters["since"] = request.Since.Value.ToUniversalTime().ToString("o");
             }
 
             try
