@@ -212,7 +212,7 @@ namespace DalleVik.Portable.Services.Customer
 
 		public async Task UpdateCustomerProfileAddress(CustomerAddress address, CancellationTokenSource tokenSource = null)
 		{
-			var customerProfile = await this.GetCustomerProfile();
+			var customerProfile = await this.GetCustomerProfile() ?? throw new NetworkUnreachableException();
 
 			// Only the first address with a matching AddressId is removed. The replacement is
 			// appended, so an edited address moves to the end of the list.
