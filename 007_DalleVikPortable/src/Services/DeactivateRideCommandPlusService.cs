@@ -17,7 +17,7 @@ namespace DalleVik.Portable.Services
 
 		public async Task<OwnerGrantContract> DeleteOwnerAsync(string vin, CancellationToken cancellationToken = default)
 		{
-			return await deactivateRideCommandPlusServiceClient.DeleteOwnerAsync(vin, default);
+			return await deactivateRideCommandPlusServiceClient.DeleteOwnerAsync(vin, cancellationToken);
 		}
 	}
 }
