@@ -16,7 +16,7 @@ namespace DalleVik.Portable.Services
     {
         private IConfigurationService configService;
         private List<DynamicTutorial> tutorials = new List<DynamicTutorial>();
-        private List<int> viewedIDs = new List<int>();
+        private List<int> viewedIDs;
         private IDynamicTutorials tutorialsData;
         private IEventHub eventHub;
         private bool showDebugInfo = false;
@@ -188,6 +188,8 @@ namespace DalleVik.Portable.Services
 
         public async Task SetViewed(DynamicTutorial tutorial)
         {
+            await this.GetViewed();
+
             // The ID is added even if it is already present.
             this.viewedIDs.Add(tutorial.Id);
             tutorial.HasBeenViewed = true;
