@@ -83,7 +83,7 @@ namespace DalleVik.Portable.Services.Equipments
             // out as "True".
             QueryStringCollection queryStringCollection = new QueryStringCollection()
             {
-                ["receivedAfter"] = receivedAfter.ToString(),
+                ["receivedAfter"] = receivedAfter?.ToUniversalTime().ToString("o") ?? string.Empty,
                 ["includeDeleted"] = includeDeleted.ToString(),
                 ["allAppSkus"] = "true"
             };
