@@ -56,18 +56,23 @@ namespace DalleVik.Portable.Services.Favorites
             // RemoveFavorite and AddFavorite each end with ClearAssignments, so the loaded state
             // is kept until both have run.
             retainAssignments = true;
-            await AssignValues(false);
-            // Removing first lets a new model or shareId replace an existing entry. AddFavorite on
-            // its own skips an id that is already present.
-            if (contents.Any(i => i.Guid == model.Guid))
+            try
             {
-                await RemoveFavorite(model.Guid);
+                await AssignValues(false);
+                // Removing first lets a new model or shareId replace an existing entry. AddFavorite on
+                // its own skips an id that is already present.
+                if (contents.Any(i => i.Guid == model.Guid))
+                {
+                    await RemoveFavorite(model.Guid);
+                }
+                
+                await AddFavorite(model, shareId);
             }
-            
-            await AddFavorite(model, shareId);
-
-            retainAssignments = false;
-            ClearAssignments();
+            finally
+            {
+                retainAssignments = false;
+                ClearAssignments();
+            }
         }      
         
         public async Task AddFavorite<T>(T model, Guid? shareId = null)
@@ -160,7 +165,7 @@ namespace DalleVik.Portable.Services.Favorites
             // This local hides the collection field. Only items carrying a ShareId are kept, so an
             // event without a shared item gets a null ShareId.
             IEnumerable<CollectionItem> collection =
-                favoriteCollectionCache.Retrieve(collectionId).Items?.Where(c => c.ShareId != null);
+                this.collection?.Items?.Where(c => c.ShareId != null) ?? Enumerable.Empty<CollectionItem>();
 
             List<FavoriteableItem<Event>> list = new List<FavoriteableItem<Event>>();
 
