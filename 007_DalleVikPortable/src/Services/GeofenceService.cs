@@ -42,8 +42,8 @@ namespace DalleVik.Portable.Services
                 // has been awaited.
                 await geofenceRepository.Delete(geofenceToDelete.GuidKey, true);
                 //Update any associated vehicles to now NOT have any associated geofence.
-                var associatedVehicles = garageService.GarageMembers.OfType<Models.Vehicle>()?.Where(v => v.HasAssociatedGeofence.HasValue && v.HasAssociatedGeofence.Value).ToList()
-                    ?.Where(v => v.VehicleIntegrationProperties.ActiveGeofenceId == geofenceToDelete.Guid);
+                var associatedVehicles = garageService.GarageMembers.OfType<Models.Vehicle>()?.Where(v => (v.HasAssociatedGeofence.HasValue && v.HasAssociatedGeofence.Value && v.VehicleIntegrationProperties.ActiveGeofenceId == geofenceToDelete.Guid)
+                    || v.VehicleIntegrationProperties?.YouthGeofenceData?.Any(y => y.GeofenceId == geofenceToDelete.Guid) == true).ToList();
                 if (associatedVehicles != null)
                 {
                     foreach (var vehicle in associatedVehicles)
@@ -132,6 +132,10 @@ namespace DalleVik.Portable.Services
             if (geofenceData.IsActive)
             {
                 //If it's active, set all other geofences to NOT active, only one can be active and ride notifications only work with the active geofence flag is on.
+                if (existingData != null)
+                {
+                    existingData.IsActive = true;
+                }
                 var otherGeofences = new List<Models.YouthGeofenceData>(vehicle.VehicleIntegrationProperties.YouthGeofenceData);
                 // Every entry with a different GeofenceId is switched off, so no other geofence
                 // stays active next to this one.
