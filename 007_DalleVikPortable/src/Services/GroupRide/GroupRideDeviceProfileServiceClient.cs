@@ -13,8 +13,8 @@ using Splat;
 namespace DalleVik.Portable.Services.GroupRide
 {
 	/// <summary>
-	/// Apart from the argument checks, request, status and parse failures are logged as warnings
-	/// and never thrown. Gets return null and writes fail silently.
+	/// Apart from the argument checks, request, status and parse failures are logged as warnings.
+	/// Gets return null, post fails silently, and delete and put rethrow after logging.
 	/// </summary>
 	public class GroupRideDeviceProfileServiceClient : ServiceClientBase, IGroupRideDeviceProfileServiceClient, ISynchronizableSource<GroupRideDeviceProfile>, IEnableLogger
 	{
@@ -55,8 +55,9 @@ namespace DalleVik.Portable.Services.GroupRide
 			}
 			catch (Exception ex)
 			{
-				// Only logged, so the caller cannot tell that the delete did not happen.
+				// Logged and rethrown, so the caller can tell that the delete did not happen.
 				this.Log().Warn(ex, $"Failed to delete device profile: {ex.Message}");
+				throw;
 			}
 		}
 
@@ -124,6 +125,7 @@ namespace DalleVik.Portable.Services.GroupRide
 			catch (Exception ex)
 			{
 				this.Log().Warn(ex, $"Failed to put device profile: {ex.Message}");
+				throw;
 			}
 		}
 
