@@ -1149,6 +1149,7 @@ namespace DalleVik.Portable.Services.GroupRide
             var groupRideUpdate = !isLurking
                 ? UpdateGroupRideStatus(await GetTracker(), this.Leader, this.locationService.BestPositionUpdate, this.Enabled)
                 : UpdateGroupRideStatus(new GroupRideStatus(), this.Leader, null, true);
+            var ownsRequest = false;
 
             try
             {
@@ -1169,6 +1170,7 @@ namespace DalleVik.Portable.Services.GroupRide
                 }
 
                 requestInProgress = true;
+                ownsRequest = true;
 
                 // The cache is copied before the post. Only the copied items are removed once the
                 // post succeeds, so positions queued while the request is in flight stay for the
@@ -1250,16 +1252,22 @@ namespace DalleVik.Portable.Services.GroupRide
 
                 // After a failed post the current position joins the cache. The copied items were
                 // not removed, so the whole backlog is retried on the next update.
-                this.positionCache.Add(new TimeStampedPosition(
-                    groupRideUpdate.GeoCoordinate.Latitude,
-                    groupRideUpdate.GeoCoordinate.Longitude,
-                    groupRideUpdate.LocationTimestamp.Value));
+                if (!isLurking)
+                {
+                    this.positionCache.Add(new TimeStampedPosition(
+                        groupRideUpdate.GeoCoordinate.Latitude,
+                        groupRideUpdate.GeoCoordinate.Longitude,
+                        groupRideUpdate.LocationTimestamp.Value));
+                }
             }
             finally
             {
-                // This clears the flag on every exit, including exceptions, so a failed post
-                // cannot block all later updates.
-                requestInProgress = false;
+                // This clears the flag on every exit of the call that set it, including
+                // exceptions, so a failed post cannot block all later updates.
+                if (ownsRequest)
+                {
+                    requestInProgress = false;
+                }
             }
 
             return false;
