@@ -728,8 +728,8 @@ namespace DalleVik.Portable.Services.GroupRide
                         var roomDto = await response.DeserializeResponse<GroupMessageRoomDto>();
                         result = roomDto.ToGroupMessageRoom();
 
-                        // Fire and forget:
-                        MassageAndStoreGroupMessageRoomData(result).Forget();
+                        // Awaited, so the room is fully processed before it is returned:
+                        await MassageAndStoreGroupMessageRoomData(result);
                     }
                 }
             }
