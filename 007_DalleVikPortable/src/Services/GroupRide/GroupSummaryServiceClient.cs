@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Services.GroupRide
             try
             {
                 var minutesBeforeMembershipTombstones = TimeSpan.FromSeconds(Configuration.DefaultGroupRideMaxInactivePeriodSeconds);
-                using (var response = await MakeGetRequest($"{GroupRoute}?minutesSinceActive={minutesBeforeMembershipTombstones.Minutes}", token))
+                using (var response = await MakeGetRequest($"{GroupRoute}?minutesSinceActive={(int)minutesBeforeMembershipTombstones.TotalMinutes}", token))
                 {
                     response.EnsureSuccessStatusCode();
 
