@@ -30,10 +30,11 @@ namespace DalleVik.Portable.Services.Http
 			}
 			catch (Exception ex)
 			{
-				// The exception is not rethrown, so callers receive a null response instead.
+				// The exception is logged and recorded, then rethrown to the caller.
 				this.Log().Debug(tag + " Exception thrown: " + ex.Message);
 				logMsg = GetLogMsg(ex);
 				DiagnosticsLogger.RecordNetworkCall(requestId, method, start, logUrl, 0, 0, logMsg);
+				throw;
 			}
 			finally
 			{
