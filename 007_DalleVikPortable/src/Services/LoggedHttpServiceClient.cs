@@ -26,7 +26,7 @@ public class LoggedHttpServiceClient : IHttpServiceClient, IEnableLogger
 
     public async Task<HttpResponseMessage> GetAsync(System.Uri uri, CancellationToken cancellationToken)
     {
-        var response = await baseHttpClient.GetAsync(AppConfig.Auth0Logout, new CancellationToken(false));
+        var response = await baseHttpClient.GetAsync(uri, cancellationToken);
         await RecordNetworkCall(response);
         return response;
     }
