@@ -60,7 +60,7 @@ namespace DalleVik.Portable.Services
 
             // The round-trip "O" format keeps the fractional seconds and the kind or offset of the
             // deletion date.
-            var response = await this.MakeDeleteRequest($"{this.controllerName}/{reminder.Id}?deletionDate={reminder.DeletionDate.Value.ToString("O")}");
+            var response = await this.MakeDeleteRequest($"{this.controllerName}/{reminder.Id}?deletionDate={Uri.EscapeDataString(reminder.DeletionDate.Value.ToString("O"))}");
             try
             {
                 // Gone and NotFound count as already deleted, so repeating a delete does not fail.
