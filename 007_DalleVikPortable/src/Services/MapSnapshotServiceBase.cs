@@ -42,7 +42,7 @@ namespace DalleVik.Portable.Services
                     var rollingHills = new MapboxConfiguration(AppConfig.AppSku, AppConfig.Environment);
                     var styleId = rollingHills.MapboxBaseStyleId;
 
-                    implicitMapStyle = new MapStyle(styleId, null, null, AppConfig.MapboxOwnerId).UrlString;
+                    implicitMapStyle = new MapStyle(styleId, null, null, AppConfig.MapboxOwnerId);
                 }
 
                 return implicitMapStyle;
@@ -61,7 +61,7 @@ namespace DalleVik.Portable.Services
         {
             if (map?.Functions == null)
             {
-                return null;
+                return Task.FromResult<byte[]>(null);
             }
 
             return map.Functions.TakeSnapshotAsync(default(LatLngBounds));
@@ -114,12 +114,12 @@ namespace DalleVik.Portable.Services
 
         public Task<byte[]> GenerateSnapshot(Bounds bounds, int dipWidth, int dipHeight, Source[] sources, Layer[] layers)
         {
-            return GenerateSnapshot(ImplicityMapStyleUrl, bounds, dipWidth, dipHeight);
+            return GenerateSnapshot(ImplicityMapStyleUrl, bounds, dipWidth, dipHeight, sources, layers);
         }
 
         public Task<byte[]> GenerateSnapshot(ILatLon center, double zoom, int dipWidth, int dipHeight, Source[] sources, Layer[] layers)
         {
-            return GenerateSnapshot(ImplicityMapStyleUrl, center, zoom, dipWidth, dipHeight);
+            return GenerateSnapshot(ImplicityMapStyleUrl, center, zoom, dipWidth, dipHeight, sources, layers);
         }
 
         public async Task<string> GenerateSnapshot(Bounds bounds, int dipWidth, int dipHeight, string fileName, Source[] sources, Layer[] layers)
