@@ -50,8 +50,8 @@ namespace DalleVik.Portable.Services
 		{
 			if (!uri.StartsWith("http://", StringComparison.InvariantCulture) &&
 				!uri.StartsWith("https://", StringComparison.InvariantCulture) &&
-				!uri.StartsWith("tel", StringComparison.InvariantCulture) &&
-				!uri.StartsWith("geo", StringComparison.InvariantCulture))
+				!uri.StartsWith("tel:", StringComparison.InvariantCulture) &&
+				!uri.StartsWith("geo:", StringComparison.InvariantCulture))
 				uri = "http://" + uri;
 
 			await NavigateToExternalUri(new Uri(uri));
@@ -277,7 +277,7 @@ namespace DalleVik.Portable.Services
 				// With no popup shown this model is null, so OnClosing throws and the catch
 				// returns a failed result without popping anything. Both hooks run before
 				// PopAsync, so a failing hook leaves the popup open.
-				var pageModelBase = (PageModelBase)popupNavigation.PopupStack.FirstOrDefault()?.BindingContext;
+				var pageModelBase = (PageModelBase)popupNavigation.PopupStack.LastOrDefault()?.BindingContext;
 				var currentPageModel = GetLastPageModel();
                 await pageModelBase.OnClosing();
 				await currentPageModel.OnNavigatingBackTo(parameter);
@@ -579,7 +579,7 @@ namespace DalleVik.Portable.Services
 						var previousModalEntry = modalStack[modalStackIndex];
 						if (previousModalEntry is NavigationPage previousModalEntryNavPage)
 						{
-							previousPageModel = GetLastPageModel(previousModalEntryNavPage.Navigation);
+							previousPageModel = (PageModelBase)previousModalEntryNavPage.Navigation.NavigationStack.Last().BindingContext;
 						}
 						else
 						{
@@ -647,7 +647,7 @@ namespace DalleVik.Portable.Services
 		{
 			// Children close top-first. Nested NavigationPages that hold pages are walked
 			// recursively, and other children get OnClosing, plus CleanUp when they are PageBase.
-			var childPages = new List<Page>(page.Navigation.NavigationStack.Reverse());
+			var childPages = page is NavigationPage ? new List<Page>(page.Navigation.NavigationStack.Reverse()) : new List<Page>();
 			foreach (var childPage in childPages)
 			{
 				if (childPage != page)
