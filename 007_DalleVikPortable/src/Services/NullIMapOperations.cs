@@ -12,7 +12,7 @@ namespace DalleVik.Portable.Services
         /// </summary>
         public event MapRegionChanged OnViewRegionChanged { add { } remove { } }
 
-        public Task MapReady { get; }
+        public Task MapReady { get; } = Task.FromResult(true);
 
         /// <summary>
         /// Plain auto-properties keep whatever is set, but nothing here reads them back to the map.
