@@ -278,11 +278,12 @@ namespace DalleVik.Portable.Services
 				ResumeAllMaps();
 			}
 
-			// Polls every 4 seconds; Elapsed runs on a thread-pool thread, not the UI thread.
+			// Polls every 4 seconds; Elapsed runs on a thread-pool thread, so the poll is run on the
+			// UI thread, where maps are added and deleted.
 			timer = new Timer(4000);
 			timer.Elapsed += (async (sender, e) =>
 			{
-				await RequestProgressOnPendingMaps();
+				await threadHelper.InvokeOnMainThreadAsync(RequestProgressOnPendingMaps);
 			});
 			timer.Start();
 		}
