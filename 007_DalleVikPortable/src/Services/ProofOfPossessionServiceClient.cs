@@ -123,7 +123,7 @@ namespace DalleVik.Portable.Services
                     
                     if (!string.IsNullOrEmpty(responseDto.FailureReason))
                     {
-                        var abortFailureAction = responseDto.FailureAction.Equals("abort", System.StringComparison.OrdinalIgnoreCase);
+                        var abortFailureAction = string.Equals(responseDto.FailureAction, "abort", System.StringComparison.OrdinalIgnoreCase);
 
                         throw new ProofOfPossessionClaimServiceClientException(responseDto.FailureReason, responseDto.FailureMessage, abortFailureAction);
                     }
