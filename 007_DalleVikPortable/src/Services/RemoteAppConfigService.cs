@@ -46,9 +46,9 @@ namespace DalleVik.Portable.Services
             var trackerMaxInactivityMinutes = Models.Configuration.DefaultTrackerMaxInactivityPeriodInMinutes;
             var feedbackUsagePeriodMinutes = FeedbackPromptConfiguration.DefaultFeedbackUsagePeriodMinutes;
             var defaultVehicleLocationPollingSeconds = ConnectedVehicleLocationService.VehicleLocationPollingSeconds;
-            // Unlike the others this starts at 0, so a failed fetch or a null dictionary writes 0
-            // hours as the report lifespan.
-            double defaultSnowTimeHrs = 0;
+            // Starts at the current report lifespan, so a failed fetch or a null dictionary keeps
+            // that value.
+            double defaultSnowTimeHrs = conditionsService.ReportLifespanInHours;
             var defaultVehicleLocationAlertPollingSeconds = ConnectedVehicleActiveAlertService.VehicleLocationAlertPollingSeconds;
 
             try
