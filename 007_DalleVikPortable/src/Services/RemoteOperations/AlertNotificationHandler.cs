@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable.Models;
@@ -249,7 +250,7 @@ namespace DalleVik.Portable.Services.RemoteOperations
 
                 // Throws when "threshold" is missing or not numeric; the catch below logs it and
                 // the method returns false.
-                var eventValueParsed = double.Parse(alertNotification.GetAdditionalProperty("threshold"));
+                var eventValueParsed = double.Parse(alertNotification.GetAdditionalProperty("threshold"), CultureInfo.InvariantCulture);
 
                 // Get the matching gauge from the model healthset.
                 var equipmentHealthValue = vehicle.ConnectedVehicleData?.ModelHealthSet?.EquipmentHealthValues?.FirstOrDefault(a => a.LogicalEventId == logicalEventId);
