@@ -516,16 +516,17 @@ namespace DalleVik.Portable.Services
                         InProgressPlannedRide.FeatureCollection.InsertControlPointAndSegmentsBetweenAnchors(Anchor1Point, Anchor2Point, controlPoint, InProgressPlannedRide.RouteSegmentPreview.RouteSegments.Select(a => a.Routes));
                     }
                 }
+                InProgressPlannedRide.ApplyEdit();
             }
             catch (Exception ex)
             {
                 this.Log().Error(ex, "Failed to add control point to planned ride.");
+                InProgressPlannedRide.CancelEdit();
             }
             finally
             {
-                // ApplyEdit and the reset always run, even after a logged failure, so the ride
-                // never stays in edit or adjustment mode.
-                InProgressPlannedRide.ApplyEdit();
+                // The edit is applied on success and cancelled after a logged failure, and the
+                // reset always runs, so the ride never stays in edit or adjustment mode.
                 ResetAdjustmentProperties();
             }
         }
@@ -876,7 +877,11 @@ namespace DalleVik.Portable.Services
                 {
                     try
                     {
-                        newStraightLineFeatures = (await RecalculatePlannedRideWithGroundGuidance(previousAnchor.Feature, nextAnchor.Feature)).SelectMany(a => a.Routes);
+                        newStraightLineFeatures = (await RecalculatePlannedRideWithGroundGuidance(previousAnchor.Feature, nextAnchor.Feature))?.SelectMany(a => a.Routes);
+                        if (newStraightLineFeatures == null || !newStraightLineFeatures.Any())
+                        {
+                            newStraightLineFeatures = await CreateStraightLinesForAnchorPoints(previousAnchor.Feature, nextAnchor.Feature);
+                        }
                     }
                     catch (TaskCanceledException)
                     {
