@@ -74,9 +74,9 @@ namespace DalleVik.Portable.Services
             if (updateLocalRide && remoteModel != null)
             {
                 // Local file paths are copied back only when the server returns exactly as many
-                // images as were just added. Otherwise the server's image list is replaced by the
+                // images as were sent. Otherwise the server's image list is replaced by the
                 // ride's existing images.
-                if (remoteModel?.Images != null && images != null && remoteModel.Images.Count == images.Count)
+                if (remoteModel?.Images != null && images != null && remoteModel.Images.Count == guidsForImages.Count)
                 {
                     foreach (var remoteImage in remoteModel.Images)
                     {
