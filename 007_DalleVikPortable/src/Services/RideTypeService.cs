@@ -200,7 +200,14 @@ namespace DalleVik.Portable.Services
                     }
 
                     // Ride type update for user changes
-                    await InitializeForUserChanges();
+                    try
+                    {
+                        await InitializeForUserChanges();
+                    }
+                    catch (Exception ex)
+                    {
+                        this.Log().Warn(ex, "Error reading user's ride type during initialization.");
+                    }
 
                     // Now that we are initialized and have performed the correct checks, trigger ready for others
                     isReady.TrySetResult(true);
