@@ -265,7 +265,7 @@ namespace DalleVik.Portable.Services
 
             var riderId = authStateService.CurrentAuthenticatedUser?.Profile?.RiderId;
 
-            bool _hasPermission = policy?.HasPermission(new ObjectId(riderId), permissionKey) ?? false;
+            bool _hasPermission = !string.IsNullOrEmpty(riderId) && (policy?.HasPermission(new ObjectId(riderId), permissionKey) ?? false);
 
             if (showDebugInfo) { }
             return Task.FromResult(_hasPermission);
