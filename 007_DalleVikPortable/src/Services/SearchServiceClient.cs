@@ -40,6 +40,7 @@ namespace DalleVik.Portable.Services
         public async Task<IEnumerable<SearchResultDto>> GetSearchResultsFromServices(string query, ILatLon coordinates = null, CancellationTokenSource tokenSource = null)
         {
             var url = "experience?name={0}";
+            query = Uri.EscapeDataString(query ?? string.Empty);
 
             if (coordinates != null)
             {
@@ -81,7 +82,7 @@ namespace DalleVik.Portable.Services
             var request = await CreateHttpRequestMessage(url, searchOptions, isUserAuthenticated);
 
             // Timeout if request is longer than 45 seconds
-            var source = new CancellationTokenSource(45 * 1000);
+            var source = tokenSource != null ? CancellationTokenSource.CreateLinkedTokenSource(tokenSource.Token, new CancellationTokenSource(45 * 1000).Token) : new CancellationTokenSource(45 * 1000);
             source.Token.ThrowIfCancellationRequested();
             // With ConfigureAwait(false), the code after this await may run off the UI thread.
             using (var response = await HttpClient.SendAsync(request, source.Token).ConfigureAwait(false))
@@ -113,7 +114,7 @@ namespace DalleVik.Portable.Services
             var request = await CreateHttpRequestMessage(url, searchOptions, isUserAuthenticated);
 
             // Timeout if request is longer than 45 seconds
-            var source = new CancellationTokenSource(45 * 1000);
+            var source = tokenSource != null ? CancellationTokenSource.CreateLinkedTokenSource(tokenSource.Token, new CancellationTokenSource(45 * 1000).Token) : new CancellationTokenSource(45 * 1000);
             source.Token.ThrowIfCancellationRequested();
             using (var response = await HttpClient.SendAsync(request, source.Token).ConfigureAwait(false))
             {
@@ -140,7 +141,7 @@ namespace DalleVik.Portable.Services
             var request = await CreateHttpRequestMessage(SearchBaseUrl, searchOptions, isUserAuthenticated);
 
             // Timeout if request is longer than 45 seconds
-            var source = new CancellationTokenSource(45 * 1000);
+            var source = tokenSource != null ? CancellationTokenSource.CreateLinkedTokenSource(tokenSource.Token, new CancellationTokenSource(45 * 1000).Token) : new CancellationTokenSource(45 * 1000);
             source.Token.ThrowIfCancellationRequested();
             using (var response = await HttpClient.SendAsync(request, source.Token).ConfigureAwait(false))
             {
