@@ -81,7 +81,7 @@ namespace DalleVik.Portable.Services
             var vehicle = await vehicleRepository.Get(vehicleGuid.ToString());
             var localData = vehicle?.VehicleData;
 
-            var shouldTakeRemote = ShouldTakeRemoteVehicleData(remoteData, localData);
+            var shouldTakeRemote = vehicle != null && ShouldTakeRemoteVehicleData(remoteData, localData);
 
             if (shouldTakeRemote)
             {
