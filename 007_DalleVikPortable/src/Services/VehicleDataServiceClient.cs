@@ -52,6 +52,13 @@ namespace DalleVik.Portable.Services
         public async Task Post(string vehicleGuid, VehicleDataDto dto)
         {
             using var response = await MakePostRequest($"{ControllerName}/{vehicleGuid}{VehicleDataEndpointName}", dto);
+
+            if (response.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                throw new UserUnauthorizedException();
+            }
+
+            response.EnsureSuccessStatusCode();
         }
     }
 }
