@@ -89,8 +89,11 @@ namespace DalleVik.Portable.Services
 
         public async Task Post(string vehicleVin, VehicleSettingsDto vehicleSettingsDto)
         {
-            // The response is disposed without reading its body or status.
-            using (await MakePostRequest(VehicleSettingsRoute + vehicleVin + VehicleSettingsDataEndpointName, vehicleSettingsDto)) { }
+            // The response body is not read; a non-success status throws.
+            using (var response = await MakePostRequest(VehicleSettingsRoute + vehicleVin + VehicleSettingsDataEndpointName, vehicleSettingsDto))
+            {
+                response.EnsureSuccessStatusCode();
+            }
         }
     }
 }
