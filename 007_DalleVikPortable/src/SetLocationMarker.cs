@@ -166,6 +166,11 @@ namespace DalleVik.Portable
 
         void UpdateAnnotationImage(SetLocationMarkerType type)
         {
+            setLocationMarkerImage.WidthRequest = LargeImageSize;
+            setLocationMarkerImage.HeightRequest = LargeImageSize;
+            annotationImage.WidthRequest = SmallImageSize;
+            annotationImage.HeightRequest = SmallImageSize;
+
             if (type == SetLocationMarkerType.ConditionMarkerUnknown)
             {
                 SetLocationMarkerImageSourceAndTranslationForSnowConditions();
