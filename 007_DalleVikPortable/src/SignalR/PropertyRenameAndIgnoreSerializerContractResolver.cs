@@ -87,6 +87,11 @@ namespace DalleVik.Portable.SignalR
             }
         }
 
+        public override JsonContract ResolveContract(Type type)
+        {
+            return this.CreateContract(type);
+        }
+
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {
             var property = base.CreateProperty(member, memberSerialization);
