@@ -71,9 +71,9 @@ namespace DalleVik.Portable
         /// </summary>
         public async Task WriteFile(string file, List<PositionDetail> positionLogs)
         {
-            // Each row becomes "lat lon," and then three fields right-aligned to width 7, a
-            // 20-wide timestamp and a date.
-            using (Stream writeStream = await fileSystem.Public.GetFile(file).OpenReadAsync())
+            // Each row becomes "lat lon," and then three fields right-aligned to width 7 and a
+            // 20-wide timestamp, each followed by a comma, and a date.
+            using (Stream writeStream = await fileSystem.Public.GetFile(file).OpenWriteAsync())
             using (var sw = new StreamWriter(writeStream))
             {
                 foreach (var positionLog in positionLogs)
@@ -87,9 +87,9 @@ namespace DalleVik.Portable
                     csvRow.AppendFormat("{0:0.000000} {1:0.000000},", positionLog.Latitude, positionLog.Longitude);
                     // A heading of 5.5 pads to "  5.500". A null heading becomes seven spaces,
                     // which keeps the following columns at fixed offsets.
-                    csvRow.AppendFormat("{0,7}", positionLog.Heading == null ? "" : string.Format("{0:0.000}", positionLog.Heading)); // certainly better when 000s are missing, but this seems to be the way skobbler wants it?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
-                    csvRow.AppendFormat("{0,7}", positionLog.HorzAccuracy == null ? "" : string.Format("{0:0.000}", positionLog.HorzAccuracy)); // certainly better when 000s are missing, but this seems to be the way skobbler wants i this works?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
-                    csvRow.AppendFormat("{0,7}", positionLog.VertAccuracy == null ? "" : string.Format("{0:0.000}", positionLog.VertAccuracy)); // certainly better when 000s are missing, but this seems to be the way skobbler wants it?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
+                    csvRow.AppendFormat("{0,7},", positionLog.Heading == null ? "" : string.Format("{0:0.000}", positionLog.Heading)); // certainly better when 000s are missing, but this seems to be the way skobbler wants it?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
+                    csvRow.AppendFormat("{0,7},", positionLog.HorzAccuracy == null ? "" : string.Format("{0:0.000}", positionLog.HorzAccuracy)); // certainly better when 000s are missing, but this seems to be the way skobbler wants i this works?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
+                    csvRow.AppendFormat("{0,7},", positionLog.VertAccuracy == null ? "" : string.Format("{0:0.000}", positionLog.VertAccuracy)); // certainly better when 000s are missing, but this seems to be the way skobbler wants it?  Otherwise produces the following error: Position log file is not a valid location log as it does not contain the appropriate log fields.
                     csvRow.AppendFormat("{0,20},", positionLog.Timestamp);
                     // This date pattern must stay identical to the ParseExact pattern in
                     // ParseFile, or read-back dates will fail to parse.

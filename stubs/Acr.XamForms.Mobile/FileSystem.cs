@@ -13,6 +13,7 @@ namespace Acr.XamForms.Mobile.IO
         void Delete();
         void MoveTo(string path);
         Task<Stream> OpenReadAsync();
+        Task<Stream> OpenWriteAsync();
     }
 
     public interface IDirectory
@@ -70,6 +71,8 @@ namespace Acr.XamForms.Mobile.IO
         }
 
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullName));
+
+        public Task<Stream> OpenWriteAsync() => Task.FromResult<Stream>(File.Create(FullName));
     }
 }
 
