@@ -66,7 +66,7 @@ namespace DalleVik.Portable.Storage
                     fileObject = new FileInfo(Path.Combine(folder.FullName, file));
                 }
 
-                using (var stream = fileObject.OpenWrite())
+                using (var stream = fileObject.Open(FileMode.Create, FileAccess.Write))
                 using (var sw = new StreamWriter(stream))
                 {
                     foreach (var positionLog in positionLogs)
