@@ -49,9 +49,9 @@ namespace DalleVik.Portable.Storage
             if (createdDate == null) return true;            
             var currentDateOnly = DateTime.Today;
             // Example: data created at any hour of day D is valid until midnight starting D+1.
-            // Today on D+1 is not later, so this returns false; it returns true from D+2 on.
+            // Today on D+1 has reached that midnight, so this returns true from D+1 on.
             var validDate = (createdDate?.Date.AddDays(1));
-            return currentDateOnly > validDate;
+            return currentDateOnly >= validDate;
         }
     }
 }
