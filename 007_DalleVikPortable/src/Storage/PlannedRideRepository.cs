@@ -169,6 +169,7 @@ namespace DalleVik.Portable.Storage
 			catch (Exception ex)
 			{
 				this.Log().Debug($"Unable to update planned ride.");
+				throw;
 			}
 			finally
 			{
@@ -221,7 +222,7 @@ namespace DalleVik.Portable.Storage
 				try
 				{
 					var rows = await parser.ParseFile(ride.PositionsFile);
-					logRows = rows?.ToList();
+					logRows = rows?.ToList() ?? new List<PositionDetail>();
 				}
 				catch (System.IO.FileNotFoundException ex)
 				{
