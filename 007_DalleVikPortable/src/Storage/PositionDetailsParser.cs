@@ -82,7 +82,7 @@ namespace DalleVik.Portable.Storage
         {
             if (fields.Length > index)
             {
-                if (double.TryParse(fields[index], System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var result))
+                if (double.TryParse(fields[index].Replace(',', '.'), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var result))
                 {
                     return result;
                 }
