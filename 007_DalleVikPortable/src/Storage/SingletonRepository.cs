@@ -56,12 +56,9 @@ namespace DalleVik.Portable.Storage
                 this.Log ().Error (error);
             }
 
-            // Only the first cached object decides the result. It is null when that object is
-            // marked deleted or the cache is empty; otherwise it is that object.
-            var nonDeletedProperties = properties.FirstOrDefault ();
-            return (nonDeletedProperties != null) && nonDeletedProperties.DeletionDate.HasValue
-                ? null
-                : properties.FirstOrDefault ();
+            // The first cached object without a deletion mark is the result. It is null when every
+            // object is marked deleted or the cache is empty.
+            return properties.FirstOrDefault (check => !check.DeletionDate.HasValue);
         }
 
         public async Task Upsert (Action<T> upsertAction)
