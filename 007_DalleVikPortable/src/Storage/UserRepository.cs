@@ -93,9 +93,8 @@ namespace DalleVik.Portable.Storage
                 await this.Upsert(userToUpdate => userToUpdate.Vehicles.RemoveAt(vehicleIndex));
             }
 
-            // This counts vehicles in the list read at the start of this method, not a fresh read
-            // after the delete.
-            var vehicles = user.Vehicles;
+            // This counts vehicles in a fresh read after the delete.
+            var vehicles = (await this.Get(true).ConfigureAwait(false)).Vehicles;
             var vehicleItems = new ObservableCollection<Vehicle>(vehicles.Where(v => !v.IsSoftDeleted));
             if (vehicleItems.Count <= 0)
             {
