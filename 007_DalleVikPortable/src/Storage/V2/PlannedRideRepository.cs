@@ -139,7 +139,7 @@ namespace DalleVik.Portable.Storage.V2
                 // With route geometry, the old record and positions file are removed outright.
                 // Otherwise only a live record is removed, and the file is left for CreateHelper
                 // to overwrite.
-                if (model.FeatureCollection.RouteSegmentsOrPlannedTrackWithGeometry.Any())
+                if (model.FeatureCollection != null && model.FeatureCollection.RouteSegmentsOrPlannedTrackWithGeometry.Any())
                 {
                     await DeleteRideAndFiles(model, softDelete: false).ConfigureAwait(false);
                 }
@@ -156,9 +156,9 @@ namespace DalleVik.Portable.Storage.V2
             }
             catch
             {
-                // Failures are logged and swallowed. A failure after the delete leaves the ride
-                // removed, and the caller is not told.
+                // Failures are logged and passed on to the caller.
                 this.Log().Debug("Unable to update planned ride.");
+                throw;
             }
             finally
             {
