@@ -150,7 +150,7 @@ namespace DalleVik.Portable.Synchronizer2
             {
                 if (!IsSynching(type))
                 {
-                    SetSynchingTask(type, SynchronizeTypeWithPolicy(async () =>
+                    var syncTask = SynchronizeTypeWithPolicy(async () =>
                     {
                         await threadHelper.InvokeOnBackgroundThread(async () =>
                         {
@@ -160,17 +160,18 @@ namespace DalleVik.Portable.Synchronizer2
                                     .WithSyncReporting(report,
                                         (runningReport, resultReport) => runningReport += resultReport)
                                     .SwallowExceptionWithLogging("Synchronize Exception:", this);
-                                // The entry is removed when this type's sync has finished, so the
-                                // next Synchronize call starts a fresh run instead of awaiting a
-                                // completed one.
-                                RemoveSynchingTask(type);
                             }
                             catch (Exception e)
                             {
                                 OnSynchronizeTypeFailed(report, e, type);
                             }
                         });
-                    }));
+                    });
+                    SetSynchingTask(type, syncTask);
+                    // The entry is removed when this type's sync has finished, so the
+                    // next Synchronize call starts a fresh run instead of awaiting a
+                    // completed one.
+                    syncTask.ContinueWith(_ => RemoveSynchingTask(type, syncTask));
                 }
 
                 // If the task has already finished and removed its entry, GetSynchingTask returns
@@ -208,7 +209,7 @@ namespace DalleVik.Portable.Synchronizer2
 
             if (!IsSynching(modelType))
             {
-                SetSynchingTask(modelType, SynchronizeTypeWithPolicy(async () =>
+                var syncTask = SynchronizeTypeWithPolicy(async () =>
                 {
                     await threadHelper.InvokeOnBackgroundThread(async () =>
                     {
@@ -218,14 +219,15 @@ namespace DalleVik.Portable.Synchronizer2
                                 .WithSyncReporting(report,
                                     (runningReport, resultReport) => runningReport += resultReport)
                                 .SwallowExceptionWithLogging("Synchronize Exception:", this);
-                            RemoveSynchingTask(modelType);
                         }
                         catch (Exception e)
                         {
                             OnSynchronizeTypeFailed(report, e, modelType);
                         }
                     });
-                }));
+                });
+                SetSynchingTask(modelType, syncTask);
+                syncTask.ContinueWith(_ => RemoveSynchingTask(modelType, syncTask));
             }
 
             await GetSynchingTask(modelType);
@@ -376,12 +378,9 @@ namespace DalleVik.Portable.Synchronizer2
             syncTaskForType[type] = syncTask;
         }
 
-        private void RemoveSynchingTask(Type type)
+        private void RemoveSynchingTask(Type type, Task syncTask)
         {
-            if (syncTaskForType.ContainsKey(type))
-            {
-                syncTaskForType.Remove(type);
-            }
+            ((ICollection<KeyValuePair<Type, Task>>)syncTaskForType).Remove(new KeyValuePair<Type, Task>(type, syncTask));
         }
 
         private Task GetSynchingTask(Type type)
@@ -549,8 +548,10 @@ namespace DalleVik.Portable.Synchronizer2
             }
 
             // Set only after every diff action has been awaited. LastSynchronized is advanced only
-            // when this is true, so a run that throws fetches the same window again next time.
+            // when this is true, so a run that throws or fails to read remote models fetches the
+            // same window again next time.
             var finishedExecuting = false;
+            var syncStartTime = SyncTime.UtcNow;
             try
             {
                 #region Getting LastSync Value from Configuration
@@ -596,12 +597,14 @@ namespace DalleVik.Portable.Synchronizer2
                     localModels = models ?? Enumerable.Empty<T>();
                 });
 
+                var logsBeforeRemoteFetch = report.Logs.Count;
                 await SourceActionWithPolicy<T>(async () =>
                 {
                     var models = await SourceGetModelsActionAsync(report, remoteSource, syncSummaryDataOnly,
                         lastSynchronized);
                     remoteModels = models ?? Enumerable.Empty<T>();
                 });
+                var remoteFetchFailed = report.Logs.Count > logsBeforeRemoteFetch;
 
                 Trace<T>(() => $"[Sync Type] [Executing] Getting Local and Remote Models Finished: localModels={localModels.Count()}, remoteModels={remoteModels.Count()}");
 
@@ -636,7 +639,7 @@ namespace DalleVik.Portable.Synchronizer2
 
                 Trace<T>(() => $"[Sync Type] [Executing] Running Model Diffs Actions Finished");
 
-                finishedExecuting = true;
+                finishedExecuting = !remoteFetchFailed;
 
                 #endregion
             }
@@ -664,7 +667,7 @@ namespace DalleVik.Portable.Synchronizer2
                         // Stored under the type's FullName, the same key GetLastSynchronized
                         // reads. The next run passes this value to GetModels as receivedAfter.
                         configService.ApplyChanges(c =>
-                            c.LastSynchronizedIndividual[typeof(T).FullName] = SyncTime.UtcNow);
+                            c.LastSynchronizedIndividual[typeof(T).FullName] = syncStartTime);
                     }
                     catch (Exception e)
                     {
