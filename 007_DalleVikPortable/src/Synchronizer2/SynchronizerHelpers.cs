@@ -80,11 +80,12 @@ namespace DalleVik.Portable.Synchronizer2
                     applicableModel = null;
                     return SyncAction.Nothing;
                 case SyncScenario.LocalSoftDeleted:
-                    applicableModel = local;
                     // Ties go to the deletion: a local delete at the same instant as the remote
                     // edit, or a remote copy with no modified date, gives RemoteDelete.
-                    return (local.DeletionDate.Value.ToUniversalTime() >= remote.LastModifiedDate?.ToUniversalTime()
-                            || !remote.LastModifiedDate.HasValue)
+                    var localDeletionWins = local.DeletionDate.Value.ToUniversalTime() >= remote.LastModifiedDate?.ToUniversalTime()
+                            || !remote.LastModifiedDate.HasValue;
+                    applicableModel = localDeletionWins ? local : remote;
+                    return localDeletionWins
                         ? SyncAction.RemoteDelete
                         : SyncAction.LocalStore;
                 case SyncScenario.RemoteSoftDeleted:
