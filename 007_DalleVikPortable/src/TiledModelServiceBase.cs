@@ -121,6 +121,7 @@ namespace DalleVik.Portable
 
             foreach (var modelToUpsert in tiledModels)
             {
+                modelToUpsert.LastQuery = now;
                 await UpdateRepository(modelToUpsert);
                 InvalidatedTiles.Remove(modelToUpsert.Tile);
             }
