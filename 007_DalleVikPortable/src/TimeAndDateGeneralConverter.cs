@@ -43,17 +43,17 @@ namespace DalleVik.Portable
 
             if (totalDays < 1)
             {
-                // The clock time is formatted from the UTC value passed in, not converted back to
+                // The clock time is formatted from the UTC value passed in, converted back to
                 // local time.
-                return $"{StringResources.Today}, {dateTimeToConvert.ToString("hh:mm tt")}";
+                return $"{StringResources.Today}, {dateTimeToConvert.ToLocalTime().ToString("hh:mm tt")}";
             }
 
             if (totalDays == 1)
             {
-                return $"{StringResources.TimeElapsedConverterYesterday.ToTitleCase()}, {dateTimeToConvert.ToString("hh:mm tt")}";
+                return $"{StringResources.TimeElapsedConverterYesterday.ToTitleCase()}, {dateTimeToConvert.ToLocalTime().ToString("hh:mm tt")}";
             }
 
-            return $"{dateTimeToConvert.ToString("MM/dd/yy, hh:mm tt")}";
+            return $"{dateTimeToConvert.ToLocalTime().ToString("MM/dd/yy, hh:mm tt")}";
         }
     }
 }
