@@ -53,6 +53,7 @@ namespace DalleVik.Portable
         private ObservableCollection<GroupedMembers> allTrackers;
         private string currentTrackerGroupID;
         private bool groupMemberRegulatorRunning;
+        private int groupMemberRegulatorGeneration;
         private bool isRefreshingTrackers;
         private bool isJoined;
         private RecentGroup currentViewingGroup;
@@ -385,7 +386,7 @@ namespace DalleVik.Portable
 
         public override async Task OnAppearing()
         {
-            await StartGroupMemberRegulator();
+            _ = StartGroupMemberRegulator();
             await base.OnAppearing();
         }
 
@@ -667,8 +668,9 @@ namespace DalleVik.Portable
             // only checked after each delay, so the loop ends up to ten seconds after
             // OnDisappearing clears it, without another refresh.
             groupMemberRegulatorRunning = true;
+            var generation = ++groupMemberRegulatorGeneration;
 
-            while (groupMemberRegulatorRunning)
+            while (groupMemberRegulatorRunning && generation == groupMemberRegulatorGeneration)
             {
                 await UpdateGroupMembers();
                 await Task.Delay(groupMemberUpdateInterval);
