@@ -73,7 +73,8 @@ namespace DalleVik.Portable.WorkPoller
 
         /// <summary>
         /// Accepts only Active or Passive; scaled providers use the overload that takes an
-        /// interval. Registering an Id already in the same list replaces the earlier entry.
+        /// interval. Registering an Id already in the active or passive list replaces the earlier
+        /// entry.
         /// </summary>
         public async Task RegisterWorkPollProvider(IWorkPollProvider workPollProvider, PollerFrequencyValue pollerFrequency, bool executeImmediately = false)
         {
@@ -102,18 +103,17 @@ namespace DalleVik.Portable.WorkPoller
 
                 var priorRegistration = FindRegisteredProvider(workPollProvider.Id);
 
+                if (priorRegistration.Key != null && priorRegistration.Value == PollerFrequencyValue.Active)
+                    RegisteredActiveWorkPollProviders.Remove(priorRegistration.Key);
+                else if (priorRegistration.Key != null && priorRegistration.Value == PollerFrequencyValue.Passive)
+                    RegisteredPassiveWorkPollProviders.Remove(priorRegistration.Key);
+
                 if (pollerFrequency == PollerFrequencyValue.Active)
                 {
-                    if (priorRegistration.Key != null)
-                        RegisteredActiveWorkPollProviders.Remove(priorRegistration.Key);
-
                     RegisteredActiveWorkPollProviders.Add(workPollProvider);
                 }
                 else if (pollerFrequency == PollerFrequencyValue.Passive)
                 {
-                    if (priorRegistration.Key != null)
-                        RegisteredPassiveWorkPollProviders.Remove(priorRegistration.Key);
-
                     RegisteredPassiveWorkPollProviders.Add(workPollProvider);
                 }
 
@@ -495,9 +495,12 @@ namespace DalleVik.Portable.WorkPoller
                 }
 
                 // Returning here skips the re-queue in the finally block below, so after a
-                // deadlock this cycle is not scheduled again.
+                // deadlock this cycle is queued again before returning.
                 if (!canContinue)
+                {
+                    QueuePollWork(pollerFrequency);
                     return;
+                }
 
                 try
                 {
