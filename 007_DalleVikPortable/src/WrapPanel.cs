@@ -23,11 +23,11 @@ namespace DalleVik.Portable
 
         public WrapPanel() {
             Alignment = WrapPanelAlignment.LeftMultiRow;
-            // The event is static, so every panel receives every change; OnCollectionChanged drops
-            // those whose sender is not this panel.
+            // Each panel has its own event; OnCollectionChanged drops those whose sender is not
+            // this panel.
             _collectionChanged += OnCollectionChanged;
         }
-        private static event EventHandler<NotifyCollectionChangedEventArgs> _collectionChanged = (sender, e) => { };
+        private event EventHandler<NotifyCollectionChangedEventArgs> _collectionChanged = (sender, e) => { };
 
         public static readonly BindableProperty SpacingProperty = BindableProperty.Create<WrapPanel, double>(
             w => w.Spacing, 6.0, BindingMode.TwoWay, null,
@@ -36,22 +36,32 @@ namespace DalleVik.Portable
 
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create<WrapPanel, DataTemplate>(
             w => w.ItemTemplate, default(DataTemplate), BindingMode.TwoWay, propertyChanged: 
-            (bindable, oldvalue, newvalue) => ((WrapPanel)bindable).OnSizeChanged()
+            (bindable, oldvalue, newvalue) => {
+                var panel = (WrapPanel)bindable;
+                if (panel.ItemsSource != null) {
+                    ItemsSource_OnItemChanged(bindable, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+                    foreach (var item in panel.ItemsSource)
+                    {
+                        ItemsSource_OnItemChanged(bindable, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item));
+                    }
+                }
+                panel.OnSizeChanged();
+            }
         );
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create<WrapPanel, IEnumerable>(
             w => w.ItemsSource, default(IEnumerable), BindingMode.TwoWay, propertyChanged: 
             (bindable, oldValue, newValue) => {
-                // The source must implement INotifyCollectionChanged; a plain IEnumerable fails
-                // this cast.
-                if (oldValue != null) {
+                // Only a source implementing INotifyCollectionChanged is followed for changes.
+                if (oldValue is INotifyCollectionChanged) {
                     var oldCollection = (INotifyCollectionChanged)oldValue;
-                    oldCollection.CollectionChanged -= ItemsSource_OnItemChanged;
+                    oldCollection.CollectionChanged -= ((WrapPanel)bindable).ItemsSource_OnCollectionChanged;
                 }
                 if (newValue != null)
                 {
-                    var newCollection = (INotifyCollectionChanged)newValue;
-                    newCollection.CollectionChanged += ItemsSource_OnItemChanged;
+                    var newCollection = newValue as INotifyCollectionChanged;
+                    if (newCollection != null)
+                        newCollection.CollectionChanged += ((WrapPanel)bindable).ItemsSource_OnCollectionChanged;
                     // initialize contents
                     ItemsSource_OnItemChanged(bindable, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     foreach (var item in newValue)
@@ -151,7 +161,12 @@ namespace DalleVik.Portable
 
         private static void ItemsSource_OnItemChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            _collectionChanged(sender, e);
+            ((WrapPanel)sender)._collectionChanged(sender, e);
+        }
+
+        private void ItemsSource_OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            _collectionChanged(this, e);
         }
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
@@ -166,9 +181,9 @@ namespace DalleVik.Portable
             {
                 foreach (var item in args.NewItems)
                 {
-                    // ItemTemplate must be set before items arrive. If the template yields no
-                    // View, the rest of this change's items are skipped.
-                    var content = ItemTemplate.CreateContent() as View;
+                    // Items that arrive before ItemTemplate is set are added when it is set. If
+                    // the template yields no View, the rest of this change's items are skipped.
+                    var content = ItemTemplate?.CreateContent() as View;
                     if (content == null)
                         return;
                     content.BindingContext = item;
