@@ -54,6 +54,7 @@ namespace DalleVik.Portable
                     // The output pointer is reset on every pass so each round refills the same
                     // buffer from its start.
                     stream.next_out = buffer;
+                    stream.next_out_index = 0;
 
                     // Deflate
                     result = stream.deflate(zlibConst.Z_FINISH);
@@ -113,6 +114,7 @@ namespace DalleVik.Portable
                     // The buffer is reused from its start each round, and the loop repeats while a
                     // round fills it completely.
                     stream.next_out = buffer;
+                    stream.next_out_index = 0;
 
                     // Inflate
                     result = stream.inflate(zlibConst.Z_NO_FLUSH);
@@ -129,7 +131,12 @@ namespace DalleVik.Portable
                     // runs again.
                     memory.Write(buffer, 0, have);
                 }
-                while (stream.avail_out == 0);
+                while (stream.avail_out == 0 && result != zlibConst.Z_STREAM_END);
+
+                if (result != zlibConst.Z_STREAM_END)
+                {
+                    throw new Exception("Could not inflate. Code = " + result);
+                }
 
                 var inflated = memory.ToArray();
                 return inflated;

@@ -10,12 +10,12 @@ namespace zlib
         public const int Z_NO_FLUSH = 0;
         public const int Z_FINISH = 4;
         public const int Z_OK = 0;
+        public const int Z_STREAM_END = 1;
         public const int Z_STREAM_ERROR = -2;
     }
 
     public class ZStream
     {
-        private const int Z_STREAM_END = 1;
         private const int Z_DATA_ERROR = -3;
 
         private readonly MemoryStream input = new MemoryStream();
@@ -27,6 +27,7 @@ namespace zlib
         public byte[] next_in;
         public int avail_in;
         public byte[] next_out;
+        public int next_out_index;
         public int avail_out;
 
         public int deflateInit(int level)
@@ -118,10 +119,11 @@ namespace zlib
             }
 
             var count = Math.Min(avail_out, output.Length - outputPosition);
-            Array.Copy(output, outputPosition, next_out, 0, count);
+            Array.Copy(output, outputPosition, next_out, next_out_index, count);
             outputPosition += count;
+            next_out_index += count;
             avail_out -= count;
-            return outputPosition == output.Length ? Z_STREAM_END : zlibConst.Z_OK;
+            return outputPosition == output.Length ? zlibConst.Z_STREAM_END : zlibConst.Z_OK;
         }
     }
 }
