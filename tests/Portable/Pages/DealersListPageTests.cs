@@ -62,5 +62,19 @@ namespace DalleVik.Tests.Portable.Pages
                 BindingDiagnostics.BindingFailed -= failed;
             }
         }
+
+        /// <summary>The dealers search run before anything is typed lists every dealer, nearest first.</summary>
+        [Fact]
+        public void SearchingDealersBeforeTypingListsThemAll()
+        {
+            MainLoop();
+            var dealers = new[] { new Dealer { Name = "Lakeside Motors", GeoCoordinate = new GeoCoordinate(47.7, -122.3) }, new Dealer { Name = "Ridgeline Cycle", GeoCoordinate = new GeoCoordinate(47.62, -122.33) } };
+            var model = new DealersSearchPageModel(Fake<IDealerService>(("get_AllDealers", dealers)),
+                Fake<ILocationService>(("HasValidCurrentLocation", true), ("GetCurrentLocation", new PositionDetail { Latitude = 47.61, Longitude = -122.33 })), null, null, null, null) { HasLocationEnabled = true };
+
+            model.SearchCommand.Execute(null);
+
+            Assert.Equal(new[] { "Ridgeline Cycle", "Lakeside Motors" }, model.Results.Select(d => d.Name));
+        }
     }
 }
