@@ -134,6 +134,28 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal(chosen.Guid, garage.SelectedGarageMember?.Guid);
         }
 
+        /// <summary>The open garage list (GarageListPage binds SkuVehicles) shows a vehicle that reaches the garage while it is open.</summary>
+        [Fact]
+        public async Task A_vehicle_reaching_the_garage_while_its_list_is_open_shows_in_the_list()
+        {
+            var trail = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail" };
+            await Store(trail);
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var list = new GarageListPageModel(null, garage, null, null,
+                DalleVik.Tests.Portable.Rides.RideRecordingJobTests.Fake<IActiveAlertStateService>(("get_ActiveAlerts", new DalleVik.Portable.ObservableCollectionEx<ConnectedVehicleActiveAlert>())),
+                null, new Threads(), new EventHub(new Prism.Events.EventAggregator()), null);
+            await list.OnLoading();
+            var shown = list.SkuVehicles.Select(v => v.Name).ToList();
+            list.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(list.SkuVehicles)) shown = list.SkuVehicles.Select(v => v.Name).ToList(); };
+
+            await Store(trail, new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Tourer" });
+            await garage.RefreshGarageMembers();
+
+            Assert.Equal(new[] { "Tourer", "Trail" }, shown.OrderBy(n => n));
+        }
+
         /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
         /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
         [Fact]
