@@ -111,5 +111,23 @@ namespace DalleVik.Tests.Portable.Vehicle
                 (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName, AppConfig.Settings.Sku) = (trail, oidc, sku);
             }
         }
+
+        /// <summary>The battery dashboard of a GEM e4 whose Link reads 15000 Wh at 145 Wh/km shows a range band from its lowest to its highest range that holds the estimate.</summary>
+        [Fact]
+        public void TheBatteryDashboardsRangeBandHoldsTheRangeEstimate()
+        {
+            Rides.RideRecordingJobTests.MainLoop();
+            var link = Rides.RideRecordingJobTests.Fake<ILinkDataHandler>(("get_IsConnected", true));
+            var store = Rides.RideRecordingJobTests.Store(":memory:");
+            var dashboard = new ElectricVehicleDashboardPageModel(link, new UserRepository(store, new ConfigurationRepository(store)))
+            {
+                ConnectedVehicle = new DalleVik.Portable.Models.Vehicle { VehicleType = VehicleType.GEM, Model = "e4" },
+            };
+            var linkData = (EventHandler<LinkStateChangedEventArgs>)((Misc.MiscJobTests.Stand)(object)link).Calls.Single(c => c.Name == "add_LinkStateChanged").Args[0];
+
+            linkData(link, new LinkStateChangedEventArgs(LinkEventType.NewData, new LinkData { GemBatteryCapacity = 15000, GemEfficiency = 145f }));
+
+            Assert.InRange(dashboard.RangeRaw.Kilometers, dashboard.RangeMinRaw.Kilometers, dashboard.RangeMaxRaw.Kilometers);
+        }
     }
 }
