@@ -62,6 +62,13 @@ namespace DalleVik.Tests.Portable.Ui
         }
 
         [Fact]
+        public void ARideAreaShowsOpenInItsSeasonInLaterYears()
+        {
+            var area = new TrailSystem { Season = new TrailSystem.TrailSystemSeason { Begin = new DateTime(2019, 6, 5), End = new DateTime(2019, 6, 20) } };
+            Assert.Equal("OPEN", DalleVik.Portable.PageModels.RideAreaInfoViewModel.GetIsOpenText(DalleVik.Portable.PageModels.RideAreaInfoViewModel.GetIsOpen(area, new DateTime(2025, 6, 10))));
+        }
+
+        [Fact]
         public void DealerNamesAreTitleCased()
         {
             Assert.Equal("John's Powersports Inc", Run(new StringToTitleCaseConverter(), "JOHN'S POWERSPORTS INC"));
