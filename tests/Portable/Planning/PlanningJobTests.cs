@@ -105,6 +105,28 @@ public class PlanningJobTests
         Assert.Equal(uploaded.Guid, Assert.Single(await rides.GetAll()).Guid);
     });
 
+    /// <summary>On a planned ride's drawer, tapping a named stop that follows an unnamed waypoint opens that stop's drawer.</summary>
+    [Fact]
+    public async Task Tapping_a_named_stop_after_an_unnamed_waypoint_opens_its_drawer()
+    {
+        static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
+        TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var drawer = new DalleVik.Portable.PageModels.PlannedRideDrawerViewModel(Fake<DalleVik.Portable.Services.V2.IPlannedRideService>(),
+            Fake<DalleVik.Portable.Services.Share.IExternalShareService>(), Fake<ISynchronizer>(), Fake<IAuthenticationService>(), Acr.UserDialogs.UserDialogs.Instance,
+            Fake<IConfigurationService>(), Fake<IVehicleDisplayService>(), hub, Fake<DalleVik.Portable.PageModels.ITopDrawerNavigationService>(), Fake<IFeatureService>(),
+            Fake<INavigationService>(), Fake<IRidePlanningService>(), Fake<IRideTypeService>(), new ThreadInvocationHelper());
+        drawer.PlannedRide = new PlannedRide { FeatureCollection = new PlannedRideFeatureCollection {
+            PlannedRideFeatureCollection.CreateStopFeature(new GeoCoordinate(60.10, 10.10)), PlannedRideFeatureCollection.CreateStopFeature(new GeoCoordinate(60.20, 10.30), name: "Camp") } };
+        DalleVik.Portable.Models.Messages.ShowMapDrawerMessage shown = null;
+        hub.SubscribeWithKeepAlive<DalleVik.Portable.Models.Messages.ShowMapDrawerMessage>(m => shown = m);
+
+        await drawer.ChildItemTappedCommand.ExecuteAsync(Assert.Single(drawer.PlannedRideStops));
+
+        var stop = ((DalleVik.Portable.Models.Parameters.PlannedRideStopViewModelArguments)((ShowNavigationDrawerArguments)shown.DrawerNavigationParameter).Parameter).RouteStop;
+        Assert.Equal("Camp", ((PlannedRideFeatureWaypointProperties)stop.CurrentWaypoint.Properties).Name);
+    }
+
     /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides; photos added later are attached there.</summary>
     [Fact]
     public Task A_recorded_ride_is_processed_stored_uploaded_and_given_photos() => WithSignedInRider(async auth =>
