@@ -118,6 +118,29 @@ namespace DalleVik.Tests.Portable.Misc
             Assert.Equal("Ann", name);
         }
 
+        sealed class RiderProfiles : IRiderProfileServiceClient
+        {
+            public RiderProfile Stored = new RiderProfile { FirstName = "Ann", LastName = "Lee", Email = "ann@example.com", PostalCode = "55401", Country = "USA" };
+            public Task<RiderProfile> GetRiderProfile(bool forceUpdate = false) => Task.FromResult(Stored);
+            public Task UpdateRiderProfile(RiderProfile profile, System.Threading.CancellationTokenSource tokenSource = null) { Stored = profile; return Task.CompletedTask; }
+        }
+
+        /// <summary>A rider in the United States continues from the RIDE COMMAND+ rider information page: the profile keeps its country code.</summary>
+        [Fact]
+        public async Task ARiderInTheUnitedStatesKeepsTheProfilesCountryCodeOnContinue()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            TinyIoC.TinyIoCContainer.Current.Register(Fake<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>());
+            var profiles = new RiderProfiles();
+            var model = new RCPRiderInformationPageModel(Fake<INetworkConnectivityService>(), Fake<INavigationService>(), Fake<IGarageService>(), profiles,
+                Acr.UserDialogs.UserDialogs.Instance, new SignedIn { CurrentAuthenticatedUser = new AuthState { Profile = new UserProfileDetail { Email = "ann@example.com" } } });
+            await model.OnNavigatingTo(null);
+
+            await model.OnContinueCommandAsync();
+
+            Assert.Equal("USA", profiles.Stored.Country);
+        }
+
         [Fact]
         public async Task TheServersKillSwitchesReachTheFeatureService()
         {
