@@ -156,6 +156,37 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal(new[] { "Tourer", "Trail" }, shown.OrderBy(n => n));
         }
 
+        sealed class Scanner : DalleVik.Portable.BluetoothLE.IBluetoothLEService
+        {
+            public bool IsScanning { get; private set; }
+            public System.Collections.ObjectModel.ObservableCollection<DalleVik.Portable.BluetoothLE.IBluetoothLEEnabled> DiscoveredDevices { get; set; } = new();
+            public void Initialize() { }
+            public Task<bool> StartScanningForDevices() => Task.FromResult(IsScanning = true);
+            public void StopScanningForDevices() => IsScanning = false;
+            public Task ScanForDevice(string bleDeviceIdentifier, Action<Plugin.BluetoothLE.IDevice> onDeviceFound = null) => Task.CompletedTask;
+            public Task DisconnectDevice(DalleVik.Portable.BluetoothLE.IBluetoothLEEnabled device) => Task.CompletedTask;
+        }
+
+        /// <summary>The add-vehicle Bluetooth page was opened with Bluetooth off; the rider turns it on and the page starts looking for devices.</summary>
+        [Fact]
+        public async Task Bluetooth_turned_on_while_the_add_vehicle_page_is_open_starts_the_device_scan()
+        {
+            static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
+            Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var (hub, scanner) = (Fake<IEventHub>(), new Scanner());
+            var page = new ThreeButtonBluetoothPageModel(Fake<IAddNewVehicleWizard>(), Fake<IVehicleDisplayService>(), new Threads(), Fake<IGarageService>(),
+                Fake<DalleVik.Portable.Bluetooth.IBluetoothService>(), Acr.UserDialogs.UserDialogs.Instance, hub, Fake<IConfigurationService>(), Fake<IVinService>(),
+                Fake<INavigationService>(), Fake<DalleVik.Portable.IB1DisplayTypeService>(), new[] { scanner }, new SignedIn());
+            await page.OnLoading();
+            await page.OnNavigatingTo(null);
+
+            var bluetooth = ((Misc.MiscJobTests.Stand)(object)hub).Calls.Single(c => c.Name == nameof(IEventHub.SubscribeOnUiThread)).Args[0];
+            ((Action<DortabexBluetoothMessage>)bluetooth)(new DortabexBluetoothMessage { IsBluetoothOn = true });
+
+            Assert.True(scanner.IsScanning);
+        }
+
         /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
         /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
         [Fact]
