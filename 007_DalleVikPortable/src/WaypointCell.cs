@@ -152,7 +152,10 @@ namespace DalleVik.Portable
 
             // The gesture's binding context is the page model, so the row item reaches the command
             // only through this parameter.
-            sendtoVehicleButtonTapGesture.CommandParameter = BindingContext;
+            if (sendtoVehicleButtonTapGesture != null)
+            {
+                sendtoVehicleButtonTapGesture.CommandParameter = BindingContext;
+            }
             LongPressGestureEffect.SetLongPressCommandParameter(Container, BindingContext);
             if (Device.RuntimePlatform == Device.Android)
             {
@@ -161,11 +164,14 @@ namespace DalleVik.Portable
 
             // Overrides the page model context the image would inherit from its grid, so
             // IsSyncedOnBothDevices is read from the waypoint.
-            sendToVehicleImage.BindingContext = wp;
-            // true shows the "done" icon; false shows the plain sync icon. The binding is replaced
-            // on every rebind.
-            sendToVehicleImage.SetBinding(Image.SourceProperty, nameof(Waypoint.IsSyncedOnBothDevices),
-                                            converter: new SourceToTargetTypeConverter<bool, ImageSource>(b => b ? ImageSource.FromFile("IconSyncToVehicleDone.png") : ImageSource.FromFile("IconSyncToVehicle.png")));
+            if (sendToVehicleImage != null)
+            {
+                sendToVehicleImage.BindingContext = wp;
+                // true shows the "done" icon; false shows the plain sync icon. The binding is replaced
+                // on every rebind.
+                sendToVehicleImage.SetBinding(Image.SourceProperty, nameof(Waypoint.IsSyncedOnBothDevices),
+                                                converter: new SourceToTargetTypeConverter<bool, ImageSource>(b => b ? ImageSource.FromFile("IconSyncToVehicleDone.png") : ImageSource.FromFile("IconSyncToVehicle.png")));
+            }
             base.OnBindingContextChanged();
         }
 
