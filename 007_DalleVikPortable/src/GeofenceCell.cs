@@ -154,6 +154,10 @@ namespace DalleVik.Portable
 
 				View = Container;
 			}
+			else
+			{
+				View = Container;
+			}
 
 			// The long-press and tap routing is attached only when a page model is given. The
 			// parameterless constructor passes null, so it gets neither.
