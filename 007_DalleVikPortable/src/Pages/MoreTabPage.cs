@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using XLabs.Enums;
@@ -111,9 +112,9 @@ namespace DalleVik.Portable.Pages
 
             var useMetricUnitsCell = new ViewCell { View = switchLayout };
 
-            // Runs after the page model finishes navigation so the switch starts from the stored
-            // metric setting. IsToggled is assigned before the handler is attached, so the initial
-            // value does not fire UpdateUseMetricUnitsCommand.
+            // Runs on the UI thread after the page model finishes navigation so the switch starts
+            // from the stored metric setting. IsToggled is assigned before the handler is
+            // attached, so the initial value does not fire UpdateUseMetricUnitsCommand.
             pageModel.OnNavigatedToStatus.ContinueWith((_) =>
             {
                 unitsSwitch.IsToggled = ModelBase.StaticUseMetricUnits;
@@ -125,7 +126,7 @@ namespace DalleVik.Portable.Pages
                     // Passes the new toggle state as the command parameter, true meaning metric.
                     pageModel.UpdateUseMetricUnitsCommand.Execute(newUseMetricUnitsSetting);
                 };
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             var logoutCommand = new ExtendedTextCell 
             {
