@@ -163,6 +163,23 @@ namespace DalleVik.Tests.Droid
             await SignedInApp.Until(() => App.IoCContainer.Resolve<IGarageService>().SelectedGarageMember?.Guid == app.VehicleGuid);
         }
 
+        /// <summary>While the rider's expired access token is being renewed, the rider still reads as signed in on the main loop.</summary>
+        [Fact]
+        public async Task ARiderWhoseTokenHasExpiredStillReadsAsSignedIn()
+        {
+            var user = App.IoCContainer.Resolve<IAuthStateService>().CurrentAuthenticatedUser;
+            var token = user.AccessToken;
+            user.AccessToken = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(expires: DateTime.UtcNow.AddHours(-1)));
+            try
+            {
+                Assert.True(await app.OnMain(() => App.IoCContainer.Resolve<IAuthenticationService>().IsUserAuthenticated));
+            }
+            finally
+            {
+                user.AccessToken = token;
+            }
+        }
+
         /// <summary>The More tab's metric switch reaches what every quantity reads (the rides' distances), and is read again at the next start.</summary>
         [Fact]
         public async Task TheMetricSwitchChangesTheUnitsShownAndSurvivesARestart()
