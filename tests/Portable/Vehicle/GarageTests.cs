@@ -4,8 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Akavache;
+using DalleVik.Portable;
 using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Notifications;
@@ -14,9 +17,12 @@ using DalleVik.Portable.Models.Notifications.Factories;
 using DalleVik.Portable.Models.Notifications.PushNotificationHandlers;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
+using DalleVik.Portable.WorkPoller;
 using Xunit;
+using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
 
 namespace DalleVik.Tests.Portable.Vehicle
 {
@@ -199,6 +205,23 @@ namespace DalleVik.Tests.Portable.Vehicle
 
             Assert.Contains("7 min", All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
             Assert.Equal(7, row.SliderValue);
+        }
+
+        /// <summary>At start, the selected vehicle's active alerts are shown although another connected vehicle follows it in the garage.</summary>
+        [Fact]
+        public void At_start_the_selected_vehicles_alerts_are_shown_whatever_vehicle_follows_it_in_the_garage()
+        {
+            var alert = new ConnectedVehicleActiveAlert { Vin = "VIN-TRAIL", NotificationType = "GeofenceBreach" };
+            var trail = new DalleVik.Portable.Models.Vehicle { Vin = "VIN-TRAIL", ConnectedVehicleData = new ConnectedVehicleData { ActiveAlerts = { alert }, SecuritySettings = new VehicleSecuritySettings() } };
+            var tourer = new DalleVik.Portable.Models.Vehicle { Vin = "VIN-TOURER", ConnectedVehicleData = new ConnectedVehicleData() };
+            var garage = Fake<IGarageService>(("get_SelectedGarageMember", trail), ("get_SkuGarageMembers", new List<IGarageable> { trail, tourer }));
+
+            var alerts = new ActiveAlertStateService(garage, Fake<IConnectedVehicleService>(), Fake<IConnectedVehicleActiveAlertService>(), Fake<IConnectedVehicleSecuritySettingsService>(),
+                Fake<IConnectedVehicleDeviceManagementService>(), Fake<IConnectedVehicleRemoteOperationsServiceClient>(), Fake<IMainMapController>(), Fake<IFeatureService>(("IsLocationAlertsEnabled", true)),
+                Fake<IRolesService>(), new SignedIn(), Fake<INetworkConnectivityService>(), Fake<IEventHub>(), Fake<IWorkPoller>(), Fake<INavigationService>(),
+                Fake<IUserDialogs>(), new Threads(), Fake<IXamarinEssentialsService>());
+
+            Assert.Equal(new[] { alert }, alerts.ActiveAlerts);
         }
 
         /// <summary>A view and every element under it.</summary>
