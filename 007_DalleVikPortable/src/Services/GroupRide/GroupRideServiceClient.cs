@@ -62,9 +62,7 @@ namespace DalleVik.Portable.Services.GroupRide
         public async Task<IEnumerable<GroupMember>> GetGroup(Guid id, CancellationTokenSource token = null)
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(Configuration.DefaultGroupRideMaxInactivePeriodSeconds);
-            // Minutes is only the minutes component of the span, so it stays within 0–59; 600
-            // seconds sends 10.
-            string url = string.Format(CultureInfo.InvariantCulture, "{0}/{1}?minutesSinceActive={2}", GroupRoute, id, timeSpan.Minutes);
+            string url = string.Format(CultureInfo.InvariantCulture, "{0}/{1}?minutesSinceActive={2}", GroupRoute, id, (int)timeSpan.TotalMinutes);
 
             // A caller's source is reused and also cancels for the caller after 10 seconds.
             // CancelAfter replaces any timer already set on it.
