@@ -14,7 +14,9 @@ using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Collections;
 using DalleVik.Portable.Services.Events;
+using DalleVik.Portable.Services.Favorites;
 using DalleVik.Portable.Services.Share;
+using DalleVik.Portable.Storage;
 using Xunit;
 
 namespace DalleVik.Tests.Portable.Community;
@@ -168,6 +170,33 @@ public class CommunityJobTests
 
             Assert.Equal(picture.Guid, posted.Guid);
             Assert.Equal(bytes, await new HttpClient().GetByteArrayAsync(posted.ImageUrl));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
+    /// <summary>A favorited event is still listed once the favorites' cached collection and contents have aged out (30 minutes).</summary>
+    [Fact]
+    public async Task AFavoritedEventIsStillListedAfterTheFavoritesCacheAgesOut()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var rider = await (await StartBackend())(Guid.NewGuid() + "@example.com");
+            var ride = new Event { Guid = Guid.NewGuid(), Name = "Sunday ride", StartDate = DateTime.UtcNow.AddDays(1), Items = new List<CollectionItem>() };
+            await new EventServiceClient(null, rider).Update(ride);
+            var contents = new InMemoryDataCache<CollectionContents>();
+            var collections = new InMemoryDataCache<Collection>();
+            var favorites = new FavoritesService(new FavoritesServiceClient(null, null, rider), contents, collections, new EntityTypeProcessorService());
+            await favorites.UpsertFavorite(ride);
+            contents.Clear();
+            collections.Clear();
+
+            var listed = await favorites.GetFavoriteableEvents();
+
+            Assert.Equal(ride.Guid, Assert.Single(listed).TModelBase.Guid);
         }
         finally
         {
