@@ -193,6 +193,25 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.True(scanner.IsScanning);
         }
 
+        /// <summary>Deleting a geofence takes it off the garage's vehicles that list it, also where it is not the vehicle's active one.</summary>
+        [Fact]
+        public async Task A_deleted_geofence_leaves_a_vehicle_that_lists_it_without_having_it_active()
+        {
+            var fence = new Geofence { Guid = Guid.NewGuid(), Name = "Home field" };
+            var vehicle = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail" };
+            vehicle.VehicleIntegrationProperties.YouthGeofenceData.Add(new YouthGeofenceData { GeofenceId = fence.Guid });
+            await Store(vehicle);
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            var fences = new GeofenceRepository(cache, new EventHub(new Prism.Events.EventAggregator()), new InMemoryDataCache<Geofence>());
+            await fences.Create(fence);
+
+            await new GeofenceService(fences, null, null, garage, null).DeleteGeofence(fence.GuidKey);
+
+            var stored = await new VehicleRepository(cache, null, null, null, null).Get(vehicle.GuidKey);
+            Assert.Empty(stored.VehicleIntegrationProperties.YouthGeofenceData);
+        }
+
         /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
         /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
         [Fact]
