@@ -224,8 +224,8 @@ namespace DalleVik.Portable.PageModels
         {
             if (!uri.StartsWith("http://")
                 && !uri.StartsWith("https://")
-                && !uri.StartsWith("tel")
-                && !uri.StartsWith("geo"))
+                && !uri.StartsWith("tel:")
+                && !uri.StartsWith("geo:"))
             {
                 uri = "http://" + uri;
             }
