@@ -129,8 +129,8 @@ namespace DalleVik.Portable.Services
 		
 		public async Task Post(string vin, VehicleSettings settings)
 		{
-			vehicleSettings[vin] = settings;
 			await vehicleSettingsServiceClient.Post(vin, new VehicleSettingsDto(settings, vin));
+			vehicleSettings[vin] = settings;
 			VehicleSettingsChanged?.Invoke(this, settings);
 		}
 	}
