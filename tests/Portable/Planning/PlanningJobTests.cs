@@ -127,6 +127,40 @@ public class PlanningJobTests
         Assert.Equal("Camp", ((PlannedRideFeatureWaypointProperties)stop.CurrentWaypoint.Properties).Name);
     }
 
+    /// <summary>Deleting a bend between two stops while snapping to tracked rides is on and no ride is recorded joins the stops with a straight line again.</summary>
+    [Fact]
+    public async Task A_bend_deleted_with_snapping_to_rides_on_and_no_rides_recorded_leaves_the_stops_joined()
+    {
+        Rides.RideRecordingJobTests.MainLoop();
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var threads = new ThreadInvocationHelper();
+        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+        var configs = new ConfigurationRepository(BlobCache.InMemory);
+        await configs.Upsert(c => { });
+        var config = new ConfigurationService(configs, threads);
+        var rides = new DalleVik.Portable.Storage.V2.PlannedRideRepository(BlobCache.InMemory,
+            new DalleVik.Portable.Storage.V2.PlannedRideFileRepository(new XamarinEssentialsService()), hub, new InMemoryDataCache<PlannedRide>());
+        var rideTypes = new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub);
+        var planning = new RidePlanningService(hub, new DalleVik.Portable.Services.V2.PlannedRideService(rides, null), null, null, null, null, null, config, rideTypes, null, null,
+            new GroupRide.GroupRideJobTests.Auth(), threads);
+
+        while (await config.GetPersistedProperty<bool>("SnappingToTrailsEnabled") == null)
+            await Task.Delay(10);
+        await planning.StartRidePlanningMode();
+        await planning.SetSnapToTrails(false);
+        await planning.SetSnapToTrackedRides(true);
+        GeoCoordinate start = new GeoCoordinate(60.10, 10.10), via = new GeoCoordinate(60.15, 10.20), end = new GeoCoordinate(60.20, 10.30);
+        var bend = PlannedRideFeatureCollection.CreateViapointFeature(via);
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(start, name: "Trailhead"), null);
+        planning.AddStopToPlannedRide(bend, new[] { PlannedRideFeatureCollection.CreateRouteSegmentFeature(new List<GeoCoordinate> { start, via }) });
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(end, name: "Camp"), new[] { PlannedRideFeatureCollection.CreateRouteSegmentFeature(new List<GeoCoordinate> { via, end }) });
+
+        await planning.DeleteControlPoint(bend);
+
+        Assert.DoesNotContain(bend, planning.InProgressPlannedRide.FeatureCollection);
+        Assert.NotEmpty(planning.InProgressPlannedRide.FeatureCollection.RouteSegments);
+    }
+
     /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides; photos added later are attached there.</summary>
     [Fact]
     public Task A_recorded_ride_is_processed_stored_uploaded_and_given_photos() => WithSignedInRider(async auth =>
