@@ -162,6 +162,25 @@ namespace DalleVik.Tests.Portable.Misc
         }
 
         [Fact]
+        public async Task ASearchedNameWithAnAmpersandFindsOnlyThePlaceOfThatName()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var found = await WithBackend(async root =>
+            {
+                var rider = await SignIn(root, "rider@example.com");
+                using var http = new HttpClient();
+                http.DefaultRequestHeaders.Authorization = rider.CurrentAuthenticatedUser.GetAuthorizationHeaderValue();
+                foreach (var name in new[] { $"Bait {tag} & Tackle", $"Bait {tag} Shop" })
+                    (await http.PostAsync(root + "/trail/v2/waypoints", new StringContent($"{{\"name\":\"{name}\"}}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                var search = AppConfig.Settings.SearchApiBaseUrl;
+                AppConfig.Settings.SearchApiBaseUrl = root + "/search/";
+                try { return await new SearchServiceClient(new HttpClient(), rider, null).GetSearchResultsFromServices($"Bait {tag} & Tackle"); }
+                finally { AppConfig.Settings.SearchApiBaseUrl = search; }
+            });
+            Assert.Equal($"Bait {tag} & Tackle", Assert.Single(found).Name);
+        }
+
+        [Fact]
         public async Task NearbyDealersAreTheNearestOfTheAppsProductLineNearestFirst()
         {
             static Dealer At(string id, string line, double lat, double lon) => new DealerDto
