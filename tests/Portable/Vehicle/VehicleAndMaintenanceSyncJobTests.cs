@@ -97,6 +97,25 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal((add.Vehicle.Guid, "Race sled", "1ABCD23EF4G567890"), (listed.Guid, listed.Name, listed.Vin));
         });
 
+        /// <summary>A maintenance reminder deleted on the phone at its local time is deleted on the server at that time and reads back so.</summary>
+        [Fact]
+        public Task AReminderDeletedOnThePhoneReadsBackWithItsDeletionDate() => WithSignedInRider(async phone =>
+        {
+            var auth = new AuthState { AccessToken = (await phone.Users.Get()).AccessToken, RefreshToken = "signed in" };
+            using var http = new System.Net.Http.HttpClient();
+            http.DefaultRequestHeaders.Authorization = auth.GetAuthorizationHeaderValue();
+            var id = Guid.NewGuid().ToString();
+            (await http.PostAsync(AppConfig.Settings.TrailApiBaseUrl + "maintenance-reminder",
+                new System.Net.Http.StringContent($"{{\"id\":\"{id}\",\"description\":\"Change the oil\"}}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            var reminders = new MaintenanceReminderServiceClient(new System.Net.Http.HttpClient(), Fake<IAuthStateService>(("get_CurrentAuthenticatedUser", auth)));
+
+            var deleted = new DalleVik.Portable.Models.MaintenanceReminder { Id = id, DeletionDate = DateTime.Now };
+            await reminders.DeleteMaintenanceReminder(deleted);
+
+            var read = Assert.Single(await reminders.GetMaintenanceReminders(), r => r.Id == id);
+            Assert.Equal(deleted.DeletionDate.Value.ToUniversalTime(), read.DeletionDate?.ToUniversalTime());
+        });
+
         /// <summary>Of two records added on the maintenance tab one is edited and one deleted: the server keeps the edited one, and after full syncs (the later
         /// synchroniser's stored records too) it keeps its vehicle, description and odometer, and the deleted one stays deleted.</summary>
         [Fact]
