@@ -58,6 +58,18 @@ namespace DalleVik.Tests.Portable.Services
         }
 
         [Fact]
+        public void A_compressed_list_larger_than_one_256KB_buffer_is_read_back_whole()
+        {
+            var layout = PoiLayout();
+            var pois = Enumerable.Range(0, 12000).Select(i => new FuriousPOI { Latitude = i, Longitude = -93.25f, IconIndex = 3, Description = "Gas" }).ToList();
+            var decoder = new FuriousDecoder();
+
+            var back = decoder.DecodeListRows<FuriousPOI>(decoder.EncodeListRows(pois, layout, compressed: true), pois.Count, layout, compressed: true);
+
+            Assert.Equal(pois.Select(p => p.Latitude), back.Select(p => p.Latitude));
+        }
+
+        [Fact]
         public void Requests_carry_type_and_length_and_a_reply_split_over_two_reads_is_decoded_once_whole()
         {
             var request = FuriousDecoder.MakeRequest(new FuriousData.GetListInfoMessage { ListType = ListManagerType.BuddyList });
