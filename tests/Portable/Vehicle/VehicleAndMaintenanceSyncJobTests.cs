@@ -60,6 +60,34 @@ namespace DalleVik.Tests.Portable.Vehicle
             }
         }
 
+        /// <summary>A sync of the maintenance records whose read of the server's records fails (no network) is reported failed and keeps no last-synchronised time, so the next sync asks for all the records it missed.</summary>
+        [Fact]
+        public async Task A_sync_that_could_not_read_the_servers_records_is_failed_and_fetches_them_all_next_time()
+        {
+            var store = Store(":memory:");
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var configs = new ConfigurationRepository(store);
+            await configs.Upsert(c => { });
+            var config = new ConfigurationService(configs, new ThreadInvocationHelper());
+            while (config.CurrentConfiguration == null)
+                await Task.Delay(10);
+            var offline = Fake<IMaintenanceRecordServiceClient>(("get_SyncType", DalleVik.Portable.Synchronizer2.SyncType.CVC),
+                ("GetModels", Task.FromException<System.Collections.Generic.IEnumerable<MaintenanceServiceRecord>>(new System.Net.Http.HttpRequestException("offline"))));
+            var sync = new DalleVik.Portable.Synchronizer2.Synchronizer(Fake<IReadOnlyDynamicPolicyRegistry>(("GetDynamicAsyncPolicy", Polly.Policy.NoOpAsync())),
+                new ISynchronizableWithExtendedDataResolver[0], config, Fake<IAuthStateService>(("Get", Task.FromResult(new AuthState { RefreshToken = "signed in" }))),
+                null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, hub, null, null,
+                offline, new MaintenanceRecordRepository(store, hub, new InMemoryDataCache<MaintenanceServiceRecord>()), null, null, null, null, null, null, null, null, null, null, null, null, null,
+                new ThreadInvocationHelper());
+            var statuses = new System.Collections.Generic.List<SyncStatusMessageType>();
+            hub.SubscribeWithKeepAlive<IndividualSyncStatusMessage>(m => statuses.Add(m.MessageType));
+
+            await sync.Synchronize<MaintenanceServiceRecord>();
+            await Task.Delay(1000); // the configuration takes a change a moment after it is applied
+
+            Assert.Equal(new[] { SyncStatusMessageType.Started, SyncStatusMessageType.Failed }, statuses);
+            Assert.Null(await sync.GetLastSynchronized<MaintenanceServiceRecord>());
+        }
+
         /// <summary>Runs a tap on the main loop, where the app runs taps and the page models' message handlers.</summary>
         static Task OnMain(Func<Task> tap)
         {
