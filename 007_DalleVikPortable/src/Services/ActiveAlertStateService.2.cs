@@ -570,7 +570,7 @@ namespace DalleVik.Portable.Services
                                 EventDate = notification.EventDate,
                                 CreationDate = notification.EventDate,
                                 NotificationType = notification.NotificationType.ToString(),
-                                LastKnownTelemetryValue = double.Parse(notification.GetAdditionalProperty("threshold")),
+                                LastKnownTelemetryValue = double.Parse(notification.GetAdditionalProperty("threshold"), System.Globalization.CultureInfo.InvariantCulture),
                             };
 
                             // Duplicates under the alert equality comparer are added once.
