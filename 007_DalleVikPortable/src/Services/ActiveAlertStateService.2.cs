@@ -232,7 +232,7 @@ namespace DalleVik.Portable.Services
                         allActiveAlerts.AddRange(activeAlerts);
 
                         // If no settings were fetched from summary data while the vehicle was pending, check for updates.
-                        if (connectedVehicle.ConnectedVehicleData.SecuritySettings is null || EnumExtensions.IsEqualTo(connectedVehicle.ConnectedVehicleData.SecuritySettings.Status, VehicleSecurityStatusValue.Pending))
+                        if (connectedVehicle.ConnectedVehicleData != null && (connectedVehicle.ConnectedVehicleData.SecuritySettings is null || EnumExtensions.IsEqualTo(connectedVehicle.ConnectedVehicleData.SecuritySettings.Status, VehicleSecurityStatusValue.Pending)))
                         {
                             // Get fresh copy of security settings since the alert data had none.
                             connectedVehicle.ConnectedVehicleData.SecuritySettings = await GetSecuritySettingsForGarageMember(connectedVehicle);
@@ -570,7 +570,7 @@ namespace DalleVik.Portable.Services
                                 EventDate = notification.EventDate,
                                 CreationDate = notification.EventDate,
                                 NotificationType = notification.NotificationType.ToString(),
-                                LastKnownTelemetryValue = double.Parse(notification.GetAdditionalProperty("threshold")),
+                                LastKnownTelemetryValue = double.Parse(notification.GetAdditionalProperty("threshold"), System.Globalization.CultureInfo.InvariantCulture),
                             };
 
                             // Duplicates under the alert equality comparer are added once.

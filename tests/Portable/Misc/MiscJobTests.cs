@@ -118,6 +118,29 @@ namespace DalleVik.Tests.Portable.Misc
             Assert.Equal("Ann", name);
         }
 
+        sealed class RiderProfiles : IRiderProfileServiceClient
+        {
+            public RiderProfile Stored = new RiderProfile { FirstName = "Ann", LastName = "Lee", Email = "ann@example.com", PostalCode = "55401", Country = "USA" };
+            public Task<RiderProfile> GetRiderProfile(bool forceUpdate = false) => Task.FromResult(Stored);
+            public Task UpdateRiderProfile(RiderProfile profile, System.Threading.CancellationTokenSource tokenSource = null) { Stored = profile; return Task.CompletedTask; }
+        }
+
+        /// <summary>A rider in the United States continues from the RIDE COMMAND+ rider information page: the profile keeps its country code.</summary>
+        [Fact]
+        public async Task ARiderInTheUnitedStatesKeepsTheProfilesCountryCodeOnContinue()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            TinyIoC.TinyIoCContainer.Current.Register(Fake<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>());
+            var profiles = new RiderProfiles();
+            var model = new RCPRiderInformationPageModel(Fake<INetworkConnectivityService>(), Fake<INavigationService>(), Fake<IGarageService>(), profiles,
+                Acr.UserDialogs.UserDialogs.Instance, new SignedIn { CurrentAuthenticatedUser = new AuthState { Profile = new UserProfileDetail { Email = "ann@example.com" } } });
+            await model.OnNavigatingTo(null);
+
+            await model.OnContinueCommandAsync();
+
+            Assert.Equal("USA", profiles.Stored.Country);
+        }
+
         [Fact]
         public async Task TheServersKillSwitchesReachTheFeatureService()
         {
@@ -136,6 +159,25 @@ namespace DalleVik.Tests.Portable.Misc
             var flags = (RemoteFeatureFlags)((Stand)(object)features).Calls.Single(c => c.Name == nameof(IFeatureService.InitializeRemoteFeatureFlags)).Args[0];
             Assert.True(flags.IsRemoteWakeDisabled);
             Assert.False(flags.IsRemoteOperationsDisabled);
+        }
+
+        [Fact]
+        public async Task ASearchedNameWithAnAmpersandFindsOnlyThePlaceOfThatName()
+        {
+            var tag = Guid.NewGuid().ToString("N");
+            var found = await WithBackend(async root =>
+            {
+                var rider = await SignIn(root, "rider@example.com");
+                using var http = new HttpClient();
+                http.DefaultRequestHeaders.Authorization = rider.CurrentAuthenticatedUser.GetAuthorizationHeaderValue();
+                foreach (var name in new[] { $"Bait {tag} & Tackle", $"Bait {tag} Shop" })
+                    (await http.PostAsync(root + "/trail/v2/waypoints", new StringContent($"{{\"name\":\"{name}\"}}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+                var search = AppConfig.Settings.SearchApiBaseUrl;
+                AppConfig.Settings.SearchApiBaseUrl = root + "/search/";
+                try { return await new SearchServiceClient(new HttpClient(), rider, null).GetSearchResultsFromServices($"Bait {tag} & Tackle"); }
+                finally { AppConfig.Settings.SearchApiBaseUrl = search; }
+            });
+            Assert.Equal($"Bait {tag} & Tackle", Assert.Single(found).Name);
         }
 
         [Fact]

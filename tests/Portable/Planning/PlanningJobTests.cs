@@ -105,6 +105,62 @@ public class PlanningJobTests
         Assert.Equal(uploaded.Guid, Assert.Single(await rides.GetAll()).Guid);
     });
 
+    /// <summary>On a planned ride's drawer, tapping a named stop that follows an unnamed waypoint opens that stop's drawer.</summary>
+    [Fact]
+    public async Task Tapping_a_named_stop_after_an_unnamed_waypoint_opens_its_drawer()
+    {
+        static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
+        TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var drawer = new DalleVik.Portable.PageModels.PlannedRideDrawerViewModel(Fake<DalleVik.Portable.Services.V2.IPlannedRideService>(),
+            Fake<DalleVik.Portable.Services.Share.IExternalShareService>(), Fake<ISynchronizer>(), Fake<IAuthenticationService>(), Acr.UserDialogs.UserDialogs.Instance,
+            Fake<IConfigurationService>(), Fake<IVehicleDisplayService>(), hub, Fake<DalleVik.Portable.PageModels.ITopDrawerNavigationService>(), Fake<IFeatureService>(),
+            Fake<INavigationService>(), Fake<IRidePlanningService>(), Fake<IRideTypeService>(), new ThreadInvocationHelper());
+        drawer.PlannedRide = new PlannedRide { FeatureCollection = new PlannedRideFeatureCollection {
+            PlannedRideFeatureCollection.CreateStopFeature(new GeoCoordinate(60.10, 10.10)), PlannedRideFeatureCollection.CreateStopFeature(new GeoCoordinate(60.20, 10.30), name: "Camp") } };
+        DalleVik.Portable.Models.Messages.ShowMapDrawerMessage shown = null;
+        hub.SubscribeWithKeepAlive<DalleVik.Portable.Models.Messages.ShowMapDrawerMessage>(m => shown = m);
+
+        await drawer.ChildItemTappedCommand.ExecuteAsync(Assert.Single(drawer.PlannedRideStops));
+
+        var stop = ((DalleVik.Portable.Models.Parameters.PlannedRideStopViewModelArguments)((ShowNavigationDrawerArguments)shown.DrawerNavigationParameter).Parameter).RouteStop;
+        Assert.Equal("Camp", ((PlannedRideFeatureWaypointProperties)stop.CurrentWaypoint.Properties).Name);
+    }
+
+    /// <summary>Deleting a bend between two stops while snapping to tracked rides is on and no ride is recorded joins the stops with a straight line again.</summary>
+    [Fact]
+    public async Task A_bend_deleted_with_snapping_to_rides_on_and_no_rides_recorded_leaves_the_stops_joined()
+    {
+        Rides.RideRecordingJobTests.MainLoop();
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var threads = new ThreadInvocationHelper();
+        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
+        var configs = new ConfigurationRepository(BlobCache.InMemory);
+        await configs.Upsert(c => { });
+        var config = new ConfigurationService(configs, threads);
+        var rides = new DalleVik.Portable.Storage.V2.PlannedRideRepository(BlobCache.InMemory,
+            new DalleVik.Portable.Storage.V2.PlannedRideFileRepository(new XamarinEssentialsService()), hub, new InMemoryDataCache<PlannedRide>());
+        var rideTypes = new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub);
+        var planning = new RidePlanningService(hub, new DalleVik.Portable.Services.V2.PlannedRideService(rides, null), null, null, null, null, null, config, rideTypes, null, null,
+            new GroupRide.GroupRideJobTests.Auth(), threads);
+
+        while (await config.GetPersistedProperty<bool>("SnappingToTrailsEnabled") == null)
+            await Task.Delay(10);
+        await planning.StartRidePlanningMode();
+        await planning.SetSnapToTrails(false);
+        await planning.SetSnapToTrackedRides(true);
+        GeoCoordinate start = new GeoCoordinate(60.10, 10.10), via = new GeoCoordinate(60.15, 10.20), end = new GeoCoordinate(60.20, 10.30);
+        var bend = PlannedRideFeatureCollection.CreateViapointFeature(via);
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(start, name: "Trailhead"), null);
+        planning.AddStopToPlannedRide(bend, new[] { PlannedRideFeatureCollection.CreateRouteSegmentFeature(new List<GeoCoordinate> { start, via }) });
+        planning.AddStopToPlannedRide(PlannedRideFeatureCollection.CreateStopFeature(end, name: "Camp"), new[] { PlannedRideFeatureCollection.CreateRouteSegmentFeature(new List<GeoCoordinate> { via, end }) });
+
+        await planning.DeleteControlPoint(bend);
+
+        Assert.DoesNotContain(bend, planning.InProgressPlannedRide.FeatureCollection);
+        Assert.NotEmpty(planning.InProgressPlannedRide.FeatureCollection.RouteSegments);
+    }
+
     /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides; photos added later are attached there.</summary>
     [Fact]
     public Task A_recorded_ride_is_processed_stored_uploaded_and_given_photos() => WithSignedInRider(async auth =>

@@ -4,8 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using Akavache;
+using DalleVik.Portable;
 using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Notifications;
@@ -14,9 +17,12 @@ using DalleVik.Portable.Models.Notifications.Factories;
 using DalleVik.Portable.Models.Notifications.PushNotificationHandlers;
 using DalleVik.Portable.PageModels;
 using DalleVik.Portable.Services;
+using DalleVik.Portable.Services.ConnectedVehicle;
 using DalleVik.Portable.Services.Equipments;
 using DalleVik.Portable.Storage;
+using DalleVik.Portable.WorkPoller;
 using Xunit;
+using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
 
 namespace DalleVik.Tests.Portable.Vehicle
 {
@@ -134,6 +140,78 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal(chosen.Guid, garage.SelectedGarageMember?.Guid);
         }
 
+        /// <summary>The open garage list (GarageListPage binds SkuVehicles) shows a vehicle that reaches the garage while it is open.</summary>
+        [Fact]
+        public async Task A_vehicle_reaching_the_garage_while_its_list_is_open_shows_in_the_list()
+        {
+            var trail = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail" };
+            await Store(trail);
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var list = new GarageListPageModel(null, garage, null, null,
+                DalleVik.Tests.Portable.Rides.RideRecordingJobTests.Fake<IActiveAlertStateService>(("get_ActiveAlerts", new DalleVik.Portable.ObservableCollectionEx<ConnectedVehicleActiveAlert>())),
+                null, new Threads(), new EventHub(new Prism.Events.EventAggregator()), null);
+            await list.OnLoading();
+            var shown = list.SkuVehicles.Select(v => v.Name).ToList();
+            list.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(list.SkuVehicles)) shown = list.SkuVehicles.Select(v => v.Name).ToList(); };
+
+            await Store(trail, new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Tourer" });
+            await garage.RefreshGarageMembers();
+
+            Assert.Equal(new[] { "Tourer", "Trail" }, shown.OrderBy(n => n));
+        }
+
+        sealed class Scanner : DalleVik.Portable.BluetoothLE.IBluetoothLEService
+        {
+            public bool IsScanning { get; private set; }
+            public System.Collections.ObjectModel.ObservableCollection<DalleVik.Portable.BluetoothLE.IBluetoothLEEnabled> DiscoveredDevices { get; set; } = new();
+            public void Initialize() { }
+            public Task<bool> StartScanningForDevices() => Task.FromResult(IsScanning = true);
+            public void StopScanningForDevices() => IsScanning = false;
+            public Task ScanForDevice(string bleDeviceIdentifier, Action<Plugin.BluetoothLE.IDevice> onDeviceFound = null) => Task.CompletedTask;
+            public Task DisconnectDevice(DalleVik.Portable.BluetoothLE.IBluetoothLEEnabled device) => Task.CompletedTask;
+        }
+
+        /// <summary>The add-vehicle Bluetooth page was opened with Bluetooth off; the rider turns it on and the page starts looking for devices.</summary>
+        [Fact]
+        public async Task Bluetooth_turned_on_while_the_add_vehicle_page_is_open_starts_the_device_scan()
+        {
+            static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
+            Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var (hub, scanner) = (Fake<IEventHub>(), new Scanner());
+            var page = new ThreeButtonBluetoothPageModel(Fake<IAddNewVehicleWizard>(), Fake<IVehicleDisplayService>(), new Threads(), Fake<IGarageService>(),
+                Fake<DalleVik.Portable.Bluetooth.IBluetoothService>(), Acr.UserDialogs.UserDialogs.Instance, hub, Fake<IConfigurationService>(), Fake<IVinService>(),
+                Fake<INavigationService>(), Fake<DalleVik.Portable.IB1DisplayTypeService>(), new[] { scanner }, new SignedIn());
+            await page.OnLoading();
+            await page.OnNavigatingTo(null);
+
+            var bluetooth = ((Misc.MiscJobTests.Stand)(object)hub).Calls.Single(c => c.Name == nameof(IEventHub.SubscribeOnUiThread)).Args[0];
+            ((Action<DortabexBluetoothMessage>)bluetooth)(new DortabexBluetoothMessage { IsBluetoothOn = true });
+
+            Assert.True(scanner.IsScanning);
+        }
+
+        /// <summary>Deleting a geofence takes it off the garage's vehicles that list it, also where it is not the vehicle's active one.</summary>
+        [Fact]
+        public async Task A_deleted_geofence_leaves_a_vehicle_that_lists_it_without_having_it_active()
+        {
+            var fence = new Geofence { Guid = Guid.NewGuid(), Name = "Home field" };
+            var vehicle = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Name = "Trail" };
+            vehicle.VehicleIntegrationProperties.YouthGeofenceData.Add(new YouthGeofenceData { GeofenceId = fence.Guid });
+            await Store(vehicle);
+            var garage = Garage();
+            await garage.RefreshGarageMembers();
+            var fences = new GeofenceRepository(cache, new EventHub(new Prism.Events.EventAggregator()), new InMemoryDataCache<Geofence>());
+            await fences.Create(fence);
+
+            await new GeofenceService(fences, null, null, garage, null).DeleteGeofence(fence.GuidKey);
+
+            var stored = await new VehicleRepository(cache, null, null, null, null).Get(vehicle.GuidKey);
+            Assert.Empty(stored.VehicleIntegrationProperties.YouthGeofenceData);
+        }
+
         /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
         /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
         [Fact]
@@ -146,6 +224,23 @@ namespace DalleVik.Tests.Portable.Vehicle
 
             Assert.Contains("7 min", All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
             Assert.Equal(7, row.SliderValue);
+        }
+
+        /// <summary>At start, the selected vehicle's active alerts are shown although another connected vehicle follows it in the garage.</summary>
+        [Fact]
+        public void At_start_the_selected_vehicles_alerts_are_shown_whatever_vehicle_follows_it_in_the_garage()
+        {
+            var alert = new ConnectedVehicleActiveAlert { Vin = "VIN-TRAIL", NotificationType = "GeofenceBreach" };
+            var trail = new DalleVik.Portable.Models.Vehicle { Vin = "VIN-TRAIL", ConnectedVehicleData = new ConnectedVehicleData { ActiveAlerts = { alert }, SecuritySettings = new VehicleSecuritySettings() } };
+            var tourer = new DalleVik.Portable.Models.Vehicle { Vin = "VIN-TOURER", ConnectedVehicleData = new ConnectedVehicleData() };
+            var garage = Fake<IGarageService>(("get_SelectedGarageMember", trail), ("get_SkuGarageMembers", new List<IGarageable> { trail, tourer }));
+
+            var alerts = new ActiveAlertStateService(garage, Fake<IConnectedVehicleService>(), Fake<IConnectedVehicleActiveAlertService>(), Fake<IConnectedVehicleSecuritySettingsService>(),
+                Fake<IConnectedVehicleDeviceManagementService>(), Fake<IConnectedVehicleRemoteOperationsServiceClient>(), Fake<IMainMapController>(), Fake<IFeatureService>(("IsLocationAlertsEnabled", true)),
+                Fake<IRolesService>(), new SignedIn(), Fake<INetworkConnectivityService>(), Fake<IEventHub>(), Fake<IWorkPoller>(), Fake<INavigationService>(),
+                Fake<IUserDialogs>(), new Threads(), Fake<IXamarinEssentialsService>());
+
+            Assert.Equal(new[] { alert }, alerts.ActiveAlerts);
         }
 
         /// <summary>A view and every element under it.</summary>

@@ -60,6 +60,34 @@ namespace DalleVik.Tests.Portable.Vehicle
             }
         }
 
+        /// <summary>A sync of the maintenance records whose read of the server's records fails (no network) is reported failed and keeps no last-synchronised time, so the next sync asks for all the records it missed.</summary>
+        [Fact]
+        public async Task A_sync_that_could_not_read_the_servers_records_is_failed_and_fetches_them_all_next_time()
+        {
+            var store = Store(":memory:");
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            var configs = new ConfigurationRepository(store);
+            await configs.Upsert(c => { });
+            var config = new ConfigurationService(configs, new ThreadInvocationHelper());
+            while (config.CurrentConfiguration == null)
+                await Task.Delay(10);
+            var offline = Fake<IMaintenanceRecordServiceClient>(("get_SyncType", DalleVik.Portable.Synchronizer2.SyncType.CVC),
+                ("GetModels", Task.FromException<System.Collections.Generic.IEnumerable<MaintenanceServiceRecord>>(new System.Net.Http.HttpRequestException("offline"))));
+            var sync = new DalleVik.Portable.Synchronizer2.Synchronizer(Fake<IReadOnlyDynamicPolicyRegistry>(("GetDynamicAsyncPolicy", Polly.Policy.NoOpAsync())),
+                new ISynchronizableWithExtendedDataResolver[0], config, Fake<IAuthStateService>(("Get", Task.FromResult(new AuthState { RefreshToken = "signed in" }))),
+                null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, hub, null, null,
+                offline, new MaintenanceRecordRepository(store, hub, new InMemoryDataCache<MaintenanceServiceRecord>()), null, null, null, null, null, null, null, null, null, null, null, null, null,
+                new ThreadInvocationHelper());
+            var statuses = new System.Collections.Generic.List<SyncStatusMessageType>();
+            hub.SubscribeWithKeepAlive<IndividualSyncStatusMessage>(m => statuses.Add(m.MessageType));
+
+            await sync.Synchronize<MaintenanceServiceRecord>();
+            await Task.Delay(1000); // the configuration takes a change a moment after it is applied
+
+            Assert.Equal(new[] { SyncStatusMessageType.Started, SyncStatusMessageType.Failed }, statuses);
+            Assert.Null(await sync.GetLastSynchronized<MaintenanceServiceRecord>());
+        }
+
         /// <summary>Runs a tap on the main loop, where the app runs taps and the page models' message handlers.</summary>
         static Task OnMain(Func<Task> tap)
         {
@@ -95,6 +123,25 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal((add.Vehicle.Guid, "Race sled"), drawer.Vehicles.Select(v => (v.Guid, v.Name)).Single());
             var listed = Assert.Single(await phone.Vehicles.Get());
             Assert.Equal((add.Vehicle.Guid, "Race sled", "1ABCD23EF4G567890"), (listed.Guid, listed.Name, listed.Vin));
+        });
+
+        /// <summary>A maintenance reminder deleted on the phone at its local time is deleted on the server at that time and reads back so.</summary>
+        [Fact]
+        public Task AReminderDeletedOnThePhoneReadsBackWithItsDeletionDate() => WithSignedInRider(async phone =>
+        {
+            var auth = new AuthState { AccessToken = (await phone.Users.Get()).AccessToken, RefreshToken = "signed in" };
+            using var http = new System.Net.Http.HttpClient();
+            http.DefaultRequestHeaders.Authorization = auth.GetAuthorizationHeaderValue();
+            var id = Guid.NewGuid().ToString();
+            (await http.PostAsync(AppConfig.Settings.TrailApiBaseUrl + "maintenance-reminder",
+                new System.Net.Http.StringContent($"{{\"id\":\"{id}\",\"description\":\"Change the oil\"}}", System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+            var reminders = new MaintenanceReminderServiceClient(new System.Net.Http.HttpClient(), Fake<IAuthStateService>(("get_CurrentAuthenticatedUser", auth)));
+
+            var deleted = new DalleVik.Portable.Models.MaintenanceReminder { Id = id, DeletionDate = DateTime.Now };
+            await reminders.DeleteMaintenanceReminder(deleted);
+
+            var read = Assert.Single(await reminders.GetMaintenanceReminders(), r => r.Id == id);
+            Assert.Equal(deleted.DeletionDate.Value.ToUniversalTime(), read.DeletionDate?.ToUniversalTime());
         });
 
         /// <summary>Of two records added on the maintenance tab one is edited and one deleted: the server keeps the edited one, and after full syncs (the later
