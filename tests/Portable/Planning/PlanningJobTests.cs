@@ -16,6 +16,7 @@ using DalleVik.Portable.Services;
 using DalleVik.Portable.Storage;
 using DalleVik.Portable.Synchronizer2;
 using Xunit;
+using static DalleVik.Tests.Portable.Rides.RideRecordingJobTests;
 using static DalleVik.Tests.RemoteOperations.RemoteOpsTestHost;
 using PlannedRide = DalleVik.Portable.Models.V2.PlannedRide;
 
@@ -70,21 +71,27 @@ public class PlanningJobTests
         public Task<DateTime?> GetLastSynchronized<T>() where T : ModelBase, ISynchronizable => throw new NotSupportedException();
     }
 
-    /// <summary>A ride planned with two stops and the routed segments between them is saved and reaches the rider's planned rides on the server.</summary>
-    [Fact]
-    public Task A_ride_planned_with_two_stops_is_routed_saved_and_uploaded() => WithSignedInRider(async auth =>
+    /// <summary>The configuration, the V2 planned-ride store and the ride types that RidePlanningService is built on, as the app makes them.</summary>
+    static async Task<(ConfigurationService Config, DalleVik.Portable.Storage.V2.PlannedRideRepository Rides, RideTypeService RideTypes)> PlanningParts(EventHub hub, ThreadInvocationHelper threads)
     {
-        var hub = new EventHub(new Prism.Events.EventAggregator());
-        var threads = new ThreadInvocationHelper();
         var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
         var configs = new ConfigurationRepository(BlobCache.InMemory);
         await configs.Upsert(c => { });
         var config = new ConfigurationService(configs, threads);
         var rides = new DalleVik.Portable.Storage.V2.PlannedRideRepository(BlobCache.InMemory,
             new DalleVik.Portable.Storage.V2.PlannedRideFileRepository(new XamarinEssentialsService()), hub, new InMemoryDataCache<PlannedRide>());
+        return (config, rides, new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub));
+    }
+
+    /// <summary>A ride planned with two stops and the routed segments between them is saved and reaches the rider's planned rides on the server.</summary>
+    [Fact]
+    public Task A_ride_planned_with_two_stops_is_routed_saved_and_uploaded() => WithSignedInRider(async auth =>
+    {
+        var hub = new EventHub(new Prism.Events.EventAggregator());
+        var threads = new ThreadInvocationHelper();
+        var (config, rides, rideTypes) = await PlanningParts(hub, threads);
         var client = new DalleVik.Portable.Services.V2.PlannedRideServiceClient(rides, null, auth);
         var sync = new RemoteStore<PlannedRide>(client);
-        var rideTypes = new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub);
         var planning = new RidePlanningService(hub, new DalleVik.Portable.Services.V2.PlannedRideService(rides, sync), null, null, null, null,
             new RoutingServiceClient(null, auth), config, rideTypes, sync, null, auth, threads);
 
@@ -109,7 +116,6 @@ public class PlanningJobTests
     [Fact]
     public async Task Tapping_a_named_stop_after_an_unnamed_waypoint_opens_its_drawer()
     {
-        static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
         TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
         var hub = new EventHub(new Prism.Events.EventAggregator());
         var drawer = new DalleVik.Portable.PageModels.PlannedRideDrawerViewModel(Fake<DalleVik.Portable.Services.V2.IPlannedRideService>(),
@@ -131,16 +137,10 @@ public class PlanningJobTests
     [Fact]
     public async Task A_bend_deleted_with_snapping_to_rides_on_and_no_rides_recorded_leaves_the_stops_joined()
     {
-        Rides.RideRecordingJobTests.MainLoop();
+        MainLoop();
         var hub = new EventHub(new Prism.Events.EventAggregator());
         var threads = new ThreadInvocationHelper();
-        var users = new UserRepository(BlobCache.InMemory, new ConfigurationRepository(BlobCache.InMemory));
-        var configs = new ConfigurationRepository(BlobCache.InMemory);
-        await configs.Upsert(c => { });
-        var config = new ConfigurationService(configs, threads);
-        var rides = new DalleVik.Portable.Storage.V2.PlannedRideRepository(BlobCache.InMemory,
-            new DalleVik.Portable.Storage.V2.PlannedRideFileRepository(new XamarinEssentialsService()), hub, new InMemoryDataCache<PlannedRide>());
-        var rideTypes = new RideTypeService(users, config, new FeatureService(users, new ConfigurableFeatureFlagsRepository(BlobCache.InMemory, hub, new InMemoryDataCache<ConfigurableFeatureFlags>())), null, threads, hub);
+        var (config, rides, rideTypes) = await PlanningParts(hub, threads);
         var planning = new RidePlanningService(hub, new DalleVik.Portable.Services.V2.PlannedRideService(rides, null), null, null, null, null, null, config, rideTypes, null, null,
             new GroupRide.GroupRideJobTests.Auth(), threads);
 

@@ -150,7 +150,7 @@ namespace DalleVik.Tests.Portable.Vehicle
             await garage.RefreshGarageMembers();
             TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
             var list = new GarageListPageModel(null, garage, null, null,
-                DalleVik.Tests.Portable.Rides.RideRecordingJobTests.Fake<IActiveAlertStateService>(("get_ActiveAlerts", new DalleVik.Portable.ObservableCollectionEx<ConnectedVehicleActiveAlert>())),
+                Fake<IActiveAlertStateService>(("get_ActiveAlerts", new DalleVik.Portable.ObservableCollectionEx<ConnectedVehicleActiveAlert>())),
                 null, new Threads(), new EventHub(new Prism.Events.EventAggregator()), null);
             await list.OnLoading();
             var shown = list.SkuVehicles.Select(v => v.Name).ToList();
@@ -177,7 +177,6 @@ namespace DalleVik.Tests.Portable.Vehicle
         [Fact]
         public async Task Bluetooth_turned_on_while_the_add_vehicle_page_is_open_starts_the_device_scan()
         {
-            static T Fake<T>() => DispatchProxy.Create<T, Misc.MiscJobTests.Stand>();
             Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
             TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
             var (hub, scanner) = (Fake<IEventHub>(), new Scanner());
