@@ -1,4 +1,4 @@
-// Stands in for the Mapbox annotation plugin's annotation classes (Circle, Symbol, Fill, Line) and drag event args, which the 001 binding names but does not hold.
+// Stands in for the Mapbox annotation plugin's annotation classes (Circle, Symbol, Fill, Line) and drag event args, which the annotation plugin binding names but does not hold.
 using System;
 using Android.Runtime;
 

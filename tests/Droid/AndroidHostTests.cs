@@ -14,7 +14,7 @@ namespace DalleVik.Tests.Droid
         public async Task TheAppStartsOnItsMainTabsWithTheWelcomeWalkthroughAndAGuestGoesOnToTheGuestTabsPages()
         {
             // The host runs from its own output, as the README starts it: the test output holds the backend's newer
-            // hosting assemblies in place of the ones 004 asks for.
+            // hosting assemblies in place of the ones DalleVik.RemoteOperations asks for.
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "DalleVik.sln"))) root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, WorkingDirectory = root };

@@ -19,7 +19,7 @@ using MQTTnet.Server;
 
 namespace DalleVik.Tests.RemoteOperations;
 
-/// <summary>The app's side of 004: signed-in user, environment, message handler; plus a broker on 127.0.0.1.</summary>
+/// <summary>The app's side of DalleVik.RemoteOperations: signed-in user, environment, message handler; plus a broker on 127.0.0.1.</summary>
 static class RemoteOpsTestHost
 {
     public class User(bool signedIn, string token) : ISupportAuthToken

@@ -1,7 +1,7 @@
 namespace DalleVik.Portable.Extensions
 {
     /// <summary>
-    /// The app's name for 004's one-holder lock.
+    /// The app's name for DalleVik.RemoteOperations' one-holder lock.
     /// </summary>
     public class SafeMutex : DalleVik.RemoteOperations.Threading.SafeMutex, ISafeMutex
     {

@@ -16,7 +16,7 @@ namespace DalleVik.Portable
     public partial class App
     {
         /// <summary>
-        /// The remote operations host (004), started when its service is first resolved.
+        /// The remote operations host (DalleVik.RemoteOperations), started when its service is first resolved.
         /// </summary>
         public static IHost CurrentRemoteOperationsHost => RemoteOperationsHost.CurrentHost;
 
