@@ -2,7 +2,7 @@
 using System;
 using System.ComponentModel;
 using Android.Content;
-using Com.Mapbox.Lorvobex.Maps;
+using Com.Mapbox.Mapboxsdk.Maps;
 using Xamarin.Forms.Platform.Android;
 using NxMapView = Naxam.Controls.Forms.MapView;
 
@@ -71,9 +71,9 @@ namespace Naxam.Mapbox.Forms { internal static class NamespaceMarker { } }
 namespace Naxam.Mapbox.Platform.Droid.Extensions
 {
     using System.Linq;
-    using Com.Mapbox.Lorvobex.Style.Expressions;
-    using NativeLatLng = Com.Mapbox.Lorvobex.Geometry.LatLng;
-    using NativeLatLngBounds = Com.Mapbox.Lorvobex.Geometry.LatLngBounds;
+    using Com.Mapbox.Mapboxsdk.Style.Expressions;
+    using NativeLatLng = Com.Mapbox.Mapboxsdk.Geometry.LatLng;
+    using NativeLatLngBounds = Com.Mapbox.Mapboxsdk.Geometry.LatLngBounds;
 
     public static class MapboxExtensions
     {
@@ -82,21 +82,21 @@ namespace Naxam.Mapbox.Platform.Droid.Extensions
         public static NativeLatLngBounds ToLatLngBounds(this LatLngBounds bounds) =>
             NativeLatLngBounds.From(bounds.NorthEast.Lat, bounds.NorthEast.Long, bounds.SouthWest.Lat, bounds.SouthWest.Long);
 
-        public static Com.Mapbox.Lorvobex.Style.Sources.Source ToSource(this Sources.Source source, Context context) => source switch
+        public static Com.Mapbox.Mapboxsdk.Style.Sources.Source ToSource(this Sources.Source source, Context context) => source switch
         {
-            Sources.GeoJsonSource geoJson => new Com.Mapbox.Lorvobex.Style.Sources.GeoJsonSource(geoJson.Id, geoJson.Data as string ?? System.Text.Json.JsonSerializer.Serialize(geoJson.Data)),
+            Sources.GeoJsonSource geoJson => new Com.Mapbox.Mapboxsdk.Style.Sources.GeoJsonSource(geoJson.Id, geoJson.Data as string ?? System.Text.Json.JsonSerializer.Serialize(geoJson.Data)),
             _ => null,
         };
 
-        public static Com.Mapbox.Lorvobex.Style.Layers.Layer ToNative(this Layers.Layer layer)
+        public static Com.Mapbox.Mapboxsdk.Style.Layers.Layer ToNative(this Layers.Layer layer)
         {
             if (!(layer is Layers.LineLayer line))
                 return null;
-            var native = new Com.Mapbox.Lorvobex.Style.Layers.LineLayer(line.Id, line.SourceId);
+            var native = new Com.Mapbox.Mapboxsdk.Style.Layers.LineLayer(line.Id, line.SourceId);
             if (line.LineColor != null)
-                native.SetProperties(Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.LineColor(line.LineColor.ToNative()));
+                native.SetProperties(Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.LineColor(line.LineColor.ToNative()));
             if (line.LineWidth != null)
-                native.SetProperties(Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.LineWidth(line.LineWidth.ToNative()));
+                native.SetProperties(Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.LineWidth(line.LineWidth.ToNative()));
             return native;
         }
 

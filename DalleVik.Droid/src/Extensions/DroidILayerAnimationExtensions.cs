@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Com.Mapbox.Lorvobex.Style.Layers;
+using Com.Mapbox.Mapboxsdk.Style.Layers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Animations;
 using Xamarin.Forms;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Android.Util;
-using Com.Mapbox.Lorvobex.Style.Layers;
+using Com.Mapbox.Mapboxsdk.Style.Layers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Animations;
 using Xamarin.Forms;

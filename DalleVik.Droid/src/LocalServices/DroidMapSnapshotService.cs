@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Runtime;
-using Com.Mapbox.Lorvobex.Camera;
-using Com.Mapbox.Lorvobex.Geometry;
-using Com.Mapbox.Lorvobex.Maps;
-using Com.Mapbox.Lorvobex.Snapshotter;
+using Com.Mapbox.Mapboxsdk.Camera;
+using Com.Mapbox.Mapboxsdk.Geometry;
+using Com.Mapbox.Mapboxsdk.Maps;
+using Com.Mapbox.Mapboxsdk.Snapshotter;
 using Java.Lang;
 using Naxam.Controls.Mapbox.Platform.Droid;
 using Naxam.Mapbox.Platform.Droid.Extensions;
@@ -172,8 +172,8 @@ namespace DalleVik.Droid.LocalServices
             string styleUrl, int dipWidth, int dipHeight, Naxam.Mapbox.Sources.Source[] sources, Naxam.Mapbox.Layers.Layer[] layers)
         {
             var density = 1.0;
-            Com.Mapbox.Lorvobex.Style.Sources.Source[] nativeSources = null;
-            Com.Mapbox.Lorvobex.Style.Layers.Layer[] nativeLayers = null;
+            Com.Mapbox.Mapboxsdk.Style.Sources.Source[] nativeSources = null;
+            Com.Mapbox.Mapboxsdk.Style.Layers.Layer[] nativeLayers = null;
 
             // Display density and source and layer conversion both run on the main thread.
             await MainThread.InvokeOnMainThreadAsync(() =>
@@ -217,7 +217,7 @@ namespace DalleVik.Droid.LocalServices
                 .WithLogo(false);
         }
 
-        private Com.Mapbox.Lorvobex.Style.Sources.Source ToNativeSource(Naxam.Mapbox.Sources.Source nxSource)
+        private Com.Mapbox.Mapboxsdk.Style.Sources.Source ToNativeSource(Naxam.Mapbox.Sources.Source nxSource)
         {
             // Null entries convert to null and stay in the array passed to the style builder.
             if (nxSource == null)
@@ -227,7 +227,7 @@ namespace DalleVik.Droid.LocalServices
             return nxSource.ToSource((Android.Content.Context)MainActivity.Activity);
         }
 
-        private Com.Mapbox.Lorvobex.Style.Layers.Layer ToNativeLayer(Naxam.Mapbox.Layers.Layer nxLayer)
+        private Com.Mapbox.Mapboxsdk.Style.Layers.Layer ToNativeLayer(Naxam.Mapbox.Layers.Layer nxLayer)
         {
             if (nxLayer == null)
             {

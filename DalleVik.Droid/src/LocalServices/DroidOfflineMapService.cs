@@ -1,6 +1,6 @@
 using Android.App;
 using Com.Mapbox.Android.Core.Location;
-using Com.Mapbox.Lorvobex.Offline;
+using Com.Mapbox.Mapboxsdk.Offline;
 using Naxam.Controls.Forms;
 using DalleVik.Portable;
 using DalleVik.Portable.Common.Events;

@@ -3,8 +3,8 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-using Com.Mapbox.Lorvobex.Style.Expressions;
-using Com.Mapbox.Lorvobex.Style.Layers;
+using Com.Mapbox.Mapboxsdk.Style.Expressions;
+using Com.Mapbox.Mapboxsdk.Style.Layers;
 
 namespace DalleVik.Droid.Map.Mapbox
 {
@@ -565,7 +565,7 @@ namespace DalleVik.Droid.Map.Mapbox
             this Layer layer,
             PropertyValue from,
             Func<Expression, PropertyValue> expressionToProperty,
-            Func<Com.Mapbox.Lorvobex.Style.Types.Formatted, PropertyValue> formatted = null,
+            Func<Com.Mapbox.Mapboxsdk.Style.Types.Formatted, PropertyValue> formatted = null,
             Func<string, PropertyValue> nonexpression = null)
         {
 
@@ -660,7 +660,7 @@ namespace DalleVik.Droid.Map.Mapbox
 
                 // Formatted text has its own factory overload. It is checked before the string
                 // cases, so a TextField value keeps its formatting sections.
-                if (formatted != null && from.Value is Com.Mapbox.Lorvobex.Style.Types.Formatted fmt)
+                if (formatted != null && from.Value is Com.Mapbox.Mapboxsdk.Style.Types.Formatted fmt)
                 {
                     layer.SetProperties(formatted(fmt));
                     return;

@@ -18,15 +18,15 @@ namespace DalleVik.Droid.Map.Mapbox
     using Android.Views;
     using Com.Mapbox.Android.Gestures;
     using Com.Mapbox.Geojson;
-    using Com.Mapbox.Lorvobex;
-    using Com.Mapbox.Lorvobex.Camera;
-    using Com.Mapbox.Lorvobex.Geometry;
-    using Com.Mapbox.Lorvobex.Maps;
-    using Com.Mapbox.Lorvobex.Maps.Widgets;
-    using Com.Mapbox.Lorvobex.Snapshotter;
-    using Com.Mapbox.Lorvobex.Style.Expressions;
-    using Com.Mapbox.Lorvobex.Style.Layers;
-    using Com.Mapbox.Lorvobex.Style.Sources;
+    using Com.Mapbox.Mapboxsdk;
+    using Com.Mapbox.Mapboxsdk.Camera;
+    using Com.Mapbox.Mapboxsdk.Geometry;
+    using Com.Mapbox.Mapboxsdk.Maps;
+    using Com.Mapbox.Mapboxsdk.Maps.Widgets;
+    using Com.Mapbox.Mapboxsdk.Snapshotter;
+    using Com.Mapbox.Mapboxsdk.Style.Expressions;
+    using Com.Mapbox.Mapboxsdk.Style.Layers;
+    using Com.Mapbox.Mapboxsdk.Style.Sources;
 
     using Naxam.Controls.Forms;
     using Naxam.Controls.Mapbox.Platform.Droid;
@@ -44,8 +44,8 @@ namespace DalleVik.Droid.Map.Mapbox
     using Xamarin.Forms.Platform.Android;
 
     using Color = Xamarin.Forms.Color;
-    using LatLng = Com.Mapbox.Lorvobex.Geometry.LatLng;
-    using LatLngBounds = Com.Mapbox.Lorvobex.Geometry.LatLngBounds;
+    using LatLng = Com.Mapbox.Mapboxsdk.Geometry.LatLng;
+    using LatLngBounds = Com.Mapbox.Mapboxsdk.Geometry.LatLngBounds;
     using Math = System.Math;
     using MbPointF = global::Android.Graphics.PointF;
     using Point = global::Android.Graphics.Point;
@@ -54,7 +54,7 @@ namespace DalleVik.Droid.Map.Mapbox
     /// Renders the shared MapboxView on Android. It also implements IMapFunctions and listens for
     /// native camera changes, so that camera state, taps and pans flow back to the shared view.
     /// </summary>
-    public class DroidMapViewRenderer : MapViewRenderer, IOnMapReadyCallback, IEnableLogger, IMapFunctions, Com.Mapbox.Lorvobex.Maps.MapView.IOnCameraDidChangeListener
+    public class DroidMapViewRenderer : MapViewRenderer, IOnMapReadyCallback, IEnableLogger, IMapFunctions, Com.Mapbox.Mapboxsdk.Maps.MapView.IOnCameraDidChangeListener
     {
         /// <summary>
         /// Both margins are in dp. They are added to the view's TopMargin or BottomMargin and then
@@ -237,7 +237,7 @@ namespace DalleVik.Droid.Map.Mapbox
             // The snapshot uses the current style JSON, measured pixel size and visible region, so
             // it matches what is on screen.
             var styleBuilder =
-                new Com.Mapbox.Lorvobex.Maps.Style.Builder().FromJson(nativeMap.Style.Json);
+                new Com.Mapbox.Mapboxsdk.Maps.Style.Builder().FromJson(nativeMap.Style.Json);
 
             var options =
                 new MapSnapshotter.Options(

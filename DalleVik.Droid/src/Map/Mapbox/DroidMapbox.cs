@@ -1,7 +1,7 @@
 using Android.App;
 using Android.Graphics;
 using Android.Widget;
-using Com.Mapbox.Lorvobex.Maps;
+using Com.Mapbox.Mapboxsdk.Maps;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map;
 using DalleVik.Portable.Map.Animations;
@@ -76,7 +76,7 @@ namespace DalleVik.Droid.Map.Mapbox
                     result =>
                     {
                         var layer = result.Layer;
-                        Com.Mapbox.Lorvobex.Style.Layers.Layer newLayer = null;
+                        Com.Mapbox.Mapboxsdk.Style.Layers.Layer newLayer = null;
                         // Cloning needs a layer that really exists; a null layer or a failed clone
                         // leaves the original layer in place untouched.
                         var cloned = layer?.CloneWithSource(sourceName, out newLayer);
@@ -103,9 +103,9 @@ namespace DalleVik.Droid.Map.Mapbox
                 if (!this.StyleReady || this.HasLayer(layerName)) return;
 
                 Android.Util.Log.Info("tag", "=== Add Layer " + layerName + " " + sourceName);
-                var layer = new Com.Mapbox.Lorvobex.Style.Layers.RasterLayer(layerName, sourceName);
+                var layer = new Com.Mapbox.Mapboxsdk.Style.Layers.RasterLayer(layerName, sourceName);
                 layer.SetProperties(
-                    Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.RasterOpacity(new Float(style.Opacity))
+                    Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.RasterOpacity(new Float(style.Opacity))
                 );
                 this.mapbox.Style.AddLayer(layer);
             });
@@ -133,11 +133,11 @@ namespace DalleVik.Droid.Map.Mapbox
                 var src = this.mapbox.Style.GetSource(sourceName);
                 // Only a raster source counts as present; a source of another kind under the same
                 // name does not stop the add.
-                if (src is Com.Mapbox.Lorvobex.Style.Sources.RasterSource)
+                if (src is Com.Mapbox.Mapboxsdk.Style.Sources.RasterSource)
                     return;
 
-                var tileSet = new Com.Mapbox.Lorvobex.Style.Sources.TileSet("2.0.0", tileUrls);
-                var source = new Com.Mapbox.Lorvobex.Style.Sources.RasterSource(sourceName, tileSet);
+                var tileSet = new Com.Mapbox.Mapboxsdk.Style.Sources.TileSet("2.0.0", tileUrls);
+                var source = new Com.Mapbox.Mapboxsdk.Style.Sources.RasterSource(sourceName, tileSet);
                 this.mapbox.Style.AddSource(source);
             });
         }
@@ -195,7 +195,7 @@ namespace DalleVik.Droid.Map.Mapbox
                 if (!this.StyleReady) return;
                 this.layers.ForEachMatchingLayer(layerPattern,
                     result => result.Layer.SetProperties(
-                        Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.Visibility(visible ? "visible" : "none")
+                        Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.Visibility(visible ? "visible" : "none")
                     ));
             });
         }
@@ -210,11 +210,11 @@ namespace DalleVik.Droid.Map.Mapbox
                 this.layers.ForEachMatchingLayer(layerPattern,
                     result =>
                     {
-                        if (result.Layer is Com.Mapbox.Lorvobex.Style.Layers.LineLayer lineLayer)
+                        if (result.Layer is Com.Mapbox.Mapboxsdk.Style.Layers.LineLayer lineLayer)
                         {
                             var opacityDebugOuput = TrailOpacityMapPlugin.ShowOpacityDebugOutput;
                             lineLayer.SetProperties(
-                                Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.LineOpacity(
+                                Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.LineOpacity(
                                     this.GetTrailOpacityExpression(predicateValue)
                                 )
                             );
@@ -231,14 +231,14 @@ namespace DalleVik.Droid.Map.Mapbox
                 this.layers.ForEachMatchingLayer(layerPattern,
                     result =>
                     {
-                        if (result.Layer is Com.Mapbox.Lorvobex.Style.Layers.LineLayer lineLayer)
+                        if (result.Layer is Com.Mapbox.Mapboxsdk.Style.Layers.LineLayer lineLayer)
                         {
                             var opacityDebugOuput = TrailOpacityMapPlugin.ShowOpacityDebugOutput;
                             // A true isOpaque gives the lower opacity of 0.2, and false gives full
                             // opacity of 1.0.
                             Java.Lang.Float lineOpacity = isOpaque ? new Java.Lang.Float(0.2) : new Java.Lang.Float(1.0);
                             lineLayer.SetProperties(
-                                Com.Mapbox.Lorvobex.Style.Layers.PropertyFactory.LineOpacity(lineOpacity)
+                                Com.Mapbox.Mapboxsdk.Style.Layers.PropertyFactory.LineOpacity(lineOpacity)
                             );
                         }
                     });
@@ -448,15 +448,15 @@ namespace DalleVik.Droid.Map.Mapbox
         /// no style, or when adding throws, for example because a non-GeoJSON source already has
         /// this name.
         /// </summary>
-        private Com.Mapbox.Lorvobex.Style.Sources.GeoJsonSource UpsertSource(string sourceName)
+        private Com.Mapbox.Mapboxsdk.Style.Sources.GeoJsonSource UpsertSource(string sourceName)
         {
             if (this.mapbox?.Style == null) return null;
             try
             {
-                var existing = this.mapbox.Style?.GetSource(sourceName) as Com.Mapbox.Lorvobex.Style.Sources.GeoJsonSource;
+                var existing = this.mapbox.Style?.GetSource(sourceName) as Com.Mapbox.Mapboxsdk.Style.Sources.GeoJsonSource;
                 if (existing == null)
                 {
-                    existing = new Com.Mapbox.Lorvobex.Style.Sources.GeoJsonSource(sourceName);
+                    existing = new Com.Mapbox.Mapboxsdk.Style.Sources.GeoJsonSource(sourceName);
                     this.mapbox.Style.AddSource(existing);
                 }
 
@@ -497,17 +497,17 @@ namespace DalleVik.Droid.Map.Mapbox
             return (native as Com.Mapbox.Geojson.Feature)?.ToMapFeature();
         }
 
-        private Com.Mapbox.Lorvobex.Style.Expressions.Expression GetTrailOpacityExpression(string predicateValue)
+        private Com.Mapbox.Mapboxsdk.Style.Expressions.Expression GetTrailOpacityExpression(string predicateValue)
         {
             // With no vehicle type, every trail is drawn at full opacity.
-            if (predicateValue == null) return Com.Mapbox.Lorvobex.Style.Expressions.Expression.Literal(new Java.Lang.Float(1f));
+            if (predicateValue == null) return Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.Literal(new Java.Lang.Float(1f));
             // A trail matches when "type," appears inside its vehicleTypes string. For example,
             // with "atv", the value "atv,moto," matches; the trailing comma stops a prefix such as
             // "at" from matching "atv".
-            var hasVehiceType = Com.Mapbox.Lorvobex.Style.Expressions.Expression.In(Com.Mapbox.Lorvobex.Style.Expressions.Expression.Literal(predicateValue + ","), Com.Mapbox.Lorvobex.Style.Expressions.Expression.Get("vehicleTypes"));
-            var onVehicleType = Com.Mapbox.Lorvobex.Style.Expressions.Expression.Literal(new Java.Lang.Float(1f));
-            var otherwise = Com.Mapbox.Lorvobex.Style.Expressions.Expression.Literal(new Java.Lang.Float(0.2));
-            return Com.Mapbox.Lorvobex.Style.Expressions.Expression.SwitchCase(hasVehiceType, onVehicleType, otherwise);
+            var hasVehiceType = Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.In(Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.Literal(predicateValue + ","), Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.Get("vehicleTypes"));
+            var onVehicleType = Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.Literal(new Java.Lang.Float(1f));
+            var otherwise = Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.Literal(new Java.Lang.Float(0.2));
+            return Com.Mapbox.Mapboxsdk.Style.Expressions.Expression.SwitchCase(hasVehiceType, onVehicleType, otherwise);
         }
     }
 }

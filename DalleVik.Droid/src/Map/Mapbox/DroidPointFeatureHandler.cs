@@ -1,7 +1,7 @@
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Map.Mapbox;
 using Com.Mapbox.Geojson;
-using Com.Mapbox.Lorvobex.Geometry;
+using Com.Mapbox.Mapboxsdk.Geometry;
 using Newtonsoft.Json;
 
 namespace DalleVik.Droid.Map.Mapbox

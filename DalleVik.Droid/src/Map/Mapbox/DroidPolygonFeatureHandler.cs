@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Com.Mapbox.Geojson;
-using Com.Mapbox.Lorvobex.Geometry;
+using Com.Mapbox.Mapboxsdk.Geometry;
 
 namespace DalleVik.Droid.Map.Mapbox
 {

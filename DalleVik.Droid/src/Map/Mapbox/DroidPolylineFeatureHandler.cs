@@ -7,7 +7,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Com.Mapbox.Geojson;
-using Com.Mapbox.Lorvobex.Geometry;
+using Com.Mapbox.Mapboxsdk.Geometry;
 
 namespace DalleVik.Droid.Map.Mapbox
 {

@@ -1,9 +1,9 @@
 using Android.Graphics;
 using Com.Mapbox.Geojson;
-using Com.Mapbox.Lorvobex.Geometry;
-using Com.Mapbox.Lorvobex.Maps;
-using Com.Mapbox.Lorvobex.Style.Layers;
-using Com.Mapbox.Lorvobex.Style.Sources;
+using Com.Mapbox.Mapboxsdk.Geometry;
+using Com.Mapbox.Mapboxsdk.Maps;
+using Com.Mapbox.Mapboxsdk.Style.Layers;
+using Com.Mapbox.Mapboxsdk.Style.Sources;
 using DalleVik.Portable.Map;
 using DalleVik.Portable.Map.Mapbox;
 using DalleVik.Portable.Models;
@@ -27,7 +27,7 @@ namespace DalleVik.Droid.Map.Mapbox
         }
     }
 
-    public class DroidLayerIterator : LayerIterator<Com.Mapbox.Lorvobex.Style.Layers.Layer>
+    public class DroidLayerIterator : LayerIterator<Com.Mapbox.Mapboxsdk.Style.Layers.Layer>
     {
         MapboxMap mapbox;
 
@@ -44,12 +44,12 @@ namespace DalleVik.Droid.Map.Mapbox
         /// <summary>
         /// With no style loaded this is null, not an empty list.
         /// </summary>
-        protected override IList<Com.Mapbox.Lorvobex.Style.Layers.Layer> AllLayers
+        protected override IList<Com.Mapbox.Mapboxsdk.Style.Layers.Layer> AllLayers
             => this.mapbox?.Style?.Layers;
 
-        protected override string GetFilterString(Com.Mapbox.Lorvobex.Style.Layers.Layer layer) => layer.GetFilterString();
+        protected override string GetFilterString(Com.Mapbox.Mapboxsdk.Style.Layers.Layer layer) => layer.GetFilterString();
 
-        protected override string GetId(Com.Mapbox.Lorvobex.Style.Layers.Layer layer) => layer.Id;
+        protected override string GetId(Com.Mapbox.Mapboxsdk.Style.Layers.Layer layer) => layer.Id;
     }
 
     /// <summary>
