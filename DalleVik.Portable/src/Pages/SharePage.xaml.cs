@@ -12,12 +12,12 @@ namespace DalleVik.Portable.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SharePage : PageBase
     {
-        private ObservableCollection<string> ansa;
+        private ObservableCollection<string> items;
         private readonly SharePageModel pageModel;
 
         public ObservableCollection<string> Items
         {
-            get => ansa;
+            get => items;
             set
             {
                 if (Equals(Items, value))
@@ -25,7 +25,7 @@ namespace DalleVik.Portable.Pages
                     return;
                 }
 
-                ansa = value;
+                items = value;
                 OnPropertyChanged();
             }
         }
