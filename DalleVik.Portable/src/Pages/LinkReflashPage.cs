@@ -18,12 +18,12 @@ namespace DalleVik.Portable.Pages
             Title = "UPDATE LINK";
             Padding = new Thickness(10, 10, 10, 10);
 
-            ToolbarItem tiGarmin = new ToolbarItem();
-            tiGarmin.Text = "Cancel";
-            tiGarmin.Priority = 0;
+            ToolbarItem cancelToolbarItem = new ToolbarItem();
+            cancelToolbarItem.Text = "Cancel";
+            cancelToolbarItem.Priority = 0;
             // Shares CancelCommand with the EXIT button, so both leave through the same path.
-            tiGarmin.SetBinding(ToolbarItem.CommandProperty, new Binding("CancelCommand"));
-            this.ToolbarItems.Add(tiGarmin);
+            cancelToolbarItem.SetBinding(ToolbarItem.CommandProperty, new Binding("CancelCommand"));
+            this.ToolbarItems.Add(cancelToolbarItem);
 
             //check for update
             var lblCheckForUpdate = new Label(){ Text = "Checking for Firmware Update" };
