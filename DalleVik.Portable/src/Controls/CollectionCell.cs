@@ -260,7 +260,7 @@ namespace DalleVik.Portable.Controls
             // the item.
             sendToVehicleButtonTapGesture.SetBinding(TapGestureRecognizer.CommandProperty, "SyncToVehicleCommand");
 
-            ((View)grdHitBox).GestureRecognizers.Add(sendToVehicleButtonTapGesture);
+            grdHitBox.GestureRecognizers.Add(sendToVehicleButtonTapGesture);
 
             return grdHitBox;
         }

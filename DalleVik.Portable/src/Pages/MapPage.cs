@@ -99,7 +99,7 @@ namespace DalleVik.Portable.Pages
 
 				var locateMeButton = new MapButton ("LocateMe.png", display);
 				locateMeButton.SetBinding<MapPageModel> (MapButton.CommandProperty, pm => pm.LocateUserCommand);
-				locateMeButton.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => (object)pm.ShowDrivingView, BindingMode.Default, new ReverseBooleanConverter ());
+				locateMeButton.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => pm.ShowDrivingView, BindingMode.Default, new ReverseBooleanConverter ());
 
 				var buddyTrackerButton = new MapButton ("IconGroup.png", display);
 				buddyTrackerButton.SetBinding<MapPageModel> (MapButton.CommandProperty, pm => pm.ShowBuddyTrackCommand);
@@ -120,7 +120,7 @@ namespace DalleVik.Portable.Pages
 
 				var findPoiButton = new MapButton ("FindPOI.png", display);
 				findPoiButton.SetBinding<MapPageModel> (MapButton.CommandProperty, pm => pm.ShowPointsOfInterestCommand);
-				findPoiButton.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => (object)pm.ShowDrivingView, BindingMode.Default, new ReverseBooleanConverter ());
+				findPoiButton.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => pm.ShowDrivingView, BindingMode.Default, new ReverseBooleanConverter ());
 				mapPageLayout.Children.Add (findPoiButton,
 					Constraint.RelativeToParent (p => p.Width - offsetDip.Width - findPoiButton.WidthRequest),
 					Constraint.RelativeToView (locateMeButton, (p, s) => s.Y));
@@ -140,8 +140,8 @@ namespace DalleVik.Portable.Pages
 				};
 				btnRecording.BindingContext = pageModel;
 				btnRecording.SetBinding<MapPageModel> (ButtonWithAnimation.ButtonTappedCommandProperty, pm => pm.NavigateToRecordingTab);
-				btnRecording.SetBinding<MapPageModel> (ButtonWithAnimation.IsAnimatingProperty, pm => (object) pm.RideRecordingService.IsRecording);
-				btnRecording.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => (object)pm.RideRecordingService.IsRecording);
+				btnRecording.SetBinding<MapPageModel> (ButtonWithAnimation.IsAnimatingProperty, pm => pm.RideRecordingService.IsRecording);
+				btnRecording.SetBinding<MapPageModel> (VisualElement.IsVisibleProperty, pm => pm.RideRecordingService.IsRecording);
 				// Centred horizontally over the find-POI button and 20 dip above it, using
 				// laid-out sizes rather than requested ones.
 				mapPageLayout.Children.Add (btnRecording,

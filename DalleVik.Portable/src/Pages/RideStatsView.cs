@@ -210,7 +210,7 @@ namespace DalleVik.Portable.Pages
             label.SetBinding(
                 Label.FontFamilyProperty,
                 path: nameof(this.viewModel.ShouldUseSystemFont),
-                converter: new SourceToTargetTypeConverter<bool, string>(useSystemFont => (string)(useSystemFont ? CustomFontFamily.None : CustomFontFamily.Bolder)));
+                converter: new SourceToTargetTypeConverter<bool, string>(useSystemFont => useSystemFont ? CustomFontFamily.None : CustomFontFamily.Bolder));
             label.SetBinding(
                 Label.FontSizeProperty,
                 path: "LargestCharacterCount",

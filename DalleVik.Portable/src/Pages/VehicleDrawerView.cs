@@ -66,7 +66,7 @@ namespace DalleVik.Portable.Pages
                 BorderColor = ColorPalette.White,
                 BorderWidth = 1,
                 FontSize = FontHelper.Medium,
-                FontFamily = (string)CustomFontFamily.DefaultButton,
+                FontFamily = CustomFontFamily.DefaultButton,
                 TextColor = ColorPalette.White
             };
             // The path is a plain string, so renaming Tracker or Color will not be caught at
