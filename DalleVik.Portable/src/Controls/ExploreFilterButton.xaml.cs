@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Controls
             // The command runs before the flash, so the 250 ms animation never delays it.
             Command?.Execute(BindingContext);
             
-            bool b = await this.BorderFrame.ColorTo(Color.White, Color.LightGray, c => BorderFrame.BackgroundColor = c, 250);
+            await this.BorderFrame.ColorTo(Color.White, Color.LightGray, c => BorderFrame.BackgroundColor = c, 250);
 
             // Resets the frame to white after the fade, which ends on light gray.
             BorderFrame.BackgroundColor = Color.White;
