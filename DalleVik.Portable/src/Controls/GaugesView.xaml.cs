@@ -172,19 +172,19 @@ namespace DalleVik.Portable.Controls
                         AutomationId = "GaugeMore"
                     };
 					AutomationProperties.SetIsInAccessibleTree(moreLabel, true);
-					var amazingGesture = new TapGestureRecognizer();
+					var tapGesture = new TapGestureRecognizer();
 					// Binding to this keeps the gesture in step when MoreButtonTappedCommand is
 					// replaced later.
-					amazingGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(MoreButtonTappedCommand), source: this, mode: BindingMode.Default));
-					moreLabel.GestureRecognizers.Add(amazingGesture);
+					tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(MoreButtonTappedCommand), source: this, mode: BindingMode.Default));
+					moreLabel.GestureRecognizers.Add(tapGesture);
 					Children.Add(moreLabel, i, 0);
 				}
 				else
 				{
-					var amazingGesture = new TapGestureRecognizer();
-					amazingGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(GaugeTappedCommand), source: this, mode: BindingMode.Default));
+					var tapGesture = new TapGestureRecognizer();
+					tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(GaugeTappedCommand), source: this, mode: BindingMode.Default));
 					// The tapped gauge's values are passed to GaugeTappedCommand.
-					amazingGesture.CommandParameter = gaugeValue;
+					tapGesture.CommandParameter = gaugeValue;
 
 					// DtcCode gauges expect Image to be a ColorableImageSource so it can be
 					// tinted. All other types cast it to ImageSource for SVG, so a mismatched
@@ -204,7 +204,7 @@ namespace DalleVik.Portable.Controls
                         };
 						AutomationProperties.SetIsInAccessibleTree(image, true);
                         Children.Add(image, i, 0);
-						image.GestureRecognizers.Add(amazingGesture);
+						image.GestureRecognizers.Add(tapGesture);
 					}
 					else
 					{
@@ -218,7 +218,7 @@ namespace DalleVik.Portable.Controls
                         };
 						AutomationProperties.SetIsInAccessibleTree(image, true);
 						Children.Add(image, i, 0);
-						image.GestureRecognizers.Add(amazingGesture);
+						image.GestureRecognizers.Add(tapGesture);
 					}
 				}
 

@@ -14,10 +14,10 @@ namespace DalleVik.Portable.Controls
             "IsPending", typeof(bool), typeof(PendingStateSkuSwitch), null, BindingMode.OneWay,
             null, (BindableObject bindable, object oldValue, object newValue) =>
             {
-                PendingStateSkuSwitch notVerifier = (PendingStateSkuSwitch)bindable;
+                PendingStateSkuSwitch control = (PendingStateSkuSwitch)bindable;
                 // The white circle backs the smaller badge, so both must show and hide together.
-                notVerifier.BackgroundNotVerifiedIcon.IsVisible = (bool)newValue;
-                notVerifier.NotVerifiedIcon.IsVisible = (bool)newValue;
+                control.BackgroundNotVerifiedIcon.IsVisible = (bool)newValue;
+                control.NotVerifiedIcon.IsVisible = (bool)newValue;
             });
 
         /// <summary>

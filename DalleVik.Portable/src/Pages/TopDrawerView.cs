@@ -372,8 +372,8 @@ namespace DalleVik.Portable.Pages
 
 		private static View CreateCloseButton(TopDrawerView topDrawerViewInstance)
 		{
-			var closingTapMine = new TapGestureRecognizer();
-			closingTapMine.SetBinding(TapGestureRecognizer.CommandProperty, "CloseDrawerCommand");
+			var closingTap = new TapGestureRecognizer();
+			closingTap.SetBinding(TapGestureRecognizer.CommandProperty, "CloseDrawerCommand");
 
 			var closeButtonContentView = new ContentView
 			{
@@ -392,7 +392,7 @@ namespace DalleVik.Portable.Pages
 				}
 			};
 
-			closeButtonContentView.GestureRecognizers.Add(closingTapMine);
+			closeButtonContentView.GestureRecognizers.Add(closingTap);
 
 			// This is a static method, so the view is passed in as the binding source for its own
 			// IsCloseButtonVisible.
