@@ -153,7 +153,7 @@ namespace DalleVik.Portable.Controls {
 				return;
 			}
 			
-			if (sender is ConnectedVehicleData connectedVehicleData)
+			if (sender is ConnectedVehicleData)
 			{
 				this.OnPropertyChanged(nameof(IsAlertIndicatorVisible));
 			}
