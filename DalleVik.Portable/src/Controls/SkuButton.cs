@@ -1161,7 +1161,7 @@ namespace DalleVik.Portable.Controls
         private async Task ShowIconWithAnimation(ColorableImage icon)
         {
             icon.Opacity = 0;
-            await icon.FadeTo(1, 100, Easing.SinOut);
+            await icon.FadeTo(1, FadeInSpeed, Easing.SinOut);
         }
 
         private async Task ShowLabelWithAnimation(Label label)
@@ -1169,7 +1169,7 @@ namespace DalleVik.Portable.Controls
             if (label != null)
             {
                 label.Opacity = 0;
-                await label.FadeTo(1, 100, Easing.SinOut);
+                await label.FadeTo(1, FadeInSpeed, Easing.SinOut);
             }
         }
 
@@ -1207,18 +1207,18 @@ namespace DalleVik.Portable.Controls
         private async Task HideBackgroundWithAnimation(Button background)
         {
             // Fades out from the current opacity, so there is no reset before it.
-            await background.FadeTo(0, 100, Easing.Linear);
+            await background.FadeTo(0, FadeOutSpeed, Easing.Linear);
         }
 
         private async Task HideIconWithAnimation(ColorableImage icon)
         {
-            await icon.FadeTo(0, 100, Easing.Linear);
+            await icon.FadeTo(0, FadeOutSpeed, Easing.Linear);
         }
         private async Task HideLabelWithAnimation(Label label)
         {
             if (label != null)
             {
-                await label.FadeTo(0, 100, Easing.Linear);
+                await label.FadeTo(0, FadeOutSpeed, Easing.Linear);
             }
         }
 
