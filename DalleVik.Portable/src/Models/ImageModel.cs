@@ -16,7 +16,7 @@ namespace DalleVik.Portable.Models
         public AppSku AppSku
         {
             get { return appSku; }
-            set { var md = this; if (appSku == value) return; appSku = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.AppSku); }
+            set { if (appSku == value) return; appSku = value; IsChanged = true; OnPropertyChanged(FieldTranslations.AppSku); }
         }
 
         /// <summary>
@@ -26,19 +26,19 @@ namespace DalleVik.Portable.Models
         public string CachePath
         {
             get { return cachePath; }
-            set { var md = this; if (string.Equals(cachePath, value, StringComparison.Ordinal)) return; cachePath = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.LargeImageSource); md.OnPropertyChanged(FieldTranslations.SmallImageSource); md.OnPropertyChanged(FieldTranslations.CachePath); }
+            set { if (string.Equals(cachePath, value, StringComparison.Ordinal)) return; cachePath = value; IsChanged = true; OnPropertyChanged(FieldTranslations.LargeImageSource); OnPropertyChanged(FieldTranslations.SmallImageSource); OnPropertyChanged(FieldTranslations.CachePath); }
         }
 
         public string ImagePath
         {
             get { return imagePath; }
-            set { var md = this; if (string.Equals(imagePath, value, StringComparison.Ordinal)) return; imagePath = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.LargeImageSource); md.OnPropertyChanged(FieldTranslations.SmallImageSource); md.OnPropertyChanged(FieldTranslations.ImagePath); }
+            set { if (string.Equals(imagePath, value, StringComparison.Ordinal)) return; imagePath = value; IsChanged = true; OnPropertyChanged(FieldTranslations.LargeImageSource); OnPropertyChanged(FieldTranslations.SmallImageSource); OnPropertyChanged(FieldTranslations.ImagePath); }
         }
 
         public int ImagePathOrientationInDegrees
         {
             get { return imagePathOrientationInDegrees; }
-            set { var md = this; if (imagePathOrientationInDegrees == value) return; imagePathOrientationInDegrees = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ImagePathOrientationInDegrees); }
+            set { if (imagePathOrientationInDegrees == value) return; imagePathOrientationInDegrees = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ImagePathOrientationInDegrees); }
         }
 
         /// <summary>
@@ -47,51 +47,51 @@ namespace DalleVik.Portable.Models
         public string ThumbnailPath
         {
             get { return thumbnailPath; }
-            set { var md = this; if (string.Equals(thumbnailPath, value, StringComparison.Ordinal)) return; thumbnailPath = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ThumbnailPath); }
+            set { if (string.Equals(thumbnailPath, value, StringComparison.Ordinal)) return; thumbnailPath = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ThumbnailPath); }
         }
 
         public string ImageUrl
         {
             get { return imageUrl; }
-            set { var md = this; if (string.Equals(imageUrl, value, StringComparison.Ordinal)) return; imageUrl = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.LargeImageSource); md.OnPropertyChanged(FieldTranslations.SmallImageSource); md.OnPropertyChanged(FieldTranslations.ImageUrl); }
+            set { if (string.Equals(imageUrl, value, StringComparison.Ordinal)) return; imageUrl = value; IsChanged = true; OnPropertyChanged(FieldTranslations.LargeImageSource); OnPropertyChanged(FieldTranslations.SmallImageSource); OnPropertyChanged(FieldTranslations.ImageUrl); }
         }
 
         public string ThumbnailUrl
         {
             get { return thumbnailUrl; }
-            set { var md = this; if (string.Equals(thumbnailUrl, value, StringComparison.Ordinal)) return; thumbnailUrl = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.LargeImageSource); md.OnPropertyChanged(FieldTranslations.SmallImageSource); md.OnPropertyChanged(FieldTranslations.ThumbnailUrl); }
+            set { if (string.Equals(thumbnailUrl, value, StringComparison.Ordinal)) return; thumbnailUrl = value; IsChanged = true; OnPropertyChanged(FieldTranslations.LargeImageSource); OnPropertyChanged(FieldTranslations.SmallImageSource); OnPropertyChanged(FieldTranslations.ThumbnailUrl); }
         }
 
         public DateTime? TimeStamp
         {
             get { return imageTimeStamp; }
             // Compared with Nullable.Equals, so null to null is a no-op.
-            set { var md = this; if (Nullable.Equals(TimeStamp, value)) return; imageTimeStamp = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.TimeStamp); }
+            set { if (Nullable.Equals(TimeStamp, value)) return; imageTimeStamp = value; IsChanged = true; OnPropertyChanged(FieldTranslations.TimeStamp); }
         }
 
         public int OriginalHeight
         {
             get { return originalHeight; }
-            set { var md = this; if (originalHeight == value) return; originalHeight = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.OriginalHeight); }
+            set { if (originalHeight == value) return; originalHeight = value; IsChanged = true; OnPropertyChanged(FieldTranslations.OriginalHeight); }
         }
 
         public int OriginalWidth
         {
             get { return originalWidth; }
-            set { var md = this; if (originalWidth == value) return; originalWidth = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.OriginalWidth); }
+            set { if (originalWidth == value) return; originalWidth = value; IsChanged = true; OnPropertyChanged(FieldTranslations.OriginalWidth); }
         }
 
         public bool HasBeenSynced
         {
             get { return hasBeenSynced; }
-            set { var md = this; if (hasBeenSynced == value) return; hasBeenSynced = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.HasBeenSynced); }
+            set { if (hasBeenSynced == value) return; hasBeenSynced = value; IsChanged = true; OnPropertyChanged(FieldTranslations.HasBeenSynced); }
         }
         public byte[] ImageAsByteArray
         {
             get { return imageAsByteArray; }
             // object.Equals compares arrays by reference: assigning a new array with equal bytes
             // still counts as a change.
-            set { var md = this; if (object.Equals(ImageAsByteArray, value)) return; imageAsByteArray = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.LargeImageSource); md.OnPropertyChanged(FieldTranslations.SmallImageSource); md.OnPropertyChanged(FieldTranslations.ImageAsByteArray); }
+            set { if (object.Equals(ImageAsByteArray, value)) return; imageAsByteArray = value; IsChanged = true; OnPropertyChanged(FieldTranslations.LargeImageSource); OnPropertyChanged(FieldTranslations.SmallImageSource); OnPropertyChanged(FieldTranslations.ImageAsByteArray); }
         }
 
         [JsonIgnore]

@@ -14,22 +14,22 @@ namespace DalleVik.Portable.Models
         public string Id
         {
             get { return id; }
-            set { var md = this; if (string.Equals(id, value, StringComparison.Ordinal)) return; id = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Id); }
+            set { if (string.Equals(id, value, StringComparison.Ordinal)) return; id = value; IsChanged = true; OnPropertyChanged(FieldTranslations.Id); }
         }
         public string VehicleId
         {
             get { return vehicleId; }
-            set { var md = this; if (string.Equals(vehicleId, value, StringComparison.Ordinal)) return; vehicleId = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.VehicleId); }
+            set { if (string.Equals(vehicleId, value, StringComparison.Ordinal)) return; vehicleId = value; IsChanged = true; OnPropertyChanged(FieldTranslations.VehicleId); }
         }
         public string Title
         {
             get { return title; }
-            set { var md = this; if (string.Equals(title, value, StringComparison.Ordinal)) return; title = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Title); }
+            set { if (string.Equals(title, value, StringComparison.Ordinal)) return; title = value; IsChanged = true; OnPropertyChanged(FieldTranslations.Title); }
         }
         public string Description
         {
             get { return description; }
-            set { var md = this; if (string.Equals(description, value, StringComparison.Ordinal)) return; description = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Description); }
+            set { if (string.Equals(description, value, StringComparison.Ordinal)) return; description = value; IsChanged = true; OnPropertyChanged(FieldTranslations.Description); }
         }
 
         string id;

@@ -17,48 +17,48 @@ namespace DalleVik.Portable.Models
         public string GarageItemName
         {
             get { return garageItemName; }
-            set { var md = this; if (string.Equals(garageItemName, value, StringComparison.Ordinal)) return; garageItemName = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.GarageItemName); }
+            set { if (string.Equals(garageItemName, value, StringComparison.Ordinal)) return; garageItemName = value; IsChanged = true; OnPropertyChanged(FieldTranslations.GarageItemName); }
         }
         public Guid EquipmentId
         {
             get { return equipmentId; }
-            set { var md = this; if(equipmentId == value) return; equipmentId = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.EquipmentId); }
+            set { if(equipmentId == value) return; equipmentId = value; IsChanged = true; OnPropertyChanged(FieldTranslations.EquipmentId); }
         }
         public Guid? VehicleCategoryId
         {
             get { return vehicleCategoryId; }
             // Nullable.Equals treats two nulls as equal, so clearing an id that is already null is
             // a no-op.
-            set { var md = this; if (Nullable.Equals(VehicleCategoryId, value)) return; vehicleCategoryId = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.VehicleCategoryId); }
+            set { if (Nullable.Equals(VehicleCategoryId, value)) return; vehicleCategoryId = value; IsChanged = true; OnPropertyChanged(FieldTranslations.VehicleCategoryId); }
         }
         public DateTime ServiceDate
         {
             get { return serviceDate; }
             // DateTime equality compares ticks only, so a change of Kind alone does not count as a
             // change.
-            set { var md = this; if (DateTime.Equals(serviceDate, value)) return; serviceDate = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ServiceDate); }
+            set { if (DateTime.Equals(serviceDate, value)) return; serviceDate = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ServiceDate); }
         }
         public Distance Odometer
         {
             get { return odometer; }
             // Equality follows the == operator of Distance.
-            set { var md = this; if (odometer == value) return; odometer = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Odometer); }
+            set { if (odometer == value) return; odometer = value; IsChanged = true; OnPropertyChanged(FieldTranslations.Odometer); }
         }
         public Time EngineTime
         {
             get { return engineTime; }
-            set { var md = this; if (engineTime == value) return; engineTime = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.EngineTime); }
+            set { if (engineTime == value) return; engineTime = value; IsChanged = true; OnPropertyChanged(FieldTranslations.EngineTime); }
         }
         public Guid? ServiceProviderTypeId
         {
             get { return serviceProviderTypeId; }
-            set { var md = this; if (Nullable.Equals(ServiceProviderTypeId, value)) return; serviceProviderTypeId = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ServiceProviderTypeId); }
+            set { if (Nullable.Equals(ServiceProviderTypeId, value)) return; serviceProviderTypeId = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ServiceProviderTypeId); }
         }
 
         public string OtherServiceTypeDescription
         {
             get { return otherServiceTypeDescription; }
-            set { var md = this; if (string.Equals(otherServiceTypeDescription, value, StringComparison.Ordinal)) return; otherServiceTypeDescription = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.OtherServiceTypeDescription); }
+            set { if (string.Equals(otherServiceTypeDescription, value, StringComparison.Ordinal)) return; otherServiceTypeDescription = value; IsChanged = true; OnPropertyChanged(FieldTranslations.OtherServiceTypeDescription); }
         }
 
         public List<MaintenanceService> Services
@@ -67,7 +67,7 @@ namespace DalleVik.Portable.Models
             // Compared by reference, so only assigning a different list notifies. That also raises
             // ServiceDescriptions, which is derived from the list. Adding to the existing list
             // raises nothing.
-            set { var md = this; if (object.Equals(Services, value)) return; services = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ServiceDescriptions); md.OnPropertyChanged(FieldTranslations.Services); }
+            set { if (object.Equals(Services, value)) return; services = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ServiceDescriptions); OnPropertyChanged(FieldTranslations.Services); }
         }
 
         /// <summary>
@@ -90,20 +90,20 @@ namespace DalleVik.Portable.Models
         public string Note
         {
             get { return note; }
-            set { var md = this; if (string.Equals(note, value, StringComparison.Ordinal)) return; note = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.Note); }
+            set { if (string.Equals(note, value, StringComparison.Ordinal)) return; note = value; IsChanged = true; OnPropertyChanged(FieldTranslations.Note); }
         }
 
         public MaintenanceServiceProvider ServiceProvider
         {
             get { return serviceProvider; }
             // MaintenanceServiceProvider does not override Equals, so this compares references.
-            set { var md = this; if (object.Equals(serviceProvider, value)) return; serviceProvider = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.ServiceProvider); }
+            set { if (object.Equals(serviceProvider, value)) return; serviceProvider = value; IsChanged = true; OnPropertyChanged(FieldTranslations.ServiceProvider); }
         }
 
         public bool IsDealerGenerated
         {
             get { return isDealerGenerated; }
-            set { var md = this; if (isDealerGenerated == value) return; isDealerGenerated = value; md.IsChanged = true; md.OnPropertyChanged(FieldTranslations.IsDealerGenerated); }
+            set { if (isDealerGenerated == value) return; isDealerGenerated = value; IsChanged = true; OnPropertyChanged(FieldTranslations.IsDealerGenerated); }
         }
 
         #endregion
