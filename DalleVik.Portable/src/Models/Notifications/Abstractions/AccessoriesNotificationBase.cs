@@ -10,20 +10,20 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
     /// </summary>
     public abstract class AccessoriesNotificationBase : VehicleLocationNotificationBase
     {
-        private object _object;
+        private object _parameter;
         public object Parameter
         {
-            get => _object;
+            get => _parameter;
             set
             {
                 // Uses object equality, so a boxed value equal to the current one does not mark
                 // the model changed.
-                if (Equals(_object, value))
+                if (Equals(_parameter, value))
                 {
                     return;
                 }
 
-                _object = value;
+                _parameter = value;
                 IsChanged = true;
                 OnPropertyChanged(nameof(Parameter));
             }

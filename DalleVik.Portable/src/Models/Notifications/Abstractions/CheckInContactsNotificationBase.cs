@@ -8,19 +8,19 @@ namespace DalleVik.Portable.Models.Notifications.Abstractions
     /// </summary>
     public abstract class CheckInContactsNotificationBase : VehicleLocationNotificationBase
     {
-        private object _object;
+        private object _parameter;
         public object Parameter
         {
-            get => _object;
+            get => _parameter;
             set
             {
                 // Uses object equality, so setting an equal value raises no change notification.
-                if (Equals(_object, value))
+                if (Equals(_parameter, value))
                 {
                     return;
                 }
 
-                _object = value;
+                _parameter = value;
                 IsChanged = true;
                 OnPropertyChanged(nameof(Parameter));
             }
