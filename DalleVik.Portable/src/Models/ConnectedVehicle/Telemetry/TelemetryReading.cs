@@ -64,35 +64,35 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
         /// </summary>
         public TelemetryBase GetValueTelemetry(out string valueTypeName)
         {
-            TelemetryBase rT = null;
+            TelemetryBase telemetry = null;
             valueTypeName = "SEARCHING";
 
             if (IntegerValue.HasValue)
             {
-                rT = GetValueTelemetry<int>(out valueTypeName);
+                telemetry = GetValueTelemetry<int>(out valueTypeName);
             }
             else if (LongValue.HasValue)
             {
-                rT = GetValueTelemetry<long>(out valueTypeName);
+                telemetry = GetValueTelemetry<long>(out valueTypeName);
             }
             else if (DoubleValue.HasValue)
             {
-                rT = GetValueTelemetry<double>(out valueTypeName);
+                telemetry = GetValueTelemetry<double>(out valueTypeName);
             }
             else if (DateTimeValue.HasValue)
             {
-                rT = GetValueTelemetry<DateTime>(out valueTypeName);
+                telemetry = GetValueTelemetry<DateTime>(out valueTypeName);
             }
             else if (BooleanValue.HasValue)
             {
-                rT = GetValueTelemetry<bool>(out valueTypeName);
+                telemetry = GetValueTelemetry<bool>(out valueTypeName);
             }
             else if (!string.IsNullOrEmpty(StringValue))
             {
-                rT = GetValueTelemetry<string>(out valueTypeName);
+                telemetry = GetValueTelemetry<string>(out valueTypeName);
             }
 
-            return rT;
+            return telemetry;
         }
 
         public ValueTelemetry<T> GetValueTelemetry<T>()
@@ -109,7 +109,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
         /// </summary>
         public ValueTelemetry<T> GetValueTelemetry<T>(out string valueTypeName)
         {
-            ValueTelemetry<T> rT = null;
+            ValueTelemetry<T> telemetry = null;
             object val = null;
 
             if (IntegerValue.HasValue)
@@ -149,7 +149,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
 
             if (val != null)
             {
-                rT = new ValueTelemetry<T>
+                telemetry = new ValueTelemetry<T>
                 {
                     Value = (T)val,
                     TimestampUTCDateTime = this.TimestampUTCDateTime,
@@ -157,7 +157,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
                 };
             }
 
-            return rT;
+            return telemetry;
         }
     }
 }

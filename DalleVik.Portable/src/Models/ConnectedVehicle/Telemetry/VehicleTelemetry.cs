@@ -140,7 +140,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
         /// </summary>
         public bool UpdateTelemetryValue<T>(VehicleHealthValue vehicleHealth, T telemetryValue, DateTime? timestampUTCDateTime)
         {
-            bool rT = false;
+            bool updated = false;
 
             try
             {
@@ -182,7 +182,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
                         // read-only one, throws here, and the catch returns false.
                         propInfo.SetValue(this, updateTelV);
 
-                        rT = true;
+                        updated = true;
                     }
                 }
             }
@@ -191,7 +191,7 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
                 Console.WriteLine(e);
             }
 
-            return rT;
+            return updated;
         }
 
         /// <summary>
