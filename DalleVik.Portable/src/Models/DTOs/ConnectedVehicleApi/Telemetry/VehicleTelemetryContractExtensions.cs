@@ -18,7 +18,7 @@ namespace DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.Telemetry
             // Each nested reading is converted by its own ToModel extension, and only when
             // present, because of the ?. before each call. Callers must therefore treat every
             // field as optional, including Vin and DeviceId.
-            var v = new VehicleTelemetry
+            var telemetry = new VehicleTelemetry
             {
                 Vin = dto?.Vin,
                 DeviceId = dto?.DeviceId,
@@ -67,7 +67,7 @@ namespace DalleVik.Portable.Models.DTOs.ConnectedVehicleApi.Telemetry
             };
 
             // Always returns a new instance, never null, even when the input was null.
-            return v;
+            return telemetry;
         }
     }
 }
