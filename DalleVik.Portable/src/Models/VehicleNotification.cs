@@ -70,11 +70,11 @@ namespace DalleVik.Portable.Models
         /// </summary>
         public ObservableCollection<VehicleNotification> ConvertToVehicleNotificationCollection()
         {
-            var temp = new ObservableCollection<VehicleNotification>();
+            var notifications = new ObservableCollection<VehicleNotification>();
 
             if (Bulletins is null)
             {
-                return temp;
+                return notifications;
             }
             else
             {
@@ -95,11 +95,11 @@ namespace DalleVik.Portable.Models
                         Title = bulletin.BulletinDescription,
                         VehicleNotificationId = bulletin.BulletinId,
                     };
-                    temp.Add(vehicleNotification);
+                    notifications.Add(vehicleNotification);
                 }
             }
 
-            return temp;
+            return notifications;
 
         }
 

@@ -107,10 +107,10 @@ namespace DalleVik.Portable.Models.Gauge
             {
                 // Empty string, not null, when no health value has been applied.
                 string returnValue = string.Empty;
-                var temp = ModelHealthValues?.FirstOrDefault();
-                if (temp != null)
+                var healthValue = ModelHealthValues?.FirstOrDefault();
+                if (healthValue != null)
                 {
-                    returnValue = temp.LogicalEventId;
+                    returnValue = healthValue.LogicalEventId;
                 }
 
                 return returnValue;
