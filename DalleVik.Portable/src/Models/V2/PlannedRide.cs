@@ -57,7 +57,7 @@ namespace DalleVik.Portable.Models.V2
             set
             {
                 var newValue = value;
-                if (object.Equals((object)(routeSegmentPreview), (object)newValue))
+                if (object.Equals(routeSegmentPreview, newValue))
                 {
                     return;
                 }
@@ -140,7 +140,7 @@ namespace DalleVik.Portable.Models.V2
             set
             {
                 var newValue = value;
-                if (!object.Equals((object)Snapshots, (object)newValue))
+                if (!object.Equals(Snapshots, newValue))
                 {
                     snapshots = newValue;
                 }
@@ -277,7 +277,7 @@ namespace DalleVik.Portable.Models.V2
             set
             {
                 var newValue = value;
-                if (object.Equals((object)(featureCollection), (object)newValue))
+                if (object.Equals(featureCollection, newValue))
                 {
                     return;
                 }
@@ -415,7 +415,7 @@ namespace DalleVik.Portable.Models.V2
             set
             {
                 var newValue = value;
-                if (!object.Equals((object)ExtensionData, (object)newValue))
+                if (!object.Equals(ExtensionData, newValue))
                 {
                     extensionData = newValue;
                 }
@@ -573,7 +573,7 @@ namespace DalleVik.Portable.Models.V2
             set
             {
                 var newValue = value;
-                if (!object.Equals((object)FeatureCollectionEditStack, (object)newValue))
+                if (!object.Equals(FeatureCollectionEditStack, newValue))
                 {
                     featureCollectionEditStack = newValue;
                 }

@@ -16,7 +16,7 @@ namespace DalleVik.Portable.Models.V2
             }
             set
             {
-                if (object.Equals((object)geometry, (object)value))
+                if (object.Equals(geometry, value))
                 {
                     return;
                 }
@@ -35,7 +35,7 @@ namespace DalleVik.Portable.Models.V2
             }
             set
             {
-                if (object.Equals((object)properties, (object)value))
+                if (object.Equals(properties, value))
                 {
                     return;
                 }
