@@ -56,12 +56,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (object.Equals(routeSegmentPreview, newValue))
+                if (object.Equals(routeSegmentPreview, value))
                 {
                     return;
                 }
-                routeSegmentPreview = newValue;
+                routeSegmentPreview = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(RouteSegmentPreview)));
             }
@@ -118,12 +117,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (string.Equals(flyByUrl, newValue, StringComparison.Ordinal))
+                if (string.Equals(flyByUrl, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                flyByUrl = newValue;
+                flyByUrl = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(FlyByUrl)));
             }
@@ -139,10 +137,9 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (!object.Equals(Snapshots, newValue))
+                if (!object.Equals(Snapshots, value))
                 {
-                    snapshots = newValue;
+                    snapshots = value;
                 }
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Snapshots)));
@@ -162,12 +159,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (String.Equals(riderId, newValue, StringComparison.Ordinal))
+                if (String.Equals(riderId, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                riderId = newValue;
+                riderId = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(RiderId)));
             }
@@ -183,12 +179,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (String.Equals(description, newValue, StringComparison.Ordinal))
+                if (String.Equals(description, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                description = newValue;
+                description = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(Description)));
             }
@@ -204,12 +199,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (shouldShowOnMap == newValue)
+                if (shouldShowOnMap == value)
                 {
                     return;
                 }
-                shouldShowOnMap = newValue;
+                shouldShowOnMap = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(ShouldShowOnMap)));
             }
@@ -234,12 +228,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (isSyncingToDisplay == newValue)
+                if (isSyncingToDisplay == value)
                 {
                     return;
                 }
-                isSyncingToDisplay = newValue;
+                isSyncingToDisplay = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsSyncingToDisplay)));
             }
@@ -255,12 +248,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (isSyncedOnBothDevices == newValue)
+                if (isSyncedOnBothDevices == value)
                 {
                     return;
                 }
-                isSyncedOnBothDevices = newValue;
+                isSyncedOnBothDevices = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsSyncedOnBothDevices)));
             }
@@ -276,12 +268,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (object.Equals(featureCollection, newValue))
+                if (object.Equals(featureCollection, value))
                 {
                     return;
                 }
-                featureCollection = newValue;
+                featureCollection = value;
                 base.IsChanged = true;
                 // Every derived total reads through FeatureCollection, so each must be raised
                 // here. A new derived property needs its own line. Mutating the current collection
@@ -309,12 +300,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (string.Equals(positionsFile, newValue, StringComparison.Ordinal))
+                if (string.Equals(positionsFile, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                positionsFile = newValue;
+                positionsFile = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(PositionsFile)));
             }
@@ -330,12 +320,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (selectedForTransfer == newValue)
+                if (selectedForTransfer == value)
                 {
                     return;
                 }
-                selectedForTransfer = newValue;
+                selectedForTransfer = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(SelectedForTransfer)));
             }
@@ -351,12 +340,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (appSku == newValue)
+                if (appSku == value)
                 {
                     return;
                 }
-                appSku = newValue;
+                appSku = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(AppSku)));
             }
@@ -372,12 +360,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (String.Equals(demoContentVersion, newValue, StringComparison.Ordinal))
+                if (String.Equals(demoContentVersion, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                demoContentVersion = newValue;
+                demoContentVersion = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(DemoContentVersion)));
             }
@@ -393,12 +380,11 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (rideType == newValue)
+                if (rideType == value)
                 {
                     return;
                 }
-                rideType = newValue;
+                rideType = value;
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(RideType)));
             }
@@ -414,10 +400,9 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (!object.Equals(ExtensionData, newValue))
+                if (!object.Equals(ExtensionData, value))
                 {
-                    extensionData = newValue;
+                    extensionData = value;
                 }
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(ExtensionData)));
@@ -572,10 +557,9 @@ namespace DalleVik.Portable.Models.V2
             [DebuggerStepThrough]
             set
             {
-                var newValue = value;
-                if (!object.Equals(FeatureCollectionEditStack, newValue))
+                if (!object.Equals(FeatureCollectionEditStack, value))
                 {
-                    featureCollectionEditStack = newValue;
+                    featureCollectionEditStack = value;
                 }
                 base.IsChanged = true;
                 OnPropertyChanged(new PropertyChangedEventArgs(nameof(FeatureCollectionEditStack)));
