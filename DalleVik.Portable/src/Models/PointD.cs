@@ -136,8 +136,7 @@ namespace DalleVik.Portable.Models
         {
             // Casting to int truncates toward zero, so adding or subtracting 0.5 first rounds
             // halves away from zero: 2.5 becomes 3, -2.5 becomes -3, 2.4 becomes 2.
-            var point = new Graphics.PointI((int)(X > 0 ? X + 0.5 : X - 0.5), (int)(Y > 0 ? Y + 0.5 : Y - 0.5));
-            return point;
+            return new Graphics.PointI((int)(X > 0 ? X + 0.5 : X - 0.5), (int)(Y > 0 ? Y + 0.5 : Y - 0.5));
         }
 
         public override string ToString()

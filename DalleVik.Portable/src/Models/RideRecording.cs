@@ -216,8 +216,7 @@ namespace DalleVik.Portable.Models {
         // Example: Start 10:00, Pause 10:20, Resume 10:30, Stop 11:00 gives 60 minutes total, 10
         // paused and 50 active. Before Stop the total is measured up to now.
         var totalTime = stopTime - this.StartTime;
-        var activeTime = totalTime - this.PausedLengthTime;
-        return activeTime;
+        return totalTime - this.PausedLengthTime;
       }
     }
 
@@ -242,8 +241,7 @@ namespace DalleVik.Portable.Models {
     [JsonIgnore]
     public Distance ActiveLength {
       get {
-        var dist = Distance.InMeters (TotalLengthMeters);
-        return dist;
+        return Distance.InMeters (TotalLengthMeters);
       }
     }
 

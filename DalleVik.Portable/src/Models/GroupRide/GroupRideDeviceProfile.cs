@@ -164,8 +164,7 @@ namespace DalleVik.Portable.Models.GroupRide
         {
             // Null entries become null DTOs, so the result keeps the same count and order as this
             // list.
-            var retVal = new GroupRideDeviceProfileListDto(this.Select(x => x?.ToDto()));
-            return retVal;
+            return new GroupRideDeviceProfileListDto(this.Select(x => x?.ToDto()));
         }
     }
 }
