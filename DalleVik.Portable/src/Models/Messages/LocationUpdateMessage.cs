@@ -169,26 +169,26 @@ namespace DalleVik.Portable.Models.Messages
         {
             // Every value is written as a quoted string. Each append first closes the previous
             // value's quote, so Timestamp must stay first and the closing quote and brace last.
-            var str = "{ \"Timestamp\":\"" + Timestamp.ToString("u");
-            str += "\", \"Source\":\"" + Enum.GetName(typeof(LocationSensor), Source);
+            var json = "{ \"Timestamp\":\"" + Timestamp.ToString("u");
+            json += "\", \"Source\":\"" + Enum.GetName(typeof(LocationSensor), Source);
             if (HasPosition)
             {
-                str += "\", \"Latitude\":\""+(this?.Position.Latitude.ToString(CultureInfo.InvariantCulture) ?? "0");
-                str += "\", \"Longitude\":\"" + (this?.Position.Longitude.ToString(CultureInfo.InvariantCulture) ?? "0");
+                json += "\", \"Latitude\":\""+(this?.Position.Latitude.ToString(CultureInfo.InvariantCulture) ?? "0");
+                json += "\", \"Longitude\":\"" + (this?.Position.Longitude.ToString(CultureInfo.InvariantCulture) ?? "0");
             }
             if (HasHeading)
             {
-                str += "\", \"Heading\":\"" + (this?.Heading.Value.Degrees.ToString(CultureInfo.InvariantCulture) ?? "0");
+                json += "\", \"Heading\":\"" + (this?.Heading.Value.Degrees.ToString(CultureInfo.InvariantCulture) ?? "0");
             }
             if (Speed != null)
             {
-                str += "\", \"Speed\":\"" + (this?.Speed.Value.KilometersPerHour.ToString(CultureInfo.InvariantCulture) ?? "0");
+                json += "\", \"Speed\":\"" + (this?.Speed.Value.KilometersPerHour.ToString(CultureInfo.InvariantCulture) ?? "0");
             }
             // Error is always written, while position, heading and speed appear only when present.
             // FromJson treats a missing Error as 0 m.
-            str += "\", \"Error\":\"" + Error.Meters.ToString(CultureInfo.InvariantCulture);
-            str += "\" }";
-            return str;
+            json += "\", \"Error\":\"" + Error.Meters.ToString(CultureInfo.InvariantCulture);
+            json += "\" }";
+            return json;
         }
 
         /// <summary>
