@@ -106,17 +106,17 @@ namespace DalleVik.Portable.Models.Notifications
 
             // The as cast yields null for any other DTO type, so the next check also covers a
             // wrong type.
-            var casted = notificationDto as GeofenceAlertNotificationDto;
+            var geofenceAlertDto = notificationDto as GeofenceAlertNotificationDto;
 
-            if (casted?.Properties == null)
+            if (geofenceAlertDto?.Properties == null)
             {
                 return;
             }
 
-            casted.Properties.BreachType = BreachType;
+            geofenceAlertDto.Properties.BreachType = BreachType;
 
             // A new DTO has no GeofenceInformation yet, so it is created to carry name, type and id.
-            var info = casted.Properties.GeofenceInformation ?? (casted.Properties.GeofenceInformation = new GeofenceInformationDto());
+            var info = geofenceAlertDto.Properties.GeofenceInformation ?? (geofenceAlertDto.Properties.GeofenceInformation = new GeofenceInformationDto());
             info.Name = GeofenceName;
             info.Type = GeofenceType;
             info.Id = GeofenceId;
