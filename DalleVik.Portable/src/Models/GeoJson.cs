@@ -37,10 +37,10 @@ namespace DalleVik.Portable.Models
         {
             // Always returns a new polygon and leaves this one unchanged. Empty input gives an
             // empty polygon.
-            var p = new Polygon();
+            var polygon = new Polygon();
             if (Coordinates.Count() < 1)
             {
-                return p;
+                return polygon;
             }
             GeoCoordinate previous;
             // Starting from the last point treats the ring as closed. [A,B,C,A] becomes [B,C,A].
@@ -50,11 +50,11 @@ namespace DalleVik.Portable.Models
             {
                 if (new Position(previous).DistanceTo(current).Meters > 0.001)
                 {
-                    p.Coordinates.Add(current);
+                    polygon.Coordinates.Add(current);
                 }
                 previous = current;
             }
-            return p;
+            return polygon;
         }
 
         public bool TouchesItself()
