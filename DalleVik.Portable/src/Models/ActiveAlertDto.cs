@@ -28,7 +28,7 @@ namespace DalleVik.Portable.Models
 		{
 			// Locations is never null; it is an empty list when properties or locations are
 			// missing. A missing DistanceSinceAlert becomes 0.
-			var model = new ConnectedVehicleActiveAlert
+			return new ConnectedVehicleActiveAlert
 			{
 				Vin = Vin,
 				NotificationType = NotificationType,
@@ -41,7 +41,6 @@ namespace DalleVik.Portable.Models
 					: Properties?.Locations?.Select(x => x.ToModel())?.ToList(),
 				DistanceSinceAlert = Properties?.DistanceSinceAlert ?? 0
 			};
-			return model;
 		}
 	}
 

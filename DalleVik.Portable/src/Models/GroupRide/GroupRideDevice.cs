@@ -138,7 +138,7 @@ namespace DalleVik.Portable.Models.GroupRide
         {
             // IsCurrentDevice and TimeStamp are not sent. A null StockImages becomes an empty
             // sequence, and ExtensionData is passed as the same dictionary.
-            var retVal = new GroupRideDeviceDto
+            return new GroupRideDeviceDto
                 {
                     VehicleId = VehicleId,
                     StockImages = StockImages?.Select(x => x.ToDto()) ?? Enumerable.Empty<StockImageDto>(),
@@ -147,7 +147,6 @@ namespace DalleVik.Portable.Models.GroupRide
                     DeviceType = DeviceType,
                     ExtensionData = ExtensionData
                 };
-            return retVal;
         }
 
         /// <summary>

@@ -20,13 +20,12 @@ namespace DalleVik.Portable.Models.DTOs.Search
         /// </summary>
         public SearchFeature ToFeature()
         {
-            var model = new SearchFeature
+            return new SearchFeature
             {
                 Type = Type,
                 Geometry = Geometry,
                 Properties = Properties.ToModel(Geometry)
             };
-            return model;
         }
     }
 }
