@@ -10,7 +10,7 @@ namespace DalleVik.Portable.Models.Units
     {
         internal const float EqualityTolerance = 0.00001f;
         private const float JoulesPerKilocalorie = 4184f;
-        private const float WatthoursPerMile = 1.609344f;
+        private const float KilometersPerMile = 1.609344f;
         private const float KiloWatthoursPerKilometerMile = 1000f;
 
         private readonly float joules;
@@ -39,7 +39,7 @@ namespace DalleVik.Portable.Models.Units
 
         public static Energy InKiloWatthourPerMile(float quantity)
         {
-            return new Energy((quantity / WatthoursPerMile) / KiloWatthoursPerKilometerMile);
+            return new Energy((quantity / KilometersPerMile) / KiloWatthoursPerKilometerMile);
         }
 
         public static Energy InKiloWatthourPerKilometer(float quantity)
