@@ -184,29 +184,29 @@ namespace DalleVik.Portable.Services
         {
             // Taking the remainder before Math.Abs keeps the argument within -9..9.
             // Math.Abs(int.MinValue) would throw, but that value can never reach it here.
-            int volDecenvec = Math.Abs (vehicleGuid.GetHashCode () % 10);
+            int digit = Math.Abs (vehicleGuid.GetHashCode () % 10);
             // Odometer in meters is the digit times 404 miles, plus (digit + 5)^4 so that digit 0
             // is not zero. For example, digit 2 gives 2 × 404 miles in meters + 2401.
-            double odometer = Distance.InStatuteMiles (404).Meters * volDecenvec + Math.Pow ((volDecenvec + 5), 4); 
+            double odometer = Distance.InStatuteMiles (404).Meters * digit + Math.Pow ((digit + 5), 4); 
             // With ten digits and six routes, routes 0 to 3 are each picked by two digits and
             // routes 4 and 5 by one.
-            Position[] locations = mockLocations [volDecenvec % mockLocations.Length];
+            Position[] locations = mockLocations [digit % mockLocations.Length];
             // Distances for the IND SKU are scaled by ten, and its burn rate differs as well.
             int skuMultiplyer = AppConfig.AppSku == AppSku.IND ? 10 : 1;
             double fuelRange = (double)Distance.InStatuteMiles (500) * skuMultiplyer;
             double burnRate = AppConfig.AppSku == AppSku.IND ? 45 : 12.5;
             // For digits 0 to 9 this gives 1 to 85.6 percent. For example, digit 5 gives 48.
-            double fuelLevel = Math.Min (volDecenvec * 9.4 + 1, 100);
+            double fuelLevel = Math.Min (digit * 9.4 + 1, 100);
             double maximumOilLife = fuelRange;
             // At most 9 × 40.4 = 363.6 miles is subtracted from 500 (or 3636 from 5000 for IND),
             // so the remaining oil life stays positive.
-            double distanceUntilOilChange = maximumOilLife - (double)Distance.InStatuteMiles (volDecenvec * 40.4 * skuMultiplyer);
+            double distanceUntilOilChange = maximumOilLife - (double)Distance.InStatuteMiles (digit * 40.4 * skuMultiplyer);
             // This divides meters by meters, treating burnRate as miles per engine hour. For
             // example, digit 0 gives 625 m over 12.5 miles' worth of meters, outside IND.
             double hours = odometer / (Distance.InStatuteMiles (burnRate).Meters);
             // At most 9 × 20.7 = 186.3 miles is subtracted from 500, so the distance to service
             // also stays positive.
-            double distanceUntilNextService = maximumOilLife - (double)Distance.InStatuteMiles (volDecenvec * 20.7 * skuMultiplyer);
+            double distanceUntilNextService = maximumOilLife - (double)Distance.InStatuteMiles (digit * 20.7 * skuMultiplyer);
             DateTime utcNow = DateTime.UtcNow;
          
             // The fuel range is 180 miles scaled by the fuel level, independent of the SKU: 48
@@ -214,7 +214,7 @@ namespace DalleVik.Portable.Services
             // indicators use the same parity test as the pressures, so change both together. The
             // timestamp is always five days before now.
             return Task.FromResult (new VehicleData {
-                BatteryVoltage = 12.5 + (volDecenvec / 10),
+                BatteryVoltage = 12.5 + (digit / 10),
                 FuelLevel = fuelLevel,
                 FuelRange = Distance.InStatuteMiles (180 * (fuelLevel / 100)),
                 Odometer = (Distance)odometer,
@@ -222,19 +222,19 @@ namespace DalleVik.Portable.Services
                     {
                         FrontLeft = 55,
                         FrontRight = 55,
-                        RearLeft = volDecenvec % 2 == 0 ? 30 : 55,
+                        RearLeft = digit % 2 == 0 ? 30 : 55,
                         RearRight = 55,
                         Front = 32,
-                        Rear = volDecenvec % 2 == 0 ? 220 : 150
+                        Rear = digit % 2 == 0 ? 220 : 150
                     },
                 TirePressureLowIndicators = new TirePressureLowIndicators
                 { 
                     FrontLeft = false,
                     FrontRight = false,
-                    RearLeft =  volDecenvec % 2 == 0,
+                    RearLeft =  digit % 2 == 0,
                     RearRight = false,
                     Front = false,
-                    Rear = volDecenvec % 2 == 0
+                    Rear = digit % 2 == 0
                 },
                 MaximumOilLife = (Distance)maximumOilLife,
                 DistanceUntilOilChange = (Distance)distanceUntilOilChange,
