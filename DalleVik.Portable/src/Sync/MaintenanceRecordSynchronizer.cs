@@ -65,7 +65,7 @@ namespace DalleVik.Portable.Sync
 				// Removes the old record by Guid and then adds the new one, so an updated record
 				// moves to the end of the list.
 				this.vehicleToSync.MaintenanceRecords.Remove(this.vehicleToSync.MaintenanceRecords.FirstOrDefault(m => m.Guid.Equals(updated.Guid)));
-				this.vehicleToSync.MaintenanceRecords.Add((MaintenanceRecord)updated);
+				this.vehicleToSync.MaintenanceRecords.Add(updated);
 			}
 
 			foreach (var deleted in LocalsToDelete)
@@ -88,13 +88,13 @@ namespace DalleVik.Portable.Sync
 			// Insert
 			foreach (var inserted in RemotesToCreate)
 			{
-				await this.maintenanceRecordServiceClient.Insert((MaintenanceRecord)inserted).ConfigureAwait(false);
+				await this.maintenanceRecordServiceClient.Insert(inserted).ConfigureAwait(false);
 			}
 
 			// Update
 			foreach (var updated in RemotesToUpdate)
 			{
-				await this.maintenanceRecordServiceClient.Update((MaintenanceRecord)updated).ConfigureAwait(false);
+				await this.maintenanceRecordServiceClient.Update(updated).ConfigureAwait(false);
 			}
 		}
 	}
