@@ -56,8 +56,7 @@ namespace DalleVik.Portable.Services
 
                 if (this.HasContent(response))
                 {
-                    AppServiceConfigDto config = await response.DeserializeResponse<AppServiceConfigDto>();
-                    return config;
+                    return await response.DeserializeResponse<AppServiceConfigDto>();
                 }
 
                 // A successful response with no content returns null, so callers must handle null.

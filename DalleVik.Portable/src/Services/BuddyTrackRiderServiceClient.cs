@@ -34,8 +34,7 @@ namespace DalleVik.Portable.Services
             // A 204 response carries no body, so null is returned instead of deserializing.
             if (response.StatusCode.Equals(HttpStatusCode.NoContent))
                 return null;
-            var resultDto = await response.DeserializeResponse<BuddyTrackRiderDto>().ConfigureAwait(false);
-            return resultDto;
+            return await response.DeserializeResponse<BuddyTrackRiderDto>().ConfigureAwait(false);
         }
 
         public async Task<BuddyTrackRiderDto> Put(BuddyTrackRiderDto rider, 
@@ -49,8 +48,7 @@ namespace DalleVik.Portable.Services
             // As in Get, an empty 204 response yields null rather than a rider.
             if (response.StatusCode.Equals(HttpStatusCode.NoContent))
                 return null;
-            var resultDto = await response.DeserializeResponse<BuddyTrackRiderDto>().ConfigureAwait(false);
-            return resultDto;
+            return await response.DeserializeResponse<BuddyTrackRiderDto>().ConfigureAwait(false);
         }
 
         public async Task Delete(CancellationTokenSource tokenSource = null)

@@ -49,8 +49,7 @@ namespace DalleVik.Portable.Services
 				if (!socket.SendToAsync(connectArgs))
 					_ = Task.Run(() => ConnectArgs_Completed(socket, connectArgs));
 
-				var result = await resultCompletionSource.Task;
-				return result;
+				return await resultCompletionSource.Task;
 			}
 		}
 

@@ -92,8 +92,7 @@ namespace DalleVik.Portable.Services
 
         public async Task<ModelBase> GetEntity(Guid id)
         {
-            PlannedRide plannedRide = await this.Get(id.ToString());
-            return plannedRide;
+            return await this.Get(id.ToString());
         }
     }
 }

@@ -211,8 +211,7 @@ namespace DalleVik.Portable.Services
             }
 
             // Both strings are lowered, so the match ignores case.
-            var color = this.colorArray.FirstOrDefault(c => description.ToLower().Contains(c.ToLower()));
-            return color;
+            return this.colorArray.FirstOrDefault(c => description.ToLower().Contains(c.ToLower()));
         }
     }
 }

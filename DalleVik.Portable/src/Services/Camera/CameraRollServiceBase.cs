@@ -111,8 +111,7 @@ namespace DalleVik.Portable.Services.Camera
         protected virtual async Task<string> CapturePhoto()
         {
             var photo = await MediaPicker.CapturePhotoAsync();
-            var path = await LoadPhotoAsync(photo);
-            return path;
+            return await LoadPhotoAsync(photo);
         }
 
         /// <summary>

@@ -46,8 +46,7 @@ namespace DalleVik.Portable.Services.Events
             {
                 try
                 {
-                    Models.Share result = await GetReshare(entity);
-                    return result;
+                    return await GetReshare(entity);
                 }
                 catch (NetworkUnreachableException)
                 {

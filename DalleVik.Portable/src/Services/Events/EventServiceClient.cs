@@ -176,8 +176,7 @@ namespace DalleVik.Portable.Services.Events
                 parameters.Add(SearchQueryKey, searchString);
             }
 
-            var results = await GetPublicEvents(parameters, tokenSource);
-            return results;
+            return await GetPublicEvents(parameters, tokenSource);
         }
 
         /// <summary>
@@ -199,8 +198,7 @@ namespace DalleVik.Portable.Services.Events
                 parameters.Add(SearchQueryKey, searchString);
             }
 
-            var results = await GetPublicEvents(parameters, tokenSource);
-            return results;
+            return await GetPublicEvents(parameters, tokenSource);
         }
 
         public async Task<CollectionContents> GetEventContent(bool isPublicEvent, Guid id, CancellationTokenSource tokenSource = null)

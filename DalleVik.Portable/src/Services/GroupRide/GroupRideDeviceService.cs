@@ -61,8 +61,7 @@ namespace DalleVik.Portable.Services.GroupRide
         public async Task<Models.GroupRide.GroupRideDeviceWithProfile> GetDeviceWithProfileAsync(string deviceId)
         {
             var devices = await GetDevicesWithProfileAsync();
-            var device = devices.FirstOrDefault(x => x.Device.DeviceId == deviceId);
-            return device;
+            return devices.FirstOrDefault(x => x.Device.DeviceId == deviceId);
         }
 
         /// <summary>

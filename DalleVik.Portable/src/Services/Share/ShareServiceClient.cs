@@ -316,8 +316,7 @@ namespace DalleVik.Portable.Services.Share
 
 		public async System.Threading.Tasks.Task<CommunityModels.Share> GetModel(Guid id, bool summaryDataOnly = false)
 		{
-			var share = await Get(id);
-			return share;
+			return await Get(id);
 		}
 
 		/// <summary>
@@ -325,8 +324,7 @@ namespace DalleVik.Portable.Services.Share
 		/// </summary>
 		public async System.Threading.Tasks.Task<IEnumerable<CommunityModels.Share>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null)
 		{
-			var shareDTOs = await GetAll(receivedAfter);
-			return shareDTOs;
+			return await GetAll(receivedAfter);
 		}
 
 		/// <summary>

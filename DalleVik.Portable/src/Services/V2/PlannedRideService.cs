@@ -96,8 +96,7 @@ namespace DalleVik.Portable.Services.V2
 
         public async Task<ModelBase> GetEntity(Guid id)
         {
-            var model = await Get(id.ToString());
-            return model;
+            return await Get(id.ToString());
         }
     }
 }
