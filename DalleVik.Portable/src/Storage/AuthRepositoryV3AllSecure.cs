@@ -59,8 +59,7 @@ namespace DalleVik.Portable.Storage
 
                 var bytes = secureStorageLocker.Retrieve(RefreshTokenKey);
                 var json = System.Text.Encoding.UTF8.GetString(bytes);
-                var result = JsonConvert.DeserializeObject<AuthState>(json);
-                return result;
+                return JsonConvert.DeserializeObject<AuthState>(json);
             }
             catch (Exception e)
             {

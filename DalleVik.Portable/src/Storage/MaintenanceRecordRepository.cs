@@ -35,8 +35,7 @@ namespace DalleVik.Portable.Storage
         {
             // Soft-deleted records are returned too, so GetModel can see records that
             // GetRecordsByVehicleId hides.
-            var result = await Get(id.ToString(), true);
-            return result;
+            return await Get(id.ToString(), true);
         }
 
 

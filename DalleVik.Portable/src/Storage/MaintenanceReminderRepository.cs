@@ -31,8 +31,7 @@ namespace DalleVik.Portable.Storage
         /// </summary>
         public async Task<MaintenanceReminder> GetModel(Guid id, bool summaryDataOnly = false)
         {
-            var result = await Get(id.ToString());
-            return result;
+            return await Get(id.ToString());
         }
 
 

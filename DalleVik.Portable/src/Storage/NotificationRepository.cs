@@ -46,8 +46,7 @@ namespace DalleVik.Portable.Storage
 
         public async Task<NotificationBase> GetModel(Guid id, bool summaryDataOnly = false)
         {
-            var result = await Get(id.ToString(), true);
-            return result;
+            return await Get(id.ToString(), true);
         }
 
         public async Task<IEnumerable<NotificationBase>> GetModels(bool summaryDataOnly = false, DateTime? receivedAfter = null)

@@ -52,8 +52,7 @@ namespace DalleVik.Portable.Sync
 		protected async override Task<IEnumerable<Vehicle>> GetLocalModels()
 		{
 			var user = await userRepository.Get(true).ConfigureAwait(false);
-			var vehicles = user.Vehicles;
-			return vehicles;
+			return user.Vehicles;
 		}
 
 		protected async override Task<IEnumerable<Vehicle>> GetRemoteModels()
