@@ -77,9 +77,9 @@ namespace DalleVik.Portable.Services
 			{
 				try
 				{
-					var results2 = await vehicleSettingsServiceClient.Get(vinsToRequest);
+					var fetchedSettings = await vehicleSettingsServiceClient.Get(vinsToRequest);
 
-					if (results2 == null)
+					if (fetchedSettings == null)
 					{
 						foreach(string vin in vinsToRequest)
 						{
@@ -93,7 +93,7 @@ namespace DalleVik.Portable.Services
 					}
 					else
 					{
-						foreach(VehicleSettings v in results2)
+						foreach(VehicleSettings v in fetchedSettings)
 						{
 							vehicleSettings[v.Vin] = v;
 							results.Add(v);
