@@ -211,14 +211,14 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
                 {
                     // The lambda reads the feature flag each time it runs, not once at
                     // registration.
-                    bool c = true;
+                    bool rideRecordingPlusEnabled = true;
 
                     if (featureService.IsRideRecordingPlusEnabled() == false)
                     {
-                        c = false;
+                        rideRecordingPlusEnabled = false;
                     }
 
-                    return Task.FromResult(c);
+                    return Task.FromResult(rideRecordingPlusEnabled);
                 };
 
                 // The app-state flags are combined bitwise into a single value.
