@@ -422,9 +422,9 @@ namespace DalleVik.Portable.Services
 			}
 
 			// A Complete pack always reaches UpdateMap, whatever its last reported percent.
-			var isPlaceholder = e.OfflinePack.State == OfflinePackState.Complete;
+			var shouldUpdateMap = e.OfflinePack.State == OfflinePackState.Complete;
 
-			if (!isPlaceholder && pack.Progress != null && pack.Progress.CountOfResourcesExpected != 0)
+			if (!shouldUpdateMap && pack.Progress != null && pack.Progress.CountOfResourcesExpected != 0)
 			{
 				// Integer percent, e.g. 37 of 120 resources gives 3700 / 120 = 30.
 				var progressPercent = (int)pack.Progress.CountOfResourcesCompleted * 100 / (int)pack.Progress.CountOfResourcesExpected;
@@ -433,12 +433,12 @@ namespace DalleVik.Portable.Services
 				// does, e.g. from 30 the next update comes at 40.
 				if (!lastReportedPercentByPackId.TryGetValue(pack.Info[IdProperty], out int lastPercentReported) || progressPercent - lastPercentReported >= 10)
 				{
-					isPlaceholder = true;
+					shouldUpdateMap = true;
 					lastReportedPercentByPackId[pack.Info[IdProperty]] = progressPercent;
 				}
 			}
 
-			if (isPlaceholder)
+			if (shouldUpdateMap)
 			{
 				UpdateMap(pack);
 			}
