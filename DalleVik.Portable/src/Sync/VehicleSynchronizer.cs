@@ -66,9 +66,9 @@ namespace DalleVik.Portable.Sync
 			var vehicles = user.Vehicles;
 
 			// Matching is by Guid; a local entry already gone is skipped rather than failing.
-			foreach (var newV in LocalsToDelete)
+			foreach (var deletedVehicle in LocalsToDelete)
 			{
-				var v = vehicles.FirstOrDefault(x => x.Guid == newV.Guid);
+				var v = vehicles.FirstOrDefault(x => x.Guid == deletedVehicle.Guid);
 				if (v != null)
 				{
 					vehicles.Remove(v);
