@@ -39,8 +39,8 @@ namespace DalleVik.Portable.Services
                 // Built on first read and reused for the life of the instance.
                 if (implicitMapStyle == null)
                 {
-                    var rollingHills = new MapboxConfiguration(AppConfig.AppSku, AppConfig.Environment);
-                    var styleId = rollingHills.MapboxBaseStyleId;
+                    var mapboxConfig = new MapboxConfiguration(AppConfig.AppSku, AppConfig.Environment);
+                    var styleId = mapboxConfig.MapboxBaseStyleId;
 
                     implicitMapStyle = new MapStyle(styleId, null, null, AppConfig.MapboxOwnerId);
                 }
