@@ -56,10 +56,10 @@ namespace DalleVik.Portable.Services
             // getDeleted: true, so the list includes contacts with a DeletionDate.
             var dtos = await checkInContactServiceClient.Get(getDeleted: true);
 
-            var vm = dtos?.ToList();
+            var contacts = dtos?.ToList();
 
             // A null result from the client becomes an empty sequence.
-            return vm ?? Enumerable.Empty<CheckInContact>();
+            return contacts ?? Enumerable.Empty<CheckInContact>();
         }
 
         public async Task<CheckInContact> GetCheckInContact(string checkInContactId)
