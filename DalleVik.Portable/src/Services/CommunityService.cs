@@ -60,9 +60,7 @@ namespace DalleVik.Portable.Services
 
         public async Task<ActivityFeedItem> GetActivityFeedItem(Guid guid)
         {
-            // The cast throws InvalidCastException if the client does not implement
-            // ISynchronizableSource<ActivityFeedItem>.
-            return await ((ISynchronizableSource<ActivityFeedItem>)communityServiceClient).GetModel(guid, false);
+            return await communityServiceClient.GetModel(guid, false);
         }
 
         public async Task CreateUserCommunityItem(CommunityItemDto communityItem)

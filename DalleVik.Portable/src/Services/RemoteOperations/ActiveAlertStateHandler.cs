@@ -22,16 +22,13 @@ namespace DalleVik.Portable.Services.RemoteOperations
 
         public Task ApplyConnectedVehicleSummaryData(IEnumerable<ConnectedVehicleSummaryRequest> connectedVehicleSummaryRequests, IEnumerable<ConnectedVehicleSummary> vehicleSummaries)
         {
-            // The explicit cast requires the service to also implement
-            // IConnectedVehicleSummaryDataHandler. Otherwise each call throws
-            // InvalidCastException.
-            return ((IConnectedVehicleSummaryDataHandler)activeAlertStateService).
+            return activeAlertStateService.
                 ApplyConnectedVehicleSummaryData(connectedVehicleSummaryRequests, vehicleSummaries);
         }
 
         public Task ApplyConnectedVehicleSummaryData(Vehicle vehicle, ConnectedVehicleSummary vehicleSummary)
         {
-            return ((IConnectedVehicleSummaryDataHandler)activeAlertStateService).
+            return activeAlertStateService.
                 ApplyConnectedVehicleSummaryData(vehicle, vehicleSummary);
         }
     }
