@@ -108,7 +108,7 @@ namespace DalleVik.Portable.Services
                 nearby = previousNearby;
             }
 
-            var destPosition1 = new GeoCoordinate(refPosition.Destination(Distance.InFeet(200), (double)(lastHeading)));
+            var destPosition1 = new GeoCoordinate(refPosition.Destination(Distance.InFeet(200), lastHeading));
             nearby[0].Location = destPosition1;
             nearby[0].Speed = (rider.Speed);
             nearby[0].Heading = lastHeading;
