@@ -112,7 +112,7 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 
             using (var response = await MakePostRequest(endpoint, content, tokenSource))
             {
-                // Fixes VCPP-3522
+                // A 303 See Other (RedirectMethod) reply yields an empty result instead of an error.
                 if (response.StatusCode == HttpStatusCode.RedirectMethod)
                     return results;
 
