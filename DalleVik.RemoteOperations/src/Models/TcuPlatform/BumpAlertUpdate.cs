@@ -16,7 +16,7 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         {
             // Any other code leaves Vin, timestamps and State at their defaults, so the object
             // still exists but holds no data.
-            if(vehicleCommandUpdateContract.Code == 4002)
+            if(vehicleCommandUpdateContract.Code == (int)VehicleCommandCodes.BumpAlert)
                 ParseLocationSecurityStatus(vehicleCommandUpdateContract);
         }
 

@@ -19,7 +19,7 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         public IgnitionSecurityUpdate(VehicleCommandUpdateContract vehicleCommandUpdateContract): base()
         {
             // With any other code the object keeps its defaults.
-            if(vehicleCommandUpdateContract.Code == 4003)
+            if(vehicleCommandUpdateContract.Code == (int)VehicleCommandCodes.IgnitionSecurity)
                 ParseIgnitionSecurityStatus(vehicleCommandUpdateContract);
         }
 

@@ -20,7 +20,7 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         public LocationSecurityUpdate(VehicleCommandUpdateContract vehicleCommandUpdateContract): base()
         {
             // With any other code the object keeps its defaults.
-            if(vehicleCommandUpdateContract.Code == 4001)
+            if(vehicleCommandUpdateContract.Code == (int)VehicleCommandCodes.LocationSecurity)
                 ParseLocationSecurityStatus(vehicleCommandUpdateContract);
         }
 

@@ -21,7 +21,7 @@ namespace DalleVik.RemoteOperations.Models.TcuPlatform
         public RemoteWakeUpdate(VehicleCommandUpdateContract vehicleCommandUpdateContract)
         {
             // Only code 23 fills the fields; otherwise State stays Unknown and the modifier None.
-            if(vehicleCommandUpdateContract.Code == 23)
+            if(vehicleCommandUpdateContract.Code == (int)VehicleCommandCodes.RemoteWake)
                 ParseRemoteWakeStatus(vehicleCommandUpdateContract);
         }
 

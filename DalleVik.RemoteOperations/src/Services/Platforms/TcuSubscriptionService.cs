@@ -165,7 +165,7 @@ public class TcuSubscriptionService : RemoteOpsSubscriptionServiceBase, IAws4Sup
         {
             // Only this code maps to an update. Any other code logs a warning and leaves result
             // null.
-            case 23:
+            case (int)VehicleCommandCodes.RemoteWake:
                 result = new RemoteWakeUpdate(commandUpdateResponse);
                 break;
             default:
