@@ -62,7 +62,7 @@ namespace DalleVik.Droid
 
             // On API 26 and up a service started with StartForegroundService must call
             // StartForeground soon after, which OnStartCommand does for both start actions.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.O)
             {
                 Android.Util.Log.Info(ServiceLogTag, "StartForegroundService " + serviceClass);
                 context.StartForegroundService(startServiceIntent);
@@ -290,7 +290,7 @@ namespace DalleVik.Droid
             Android.Util.Log.Info(ServiceLogTag, "Calling StartForeground");
             // The location type here must agree with the ForegroundServiceType declared on the
             // concrete service's Service attribute.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.Q)
             {
                 StartForeground(GetNotificationId(), notification, Android.Content.PM.ForegroundService.TypeLocation);
             }
@@ -335,7 +335,7 @@ namespace DalleVik.Droid
                 PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable);
             
             // If using API level 26 or higher, need to create a channel
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.O)
             {
                 // Creating a channel that already exists is harmless; Low importance keeps the
                 // ongoing notification silent.

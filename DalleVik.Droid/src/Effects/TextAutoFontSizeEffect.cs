@@ -43,7 +43,7 @@ namespace DalleVik.Droid.Effects
 
                     // API 26 and later have built-in auto-sizing. Older versions go through the
                     // AndroidX compat helper.
-                    if ((int)Build.VERSION.SdkInt >= 26)
+                    if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
                     {
                         textView.SetAutoSizeTextTypeUniformWithConfiguration(
                             (int)minimumFontSize,

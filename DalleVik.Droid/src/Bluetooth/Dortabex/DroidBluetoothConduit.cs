@@ -347,7 +347,7 @@ namespace DalleVik.Droid.Bluetooth.Dortabex
             }
 
             var haveAccessPermission = true;
-            if ((int) Build.VERSION.SdkInt >= 31)
+            if ((int) Build.VERSION.SdkInt >= (int)BuildVersionCodes.S)
             {
                 var bluetoothPermissionsResult = await threadHelper.InvokeOnMainThreadAsync(async () =>
                 {

@@ -48,7 +48,7 @@ namespace DalleVik.Droid.LocalServices.Camera
                 // API 29 is Android 10. From there the gallery images are opened as content
                 // streams and decoded into bytes. Older versions read file paths and MediaStore
                 // columns instead.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 29)
+                if ((int)Android.OS.Build.VERSION.SdkInt >= (int)Android.OS.BuildVersionCodes.Q)
                 {
                     return await Task.FromResult(GetImagesQPlus(from, to));
                 }
