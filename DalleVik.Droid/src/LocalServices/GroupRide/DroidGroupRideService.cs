@@ -78,10 +78,9 @@ namespace DalleVik.Droid.LocalServices.GroupRide
     public class DroidLocalNotificationService : ILocalNotificationService
     {
         /// <summary>
-        /// This is a compiled Android resource id. It is only valid for the resource table of the
-        /// build it came from and can change when resources change.
+        /// The small status bar icon shown with each local notification.
         /// </summary>
-        private const int NotificationIconResourceId = 2131231187;
+        private const int NotificationIconResourceId = Resource.Drawable.ic_stat_notify;
 
         /// <summary>
         /// Every notification gets a new id, so notifications stack rather than replace each other.
