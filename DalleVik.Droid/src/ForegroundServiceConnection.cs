@@ -39,7 +39,7 @@ namespace DalleVik.Droid
          */
         public void OnServiceConnected(ComponentName name, IBinder service)
         {
-            const int MESSAGECLIENTBIND = 401;
+            const int MESSAGECLIENTBIND = BoundForegroundServiceBase.CMDSERVICEREGISTERCALLBACKID;
 
             Android.Util.Log.Info(ForegroundServiceBase.ServiceLogTag, "ForegroundServiceConnection.OnServiceConnected()");
 
