@@ -378,8 +378,7 @@ namespace DalleVik.Droid
                 notificationBuilder.SetChannelId(GetChannelId());
                 notificationBuilder.SetContentTitle(GetTitleText());
                 notificationBuilder.SetContentText(GetContentText());
-                var updatedNotification = notificationBuilder.Build();
-                return updatedNotification;
+                return notificationBuilder.Build();
             }
             else
             {

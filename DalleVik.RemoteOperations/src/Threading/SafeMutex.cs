@@ -276,8 +276,7 @@ public class SafeMutex
             //store the current lock tag for a later comparison.
             this.lockedTag = lockTag;
             // Runs inside the try, so the semaphore is released even when the action throws.
-            T myAction = await action().ConfigureAwait(false);
-            return myAction;
+            return await action().ConfigureAwait(false);
         }
         finally
         {

@@ -267,8 +267,7 @@ namespace DalleVik.Droid.Map.Mapbox
                             // and Value "atv" turn vt into "atv".
                             var replacementString = "\"" + prop.Value + "\"";
 
-                            var s = replacementString;
-                            displayString = displayString.Replace(prop.Name, s);
+                            displayString = displayString.Replace(prop.Name, replacementString);
                         }
 
                         // If the placeholder already had quotes around it, the extra quotes added

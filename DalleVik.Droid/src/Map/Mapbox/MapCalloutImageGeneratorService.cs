@@ -13,8 +13,7 @@ namespace DalleVik.Droid.Map.Mapbox
             var lblCallout = view.FindViewById<Android.Widget.TextView>(Resource.Id.callout_text);
             lblCallout.Text = text;
 
-            var greenDot = SymbolGenerator.Generate(view);
-            return greenDot;
+            return SymbolGenerator.Generate(view);
         }
 
         private static class SymbolGenerator
