@@ -84,7 +84,7 @@ namespace DalleVik.Droid
 		{
 			if (e.Child.GetType() == typeof(AppCompatTextView))
 			{
-				TextView navText = (TextView)((AppCompatTextView)e.Child);
+				TextView navText = (AppCompatTextView)e.Child;
 				navText.TextSize = (float)FontHelper.NavBarTitleText;
 
 				navText.Typeface = Typeface.DefaultBold;

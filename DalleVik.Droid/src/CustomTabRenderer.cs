@@ -140,7 +140,7 @@ namespace DalleVik.Droid
 
             int count = 0;
             // Positions already in the map are skipped, so each page's icon is resolved only once.
-            foreach (var page in ((MultiPage<Page>)Element).Children)
+            foreach (var page in Element.Children)
             {
                 if (icons.ContainsKey(count))
                     continue;

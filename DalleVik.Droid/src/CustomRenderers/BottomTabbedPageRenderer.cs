@@ -384,7 +384,7 @@ namespace DalleVik.Droid.CustomRenderers
             {
                 // The value read is whether the bar should be visible, despite the variable name;
                 // true shows the bar and false removes it.
-                var hidden = PageExtensions.GetIsBottomTabBarVisible((Page)Element);
+                var hidden = PageExtensions.GetIsBottomTabBarVisible(Element);
                 if (weakBottomNav.TryGetTarget(out Google.Android.Material.BottomNavigation.BottomNavigationView bottomNavigationView))
                 {
                     if (hidden)
@@ -651,7 +651,7 @@ namespace DalleVik.Droid.CustomRenderers
             // with more than three tabs.
             if (this.Element != null && this.Element.Children.Count > 3)
             {
-                var page = (this.Element as TabbedPage).Children
+                var page = this.Element.Children
                     .OfType<NavigationPage>().FirstOrDefault(c => c.RootPage.GetType() == typeof(GarageHomePage));
                 if (page != null)
                 {
