@@ -382,12 +382,12 @@ namespace DalleVik.Droid.CustomRenderers
             }
             else if (e.PropertyName == (PageExtensions.IsBottomTabBarVisibleProperty.PropertyName))
             {
-                // The value read is whether the bar should be visible, despite the variable name;
-                // true shows the bar and false removes it.
-                var hidden = PageExtensions.GetIsBottomTabBarVisible(Element);
+                // The value read is whether the bar should be visible; true shows the bar and false
+                // removes it.
+                var isVisible = PageExtensions.GetIsBottomTabBarVisible(Element);
                 if (weakBottomNav.TryGetTarget(out Google.Android.Material.BottomNavigation.BottomNavigationView bottomNavigationView))
                 {
-                    if (hidden)
+                    if (isVisible)
                     {
                         bottomNavigationView.Visibility = ViewStates.Visible;
                     }
