@@ -620,7 +620,7 @@ namespace DalleVik.Droid.CustomRenderers
                 return;
 
             var tabTitle = StringResources.HomeTabTitle;
-            var logger = AppIoC.Resolve<IFeatureService>();
+            var featureService = AppIoC.Resolve<IFeatureService>();
             // The home tab is found by title, compared without case, so it depends on the
             // localized home title matching the menu.
             var tab = menu.VisibleItems.FirstOrDefault(i => i.Title.ToLower() == tabTitle.ToLower());
