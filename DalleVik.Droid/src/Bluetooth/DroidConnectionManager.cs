@@ -174,9 +174,9 @@ namespace DalleVik.Droid.Bluetooth
         public override void OnReceive(Context context, Intent intent)
         {
             string action = intent.Action;
-            var receiver = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
+            var device = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
 
-            PrintDebugOutput($"{DateTime.Now} DroidConnectionManager.OnReceive sees: {receiver.Name} Address: {receiver.Address}");
+            PrintDebugOutput($"{DateTime.Now} DroidConnectionManager.OnReceive sees: {device.Name} Address: {device.Address}");
 
             if (action == BluetoothDevice.ActionAclConnected)
             {
@@ -200,9 +200,9 @@ namespace DalleVik.Droid.Bluetooth
             else if (action == BluetoothDevice.ActionAclDisconnected)
             {
 
-                if (!IsConnectionInFlight && receiver.Address == currentBluetoothDevice?.Address)
+                if (!IsConnectionInFlight && device.Address == currentBluetoothDevice?.Address)
                 {
-                    PrintDebugOutput($"{DateTime.Now} DroidConnectionManager.OnReceive, Disconnect from {receiver.Address}");
+                    PrintDebugOutput($"{DateTime.Now} DroidConnectionManager.OnReceive, Disconnect from {device.Address}");
 
                     CloseRfCommSocket();
                     SendConnectionChangedMessage(false);
