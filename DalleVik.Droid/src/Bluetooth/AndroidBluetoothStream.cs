@@ -391,12 +391,12 @@ namespace DalleVik.Droid.Bluetooth
                 return false;
             }
 
-            Stream tmpIs = null;
-            Stream tmpOs = null;
+            Stream inputStream = null;
+            Stream outputStream = null;
             try
             {
-                tmpIs = socket.InputStream;
-                tmpOs = socket.OutputStream;
+                inputStream = socket.InputStream;
+                outputStream = socket.OutputStream;
             }
             catch (Java.IO.IOException)
             {
@@ -408,13 +408,13 @@ namespace DalleVik.Droid.Bluetooth
 
             // Both streams must exist before either field is set, so Write never sees a half-open
             // connection.
-            if (tmpIs == null || tmpOs == null)
+            if (inputStream == null || outputStream == null)
             {
                 return false;
             }
 
-            readStream = tmpIs;
-            writeStream = tmpOs;
+            readStream = inputStream;
+            writeStream = outputStream;
 
             s = $"AndroidBluetoothStream: got read and write streams";
             this.Log().Debug(s);
