@@ -96,9 +96,9 @@ namespace DalleVik.Droid.Bluetooth
         /// </summary>
         public bool Disconnect()
         {
-            var s = $"AndroidBluetoothStream:Disconnect";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            var message = $"AndroidBluetoothStream:Disconnect";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
 
             lock (syncRoot)
             {
@@ -138,16 +138,16 @@ namespace DalleVik.Droid.Bluetooth
                 // does nothing, and the adapter passed in is not stored.
                 if (connectingToken == null)
                 {
-                    var s=$"AndroidBluetoothStream:Connect";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    var message=$"AndroidBluetoothStream:Connect";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                     adapter = bluetoothAdapter;
                     connectingToken = new CancellationTokenSource();
                     threadHelper.InvokeOnBackgroundThread(RunConnection, connectingToken.Token);
 
                     this.Log().Debug($"AndroidBluetoothStream:Connect _RunConnection");
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
 
                 }
             }
@@ -155,24 +155,24 @@ namespace DalleVik.Droid.Bluetooth
     
         private void CloseAll()
         {
-            var s =$"AndroidBluetoothStream:_Closeall";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            var message =$"AndroidBluetoothStream:_Closeall";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
             if (readStream != null)
             {
                 try
                 {
                     readStream.Close();
-                    s = $"AndroidBluetoothStream:readstream.Close";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message = $"AndroidBluetoothStream:readstream.Close";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
                 catch (Exception)
                 {
                     
-                    s = $"AndroidBluetoothStream:readstream.Close Exception";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message = $"AndroidBluetoothStream:readstream.Close Exception";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
                 readStream = null;
             }
@@ -182,16 +182,16 @@ namespace DalleVik.Droid.Bluetooth
                 try
                 {
                     writeStream.Close();
-                    s=$"AndroidBluetoothStream:writeStream.Close";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message=$"AndroidBluetoothStream:writeStream.Close";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
                 catch (Exception)
                 {
 
-                    s = $"AndroidBluetoothStream:writestream.Close Exception";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message = $"AndroidBluetoothStream:writestream.Close Exception";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
 
                 writeStream = null;
@@ -202,15 +202,15 @@ namespace DalleVik.Droid.Bluetooth
                 try
                 {
                     socket.Close();
-                    s = $"AndroidBluetoothStream:socket.Close";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message = $"AndroidBluetoothStream:socket.Close";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
                 catch (Exception)
                 {
-                    s = $"AndroidBluetoothStream:socket.Close Exception";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message = $"AndroidBluetoothStream:socket.Close Exception";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
 
                 socket = null;
@@ -221,9 +221,9 @@ namespace DalleVik.Droid.Bluetooth
  
         private bool RunConnection()
         {
-            var s =$"AndroidBluetoothStream:T#{Thread.CurrentThread.ManagedThreadId} START";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            var message =$"AndroidBluetoothStream:T#{Thread.CurrentThread.ManagedThreadId} START";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
             var device = adapter.GetRemoteDevice(Device.Id);
             try
             {
@@ -231,9 +231,9 @@ namespace DalleVik.Droid.Bluetooth
 
                 do
                 {
-                    s =$"AndroidBluetoothStream:T#{Thread.CurrentThread.ManagedThreadId}: Timeout: {(DateTime.Now - dt).TotalSeconds}";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message =$"AndroidBluetoothStream:T#{Thread.CurrentThread.ManagedThreadId}: Timeout: {(DateTime.Now - dt).TotalSeconds}";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                     // The deadline is checked before each attempt, so one slow attempt that starts
                     // just under 60 seconds can still run past the limit. On timeout only a
                     // Timeout message is posted; the finally block then sets Disconnected.
@@ -255,9 +255,9 @@ namespace DalleVik.Droid.Bluetooth
                         // returning true instead of another retry.
                         if (connectingToken.IsCancellationRequested)
                         {
-                            s =$"AndroidBluetoothStream: Cancel requested: _Run.1";
-                            this.Log().Debug(s);
-                            eventHub.Publish(new FuriousDebugMessage(s));
+                            message =$"AndroidBluetoothStream: Cancel requested: _Run.1";
+                            this.Log().Debug(message);
+                            eventHub.Publish(new FuriousDebugMessage(message));
                             return true;
                         }
 
@@ -271,9 +271,9 @@ namespace DalleVik.Droid.Bluetooth
                 // moving to Connected for a link that is being torn down.
                 if (connectingToken.IsCancellationRequested)
                 {
-                    s=$"AndroidBluetoothStream: Cancel requested: _Run.2";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message=$"AndroidBluetoothStream: Cancel requested: _Run.2";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                     return true;
                 }
 
@@ -290,9 +290,9 @@ namespace DalleVik.Droid.Bluetooth
                 }
                 catch (Exception ex)
                 {
-                    s =$"AndroidBluetoothStream: ReadTimeout Failure: {ex}";
-                    this.Log().Debug(s);
-                    eventHub.Publish(new FuriousDebugMessage(s));
+                    message =$"AndroidBluetoothStream: ReadTimeout Failure: {ex}";
+                    this.Log().Debug(message);
+                    eventHub.Publish(new FuriousDebugMessage(message));
                 }
                 do
                 {
@@ -316,9 +316,9 @@ namespace DalleVik.Droid.Bluetooth
                     dt = DateTime.Now;
                 } while (!connectingToken.IsCancellationRequested);
 
-                s =$"AndroidBluetoothStream: Cancel requested: _Run.4";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message =$"AndroidBluetoothStream: Cancel requested: _Run.4";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
 
                 return true;
             }
@@ -331,63 +331,63 @@ namespace DalleVik.Droid.Bluetooth
                 State = ConnectionState.Disconnected;
                 connectingToken = null;
 
-                s =$"AndroidBluetoothStream: T#{Thread.CurrentThread.ManagedThreadId} END";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message =$"AndroidBluetoothStream: T#{Thread.CurrentThread.ManagedThreadId} END";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
             }
         }
 
         private bool TryConnect(BluetoothDevice device)
         {
-            var s = $"AndroidBluetoothStream: _TryConnect";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            var message = $"AndroidBluetoothStream: _TryConnect";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
             try
             {
                 // The UUID is the standard Serial Port Profile id, so the remote device must
                 // advertise an SPP service record.
                 socket = device.CreateRfcommSocketToServiceRecord(WellKnownUuid);
-                s = $"AndroidBluetoothStream: device.CreateRfcommSocket";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: device.CreateRfcommSocket";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
             }
             catch (Java.IO.IOException)
             {
-                s = $"AndroidBluetoothStream: device.CreateRfcommSocket failed Exception";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: device.CreateRfcommSocket failed Exception";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
                 return false;
             }
 
             if (connectingToken.IsCancellationRequested)
             {
-                s = $"AndroidBluetoothStream: Cancel requested: _TryConnect";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: Cancel requested: _TryConnect";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
                 return false;
             }
 
             // Discovery is cancelled right before Connect because an active scan slows down or
             // breaks RFCOMM connection setup.
             adapter.CancelDiscovery();
-            s = $"AndroidBluetoothStream: adapter.CancelDiscovery";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            message = $"AndroidBluetoothStream: adapter.CancelDiscovery";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
 
             try
             {
                 // Blocks until the link is up or fails. Disconnect closing the socket from another
                 // thread makes this throw IOException, which is treated as a failed attempt.
                 socket.Connect();
-                s = $"AndroidBluetoothStream: socket.Connect";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: socket.Connect";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
             }
             catch (Java.IO.IOException)
             {
-                s = $"AndroidBluetoothStream: socket.Connect failed Exception";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: socket.Connect failed Exception";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
                 return false;
             }
 
@@ -400,9 +400,9 @@ namespace DalleVik.Droid.Bluetooth
             }
             catch (Java.IO.IOException)
             {
-                s = $"AndroidBluetoothStream: read and write streams fail Exception";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                message = $"AndroidBluetoothStream: read and write streams fail Exception";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
                 return false;
             }
 
@@ -416,9 +416,9 @@ namespace DalleVik.Droid.Bluetooth
             readStream = inputStream;
             writeStream = outputStream;
 
-            s = $"AndroidBluetoothStream: got read and write streams";
-            this.Log().Debug(s);
-            eventHub.Publish(new FuriousDebugMessage(s));
+            message = $"AndroidBluetoothStream: got read and write streams";
+            this.Log().Debug(message);
+            eventHub.Publish(new FuriousDebugMessage(message));
             return true;
         }
 
@@ -445,9 +445,9 @@ namespace DalleVik.Droid.Bluetooth
             }
             catch (Java.IO.IOException)
             {
-                var s = "AndroidBluetoothStream: ConnectedThread error: ";
-                this.Log().Debug(s);
-                eventHub.Publish(new FuriousDebugMessage(s));
+                var message = "AndroidBluetoothStream: ConnectedThread error: ";
+                this.Log().Debug(message);
+                eventHub.Publish(new FuriousDebugMessage(message));
                 return false;
             }
         }
