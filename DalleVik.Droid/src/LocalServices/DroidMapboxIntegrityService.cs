@@ -57,12 +57,12 @@ namespace DalleVik.Droid.LocalServices
 
                     // quick_check(1) stops after the first problem, so a healthy database returns
                     // exactly one row reading "ok".
-                    using var c = db.RawQuery("PRAGMA quick_check(1);", null, cancellationSignal);
+                    using var cursor = db.RawQuery("PRAGMA quick_check(1);", null, cancellationSignal);
                     if (!cancellationSignal.IsCanceled)
                     {
-                        c.MoveToFirst();
-                        isCacheCorrupt = c.GetString(0).ToLower() != "ok";
-                        c.Close();
+                        cursor.MoveToFirst();
+                        isCacheCorrupt = cursor.GetString(0).ToLower() != "ok";
+                        cursor.Close();
                     }
                 }
             }
