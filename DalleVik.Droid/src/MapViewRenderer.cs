@@ -706,13 +706,13 @@ namespace DalleVik.Droid
         {
             // This is pretty much the only way to update annotations on Skobbler.  I probably did it this way because
             // BuddyTrack friends can change.
-            var a = new List<Annotation>
+            var annotations = new List<Annotation>
                 {
                     annotation
                 };
 
-            ((IMapOperations)this).RemoveAnnotations(a);
-            ((IMapOperations)this).AddAnnotations(a, false);
+            ((IMapOperations)this).RemoveAnnotations(annotations);
+            ((IMapOperations)this).AddAnnotations(annotations, false);
         }
 
         void IMapOperations.AddHighlightToAnnotation(int id)
