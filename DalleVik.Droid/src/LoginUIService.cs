@@ -50,21 +50,21 @@ namespace DalleVik.Droid
 			{
 				loginResult = await this.authClient.LoginAsync (seedEmailAddress, forceLogin, cancellationToken);
 			}
-			catch (InvalidOperationException ex2)
+			catch (InvalidOperationException ex)
 			{
 				// Returns null only when the caller itself cancelled; any other cancellation is
 				// logged and rethrown.
-				if (ex2.InnerException is OperationCanceledException && cancellationToken.IsCancellationRequested)
+				if (ex.InnerException is OperationCanceledException && cancellationToken.IsCancellationRequested)
 				{
 					return null;
 				}
-				this.Log().Error(ex2, "Network timeout at login.");
-				throw ex2;
+				this.Log().Error(ex, "Network timeout at login.");
+				throw ex;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				this.Log().Error(ex2, "Unknown exception at login.");
-				throw ex2;
+				this.Log().Error(ex, "Unknown exception at login.");
+				throw ex;
 			}
 
 			if (loginResult.IsError)
