@@ -279,7 +279,7 @@ namespace DalleVik.RemoteOperations.Services
                     await InitializeConnections();
 
                 // Collect the subscriptions according to their provider type.
-                var tempCollection = new Dictionary<IRemoteOpsSubscriptionService,
+                var subscriptionsByService = new Dictionary<IRemoteOpsSubscriptionService,
                     List<IRemoteOpsSubscriptionArgs>>();
                 // Subscriptions are grouped by their provider service, so each provider gets one
                 // AddSubscriptions call with its whole batch. Args with no matching provider are
@@ -292,16 +292,16 @@ namespace DalleVik.RemoteOperations.Services
                     if (subscriptionService == null)
                         continue;
 
-                    if (tempCollection.ContainsKey(subscriptionService))
-                        tempCollection[subscriptionService].Add(subscription);
-                    else tempCollection.Add(subscriptionService,
+                    if (subscriptionsByService.ContainsKey(subscriptionService))
+                        subscriptionsByService[subscriptionService].Add(subscription);
+                    else subscriptionsByService.Add(subscriptionService,
                             new List<IRemoteOpsSubscriptionArgs>() { subscription });
                 }
 
-                foreach (IRemoteOpsSubscriptionService withSubscription in tempCollection.Keys)
+                foreach (IRemoteOpsSubscriptionService withSubscription in subscriptionsByService.Keys)
                 {
                     List<IRemoteOpsSubscriptionArgs> setOfSubscriptions =
-                        tempCollection[withSubscription];
+                        subscriptionsByService[withSubscription];
                     if (showDebugInfo)
                         System.Diagnostics.Debug.WriteLine($"~~[cw-rox] Adding " +
                             $"{setOfSubscriptions.Count} remote operations subscriptions.");
@@ -328,7 +328,7 @@ namespace DalleVik.RemoteOperations.Services
             try
             {
                 // Collect the subscriptions according to their provider type.
-                var tempCollection = new Dictionary<IRemoteOpsSubscriptionService,
+                var subscriptionsByService = new Dictionary<IRemoteOpsSubscriptionService,
                     List<IRemoteOpsSubscriptionArgs>>();
                 // Grouping works the same way as in SubscribeToOperations. Unmatched args are
                 // skipped, and each provider is called once with its batch.
@@ -340,16 +340,16 @@ namespace DalleVik.RemoteOperations.Services
                     if (subscriptionService == null)
                         continue;
 
-                    if (tempCollection.ContainsKey(subscriptionService))
-                        tempCollection[subscriptionService].Add(subscription);
-                    else tempCollection.Add(subscriptionService,
+                    if (subscriptionsByService.ContainsKey(subscriptionService))
+                        subscriptionsByService[subscriptionService].Add(subscription);
+                    else subscriptionsByService.Add(subscriptionService,
                             new List<IRemoteOpsSubscriptionArgs>() { subscription });
                 }
 
-                foreach (IRemoteOpsSubscriptionService withSubscription in tempCollection.Keys)
+                foreach (IRemoteOpsSubscriptionService withSubscription in subscriptionsByService.Keys)
                 {
                     List<IRemoteOpsSubscriptionArgs> setOfSubscriptions =
-                        tempCollection[withSubscription];
+                        subscriptionsByService[withSubscription];
                     if (showDebugInfo)
                         System.Diagnostics.Debug.WriteLine($"~~[cw-rox] Removing " +
                             $"{setOfSubscriptions.Count} remote operations subscriptions.");
