@@ -358,13 +358,13 @@ namespace DalleVik.Droid.CustomRenderers
                     // by density; 36 px at density 3 becomes 12.
                     float textSize = this.Resources.GetDimension(Resource.Dimension.bottom_tab_text_size) / this.Resources.DisplayMetrics.Density;
 
-                    var tf = (TextView)((ViewGroup)itemView).GetChildAt(0);
-                    tf.TextSize = textSize;
-                    tf.SetPadding(0, 0, 0, 0);
+                    var smallLabel = (TextView)((ViewGroup)itemView).GetChildAt(0);
+                    smallLabel.TextSize = textSize;
+                    smallLabel.SetPadding(0, 0, 0, 0);
 
-                    var tf2 = (TextView)((ViewGroup)itemView).GetChildAt(1);
-                    tf2.TextSize = textSize;
-                    tf2.SetPadding(0, 0, 0, 0);
+                    var largeLabel = (TextView)((ViewGroup)itemView).GetChildAt(1);
+                    largeLabel.TextSize = textSize;
+                    largeLabel.SetPadding(0, 0, 0, 0);
                 }
             }
 
