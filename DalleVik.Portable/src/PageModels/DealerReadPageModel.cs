@@ -126,8 +126,8 @@ namespace DalleVik.Portable.PageModels
 		    {
                 await userRepository.Upsert(UpdateDealers);
 
-                var wow = await userRepository.Get(false);
-                this.Log().Info(wow.PreferredDealers.Count);
+                var user = await userRepository.Get(false);
+                this.Log().Info(user.PreferredDealers.Count);
             }
         }
 
