@@ -291,15 +291,13 @@ namespace DalleVik.Portable.PageModels
                 return;
             }
             IsRoutesRefreshing = true;
-            // Despite its name, this local holds the fetched routes. The service itself is the
-            // field reached through this.
-            var plannedRideService = await this.plannedRideService.Get();
-            Routes = new ObservableCollection<SelectableListItem<ModelBase>>(plannedRideService.Select(x => new SelectableListItem<ModelBase>(x)));
-            var plannedRideServiceV2 = await v2PlannedRideService.Get();
+            var plannedRides = await this.plannedRideService.Get();
+            Routes = new ObservableCollection<SelectableListItem<ModelBase>>(plannedRides.Select(x => new SelectableListItem<ModelBase>(x)));
+            var plannedRidesV2 = await v2PlannedRideService.Get();
             // Routes is already assigned and published before this await. Bound views can
             // therefore show the first-service routes before the V2 items are appended to the same
             // collection.
-            Routes.AddRange(plannedRideServiceV2.Select(x => new SelectableListItem<ModelBase>(x)));
+            Routes.AddRange(plannedRidesV2.Select(x => new SelectableListItem<ModelBase>(x)));
             IsRoutesRefreshing = false;
         }
     }
