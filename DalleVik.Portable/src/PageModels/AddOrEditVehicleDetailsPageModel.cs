@@ -1288,10 +1288,10 @@ namespace DalleVik.Portable.PageModels
             }
 
             dialogService.ShowLoading();
-            // Despite its name, this value encodes the failure kind. 0 means the save succeeded. 1
+            // This value encodes the failure kind. 0 means the save succeeded. 1
             // means an InvalidOperationException, whose message is shown under the duplicate-VIN
             // header; SaveVehicle throws this for a duplicate VIN. 2 means any other failure.
-            var duplicateCount = 0; 
+            var saveFailureKind = 0; 
             Exception? exception = null;
             try
             {
@@ -1328,15 +1328,15 @@ namespace DalleVik.Portable.PageModels
             catch (InvalidOperationException ex)
             {
                 exception = ex;
-                duplicateCount = 1;
+                saveFailureKind = 1;
             }
             catch (Exception ex)
             {
                 exception = ex;
-                duplicateCount = 2;
+                saveFailureKind = 2;
             }
 
-            switch (duplicateCount)
+            switch (saveFailureKind)
             {
                 case 1:
                     var invalidOperationException = (InvalidOperationException)exception;
