@@ -141,11 +141,11 @@ namespace DalleVik.Portable.PageModels
             // leaves the list as it was.
             if (parameter != null && (bool)parameter && selectedVehicle != null)
             {
-                var res1 = await dtcService.MarkDtcsAsReadAsync(selectedVehicle.Vin);
-                if (res1)
+                var markedAsRead = await dtcService.MarkDtcsAsReadAsync(selectedVehicle.Vin);
+                if (markedAsRead)
                 {
-                    var res2 = await dtcService.DismissDtcsAsync(selectedVehicle.Vin);
-                    if (res2)
+                    var dismissed = await dtcService.DismissDtcsAsync(selectedVehicle.Vin);
+                    if (dismissed)
                     {
                         var updatedCodes = await dtcService.GetDtcsAsync(selectedVehicle.Vin);
                         UpdateDiagnosticCodes(updatedCodes);
