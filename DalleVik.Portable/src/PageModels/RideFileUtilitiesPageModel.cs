@@ -84,13 +84,13 @@ namespace DalleVik.Portable.PageModels
 				// When the device cannot send email, the read text is dropped without telling the
 				// user.
 				if (emailMessenger.CanSendEmail) {
-					var emailMessage1 = new EmailMessageBuilder ()
+					var emailMessage = new EmailMessageBuilder ()
 						.To (rideFilePromptResult.Text)
 						.Subject ("Ride file:" + rideFile)
 						.Body (sendThis)
 						.Build ();
 
-					emailMessenger.SendEmail (emailMessage1);
+					emailMessenger.SendEmail (emailMessage);
 				}
 			}
 		}
