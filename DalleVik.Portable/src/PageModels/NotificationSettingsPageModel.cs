@@ -277,7 +277,7 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
-        private async Task UpdateRiderProfileRecommendedMaintenance(bool hasEnabled)
+        private async Task UpdateRiderProfileRecommendedMaintenance(bool appDisabled)
         {
             var profile = await riderProfileServiceClient.GetRiderProfile(false);
             if (profile == null)
@@ -288,7 +288,7 @@ namespace DalleVik.Portable.PageModels
             {
                 profile.NotifyRecommendedMaintenance = new NotificationPreferences();
             }
-            profile.NotifyRecommendedMaintenance.AppDisabled = hasEnabled;
+            profile.NotifyRecommendedMaintenance.AppDisabled = appDisabled;
             await riderProfileServiceClient.UpdateRiderProfile(profile, null);
         }
 
