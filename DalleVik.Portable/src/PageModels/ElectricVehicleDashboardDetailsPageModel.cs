@@ -485,7 +485,7 @@ namespace DalleVik.Portable.PageModels
                 return string.Format("{0:F0} Wh/km", efficiencyWhPerKm);
             }
             // convert Wh/km to Wh/mi
-            double efficiencyWhPerMi = efficiencyWhPerKm * 1609.344 * 0.001;
+            double efficiencyWhPerMi = efficiencyWhPerKm * Distance.MetersPerMile * 0.001;
             return string.Format("{0:F0} Wh/mi", efficiencyWhPerMi);
         }
 
