@@ -931,7 +931,7 @@ namespace DalleVik.Portable.PageModels
                     // if we are not equal, then set the value
                     if (this.CurrentVehicle?.VehicleIntegrationProperties?.IsPincodeRequired != value)
                     {
-                        this.CurrentVehicle.VehicleIntegrationProperties.RestartLockDelay = value == false ? new int?() : 5;
+                        this.CurrentVehicle.VehicleIntegrationProperties.RestartLockDelay = value == false ? new int?() : RestartLockDelayDefaultValue;
 
                         this.UpdateCurrentVehicleCommand.Execute(null);
                         this.HasMadeChangesSinceLastSync = true;
