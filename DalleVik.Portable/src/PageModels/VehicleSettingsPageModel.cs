@@ -1905,11 +1905,11 @@ namespace DalleVik.Portable.PageModels
                                 true,
                                 false);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                if (!ex2.IsNetworkException())
+                if (!ex.IsNetworkException())
                 {
-                    throw ex2;
+                    throw ex;
                 }
             }
         }
