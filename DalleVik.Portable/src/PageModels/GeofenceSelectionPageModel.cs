@@ -231,29 +231,29 @@ namespace DalleVik.Portable.PageModels
 
 		public async Task<bool> SaveGeofence()
 		{
-			var g = this.drawingMapPlugin.ActiveDrawingObject;
+			var drawnGeofence = this.drawingMapPlugin.ActiveDrawingObject;
 			// ActiveDrawingObject must not be null here. Unlike ShouldAllowSave, this method does
 			// not check it.
-			if (g.Points.Count() < 3)
+			if (drawnGeofence.Points.Count() < 3)
 			{
 				return false;
 			}
 
-			var errorResult = CanSave(g);
+			var errorResult = CanSave(drawnGeofence);
 
 			if (string.IsNullOrWhiteSpace(errorResult))
 			{
 				// Close runs before the points are copied, so both the saved geofence and the
 				// analytics point count use the closed point list.
-				g.Close();
+				drawnGeofence.Close();
 				// Only the drawn points are copied. The object that gets saved is always
 				// this.geofence, which is the one passed in or a new one.
-				this.geofence.Points = g.Points;
+				this.geofence.Points = drawnGeofence.Points;
 				this.geofence.ShouldShowOnMap = true;
 				await this.geofenceService.SaveGeofence(this.geofence);
 
 				var dictionary = new Dictionary<string, string>();
-				dictionary.Add("Point Count", g.Points.Count().ToString(System.Globalization.CultureInfo.InvariantCulture));
+				dictionary.Add("Point Count", drawnGeofence.Points.Count().ToString(System.Globalization.CultureInfo.InvariantCulture));
 				App.Localytics.TagEvent(AnalyticsEventTags.YouthPage.SavedGeofencePoints, dictionary);
 			}
 			else
