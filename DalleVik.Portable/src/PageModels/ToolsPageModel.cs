@@ -268,11 +268,11 @@ namespace DalleVik.Portable.PageModels
             {
                 foreach (var mapPlugin in validPlugins)
                 {
-                    IMapMenuItemPlugin p = mapPlugin as IMapMenuItemPlugin;
+                    IMapMenuItemPlugin menuItemPlugin = mapPlugin as IMapMenuItemPlugin;
 
                     // The type checks below use GetType() ==, so they match only the exact class
                     // and not subclasses.
-                    if (p.GroupSection == 1)
+                    if (menuItemPlugin.GroupSection == 1)
                     {
                         // In snow mode every section-1 plugin is shown, including riding
                         // conditions and snow depth.
@@ -294,7 +294,7 @@ namespace DalleVik.Portable.PageModels
                             groupOne.Add(mapPlugin);
                         }
                     }
-                    else if (p.GroupSection == 2)
+                    else if (menuItemPlugin.GroupSection == 2)
                     {
                         // While planning a ride, PlannedRideMapPlugin is left out of section 2.
                         // Outside planning mode, all of section 2 is shown.
