@@ -180,8 +180,7 @@ namespace DalleVik.Portable.PageModels
         public string AppVersion {
             get {
                 // For example Version 2.1 and BuildNumber 345 give "2.1-345".
-                var appVersionString = string.Format("{0}-{1}", AppConfig.Version, AppConfig.BuildNumber);
-                return appVersionString;
+                return string.Format("{0}-{1}", AppConfig.Version, AppConfig.BuildNumber);
             }
         }
 

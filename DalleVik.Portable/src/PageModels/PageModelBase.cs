@@ -218,23 +218,20 @@ namespace DalleVik.Portable.PageModels
         public static Page ResolveToPage<T>(object parameter) where T : PageModelBase
         {
             var pageModel = ResolvePageModel<T>(parameter);
-            var page = ResolveToPage<T>(pageModel);
-            return page;
+            return ResolveToPage<T>(pageModel);
         }
 
         public static Page ResolveToPage<T>(object parameter, out T createdPageModel) where T : PageModelBase
         {
             var pageModel = ResolvePageModel<T>(parameter);
             createdPageModel = (T)pageModel;
-            var page = ResolveToPage<T>(pageModel);
-            return page;
+            return ResolveToPage<T>(pageModel);
         }
 
         public static Page ResolveToPage(Type pageModelType, object parameter)
         {
             var pageModel = ResolvePageModel(pageModelType, parameter);
-            var page = ResolveToPage(pageModelType, pageModel);
-            return page;
+            return ResolveToPage(pageModelType, pageModel);
         }
 
         public static Type ResolveToPageType (Type pageModelType)
@@ -244,8 +241,7 @@ namespace DalleVik.Portable.PageModels
             // Type.GetType with a name that has no assembly looks only in the calling assembly and
             // mscorlib, and returns null when nothing matches.
             var pageModelName = pageModelType.Name.Replace("Model", string.Empty);
-            var pageType = Type.GetType(NameSpacePrefix + pageModelName);
-            return pageType;
+            return Type.GetType(NameSpacePrefix + pageModelName);
         }
 
         public static void OnNavigatedToExceptionCheck(Task complete, Type viewModelType)
@@ -425,8 +421,7 @@ namespace DalleVik.Portable.PageModels
 
         private static Page ResolveToPage<T>(PageModelBase pageModel) where T : PageModelBase
         {
-            var page = ResolveToPage(typeof(T), pageModel);
-            return page;
+            return ResolveToPage(typeof(T), pageModel);
         }
 
         private static Page ResolveToPage(Type pageModelType, PageModelBase pageModel)

@@ -49,8 +49,7 @@ namespace DalleVik.Portable.PageModels {
         
         protected override T GetEntity(string entityId) {
             // Blocks until the repository's Get completes; gives null when there is no repository.
-            var result = this.Repository?.Get(entityId, false).Result;
-            return result;
+            return this.Repository?.Get(entityId, false).Result;
         }
     }
 }

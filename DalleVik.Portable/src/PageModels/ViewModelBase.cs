@@ -120,8 +120,7 @@ namespace DalleVik.Portable.PageModels
 
         public View ResolveToView()
         {
-            var view = ResolveToView(this.GetType(), this);
-            return view;
+            return ResolveToView(this.GetType(), this);
         }
 
         IUserDialogs _dialogService;
