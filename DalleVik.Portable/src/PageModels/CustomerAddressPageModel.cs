@@ -25,7 +25,7 @@ namespace DalleVik.Portable.PageModels
         private CommandEx showCountriesCommand;
         private CommandEx showRegionsCommand;
 
-        private CustomerAddress wke;
+        private CustomerAddress address;
 
         public CustomerAddressPageModel(IUserDialogs dialogService, ICustomerProfileServiceClient customerProfileServiceClient)
         {
@@ -35,16 +35,16 @@ namespace DalleVik.Portable.PageModels
 
         public CustomerAddress Address
         {
-            get => wke;
+            get => address;
             set
             {
                 // If the same address is assigned again, the notifications below are skipped.
-                if (Equals(wke, value))
+                if (Equals(address, value))
                 {
                     return;
                 }
 
-                wke = value;
+                address = value;
 
                 // Every property below is read from the address, so all of them are raised to make
                 // the bindings reload after a swap.
