@@ -61,17 +61,17 @@ namespace DalleVik.Portable.PageModels
             });
         }
 	    
-        private RidingConditionReport adri;
+        private RidingConditionReport conditionReport;
         public RidingConditionReport ConditionReport
         {
-            get => adri;
+            get => conditionReport;
             set
             {
                 // Skips redundant change notifications when the same report is set again.
-                if (Equals(adri, value))
+                if (Equals(conditionReport, value))
                     return;
 
-                adri = value;
+                conditionReport = value;
                 // These properties derive from the report and have no setters, so each must be
                 // re-raised here.
                 RaisePropertyChanged(nameof(ShouldShowReportedBy));
