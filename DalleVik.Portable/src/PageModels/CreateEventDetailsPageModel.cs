@@ -29,28 +29,28 @@ namespace DalleVik.Portable.PageModels
 
 		bool coverImageUpdated;
 
-		Event vpm;
+		Event eventModel;
 		public Event Event
 		{
-			get { return vpm; }
+			get { return eventModel; }
 			private set
 			{
-				if (Equals(vpm, value))
+				if (Equals(eventModel, value))
 					return;
-				vpm = value;
+				eventModel = value;
 				RaisePropertyChanged(nameof(Event));
 			}
 		}
 
-		ObservableCollection<CollectionItemViewModel> vpn = new ObservableCollection<CollectionItemViewModel>();
+		ObservableCollection<CollectionItemViewModel> eventContent = new ObservableCollection<CollectionItemViewModel>();
 		public ObservableCollection<CollectionItemViewModel> EventContent
 		{
-			get { return vpn; }
+			get { return eventContent; }
 			set
 			{
 				if (Equals(EventContent, value))
 					return;
-				vpn = value;
+				eventContent = value;
 				RaisePropertyChanged(nameof(RemoveItemFromEventCommand));
 				RaisePropertyChanged(nameof(AddContentCommand));
 				RaisePropertyChanged(nameof(EventContent));
@@ -59,15 +59,15 @@ namespace DalleVik.Portable.PageModels
 
 		public string PageTitle => EditMode ? StringResources.CreateEventPageTitleEditMode : StringResources.CreateEventPageTitle;
 
-		bool vpo;
+		bool editMode;
 		public bool EditMode
 		{
-			get { return vpo; }
+			get { return editMode; }
 			set
 			{
-				if (vpo == value)
+				if (editMode == value)
 					return;
-				vpo = value;
+				editMode = value;
 				RaisePropertyChanged(nameof(PageTitle));
 				RaisePropertyChanged(nameof(SaveButtonText));
 				RaisePropertyChanged(nameof(EditMode));
