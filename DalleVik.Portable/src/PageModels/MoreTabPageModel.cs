@@ -217,15 +217,15 @@ namespace DalleVik.Portable.PageModels
             }
         }
 
-        CommandEx showWebReadPage;
+        CommandEx showGeneratorReadPage;
         public CommandEx ShowGeneratorReadPage {
             get {
-                return showWebReadPage;
+                return showGeneratorReadPage;
             }
             private set {
-                if (showWebReadPage == value) return;
+                if (showGeneratorReadPage == value) return;
 
-                showWebReadPage = value;
+                showGeneratorReadPage = value;
                 this.RaisePropertyChanged ("ShowGeneratorReadPage");
             }
         }
