@@ -159,11 +159,11 @@ namespace DalleVik.Portable.PageModels
                     }
                     else if (navigationArgs.Parameter is Guid guid)
                     {
-                        var lol = await collectionService.GetCollection(guid);
+                        var collection = await collectionService.GetCollection(guid);
                         // If the lookup finds nothing, the previous Model and items stay in place.
-                        if (lol != null)
+                        if (collection != null)
                         {
-                            Model = lol;
+                            Model = collection;
 
                             var models = await collectionService.GetCollectionEntities(Collection);
                             UpdateCollection(Collection, models);
