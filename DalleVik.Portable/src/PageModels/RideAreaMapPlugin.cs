@@ -117,25 +117,25 @@ namespace DalleVik.Portable.PageModels
         {
             // Non-point features, and point features the service cannot parse, both end up as a
             // placeholder with the error text, so this never returns null.
-            var rs = new TrailSystem()
+            var trailSystem = new TrailSystem()
             {
                 Description = StringResources.TrailSystemParseErrorMessage
             };
 
             if (feature is PointFeature pointFeature)
             {
-                rs = trailSystemService.ToTrailSystem(pointFeature);
-                if(rs == null)
+                trailSystem = trailSystemService.ToTrailSystem(pointFeature);
+                if(trailSystem == null)
                 {
                     this.Log().Error($"Error parsing StringAttributes for trail system: {feature?.FeatureId}.");
-                    rs = new TrailSystem()
+                    trailSystem = new TrailSystem()
                     {
                         Description = StringResources.TrailSystemParseErrorMessage
                     };
                 }
             }
 
-            return rs;
+            return trailSystem;
         }
 
 		protected override void LocateMyEntity(TrailSystem entity)
