@@ -656,7 +656,7 @@ namespace DalleVik.Portable.PageModels
 
                 var selectedDevice = this.Devices.SelectedItem;
 
-                foreach (var ji in this.JoinedGroups)
+                foreach (var joinedGroup in this.JoinedGroups)
                 {
                     // For this phone's device, the active group in the service decides which
                     // switch shows on. For other devices, the stored sharing record decides. If
@@ -664,18 +664,18 @@ namespace DalleVik.Portable.PageModels
                     bool toggleSharingDevice = false;
                     if (selectedDevice.DeviceId == currentDeviceId)
                     {
-                        toggleSharingDevice = ji.Group.Id == this.groupRideService.ActiveGroup?.Id;
+                        toggleSharingDevice = joinedGroup.Group.Id == this.groupRideService.ActiveGroup?.Id;
                     }
                     else
                     {
-                        var groupSummaryDevice = ji.Devices?.FirstOrDefault(d => d.DeviceId == selectedDevice.DeviceId);
+                        var groupSummaryDevice = joinedGroup.Devices?.FirstOrDefault(d => d.DeviceId == selectedDevice.DeviceId);
                         if (groupSummaryDevice != null)
                         {
                             toggleSharingDevice = groupSummaryDevice.IsSharing;
                         }
                     }
 
-                    ji.IsSharingLocation = toggleSharingDevice;
+                    joinedGroup.IsSharingLocation = toggleSharingDevice;
                 }
             }
             catch (SafeMutexDeadlockException deadlock)
