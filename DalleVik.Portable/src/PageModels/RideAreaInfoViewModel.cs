@@ -227,14 +227,14 @@ namespace DalleVik.Portable.PageModels
 
         public static string GetSeasonText(TrailSystem trailSystem)
         {
-            var str = StringResources.RideAreaSeasonNotAvailable;
+            var notAvailableText = StringResources.RideAreaSeasonNotAvailable;
             if (trailSystem == null)
-                return str;
+                return notAvailableText;
 
             // Both bounds are needed. Otherwise the not-available text is shown.
             if (trailSystem.Season == null || !trailSystem.Season.Begin.HasValue || !trailSystem.Season.End.HasValue)
             {
-                return str;
+                return notAvailableText;
             }
             var startDate = trailSystem.Season.Begin.Value;
             var endDate = trailSystem.Season.End.Value;
