@@ -628,12 +628,12 @@ namespace DalleVik.Portable.PageModels
             // happened. Additions to SelectedDesignatedTrailTypes are guarded by Contains, so
             // repeated appearances add no duplicates.
             designatedPavedVisible = await configurationService.GetPersistedProperty<bool>(nameof(configurationService.CurrentConfiguration.DesignatedPavedVisible));
-            var currentTrail1 = FooterTrails?.FirstOrDefault(a =>
+            var designatedPavedTrail = FooterTrails?.FirstOrDefault(a =>
                     a.VehicleClassCode == TrailSystemVehicleClass.DesignatedPaved);
 
-            if (currentTrail1 != null)
+            if (designatedPavedTrail != null)
             {
-                currentTrail1.IsSelected = designatedPavedVisible.Value;
+                designatedPavedTrail.IsSelected = designatedPavedVisible.Value;
                 if (designatedPavedVisible.Value && !ridePlanningService.SelectedDesignatedTrailTypes.Contains(TrailSystemVehicleClass.DesignatedPaved))
                 {
                     ridePlanningService.SelectedDesignatedTrailTypes.Add(TrailSystemVehicleClass.DesignatedPaved);
@@ -641,12 +641,12 @@ namespace DalleVik.Portable.PageModels
             }
 
             designatedUnpavedVisible = await configurationService.GetPersistedProperty<bool>(nameof(configurationService.CurrentConfiguration.DesignatedUnpavedVisible));
-            var currentTrail2 = FooterTrails?.FirstOrDefault(a =>
+            var designatedUnpavedTrail = FooterTrails?.FirstOrDefault(a =>
                 a.VehicleClassCode == TrailSystemVehicleClass.DesignatedUnpaved);
 
-            if (currentTrail2 != null)
+            if (designatedUnpavedTrail != null)
             {
-                currentTrail2.IsSelected = designatedUnpavedVisible.Value;
+                designatedUnpavedTrail.IsSelected = designatedUnpavedVisible.Value;
                 if (designatedUnpavedVisible.Value && !ridePlanningService.SelectedDesignatedTrailTypes.Contains(TrailSystemVehicleClass.DesignatedUnpaved))
                 {
                     ridePlanningService.SelectedDesignatedTrailTypes.Add(TrailSystemVehicleClass.DesignatedUnpaved);
@@ -654,12 +654,12 @@ namespace DalleVik.Portable.PageModels
             }
 
             unmaintainedVisible = await configurationService.GetPersistedProperty<bool>(nameof(configurationService.CurrentConfiguration.UnmaintainedVisible));
-            var currentTrail3 = FooterTrails?.FirstOrDefault(a =>
+            var unmaintainedTrail = FooterTrails?.FirstOrDefault(a =>
                 a.VehicleClassCode == TrailSystemVehicleClass.UnmaintainedORV);
 
-            if (currentTrail3 != null)
+            if (unmaintainedTrail != null)
             {
-                currentTrail3.IsSelected = unmaintainedVisible.Value;
+                unmaintainedTrail.IsSelected = unmaintainedVisible.Value;
                 if (unmaintainedVisible.Value && !ridePlanningService.SelectedDesignatedTrailTypes.Contains(TrailSystemVehicleClass.UnmaintainedORV))
                 {
                     ridePlanningService.SelectedDesignatedTrailTypes.Add(TrailSystemVehicleClass.UnmaintainedORV);
