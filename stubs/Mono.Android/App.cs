@@ -64,7 +64,6 @@ namespace Android.App
         protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { Context = this; }
         public static Context Context { get; private set; }
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
         public override Context ApplicationContext => this;
     }
 
@@ -91,7 +90,6 @@ namespace Android.App
         protected virtual void OnDestroy() { }
         protected virtual void OnNewIntent(Intent intent) { }
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
         public virtual void OnBackPressed() => Finish();
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
@@ -103,13 +101,11 @@ namespace Android.App
         public void PerformStop() => OnStop();
         public void PerformDestroy() => OnDestroy();
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
-        public void DeliverResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
 
         public virtual void SetContentView(int layoutResID) { }
         public virtual void SetContentView(View view) => ((ViewGroup)Window.DecorView).AddView(view);
         public T FindViewById<T>(int id) where T : View => views.TryGetValue(id, out var v) ? v as T : null;
         public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
-        public void RunOnUiThread(Action action) { if (Looper.MainLooper.IsCurrentThread) action(); else Looper.MainLooper.Post(action); }
         public virtual void Finish() { IsFinishing = true; }
         public bool MoveTaskToBack(bool nonRoot) => true;
         public void SetResult(Result resultCode) { }

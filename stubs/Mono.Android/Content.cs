@@ -303,6 +303,5 @@ namespace Android.Content.PM
 
     public enum Permission { Granted = 0, Denied = -1 }
     public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, SensorPortrait = 7, Locked = 14 }
-    [Flags] public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400, UiMode = 0x200, Locale = 4, SmallestScreenSize = 0x800, Keyboard = 0x10, KeyboardHidden = 0x20, Density = 0x1000, ScreenLayout = 0x100 }
     [Flags] public enum ForegroundService { TypeNone = 0, TypeDataSync = 1, TypeLocation = 8, TypeConnectedDevice = 0x10 }
 }

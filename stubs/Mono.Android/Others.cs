@@ -203,11 +203,6 @@ namespace Android.Text
     }
 
     public class InputFilterAllCaps : Java.Lang.Object, IInputFilter { }
-
-    public static class TextUtils
-    {
-        public enum TruncateAt { Start, Middle, End, Marquee }
-    }
 }
 
 namespace Android.Text.Style
@@ -319,8 +314,6 @@ namespace Android.Media
         public static Android.Graphics.Bitmap ExtractThumbnail(Android.Graphics.Bitmap source, int width, int height) => source == null ? null : Android.Graphics.Bitmap.CreateScaledBitmap(source, width, height, true);
     }
 
-    public class AudioAttributes : Java.Lang.Object { }
-
     public enum Orientation { Undefined = 0, Normal = 1, FlipHorizontal = 2, Rotate180 = 3, FlipVertical = 4, Transpose = 5, Rotate90 = 6, Transverse = 7, Rotate270 = 8 }
 
     /// <summary>Reads no EXIF: every tag answers its default.</summary>
@@ -339,7 +332,6 @@ namespace Android.Bluetooth
     public enum State { Off = 10, TurningOn = 11, On = 12, TurningOff = 13, Connected = 2, Disconnected = 0 }
     public enum ProfileType { Headset = 1, A2dp = 2 }
     public enum ProfileState { Disconnected = 0, Connecting = 1, Connected = 2, Disconnecting = 3 }
-    public enum Bond { None = 10, Bonding = 11, Bonded = 12 }
 
     /// <summary>
     /// This machine has no Bluetooth radio: the adapter is off and finds nothing, unless the host is told of a Link
@@ -512,11 +504,6 @@ namespace Android.Webkit
         public void AddJavascriptInterface(Java.Lang.Object obj, string name) => interfaces[name] = obj;
         public void RemoveJavascriptInterface(string name) => interfaces.Remove(name);
         public void LoadUrl(string url) { Url = url; WebViewClient?.OnPageFinished(this, url); }
-    }
-
-    public interface IValueCallback : IJavaObject, Java.Interop.IJavaPeerable
-    {
-        void OnReceiveValue(Java.Lang.Object value);
     }
 
     public class WebViewClient : Java.Lang.Object

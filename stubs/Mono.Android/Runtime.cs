@@ -15,15 +15,6 @@ namespace Android.Runtime
         public bool DoNotGenerateAcw { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
-    public sealed class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class PreserveAttribute : Attribute
-    {
-        public bool Conditional;
-    }
-
     public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
 
     public interface IJavaObject : IDisposable

@@ -113,11 +113,6 @@ namespace Android.Provider
                 public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");
             }
         }
-
-        public static class MediaColumns
-        {
-            public const string Data = "_data", DisplayName = "_display_name", MimeType = "mime_type", RelativePath = "relative_path", DateAdded = "date_added";
-        }
     }
 }
 

@@ -16,9 +16,7 @@ namespace Android.Views
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4, PointerDown = 5, PointerUp = 6, Mask = 255 }
     [Flags] public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterHorizontal = 1, CenterVertical = 16, Center = 17, Start = 8388611, End = 8388613, FillHorizontal = 7, FillVertical = 112 }
     public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
-    [Flags] public enum SystemUiFlags { Visible = 0, LightStatusBar = 8192, LayoutStable = 256, LayoutFullscreen = 1024 }
     [Flags] public enum WindowManagerFlags { KeepScreenOn = 128, Fullscreen = 1024, TranslucentStatus = 0x04000000, DrawsSystemBarBackgrounds = int.MinValue }
-    [Flags] public enum SoftInput { AdjustResize = 16, AdjustPan = 32, StateHidden = 2 }
 
 
     [Register("android/view/MotionEvent", DoNotGenerateAcw = true)]
@@ -28,7 +26,6 @@ namespace Android.Views
         public MotionEventActions Action { get; }
         public float X { get; }
         public float Y { get; }
-        public float RawX => X;
         public float GetX() => X;
         public float GetY() => Y;
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
@@ -105,7 +102,6 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
-        public event EventHandler<FocusChangeEventArgs> FocusChange;
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
         /// <summary>Calls the click listeners, as a tap does; false when there are none.</summary>
@@ -143,7 +139,6 @@ namespace Android.Views
         public virtual void RequestLayout() { }
         public bool Post(Action action) { Android.OS.Looper.MainLooper.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(action, delayMillis);
-        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
 
         public interface IOnClickListener : IJavaObject, Java.Interop.IJavaPeerable { void OnClick(View v); }
@@ -414,7 +409,6 @@ namespace Android.Views.InputMethods
     }
 
     [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
 }
 
 namespace Android.Views.Accessibility

@@ -10,7 +10,6 @@ using Android.Views;
 namespace Android.Widget
 {
     public enum Orientation { Horizontal = 0, Vertical = 1 }
-    public enum ToastLength { Short = 0, Long = 1 }
     [Flags] public enum LayoutRules { AlignParentTop = 10, AlignParentBottom = 12, AlignParentLeft = 9, AlignParentRight = 11, CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, Below = 3, Above = 2, RightOf = 1, LeftOf = 0, AlignParentStart = 20, AlignParentEnd = 21 }
 
     [Register("android/widget/FrameLayout", DoNotGenerateAcw = true)]
@@ -128,11 +127,6 @@ namespace Android.Widget
         {
             public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
             public IEditable Editable { get; }
-        }
-
-        public class EditorActionEventArgs : EventArgs
-        {
-            public bool Handled { get; set; }
         }
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
