@@ -25,14 +25,12 @@ namespace Akavache
     public static class BlobCache
     {
         private static readonly Lazy<IBlobCache> localMachine = new Lazy<IBlobCache>(() => Open("blobs.db"));
-        private static readonly Lazy<IBlobCache> userAccount = new Lazy<IBlobCache>(() => Open("userblobs.db"));
         private static readonly Lazy<IBlobCache> secure = new Lazy<IBlobCache>(() => Open("secret.db"));
         private static readonly Lazy<IBlobCache> inMemory = new Lazy<IBlobCache>(() => new SqliteBlobCache(":memory:"));
 
         public static string ApplicationName { get; set; }
 
         public static IBlobCache LocalMachine => localMachine.Value;
-        public static IBlobCache UserAccount => userAccount.Value;
         public static IBlobCache Secure => secure.Value;
         public static IBlobCache InMemory => inMemory.Value;
 
