@@ -112,7 +112,6 @@ namespace Android.App
         public void SetResult(Result resultCode, Intent data) { }
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
         public void RequestPermissions(string[] permissions, int requestCode) { }
-        public bool ShouldShowRequestPermissionRationale(string permission) => false;
     }
 
     [Register("android/app/Service", DoNotGenerateAcw = true)]
@@ -150,12 +149,6 @@ namespace Android.App
             public BigPictureStyle BigPicture(Android.Graphics.Bitmap b) => this;
         }
 
-        [Register("android/app/Notification$BigTextStyle", DoNotGenerateAcw = true)]
-        public class BigTextStyle : Style
-        {
-            public BigTextStyle BigText(string cs) => this;
-        }
-
         [Register("android/app/Notification$Builder", DoNotGenerateAcw = true)]
         public class Builder : Java.Lang.Object
         {
@@ -169,7 +162,6 @@ namespace Android.App
             public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
             public Builder SetStyle(Style style) => this;
             public Builder SetChannelId(string channelId) { n.ChannelId = channelId; return this; }
-            public Builder SetPriority(int pri) => this;
             public Builder SetOngoing(bool ongoing) => this;
             public Builder SetColor(int argb) => this;
             public Builder SetGroup(string groupKey) => this;

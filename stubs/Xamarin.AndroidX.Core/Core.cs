@@ -11,8 +11,6 @@ namespace AndroidX.Core.App
     [Register("androidx/core/app/NotificationCompat", DoNotGenerateAcw = true)]
     public class NotificationCompat : Java.Lang.Object
     {
-        public const int PriorityDefault = 0, PriorityLow = -1, PriorityHigh = 1;
-
         [Register("androidx/core/app/NotificationCompat$Action", DoNotGenerateAcw = true)]
         public class Action : Java.Lang.Object
         {
@@ -24,16 +22,6 @@ namespace AndroidX.Core.App
 
         [Register("androidx/core/app/NotificationCompat$Style", DoNotGenerateAcw = true)]
         public abstract class Style : Java.Lang.Object { }
-
-        public class BigTextStyle : Style
-        {
-            public BigTextStyle BigText(string cs) => this;
-        }
-
-        public class BigPictureStyle : Style
-        {
-            public BigPictureStyle BigPicture(Android.Graphics.Bitmap b) => this;
-        }
 
         [Register("androidx/core/app/NotificationCompat$Builder", DoNotGenerateAcw = true)]
         public class Builder : Java.Lang.Object
@@ -54,7 +42,6 @@ namespace AndroidX.Core.App
             public Builder SetGroup(string groupKey) => this;
             public Builder SetGroupSummary(bool isGroupSummary) => this;
             public Builder SetStyle(Style style) => this;
-            public Builder SetPriority(int pri) => this;
             public Builder AddAction(Action action) { actions.Add(action); return this; }
             public Notification Build() => n;
         }
@@ -74,7 +61,6 @@ namespace AndroidX.Core.App
     public class ActivityCompat : Java.Lang.Object
     {
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
-        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => activity.ShouldShowRequestPermissionRationale(permission);
     }
 }
 
