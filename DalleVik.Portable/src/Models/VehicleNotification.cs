@@ -1,172 +1,209 @@
-using Newtonsoft.Json;
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
+using Xamarin.Forms;
+using PropertyChanged;
 using DalleVik.Portable.Extensions;
 
 namespace DalleVik.Portable.Models
 {
-
     /// <summary>
-    /// The two dates are not nullable, so a missing value becomes DateTime.MinValue; a missing
-    /// disposition code stays null and reads as not completed.
+    /// A service notification for one vehicle. Each setter marks the model changed and notifies
+    /// only when the value differs. Strings are compared ordinally, so a change of case alone
+    /// counts as a change.
     /// </summary>
-    public class BulletinDto
+    [AddINotifyPropertyChangedInterface]
+    public class VehicleNotification : ModelBase, ICloneable<VehicleNotification>
     {
-        [JsonProperty(PropertyName = "bulletinId")]
-        public string BulletinId { get; set; }
-        [JsonProperty(PropertyName = "bulletinDescription")]
-        public string BulletinDescription { get; set; }
-
-        [JsonProperty(PropertyName = "bulletinTypeCode")]
-        public BulletinTypeCodeDto BulletinTypeCode { get; set; }
-        [JsonProperty(PropertyName = "bulletinPostingDate")]
-        public DateTime BulletinPostingDate { get; set; }
-        [JsonProperty(PropertyName = "serviceBulletinUri")]
-        public string  ServiceBulletinUri { get; set; }
-        [JsonProperty(PropertyName = "campaignBulletinId")]
-        public string CampaignBulletinId { get; set; }
-        [JsonProperty(PropertyName = "completionDateTime")]
-        public DateTime CompletionDateTime { get; set; }
-        [JsonProperty(PropertyName = "campaignDispositionCode")]
-        public CampaignDispositionCodeDto? CampaignDispositionCode { get; set; }
-    }
-
-    public class CampaignDto
-    {
-        [JsonProperty(PropertyName = "serviceBulletinUri")]
-        public string ServiceBulletinUri { get; set; }
-        [JsonProperty(PropertyName = "campaignBulletinId")]
-        public string CampaignBulletinId { get; set; }
-        [JsonProperty(PropertyName = "completionDateTime")]
-        public DateTime CompletionDateTime { get; set; }
-
-    }
-
-    public class ServiceBulletinDto
-    {
-        [JsonProperty(PropertyName = "creationDateTime")]
-        public DateTime CreationDate { get; set; }
-        [JsonProperty(PropertyName = "bodid")]
-        public string Bodid { get; set; }
-        [JsonProperty(PropertyName = "destinationNameCode")]
-        public string DestinationNameCode { get; set; }
-        [JsonProperty(PropertyName = "agencyRoleCode")]
-        public string AgencyRoleCode { get; set; }
-        [JsonProperty(PropertyName = "documentId")]
-        public string DocumentId { get; set; }
-        [JsonProperty(PropertyName = "vehicleId")]
-        public string VehicleId { get; set; }
-        [JsonProperty(PropertyName = "errorProcessMessage")]
-        public string ErrorProcessMessage { get; set; }
-        [JsonProperty(PropertyName = "bulletins")]
-        public List<BulletinDto> Bulletins { get; set; }
-        [JsonProperty(PropertyName = "campaigns")]
-        public List<CampaignDto> Campaigns { get; set; }
+        private string description;
+        private DateTime expirationDate;
+        private bool isServiceCompleted;
+        private DateTime postedDate;
+        private string title;
+        private VehicleNotificationType type;
+        private string vehicleId;
+        private string vehicleNotificationId;
+        private string vehicleNotificationUri;
 
         /// <summary>
-        /// Never returns null: a null Bulletins list gives an empty collection. Only Bulletins are
-        /// turned into notifications.
+        /// Colours and icon names are computed from IsServiceCompleted and Type. The setters of
+        /// those two properties raise the notifications for these computed members.
         /// </summary>
-        public ObservableCollection<VehicleNotification> ConvertToVehicleNotificationCollection()
+        public Color Color => VehicleNotificationHelper.GetColor(IsServiceCompleted, Type);
+
+        public Color Backgroundcolor => VehicleNotificationHelper.GetBackgroundColor(IsServiceCompleted, Type);
+
+        public string Description
         {
-            var notifications = new ObservableCollection<VehicleNotification>();
-
-            if (Bulletins is null)
+            get => description;
+            set
             {
-                return notifications;
-            }
-            else
-            {
-                foreach (var bulletin in Bulletins)
-                {
-                    var type = GetVehicleNotificationType(bulletin.BulletinTypeCode);
-                    // A bulletin without a disposition code counts as not completed.
-                    var isServiceComplete = bulletin.CampaignDispositionCode.HasValue ? GetIsServiceCompleted(bulletin.CampaignDispositionCode.Value) : false;
-
-                    var vehicleNotification = new VehicleNotification
-                    {
-                        Guid = Guid.NewGuid(),
-                        Description = VehicleNotificationHelper.GetDescription(type),
-                        ExpirationDate = bulletin.CompletionDateTime,
-                        IsServiceCompleted = isServiceComplete,
-                        Type = type,
-                        PostedDate = bulletin.BulletinPostingDate,
-                        Title = bulletin.BulletinDescription,
-                        VehicleNotificationId = bulletin.BulletinId,
-                    };
-                    notifications.Add(vehicleNotification);
-                }
-            }
-
-            return notifications;
-
-        }
-
-        /// <summary>
-        /// Among the listed codes only C means completed. The default branch returns true, so a
-        /// value outside these cases, such as a newly added member, counts as completed.
-        /// </summary>
-        public bool GetIsServiceCompleted(CampaignDispositionCodeDto dispositionCode)
-        {
-            switch (dispositionCode)
-            {
-                case CampaignDispositionCodeDto.C:
-                    {
-                        return true;
-                    }
-                case CampaignDispositionCodeDto.S:
-                    {
-                        return false;
-                    }
-                case CampaignDispositionCodeDto.R:
-                    {
-                        return false;
-                    }
-                case CampaignDispositionCodeDto.U:
-                    {
-                        return false;
-                    }
-                case CampaignDispositionCodeDto.E:
-                    {
-                        return false;
-                    }
-                case CampaignDispositionCodeDto.Unknown:
-                    {
-                        return false;
-                    }
-                case CampaignDispositionCodeDto.PC:
-                    {
-                        return false;
-                    }
-                default:
-                    {
-                        return true;
-                    }
+                if (string.Equals(description, value, StringComparison.Ordinal)) return;
+                description = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(Description));
             }
         }
 
+        public DateTime ExpirationDate
+        {
+            get => expirationDate;
+            set
+            {
+                if (DateTime.Equals(expirationDate, value)) return;
+                expirationDate = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(ExpirationDate));
+            }
+        }
 
+        public string IconColorableImage => VehicleNotificationHelper.GetIconName(IsServiceCompleted, Type);
 
         /// <summary>
-        /// Codes missing from the table fall back to Regular, the same result as R. The dictionary
-        /// is rebuilt on every call.
+        /// Always uses the Advisory type whatever Type holds, so only IsServiceCompleted changes
+        /// this icon.
         /// </summary>
-        public VehicleNotificationType GetVehicleNotificationType(BulletinTypeCodeDto typeCode)
+        public string InformationIconColorableImage =>
+            VehicleNotificationHelper.GetIconName(IsServiceCompleted, VehicleNotificationType.Advisory);
+
+        /// <summary>
+        /// Recomputed on every read. The PostedDate setter notifies this name so that bound labels
+        /// refresh.
+        /// </summary>
+        public string PostedDateAbbreviated => PostedDate.ToAbbreviatedMonthDayYear();
+
+        public bool IsServiceCompleted
         {
-            var mapping = new Dictionary<BulletinTypeCodeDto, VehicleNotificationType>()
+            get => isServiceCompleted;
+            set
             {
-                { BulletinTypeCodeDto.A, VehicleNotificationType.Advisory},
-                { BulletinTypeCodeDto.E, VehicleNotificationType.Emissions},
-                { BulletinTypeCodeDto.PC, VehicleNotificationType.ProductCompliance},
-                { BulletinTypeCodeDto.R, VehicleNotificationType.Regular},
-                { BulletinTypeCodeDto.S, VehicleNotificationType.Safety},
-            };
-
-            if (mapping.ContainsKey(typeCode))
-                return mapping[typeCode];
-
-            return VehicleNotificationType.Regular;
+                if (isServiceCompleted == value) return;
+                isServiceCompleted = value;
+                IsChanged = true;
+                // Computed members are notified before IsServiceCompleted itself. A new member
+                // computed from IsServiceCompleted must be added here, or its bindings stay stale.
+                this.NotifyPropertyChanged(nameof(Color));
+                this.NotifyPropertyChanged(nameof(Backgroundcolor));
+                this.NotifyPropertyChanged(nameof(IconColorableImage));
+                this.NotifyPropertyChanged(nameof(InformationIconColorableImage));
+                this.NotifyPropertyChanged(nameof(IsServiceCompleted));
+            }
         }
+
+        public DateTime PostedDate
+        {
+            get => postedDate;
+            set
+            {
+                if (DateTime.Equals(postedDate, value)) return;
+                postedDate = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(PostedDateAbbreviated));
+                this.NotifyPropertyChanged(nameof(PostedDate));
+            }
+        }
+
+        public string Title
+        {
+            get => title;
+            set
+            {
+                if (string.Equals(title, value, StringComparison.Ordinal)) return;
+                title = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(Title));
+            }
+        }
+
+        public VehicleNotificationType Type
+        {
+            get => type;
+            set
+            {
+                if (type == value) return;
+                type = value;
+                IsChanged = true;
+                // The same list as in IsServiceCompleted. Keep both lists in step when adding a
+                // computed member.
+                this.NotifyPropertyChanged(nameof(Color));
+                this.NotifyPropertyChanged(nameof(Backgroundcolor));
+                this.NotifyPropertyChanged(nameof(IconColorableImage));
+                this.NotifyPropertyChanged(nameof(InformationIconColorableImage));
+                this.NotifyPropertyChanged(nameof(PostedDateAbbreviated));
+                this.NotifyPropertyChanged(nameof(Type));
+            }
+        }
+
+        public string VehicleId
+        {
+            get => vehicleId;
+            set
+            {
+                if (string.Equals(vehicleId, value, StringComparison.Ordinal)) return;
+                vehicleId = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(VehicleId));
+            }
+        }
+
+        public string VehicleNotificationId
+        {
+            get => vehicleNotificationId;
+            set
+            {
+                if (string.Equals(vehicleNotificationId, value, StringComparison.Ordinal)) return;
+                vehicleNotificationId = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(VehicleNotificationId));
+            }
+        }
+
+        /// <summary>
+        /// Exposed as Uri but stored in vehicleNotificationUri. Bindings and cloning use the name
+        /// Uri.
+        /// </summary>
+        public string Uri
+        {
+            get => vehicleNotificationUri;
+            set
+            {
+                if (string.Equals(vehicleNotificationUri, value, StringComparison.Ordinal)) return;
+                vehicleNotificationUri = value;
+                IsChanged = true;
+                this.NotifyPropertyChanged(nameof(Uri));
+            }
+        }
+
+        /// <summary>
+        /// Own properties are set through their setters first, which sets IsChanged on the clone.
+        /// base.PopulateClone runs last, after those setters.
+        /// </summary>
+        public void PopulateClone(VehicleNotification clone)
+        {
+            clone.Description = Description;
+            clone.ExpirationDate = ExpirationDate;
+            clone.IsServiceCompleted = IsServiceCompleted;
+            clone.PostedDate = PostedDate;
+            clone.Title = Title;
+            clone.Type = Type;
+            clone.VehicleId = VehicleId;
+            clone.VehicleNotificationId = VehicleNotificationId;
+            clone.Uri = Uri;
+
+            base.PopulateClone(clone);
+        }
+
+        #region Implementation of ICloneable<out VehicleNotification>
+
+        /// <summary>
+        /// Returns a new instance. Dates are value types and strings are immutable, so nothing the
+        /// copy holds is shared in a mutable way.
+        /// </summary>
+        public VehicleNotification Clone()
+        {
+            var clone = new VehicleNotification();
+            PopulateClone(clone);
+            return clone;
+        }
+
+        #endregion
     }
 }
