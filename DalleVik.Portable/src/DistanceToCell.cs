@@ -14,7 +14,7 @@ namespace DalleVik.Portable
 		/// constructor having already created Title. The default is an empty string.
 		/// </summary>
 		private static BindableProperty cellTitleProperty = BindableProperty.Create<DistanceToCell, string>(p => p.Title.Text, string.Empty,
-			BindingMode.OneWay, null, (bindable, oldValue, newValue) => { ((DistanceToCell)bindable).Title.Text = (string)newValue; });
+			BindingMode.OneWay, null, (bindable, oldValue, newValue) => { ((DistanceToCell)bindable).Title.Text = newValue; });
 		public static BindableProperty CellTitleProperty
 		{
 			get { return cellTitleProperty; }
@@ -24,7 +24,7 @@ namespace DalleVik.Portable
 		/// Same pattern as the title property, but it writes into Distance.Text.
 		/// </summary>
 		private static BindableProperty cellDistanceProperty = BindableProperty.Create<DistanceToCell, string>(p => p.Distance.Text, string.Empty,
-			BindingMode.OneWay, null, (bindable, oldValue, newValue) => { ((DistanceToCell)bindable).Distance.Text = (string)newValue; });
+			BindingMode.OneWay, null, (bindable, oldValue, newValue) => { ((DistanceToCell)bindable).Distance.Text = newValue; });
 		public static BindableProperty CellDistanceProperty
 		{
 			get { return cellDistanceProperty; }

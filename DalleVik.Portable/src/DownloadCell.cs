@@ -24,8 +24,8 @@ namespace DalleVik.Portable
         private static BindableProperty progressBarVisibleProperty = BindableProperty.Create<DownloadCell, bool>(p => p.ProgressBarVisible, false, BindingMode.OneWay, null,
                                              (bindable, oldValue, newValue) =>
                                              {
-                                                 ((DownloadCell)bindable).ProgressBarVisible = (bool)newValue;
-                                                 ((DownloadCell)bindable).progressBar.IsVisible = (bool)newValue;
+                                                 ((DownloadCell)bindable).ProgressBarVisible = newValue;
+                                                 ((DownloadCell)bindable).progressBar.IsVisible = newValue;
                                              });
 
 

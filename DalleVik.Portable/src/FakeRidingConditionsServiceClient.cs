@@ -343,8 +343,8 @@ namespace DalleVik.Portable
                             var locationFour = new GeoCoordinate(latitude + .02, longitude + .01);
                             // The clamps keep the condition between 0 and 100. With q at most 99,
                             // q + 10 reaches 109 before the cap.
-                            reports.Add(GenerateFakeStatusReport(locationThree, (int)Math.Max(q - 10, 0), fromTime, 5));
-                            reports.Add(GenerateFakeStatusReport(locationFour, (int)Math.Min(q + 10, 100), fromTime, 6));
+                            reports.Add(GenerateFakeStatusReport(locationThree, Math.Max(q - 10, 0), fromTime, 5));
+                            reports.Add(GenerateFakeStatusReport(locationFour, Math.Min(q + 10, 100), fromTime, 6));
                         }
                     }
 
@@ -413,7 +413,7 @@ namespace DalleVik.Portable
                                     Description = additionalText,
                                     FeatureType = FeaturePropertiesDto.PropFeatureType.RideCondition.ToString(),
                                     Id = idGuid.ToString(),
-                                    ReportedTime = fromTime.AddSeconds((int)randomTime),
+                                    ReportedTime = fromTime.AddSeconds(randomTime),
                                     ReportedByRider = CreateReportUser(condition, randomModifier),
                                     RideType = AppSku.SNO.ToString()
                                 }

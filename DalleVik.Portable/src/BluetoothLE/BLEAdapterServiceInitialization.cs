@@ -417,7 +417,7 @@ namespace DalleVik.Portable.BluetoothLE
             }
             else
             {
-                characteristic = (IGattCharacteristic) this.deviceCharacteristics[deviceCharacteristicKey];
+                characteristic = this.deviceCharacteristics[deviceCharacteristicKey];
             }
             
             if (characteristic == null)
@@ -488,7 +488,7 @@ namespace DalleVik.Portable.BluetoothLE
 
 			    if (this.deviceCharacteristics.ContainsKey(characteristicKey))
 			    {
-				    characteristic = (IGattCharacteristic) this.deviceCharacteristics[characteristicKey];
+				    characteristic = this.deviceCharacteristics[characteristicKey];
 			    }
 
 			    if (characteristic == null)
@@ -547,7 +547,7 @@ namespace DalleVik.Portable.BluetoothLE
             }
             else
             {
-                characteristic = (IGattCharacteristic)this.deviceCharacteristics[deviceCharacteristicKey];
+                characteristic = this.deviceCharacteristics[deviceCharacteristicKey];
             }
             if (characteristic == null)
             {

@@ -356,7 +356,7 @@ namespace DalleVik.Portable.BluetoothLE
             }
             else
             {
-                characteristic = (IGattCharacteristic) this.deviceCharacteristics[deviceCharacteristicKey];
+                characteristic = this.deviceCharacteristics[deviceCharacteristicKey];
             }
             
             if (characteristic == null)
