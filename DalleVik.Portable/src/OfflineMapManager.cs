@@ -273,8 +273,7 @@ namespace DalleVik.Portable
                 return null;
 
             var mapCatalog = catalogs.Item1;
-            MapPackage package = mapCatalog.Packages.FirstOrDefault((p) => p.PackageCode == packageCode);
-            return package;
+            return mapCatalog.Packages.FirstOrDefault((p) => p.PackageCode == packageCode);
         }
 
         public async Task<MapPackage> GetThirdPartyPackageInfo(string packageCode)
@@ -286,8 +285,7 @@ namespace DalleVik.Portable
                 return null;
 
             var mapCatalog = catalogs.Item2;
-            MapPackage package = mapCatalog.Packages.FirstOrDefault((p) => p.PackageCode == packageCode);
-            return package;
+            return mapCatalog.Packages.FirstOrDefault((p) => p.PackageCode == packageCode);
         }
 
         /// <summary>

@@ -487,8 +487,7 @@ namespace DalleVik.Portable
 
             if (searchResult.Type == SearchTypeEnum.Sponsor)
             {
-                var sponsor = searchResult.Entity as Sponsor;
-                return sponsor;
+                return searchResult.Entity as Sponsor;
             }
 
             if (searchResult.Type == SearchTypeEnum.Dealer)
@@ -502,14 +501,12 @@ namespace DalleVik.Portable
             // --- User Content ---
             if (searchResult.Type == SearchTypeEnum.TrailSystem)
             {
-                var trailSystem = searchResult.Entity as TrailSystem;
-                return trailSystem;
+                return searchResult.Entity as TrailSystem;
             }
 
             if (searchResult.Type == SearchTypeEnum.PublicWaypoint)
             {
-                var saveLocation = searchResult.Entity as PublicWaypoint;
-                return saveLocation;
+                return searchResult.Entity as PublicWaypoint;
             }
 
             if (searchResult.Type == SearchTypeEnum.Area)
@@ -546,8 +543,7 @@ namespace DalleVik.Portable
 
             if (searchResult.Type == SearchTypeEnum.Waypoint)
             {
-                var waypoint = searchResult.Entity as Waypoint;
-                return waypoint;
+                return searchResult.Entity as Waypoint;
             }
 
             return null;

@@ -33,8 +33,7 @@ namespace DalleVik.Portable
 
 		public object ConvertBack (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			var returnable = Enum.Parse(typeof(TrailSystem.TrailSystemAccessibility), (string)value);
-			return returnable;
+			return Enum.Parse(typeof(TrailSystem.TrailSystemAccessibility), (string)value);
 		}
 
 		#endregion

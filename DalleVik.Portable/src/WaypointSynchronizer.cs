@@ -23,14 +23,12 @@ namespace DalleVik.Portable
 
 		protected override async Task<IEnumerable<Waypoint>> GetLocalModels ()
 		{
-			var models = await waypointRepository.GetAll(true);
-			return models;
+			return await waypointRepository.GetAll(true);
 		}
 
 		protected override async Task<IEnumerable<Waypoint>> GetRemoteModels ()
 		{
-			var models = await waypointServiceClient.Get().ConfigureAwait(false);
-			return models;
+			return await waypointServiceClient.Get().ConfigureAwait(false);
 		}
 
 		/// <summary>

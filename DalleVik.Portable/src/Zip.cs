@@ -74,8 +74,7 @@ namespace DalleVik.Portable
                 while (stream.avail_out == 0);
 
                 // ToArray returns only the bytes written, not the stream's spare capacity.
-                var deflated = memory.ToArray();
-                return deflated;
+                return memory.ToArray();
             }
         }
 
@@ -138,8 +137,7 @@ namespace DalleVik.Portable
                     throw new Exception("Could not inflate. Code = " + result);
                 }
 
-                var inflated = memory.ToArray();
-                return inflated;
+                return memory.ToArray();
             }
         }
     }

@@ -269,8 +269,7 @@ namespace DalleVik.Portable.BluetoothFurious
             double latitude = currentValues[0].Value.Value;
             double longitude = currentValues[1].Value.Value;
 
-            var retval = new GeoCoordinate(latitude, longitude);
-            return retval;
+            return new GeoCoordinate(latitude, longitude);
         }
 
         public async Task<LocationUpdateMessage> GetGpsUpdate()

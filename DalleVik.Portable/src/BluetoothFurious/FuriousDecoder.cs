@@ -103,8 +103,7 @@ namespace DalleVik.Portable.BluetoothFurious
 
             if (compressed)
             {
-				byte[] rows = Zip.Deflate(itemsData);
-                return rows;
+				return Zip.Deflate(itemsData);
             }
             else
             {

@@ -97,8 +97,7 @@ namespace DalleVik.Portable.BluetoothLink
 
 		public Boolean Disconnect()
 		{
-			bool disconnected = this.service.Disconnect (this.bluetoothDevice);
-			return disconnected;
+			return this.service.Disconnect (this.bluetoothDevice);
 		}
 
 		public void OnConnectFailure()

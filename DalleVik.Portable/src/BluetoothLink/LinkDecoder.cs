@@ -212,8 +212,7 @@ namespace DalleVik.Portable.BluetoothLink
         /// </summary>
         private static int ReadRawInt16(byte[] message, int start)
         {
-            var value = message[start] << 8 | message[start + 1];
-            return value;
+            return message[start] << 8 | message[start + 1];
         }
 
         /// <summary>

@@ -302,8 +302,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
             // empty list.
             if (hardwareMessage?.ReceiptMessage?.Status == MessageStatus.Success)
             {
-                var waypointList = Serializer.Deserialize<WayPoints>(hardwareMessage.FileData);
-                return waypointList;
+                return Serializer.Deserialize<WayPoints>(hardwareMessage.FileData);
             }
                 
             return new WayPoints();
@@ -311,8 +310,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
 
         public RouteFile GetPlannedRidesListFromDisplay()
         {
-            var routeFile = GetFile<RouteFile>("Maps/RouteInfoList.pbuff", false);
-           return routeFile;
+            return GetFile<RouteFile>("Maps/RouteInfoList.pbuff", false);
         }
 
         public bool PushPlannedRideToDisplay(byte[] stream, string fileName)
@@ -355,8 +353,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
             SendProtoMessage(hardwareMessage);
             if (hardwareMessage?.ReceiptMessage?.Status == MessageStatus.Success)
             {
-                var trackList = Serializer.Deserialize<TrackInfo>(hardwareMessage.FileData);
-                return trackList;
+                return Serializer.Deserialize<TrackInfo>(hardwareMessage.FileData);
             }
             return new TrackInfo();
         }
@@ -438,8 +435,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
 
         public async Task<bool> UpdateKeepalive()
         {
-            var result = await VariableClientHelper.SetVariable("SPPHeartbeat", 1);
-            return result;
+            return await VariableClientHelper.SetVariable("SPPHeartbeat", 1);
         }
 
         public async Task<bool> UpdateLeaderOn(bool isOn)

@@ -203,8 +203,7 @@ namespace DalleVik.Portable.Ivi.Dortabex.V2017
             // The heading falls into sixteen 22.5° sectors. For 350°, 350 × 16 / 360 = 15.56,
             // which rounds to 16, and & 15 wraps it to 0. Math.Round sends halves to the even
             // number, and -22.5° gives -1 & 15 = 15.
-            var index = (int) Math.Round(rider.Heading.Degrees*16/360) & 15;
-            return index;
+            return (int) Math.Round(rider.Heading.Degrees*16/360) & 15;
         }
     }
 }
