@@ -143,20 +143,19 @@ namespace DalleVik.Portable
 						string.Empty);
 				}
 
-				var c = new CommandEx(() => this.NavigateToExternalUri(request), "NavigateToAddressCommand");
-				return c;
+				return new CommandEx(() => this.NavigateToExternalUri(request), "NavigateToAddressCommand");
 			}
 		}
 
 		public CommandEx NavigateToEmailCommand {
 			get {// Generate the new command each time so the KEY is recalcuated... 
-				CommandEx c;
+				CommandEx command;
 				// A blank or whitespace address still yields a command, but it only calls
 				// LogError.
 				if (string.IsNullOrWhiteSpace (this.EmailAddress)) {
-					c = new CommandEx(() => LogError("email"), "NavigateToEmailCommand");
+					command = new CommandEx(() => LogError("email"), "NavigateToEmailCommand");
 				} else {
-					c = new CommandEx(() => {
+					command = new CommandEx(() => {
 						var emailer = MessagingPlugin.EmailMessenger;
 						// When the device cannot send email, executing does nothing.
 						if (emailer.CanSendEmail)
@@ -172,32 +171,32 @@ namespace DalleVik.Portable
 						}
 					}, () => true, "NavigateToEmailCommand");
 				}
-				return c;
+				return command;
 			}
 		}
 
 		public CommandEx NavigateToPhoneCommand {
 			get {// Generate the new command each time so the KEY is recalcuated... 
-				CommandEx c;
+				CommandEx command;
 				if (string.IsNullOrWhiteSpace (this.Phone)) {
-					c = new CommandEx(() => LogError("phone"), "NavigateToPhoneCommand");
+					command = new CommandEx(() => LogError("phone"), "NavigateToPhoneCommand");
 				} else {
 					string phoneString;
 					// Every non-digit is removed, e.g. "(555) 010-2000" becomes "tel:5550102000".
 					var numberOnly = System.Text.RegularExpressions.Regex.Replace(Phone, @"[^\d]", string.Empty);
 					phoneString = string.Format("tel:{0}", numberOnly);
-					c = new CommandEx(() => this.NavigateToExternalUri(phoneString), "NavigateToPhoneCommand");
+					command = new CommandEx(() => this.NavigateToExternalUri(phoneString), "NavigateToPhoneCommand");
 				}
-				return c;
+				return command;
 			}
 		}
 
 		public CommandEx NavigateToWebsiteCommand { 
 			get {// Generate the new command each time so the KEY is recalcuated... 
 
-				CommandEx c;
+				CommandEx command;
 				if (string.IsNullOrWhiteSpace (this.Website)) {
-					c = new CommandEx(() => LogError("website"), "NavigateToWebsiteCommand");
+					command = new CommandEx(() => LogError("website"), "NavigateToWebsiteCommand");
 				} else {
 					string url = this.Website;
 
@@ -205,10 +204,10 @@ namespace DalleVik.Portable
 						url = "http://" + this.Website;
 					}
 
-					c = new CommandEx(() => 
+					command = new CommandEx(() => 
 						this.NavigateToExternalUri(url), "NavigateToWebsiteCommand");
 				}
-				return c;
+				return command;
 			}
 		}
 
