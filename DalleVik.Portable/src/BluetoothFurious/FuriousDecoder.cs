@@ -153,7 +153,7 @@ namespace DalleVik.Portable.BluetoothFurious
             // arrive in a later call.
             if (length > (remainingSize - 6)) return false;
 
-            object obj = null;
+            object argument = null;
 
             using (Stream stream = new MemoryStream(length)) 
             {
@@ -166,26 +166,26 @@ namespace DalleVik.Portable.BluetoothFurious
 					case MessageTypes.GetDeviceInfoMessageReceipt:
                         GetDeviceInfoMessageReceipt deviceInfo = Serializer.Deserialize<FuriousData.GetDeviceInfoMessageReceipt>(stream);
                         furiousData.DeviceInfo = deviceInfo;
-                        obj = deviceInfo;
+                        argument = deviceInfo;
 						break;
                     case MessageTypes.GetListInfoMessageReceipt:
-                        GetListInfoMessageReceipt get = Serializer.Deserialize<FuriousData.GetListInfoMessageReceipt>(stream);
-                        obj = get;
+                        GetListInfoMessageReceipt listInfo = Serializer.Deserialize<FuriousData.GetListInfoMessageReceipt>(stream);
+                        argument = listInfo;
                         // A later list-info reply for the same list type replaces the schema kept
                         // for it.
-                        schemas[get.ListType.Value] = get;
+                        schemas[listInfo.ListType.Value] = listInfo;
 				        break;
 		            case MessageTypes.GetVariableMessageReceipt:
-                        obj = Serializer.Deserialize<FuriousData.GetVariableMessageReceipt>(stream);
+                        argument = Serializer.Deserialize<FuriousData.GetVariableMessageReceipt>(stream);
 			            break;
                     case MessageTypes.SetVariableMessageReceipt:
-                        obj = Serializer.Deserialize<FuriousData.SetVariableMessageReceipt>(stream);
+                        argument = Serializer.Deserialize<FuriousData.SetVariableMessageReceipt>(stream);
                         break;
                     case MessageTypes.GetListDataMessageReceipt:
-                        obj = Serializer.Deserialize<FuriousData.GetListDataMessageReceipt>(stream);
+                        argument = Serializer.Deserialize<FuriousData.GetListDataMessageReceipt>(stream);
                         break;
                     case MessageTypes.SetListDataMessageReceipt:
-                        obj = Serializer.Deserialize<FuriousData.SetListDataMessageReceipt>(stream);
+                        argument = Serializer.Deserialize<FuriousData.SetListDataMessageReceipt>(stream);
                         break;
                     // An unknown type still yields a packet, with a null Argument, so its bytes
                     // are consumed and decoding carries on past it.
@@ -196,7 +196,7 @@ namespace DalleVik.Portable.BluetoothFurious
             }
 
             packet = new FuriousPacket();
-            packet.Argument = obj;
+            packet.Argument = argument;
             packet.Type = messageType;
             packet.Length = length + 6;
 
