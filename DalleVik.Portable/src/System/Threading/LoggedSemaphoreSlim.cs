@@ -23,38 +23,38 @@ namespace System.Threading
 
         public async Task<bool> WaitAsync()
         {
-            var c = await semaphore.WaitAsync(5000);
+            var entered = await semaphore.WaitAsync(5000);
             // A timed-out wait throws, so true is the only value returned.
-            if (!c)
+            if (!entered)
             {
                 throw new Exception("Deadlock: " + tag);
             }
 
-            return c;
+            return entered;
         }
 
         public async Task<bool> WaitAsync(int timeout)
         {
             // Longer timeouts are cut to 5000 ms; -1 stays -1 and waits without limit.
-            var c = await semaphore.WaitAsync(Math.Min(timeout, 5000));
-            if (!c)
+            var entered = await semaphore.WaitAsync(Math.Min(timeout, 5000));
+            if (!entered)
             {
                 throw new Exception("Deadlock: " + tag);
             }
 
-            return c;
+            return entered;
         }
 
         public async Task<bool> WaitAsync(TimeSpan timeout)
         {
             // Unlike the int overload, this is not capped at five seconds.
-            var c = await semaphore.WaitAsync(timeout);
-            if (!c)
+            var entered = await semaphore.WaitAsync(timeout);
+            if (!entered)
             {
                 throw new Exception("Deadlock: " + tag);
             }
 
-            return c;
+            return entered;
         }
 
         public void Wait()
