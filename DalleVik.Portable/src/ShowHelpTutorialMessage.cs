@@ -7,11 +7,11 @@ namespace DalleVik.Portable
         /// <summary>
         /// Handles messages that request the app to init a particular tutorial
         /// </summary>
-        /// <param name="t"></param>
+        /// <param name="tutorial"></param>
         /// <param name="movingBackward"></param>
-        public ShowHelpTutorialMessage(DynamicTutorial t, bool movingBackward = false)
+        public ShowHelpTutorialMessage(DynamicTutorial tutorial, bool movingBackward = false)
         {
-            Tutorial = t;
+            Tutorial = tutorial;
             MovingBackward = movingBackward;
         }
 
