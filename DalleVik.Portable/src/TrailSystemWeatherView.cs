@@ -106,7 +106,7 @@ namespace DalleVik.Portable
 
             // Only the value 0 selects snow depth. Every other edition value falls through to
             // rainfall.
-            if ((int)AppConfig.AppSku == 0)
+            if (AppConfig.AppSku == AppSku.NONE)
             {
                 icon.Source = ImageSource.FromResource("DalleVik.Portable.Resources.IconWeatherSnowflake.png");
                 rainFallLabel.Text = "Snow Depth";
