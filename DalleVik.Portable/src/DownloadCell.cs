@@ -12,8 +12,8 @@ namespace DalleVik.Portable
         private static BindableProperty progressProperty = BindableProperty.Create<DownloadCell, double>(p => p.Progress, 0, BindingMode.OneWay, null,
                                     (bindable, oldValue, newValue) =>
                                     {
-                                        ((DownloadCell)bindable).Progress = (double)newValue;
-                                        ((DownloadCell)bindable).progressBar.Progress = (double)newValue;
+                                        ((DownloadCell)bindable).Progress = newValue;
+                                        ((DownloadCell)bindable).progressBar.Progress = newValue;
                                     });
 
 

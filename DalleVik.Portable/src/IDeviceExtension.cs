@@ -53,7 +53,7 @@ namespace DalleVik.Portable
 		{
 			double screenWidth = display.ScreenWidthInches ();
 			double screenHeight = display.ScreenHeightInches ();
-			double diagonalLengthInches = (double)Math.Sqrt (screenHeight * screenHeight + screenWidth * screenWidth);
+			double diagonalLengthInches = Math.Sqrt (screenHeight * screenHeight + screenWidth * screenWidth);
 
 			var diagonalPixels = Math.Sqrt (display.Width * display.Width + (display.Height + display.Height));
 			var dpi = diagonalPixels / diagonalLengthInches;			

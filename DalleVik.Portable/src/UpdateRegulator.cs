@@ -184,7 +184,7 @@ namespace DalleVik.Portable
                 return false;
             }
 
-            double millisecondsSinceLastUpdate = (double)(SyncTime.UtcNow - this.timeOfLastRefresh).TotalMilliseconds;
+            double millisecondsSinceLastUpdate = (SyncTime.UtcNow - this.timeOfLastRefresh).TotalMilliseconds;
             // One tick is subtracted so the refresh lands on the tick before the interval runs
             // out. With a 1000 ms interval, it goes stale after 900 ms.
             bool isStale = millisecondsSinceLastUpdate > (this.maxInterval.TotalMilliseconds - TickRate);
