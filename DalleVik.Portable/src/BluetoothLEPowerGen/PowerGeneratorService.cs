@@ -100,7 +100,7 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 		private BLEScanConfig scanConfig; //this is requested often, holding onto it for less object allocation.
 		private bool showDebugInfo;
 
-		//If the gen is powered on via the AlbeTia app, and the telem subscription cancels before the gen is done initializing, it breaks things hard. RAA-1249
+		//If the gen is powered on via the AlbeTia app, and the telem subscription cancels before the gen is done initializing, it breaks things hard.
 		private bool giveExtraTelemetrySubscriptionTimeoutOnPowerUp;
 
 		#endregion Protected Members
@@ -677,7 +677,7 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 			if (workingConditionBitArray[2]) //1 is normal, 0 is overload
 			{
 				var powerReading = values.FirstOrDefault(t => t.Name == "powerOutput");
-				if (powerReading != null) //17.01.20 RAA-98 If power output data is unreliable, make it something that will still trigger a white bar.
+				if (powerReading != null) //If power output data is unreliable, make it something that will still trigger a white bar.
 				{
 					powerReading.DoubleValue = 111;
 				}
