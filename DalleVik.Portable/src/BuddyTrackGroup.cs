@@ -95,9 +95,7 @@ namespace DalleVik.Portable
             minDistance = 7;
             maxDistance = 200;
 
-            var formattedDescriptionWithDistance = formattedRiders + " (" + minDistance + "m - " + maxDistance + "m)";
-
-            return formattedDescriptionWithDistance;
+            return formattedRiders + " (" + minDistance + "m - " + maxDistance + "m)";
         }
 
         [System.Diagnostics.DebuggerBrowsable (System.Diagnostics.DebuggerBrowsableState.Never)]

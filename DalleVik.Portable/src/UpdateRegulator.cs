@@ -187,10 +187,7 @@ namespace DalleVik.Portable
             double millisecondsSinceLastUpdate = (SyncTime.UtcNow - this.timeOfLastRefresh).TotalMilliseconds;
             // One tick is subtracted so the refresh lands on the tick before the interval runs
             // out. With a 1000 ms interval, it goes stale after 900 ms.
-            bool isStale = millisecondsSinceLastUpdate > (this.maxInterval.TotalMilliseconds - TickRate);
-
-
-            return isStale;
+            return millisecondsSinceLastUpdate > (this.maxInterval.TotalMilliseconds - TickRate);
         }
 
         private async Task RefreshAsStale()

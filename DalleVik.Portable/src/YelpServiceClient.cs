@@ -88,9 +88,7 @@ namespace DalleVik.Portable
 
 			// Blocks on the async request with .Result, so a failure comes out wrapped in an
 			// AggregateException rather than the plain Exception thrown inside.
-			var data = this.PerformRequest(baseUrl).Result;
-
-			return data;
+			return this.PerformRequest(baseUrl).Result;
 		}
 			
 		private async Task<Tuple<JArray, JArray, JArray, JArray>> ExecuteAllQueries(String baseURL, Dictionary<String, String> queryParams)

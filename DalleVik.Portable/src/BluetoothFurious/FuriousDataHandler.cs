@@ -246,9 +246,7 @@ namespace DalleVik.Portable.BluetoothFurious
             info.LastVersion = receipt.ListVersion;
 
             // A receipt with no row count is decoded as zero rows.
-            var retval = this.decoder.DecodeListRows<T>(receipt.ListData, receipt.RowCount ?? 0, info, compressed);
-
-            return retval;
+            return this.decoder.DecodeListRows<T>(receipt.ListData, receipt.RowCount ?? 0, info, compressed);
         }
 
         public async Task<GeoCoordinate> GetPosition()

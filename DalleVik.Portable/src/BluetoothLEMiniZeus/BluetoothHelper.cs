@@ -1139,9 +1139,7 @@ namespace DalleVik.Portable.BluetoothLEMiniZeus
 
             // The gauge is treated as unlocked only when reading back returns exactly the passcode
             // bytes just written. Any status pattern counts as failure.
-            var wrotePasscodeCorrectly = ByteArrayCompare(readResult.Data, passcodeToVerifyOnGauge);
-
-            return wrotePasscodeCorrectly;
+            return ByteArrayCompare(readResult.Data, passcodeToVerifyOnGauge);
         }
 
         private void DiscoverServicesAndCharacteristicsWhenConnected()

@@ -779,9 +779,7 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 
 		private Generator GetGeneratorWithTelemetrySubscription(string deviceUuid)
 		{
-			Generator test = telemetrySubscriptions.FirstOrDefault(a => a.BleDeviceIdentifier == deviceUuid);
-
-			return test;
+			return telemetrySubscriptions.FirstOrDefault(a => a.BleDeviceIdentifier == deviceUuid);
 		}
 
 		private void SubscribeToDeviceStatusChanges(IDevice device)

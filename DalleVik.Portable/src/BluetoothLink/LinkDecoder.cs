@@ -290,9 +290,7 @@ namespace DalleVik.Portable.BluetoothLink
             var number = (value >> 12) & 0x03;
             var code = (value & 0xFFF).ToString("X3");
 
-            var formattedTroubleCode = $"{typeCode}{number}{code}";
-
-            return formattedTroubleCode;
+            return $"{typeCode}{number}{code}";
         }
 
         /// <summary>
@@ -524,9 +522,7 @@ namespace DalleVik.Portable.BluetoothLink
                 return null;
             }
 
-            var value = fields[index].Trim().Replace("\0", String.Empty);
-
-            return value;
+            return fields[index].Trim().Replace("\0", String.Empty);
         }
 
         #endregion
