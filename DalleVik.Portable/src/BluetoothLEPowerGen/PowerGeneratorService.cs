@@ -32,7 +32,7 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 		public const string GeneratorModelNamePattern = @"^P\d\d\d\diEBT";
 
 		//Adding this since we have old engineering samples that were not updated.
-		public const string BTDeviceNamePrefixP3200DeleteMeLater = "P3500iEBT";
+		public const string BTDeviceNamePrefixP3200EngineeringSample = "P3500iEBT";
 
 		//for both P2500iEBT and P3200iEBT
 		public const string BTDiscoverServiceGuid = "0000FEE7-0000-1000-8000-00805F9B34FB";
@@ -128,7 +128,7 @@ namespace DalleVik.Portable.BluetoothLEPowerGen
 						},
 						SearchDeviceNames = new List<string>
 						{
-							BTDeviceNamePrefixP2500, BTDeviceNamePrefixP3200, BTDeviceNamePrefixP3200DeleteMeLater
+							BTDeviceNamePrefixP2500, BTDeviceNamePrefixP3200, BTDeviceNamePrefixP3200EngineeringSample
 						}
 					};
 				}
