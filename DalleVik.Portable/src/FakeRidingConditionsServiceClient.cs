@@ -291,8 +291,8 @@ namespace DalleVik.Portable
                 {
                     // A hash of the position in the range 0 to 99. Equal coordinates always give
                     // the same value.
-                    int p = Math.Abs((int)((latitude * 8675) % 103 + (longitude * 2068) % 131) % 100);
-                    // South of this latitude every threshold rises by 10, and p never exceeds 99.
+                    int positionHash = Math.Abs((int)((latitude * 8675) % 103 + (longitude * 2068) % 131) % 100);
+                    // South of this latitude every threshold rises by 10, and positionHash never exceeds 99.
                     // A southern cell therefore gets at most 4 reports (1 + 3), while a northern
                     // cell can get 10 (1 + 3 + 4 + 2).
                     var greatLakesMod = 0;
@@ -301,16 +301,16 @@ namespace DalleVik.Portable
                         greatLakesMod = 10;
                     }
 
-                    if (p > (80 + greatLakesMod))
+                    if (positionHash > (80 + greatLakesMod))
                     {
                         // The condition value, from 0 to 99, is derived the same way but with
                         // different multipliers.
-                        int q = Math.Abs((int)((latitude * 123456) % 157 + (longitude * 654321) % 199) % 100);
+                        int condition = Math.Abs((int)((latitude * 123456) % 157 + (longitude * 654321) % 199) % 100);
 
                         var location = new GeoCoordinate(latitude, longitude);
-                        reports.Add(GenerateFakeStatusReport(location, q, fromTime));
+                        reports.Add(GenerateFakeStatusReport(location, condition, fromTime));
 
-                        if (p > (85 + greatLakesMod))
+                        if (positionHash > (85 + greatLakesMod))
                         {
                             // These are extra reports at small fixed offsets. Each carries its own
                             // modifier from 1 to 9, so clustered reports differ in time, text and
@@ -318,33 +318,33 @@ namespace DalleVik.Portable
                             var locationOne = new GeoCoordinate(latitude - .001, longitude + .001);
                             var locationOneOne = new GeoCoordinate(latitude + .04, longitude - .0001);
                             var locationOneTwo = new GeoCoordinate(latitude - .009, longitude + .03);
-                            reports.Add(GenerateFakeStatusReport(locationOne, q, fromTime, 7));
+                            reports.Add(GenerateFakeStatusReport(locationOne, condition, fromTime, 7));
                             // Adding 25 modulo 100 keeps the shifted condition in the range 0 to
                             // 99.
-                            reports.Add(GenerateFakeStatusReport(locationOneOne, (q + 25) % 100, fromTime, 8));
-                            reports.Add(GenerateFakeStatusReport(locationOneTwo, q, fromTime, 9));
+                            reports.Add(GenerateFakeStatusReport(locationOneOne, (condition + 25) % 100, fromTime, 8));
+                            reports.Add(GenerateFakeStatusReport(locationOneTwo, condition, fromTime, 9));
                         }
 
-                        if (p > (90 + greatLakesMod))
+                        if (positionHash > (90 + greatLakesMod))
                         {
                             var locationTwo = new GeoCoordinate(latitude + .001, longitude + .001);
                             var locationTwoOne = new GeoCoordinate(latitude + .0005, longitude - .0001);
                             var locationTwoTwo = new GeoCoordinate(latitude - .003, longitude + .001);
                             var locationTwoThree = new GeoCoordinate(latitude - .0005, longitude - .002);
-                            reports.Add(GenerateFakeStatusReport(locationTwo, q, fromTime, 1));
-                            reports.Add(GenerateFakeStatusReport(locationTwoOne, (q + 25) % 100, fromTime, 2));
-                            reports.Add(GenerateFakeStatusReport(locationTwoTwo, q, fromTime, 3));
-                            reports.Add(GenerateFakeStatusReport(locationTwoThree, q, fromTime, 4));
+                            reports.Add(GenerateFakeStatusReport(locationTwo, condition, fromTime, 1));
+                            reports.Add(GenerateFakeStatusReport(locationTwoOne, (condition + 25) % 100, fromTime, 2));
+                            reports.Add(GenerateFakeStatusReport(locationTwoTwo, condition, fromTime, 3));
+                            reports.Add(GenerateFakeStatusReport(locationTwoThree, condition, fromTime, 4));
                         }
 
-                        if (p > (95 + greatLakesMod))
+                        if (positionHash > (95 + greatLakesMod))
                         {
                             var locationThree = new GeoCoordinate(latitude - .01, longitude + .007);
                             var locationFour = new GeoCoordinate(latitude + .02, longitude + .01);
-                            // The clamps keep the condition between 0 and 100. With q at most 99,
-                            // q + 10 reaches 109 before the cap.
-                            reports.Add(GenerateFakeStatusReport(locationThree, Math.Max(q - 10, 0), fromTime, 5));
-                            reports.Add(GenerateFakeStatusReport(locationFour, Math.Min(q + 10, 100), fromTime, 6));
+                            // The clamps keep the condition between 0 and 100. With condition at most 99,
+                            // condition + 10 reaches 109 before the cap.
+                            reports.Add(GenerateFakeStatusReport(locationThree, Math.Max(condition - 10, 0), fromTime, 5));
+                            reports.Add(GenerateFakeStatusReport(locationFour, Math.Min(condition + 10, 100), fromTime, 6));
                         }
                     }
 
