@@ -56,7 +56,7 @@ namespace DalleVik.Portable
             this.displayOption = displayOption;
         }
 
-        public UserUnitsConverter(UserUnits units, string format, UserUnitsDisplay emfraction) : this(units, format, string.Empty, emfraction)
+        public UserUnitsConverter(UserUnits units, string format, UserUnitsDisplay displayOption) : this(units, format, string.Empty, displayOption)
         {
         }
 

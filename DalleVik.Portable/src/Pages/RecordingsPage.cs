@@ -226,7 +226,7 @@ namespace DalleVik.Portable.Pages
             // Distance is split over two labels from the same ActiveLength value. This one shows
             // the whole number and the small label shows the fraction, both using the F1 format;
             // for example 12.3 shows "12" here and the ".3" part next to it.
-            labelDistanceValueBig.SetBinding<RideRecording>(Label.TextProperty, vm => vm.ActiveLength, converter: new UserUnitsConverter(UserUnits.MiKm, format: "F1", emfraction: UserUnitsDisplay.WholeNumberOnly));
+            labelDistanceValueBig.SetBinding<RideRecording>(Label.TextProperty, vm => vm.ActiveLength, converter: new UserUnitsConverter(UserUnits.MiKm, format: "F1", displayOption: UserUnitsDisplay.WholeNumberOnly));
 
             labelDistanceValueSmall = new Label
             {
@@ -239,7 +239,7 @@ namespace DalleVik.Portable.Pages
                 TranslationY = -2.0,
                 WidthRequest = 18.0
             };
-            labelDistanceValueSmall.SetBinding<RideRecording>(Label.TextProperty, vm => vm.ActiveLength, converter: new UserUnitsConverter(UserUnits.MiKm, format: "F1", emfraction: UserUnitsDisplay.FractionalNumberOnly));
+            labelDistanceValueSmall.SetBinding<RideRecording>(Label.TextProperty, vm => vm.ActiveLength, converter: new UserUnitsConverter(UserUnits.MiKm, format: "F1", displayOption: UserUnitsDisplay.FractionalNumberOnly));
 
             var stackActiveValuesDistance = new StackLayout
             {
