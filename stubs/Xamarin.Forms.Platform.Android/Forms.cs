@@ -23,19 +23,25 @@ namespace Xamarin.Forms
         public static Context Context => context;
         public static bool IsInitialized { get; private set; }
 
+        static readonly object initLock = new object();
+
+        /// <summary>Callers on other threads (the tests' parallel classes) wait for the first one to finish: the registrar's tables are not thread-safe.</summary>
         public static void Init(Context activity, Bundle bundle)
         {
             context = activity;
-            if (IsInitialized)
-                return;
-            Log.Listeners.Add(new DelegateLogListener((c, m) => System.Diagnostics.Trace.WriteLine(m, c)));
-            Device.PlatformServices = new AndroidPlatformServices(activity);
-            Device.Info = new AndroidDeviceInfo(activity);
-            Device.SetIdiom(TargetIdiom.Phone);
-            DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-            DependencyService.Register<IDeserializer, Deserializer>();
-            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
-            IsInitialized = true;
+            lock (initLock)
+            {
+                if (IsInitialized)
+                    return;
+                Log.Listeners.Add(new DelegateLogListener((c, m) => System.Diagnostics.Trace.WriteLine(m, c)));
+                Device.PlatformServices = new AndroidPlatformServices(activity);
+                Device.Info = new AndroidDeviceInfo(activity);
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+                DependencyService.Register<IDeserializer, Deserializer>();
+                Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
+                IsInitialized = true;
+            }
         }
 
         sealed class AndroidDeviceInfo : DeviceInfo
