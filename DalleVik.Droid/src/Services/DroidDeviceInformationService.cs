@@ -281,7 +281,7 @@ namespace DalleVik.Droid.Services
                             var cdma = cellInfo as CellInfoCdma;
                             if (cdma.CellSignalStrength.Dbm > deciBels)
                             {
-                                deciBels = deciBels = cdma.CellSignalStrength.Dbm;
+                                deciBels = cdma.CellSignalStrength.Dbm;
                             }
                         }
                         else if (cellInfo is CellInfoGsm)
@@ -289,7 +289,7 @@ namespace DalleVik.Droid.Services
                             var gsm = cellInfo as CellInfoGsm;
                             if (gsm.CellSignalStrength.Dbm > deciBels)
                             {
-                                deciBels = deciBels = gsm.CellSignalStrength.Dbm;
+                                deciBels = gsm.CellSignalStrength.Dbm;
                             }
                         }
                         else if (cellInfo is CellInfoLte)
@@ -297,7 +297,7 @@ namespace DalleVik.Droid.Services
                             var lte = cellInfo as CellInfoLte;
                             if (lte.CellSignalStrength.Dbm > deciBels)
                             {
-                                deciBels = deciBels = lte.CellSignalStrength.Dbm;
+                                deciBels = lte.CellSignalStrength.Dbm;
                             }
                         }
                         else if (cellInfo is CellInfoWcdma)
