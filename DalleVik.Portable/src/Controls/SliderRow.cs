@@ -223,8 +223,9 @@ namespace DalleVik.Portable.Controls
 		}
 
 		/// <summary>
-		/// Keeps the value label in step with the slider. The cast truncates, so 7.8 shows as "7
-		/// mph".
+		/// Keeps the value label in step with the slider. The cast truncates, but a thumb stopped at
+		/// 7.8 ends at "8 mph": the two-way binding rounds it into the int SliderValue and moves the
+		/// slider to 8.
 		/// </summary>
 		void Slider_ValueChanged(object sender, ValueChangedEventArgs e)
 		{
@@ -232,7 +233,7 @@ namespace DalleVik.Portable.Controls
 			sliderValue.Text = $"{(int)e.NewValue} {unitValue}";
 
 			// Update slider value
-			SetValue(SliderValueProperty, (int)e.NewValue);
+			SetValue(SliderValueProperty, e.NewValue);
 		}
 	}
 }

@@ -214,15 +214,27 @@ namespace DalleVik.Tests.Portable.Vehicle
         /// <summary>The garage's vehicle settings page (VehicleSettingsPage, opened from the garage) binds its page model's value to a slider row's
         /// SliderValue: a thumb that stops between two steps hands on the whole number the row's label shows.</summary>
         [Fact]
-        public void A_vehicle_settings_slider_hands_its_page_model_the_whole_value_its_label_shows()
+        public async Task A_vehicle_settings_slider_hands_its_page_model_the_whole_value_its_label_shows()
         {
             Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
-            var row = new DalleVik.Portable.Controls.SliderRow("Restart lock delay", "min") { MaxValue = 30 };
+            var main = DalleVik.Tests.Droid.InProcessApp.Main;
+            var row = await OnMain(main, () => new DalleVik.Portable.Controls.SliderRow("Restart lock delay", "min") { MaxValue = 30 });
 
-            All(row).OfType<Xamarin.Forms.Slider>().Single().Value = 7.8;
+            // The thumb moves on the main loop, where the row's bindings hand the value on.
+            await OnMain(main, () => All(row).OfType<Xamarin.Forms.Slider>().Single().Value = 7.8);
 
-            Assert.Contains("7 min", All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
-            Assert.Equal(7, row.SliderValue);
+            var (labels, sliderValue) = await OnMain(main, () => (All(row).OfType<Xamarin.Forms.Label>().Select(l => l.Text).ToArray(), row.SliderValue));
+            Assert.Contains("8 min", labels);
+            Assert.Equal(8, sliderValue);
+        }
+
+        /// <summary>Runs a step on the main loop; one that does not come back within 20 s fails the test.</summary>
+        static async Task<T> OnMain<T>(Android.OS.Handler main, Func<T> run)
+        {
+            var done = new TaskCompletionSource<T>();
+            main.Post(() => { try { done.SetResult(run()); } catch (Exception e) { done.SetException(e); } });
+            Assert.True(await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))) == done.Task, "the step did not come back from the main loop");
+            return await done.Task;
         }
 
         /// <summary>At start, the selected vehicle's active alerts are shown although another connected vehicle follows it in the garage.</summary>
