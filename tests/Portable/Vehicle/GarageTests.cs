@@ -216,8 +216,7 @@ namespace DalleVik.Tests.Portable.Vehicle
         [Fact]
         public async Task A_vehicle_settings_slider_hands_its_page_model_the_whole_value_its_label_shows()
         {
-            Xamarin.Forms.Forms.Init(new Android.App.Application(), null);
-            var main = DalleVik.Tests.Droid.InProcessApp.Main;
+            var main = MainLoop();
             var row = await OnMain(main, () => new DalleVik.Portable.Controls.SliderRow("Restart lock delay", "min") { MaxValue = 30 });
 
             // The thumb moves on the main loop, where the row's bindings hand the value on.
@@ -233,8 +232,7 @@ namespace DalleVik.Tests.Portable.Vehicle
         {
             var done = new TaskCompletionSource<T>();
             main.Post(() => { try { done.SetResult(run()); } catch (Exception e) { done.SetException(e); } });
-            Assert.True(await Task.WhenAny(done.Task, Task.Delay(TimeSpan.FromSeconds(20))) == done.Task, "the step did not come back from the main loop");
-            return await done.Task;
+            return await done.Task.WaitAsync(TimeSpan.FromSeconds(20));
         }
 
         /// <summary>At start, the selected vehicle's active alerts are shown although another connected vehicle follows it in the garage.</summary>
