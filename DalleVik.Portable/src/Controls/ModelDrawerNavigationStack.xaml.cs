@@ -85,13 +85,13 @@ namespace DalleVik.Portable.Controls
                 control.colorableImage.TintColor = color;
             });
         
-        public Color? IconColor
+        public EntityColor? IconColor
         {
-            get { return (Color?)GetValue(IconColorProperty); }
+            get { return (EntityColor?)GetValue(IconColorProperty); }
             set
             {
-                // The equality check compares the Color? getter's value, so repeated assignments
-                // of the same value are skipped.
+                // The equality check compares the EntityColor? getter's value, so repeated
+                // assignments of the same value are skipped.
                 if (Equals(IconColor, value))
                 {
                     return;
