@@ -62,7 +62,7 @@ namespace DalleVik.Portable.Effects
             return (bool)view.GetValue(LongPressEnabledProperty);
         }
 
-        public static void SetLongPressEnabled(BindableObject view, CommandEx value)
+        public static void SetLongPressEnabled(BindableObject view, bool value)
         {
             view.SetValue(LongPressEnabledProperty, value);
         }
