@@ -190,9 +190,13 @@ namespace DalleVik.Portable
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            // Only a SelectableListItem that wraps a PlannedRide goes on. For any other context
-            // the method returns before base.OnBindingContextChanged.
-            if (!(BindingContext is SelectableListItem<ModelBase> modelWithLocation && modelWithLocation.TModelBase is PlannedRide plannedRide)) return;
+            // Only a SelectableListItem that wraps a PlannedRide goes on. Any other context only
+            // reaches base.OnBindingContextChanged, so the row's views still get it.
+            if (!(BindingContext is SelectableListItem<ModelBase> modelWithLocation && modelWithLocation.TModelBase is PlannedRide plannedRide))
+            {
+                base.OnBindingContextChanged();
+                return;
+            }
 
             // The gesture's binding context is the page model, so the current item must be passed
             // as the parameter. It is reset on every context change because list cells are reused

@@ -161,6 +161,24 @@ public class PlanningJobTests
         Assert.NotEmpty(planning.InProgressPlannedRide.FeatureCollection.RouteSegments);
     }
 
+    /// <summary>A planned-ride row given another row's item (here a first-version planned ride) shows that item's name, not the ride it showed before.</summary>
+    [Fact]
+    public void A_planned_ride_row_given_another_item_shows_its_name()
+    {
+        MainLoop();
+        var container = TinyIoC.TinyIoCContainer.Current;
+        container.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
+        container.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new XamarinEssentialsService(), new Android.App.Application(), new ThreadInvocationHelper()));
+        container.Register<IEventHub>(new EventHub(new Prism.Events.EventAggregator()));
+        typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+        container.Register<DeviceInformationServiceBase, DalleVik.Droid.Services.DroidDeviceInformationService>();
+        var cell = new DalleVik.Portable.PlannedRideCell(null);
+        cell.BindingContext = new DalleVik.Portable.PageModels.SelectableListItem<ModelBase>(new PlannedRide { Name = "Ridge loop" });
+        cell.BindingContext = new DalleVik.Portable.PageModels.SelectableListItem<ModelBase>(new DalleVik.Portable.Models.PlannedRide { Name = "Lake run" });
+
+        Assert.Contains(cell.Container.Children.OfType<Xamarin.Forms.Label>(), l => l.Text == "Lake run");
+    }
+
     /// <summary>A stopped recording is processed (its elevation range found from the recorded positions), stored and uploaded to the rider's rides; photos added later are attached there.</summary>
     [Fact]
     public Task A_recorded_ride_is_processed_stored_uploaded_and_given_photos() => WithSignedInRider(async auth =>
