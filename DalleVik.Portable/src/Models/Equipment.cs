@@ -334,15 +334,14 @@ namespace DalleVik.Portable.Models
 
                 if (!string.IsNullOrWhiteSpace(this.Model))
                 {
-                    // Reading this property has a side effect: when Model holds a comma, only the
-                    // text before the first comma is written back to Model. That sets IsChanged
-                    // and raises change notifications from inside a getter. For example, year
-                    // 2020, Make "Brand" and Model "Trail 570, EPS" store Model as "Trail 570" and
-                    // return "2020 Brand Trail 570".
-                    if (!(this.Model.IndexOf(',') == -1))
-                        this.Model = this.Model.Split(',')[0];
+                    // When Model holds a comma, only the text before the first comma is shown;
+                    // Model itself is left as stored. For example, year 2020, Make "Brand" and
+                    // Model "Trail 570, EPS" return "2020 Brand Trail 570".
+                    var model = this.Model;
+                    if (!(model.IndexOf(',') == -1))
+                        model = model.Split(',')[0];
 
-                    sb.Append(this.Model);
+                    sb.Append(model);
                 }
 
                 return sb.ToString();
