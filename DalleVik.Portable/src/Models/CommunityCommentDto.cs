@@ -19,6 +19,7 @@ namespace DalleVik.Portable.Models
 				return;
 			}
 
+			Id = model.Guid;
 			ParentId = model.ParentId;
 			RiderId = model.RiderId.ToString();
 			UserName = model.UserName;
@@ -106,6 +107,7 @@ namespace DalleVik.Portable.Models
 		{
 			return new CommunityComment
 			{
+				Guid = Id.GetValueOrDefault(),
 				ParentId = ParentId,
 				RiderId = RiderId,
 				UserName = UserName,
@@ -137,6 +139,7 @@ namespace DalleVik.Portable.Models
 		{
 			return new CommunityCommentDto(null)
 			{
+				Id = model.Guid,
 				ParentId = model.ParentId,
 				RiderId = model.RiderId,
 				UserName = model.UserName,

@@ -223,6 +223,35 @@ public class CommunityJobTests
         Assert.Contains("Home field", DalleVik.Tests.Portable.Vehicle.GarageTests.All(row.View).OfType<Xamarin.Forms.Label>().Select(l => l.Text));
     }
 
+    /// <summary>A post's comments and their replies reach the riders who read it with their ids, which a reply or an edit names. The post is deleted again, as the feed tests expect only their own.</summary>
+    [Fact]
+    public async Task APostsCommentsReachOtherRidersWithTheirIds()
+    {
+        var trail = AppConfig.Settings.TrailApiBaseUrl;
+        try
+        {
+            var signIn = await StartBackend();
+            var (postId, commentId, replyId) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            var reply = new CommunityComment { Guid = replyId, ParentId = commentId, RiderId = "other", Comment = "Me too" };
+            var mine = new CommunityServiceClient(null, new UserProfileDetail(), null, await signIn(Guid.NewGuid() + "@example.com"));
+            await mine.Put(new ActivityFeedItem
+            {
+                Guid = postId, Name = "Ride with us",
+                CommunityContent = new CommunityContent { Comments = new[] { new CommunityComment { Guid = commentId, RiderId = "rider", Comment = "Count me in", Replies = new[] { reply } } } },
+            });
+
+            var post = await new CommunityServiceClient(null, new UserProfileDetail(), null, await signIn(Guid.NewGuid() + "@example.com")).Get(postId);
+            await mine.DeleteModel(post);
+
+            var comment = Assert.Single(post.CommunityContent.Comments);
+            Assert.Equal((commentId, replyId), (comment.Guid, Assert.Single(comment.Replies).Guid));
+        }
+        finally
+        {
+            AppConfig.Settings.TrailApiBaseUrl = trail;
+        }
+    }
+
     static CommunityService Community(IAuthStateService auth) =>
         new(new CommunityServiceClient(null, new UserProfileDetail(), null, auth), null, null, null);
 }
