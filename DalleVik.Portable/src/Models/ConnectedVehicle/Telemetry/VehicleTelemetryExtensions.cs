@@ -35,13 +35,13 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
             return null;
         }
 
-        public static Distance? NextServiceGaugeValues(this VehicleTelemetry telemetry)
+        public static Time? NextServiceGaugeValues(this VehicleTelemetry telemetry)
         {
             var hours = telemetry?.GetProperty<double?>("hours");
 
             if (hours.HasValue)
             {
-                return Distance.InStatuteMiles(hours.Value);
+                return Time.InHours((float)hours.Value);
             }
 
             return null;
