@@ -8,10 +8,14 @@ using System.Threading.Tasks;
 using Akavache;
 using DalleVik.Portable;
 using DalleVik.Portable.Common.Events;
+using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
 using DalleVik.Portable.Models.Customer;
 using DalleVik.Portable.Models.Dto.V1;
+using DalleVik.Portable.Models.Notifications;
+using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.PageModels;
+using DalleVik.Portable.PageModels.Notifications;
 using DalleVik.Portable.Services;
 using DalleVik.Portable.Services.Customer;
 using DalleVik.Portable.Storage;
@@ -29,10 +33,14 @@ namespace DalleVik.Tests.Portable.Misc
         {
             public TaskCompletionSource<Type> NavigatedTo = new TaskCompletionSource<Type>();
             public List<(string Name, object[] Args)> Calls = new List<(string, object[])>();
+            /// <summary>A test's own answer to a call, where it gives one.</summary>
+            public Func<string, object[], object> Answer = (name, args) => null;
 
             protected override object Invoke(MethodInfo method, object[] args)
             {
                 Calls.Add((method.Name, args));
+                if (Answer(method.Name, args) is object answer)
+                    return answer;
                 if (method.Name == "NavigateTo")
                     NavigatedTo.TrySetResult(method.GetGenericArguments()[0]);
                 var type = method.ReturnType;
@@ -55,6 +63,13 @@ namespace DalleVik.Tests.Portable.Misc
         }
 
         static T Fake<T>() => DispatchProxy.Create<T, Stand>();
+
+        static T Fake<T>(Func<string, object[], object> answer)
+        {
+            var fake = Fake<T>();
+            ((Stand)(object)fake).Answer = answer;
+            return fake;
+        }
 
         static async Task<SignedIn> SignIn(string root, string rider)
         {
@@ -201,6 +216,29 @@ namespace DalleVik.Tests.Portable.Misc
 
             Assert.Equal(AppSku.IND, AppConfig.AppSku);
             Assert.Equal(new[] { "near", "far" }, nearby.Select(d => d.Id));
+        }
+
+        /// <summary>The notifications a sync brings while the page loads reach the page's list.</summary>
+        [Fact]
+        public async Task TheNotificationsTheSyncBringsShowOnTheNotificationsPage()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var held = new ObservableCollectionEx<NotificationBase>();
+            var notifications = Fake<INotificationService>((name, args) =>
+            {
+                if (name == nameof(INotificationService.SyncNotifications))
+                    held.Add(new LowBatteryNotification { Body = "Battery low" });
+                return name == "get_Notifications" ? held : null;
+            });
+            var uiThread = Fake<IThreadInvocationHelper>((name, args) => name == nameof(IThreadInvocationHelper.BeginInvoke) ? ((Action)args[0]).DynamicInvoke() : null);
+            var model = new NotificationsPageModel(uiThread, Fake<INavigationService>(), notifications, Fake<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>(),
+                Fake<IFeatureService>(), (type, parameters) => new DefaultNotificationViewModel(null, notifications, (NotificationBase)parameters["entity"]));
+
+            await model.OnLoading();
+
+            for (var i = 0; i < 50 && model.Notifications.Count == 0; i++)
+                await Task.Delay(100);
+            Assert.Equal("Battery low", Assert.Single(model.Notifications).Body);
         }
     }
 }

@@ -111,18 +111,18 @@ namespace DalleVik.Portable.PageModels.Notifications
         }
 
         /// <summary>
-        /// Shows what the service already holds, then syncs. The change handler is attached only
-        /// after the sync.
+        /// Shows what the service already holds, then syncs. The change handler is attached before
+        /// the sync, so the changes the sync makes reach the list.
         /// </summary>
         public override async Task OnLoading(object parameter = null)
         {
             await this.SetNotificationsAsync(this.notificationService.Notifications);
 
-            await this.notificationService.SyncNotifications();
-
             // This subscription keeps the page reachable from the service's collection. It must be
             // removed in OnClosing.
             this.notificationService.Notifications.CollectionChanged += this.NotificationEntities_CollectionChanged;
+
+            await this.notificationService.SyncNotifications();
         }
 
         public override Task OnClosing()
