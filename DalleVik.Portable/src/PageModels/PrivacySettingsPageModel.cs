@@ -777,7 +777,7 @@ namespace DalleVik.Portable.PageModels
 
             await this.activeAlertStateService.UpdateLocationAlertSettings(
                 vehicle: vehicle,
-                shouldSendLocationAlerts: true,
+                shouldSendLocationAlerts: false,
                 shouldSendBumpAlerts: bumpAlertEnabled);
 
             await this.vehicleSettingsService.Post(privacySettings.Vin, vehicleSettings);

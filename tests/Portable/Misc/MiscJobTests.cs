@@ -240,5 +240,40 @@ namespace DalleVik.Tests.Portable.Misc
                 await Task.Delay(100);
             Assert.Equal("Battery low", Assert.Single(model.Notifications).Body);
         }
+
+        /// <summary>A rider who confirms turning remote location services off has the vehicle's location alerts turned off with them.</summary>
+        [Fact]
+        public async Task TurningRemoteLocationServicesOffTurnsTheLocationAlertsOff()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            NavigationParameters popup = null;
+            var vehicle = new DalleVik.Portable.Models.Vehicle { ConnectedVehicleData = new ConnectedVehicleData { SecuritySettings = new VehicleSecuritySettings { BumpAlert = true } } };
+            var alerts = Fake<IActiveAlertStateService>();
+            var navigation = Fake<INavigationService>((name, args) =>
+            {
+                if (name != nameof(INavigationService.NavigateToPopup))
+                    return null;
+                popup = (NavigationParameters)args[0];
+                return Task.FromResult<INavigationResult>(new NavigationResult());
+            });
+            var model = new PrivacySettingsPageModel(navigation,
+                Fake<Acr.UserDialogs.IUserDialogs>(),
+                Fake<IVehiclePrivacySettingsService>((name, args) => name == nameof(IVehiclePrivacySettingsService.Get) ? Task.FromResult(new VehiclePrivacySettings()) : null),
+                Fake<IEventHub>(), alerts,
+                Fake<IGarageService>((name, args) => name == nameof(IGarageService.GetVehicleByVIN) ? Task.FromResult(vehicle) : null),
+                Fake<IVehicleSettingsService>(), Fake<DalleVik.Portable.WorkPoller.IWorkPoller>(), Fake<IXamarinEssentialsService>());
+            await model.OnNavigatingTo(new NavigationParameters
+            {
+                { "PrivacyPageType", StringResources.RemoteLocationServices },
+                { "VehiclePrivacySettings", new VehiclePrivacySettings { Vin = "VIN1" } },
+            });
+
+            model.ServiceIsToggled = false;
+            await model.ToggleServiceCommand.ExecuteAsync();
+            await ((CommandEx)popup["ConfirmCommand"]).ExecuteAsync();
+
+            var update = ((Stand)(object)alerts).Calls.Single(c => c.Name == nameof(IActiveAlertStateService.UpdateLocationAlertSettings));
+            Assert.Equal(new object[] { vehicle, false, true }, update.Args);
+        }
     }
 }
