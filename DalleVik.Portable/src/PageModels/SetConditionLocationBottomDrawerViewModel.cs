@@ -308,9 +308,11 @@ namespace DalleVik.Portable.PageModels
                     condition.ReportedByRiderId = details.RiderId;
             }
 
+            var reported = false;
             try
             {
                 await this.conditionsService.ReportCondition(condition);
+                reported = true;
             }
             catch (ContentRejectedException ex)
             {
@@ -358,9 +360,12 @@ namespace DalleVik.Portable.PageModels
             finally
             {
                 // Also runs after each catch's return, so every failure above ends in the Error
-                // state, with the marker reset and the button enabled.
-                this.PopupState = RidingConditionsPopupState.Error;
-                this.eventHub.Publish(new SetLocationMarkerMessage(SetLocationMarkerType.ConditionMarkerUnknown, SetLocationMarkerMessageType.Reset));
+                // state, with the marker reset. The button is enabled after success too.
+                if (!reported)
+                {
+                    this.PopupState = RidingConditionsPopupState.Error;
+                    this.eventHub.Publish(new SetLocationMarkerMessage(SetLocationMarkerType.ConditionMarkerUnknown, SetLocationMarkerMessageType.Reset));
+                }
                 this.eventHub.Publish(new TabBarMessage(TabBarMessageType.EnableButton));
             }
 
