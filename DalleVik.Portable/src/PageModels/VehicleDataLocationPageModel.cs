@@ -129,9 +129,7 @@ namespace DalleVik.Portable.PageModels
             }
             else
             {
-                // Pushes another instance of this page as non-modal, because no IsPresentedModally
-                // parameter is passed.
-                await navigationService.NavigateTo<VehicleDataLocationPageModel>();
+                await navigationService.NavigateTo<RideCommandPlusActivationPageModel>();
             }
         }
 
