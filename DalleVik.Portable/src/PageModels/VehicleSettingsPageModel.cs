@@ -1961,7 +1961,7 @@ namespace DalleVik.Portable.PageModels
         {
             this.threadHelper.InvokeOnBackgroundThread(async () =>
             {
-                await Task.Delay(TimeSpan.FromSeconds(30));
+                await Task.Delay(TimeSpan.FromSeconds(30), cancellationToken);
                 try
                 {
                     this.threadHelper.BeginInvoke(() =>
@@ -1991,8 +1991,8 @@ namespace DalleVik.Portable.PageModels
         {
             if (!this.IsConnectedToVehicle)
             {
-                this.ShowConnectingSpinner = true;
                 this.CancelConnectingSpinner();
+                this.ShowConnectingSpinner = true;
                 this.hideConnectingSpinnerCancellationToken = new CancellationTokenSource();
                 this.HideConnectingSpinnerIn30Sec(this.hideConnectingSpinnerCancellationToken.Token);
             }
