@@ -24,6 +24,10 @@ namespace DalleVik.Portable
 			if (newvalue != null)
 			{
 				GalleryView galleryView = (GalleryView) bindable;
+				// A new list drops the pages built from the old one, and the current page is kept
+				// within the new list.
+				galleryView.gridContent.Children.Clear();
+				galleryView.CurrentItem = Math.Min(galleryView.CurrentItem, Math.Max(0, ((IList) newvalue).Count - 1));
 				galleryView.UpdateLayout();
 			}
 		});
@@ -338,8 +342,8 @@ namespace DalleVik.Portable
 				return;
 			}
 			
-			// Content is built only once, while gridContent is empty; later calls only animate the
-			// pages and recolour the dots.
+			// Content is built while gridContent is empty, that is for each new list; later calls
+			// only animate the pages and recolour the dots.
 			if (gridContent.Children.Count == 0)
 			{
 				CreateContent();				
