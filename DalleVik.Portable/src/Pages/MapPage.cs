@@ -68,7 +68,6 @@ namespace DalleVik.Portable.Pages
 				firstOnAppearing = false;
 				NavigationPage.SetHasNavigationBar (this, device.IsInPortrait ());
 
-				pageModel.PropertyChanged += PageModelPropertyChanged;
 				var config = await pageModel.ConfigRepository.Get ();
 				mapView = new MapView (config){ 
 					VerticalOptions = LayoutOptions.FillAndExpand, 
@@ -195,6 +194,8 @@ namespace DalleVik.Portable.Pages
 				layout.Children.Add (gaugesRight);
 
 				Content = layout;
+				// Subscribed only now that the layout, legend and drawer grid it uses exist.
+				pageModel.PropertyChanged += PageModelPropertyChanged;
 				// The page model gets MapOperations, and the saved zoom, centre and heading mode
 				// are restored, only once the map reports ready.
 				await mapView.MapOperations.MapReady;

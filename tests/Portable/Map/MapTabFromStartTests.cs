@@ -109,6 +109,43 @@ namespace DalleVik.Tests.Portable.Map
             }
         }
 
+        /// <summary>A configuration store that answers only once let go, as a slow store does.</summary>
+        class SlowConfiguration : ConfigurationRepository
+        {
+            internal readonly TaskCompletionSource Let = new TaskCompletionSource();
+            public SlowConfiguration() : base(Akavache.BlobCache.LocalMachine) { }
+            public override async Task<Configuration> Get(bool includeDeletedChildren = false)
+            {
+                await Let.Task;
+                return await base.Get(includeDeletedChildren);
+            }
+        }
+
+        /// <summary>The page model shows the crosshair while a map page, appearing for the first time, still loads the configuration:
+        /// nothing fails, and once the page is built it follows the page model's crosshair.</summary>
+        [Fact]
+        public async Task ACrosshairShownWhileTheMapPageStillLoadsItsConfigurationDoesNotFailIt()
+        {
+            Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
+            Assert.Null(await InProcessApp.Start());
+            var slow = new SlowConfiguration();
+            MapPageModel model = null;
+            MapPage page = null;
+            await OnMain(() =>
+            {
+                model = (MapPageModel)TinyIoCContainer.Current.Resolve(typeof(MapPageModel), new NamedParameterOverloads { ["configRepository"] = slow });
+                page = (MapPage)TinyIoCContainer.Current.Resolve(typeof(MapPage), new NamedParameterOverloads { ["pageModel"] = model });
+                page.BindingContext = model;
+                _ = Application.Current.MainPage.Navigation.PushModalAsync(page);
+                model.ShowCrosshair = true;
+            });
+            slow.Let.SetResult();
+            await Until(() => page.Content != null, 10);
+            await OnMain(() => { model.ShowCrosshair = false; model.ShowCrosshair = true; });
+            var crosshair = typeof(MapPage).GetField("crossHairsImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+            Assert.Same(typeof(MapPage).GetField("mapPageLayout", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page), ((Element)crosshair).Parent);
+        }
+
         static Location Fix(double latitude, double longitude) => new Location(LocationManager.GpsProvider)
         {
             Latitude = latitude, Longitude = longitude, Accuracy = 5, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
