@@ -43,8 +43,8 @@ namespace DalleVik.Droid
         }
 
         /// <summary>
-        /// Reuses the fix message code. The service handler sends a non-empty JSON payload down the
-        /// fix path rather than to ProcessExternalGPS.
+        /// Reuses the fix message code. The service handler sends the non-empty JSON payload to
+        /// ProcessExternalGPS.
         /// </summary>
         public void ProcessExternalGps(LocationUpdateMessage update)
         {

@@ -42,9 +42,9 @@ namespace DalleVik.Droid
             switch (msg.What) {
                 case RideRecordingForegroundService.CMDGPSLOCFROMSERVICEID: // GPS position update
                     string locationUpdateJson = msg.Data.GetString(RideRecordingForegroundService.LOCATIONUPDATE);
-                    // A non-empty JSON string is treated as a fix; only an empty or missing string
-                    // goes to ProcessExternalGPS.
-                    if (!string.IsNullOrEmpty(locationUpdateJson)) {// if not empty, it is a location update message from the service
+                    // Only the app sends this message here, with an external fix as its JSON string,
+                    // which goes to ProcessExternalGPS; an empty or missing string carries no fix.
+                    if (string.IsNullOrEmpty(locationUpdateJson)) {// if empty, FromJson gives no location and nothing is reported
                         try {
                             var loc = LocationUpdateMessage.FromJson(locationUpdateJson);
                             if (loc != null && loc.HasPosition) {
