@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Extensions;
@@ -12,14 +13,31 @@ namespace DalleVik.Portable.Bluetooth
     public class WinchCommunicationController : IWinchCommunicationController
     {
         /// <summary>
-        /// Set only in the constructor, so every call goes to the disconnected service: queries
-        /// answer false and commands do nothing.
+        /// The service on the link while the winch is connected, else the disconnected one, whose
+        /// queries answer false and whose commands do nothing.
         /// </summary>
         private ITextProtocolCommunicationService currentService;
 
-        public WinchCommunicationController()
+        public WinchCommunicationController(ITextProtocolConnectionManager textProtocolConnectionManager,
+            IEventHub eventHub,
+            IThreadInvocationHelper threadHelper)
         {
             currentService = new TextProtocolDisconnectedCommunicationService();
+            // Follows the link, also one already up at construction: one service per connection,
+            // and the old service is disposed only after calls go to the new one.
+            EventHandler<bool> switchService = (sender, isConnected) =>
+            {
+                if (isConnected != (currentService is TextProtocolCommunicationService))
+                {
+                    var oldService = currentService;
+                    currentService = isConnected
+                        ? new TextProtocolCommunicationService(textProtocolConnectionManager, eventHub, threadHelper)
+                        : (ITextProtocolCommunicationService)new TextProtocolDisconnectedCommunicationService();
+                    oldService.Dispose();
+                }
+            };
+            textProtocolConnectionManager.IsConnectedChanged += switchService;
+            switchService(textProtocolConnectionManager, textProtocolConnectionManager.IsConnected());
         }
 
         /// <summary>
