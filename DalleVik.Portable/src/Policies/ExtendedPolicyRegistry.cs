@@ -1,6 +1,7 @@
 using Polly;
 using Polly.Registry;
 using System;
+using System.Collections.Generic;
 
 namespace DalleVik.Portable.Policies
 {
@@ -17,7 +18,7 @@ namespace DalleVik.Portable.Policies
         {
             var compositeKey = PolicyKeys.CreateCompositeKey(dynamicKey, uniqueKey);
 
-            return GetDynamicAsyncPolicy(compositeKey);
+            return GetDynamicAsyncPolicy(compositeKey) ?? (this.TryGet(uniqueKey, out IAsyncPolicy policy) ? policy : null);
         }
 
         /// <summary>
@@ -28,7 +29,16 @@ namespace DalleVik.Portable.Policies
         {
             if (!this.ContainsKey(dynamicKey))
             {
-                Func<IAsyncPolicy> policyProvider = policyProviderAbstractFactory.GetDynamicAsyncPolicyProvider(dynamicKey);
+                Func<IAsyncPolicy> policyProvider;
+                try
+                {
+                    policyProvider = policyProviderAbstractFactory.GetDynamicAsyncPolicyProvider(dynamicKey);
+                }
+                catch (KeyNotFoundException)
+                {
+                    // No factory handles the key.
+                    return null;
+                }
                 // TryAdd keeps an entry that another caller added in the meantime, and Get then
                 // returns that entry.
                 this.TryAdd(dynamicKey, policyProvider());
