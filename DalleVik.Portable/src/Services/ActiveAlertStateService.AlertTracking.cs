@@ -51,9 +51,9 @@ namespace DalleVik.Portable.Services
             if (ignitionSecurityStatus.Status == IgnitionSecurityStatus.PendingOff
                 || ignitionSecurityStatus.Status == IgnitionSecurityStatus.PendingOn)
             {
-                // When this popup is already showing, execution does not return here but falls
-                // through to the passcode checks below. The recorded instance id keeps repeated
-                // pending updates during polling from opening a second pending popup.
+                // When this popup is already showing, nothing more is opened. The recorded
+                // instance id keeps repeated pending updates during polling from opening a
+                // second pending popup.
                 if (!navigationService.IsShowingPopup(ignitionSecurityPendingModalPageInstanceId))
                 {
                     INavigationResult navigationResult = await navigationService.NavigateToPopup<PageModels.IgnitionSecurityPendingStatusPopupPageModel>(
@@ -69,9 +69,9 @@ namespace DalleVik.Portable.Services
                         // the check above is made against that id next time.
                         ignitionSecurityPendingModalPageInstanceId = navigationResult.PageInstanceId.Value;
                     }
-
-                    return;
                 }
+
+                return;
             }
 
             // Check for passcode

@@ -11,6 +11,7 @@ using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Controllers;
 using DalleVik.Portable.Extensions;
 using DalleVik.Portable.Models;
+using DalleVik.Portable.Models.ConnectedVehicle.VehicleSecurity;
 using DalleVik.Portable.Models.Notifications;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 using DalleVik.Portable.Models.Notifications.Factories;
@@ -250,6 +251,32 @@ namespace DalleVik.Tests.Portable.Vehicle
                 Fake<IUserDialogs>(), new Threads(), Fake<IXamarinEssentialsService>());
 
             Assert.Equal(new[] { alert }, alerts.ActiveAlerts);
+        }
+
+        /// <summary>The alert state service as the app makes it, over the garage, features and navigation given.</summary>
+        static ActiveAlertStateService Alerts(IGarageService garage, IFeatureService features, INavigationService navigation) =>
+            new ActiveAlertStateService(garage, Fake<IConnectedVehicleService>(), Fake<IConnectedVehicleActiveAlertService>(), Fake<IConnectedVehicleSecuritySettingsService>(),
+                Fake<IConnectedVehicleDeviceManagementService>(), Fake<IConnectedVehicleRemoteOperationsServiceClient>(), Fake<IMainMapController>(), features,
+                Fake<IRolesService>(), new SignedIn(), Fake<INetworkConnectivityService>(), Fake<IEventHub>(), Fake<IWorkPoller>(), navigation,
+                Fake<IUserDialogs>(), new Threads(), Fake<IXamarinEssentialsService>());
+
+        /// <summary>A pending ignition security change opens the pending popup; the same pending status polled again while that popup is open opens no other popup over it.</summary>
+        [Fact]
+        public async Task A_pending_ignition_security_status_polled_again_while_its_popup_is_open_opens_no_other_popup()
+        {
+            var popup = Guid.NewGuid();
+            var navigation = DispatchProxy.Create<INavigationService, Misc.MiscJobTests.Stand>();
+            var calls = (Misc.MiscJobTests.Stand)(object)navigation;
+            calls.Answer = (name, args) => name == nameof(INavigationService.NavigateToPopup) ? Task.FromResult<INavigationResult>(new NavigationResult { PageInstanceId = popup })
+                : name == nameof(INavigationService.IsShowingPopup) ? (Guid)args[0] == popup : null;
+            var alerts = Alerts(Fake<IGarageService>(), Fake<IFeatureService>(("IsIgnitionSecurityEnabled", true)), navigation);
+            var trail = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Vin = "VIN-TRAIL" };
+            var pending = new VehicleIgnitionSecurityStatus("VIN-TRAIL", IgnitionSecurityStatus.PendingOn, new IgnitionSecuritySummary { Status = "unlocked" }, null);
+
+            await alerts.ShowIgnitionSecurity(trail, pending);
+            await alerts.ShowIgnitionSecurity(trail, pending);
+
+            Assert.Single(calls.Calls, c => c.Name == nameof(INavigationService.NavigateToPopup));
         }
 
         /// <summary>A view and every element under it.</summary>
