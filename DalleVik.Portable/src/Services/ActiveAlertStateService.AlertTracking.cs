@@ -705,6 +705,7 @@ namespace DalleVik.Portable.Services
 
                     this.IsActiveAlertTappable = nextAlert != null;
                     this.CurrentActiveAlert = nextAlert;
+                    this.ActiveAlertNotificationText = nextAlert.AlertText;
 
                     ///notification text is ignored later in OnAlertChanged if the next alert is null (empty active alert list)
                     if (hasCurrentAlert && nextAlert != null)
@@ -736,7 +737,6 @@ namespace DalleVik.Portable.Services
 
                     if (nextAlert != null)
                     {
-                        this.ActiveAlertNotificationText = nextAlert.AlertText;
                         this.ActiveAlertNotificationType = nextAlert.CalculatedNotificationType;
                         this.IsActiveAlertDismissable = nextAlert.IsDismissable;
                     }

@@ -279,6 +279,24 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Single(calls.Calls, c => c.Name == nameof(INavigationService.NavigateToPopup));
         }
 
+        /// <summary>The rider closes the selected vehicle's first alert banner; the geofence alert that follows shows with the vehicle's name and its owner's alias before its text.</summary>
+        [Fact]
+        public async Task A_geofence_alert_shown_after_the_rider_closes_the_first_banner_names_the_vehicle_and_its_owner()
+        {
+            var battery = new ConnectedVehicleActiveAlert { Vin = "VIN-TRAIL", NotificationType = "EvLowBattery", CustomBannerText = "Battery low" };
+            var fence = new ConnectedVehicleActiveAlert { Vin = "VIN-TRAIL", NotificationType = "GeofenceBreach", CustomBannerText = "Left its geofence", OwnerAlias = "Sam" };
+            var trail = new DalleVik.Portable.Models.Vehicle { Name = "Trail", Vin = "VIN-TRAIL", ConnectedVehicleData = new ConnectedVehicleData { ActiveAlerts = { battery, fence }, SecuritySettings = new VehicleSecuritySettings() } };
+            var garage = Fake<IGarageService>(("get_SelectedGarageMember", trail), ("get_SkuGarageMembers", new List<IGarageable> { trail }));
+            var alerts = Alerts(garage, Fake<IFeatureService>(("IsLocationAlertsEnabled", true)), Fake<INavigationService>());
+            Assert.Equal("Battery low", alerts.ActiveAlertNotificationText);
+
+            alerts.DismissActiveAlertCommand.Execute(null);
+
+            for (int i = 0; i < 100 && alerts.ActiveAlertNotificationType != NotificationTypeEnum.GeofenceBreach; i++)
+                await Task.Delay(50);
+            Assert.Equal("Trail (Sam) - Left its geofence", alerts.ActiveAlertNotificationText);
+        }
+
         /// <summary>A view and every element under it.</summary>
         internal static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
             new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
