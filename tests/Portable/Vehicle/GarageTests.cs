@@ -297,6 +297,19 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Equal("Trail (Sam) - Left its geofence", alerts.ActiveAlertNotificationText);
         }
 
+        /// <summary>A summary that brings a vehicle's ignition security before any other connected data of it is stored gives the vehicle that status.</summary>
+        [Fact]
+        public async Task A_summary_with_ignition_security_for_a_vehicle_without_connected_data_gives_it_the_status()
+        {
+            var trail = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Vin = "VIN-TRAIL" };
+            var summary = new DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary.ConnectedVehicleSummary { Vin = "VIN-TRAIL", IgnitionSecuritySummary = new IgnitionSecuritySummary { Status = "locked" } };
+
+            await new ConnectedVehicleIgnitionSecurityService(Fake<IConnectedVehicleSecuritySettingsClient>(), Fake<IConnectedVehicleRemoteOperationsServiceClient>(), new Threads())
+                .ApplyConnectedVehicleSummaryData(new[] { new DalleVik.Portable.Models.ConnectedVehicle.VehicleSummary.ConnectedVehicleSummaryRequest(trail, getIgnitionSecurity: true) }, new[] { summary });
+
+            Assert.Equal(IgnitionSecurityStatus.On, trail.ConnectedVehicleData?.IgnitionSecurityStatus?.Status);
+        }
+
         /// <summary>A view and every element under it.</summary>
         internal static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
             new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));

@@ -203,6 +203,11 @@ namespace DalleVik.Portable.Services.ConnectedVehicle
 
 			if (isIgnitionStatusAvailable && hasPendingRemoteOps == false)
 			{
+				if (vehicle.ConnectedVehicleData == null)
+				{
+					vehicle.ConnectedVehicleData = new ConnectedVehicleData();
+				}
+
 				// The current IsLoading value is carried onto the parsed summary so that replacing
 				// the status does not reset it.
 				var isCurrentlyLoading =
