@@ -115,6 +115,7 @@ namespace DalleVik.Portable
                 case TrailSystem.TrailSystemType.SnowDemoTour:
                 case TrailSystem.TrailSystemType.RzrEvent:
                 case TrailSystem.TrailSystemType.SnowEvent:
+                case TrailSystem.TrailSystemType.DestinationRensaren:
                     annotation.PinImageName = DestinationRensarenImages[i];
                     break;
             }

@@ -109,6 +109,52 @@ namespace DalleVik.Tests.Portable.Map
             }
         }
 
+        /// <summary>A destination trail system the backend holds gets the destination pin on the map tab.</summary>
+        [Fact]
+        public async Task ADestinationTrailSystemOnTheMapTabGetsTheDestinationPin()
+        {
+            var root = await StartBackend();
+            var (trail, oidc) = (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName);
+            (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (root + "/trail/", root.Replace("http://", "") + "/oidc");
+            try
+            {
+                using var http = new HttpClient();
+                var login = await http.PostAsync(root + "/oidc/token", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "rider@example.com" }));
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", System.Text.Json.Nodes.JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString());
+                var guid = Guid.NewGuid();
+                (await http.PostAsync(root + "/trail/v1/trailsystems", new StringContent("{\"type\":\"Feature\",\"geometry\":{\"type\":\"Point\",\"coordinates\":[-93.02,45.006]},\"properties\":{\"uuid\":\"" + guid
+                    + "\",\"name\":\"Rensaren Destination\",\"trailSystemType\":" + (int)TrailSystem.TrailSystemType.DestinationRensaren + ",\"vehicleClasses\":[\"ORM\"],\"callToAction\":[],\"images\":[],\"contacts\":[]}}",
+                    System.Text.Encoding.UTF8, "application/json"))).EnsureSuccessStatusCode();
+
+                // The app starts on an empty store and the rider signs in; the map tab is shown first.
+                Environment.SetEnvironmentVariable("DALLEVIK_DATA", System.IO.Directory.CreateTempSubdirectory().FullName);
+                Assert.Null(await InProcessApp.Start());
+                WelcomeWalkthroughPage Walkthrough() => Application.Current?.MainPage?.Navigation.ModalStack.OfType<WelcomeWalkthroughPage>().FirstOrDefault();
+                MapPage Shown() => ((Application.Current?.MainPage as FlyoutPage)?.Detail as TabbedPage)?.Children.OfType<NavigationPage>().Select(n => n.RootPage).OfType<MapPage>().FirstOrDefault();
+                await Until(() => Walkthrough() != null, 10);
+                Environment.SetEnvironmentVariable("ANDROIDHOST_USER", Guid.NewGuid() + "@example.com");
+                await OnMain(() => ((WelcomeWalkthroughPageModel)Walkthrough().BindingContext).SignUpSignInCommand.Execute(null));
+                await Until(() => Shown() != null && Walkthrough() == null, 30);
+                var page = Shown();
+                await Until(() => page.Content != null, 3);
+                if (page.Content == null)
+                    await OnMain(page.SendAppearing);
+
+                // The trail systems' pins are put on the map once the map is there and the backend's trail systems are stored.
+                var manager = (TrailSystemAnnotationManager)typeof(MapPageModel).GetField("trailSystemAnnotationManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page.BindingContext);
+                await Until(() => manager.AnnotationsInitialized != null, 10);
+                await manager.AnnotationsInitialized.WaitAsync(TimeSpan.FromSeconds(30));
+                var pins = (List<TrailSystemAnnotation>)typeof(TrailSystemAnnotationManager).GetProperty("Annotations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+                Assert.Equal(TrailSystemAnnotationManager.DestinationRensarenImages[0], Assert.Single(pins, p => p.ModelGuid == guid).PinImageName);
+            }
+            finally
+            {
+                await new UserRepository(Akavache.BlobCache.LocalMachine, new ConfigurationRepository(Akavache.BlobCache.LocalMachine)).Delete();
+                Environment.SetEnvironmentVariable("ANDROIDHOST_USER", null);
+                (AppConfig.Settings.TrailApiBaseUrl, AppConfig.Settings.Auth0DomainName) = (trail, oidc);
+            }
+        }
+
         /// <summary>A configuration store that answers only once let go, as a slow store does.</summary>
         class SlowConfiguration : ConfigurationRepository
         {
