@@ -144,6 +144,28 @@ public class RemoteOperationsJobTests
         Assert.False(handler.Received.TryTake(out _, TimeSpan.FromSeconds(1)), "message delivered twice");
     }
 
+    /// <summary>A subscribe made while the broker is down fails and is made again once it is up: each message still reaches the subscriber once.</summary>
+    [Fact]
+    public async Task ASubscribeThatFailedWhileTheBrokerWasDownLeavesNoSecondSubscriber()
+    {
+        int port = FreePort();
+        using var host = await StartHost(new User(true, "user-token"), $"tcp://127.0.0.1:{port}");
+        var service = host.Services.GetRequiredService<IRemoteOperationsService>();
+        var handler = new Handler();
+        await service.SubscribeToOperations(new TcuSubscriptionArgs(Ops.RemoteCommandUpdates, new[] { Vin }, handler));
+        Assert.False(service.RemoteConnections.Single().IsConnected);
+
+        using var broker = await StartBroker(port, "user-token");
+        await service.SubscribeToOperations(new TcuSubscriptionArgs(Ops.RemoteCommandUpdates, new[] { Vin }, handler));
+        Assert.True(service.RemoteConnections.Single().IsConnected);
+
+        await broker.InjectApplicationMessage(new InjectedMqttApplicationMessage(new MqttApplicationMessageBuilder()
+            .WithTopic($"vin/{Vin}/rc/upd").WithPayload(TcuOperationMessages.GetForRemoteCommandUpdatesOnVin(Vin)).Build())
+            { SenderClientId = "tcu" });
+        Assert.True(handler.Received.TryTake(out _, TimeSpan.FromSeconds(10)), "message not delivered");
+        Assert.False(handler.Received.TryTake(out _, TimeSpan.FromSeconds(1)), "message delivered twice");
+    }
+
     /// <summary>A command posted to the backend reaches the vehicle's subscribers as pending, and the status the vehicle answers with (a PATCH of it) after it.</summary>
     [Fact]
     public async Task ACommandsStatusAnsweredOnTheBackendReachesTheSubscribers()

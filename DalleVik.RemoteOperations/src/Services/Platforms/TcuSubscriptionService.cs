@@ -107,8 +107,8 @@ public class TcuSubscriptionService : RemoteOpsSubscriptionServiceBase, IAws4Sup
     {
         if (subscriptionArgs != null)
         {
-            // Arguments are added to the list before the connection call, so they stay in it
-            // whether or not that call succeeds.
+            // Arguments are added to the list before the connection call, so a message sent as
+            // soon as a topic is subscribed finds them. They are taken out again if the call fails.
             currentSubscriptions.AddRange(subscriptionArgs);
         
             // Materialized so the emptiness check and the topic projection do not enumerate
@@ -121,10 +121,16 @@ public class TcuSubscriptionService : RemoteOpsSubscriptionServiceBase, IAws4Sup
             {
                 try
                 {
-                    await aws4Connection.SubscribeToTopics(topics.Select(a => a.Topic));
+                    // The connection answers a topic it could not subscribe with the exception.
+                    var failed = (await aws4Connection.SubscribeToTopics(topics.Select(a => a.Topic))).Values.FirstOrDefault(r => r.Exception != null);
+                    if (failed != null)
+                        throw failed.Exception;
                 }
                 catch (Exception)
                 {
+                    foreach (var args in subscriptionArgs)
+                        currentSubscriptions.Remove(args);
+                    throw;
                 }
             }
         }
