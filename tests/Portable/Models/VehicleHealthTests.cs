@@ -105,4 +105,17 @@ public class VehicleHealthTests
         Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, DateTimeKind.Utc), seconds.TimestampUTCDateTime);
         Assert.Equal(seconds.TimestampUTCDateTime, milliseconds.TimestampUTCDateTime);
     }
+
+    // A vehicle's trouble code notification, read from the server's list, keeps its fault code when the app turns it back into the server's form.
+    [Fact]
+    public void ATroubleCodeNotificationKeepsItsFaultCodeInTheFormItIsSentBackIn()
+    {
+        var list = Newtonsoft.Json.JsonConvert.DeserializeObject<DalleVik.Portable.Models.Notifications.Abstractions.NotificationsDto>(
+            "[{\"id\":\"3f2b1c4d-5e6f-4a7b-8c9d-0e1f2a3b4c5d\",\"type\":7,\"campaignType\":\"Maintenance\",\"title\":\"Engine fault\",\"properties\":{\"vin\":\"1ABCD23EF4G567890\",\"faultCodeInformation\":{\"spn\":\"110\",\"fmi\":\"0\",\"sourceAddress\":\"0\"}}}]");
+
+        var dto = (DalleVik.Portable.Models.DTOs.TrailApi.Notifications.DiagnosticTroubleNotificationDto)Assert.Single(list.ToNotifications()).ToDto();
+
+        var fault = dto.Properties.FaultCodeInformation;
+        Assert.Equal(("110", "0", "0"), (fault?.SPN, fault?.FMI, fault?.SourceAddress));
+    }
 }

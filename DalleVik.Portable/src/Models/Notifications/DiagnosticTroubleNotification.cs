@@ -1,5 +1,6 @@
 using DalleVik.Portable.Models.DTOs.TrailApi.Notifications;
 using DalleVik.Portable.Models.DTOs.TrailApi.Notifications.Abstractions;
+using DalleVik.Portable.Models.DTOs.TrailApi.Notifications.Properties;
 using DalleVik.Portable.Models.Notifications.Abstractions;
 
 namespace DalleVik.Portable.Models.Notifications
@@ -77,6 +78,20 @@ namespace DalleVik.Portable.Models.Notifications
         protected override NotificationBaseDto CreateDto()
         {
             return new DiagnosticTroubleNotificationDto();
+        }
+
+        /// <summary>
+        /// SPN, FMI and SourceAddress go to the fault code information, where the DTO's
+        /// PopulateModel reads them.
+        /// </summary>
+        protected override void PopulateDto(NotificationBaseDto notificationDto)
+        {
+            base.PopulateDto(notificationDto);
+
+            if (notificationDto?.Properties is FaultCodeNotificationPropertiesDto propertiesDto)
+            {
+                propertiesDto.FaultCodeInformation = new FaultCodeInformationDto { SPN = SPN, FMI = FMI, SourceAddress = SourceAddress };
+            }
         }
     }
 }
