@@ -35,5 +35,18 @@ namespace DalleVik.Tests.Portable.Map
             Assert.True(poi.OfflineSource);
             await Assert.ThrowsAsync<UserReadyException>(() => search.StartPOISearch(new GeoCoordinate(44, -95), new GeoCoordinate(46, -91)));
         }
+
+        // A place the search answers with, turned into the app's places result, keeps the place's own data with its category.
+        [Fact]
+        public void A_place_found_by_the_search_keeps_its_name_address_and_id_with_its_category()
+        {
+            var dto = Newtonsoft.Json.JsonConvert.DeserializeObject<DalleVik.Portable.Models.DTOs.Search.PlacesSearchDto>(
+                "{\"Id\":\"5a1e2b3c-4d5e-4f60-8a7b-9c0d1e2f3a4b\",\"name\":\"Trailside Fuel\",\"phone\":\"555-0101\",\"address\":{\"city\":\"Forest Lake\"},\"poiCategory\":[\"gas\"]}");
+
+            var place = dto.ConvertToPlacesSearch();
+
+            Assert.Equal(("Trailside Fuel", "555-0101", "Forest Lake", "fuel"), (place.Name, place.Phone, place.Address?.City, place.PoiCategorySearch));
+            Assert.Equal(Guid.Parse("5a1e2b3c-4d5e-4f60-8a7b-9c0d1e2f3a4b"), place.Guid);
+        }
     }
 }

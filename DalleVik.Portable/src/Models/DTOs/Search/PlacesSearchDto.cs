@@ -88,9 +88,14 @@ namespace DalleVik.Portable.Models.DTOs.Search
             return "other";
         }
 
+        /// <summary>
+        /// The base conversion builds a point of interest of its own, so its data is copied onto
+        /// placesSearch through JSON; the PlacesSearch members are left as they are.
+        /// </summary>
         protected virtual PlacesSearch ToPlacesSearch(PlacesSearch placesSearch)
         {
-            return base.ToPointOfInterest() as PlacesSearch;
+            JsonConvert.PopulateObject(JsonConvert.SerializeObject(base.ToPointOfInterest()), placesSearch);
+            return placesSearch;
         }
 
         /// <summary>
