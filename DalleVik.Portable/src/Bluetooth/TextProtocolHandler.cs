@@ -152,8 +152,8 @@ namespace DalleVik.Portable.Bluetooth
                     readReceipt = new TaskCompletionSource<TextProtocolMessage>();
                     var bytes = Encoding.UTF8.GetBytes(toSend);
                     await OutputStreamLoop(bytes);
-                    // Schedules a background completion with null, so the await below can end even
-                    // when no reply line arrives.
+                    // Schedules a background completion with null one second on, so the await below
+                    // can end even when no reply line arrives.
                     FailAfterTimeout();
                     response = await readReceipt.Task.ConfigureAwait(false);
                 }
@@ -173,8 +173,7 @@ namespace DalleVik.Portable.Bluetooth
         }
 
         /// <summary>
-        /// Runs under cancelSlim, so clearing the receipt cannot race FailAfterTimeout's null
-        /// check.
+        /// Runs under cancelSlim, so clearing the receipt cannot race FailAfterTimeout's check.
         /// </summary>
         async Task Reset()
         {
@@ -199,14 +198,16 @@ namespace DalleVik.Portable.Bluetooth
 
         void FailAfterTimeout()
         {
+            var receipt = readReceipt;
             threadHelper.InvokeOnBackgroundThread(async () => 
             {
+                await Task.Delay(1000);
                 var isLocked = false;
                 try
                 {
                     isLocked = await cancelSlim.WaitAsync();
 
-                    if (readReceipt != null)
+                    if (readReceipt == receipt)
                     {
                         readReceipt.TrySetResult(null);
                     }
