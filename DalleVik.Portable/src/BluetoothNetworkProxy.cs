@@ -189,16 +189,16 @@ namespace DalleVik.Portable
                 {
                     if (connectionManager.IsConnected())
                     {
-                        // WaitOne has no timeout. The thread blocks until
-                        // EnqueueBluetoothHttpResponse signals, and cancellation is only checked
-                        // after that.
+                        // The wait has no timeout. The thread blocks until
+                        // EnqueueBluetoothHttpResponse signals or Disconnect cancels; a cancel
+                        // leaves the signal for the next wait.
                         if (BluetoothHttpResponses.Count > 0)
                             await ProcessHttpResponseItem();
                         else
-                            bluetoothHttpResponseToDeliverEvent.WaitOne();
+                            WaitHandle.WaitAny(new[] { writeCancellation.Token.WaitHandle, bluetoothHttpResponseToDeliverEvent });
                     }
                     else
-                        bluetoothHttpResponseToDeliverEvent.WaitOne();
+                        WaitHandle.WaitAny(new[] { writeCancellation.Token.WaitHandle, bluetoothHttpResponseToDeliverEvent });
                 }
                 catch (Exception ex)
                 {
