@@ -50,7 +50,8 @@ namespace DalleVik.Portable
         public async Task Connect()
         {
             // New token sources are made on every Connect, so an earlier Disconnect does not stop
-            // the new loops.
+            // the new loops. Each loop is handed its own token, so these new sources do not keep
+            // an earlier loop running.
             readCancellation = new CancellationTokenSource();
             writeCancellation = new CancellationTokenSource();
             httpLoopCancellation = new CancellationTokenSource();
@@ -59,9 +60,12 @@ namespace DalleVik.Portable
 
             if (connectionManager.IsConnected())
             {
-                threadHelper.InvokeOnBackgroundThread(() => ReadRequestsFromInputStreamLoop(), readCancellation.Token).Forget();
-                threadHelper.InvokeOnBackgroundThread(() => WriteResponsesToOutputStreamLoop(), writeCancellation.Token).Forget();
-                threadHelper.InvokeOnBackgroundThread(() => ExecuteHttpRequestsLoop(), httpLoopCancellation.Token).Forget();
+                var readToken = readCancellation.Token;
+                var writeToken = writeCancellation.Token;
+                var httpLoopToken = httpLoopCancellation.Token;
+                threadHelper.InvokeOnBackgroundThread(() => ReadRequestsFromInputStreamLoop(readToken), readToken).Forget();
+                threadHelper.InvokeOnBackgroundThread(() => WriteResponsesToOutputStreamLoop(writeToken), writeToken).Forget();
+                threadHelper.InvokeOnBackgroundThread(() => ExecuteHttpRequestsLoop(httpLoopToken), httpLoopToken).Forget();
             }
             else
             {
@@ -121,10 +125,10 @@ namespace DalleVik.Portable
             return nextRequestForProcessing;
         }
 
-        private async Task ReadRequestsFromInputStreamLoop()
+        private async Task ReadRequestsFromInputStreamLoop(CancellationToken cancellation)
         {
             var parser = new HttpRequestParser();
-            while (!readCancellation.IsCancellationRequested)
+            while (!cancellation.IsCancellationRequested)
             {
                 try
                 {
@@ -181,9 +185,9 @@ namespace DalleVik.Portable
                 throw new InvalidOperationException("Can't read while in disconnected state.");
         }
 
-        private async Task WriteResponsesToOutputStreamLoop()
+        private async Task WriteResponsesToOutputStreamLoop(CancellationToken cancellation)
         {
-            while (!writeCancellation.IsCancellationRequested)
+            while (!cancellation.IsCancellationRequested)
             {
                 try
                 {
@@ -195,10 +199,10 @@ namespace DalleVik.Portable
                         if (BluetoothHttpResponses.Count > 0)
                             await ProcessHttpResponseItem();
                         else
-                            WaitHandle.WaitAny(new[] { writeCancellation.Token.WaitHandle, bluetoothHttpResponseToDeliverEvent });
+                            WaitHandle.WaitAny(new[] { cancellation.WaitHandle, bluetoothHttpResponseToDeliverEvent });
                     }
                     else
-                        WaitHandle.WaitAny(new[] { writeCancellation.Token.WaitHandle, bluetoothHttpResponseToDeliverEvent });
+                        WaitHandle.WaitAny(new[] { cancellation.WaitHandle, bluetoothHttpResponseToDeliverEvent });
                 }
                 catch (Exception ex)
                 {
@@ -253,9 +257,9 @@ namespace DalleVik.Portable
             }
         }
 
-        private async Task ExecuteHttpRequestsLoop()
+        private async Task ExecuteHttpRequestsLoop(CancellationToken cancellation)
         {
-            while (!httpLoopCancellation.IsCancellationRequested)
+            while (!cancellation.IsCancellationRequested)
             {
                 try
                 {

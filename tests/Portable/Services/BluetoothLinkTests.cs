@@ -50,5 +50,28 @@ namespace DalleVik.Tests.Portable.Services
             Assert.Equal(3, threads.Started.Count);
             await Task.WhenAll(threads.Started).WaitAsync(TimeSpan.FromSeconds(5));
         }
+
+        [Fact]
+        public async Task ConnectingTheProxyAgainLeavesOnlyTheNewLoopsRunning()
+        {
+            var threads = new Threads();
+            var proxy = new BluetoothNetworkProxy(new ProxyLink(), threads);
+            await proxy.Connect();
+            await Task.Delay(200);
+
+            proxy.Disconnect();
+            await proxy.Connect();
+
+            try
+            {
+                Assert.Equal(6, threads.Started.Count);
+                await Task.WhenAll(threads.Started.Take(3)).WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.DoesNotContain(threads.Started.Skip(3), loop => loop.IsCompleted);
+            }
+            finally
+            {
+                proxy.Disconnect();
+            }
+        }
     }
 }
