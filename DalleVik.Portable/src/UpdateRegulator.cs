@@ -40,8 +40,12 @@ namespace DalleVik.Portable
             this.eventHub = eventHub;
         }
 
+        /// <summary>
+        /// Start subscribes through the app's event hub.
+        /// </summary>
         public UpdateRegulator(TimeSpan staleRefreshInterval, Predicate<TMessage> filter)
         {
+            this.eventHub = AppIoC.Resolve<IEventHub>();
             this.maxInterval = staleRefreshInterval;
             this.filter = filter;
             this.LastUpdate = null;

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using DalleVik.Portable;
 using DalleVik.Portable.Bluetooth;
 using DalleVik.Portable.BluetoothFurious;
+using DalleVik.Portable.Common.Events;
 using DalleVik.Portable.Ivi.Dortabex.V2016;
 using DalleVik.Portable.Models;
 using ProtoBuf;
@@ -42,6 +44,42 @@ namespace DalleVik.Tests.Portable.Ivi
                 await Task.Delay(50);
 
             Assert.Equal((2, 4), (display.DeviceInfoReads, display.ListReads));
+        }
+
+        [Fact]
+        public async Task AFilteredUpdateRegulatorStartedPassesOnTheUpdatesItAccepts()
+        {
+            var hub = new EventHub(new Prism.Events.EventAggregator());
+            TinyIoC.TinyIoCContainer.Current.Register<IEventHub>(hub);
+            var regulator = new GroupRideOnUpdates();
+            regulator.Start();
+            try
+            {
+                hub.Publish(new TrackerUpdateMessage(new GroupRideStatus { IsGroupRideOn = false }));
+                hub.Publish(new TrackerUpdateMessage(new GroupRideStatus { IsGroupRideOn = true }));
+                for (var i = 0; i < 100 && regulator.Passed.Count == 0; i++)
+                    await Task.Delay(50);
+            }
+            finally
+            {
+                regulator.Stop();
+            }
+
+            Assert.True(Assert.Single(regulator.Passed).Tracker.IsGroupRideOn);
+        }
+
+        /// <summary>A regulator of the group ride's tracker updates that takes only those of riders with group ride on.</summary>
+        class GroupRideOnUpdates : UpdateRegulator<TrackerUpdateMessage>
+        {
+            public readonly List<TrackerUpdateMessage> Passed = new List<TrackerUpdateMessage>();
+
+            public GroupRideOnUpdates() : base(TimeSpan.FromSeconds(10), message => message.Tracker.IsGroupRideOn) { }
+
+            protected override Task UpdateAndIdle(TimestampedMessage[] newUpdates)
+            {
+                Passed.AddRange(newUpdates.Select(update => update.Message));
+                return Task.CompletedTask;
+            }
         }
 
         /// <summary>A data handler connected to the display, once it has read what it reads at connect (or after 5 s).</summary>
