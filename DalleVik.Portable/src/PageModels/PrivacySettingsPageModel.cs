@@ -348,8 +348,8 @@ namespace DalleVik.Portable.PageModels
 
             // The confirmation popups pop themselves with these same names. Their commands have
             // already set the toggle state, so nothing more is needed here.
-            if ((string)parameter == StringResources.RemoteLocationServices ||
-               (string)parameter == concreteVehicle)
+            if (parameter as string == StringResources.RemoteLocationServices ||
+               parameter as string == concreteVehicle)
             {
                 return;
             }

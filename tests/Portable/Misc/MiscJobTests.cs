@@ -275,5 +275,27 @@ namespace DalleVik.Tests.Portable.Misc
             var update = ((Stand)(object)alerts).Calls.Single(c => c.Name == nameof(IActiveAlertStateService.UpdateLocationAlertSettings));
             Assert.Equal(new object[] { vehicle, false, true }, update.Args);
         }
+
+        /// <summary>A toggle popup confirmed with true, as PopPopupAsync hands it back, saves the switch's position on the privacy page below.</summary>
+        [Fact]
+        public async Task ATogglePopupConfirmedWithTrueSavesTheSwitch()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            TinyIoC.TinyIoCContainer.Current.Register(Fake<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>());
+            var privacy = Fake<IVehiclePrivacySettingsService>((name, args) => name == nameof(IVehiclePrivacySettingsService.Get) ? Task.FromResult(new VehiclePrivacySettings()) : null);
+            var model = new PrivacySettingsPageModel(Fake<INavigationService>(), Fake<Acr.UserDialogs.IUserDialogs>(), privacy, Fake<IEventHub>(),
+                Fake<IActiveAlertStateService>(), Fake<IGarageService>(), Fake<IVehicleSettingsService>(), Fake<DalleVik.Portable.WorkPoller.IWorkPoller>(), Fake<IXamarinEssentialsService>());
+            await model.OnNavigatingTo(new NavigationParameters
+            {
+                { "PrivacyPageType", StringResources.RemoteLocationServices },
+                { "VehiclePrivacySettings", new VehiclePrivacySettings { Vin = "VIN1" } },
+            });
+
+            model.ServiceIsToggled = false;
+            await model.OnNavigatingBackTo(true);
+
+            var put = ((Stand)(object)privacy).Calls.Single(c => c.Name == nameof(IVehiclePrivacySettingsService.Put));
+            Assert.True(((VehiclePrivacySettings)put.Args[0]).LocationServicesDisabled);
+        }
     }
 }
