@@ -206,7 +206,8 @@ namespace DalleVik.Portable.PageModels
                     // Get favorites
                     var favoriteResult = await favoritesService.GetAllFavorites(forceRefresh);
 
-                    // When null, the previous list stays in place.
+                    // When null while online, the list is emptied; offline the client answers
+                    // null too, and the previous list stays in place.
                     if (favoriteResult != null)  // Will be null if user is authenticated, but hasn't favorited any items
                     {
                         // A fresh collection is assigned first so the setter raises its change,
@@ -229,6 +230,10 @@ namespace DalleVik.Portable.PageModels
                         // The Adds above do not raise IsListEmpty, so it is raised once after
                         // filling.
                         RaisePropertyChanged("IsListEmpty");
+                    }
+                    else if (HasConnectivity)
+                    {
+                        Favorites = new ObservableCollection<FavoritedItem>();
                     }
                 }
             }

@@ -297,5 +297,29 @@ namespace DalleVik.Tests.Portable.Misc
             var put = ((Stand)(object)privacy).Calls.Single(c => c.Name == nameof(IVehiclePrivacySettingsService.Put));
             Assert.True(((VehiclePrivacySettings)put.Args[0]).LocationServicesDisabled);
         }
+
+        /// <summary>A rider who removes their last saved item sees the empty list, not the item, when the refresh finds no favorites.</summary>
+        [Fact]
+        public async Task RemovingTheLastFavoriteEmptiesTheSavedList()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            TinyIoC.TinyIoCContainer.Current.Register(Fake<LocalyticsXamarin.Forms.ILocalyticsXamarinForms>());
+            var saved = new Event { Guid = Guid.NewGuid() };
+            var removed = false;
+            var favorites = Fake<DalleVik.Portable.Services.Favorites.IFavoritesService>((name, args) =>
+            {
+                if (name == nameof(DalleVik.Portable.Services.Favorites.IFavoritesService.RemoveFavorite))
+                    removed = true;
+                return name == nameof(DalleVik.Portable.Services.Favorites.IFavoritesService.GetAllFavorites) && !removed ? Task.FromResult(new CollectionContents { saved }) : null;
+            });
+            var model = new FavoritesPageModel(Fake<IAuthenticationService>((name, args) => name == "get_" + nameof(IAuthenticationService.IsUserAuthenticated) ? true : null),
+                Fake<IEventHub>(), Fake<DalleVik.Portable.Services.Events.IReshareService<Event>>(), favorites, Fake<INavigationService>(), Fake<DalleVik.Portable.Controllers.IMainMapController>());
+            await ((DalleVik.Portable.Pages.ILazyInitializeAsync)model).InitializeAsync();
+            Assert.Single(model.Favorites);
+
+            await model.ToggleFavoriteCommand.ExecuteAsync(new FavoriteableItem<Event>(saved));
+
+            Assert.True(model.IsListEmpty);
+        }
     }
 }
