@@ -33,19 +33,31 @@ namespace DalleVik.Portable.Pages
             SetViewContent();
 
             //setup KeyboardService
-            keyboardService.KeyboardShowing += (sender, e) =>
-            {
-                // AnimationDuration is treated as seconds: times 1000 gives TranslateTo's
-                // milliseconds, so 0.25 becomes 250, with any fraction cut by the cast.
-                this.TranslateTo(base.TranslationX, base.TranslationY - (e.Height - TabBarHeightAdjustment), (uint)(e.AnimationDuration * 1000), Easing.CubicOut);
-            };
+            keyboardService.KeyboardShowing += KeyboardService_KeyboardShowing;
+            keyboardService.KeyboardHiding += KeyboardService_KeyboardHiding;
+        }
 
-            keyboardService.KeyboardHiding += (sender, e) =>
-            {
-                // Reverses the shift made on showing. The popup only returns to its start if both
-                // events report the same height.
-                this.TranslateTo(base.TranslationX, base.TranslationY + (e.Height - TabBarHeightAdjustment), (uint)(e.AnimationDuration * 1000), Easing.CubicOut);
-            };
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // Subscribed again by OnAppearing when the popup is shown again.
+            keyboardService.KeyboardShowing -= KeyboardService_KeyboardShowing;
+            keyboardService.KeyboardHiding -= KeyboardService_KeyboardHiding;
+        }
+
+        private void KeyboardService_KeyboardShowing(object sender, KeyboardHeightEventArgs e)
+        {
+            // AnimationDuration is treated as seconds: times 1000 gives TranslateTo's
+            // milliseconds, so 0.25 becomes 250, with any fraction cut by the cast.
+            this.TranslateTo(base.TranslationX, base.TranslationY - (e.Height - TabBarHeightAdjustment), (uint)(e.AnimationDuration * 1000), Easing.CubicOut);
+        }
+
+        private void KeyboardService_KeyboardHiding(object sender, KeyboardHeightEventArgs e)
+        {
+            // Reverses the shift made on showing. The popup only returns to its start if both
+            // events report the same height.
+            this.TranslateTo(base.TranslationX, base.TranslationY + (e.Height - TabBarHeightAdjustment), (uint)(e.AnimationDuration * 1000), Easing.CubicOut);
         }
 
         private void SetViewContent()

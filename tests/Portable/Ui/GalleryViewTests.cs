@@ -40,5 +40,46 @@ namespace DalleVik.Tests.Portable.Ui
             Assert.Equal(second, pages);
             Assert.Equal(2, dots);
         }
+
+        sealed class Keyboard : DalleVik.Portable.Services.IKeyboardService
+        {
+            public event EventHandler<DalleVik.Portable.Services.KeyboardHeightEventArgs> KeyboardShowing;
+            public event EventHandler<DalleVik.Portable.Services.KeyboardHeightEventArgs> KeyboardHiding;
+            public int Listeners => (KeyboardShowing?.GetInvocationList().Length ?? 0) + (KeyboardHiding?.GetInvocationList().Length ?? 0);
+            public void HideKeyboard() { }
+            public void StartListening() { }
+            public void StopListening() { }
+        }
+
+        /// <summary>The riding conditions popup listens to the keyboard only while it is shown: once after it appears again, not at all once it is gone.</summary>
+        [Fact]
+        public async Task TheRidingConditionsPopupListensToTheKeyboardOnlyWhileShown()
+        {
+            var main = MainLoop();
+            var done = new TaskCompletionSource<(int Shown, int Gone, int ShownAgain)>();
+            main.Post(() =>
+            {
+                try
+                {
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Common.Events.IEventHub>(new DalleVik.Portable.Common.Events.EventHub(new Prism.Events.EventAggregator()));
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Extensions.IThreadInvocationHelper, DalleVik.Portable.Extensions.ThreadInvocationHelper>();
+                    TinyIoC.TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new DalleVik.Portable.Services.XamarinEssentialsService(), new Android.App.Application(), new DalleVik.Portable.Extensions.ThreadInvocationHelper()));
+                    typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+                    var keyboard = new Keyboard();
+                    var model = new DalleVik.Portable.PageModels.RidingConditionsPopupModel(null, null, null, null, null, null, keyboard, null);
+                    var popup = new DalleVik.Portable.Pages.RidingConditionsPopup(model, keyboard, new DalleVik.Droid.Services.DroidDeviceInformationService());
+                    popup.SendAppearing();
+                    var shown = keyboard.Listeners;
+                    popup.SendDisappearing();
+                    var gone = keyboard.Listeners;
+                    popup.SendAppearing();
+                    done.SetResult((shown, gone, keyboard.Listeners));
+                }
+                catch (Exception e) { done.SetException(e); }
+            });
+
+            Assert.Equal((2, 0, 2), await done.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
     }
 }
