@@ -99,6 +99,7 @@ namespace DalleVik.Portable.Pages
             mainIconContainer.SetBinding(VisualElement.ScaleProperty, nameof(HomePageModel.VehicleImageScale));
 
             SkiaArc = new SKCanvasView();
+            SkiaArc.PaintSurface += SkiaArcOnPaint;
 
             var arcContainer = new Grid
             {

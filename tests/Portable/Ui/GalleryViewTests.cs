@@ -81,5 +81,40 @@ namespace DalleVik.Tests.Portable.Ui
 
             Assert.Equal((2, 0, 2), await done.Task.WaitAsync(TimeSpan.FromSeconds(20)));
         }
+
+        /// <summary>The home page built without an event hub still draws its arc when its canvas is painted.</summary>
+        [Fact]
+        public async Task TheHomePageBuiltWithoutAnEventHubDrawsItsArc()
+        {
+            var main = MainLoop();
+            var done = new TaskCompletionSource<byte>();
+            main.Post(() =>
+            {
+                try
+                {
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Common.Events.IEventHub>(new DalleVik.Portable.Common.Events.EventHub(new Prism.Events.EventAggregator()));
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Extensions.IThreadInvocationHelper, DalleVik.Portable.Extensions.ThreadInvocationHelper>();
+                    TinyIoC.TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new DalleVik.Portable.Services.XamarinEssentialsService(), new Android.App.Application(), new DalleVik.Portable.Extensions.ThreadInvocationHelper()));
+                    TinyIoC.TinyIoCContainer.Current.Register(Fake<DalleVik.Portable.Services.ConnectedVehicle.IConnectedVehicleIgnitionSecurityService>());
+                    typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
+                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Services.DeviceInformationServiceBase, DalleVik.Droid.Services.DroidDeviceInformationService>();
+                    var page = new DalleVik.Portable.Pages.HomePage();
+                    var arc = (SkiaSharp.Views.Forms.SKCanvasView)typeof(DalleVik.Portable.Pages.HomePage).GetField("SkiaArc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page);
+                    arc.Layout(new Rectangle(0, 0, 200, 100));
+                    byte alpha = 0;
+                    arc.PaintSurface += (sender, e) =>
+                    {
+                        using var shown = SkiaSharp.SKBitmap.FromImage(e.Surface.Snapshot());
+                        alpha = shown.GetPixel(100, 10).Alpha;
+                    };
+                    arc.InvalidateSurface();
+                    done.SetResult(alpha);
+                }
+                catch (Exception e) { done.SetException(e); }
+            });
+
+            Assert.Equal(255, await done.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
     }
 }
