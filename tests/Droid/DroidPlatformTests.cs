@@ -179,7 +179,9 @@ namespace DalleVik.Tests.Droid
             await ride.ServiceReady.WaitAsync(System.TimeSpan.FromSeconds(10));
             Assert.True(ride.IsConnected);
             var file = $"ride-{System.Guid.NewGuid()}.log";
-            ride.StartServiceWorker(new RideRecording(), file);
+            var recording = new RideRecording();
+            recording.AddRideEvent(RideRecording.RideEvent.Start);
+            ride.StartServiceWorker(recording, file);
             main.Post(() => gps.SetTestProviderLocation(Android.Locations.LocationManager.GpsProvider, Fix(47.61, -122.33)));
             var positions = await reported.Task.WaitAsync(System.TimeSpan.FromSeconds(10));
             Assert.Equal((47.61, -122.33), (positions[0].Latitude, positions[0].Longitude));

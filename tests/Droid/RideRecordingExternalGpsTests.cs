@@ -30,7 +30,9 @@ namespace DalleVik.Tests.Droid
             var ride = await connected.Task;
             await ride.ServiceReady.WaitAsync(System.TimeSpan.FromSeconds(10));
             var file = $"ride-{System.Guid.NewGuid()}.log";
-            ride.StartServiceWorker(new RideRecording(), file);
+            var recording = new RideRecording();
+            recording.AddRideEvent(RideRecording.RideEvent.Start);
+            ride.StartServiceWorker(recording, file);
             ride.ProcessExternalGps(new LocationUpdateMessage(LocationSensor.FuriousGPS, DalleVik.Portable.Services.SyncTime.UtcNow, Distance.InMeters(5)) { Position = new Position(47.61, -122.33) });
 
             var stopped = new TaskCompletionSource<bool>();
