@@ -81,9 +81,13 @@ namespace DalleVik.Portable.Service
 
             MaintenanceSchedule data = null;
 
+            // The key holds the detail and page settings with the vehicle, so a schedule fetched
+            // for one request is not returned for another.
+            var cacheKey = $"{vehicle.GuidKey}/{includeDetail}/{pageNumber}/{pageSize}";
+
             // The non-short-circuit | evaluates ContainsKey even when forceRefresh is set; the
             // result matches ||.
-            if (!this.maintenanceScheduleCache.ContainsKey(vehicle.GuidKey) | forceRefresh)
+            if (!this.maintenanceScheduleCache.ContainsKey(cacheKey) | forceRefresh)
             {
                 // Missing telemetry counts as 0 km. The cast drops fractions: 12.3456 km is
                 // 12345.6 m, sent as 12345.
@@ -97,15 +101,13 @@ namespace DalleVik.Portable.Service
                     pageSize,
                     cancellationToken);
 
-                // The key is the vehicle alone. Within five minutes, a schedule fetched with one
-                // includeDetail or page setting is returned for another. A null response is passed
-                // to the cache too.
-                this.maintenanceScheduleCache.Store(vehicle.GuidKey, data);
+                // A null response is passed to the cache too.
+                this.maintenanceScheduleCache.Store(cacheKey, data);
             }
             else
             {
                 // return response from cache
-                data = this.maintenanceScheduleCache.Retrieve(vehicle.GuidKey);
+                data = this.maintenanceScheduleCache.Retrieve(cacheKey);
             }
             
             return data;
@@ -209,13 +211,10 @@ namespace DalleVik.Portable.Service
 
         private void InvalidateCache(Guid vehicleId)
         {
-            // Removes the entry only when GuidKey, the key used to store it, equals this
-            // ToString() form.
-            var vin = vehicleId.ToString();
-            if (this.maintenanceScheduleCache.ContainsKey(vin))
-            {
-                this.maintenanceScheduleCache.Remove(vin);
-            }
+            // The vehicle's schedules are stored under keys that add each request's detail and
+            // page settings, and the cache cannot list its keys, so every stored schedule is
+            // removed.
+            this.maintenanceScheduleCache.Clear();
         }
     }
 }

@@ -88,6 +88,24 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Null(await sync.GetLastSynchronized<MaintenanceServiceRecord>());
         }
 
+        /// <summary>The vehicle sync fetches the maintenance schedule's current tasks only; the maintenance schedule page, opened within the cache's five
+        /// minutes, gets the complete schedule it asks for, not the sync's.</summary>
+        [Fact]
+        public async Task The_maintenance_page_gets_the_complete_schedule_after_the_sync_fetched_the_current_tasks_only()
+        {
+            var client = DispatchProxy.Create<IMaintenanceServiceClient, DalleVik.Tests.Portable.Misc.MiscJobTests.Stand>();
+            ((DalleVik.Tests.Portable.Misc.MiscJobTests.Stand)(object)client).Answer = (name, args) => name == nameof(IMaintenanceServiceClient.GetMaintenanceScheduleAsync)
+                ? Task.FromResult(new MaintenanceSchedule { Intervals = ((bool)args[1] ? new[] { "Break-in", "Annual" } : new[] { "Annual" }).Select(k => new ServiceInterval { IntervalKey = k }).ToList() })
+                : null;
+            var maintenance = new DalleVik.Portable.Service.MaintenanceService(client, new InMemoryDataCache<MaintenanceSchedule>());
+            var vehicle = new DalleVik.Portable.Models.Vehicle { Name = "Trail sled" };
+
+            await maintenance.GetMaintenanceScheduleAsync(vehicle, false); // as the vehicle sync asks
+            var shown = await maintenance.GetMaintenanceScheduleAsync(vehicle, true); // as the maintenance schedule page asks
+
+            Assert.Equal(new[] { "Break-in", "Annual" }, shown.Intervals.Select(i => i.IntervalKey));
+        }
+
         /// <summary>Runs a tap on the main loop, where the app runs taps and the page models' message handlers.</summary>
         static Task OnMain(Func<Task> tap)
         {
