@@ -90,12 +90,14 @@ namespace DalleVik.Portable.Services
 				return;
 
 			// The handler is detached while the edit runs, so these changes are not also queued as
-			// pending upserts. It is attached again afterwards.
+			// pending upserts; the upsert applies them to the stored configuration too and writes
+			// it. The handler is attached again afterwards.
 			if (configuration is INotifyPropertyChanged present)
 				present.PropertyChanged -= HandleConfigurationChanged;
 
-			configurationRepository.Upsert(_ => {
+			configurationRepository.Upsert(stored => {
 				changes(this.configuration);
+				changes(stored);
 			});
 
 			if (configuration is INotifyPropertyChanged surely)

@@ -97,6 +97,23 @@ namespace DalleVik.Tests.Portable.Start
 
             Assert.Equal(device, (await configurations.Get())?.DeviceGuid);
         }
+
+        /// <summary>The rides list's pull to refresh resets the rides' last sync date; the stored configuration, which the next start reads, has it reset
+        /// once the reset is done.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task A_reset_of_the_rides_last_sync_date_is_stored_when_the_reset_is_done()
+        {
+            var configurations = new DalleVik.Portable.Storage.ConfigurationRepository(DalleVik.Tests.Portable.Rides.RideRecordingJobTests.Store(":memory:"));
+            var rides = typeof(RideRecording).ToString();
+            await configurations.Upsert(c => c.LastSynchronizedIndividual = new Dictionary<string, DateTime> { [rides] = new DateTime(2025, 6, 1) });
+            var config = new DalleVik.Portable.Services.ConfigurationService(configurations, new DalleVik.Portable.Extensions.ThreadInvocationHelper());
+            while (config.CurrentConfiguration == null)
+                await System.Threading.Tasks.Task.Delay(10);
+
+            await config.ResetLastSynchronizedIndividualDates(new List<string> { rides });
+
+            Assert.Equal(DateTime.MinValue, (await configurations.Get()).LastSynchronizedIndividual[rides]);
+        }
     }
 
     public class UserUnitsConverterTests
