@@ -84,24 +84,26 @@ namespace DalleVik.Portable.Services
 
 		Configuration configuration;
 
-		public void ApplyChanges(Action<Configuration> changes)
+		public async Task ApplyChanges(Action<Configuration> changes)
 		{
 			if (configuration == null)
 				return;
 
 			// The handler is detached while the edit runs, so these changes are not also queued as
 			// pending upserts; the upsert applies them to the stored configuration too and writes
-			// it. The handler is attached again afterwards.
+			// it. The handler is attached again afterwards, and the task ends when the write does.
 			if (configuration is INotifyPropertyChanged present)
 				present.PropertyChanged -= HandleConfigurationChanged;
 
-			configurationRepository.Upsert(stored => {
+			var upsert = configurationRepository.Upsert(stored => {
 				changes(this.configuration);
 				changes(stored);
 			});
 
 			if (configuration is INotifyPropertyChanged surely)
 				surely.PropertyChanged += HandleConfigurationChanged;
+
+			await upsert;
 		}
 
 		public async Task ResetAllConfiguration()
@@ -145,7 +147,7 @@ namespace DalleVik.Portable.Services
 			{
 				isLocked = await lockInitialize.WaitAsync().ConfigureAwait(false);
 
-				this.ApplyChanges(config => {
+				await this.ApplyChanges(config => {
 					if (config.LastSynchronizedIndividual != null)
 					{
 						// For safety reset the keys of interest.

@@ -24,9 +24,10 @@ namespace DalleVik.Portable.Services
         Configuration CurrentConfiguration { get; }
 
         /// <summary>
-        /// Changes are applied through an action on the current configuration.
+        /// Changes are applied through an action on the current configuration and on the stored
+        /// one, which the returned task writes.
         /// </summary>
-        void ApplyChanges(Action<Configuration> changes);
+        Task ApplyChanges(Action<Configuration> changes);
 
         Task ResetAllConfiguration();
 
