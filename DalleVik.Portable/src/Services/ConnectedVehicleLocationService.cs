@@ -427,10 +427,15 @@ namespace DalleVik.Portable.Services
                 catch (Exception e)
                 {
                     // HasLocationError is only ever set to true in this class; nothing here clears
-                    // it. Other failures are only logged.
+                    // it. A caller that asked for a snapshot gets the default one, as
+                    // UpdateSnapshotWithDefault expects. Other failures are only logged.
                     if (e.Message.Contains(UnauthorizedMessage) || e.Message.Contains(NotFoundMessage))
                     {
                         vehicle.HasLocationError = true;
+                        if (createMapSnapshotFile)
+                        {
+                            await GenerateDefaultSnapshot(vehicle, e);
+                        }
                     }
 
                     this.Log().Warn(e, $"Failed to retrieve locations for Vehicle.Vin={vehicle.Vin}: {e.Message}");
