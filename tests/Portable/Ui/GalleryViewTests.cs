@@ -51,6 +51,15 @@ namespace DalleVik.Tests.Portable.Ui
             public void StopListening() { }
         }
 
+        /// <summary>The app's services that the pages below resolve as they are built, registered as the app registers them.</summary>
+        static void RegisterPageServices()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Common.Events.IEventHub>(new DalleVik.Portable.Common.Events.EventHub(new Prism.Events.EventAggregator()));
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Extensions.IThreadInvocationHelper, DalleVik.Portable.Extensions.ThreadInvocationHelper>();
+            TinyIoC.TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
+            TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new DalleVik.Portable.Services.XamarinEssentialsService(), new Android.App.Application(), new DalleVik.Portable.Extensions.ThreadInvocationHelper()));
+        }
+
         /// <summary>The riding conditions popup listens to the keyboard only while it is shown: once after it appears again, not at all once it is gone.</summary>
         [Fact]
         public async Task TheRidingConditionsPopupListensToTheKeyboardOnlyWhileShown()
@@ -61,10 +70,7 @@ namespace DalleVik.Tests.Portable.Ui
             {
                 try
                 {
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Common.Events.IEventHub>(new DalleVik.Portable.Common.Events.EventHub(new Prism.Events.EventAggregator()));
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Extensions.IThreadInvocationHelper, DalleVik.Portable.Extensions.ThreadInvocationHelper>();
-                    TinyIoC.TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new DalleVik.Portable.Services.XamarinEssentialsService(), new Android.App.Application(), new DalleVik.Portable.Extensions.ThreadInvocationHelper()));
+                    RegisterPageServices();
                     typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
                     var keyboard = new Keyboard();
                     var model = new DalleVik.Portable.PageModels.RidingConditionsPopupModel(null, null, null, null, null, null, keyboard, null);
@@ -92,10 +98,7 @@ namespace DalleVik.Tests.Portable.Ui
             {
                 try
                 {
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Common.Events.IEventHub>(new DalleVik.Portable.Common.Events.EventHub(new Prism.Events.EventAggregator()));
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Extensions.IThreadInvocationHelper, DalleVik.Portable.Extensions.ThreadInvocationHelper>();
-                    TinyIoC.TinyIoCContainer.Current.Register<Acr.XamForms.Mobile.IO.IFileSystem, Acr.XamForms.Mobile.IO.FileSystemImpl>();
-                    TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Graphics.GraphicsService>(new DalleVik.Droid.DroidGraphicsService(new DalleVik.Portable.Services.XamarinEssentialsService(), new Android.App.Application(), new DalleVik.Portable.Extensions.ThreadInvocationHelper()));
+                    RegisterPageServices();
                     TinyIoC.TinyIoCContainer.Current.Register(Fake<DalleVik.Portable.Services.ConnectedVehicle.IConnectedVehicleIgnitionSecurityService>());
                     typeof(DalleVik.Droid.MainActivity).GetProperty(nameof(DalleVik.Droid.MainActivity.Activity)).SetValue(null, new DalleVik.Droid.MainActivity());
                     TinyIoC.TinyIoCContainer.Current.Register<DalleVik.Portable.Services.DeviceInformationServiceBase, DalleVik.Droid.Services.DroidDeviceInformationService>();
