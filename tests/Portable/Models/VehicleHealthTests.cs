@@ -106,6 +106,19 @@ public class VehicleHealthTests
         Assert.Equal(seconds.TimestampUTCDateTime, milliseconds.TimestampUTCDateTime);
     }
 
+    // A live update replaces a reading that came with a stamp in seconds; the exported reading does not carry the old stamp with the new value.
+    [Fact]
+    public void AnUpdatedReadingIsNotExportedWithItsOldStamp()
+    {
+        var telemetry = new VehicleTelemetry { FuelLevel = new ValueTelemetry<double> { Value = 15, TimestampSeconds = 1700000000 } };
+
+        Assert.True(telemetry.UpdateTelemetryValue(Health("fuelLevel", "Fuel"), 40.0, new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
+
+        var fuel = telemetry.ToDto().FuelLevel;
+        Assert.Equal(40.0, fuel.Value);
+        Assert.NotEqual(1700000000, fuel.Timestamp);
+    }
+
     // A vehicle's trouble code notification, read from the server's list, keeps its fault code when the app turns it back into the server's form.
     [Fact]
     public void ATroubleCodeNotificationKeepsItsFaultCodeInTheFormItIsSentBackIn()

@@ -158,10 +158,11 @@ namespace DalleVik.Portable.Models.ConnectedVehicle.Telemetry
                     {
                         if (!(prevVT.Value.Equals(telemetryValue)))
                         {
-                            // Updated in place, so TimestampSeconds keeps its old value, and ToDto
-                            // sends that instead of the new date.
+                            // Updated in place. TimestampSeconds is cleared, as in the newly built
+                            // branch below, so ToDto does not send the old timestamp with the new value.
                             updateTelV = prevVT;
                             updateTelV.Value = telemetryValue;
+                            updateTelV.TimestampSeconds = null;
                             updateTelV.TimestampUTCDateTime = timestampUTCDateTime;
                         }
                     }
