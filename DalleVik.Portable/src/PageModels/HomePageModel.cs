@@ -352,7 +352,8 @@ namespace DalleVik.Portable.PageModels
         }
 
         /// <summary>
-        /// Within this class it is only ever set to true, on a settled On or Off status.
+        /// Set on a settled On or Off status that arrives before the first settled status has been
+        /// handled, so the status dialog shows once at launch; cleared when that dialog is shown.
         /// </summary>
         private bool _showPendingModalAppLaunch = false;
 
@@ -1415,8 +1416,9 @@ namespace DalleVik.Portable.PageModels
                         incomingSecurityStatus.PropertyChanged += this.SelectedGarageable_ConnectedVehicleData_PropertyChanged;
                     }
 
-                    if (incomingSecurityStatus.Status == IgnitionSecurityStatus.On ||
-                        incomingSecurityStatus.Status == IgnitionSecurityStatus.Off)
+                    if (!this.HasIgnitionSecurityInitilized &&
+                        (incomingSecurityStatus.Status == IgnitionSecurityStatus.On ||
+                        incomingSecurityStatus.Status == IgnitionSecurityStatus.Off))
                     {
                         this.ShowPendingModalAppLaunch = true;
                     }
@@ -1428,12 +1430,13 @@ namespace DalleVik.Portable.PageModels
                     }
                     else
                     {
-                        // On and Off set ShowPendingModalAppLaunch just above, so every settled
-                        // On/Off event that gets here refreshes alerts and shows the status
-                        // dialog. Only the pending flag is cleared here.
+                        // A settled status refreshes alerts and shows the status dialog only when
+                        // a pending request was outstanding or it is the first settled status
+                        // since launch. Both flags are cleared here, so a re-raised status does not.
                         if (this.ShowIgnitionSecurityPendingModal || this.ShowPendingModalAppLaunch)
                         {
                             this.ShowIgnitionSecurityPendingModal = false;
+                            this.ShowPendingModalAppLaunch = false;
                             await this._activeAlertStateService.GetActiveAlertsForConnectedVehicles(vehicle);
                             await this._activeAlertStateService.ShowIgnitionSecurity(vehicle, incomingSecurityStatus);
                         }

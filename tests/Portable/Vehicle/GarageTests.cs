@@ -279,6 +279,24 @@ namespace DalleVik.Tests.Portable.Vehicle
             Assert.Single(calls.Calls, c => c.Name == nameof(INavigationService.NavigateToPopup));
         }
 
+        /// <summary>The home page shows the selected vehicle's ignition security dialog for its first settled status; the same status raised again by a security settings refresh opens no other dialog.</summary>
+        [Fact]
+        public void A_settled_ignition_security_status_raised_again_after_launch_opens_no_other_dialog()
+        {
+            var alerts = Fake<IActiveAlertStateService>();
+            var data = new ConnectedVehicleData();
+            var trail = new DalleVik.Portable.Models.Vehicle { Guid = Guid.NewGuid(), Vin = "VIN-TRAIL", ConnectedVehicleData = data };
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            new HomePageModel(alerts, new Threads(), Fake<IGarageService>(("get_SelectedGarageMember", trail)), Fake<IRolesService>(), Fake<IEventHub>(), Fake<INavigationService>(), Fake<IFeatureService>(),
+                Fake<IAuthenticationService>(), new IHomePageCard[0], Fake<IConnectedVehicleIgnitionSecurityService>(), Fake<IUserDialogs>(), new SignedIn(), Fake<IFCSService>(),
+                Fake<IConnectedVehicleRemoteWakeService>(), Fake<DalleVik.Portable.Services.RideCommandPlus.IRcpSubscriptionService>());
+
+            data.IgnitionSecurityStatus = new VehicleIgnitionSecurityStatus("VIN-TRAIL", IgnitionSecurityStatus.On, null, null);
+            data.SecuritySettings = new VehicleSecuritySettings();
+
+            Assert.Single(((Misc.MiscJobTests.Stand)(object)alerts).Calls, c => c.Name == nameof(IActiveAlertStateService.ShowIgnitionSecurity));
+        }
+
         /// <summary>The rider closes the selected vehicle's first alert banner; the geofence alert that follows shows with the vehicle's name and its owner's alias before its text.</summary>
         [Fact]
         public async Task A_geofence_alert_shown_after_the_rider_closes_the_first_banner_names_the_vehicle_and_its_owner()
