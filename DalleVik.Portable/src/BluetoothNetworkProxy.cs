@@ -209,8 +209,8 @@ namespace DalleVik.Portable
                     var ignore = ex;
                     try
                     {
-                        // A failed write leaves the response at the head of the queue. This pause
-                        // limits retries to one per second.
+                        // A failed write leaves the response at the head of the queue until its
+                        // retries run out. This pause limits retries to one per second.
                         await Task.Delay(1000).ConfigureAwait(false);
                     }
                     catch (Exception)
@@ -227,19 +227,28 @@ namespace DalleVik.Portable
             if (BluetoothHttpResponses.TryPeek(out var currentResponse))
             {
                 // Once BluetoothTransmitRetries is above 3, the write is skipped and the item is
-                // dequeued below, which drops it. The counter rises only when the final dequeue
-                // fails or returns a different item.
+                // dequeued below, which drops it. The counter rises when the serialize or write
+                // throws, and when the final dequeue fails or returns a different item.
                 if (currentResponse.BluetoothTransmitRetries <= 3)
                 {
-                    var serializedResponse = currentResponse.GetResponseAsBytes();
-
-                    var sw = new System.Diagnostics.Stopwatch();
-                    sw.Start();
-                    using (var output = connectionManager.GetOutputStream())
+                    try
                     {
-                        await output.WriteAsync(serializedResponse, 0, serializedResponse.Length).ConfigureAwait(false);
+                        var serializedResponse = currentResponse.GetResponseAsBytes();
+
+                        var sw = new System.Diagnostics.Stopwatch();
+                        sw.Start();
+                        using (var output = connectionManager.GetOutputStream())
+                        {
+                            await output.WriteAsync(serializedResponse, 0, serializedResponse.Length).ConfigureAwait(false);
+                        }
+                        sw.Stop();
                     }
-                    sw.Stop();
+                    catch (Exception)
+                    {
+                        // Rethrown so the write loop pauses a second before the next try.
+                        currentResponse.BluetoothTransmitRetries += 1;
+                        throw;
+                    }
                 }
 
                 // Only this loop removes responses, so the dequeued item is expected to be the one
