@@ -131,4 +131,25 @@ public class GroupRideJobTests : IAsyncLifetime
         var got = Assert.Single(room.LastReceivedMessages);
         Assert.Equal((message.MessageId, senderDevice, "Fuel stop at the lake"), (got.MessageId, got.FromSenderId, got.MessageSegments.Single()));
     }
+
+    /// <summary>A member of two groups whose rooms were last read at different times gets, in one fetch of all rooms, the message the earlier-read room has not seen.</summary>
+    [Fact]
+    public async Task Fetching_all_rooms_brings_the_message_a_lagging_room_missed()
+    {
+        var (sender, reader) = (await Rider("poster@example.com"), await Rider("member@example.com"));
+        var (lagging, leading) = (new Group { Id = Guid.NewGuid(), Name = "Coast" }, new Group { Id = Guid.NewGuid(), Name = "Hills" });
+        Assert.Equal(CreateGroupResult.Created, await reader.CreateGroup(lagging));
+        Assert.Equal(CreateGroupResult.Created, await reader.CreateGroup(leading));
+        var readerDevice = Guid.NewGuid().ToString();
+        await reader.GetGroupMessages(lagging.Id, readerDevice);
+        var message = new GroupMessage { GroupId = lagging.Id, MessageId = Guid.NewGuid(), MessageSegments = new List<string> { "Wait at the bridge" } };
+        var dto = message.ToNewGroupMessageDto();
+        dto.DeviceId = Guid.NewGuid().ToString();
+        await sender.SendGroupMessage(dto);
+        await reader.GetGroupMessages(leading.Id, readerDevice);
+
+        var rooms = await reader.GetAllGroupMessages(readerDevice);
+
+        Assert.Equal(message.MessageId, Assert.Single(rooms.Single(r => r.GroupId == lagging.Id).LastReceivedMessages).MessageId);
+    }
 }

@@ -744,13 +744,15 @@ namespace DalleVik.Portable.Services.GroupRide
             var queryString = new QueryStringCollection();
             queryString.Add("deviceId", deviceId);
 
-            // calculate nextMessagesAfter from highest NextMessagesAfter among all rooms
+            // calculate nextMessagesAfter from lowest NextMessagesAfter among the rooms that have one
             DateTime nextMessagesAfter = DateTime.MinValue;
             var rooms = await groupMessageRoomRepository.GetAll();
             if (rooms != null && rooms.Count() > 0)
             {
-                // One cursor serves every room: the latest NextMessagesAfter found in any of them.
-                nextMessagesAfter = rooms.Max(a => a.NextMessagesAfter);
+                // One cursor serves every room: the earliest NextMessagesAfter found in any of them,
+                // so no room misses messages. Messages a room already holds come again and are
+                // stored over their copies by MessageId.
+                nextMessagesAfter = rooms.Where(a => a.NextMessagesAfter != DateTime.MinValue).Select(a => a.NextMessagesAfter).DefaultIfEmpty(DateTime.MinValue).Min();
             }
 
             if (nextMessagesAfter != DateTime.MinValue)
