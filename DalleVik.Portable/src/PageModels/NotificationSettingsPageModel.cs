@@ -262,14 +262,14 @@ namespace DalleVik.Portable.PageModels
 
         /// <summary>
         /// This is fire-and-forget, so navigation back completes without waiting on the system
-        /// prompt. The finally block refreshes IsNotificationsEnabled whether the request succeeds
-        /// or throws.
+        /// prompt. A failed request is swallowed, as its exception would escape this async void
+        /// method; the finally block refreshes IsNotificationsEnabled either way.
         /// </summary>
         private async void RequestAndUpdateDevicePermissionAndForget()
         {
             try
             {
-                await notificationService.RequestDevicePermissionAsync(true);
+                await notificationService.RequestDevicePermissionAsync(true).SwallowException();
             }
             finally
             {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using DalleVik.Portable;
@@ -239,6 +240,33 @@ namespace DalleVik.Tests.Portable.Misc
             for (var i = 0; i < 50 && model.Notifications.Count == 0; i++)
                 await Task.Delay(100);
             Assert.Equal("Battery low", Assert.Single(model.Notifications).Body);
+        }
+
+        /// <summary>Keeps what is posted to it, such as the throw of an async void method that failed, to be run by the test.</summary>
+        sealed class Posts : SynchronizationContext
+        {
+            public readonly List<Action> Queued = new List<Action>();
+            public override void Post(SendOrPostCallback d, object state) => Queued.Add(() => d(state));
+        }
+
+        /// <summary>A permission request that fails after the confirmation popup does not end the app, and the switch still shows the device's permission.</summary>
+        [Fact]
+        public async Task AFailedPermissionRequestAfterThePopupLeavesTheSettingsPageStanding()
+        {
+            TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+            var notifications = Fake<INotificationService>((name, args) => name == nameof(INotificationService.RequestDevicePermissionAsync)
+                ? Task.FromException(new InvalidOperationException("No activity to ask from"))
+                : name == nameof(INotificationService.HasDevicePermissionAsync) ? Task.FromResult(true) : null);
+            var model = new NotificationSettingsPageModel(Fake<IEventHub>(), Fake<Acr.UserDialogs.IUserDialogs>(), Fake<IFeatureService>(), Fake<INavigationService>(),
+                Fake<IThreadInvocationHelper>(), notifications, Fake<IRiderProfileServiceClient>(), Fake<IConfigurationService>(), Fake<IGarageService>());
+            var (posts, before) = (new Posts(), SynchronizationContext.Current);
+            SynchronizationContext.SetSynchronizationContext(posts);
+
+            await model.OnNavigatingBackTo(new NavigationParameters { { NavParamKeys.RequestNotificationPermission, true } });
+
+            SynchronizationContext.SetSynchronizationContext(before);
+            posts.Queued.ForEach(run => run());
+            Assert.True(model.IsNotificationsEnabled);
         }
 
         /// <summary>A rider who confirms turning remote location services off has the vehicle's location alerts turned off with them.</summary>
