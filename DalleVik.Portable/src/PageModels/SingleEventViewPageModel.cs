@@ -425,7 +425,7 @@ namespace DalleVik.Portable.PageModels
                 if (Event?.TModelBase != null && msg.Guid == Event.TModelBase.Guid)
                 {
                     var updatedEvent = await eventService.GetEvent(msg.Guid);
-                    await LoadEvent(new FavoriteableItem<Event>(updatedEvent));
+                    await LoadEvent(new FavoriteableItem<Event>(updatedEvent) { IsFavorited = Event.IsFavorited, ShareId = Event.ShareId });
                 }
             });
         }

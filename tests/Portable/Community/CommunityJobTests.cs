@@ -18,6 +18,7 @@ using DalleVik.Portable.Services.Favorites;
 using DalleVik.Portable.Services.Share;
 using DalleVik.Portable.Storage;
 using Xunit;
+using Stand = DalleVik.Tests.Portable.Misc.MiscJobTests.Stand;
 
 namespace DalleVik.Tests.Portable.Community;
 
@@ -202,6 +203,25 @@ public class CommunityJobTests
         {
             AppConfig.Settings.TrailApiBaseUrl = trail;
         }
+    }
+
+    /// <summary>An event opened from the favorites through a share stays favorited and keeps its share when an update of it is saved while it is shown.</summary>
+    [Fact]
+    public async Task AnUpdatedFavoritedSharedEventStaysFavoritedAndSharedOnItsPage()
+    {
+        TinyIoC.TinyIoCContainer.Current.Register(Acr.UserDialogs.UserDialogs.Instance);
+        var (ride, shareId) = (new Event { Guid = Guid.NewGuid(), Name = "Sunday ride" }, Guid.NewGuid());
+        static T Fake<T>(params (string Name, object Answer)[] answers) => Rides.RideRecordingJobTests.Fake<T>(answers);
+        var hub = Fake<DalleVik.Portable.Common.Events.IEventHub>();
+        var model = new SingleEventViewPageModel(hub, Fake<IEventService>(("GetEvent", Task.FromResult(new Event { Guid = ride.Guid, Name = "Sunday ride, moved" }))),
+            Fake<IFavoritesService>(), Fake<IReshareService<Event>>(), Fake<Acr.UserDialogs.IUserDialogs>(), Fake<IAuthenticationService>(), Fake<IEntityTypeProcessorService>(),
+            Fake<IExternalShareService>(), Fake<DalleVik.Portable.Controllers.IMainMapController>(), Fake<IThreadInvocationHelper>());
+        await (Task)typeof(PageModelBase).GetMethod("OnNavigatedTo", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(model, new object[] { new PageModelNavigationEventArgs(new FavoriteableItem<Event>(ride) { IsFavorited = true, ShareId = shareId }, PageModelNavigationMode.Forward) });
+
+        ((Stand)(object)hub).Calls.SelectMany(c => c.Args).OfType<Action<RepositoryUpdatedMessage<Event>>>().Last()(new RepositoryUpdatedMessage<Event>(RepositoryOperation.Update, ride.Guid));
+
+        Assert.Equal(("Sunday ride, moved", true, (Guid?)shareId), (model.Event.TModelBase.Name, model.Event.IsFavorited, model.Event.ShareId));
     }
 
     /// <summary>The favorites list (FavoritesPage, through ModelToCellDataTemplateSelector) gives a favorited geofence the geofence's row, which shows its name.</summary>
