@@ -634,6 +634,7 @@ namespace DalleVik.Portable.Controls
                     return;
 
                 commandDisabledText = value;
+                button.IsEnabled = IsButtonEnabled || !string.IsNullOrEmpty(value);
                 OnPropertyChanged();
             }
         }
@@ -1633,11 +1634,12 @@ namespace DalleVik.Portable.Controls
 
         /// <summary>
         /// The grays are written to the layers only. The color properties keep their values, so
-        /// enabling again restores them. The inner button is disabled too.
+        /// enabling again restores them. The inner button is disabled too, unless there is a
+        /// CommandDisabledText: then it stays enabled, so a tap still shows that text.
         /// </summary>
         private void UpdateButtonIsEnabledStates(bool isEnabled)
         {
-            button.IsEnabled = isEnabled;
+            button.IsEnabled = isEnabled || !string.IsNullOrEmpty(CommandDisabledText);
             backgroundDefault.BackgroundColor = isEnabled ? BackgroundColorDefault : ColorPalette.SkuButtonDisabledBackgroundGray;
             backgroundDefault.BorderColor = isEnabled ? BorderColorDefault : ColorPalette.SkuButtonDisabledBackgroundGray;
             backgroundSelected.BackgroundColor = isEnabled ? BackgroundColorSelected : ColorPalette.SkuButtonDisabledBackgroundGray;

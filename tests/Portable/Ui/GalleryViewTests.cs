@@ -119,5 +119,48 @@ namespace DalleVik.Tests.Portable.Ui
 
             Assert.Equal(255, await done.Task.WaitAsync(TimeSpan.FromSeconds(20)));
         }
+
+        /// <summary>The dialogs as the stand-in shows them, each alert's message kept; any other test that takes them up meanwhile gets the same dialogs.</summary>
+        public class KeptAlerts : System.Reflection.DispatchProxy
+        {
+            public Acr.UserDialogs.IUserDialogs Shown;
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Alerts = new();
+
+            protected override object Invoke(System.Reflection.MethodInfo method, object[] args)
+            {
+                if (method.Name.StartsWith("Alert"))
+                    Alerts.Enqueue(args[0] as string);
+                return method.Invoke(Shown, args);
+            }
+        }
+
+        /// <summary>A tap on a disabled button that has a disabled text shows that text and runs no command.</summary>
+        [Fact]
+        public async Task ATapOnADisabledButtonShowsItsDisabledText()
+        {
+            var main = MainLoop();
+            var done = new TaskCompletionSource<(bool Ran, bool Alerted)>();
+            main.Post(async () =>
+            {
+                var shown = Acr.UserDialogs.UserDialogs.Instance;
+                try
+                {
+                    RegisterPageServices();
+                    var dialogs = System.Reflection.DispatchProxy.Create<Acr.UserDialogs.IUserDialogs, KeptAlerts>();
+                    ((KeptAlerts)(object)dialogs).Shown = shown;
+                    Acr.UserDialogs.UserDialogs.Instance = dialogs;
+                    var ran = false;
+                    var sku = new DalleVik.Portable.Controls.SkuButton { CommandDisabledText = "Not now", Command = new CommandEx(() => ran = true) };
+                    sku.IsButtonEnabled = false;
+                    ((IButtonController)sku.Children.OfType<Button>().Last()).SendClicked();
+                    await Task.Delay(2 * DalleVik.Portable.Controls.SkuButton.FadeTimeout);
+                    done.SetResult((ran, ((KeptAlerts)(object)dialogs).Alerts.Contains("Not now")));
+                }
+                catch (Exception e) { done.SetException(e); }
+                finally { Acr.UserDialogs.UserDialogs.Instance = shown; }
+            });
+
+            Assert.Equal((false, true), await done.Task.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
     }
 }
